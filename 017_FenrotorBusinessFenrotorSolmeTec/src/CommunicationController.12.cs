@@ -1,0 +1,151 @@
+#region Using Directives
+
+using System;
+using System.Linq;
+using System.Xml.Linq;
+
+using DotNetNuke.Entities.Portals;
+using Fenrotor.Data.Dnn;
+
+#endregion
+
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+	public partial class CommunicationController
+	{
+		private sealed partial class ee
+		{
+			/// <summary>
+			/// Builds the XML element for one order line, read from the line itself, the enclosing
+			/// sales order in bam, and the settings in cfg. Every child element is created during
+			/// this one call. XElement walks each Select projection as it is passed in, so gallery
+			/// queries and child-line conversion run now, not when the XML is later read. A null
+			/// nullable value, such as a missing booking date or parent line id, gives an empty
+			/// element, not a missing one. That keeps the element set the same for every line.
+			/// sod.CachedProductVariant and its CachedProduct are dereferenced with no null check,
+			/// so a line without a cached variant throws here.
+			/// </summary>
+			internal XElement ban(SalesOrderDetail sod)
+			{
+				// Booking start and stop dates are first marked as UTC with SpecifyKind. Without
+				// this, ConvertTime would read an Unspecified value as server local time and shift
+				// it twice. They are then converted to the time zone id held in the portal
+				// setting, falling back to the server's local standard zone name.
+				// FindSystemTimeZoneById throws when the id is not a known system zone, so a bad
+				// setting fails the whole element, not just the date.
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526048),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526084), sod.Amount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526100), sod.AmountWithTax),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526130),
+						sod.BookingStartDate.HasValue
+							? TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc),
+								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526166), bam.portalID, TimeZoneInfo.Local.StandardName)))
+								.ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526186))
+							: null),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526192),
+						sod.BookingStopDate.HasValue
+							? TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc),
+								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526226), bam.portalID, TimeZoneInfo.Local.StandardName)))
+								.ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526246))
+							: null),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526252), sod.CombinedAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526284), sod.CombinedAmountWithTax),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526330), sod.CombinedPrice),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526360), sod.CombinedTotalAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526402), sod.CombinedTotalAmountWithTax),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526458),
+						cfg.GeneralPriceDisplayMode == 2
+							? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.Amount, sod.AmountWithTax)
+							: CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.Amount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526492),
+						cfg.GeneralPriceDisplayMode == 2
+							? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax)
+							: CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedAmount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526542),
+						CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedDiscountAmount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526608),
+						CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedPrice)
+						+ bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526656),
+						cfg.GeneralPriceDisplayMode == 2
+							? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax)
+							: CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.CombinedTotalAmount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526716),
+						CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.DiscountAmount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526766),
+						CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.Price)
+						+ bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526798),
+						cfg.GeneralPriceDisplayMode == 2
+							? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.TotalAmount, sod.TotalAmountWithTax)
+							: CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, sod.TotalAmount)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526842), sod.SKU),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526852), sod.ParentSalesOrderDetailID),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526904), ContentLocale.GetValue(sod.ProductName, bam.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526930), ContentLocale.GetValue(sod.ProductVariantName, bam.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526970),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527002), sod.CachedProductVariant.BasePrice),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527024),
+							galleryController.GetCachedGalleriesByProductVariant(bam.portalID, sod.ProductVariantID).Select((Gallery gallery) =>
+								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527504),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527522), ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527552), gallery.DisplayOrder),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527580), gallery.Family),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527596), gallery.Format),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527612), gallery.Height),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527628), ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527650), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527670), gallery.Width)))),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527046), sod.CachedProductVariant.InventoryUnitType),
+						galleryController.GetCachedGalleriesByProductVariant(bam.portalID, sod.ProductVariantID).Count > 0
+							? galleryController.GetCachedGalleriesByProductVariant(bam.portalID, sod.ProductVariantID).Where((Gallery g) => g.Format == 3).Take(1).Select((Gallery gallery) =>
+								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527684),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527728), ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527758), gallery.DisplayOrder),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527786), gallery.Family),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527802), gallery.Format),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527818), gallery.Height),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527834), ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527856), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527876), gallery.Width)))
+							: galleryController.GetCachedGalleriesByProduct(bam.portalID, sod.CachedProductVariant.ProductID).Where((Gallery g) => g.Format == 3).Take(1).Select((Gallery gallery) =>
+								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527890),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527934), ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527964), gallery.DisplayOrder),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527992), gallery.Family),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528008), gallery.Format),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528024), gallery.Height),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528040), ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528062), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528082), gallery.Width))),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527084), sod.CachedProductVariant.MSRP),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527096), ContentLocale.GetValue(sod.CachedProductVariant.Name, bam.salesOrder.CultureCode)),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527108),
+							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527126),
+								galleryController.GetCachedGalleriesByProduct(bam.portalID, sod.CachedProductVariant.ProductID).Select((Gallery gallery) =>
+									new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528096),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528114), ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528144), gallery.DisplayOrder),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528172), gallery.Family),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528188), gallery.Format),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528204), gallery.Height),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528220), ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528242), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+										new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528262), gallery.Width)))),
+							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527148), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, bam.salesOrder.CultureCode)),
+							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527160), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, bam.salesOrder.CultureCode))),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527178), sod.CachedProductVariant.SKU),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527188), ContentLocale.GetValue(sod.CachedProductVariant.Summary, bam.salesOrder.CultureCode))),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527206), sod.Price),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527220), sod.Quantity),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527240), sod.DiscountAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527272), sod.ProductVariantExtension),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527322), sod.DynamicFormResult),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527360), sod.SalesOrderDetailID),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527400), sod.ChildSalesOrderDetails.Select(new Func<SalesOrderDetail, XElement>(bas))),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527438), sod.TotalAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527464), sod.TotalAmountWithTax));
+			}
+		}
+	}
+}

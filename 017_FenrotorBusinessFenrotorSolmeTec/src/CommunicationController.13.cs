@@ -1,0 +1,235 @@
+using System;
+using System.IO.Compression;
+using System.Net.Mail;
+using System.Security.Cryptography;
+using System.Security.Policy;
+using System.Web.Hosting;
+using System.Xml.Linq;
+using System.Xml.Xsl;
+
+using DotNetNuke.Common;
+using DotNetNuke.Entities.Host;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Framework;
+using DotNetNuke.Services.Exceptions;
+using DotNetNuke.Services.FileSystem;
+using DotNetNuke.Services.Localization;
+using DotNetNuke.Services.Mail;
+
+using Fenrotor.Data.Linq;
+
+using VendorPurchaseOrderStatus = Fenrotor.Data.Linq.VendorPurchaseOrderStatus;
+
+
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+    public partial class CommunicationController
+    {
+        private sealed partial class ee
+        {
+            /// <summary>
+            /// Builds one image element for the message XML. AlternateText, MediaType and MediaFile
+            /// are localized to the order's CultureCode; numeric fields are written as they are.
+            /// The four image builders differ only in element names, so a field change has to be
+            /// made in all of them.
+            /// </summary>
+            internal XElement bao(Gallery gallery)
+            {
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527504), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527522), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527552), gallery.DisplayOrder),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527580), gallery.Family),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527596), gallery.Format),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527612), gallery.Height),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527628), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527650), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527670), gallery.Width)
+                });
+            }
+
+            /// <summary>
+            /// Same field set and localization as the builder above, under different element names.
+            /// </summary>
+            internal XElement bap(Gallery gallery)
+            {
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527684), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527728), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527758), gallery.DisplayOrder),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527786), gallery.Family),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527802), gallery.Format),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527818), gallery.Height),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527834), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527856), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527876), gallery.Width)
+                });
+            }
+
+            /// <summary>
+            /// Same field set and localization as the builders above, under different element
+            /// names.
+            /// </summary>
+            internal XElement baq(Gallery gallery)
+            {
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527890), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527934), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527964), gallery.DisplayOrder),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527992), gallery.Family),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528008), gallery.Format),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528024), gallery.Height),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528040), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528062), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528082), gallery.Width)
+                });
+            }
+
+            /// <summary>
+            /// Same field set and localization as the builders above, under different element
+            /// names.
+            /// </summary>
+            internal XElement bar(Gallery gallery)
+            {
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528096), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528114), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528144), gallery.DisplayOrder),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528172), gallery.Family),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528188), gallery.Format),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528204), gallery.Height),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528220), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528242), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528262), gallery.Width)
+                });
+            }
+
+            /// <summary>
+            /// Builds one order line element. Both the raw decimals and the currency-formatted
+            /// strings are emitted, so templates can choose either; the formatted ones use the
+            /// order's currency culture and exchange rate, not the portal default.
+            /// </summary>
+            internal XElement bas(SalesOrderDetail csod)
+            {
+                // When GeneralPriceDisplayMode is 2 the formatted amount and total are built from
+                // both the net and the with-tax values; any other mode formats the net value
+                // alone. The raw Amount, AmountWithTax, TotalAmount and TotalAmountWithTax
+                // elements are written regardless of mode.
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528276), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528312), csod.Amount),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528328), csod.AmountWithTax),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528358), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528392), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.DiscountAmount)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528442), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Price) + bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528474), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528518), csod.SKU),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528528), csod.ParentSalesOrderDetailID),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528606), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductVariantName, bam.salesOrder.CultureCode)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528646), new object[]
+                    {
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528678), csod.CachedProductVariant.BasePrice),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528700), csod.CachedProductVariant.InventoryUnitType),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528738), csod.CachedProductVariant.MSRP),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Name, bam.salesOrder.CultureCode)),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528762), new object[]
+                        {
+                            new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528780), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bam.salesOrder.CultureCode)),
+                            new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528792), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bam.salesOrder.CultureCode))
+                        }),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528810), csod.CachedProductVariant.SKU),
+                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528820), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Summary, bam.salesOrder.CultureCode))
+                    }),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528838), csod.Price),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528852), csod.Quantity),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528872), csod.DiscountAmount),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528904), csod.ProductVariantExtension),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528954), csod.DynamicFormResult),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528992), csod.SalesOrderDetailID),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529032), csod.TotalAmount),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529058), csod.TotalAmountWithTax)
+                });
+            }
+        }
+
+        /// <summary>
+        /// Holds the per-message state shared by the payment builder and, through bav, by the order
+        /// line and image builders: the portal whose currency and time zone settings apply and the
+        /// order being described.
+        /// </summary>
+        private sealed class ef
+        {
+            public int portalID;
+
+            public SalesOrder salesOrder;
+
+            public CommunicationController bat;
+
+            /// <summary>
+            /// Initialization call runs before any field is set; fields are filled by the caller
+            /// after construction.
+            /// </summary>
+            public ef()
+            {
+                eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
+            }
+
+            /// <summary>
+            /// Builds one payment element for the message XML; amounts are formatted with this
+            /// order's currency culture and exchange rate, so salesOrder and portalID must be set
+            /// before any call.
+            /// </summary>
+            internal XElement bau(SalesPayment sp)
+            {
+                // PaymentDate is treated as UTC whatever its stored Kind, then shifted into the
+                // portal's time zone setting, falling back to the server's local standard zone
+                // name when the portal has none. If the setting holds an id unknown to the
+                // machine, FindSystemTimeZoneById throws and no element is produced.
+                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529098), new object[]
+                {
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529126), sp.Amount),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529142), sp.CreditCardHint),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529174), CurrencyController.Instance.FormatCurrency(salesOrder.CurrencyCultureCode, salesOrder.ExchangeRate, portalID, sp.Amount)),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529208), sp.PaymentGateway),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529240), TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sp.PaymentDate, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529266), portalID, TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529286))),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529292), sp.PaymentHint),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529318), sp.PaymentGatewayResponseCode),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529346), sp.PaymentMethod),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529376), Localization.GetString(sp.PaymentMethod.ToString(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529414))),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529598), sp.TransactionType),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529632), sp.VoucherHint)
+                });
+            }
+        }
+
+        private sealed partial class eg
+        {
+            /// <summary>
+            /// Display settings read by the line builder; GeneralPriceDisplayMode selects net or
+            /// with-tax formatting.
+            /// </summary>
+            public Configuration cfg;
+
+            public GalleryController galleryController;
+
+            /// <summary>
+            /// Prefix joined directly to each localized MediaFile value, so it must already end
+            /// with whatever separator the file names need.
+            /// </summary>
+            public string galleryPath;
+
+            public ef bav;
+
+            /// <summary>
+            /// Initialization call runs before any field is set; fields are filled by the caller
+            /// after construction.
+            /// </summary>
+            public eg()
+            {
+                eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
+            }
+        }
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Data.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Xml.Linq;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Services.Localization;
+using DotNetNuke.Services.Mail;
+using Fenrotor;
+using Fenrotor.Data;
+using Fenrotor.Data.Dnn;
+using Fenrotor.Data.Linq.Membership;
+using SolmeTec.BuilderScripts.Cached;
+using Fenrotor.Xml.Fulfillment;
+using Fenrotor.Xml.Fulfillment.Mapping;
+using Fenrotor.Xml.Transformations;
+using Fenrotor.Xml.Validation;
+using Localization = Fenrotor.Globalization.Localization;
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+	public partial class CommunicationController
+	{
+		private sealed partial class ei
+		{
+			/// <summary>
+			/// Turns one gallery entry into an element. AlternateText, MediaType and MediaFile are
+			/// localized with the order's culture, not the current request's culture, so the
+			/// message matches the language the order was placed in.
+			/// </summary>
+			internal XElement bbg(Gallery gallery)
+			{
+				// The media file path is galleryPath followed directly by the localized file name.
+				// No separator is added, so galleryPath must end with one. For example, "/media/"
+				// with "a.jpg" gives "/media/a.jpg". A null galleryPath concatenates as an empty
+				// string and leaves the name relative.
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534868), new object[]
+				{
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534886), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534916), gallery.DisplayOrder),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534944), gallery.Family),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534960), gallery.Format),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534976), gallery.Height),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534992), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535014), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535034), gallery.Width)
+				});
+			}
+
+			/// <summary>
+			/// Same fields and localization as bbg, under a different set of element names. Keep
+			/// the child lists of bbg to bbj in step when you add or reorder fields.
+			/// </summary>
+			internal XElement bbh(Gallery gallery)
+			{
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535048), new object[]
+				{
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535092), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535122), gallery.DisplayOrder),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535150), gallery.Family),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535166), gallery.Format),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535182), gallery.Height),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535198), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535220), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535240), gallery.Width)
+				});
+			}
+
+			/// <summary>
+			/// Same as bbg and bbh, with its own element names. The field order must follow the
+			/// other gallery builders.
+			/// </summary>
+			internal XElement bbi(Gallery gallery)
+			{
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535254), new object[]
+				{
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535298), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535328), gallery.DisplayOrder),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535356), gallery.Family),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535372), gallery.Format),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535388), gallery.Height),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535404), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535426), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535446), gallery.Width)
+				});
+			}
+
+			/// <summary>
+			/// Same as the other gallery builders, with its own element names. The field order must
+			/// follow them.
+			/// </summary>
+			internal XElement bbj(Gallery gallery)
+			{
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535460), new object[]
+				{
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535478), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535508), gallery.DisplayOrder),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535536), gallery.Family),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535552), gallery.Format),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535568), gallery.Height),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535584), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535606), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535626), gallery.Width)
+				});
+			}
+
+			/// <summary>
+			/// Builds one order line. Raw decimals such as Amount and Price are written
+			/// unformatted, while the display strings go through FormatCurrency with the order's
+			/// currency culture and exchange rate. The two forms can therefore differ in currency
+			/// and rounding, and templates must pick the one they need.
+			/// </summary>
+			internal XElement bbk(SalesOrderDetail csod)
+			{
+				// Any child whose value is null, such as ParentSalesOrderDetailID when there is no
+				// parent line, is written by LINQ to XML as an empty element rather than being
+				// left out, so the shape of the output stays fixed.
+				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535640), new object[]
+				{
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535676), csod.Amount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535692), csod.AmountWithTax),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535722), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount), new decimal?(csod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount))),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535756), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.DiscountAmount))),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535806), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Price)) + bbe.bbc.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535838), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount), new decimal?(csod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount))),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535882), csod.SKU),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535892), csod.ParentSalesOrderDetailID),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535944), ContentLocale.GetValue(csod.ProductName, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535970), ContentLocale.GetValue(csod.ProductVariantName, bbe.salesOrder.CultureCode)),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536010), new object[]
+					{
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536042), csod.CachedProductVariant.BasePrice),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536064), csod.CachedProductVariant.InventoryUnitType),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536102), csod.CachedProductVariant.MSRP),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536114), ContentLocale.GetValue(csod.CachedProductVariant.Name, bbe.salesOrder.CultureCode)),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536126), new object[]
+						{
+							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536144), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bbe.salesOrder.CultureCode)),
+							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536156), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bbe.salesOrder.CultureCode))
+						}),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536174), csod.CachedProductVariant.SKU),
+						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536184), ContentLocale.GetValue(csod.CachedProductVariant.Summary, bbe.salesOrder.CultureCode))
+					}),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536202), csod.Price),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536216), csod.Quantity),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536236), csod.DiscountAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536268), csod.ProductVariantExtension),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536318), csod.DynamicFormResult),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536356), csod.SalesOrderDetailID),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536396), csod.ShippingStatus),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536428), csod.Status),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536444), csod.TotalAmount),
+					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536470), csod.TotalAmountWithTax)
+				});
+			}
+		}
+
+		/// <summary>
+		/// Holds the captured variant for a favorites lookup. bbl can cache the predicate so it is
+		/// built once per instance.
+		/// </summary>
+		private sealed class ej
+		{
+			public ProductVariant productVariant;
+
+			public Func<Favorite, bool> bbl;
+
+			public ej()
+			{
+				eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
+			}
+
+			/// <summary>
+			/// Matches on ProductID, not on the variant. A favorite saved for any variant of the
+			/// same product therefore matches this variant. productVariant must be assigned before
+			/// the predicate runs, or it throws.
+			/// </summary>
+			internal bool bbm(Favorite f)
+			{
+				return f.ProductID == productVariant.ProductID;
+			}
+		}
+
+		/// <summary>
+		/// Same shape as ej, with its own captured variant and cached predicate bbn.
+		/// </summary>
+		private sealed class ek
+		{
+			public ProductVariant productVariant;
+
+			public Func<Favorite, bool> bbn;
+
+			public ek()
+			{
+				eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
+			}
+
+			/// <summary>
+			/// Same rule as ej.bbm: a favorite matches on ProductID, so every variant of a saved
+			/// product counts. productVariant must be set first.
+			/// </summary>
+			internal bool bbo(Favorite f)
+			{
+				return f.ProductID == productVariant.ProductID;
+			}
+		}
+	}
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using DotNetNuke.Entities.Portals;
+using Fenrotor.Data.Dnn;
+
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+    public partial class CommunicationController
+    {
+        private sealed partial class dj
+        {
+            /// <summary>
+            /// Builds one order line as an XML element; child lines are nested through axx, so the
+            /// tree is as deep as the line hierarchy. Every text is resolved in the order's
+            /// CultureCode and every money string uses the order's currency culture and exchange
+            /// rate, so the output matches what the buyer saw when ordering, not the current shop
+            /// defaults. sod.CachedProductVariant and its CachedProduct are dereferenced without a
+            /// check, so a line whose variant or product cannot be loaded throws here rather than
+            /// producing a partial element.
+            /// </summary>
+            internal System.Xml.Linq.XElement axs(SalesOrderDetail sod)
+            {
+                return new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496718),
+                    new object[]
+                    {
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496754), sod.Amount), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496770), sod.AmountWithTax), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496800), sod.BookingStartDate.HasValue ? System.TimeZoneInfo.ConvertTime(new System.DateTimeOffset(System.DateTime.SpecifyKind(sod.BookingStartDate.Value, System.DateTimeKind.Utc)), System.TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496836), this.axr.portalID, System.TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496856)) : null), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496862), sod.BookingStopDate.HasValue ? System.TimeZoneInfo.ConvertTime(new System.DateTimeOffset(System.DateTime.SpecifyKind(sod.BookingStopDate.Value, System.DateTimeKind.Utc)), System.TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496896), this.axr.portalID, System.TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496916)) : null), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496922), sod.CombinedAmount), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(496954), sod.CombinedAmountWithTax), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497000), sod.CombinedPrice), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497030), sod.CombinedTotalAmount), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497072), sod.CombinedTotalAmountWithTax), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497128), this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.Amount, sod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.Amount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497162), this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedAmount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497212), CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedDiscountAmount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497278), CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedPrice) + this.axr.axp.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497326), this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.CombinedTotalAmount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497386), CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.DiscountAmount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497436), CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.Price) + this.axr.axp.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497468), this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.TotalAmount, sod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.axr.salesOrder.CurrencyCultureCode, this.axr.salesOrder.ExchangeRate, this.axr.portalID, sod.TotalAmount)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497512), sod.SKU), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497522), sod.ParentSalesOrderDetailID), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497574), ContentLocale.GetValue(sod.ProductName, this.axr.salesOrder.CultureCode)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497600), ContentLocale.GetValue(sod.ProductVariantName, this.axr.salesOrder.CultureCode)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497640),
+                            new object[]
+                            {
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497672), sod.CachedProductVariant.BasePrice), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497694), this.galleryController.GetCachedGalleriesByProductVariant(this.axr.portalID, sod.ProductVariantID).Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498222),
+                                    new object[]
+                                    {
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498240), ContentLocale.GetValue(gallery.AlternateText, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498270), gallery.DisplayOrder), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498298), gallery.Family), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498314), gallery.Format), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498330), gallery.Height), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498346), ContentLocale.GetValue(gallery.MediaType, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498368), this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498388), gallery.Width)
+                                    }))), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497716), sod.CachedProductVariant.InventoryUnitType), 
+                                this.galleryController.GetCachedGalleriesByProductVariant(this.axr.portalID, sod.ProductVariantID).Count > 0 ? this.galleryController.GetCachedGalleriesByProductVariant(this.axr.portalID, sod.ProductVariantID).Where(g => g.Format == 3).Take(1).Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498402),
+                                    new object[]
+                                    {
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498446), ContentLocale.GetValue(gallery.AlternateText, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498476), gallery.DisplayOrder), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498504), gallery.Family), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498520), gallery.Format), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498536), gallery.Height), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498552), ContentLocale.GetValue(gallery.MediaType, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498574), this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498594), gallery.Width)
+                                    })) : this.galleryController.GetCachedGalleriesByProduct(this.axr.portalID, sod.CachedProductVariant.ProductID).Where(g => g.Format == 3).Take(1).Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498608),
+                                    new object[]
+                                    {
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498652), ContentLocale.GetValue(gallery.AlternateText, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498682), gallery.DisplayOrder), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498710), gallery.Family), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498726), gallery.Format), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498742), gallery.Height), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498758), ContentLocale.GetValue(gallery.MediaType, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498780), this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498800), gallery.Width)
+                                    })), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497754), sod.CachedProductVariant.MSRP), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497766), ContentLocale.GetValue(sod.CachedProductVariant.Name, this.axr.salesOrder.CultureCode)), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497778),
+                                    new object[]
+                                    {
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497796), this.galleryController.GetCachedGalleriesByProduct(this.axr.portalID, sod.CachedProductVariant.ProductID).Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498814),
+                                            new object[]
+                                            {
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498832), ContentLocale.GetValue(gallery.AlternateText, this.axr.salesOrder.CultureCode)), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498862), gallery.DisplayOrder), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498890), gallery.Family), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498906), gallery.Format), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498922), gallery.Height), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498938), ContentLocale.GetValue(gallery.MediaType, this.axr.salesOrder.CultureCode)), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498960), this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.axr.salesOrder.CultureCode)), 
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498980), gallery.Width)
+                                            }))), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497818), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, this.axr.salesOrder.CultureCode)), 
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497830), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, this.axr.salesOrder.CultureCode))
+                                    }), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497848), sod.CachedProductVariant.SKU), 
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497858), ContentLocale.GetValue(sod.CachedProductVariant.Summary, this.axr.salesOrder.CultureCode))
+                            }), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497876), sod.Price), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497890), sod.Quantity), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497910), sod.DiscountAmount), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497942), sod.ProductVariantExtension), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(497992), sod.DynamicFormResult), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498030), sod.SalesOrderDetailID), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498070), sod.ChildSalesOrderDetails.Select(this.axx)), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498108), sod.ShippingStatus), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498140), sod.Status), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498156), sod.TotalAmount), 
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(498182), sod.TotalAmountWithTax)
+                    });
+            }
+        }
+    }
+}

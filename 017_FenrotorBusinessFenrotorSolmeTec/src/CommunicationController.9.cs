@@ -1,0 +1,290 @@
+using System;
+using System.Linq;
+using DotNetNuke.Entities.Portals;
+using Fenrotor.Data.Dnn;
+
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+    public partial class CommunicationController
+    {
+        private sealed partial class dt
+        {
+            /// <summary>
+            /// Builds the XML element for one sales order line, including its child lines, from the
+            /// line's own values, the order held in azc and the display settings in cfg. Element
+            /// names come from the string table lookup, so every name shown in messages depends on
+            /// that table and not on the member names here. The result mixes raw numeric values and
+            /// currency-formatted text: each raw amount sits beside a formatted counterpart, so a
+            /// template can use either without redoing the conversion. The method assumes
+            /// sod.CachedProductVariant and its CachedProduct are loaded; it reads them without a
+            /// null check, so a line with no cached variant throws a NullReferenceException instead
+            /// of yielding a partial element.
+            /// </summary>
+            internal System.Xml.Linq.XElement azd(SalesOrderDetail sod)
+            {
+                return new System.Xml.Linq.XElement(
+                    eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511542),
+                    new object[]
+                    {
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511578), sod.Amount),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511594), sod.AmountWithTax),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511624),
+
+                            sod.BookingStartDate == null ? null :
+                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511660), azc.portalID, TimeZoneInfo.Local.StandardName)))
+                                    .ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511680))),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511686),
+
+                            sod.BookingStopDate == null ? null :
+                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511720), azc.portalID, TimeZoneInfo.Local.StandardName)))
+                                    .ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511740))),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511746), sod.CombinedAmount),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511778), sod.CombinedAmountWithTax),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511824), sod.CombinedPrice),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511854), sod.CombinedTotalAmount),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511896), sod.CombinedTotalAmountWithTax),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511952),
+
+                            cfg.GeneralPriceDisplayMode == 2 ?
+                                CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.Amount,
+                                    sod.AmountWithTax)
+                                : CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.Amount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511986),
+
+                            cfg.GeneralPriceDisplayMode == 2 ?
+                                CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.CombinedAmount,
+                                    sod.CombinedAmountWithTax)
+                                : CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.CombinedAmount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512036), CurrencyController.Instance.FormatCurrency(
+                            azc.salesOrder.CurrencyCultureCode,
+                            azc.salesOrder.ExchangeRate,
+                            azc.portalID,
+                            sod.CombinedDiscountAmount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512102), CurrencyController.Instance.FormatCurrency(
+                            azc.salesOrder.CurrencyCultureCode,
+                            azc.salesOrder.ExchangeRate,
+                            azc.portalID,
+                            sod.CombinedPrice) + azc.aza.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512150),
+
+                            cfg.GeneralPriceDisplayMode == 2 ?
+                                CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.CombinedTotalAmount,
+                                    sod.CombinedTotalAmountWithTax)
+                                : CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.CombinedTotalAmount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512210), CurrencyController.Instance.FormatCurrency(
+                            azc.salesOrder.CurrencyCultureCode,
+                            azc.salesOrder.ExchangeRate,
+                            azc.portalID,
+                            sod.DiscountAmount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512260), CurrencyController.Instance.FormatCurrency(
+                            azc.salesOrder.CurrencyCultureCode,
+                            azc.salesOrder.ExchangeRate,
+                            azc.portalID,
+                            sod.Price) + azc.aza.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512292),
+
+                            cfg.GeneralPriceDisplayMode == 2 ?
+                                CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.TotalAmount,
+                                    sod.TotalAmountWithTax)
+                                : CurrencyController.Instance.FormatCurrency(
+                                    azc.salesOrder.CurrencyCultureCode,
+                                    azc.salesOrder.ExchangeRate,
+                                    azc.portalID,
+                                    sod.TotalAmount)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512336), sod.SKU),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512346), sod.ParentSalesOrderDetailID),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512398), ContentLocale.GetValue(
+                            sod.ProductName,
+                            azc.salesOrder.CultureCode)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512424), ContentLocale.GetValue(
+                            sod.ProductVariantName,
+                            azc.salesOrder.CultureCode)),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512464),
+                            new object[]
+                            {
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512496), sod.CachedProductVariant.BasePrice),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512518),
+                                    galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID)
+                                        .Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513046),
+                                            new object[]
+                                            {
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513064), ContentLocale.GetValue(
+                                                    gallery.AlternateText,
+                                                    azc.salesOrder.CultureCode)),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513094), gallery.DisplayOrder),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513122), gallery.Family),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513138), gallery.Format),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513154), gallery.Height),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513170), ContentLocale.GetValue(
+                                                    gallery.MediaType,
+                                                    azc.salesOrder.CultureCode)),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513192), galleryPath + ContentLocale.GetValue(
+                                                    gallery.MediaFile,
+                                                    azc.salesOrder.CultureCode)),
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513212), gallery.Width)
+                                            }))),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512540), sod.CachedProductVariant.InventoryUnitType),
+
+                                (galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID).Count > 0 ?
+                                    galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID)
+                                        .Where(
+                                            g =>
+                                                (g.Format == 3)
+                                            )
+                                        .Take(1)
+                                        .Select(
+                                            gallery =>
+                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513226),
+                                                    new object[]
+                                                    {
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513270), ContentLocale.GetValue(
+                                                            gallery.AlternateText,
+                                                            azc.salesOrder.CultureCode)),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513300), gallery.DisplayOrder),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513328), gallery.Family),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513344), gallery.Format),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513360), gallery.Height),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513376), ContentLocale.GetValue(
+                                                            gallery.MediaType,
+                                                            azc.salesOrder.CultureCode)),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513398), galleryPath + ContentLocale.GetValue(
+                                                            gallery.MediaFile,
+                                                            azc.salesOrder.CultureCode)),
+                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513418), gallery.Width)
+                                                    }))
+                                        :
+                                        galleryController.GetCachedGalleriesByProduct(azc.portalID, sod.CachedProductVariant.ProductID)
+                                            .Where(
+                                                g =>
+                                                    (g.Format == 3)
+                                                )
+                                            .Take(1)
+                                            .Select(
+                                                gallery =>
+                                                    new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513432),
+                                                        new object[]
+                                                        {
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513476), ContentLocale.GetValue(
+                                                                gallery.AlternateText,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513506), gallery.DisplayOrder),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513534), gallery.Family),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513550), gallery.Format),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513566), gallery.Height),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513582), ContentLocale.GetValue(
+                                                                gallery.MediaType,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513604), galleryPath + ContentLocale.GetValue(
+                                                                gallery.MediaFile,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513624), gallery.Width)
+                                                        }))),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512578), sod.CachedProductVariant.MSRP),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512590), ContentLocale.GetValue(
+                                    sod.CachedProductVariant.Name,
+                                    azc.salesOrder.CultureCode)),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512602),
+                                    new object[]
+                                    {
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512620),
+                                            galleryController.GetCachedGalleriesByProduct(azc.portalID, sod.CachedProductVariant.ProductID)
+                                                .Select(gallery =>
+                                                    new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513638),
+                                                        new object[]
+                                                        {
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513656), ContentLocale.GetValue(
+                                                                gallery.AlternateText,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513686), gallery.DisplayOrder),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513714), gallery.Family),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513730), gallery.Format),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513746), gallery.Height),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513762), ContentLocale.GetValue(
+                                                                gallery.MediaType,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513784), galleryPath + ContentLocale.GetValue(
+                                                                gallery.MediaFile,
+                                                                azc.salesOrder.CultureCode)),
+                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513804), gallery.Width)
+                                                        }))),
+
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512642), ContentLocale.GetValue(
+                                            sod.CachedProductVariant.CachedProduct.Name,
+                                            azc.salesOrder.CultureCode)),
+
+                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512654), ContentLocale.GetValue(
+                                            sod.CachedProductVariant.CachedProduct.Summary,
+                                            azc.salesOrder.CultureCode))
+                                    }),
+
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512672), sod.CachedProductVariant.SKU),
+                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512682), ContentLocale.GetValue(
+                                    sod.CachedProductVariant.Summary,
+                                    azc.salesOrder.CultureCode))
+                            }),
+
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512700), sod.Price),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512714), sod.Quantity),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512734), sod.DiscountAmount),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512766), sod.ProductVariantExtension),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512816), sod.DynamicFormResult),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512854), sod.SalesOrderDetailID),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512894),
+                            sod.ChildSalesOrderDetails
+                                .Select(azi)),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512932), sod.ShippingStatus),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512964), sod.Status),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512980), sod.TotalAmount),
+                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513006), sod.TotalAmountWithTax)
+                    });
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.CartSummary.Standard1
+{
+    public partial class Display
+    {
+        protected global::DotNetNuke.UI.UserControls.LabelControl SalesOrderDetailCountLabelControl;
+
+        protected global::System.Web.UI.WebControls.Label SalesOrderDetailCountLabel;
+
+        protected global::DotNetNuke.UI.UserControls.LabelControl SubTotalLabelControl;
+
+        protected global::System.Web.UI.WebControls.Label SubTotalLabel;
+
+        protected global::System.Web.UI.WebControls.HyperLink ViewCartHyperLink;
+
+        protected global::System.Web.UI.WebControls.HyperLink CheckoutHyperLink;
+
+        protected global::System.Web.UI.WebControls.Label PaymentAcceptanceMarkLabel;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenrotor.Dnn.ZenvaRel
+{
+    public partial class TopicDropDownListControl
+    {
+        protected global::System.Web.UI.WebControls.DropDownList TopicDropDownList;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace Fenrotor.Fulfillment
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Processor
+	{
+	}
+}
