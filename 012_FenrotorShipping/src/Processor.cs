@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -34,6 +35,22 @@ namespace Fenrotor.Shipping
 		{
 			get { return this.timeout; }
 			set { this.timeout = value; }
+		}
+
+		/// <summary>
+		/// Gets the available shipping options and their rates for a shipment, optionally limited to the given Carrier:Service names.
+		/// </summary>
+		public virtual ShippingResponse GetShippingOptions(ShippingRequest shippingRequest, string[] universalServiceNameFilter)
+		{
+			throw new NotImplementedException();
+		}
+
+		/// <summary>
+		/// Creates a shipment with the carrier.
+		/// </summary>
+		public virtual CreateShipmentResponse CreateShipment(CreateShipmentRequest createShipmentRequest)
+		{
+			throw new NotImplementedException();
 		}
 	}
 }

@@ -60,7 +60,7 @@ namespace Fenrotor.Data
                         }
                         else
                         {
-                            dataRow[i] = ((SqlDataReader)dataReader).GetValue(i);
+                            dataRow[i] = dataReader.GetValue(i);
                         }
                     }
                 }

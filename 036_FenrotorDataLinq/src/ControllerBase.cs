@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Data.Linq;
 using System.Reflection;
 using System.Xml.XPath;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Text.RegularExpressions;
 using System.Data.Common;
 using System.Globalization;
