@@ -7,7 +7,7 @@ namespace Fenrotor.Dnn.SolmeTec.Providers.UrlProviders.AdvancedUrlProvider
 	/// The advanced URL provider for the product detail page URLs.
 	/// </summary>
 	[Serializable]
-	public class ProductDetailAdvancedUrlProvider : AdvancedUrlProvider
+	public class ProductDetailAdvancedUrlProvider : global::Fenrotor.Dnn.SolmeTec.Providers.UrlProviders.AdvancedUrlProvider.AdvancedUrlProvider
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ProductDetailAdvancedUrlProvider"/> class.

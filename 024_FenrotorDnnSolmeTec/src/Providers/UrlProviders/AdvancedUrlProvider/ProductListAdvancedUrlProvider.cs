@@ -7,7 +7,7 @@ namespace Fenrotor.Dnn.SolmeTec.Providers.UrlProviders.AdvancedUrlProvider
 	/// The advanced URL provider for the product list page URLs.
 	/// </summary>
 	[Serializable]
-	public class ProductListAdvancedUrlProvider : AdvancedUrlProvider
+	public class ProductListAdvancedUrlProvider : global::Fenrotor.Dnn.SolmeTec.Providers.UrlProviders.AdvancedUrlProvider.AdvancedUrlProvider
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ProductListAdvancedUrlProvider"/> class.

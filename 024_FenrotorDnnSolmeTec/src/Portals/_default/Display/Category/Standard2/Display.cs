@@ -64,7 +64,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Category.Standard2
                 // or empty value leaves nothing selected.
                 if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID]))) currentCategoryID = int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID]));
 
-                List<Category> categories = categoryController.GetCachedPublicSortedCategories(PortalId);
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = categoryController.GetCachedPublicSortedCategories(PortalId);
                 BindCategoryTree(categories, null, null, currentCategoryID);
             }
         }
@@ -73,18 +73,18 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Category.Standard2
         
         #region Private Methods
 
-        private void BindCategoryTree(List<Category> categories, Category parentCategory, RadTreeNode parentNode, int? currentCategoryID)
+        private void BindCategoryTree(List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories, global::Fenrotor.Business.Fenrotor.SolmeTec.Category parentCategory, RadTreeNode parentNode, int? currentCategoryID)
         {
             if (categories != null && categories.Count() > 0)
             {
-                List<Category> childCategories;
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> childCategories;
 
                 // Top-level categories are those with a null ParentCategoryID. A category whose
                 // parent is missing from the list is never reached.
                 if (parentCategory==null) childCategories = categories.FindAll(c => c.ParentCategoryID == null);
                 else childCategories = categories.FindAll(c => c.ParentCategoryID == parentCategory.CategoryID);
 
-                foreach (Category c in childCategories)
+                foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category c in childCategories)
                 {
                     if (categoryController.IsAvailable(c, UserInfo, Request.UserHostAddress, PortalId))
                     {

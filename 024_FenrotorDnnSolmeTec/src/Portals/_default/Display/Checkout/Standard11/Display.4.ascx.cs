@@ -208,7 +208,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 
             if (salesOrder.WishListID != null)
             {
-                WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
+                global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
                 ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
                 ShippingLastNameTextBox.Text = wishList.ShippingLastName;
                 ShippingCompanyTextBox.Text = wishList.ShippingCompany;

@@ -29,12 +29,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
     public partial class Display : StorefrontPortalModuleBase
     {
         private Code dynamicFormCode;
-        private System.Web.UI.Control dynamicFormControl;
-        private SalesOrder salesOrder;
-        private List<SalesPayment> salesPayments;
         private UserInfo user;
         private SalesOrderController salesOrderController;
-        private ListController listController;
 
         protected LinkButton ViewCartNavigationLinkButton;
         protected LinkButton BillingAndShippingNavigationLinkButton;

@@ -24,11 +24,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
     {
         #region private declarations
 
-        private Control dynamicFormControl;
-        private SalesOrder salesOrder;
-        private List<SalesPayment> salesPayments;
-        private ListController listController;
-
         #endregion
 
         #region private

@@ -110,7 +110,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 						if (salesPayment.PaymentMethod == (int)PaymentMethodType.CreditCard)
 						{
 							// validate the credit card number
-							if (!Processor.ValidateCreditCardNumber(CreditCardNumberTextBox.Text.Replace("-", "")))
+							if (!Fenrotor.Gateway.Processor.ValidateCreditCardNumber(CreditCardNumberTextBox.Text.Replace("-", "")))
 							{
 								throw new ArgumentException(GetLocalResourceObject("InvalidCreditCard.Text").ToString());
 							}

@@ -484,7 +484,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             if (salesOrder.WishListID != null)
             {
                 WishListController wishListController = new WishListController();
-                WishList wishList = wishListController.GetWishList(salesOrder.WishListID.Value);
+                global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = wishListController.GetWishList(salesOrder.WishListID.Value);
 
                 ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
                 ShippingLastNameTextBox.Text = wishList.ShippingLastName;

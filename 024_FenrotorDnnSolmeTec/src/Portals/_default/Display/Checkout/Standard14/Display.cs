@@ -515,7 +515,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
             // the billing data.
             if (salesOrder.WishListID != null)
             {
-                WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
+                global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
                 ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
                 ShippingLastNameTextBox.Text = wishList.ShippingLastName;
                 ShippingCompanyTextBox.Text = wishList.ShippingCompany;

@@ -51,7 +51,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             if (Page.IsValid)
             {
                 // Process order.
-                ProcessOrder(false);
+                PlaceOrder(false);
             }
         }
 
@@ -468,7 +468,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 // A gift wish list supplies the shipping address, overriding the profile and the
                 // "Same As Billing" default.
                 WishListController wishListController = new WishListController();
-                WishList wishList = wishListController.GetWishList((int)salesOrder.WishListID);
+                global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = wishListController.GetWishList((int)salesOrder.WishListID);
 
                 ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
                 ShippingLastNameTextBox.Text = wishList.ShippingLastName;

@@ -414,7 +414,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                         string creditCardNumber = CreditCardNumberTextBox.Text.Replace(" ", "");
 
                         // validate credit card number
-                        if (!Processor.ValidateCreditCardNumber(creditCardNumber))
+                        if (!Fenrotor.Gateway.Processor.ValidateCreditCardNumber(creditCardNumber))
                         {
                             // This method doesn't catch the exception. The payment isn't added and
                             // the session isn't updated when the number fails.

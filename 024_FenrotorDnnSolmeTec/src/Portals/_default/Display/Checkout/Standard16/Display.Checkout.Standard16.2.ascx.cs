@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
             // code validators that are switched on per country.
             if (Page.IsValid)
             {
-                Checkout(false);
+                ProcessPost(false);
             }
         }
 

@@ -340,7 +340,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 			else
 			{
 				SalesOrderMethodsRadioButtonList.SelectedValue = "0";
-				PurchaseOrderPanel();
+				ShowPurchaseOrder();
 			}
 
 			PurchaseOrderNumberTextBox.Text = salesOrder.PurchaseOrderNumber;

@@ -20,9 +20,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
     public partial class Display : StorefrontPortalModuleBase
 	{
 		#region Declarations
-		SalesOrder salesOrder;
-		List<SalesPayment> salesPayments;
-		UserInfo user;
 		SalesOrderController salesOrderController = new SalesOrderController();
 		RewardsPointController rewardsPointController = new RewardsPointController();
 		ListController listController = new ListController();

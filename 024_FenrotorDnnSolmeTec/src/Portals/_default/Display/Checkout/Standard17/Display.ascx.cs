@@ -42,9 +42,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
         /// The user tied to the cart, reloaded in each Init.
         /// </summary>
         private DotNetNuke.Entities.Users.UserInfo user;
-        private SalesOrderController salesOrderController;
-        private RewardsPointController rewardsPointController;
-        private ListController listController;
 
         protected System.Web.UI.WebControls.PlaceHolder MessagePlaceHolder;
         protected System.Web.UI.WebControls.LinkButton ViewCartNavigationLinkButton;

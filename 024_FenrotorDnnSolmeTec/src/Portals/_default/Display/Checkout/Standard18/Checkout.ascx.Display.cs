@@ -17,40 +17,6 @@ using Fenrotor.Web.UI.DynamicControls;
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 {
     public partial class Display : StorefrontPortalModuleBase {
-        protected TextBox BillingFirstNameTextBox;
-        protected TextBox BillingLastNameTextBox;
-        protected TextBox BillingCompanyTextBox;
-        protected DropDownList BillingCountryDropDownList;
-        protected TextBox BillingStreetTextBox;
-        protected TextBox BillingCityTextBox;
-        protected DropDownList BillingSubdivisionDropDownList;
-        protected TextBox BillingPostalCodeTextBox;
-        protected TextBox BillingPhoneTextBox;
-        protected TextBox BillingEmailTextBox;
-        protected TextBox BusinessTaxNumberTextBox;
-        protected TextBox ShippingFirstNameTextBox;
-        protected TextBox ShippingLastNameTextBox;
-        protected TextBox ShippingCompanyTextBox;
-        protected DropDownList ShippingCountryDropDownList;
-        protected TextBox ShippingStreetTextBox;
-        protected TextBox ShippingCityTextBox;
-        protected DropDownList ShippingSubdivisionDropDownList;
-        protected TextBox ShippingPostalCodeTextBox;
-        protected TextBox ShippingPhoneTextBox;
-        protected TextBox ShippingEmailTextBox;
-        protected DropDownList ShippingMethodDropDownList;
-        protected ListView DynamicFormListView;
-        protected PlaceHolder DynamicFormPlaceHolder;
-        protected RadioButtonList SalesOrderMethodsRadioButtonList;
-        protected DataList RewardsPointDataList;
-        protected DataList VoucherDataList;
-        protected RadioButtonList PaymentMethodRadioButtonList;
-        protected TextBox CreditCardNumberTextBox;
-        protected DropDownList ExpirationMonthDropDownList;
-        protected DropDownList ExpirationYearDropDownList;
-        protected TextBox CreditCardVerificationNumberTextBox;
-        protected RadioButtonList PaymentProfileRadioButtonList;
-        protected DropDownList InstitutionNumberDropDownList;
 
         private void CollectSalesPayment() {
             if (SalesOrderMethodsRadioButtonList.SelectedValue == Resources.Views.GLOBAL_ERROR_52) {

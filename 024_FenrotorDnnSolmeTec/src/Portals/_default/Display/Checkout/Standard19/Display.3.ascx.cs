@@ -70,7 +70,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             }
 
                             // Place the Sales Order in the storefront standard way
-                            PlaceOrder();
+                            PlaceOrder(false);
                         }
                     }
                     catch (Exception ex)

@@ -17,95 +17,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
 
     public partial class Display : StorefrontPortalModuleBase
     {
-        private SalesOrder salesOrder;
         /// <summary>
         /// LoadPayments removes entries from this list in place, and the availability checks
         /// receive the pruned list.
         /// </summary>
         private List<SalesPayment> salesPayments;
         
-        private UserInfo user;
-
-        private RewardsPointController rewardsPointController;
-
-        private ListController listController;
-
-        protected PlaceHolder MessagePlaceHolder;
-
-        protected UserAddressDropDownListControl BillingUserAddressDropDownListControl;
-
-        protected TextBox BillingFirstNameTextBox;
-
-        protected TextBox BillingLastNameTextBox;
-
-        protected DropDownList BillingCountryDropDownList;
-
-        protected TextBox BillingStreetTextBox;
-
-        protected TextBox BillingCityTextBox;
-
-        protected DropDownList BillingSubdivisionDropDownList;
-
-        protected RequiredFieldValidator BillingPostalCodeRequiredFieldValidator;
-
-        protected TextBox BillingPostalCodeTextBox;
-
-        protected TextBox BillingPhoneTextBox;
-
-        protected TextBox BillingEmailTextBox;
-
-        protected CheckBox SameAsBillingCheckBox;
-
-        protected Panel ShippingAddressPanel;
-
-        protected UserAddressDropDownListControl ShippingUserAddressDropDownListControl;
-
-        protected TextBox ShippingFirstNameTextBox;
-
-        protected TextBox ShippingLastNameTextBox;
-
-        protected TextBox ShippingCompanyTextBox;
-
-        protected DropDownList ShippingCountryDropDownList;
-
-        protected TextBox ShippingStreetTextBox;
-
-        protected TextBox ShippingCityTextBox;
-
-        protected DropDownList ShippingSubdivisionDropDownList;
-
-        protected RequiredFieldValidator ShippingPostalCodeRequiredFieldValidator;
-
-        protected TextBox ShippingPostalCodeTextBox;
-
-        protected TextBox ShippingPhoneTextBox;
-
-        protected TextBox ShippingEmailTextBox;
-
-        protected DataList CouponDataList;
-
-        protected RadioButtonList SalesOrderMethodsRadioButtonList;
-
-        protected Panel RewardsPointPanel;
-
-        protected Label AvailableRewardsPointsLabel;
-
-        protected DnnNumericTextBox RedeemRewardsPointDnnNumericTextBox;
-
-        protected Panel VoucherPanel;
-
-        protected RadioButtonList PaymentMethodRadioButtonList;
-
-        protected Panel CreditCardPanel;
-
-        protected DropDownList ExpirationYearDropDownList;
-
-        protected Panel PaymentProfilePanel;
-
-        protected Panel MolliePanel;
-
-        protected LinkButton PlaceOrderLinkButton;
-
         /// <summary>
         /// Fills the billing form from the shopper's profile, builds the country and subdivision
         /// lists, and fills the shipping form from the order's wish list when there is one.

@@ -43,7 +43,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
         private Code dynamicFormCode;
         private Control dynamicFormControl;
         private SalesOrder salesOrder;
-        private List<SalesPayment> salesPayments;
         private UserInfo user;
         private SalesOrderController salesOrderController;
         private RewardsPointController rewardsPointController;

@@ -58,74 +58,74 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                     if (SalesOrderMethodsRadioButtonList.SelectedValue == "checkout")
                     {
-                        SalesPayment salesPayment = new SalesPayment();
-                        salesPayment.SalesPaymentGUID = Guid.NewGuid();
-                        salesPayment.PaymentDate = DateTime.UtcNow;
-                        salesPayment.CreateDate = DateTime.UtcNow;
-                        salesPayment.UpdateDate = DateTime.UtcNow;
-                        salesPayment.Origin = 1;
-                        salesPayment.Amount = salesOrder.TotalAmount;
-                        salesPayment.FirstName = salesOrder.BillingFirstName;
-                        salesPayment.LastName = salesOrder.BillingLastName;
-                        salesPayment.Company = salesOrder.BillingCompany;
-                        salesPayment.Street = salesOrder.BillingStreet;
-                        salesPayment.City = salesOrder.BillingCity;
-                        salesPayment.SubdivisionCode = salesOrder.BillingSubdivisionCode;
-                        salesPayment.PostalCode = salesOrder.BillingPostalCode;
-                        salesPayment.CountryCode = salesOrder.BillingCountryCode;
-                        salesPayment.Phone = salesOrder.BillingPhone;
-                        salesPayment.Email = salesOrder.BillingEmail;
-                        salesPayment.UserHostAddress = Request.UserHostAddress;
-                        salesPayment.PaymentMethod = int.Parse(PaymentMethodRadioButtonList.SelectedValue);
-                        salesPayment.PaymentGateway = SalesPaymentController.Instance
-                            .GetPaymentGatewayByPaymentMethod((PaymentMethodType) Enum.ToObject(typeof (PaymentMethodType), salesPayment.PaymentMethod), PortalId);
+                        SalesPayment newSalesPayment = new SalesPayment();
+                        newSalesPayment.SalesPaymentGUID = Guid.NewGuid();
+                        newSalesPayment.PaymentDate = DateTime.UtcNow;
+                        newSalesPayment.CreateDate = DateTime.UtcNow;
+                        newSalesPayment.UpdateDate = DateTime.UtcNow;
+                        newSalesPayment.Origin = 1;
+                        newSalesPayment.Amount = salesOrder.TotalAmount;
+                        newSalesPayment.FirstName = salesOrder.BillingFirstName;
+                        newSalesPayment.LastName = salesOrder.BillingLastName;
+                        newSalesPayment.Company = salesOrder.BillingCompany;
+                        newSalesPayment.Street = salesOrder.BillingStreet;
+                        newSalesPayment.City = salesOrder.BillingCity;
+                        newSalesPayment.SubdivisionCode = salesOrder.BillingSubdivisionCode;
+                        newSalesPayment.PostalCode = salesOrder.BillingPostalCode;
+                        newSalesPayment.CountryCode = salesOrder.BillingCountryCode;
+                        newSalesPayment.Phone = salesOrder.BillingPhone;
+                        newSalesPayment.Email = salesOrder.BillingEmail;
+                        newSalesPayment.UserHostAddress = Request.UserHostAddress;
+                        newSalesPayment.PaymentMethod = int.Parse(PaymentMethodRadioButtonList.SelectedValue);
+                        newSalesPayment.PaymentGateway = SalesPaymentController.Instance
+                            .GetPaymentGatewayByPaymentMethod((PaymentMethodType) Enum.ToObject(typeof (PaymentMethodType), newSalesPayment.PaymentMethod), PortalId);
 
-                        if (salesPayment.PaymentMethod == 3)
+                        if (newSalesPayment.PaymentMethod == 3)
                         {
-                            if (!Processor.ValidateCreditCardNumber(CreditCardNumberTextBox.Text.Replace(" ", "")))
+                            if (!Fenrotor.Gateway.Processor.ValidateCreditCardNumber(CreditCardNumberTextBox.Text.Replace(" ", "")))
                             {
                                 throw new ArgumentException("Invalid credit card number");
                             }
-                            salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace(" ", ""), Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace(" ", "").Remove(0, CreditCardNumberTextBox.Text.Replace(" ", "").Length - 4);
-                            salesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(ExpirationYearDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
+                            newSalesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace(" ", ""), Configuration.DecryptedSecurityEncryptionKey);
+                            newSalesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace(" ", "").Remove(0, CreditCardNumberTextBox.Text.Replace(" ", "").Length - 4);
+                            newSalesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
+                            newSalesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
+                            newSalesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(ExpirationYearDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
                         }
-                        else if (salesPayment.PaymentMethod == 18)
+                        else if (newSalesPayment.PaymentMethod == 18)
                         {
                             if (PaymentProfileRadioButtonList.SelectedValue != "")
                             {
                                 var ppiarray = PaymentProfileRadioButtonList.SelectedValue.Split('|');
-                                salesPayment.ProfileNumber = SymmetricStringCrypt.Encrypt(ppiarray[0], Configuration.DecryptedSecurityEncryptionKey);
-                                salesPayment.PaymentNumber = SymmetricStringCrypt.Encrypt(ppiarray[1], Configuration.DecryptedSecurityEncryptionKey);
-                                salesPayment.PaymentHint = PaymentProfileRadioButtonList.SelectedItem.Text;
+                                newSalesPayment.ProfileNumber = SymmetricStringCrypt.Encrypt(ppiarray[0], Configuration.DecryptedSecurityEncryptionKey);
+                                newSalesPayment.PaymentNumber = SymmetricStringCrypt.Encrypt(ppiarray[1], Configuration.DecryptedSecurityEncryptionKey);
+                                newSalesPayment.PaymentHint = PaymentProfileRadioButtonList.SelectedItem.Text;
                             }
                         }
-                        else if (salesPayment.PaymentMethod == 11)
+                        else if (newSalesPayment.PaymentMethod == 11)
                         {
-                            salesPayment.InstitutionNumber = InstitutionNumberDropDownList.SelectedValue;
+                            newSalesPayment.InstitutionNumber = InstitutionNumberDropDownList.SelectedValue;
                         }
 
-                        userPayment.PaymentMethod = salesPayment.PaymentMethod;
+                        userPayment.PaymentMethod = newSalesPayment.PaymentMethod;
 
-                        if (salesPayment.PaymentMethod == 3)
+                        if (newSalesPayment.PaymentMethod == 3)
                         {
-                            userPayment.CreditCardNumber = salesPayment.CreditCardNumber;
-                            userPayment.CreditCardHint = salesPayment.CreditCardHint;
-                            userPayment.CreditCardExpiryMonth = salesPayment.CreditCardExpiryMonth;
-                            userPayment.CreditCardExpiryYear = salesPayment.CreditCardExpiryYear;
-                            userPayment.CreditCardCvv = salesPayment.CreditCardCvv;
+                            userPayment.CreditCardNumber = newSalesPayment.CreditCardNumber;
+                            userPayment.CreditCardHint = newSalesPayment.CreditCardHint;
+                            userPayment.CreditCardExpiryMonth = newSalesPayment.CreditCardExpiryMonth;
+                            userPayment.CreditCardExpiryYear = newSalesPayment.CreditCardExpiryYear;
+                            userPayment.CreditCardCvv = newSalesPayment.CreditCardCvv;
                         }
-                        else if (salesPayment.PaymentMethod == 18)
+                        else if (newSalesPayment.PaymentMethod == 18)
                         {
-                            userPayment.ProfileNumber = salesPayment.ProfileNumber;
-                            userPayment.PaymentNumber = salesPayment.PaymentNumber;
-                            userPayment.PaymentHint = salesPayment.PaymentHint;
+                            userPayment.ProfileNumber = newSalesPayment.ProfileNumber;
+                            userPayment.PaymentNumber = newSalesPayment.PaymentNumber;
+                            userPayment.PaymentHint = newSalesPayment.PaymentHint;
                         }
-                        else if (salesPayment.PaymentMethod == 11)
+                        else if (newSalesPayment.PaymentMethod == 11)
                         {
-                            userPayment.InstitutionNumber = salesPayment.InstitutionNumber;
+                            userPayment.InstitutionNumber = newSalesPayment.InstitutionNumber;
                         }
 
                         var olsp = salesPayments.Where(sp => sp.PaymentMethod != 13 && sp.PaymentMethod != 16 && sp.PaymentMethod != 22).FirstOrDefault();
@@ -133,7 +133,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                         {
                             salesPayments.Remove(olsp);
                         }
-                        salesPayments.Add(salesPayment);
+                        salesPayments.Add(newSalesPayment);
 
                         CartController.Instance.SetSalesPaymentSession(PortalId, salesPayments);
                         SessionStore.SetValue(Global.SessionKeys.UserPayment + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1235) + PortalId, userPayment);

@@ -275,7 +275,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             // from it and shown separately; otherwise shipping mirrors billing.
             if (salesOrder.WishListID != null)
             {
-                WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
+                global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = new WishListController().GetWishList((int)salesOrder.WishListID);
 
                 ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
                 ShippingLastNameTextBox.Text = wishList.ShippingLastName;

@@ -52,7 +52,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 		/// <summary>
 		/// Only countries listed in GeneralCountryAllowed are offered.
 		/// </summary>
-		private bool FindCountryShippingDropDownList_AllowFn(Country c) => Configuration.GeneralCountryAllowed.Contains(c.IsoAlpha2Code);
+		private bool FindCountryShippingDropDownList_AllowFn(Country c) => Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralCountryAllowed.Contains(c.IsoAlpha2Code);
 
 		private void FindCountryShippingDropDownList_ItemCreated(Country c)
 		{

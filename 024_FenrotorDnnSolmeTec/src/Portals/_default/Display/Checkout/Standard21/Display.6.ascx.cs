@@ -62,7 +62,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                             }
                         }
 
-                        if (SameAsBillingCheckBox.Checked) SameAsBillingCheckBox_CheckedChanged();
+                        if (SameAsBillingCheckBox.Checked) SameAsBilling();
 
                         // processing
                         if (!ProcessPayment()) return;
@@ -157,7 +157,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 
                 if (SameAsBillingCheckBox.Checked)
                 {
-                    SameAsBillingCheckBox_CheckedChanged();
+                    SameAsBilling();
                     SalesOrderSetParameter();
                 }
             }
@@ -207,7 +207,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
         {
             if (SameAsBillingCheckBox.Checked)
             {
-                SameAsBillingCheckBox_CheckedChanged();
+                SameAsBilling();
                 SalesOrderSetParameter();
             }
         }

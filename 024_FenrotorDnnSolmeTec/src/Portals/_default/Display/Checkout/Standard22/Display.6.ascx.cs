@@ -17,7 +17,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
   /// <summary>
   /// Displays the shopper shopping cart in the Standard22 checkout layout.
   /// </summary>
-  public partial class Display : Fenrotor.Dnn.SolmeTec.Web.UI.StorefrontPortalModuleBase
+  public partial class Display : Fenrotor.Dnn.SolmeTec.StorefrontPortalModuleBase
   {
     //---------------------------------------------------------------------------------
 

@@ -220,9 +220,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
         protected Panel MolliePanel;
         protected DotNetNuke.UI.UserControls.LabelControl InstitutionNumberLabelControl;
         protected DropDownList InstitutionNumberDropDownList;
-        private SalesOrderController salesOrderController;
-        private RewardsPointController rewardsPointController;
-        private ListController listController;
         private UserInfo user;
         protected LinkButton ViewBillingLinkButton;
         protected LinkButton PlaceOrderLinkButton;

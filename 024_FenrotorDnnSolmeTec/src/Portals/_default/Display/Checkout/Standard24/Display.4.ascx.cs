@@ -188,7 +188,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       // and always shows a separate shipping panel.
       if (this.salesOrderSet.WishListID.HasValue)
       {
-        WishList wishList = new WishListController().GetWishList(this.salesOrderSet.WishListID.Value);
+        global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = new WishListController().GetWishList(this.salesOrderSet.WishListID.Value);
         this.ShippingFirstNameTextBox.Text = wishList.ShippingFirstName;
         this.ShippingLastNameTextBox.Text = wishList.ShippingLastName;
         this.ShippingCompanyTextBox.Text = wishList.ShippingCompany;

@@ -123,7 +123,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                                 this.InitializeShippingAddress();
 
                                 this.Fill();
-                                this.Revalidate(true);
+                                this.Revalidate();
                             }
                             else
                             {

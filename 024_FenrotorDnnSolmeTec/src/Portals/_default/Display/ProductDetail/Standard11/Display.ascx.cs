@@ -113,9 +113,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 }
 
                 // add appropriate breadcrumb
-                Category category = null;
-                Manufacturer manufacturer = null;
-                Distributor distributor = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Category category = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
                 // Drops the last breadcrumb before adding the product trail; the product crumb
                 // added at the end takes its place. This assumes the trail holds at least one
                 // entry; on an empty list RemoveAt throws.
@@ -155,7 +155,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     CategoryController categoryController = new CategoryController();
                     category = categoryController.GetCategory(Int32.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
 
-                    List<Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
                     // Puts the category itself at index 0 so the reverse loop adds the outermost
                     // ancestor first and this category last. With ancestors [parent, root], the
                     // list becomes [category, parent, root]. Crumbs are added as root (1000002),
@@ -163,7 +163,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     ancestorCategories.Insert(0, category);
                     for (int i = ancestorCategories.Count - 1; i >= 0; i--)
                     {
-                        Category breadCrumbCategory = ancestorCategories[i];
+                        global::Fenrotor.Business.Fenrotor.SolmeTec.Category breadCrumbCategory = ancestorCategories[i];
 
                         TabInfo breadCrumb = new TabInfo();
                         // Offsetting by the index gives each category crumb its own TabID,
@@ -189,11 +189,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         CategoryController categoryController = new CategoryController();
                         category = categoryController.GetCategory(productCategory.CategoryID);
 
-                        List<Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
+                        List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
                         ancestorCategories.Insert(0, category);
                         for (int i = ancestorCategories.Count - 1; i >= 0; i--)
                         {
-                            Category breadCrumbCategory = ancestorCategories[i];
+                            global::Fenrotor.Business.Fenrotor.SolmeTec.Category breadCrumbCategory = ancestorCategories[i];
 
                             TabInfo breadCrumb = new TabInfo();
                             breadCrumb.TabID = 1000000 + i;

@@ -125,9 +125,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         return;
                     }
 
-                    Category category = null;
-                    Manufacturer manufacturer = null;
-                    Distributor distributor = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category category = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
 
                     // Drops the last breadcrumb, the current page's own entry. The trail is
                     // rebuilt below with manufacturer, distributor or category crumbs and then the

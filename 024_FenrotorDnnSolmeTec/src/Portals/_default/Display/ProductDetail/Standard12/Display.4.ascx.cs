@@ -24,18 +24,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     /// marked ControlMethod can be routed here.
     /// </summary>
     [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
-    public class Display : StorefrontPortalModuleBase
+    public partial class Display : StorefrontPortalModuleBase
     {
         #region members and properties
 
-        private Product product;
-        private List<ProductVariant> variants;
-        private ProductVariant variant;
-        private List<ProductVariantOptionView> availableProductVariantOptionViews;
-        private List<ProductVariantOptionView> selectedProductVariantOptionViews;
         private int productDetailTabID = 0;
 
-        protected ListView ProductVariantSelectionListView;
         #endregion
 
         #region Event Handlers

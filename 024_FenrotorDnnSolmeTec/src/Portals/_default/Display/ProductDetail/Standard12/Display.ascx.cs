@@ -28,7 +28,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		private List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOptionView> selectedProductVariantOptionViews;
 
 		private int productListTabID;
-		private int productDetailTabID;
 		private int productComparisonTabID;
 		private int manageWishListTabID;
 

@@ -103,9 +103,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     return;
                 }
 
-                Category parentCategory = null;
-                Manufacturer manufacturer = null;
-                Distributor distributor = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Category parentCategory = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
 
                 // Subtract off the original bredcrumb containing the current page title
                 this.PortalSettings.ActiveTab.BreadCrumbs.RemoveAt(this.PortalSettings.ActiveTab.BreadCrumbs.Count - 1);
@@ -151,14 +151,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var categoryController = new CategoryController();
                     parentCategory = categoryController.GetCategory(Int32.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.CategoryID])));
 
-                    List<Category> objCategoryParentArray = categoryController.GetAncestorCategories(parentCategory.CategoryID);
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> objCategoryParentArray = categoryController.GetAncestorCategories(parentCategory.CategoryID);
                     objCategoryParentArray.Insert(0, parentCategory);
 
                     // Goes from the end of the list so the category inserted at index 0 is added
                     // last, just before the product crumb.
                     for (int i = objCategoryParentArray.Count - 1; i >= 0; i--)
                     {
-                        Category objCategory = objCategoryParentArray[i] as Category;
+                        global::Fenrotor.Business.Fenrotor.SolmeTec.Category objCategory = objCategoryParentArray[i] as global::Fenrotor.Business.Fenrotor.SolmeTec.Category;
                         var objTab = new TabInfo();
                         // Each category crumb gets its own ID, 1000000 + index; for example, three
                         // entries give 1000002, 1000001 and 1000000.
@@ -188,12 +188,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         CategoryController objCategoryController = new CategoryController();
                         parentCategory = objCategoryController.GetCategory(primaryProductCategory.CategoryID);
 
-                        List<Category> objCategoryParentArray = objCategoryController.GetAncestorCategories(parentCategory.CategoryID);
+                        List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> objCategoryParentArray = objCategoryController.GetAncestorCategories(parentCategory.CategoryID);
                         objCategoryParentArray.Insert(0, parentCategory);
 
                         for (int i = objCategoryParentArray.Count - 1; i >= 0; i--)
                         {
-                            Category objCategory = objCategoryParentArray[i] as Category;
+                            global::Fenrotor.Business.Fenrotor.SolmeTec.Category objCategory = objCategoryParentArray[i] as global::Fenrotor.Business.Fenrotor.SolmeTec.Category;
                             var objTab = new TabInfo();
                             objTab.TabID = 1000000 + i;
                             objTab.TabName = ContentLocale.GetValue(objCategory.Name);

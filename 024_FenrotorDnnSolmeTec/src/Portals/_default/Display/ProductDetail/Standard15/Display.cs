@@ -26,26 +26,9 @@ using Regex = System.Text.RegularExpressions.Regex;
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard15
 {
     [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
-    public class Display : StorefrontPortalModuleBase
+    public partial class Display : StorefrontPortalModuleBase
     {
         #region Protected Fields
-        protected Product product;
-        protected List<ProductVariant> variants;
-        protected ProductVariant variant;
-        protected int productListTabID; // Needed for loading type definition from tab to determine dynamic form.
-        protected int productDetailTabID; // Needed for resource file string building using DNN API.
-        protected int productComparisonTabID; // Needed for resource file string building using DNN API.
-        protected int manageWishListTabID; //Needed for resource file string building using DNN API.
-        protected Code dynamicFormCode;
-        protected Control dynamicFormControl;
-        protected List<Gallery> displayGalleries;
-        protected List<Gallery> detailedGalleries;
-        protected HiddenField OverrideProductIDHiddenField;
-        protected PlaceHolder MessagePlaceHolder;
-        protected Panel ProductDetailPanel;
-        protected ListView DynamicFormListView;
-        protected PlaceHolder DynamicFormPlaceHolder;
-        protected LinkButton AddToCartLinkButton;
         #endregion
 
         #region Event Handlers
@@ -131,9 +114,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                 // Remove default breadcrumb.
                 this.PortalSettings.ActiveTab.BreadCrumbs.RemoveAt(this.PortalSettings.ActiveTab.BreadCrumbs.Count - 1);
-                Category category = null;
-                Manufacturer manufacturer = null;
-                Distributor distributor = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Category category = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
 
                 // Attempt to add as much of the product categories and manufacturer/distributor to the breadcrumb as possible, starting with
                 // the manufacturer or category chain in the query string. (The sitemap will use the last category in the breadcrumb, so we need
@@ -175,7 +158,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     CategoryController cc = new CategoryController();
                     category = cc.GetCategory(Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
-                    List<Category> categories = cc.GetAncestorCategories(category.CategoryID);
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = cc.GetAncestorCategories(category.CategoryID);
                     // Putting the current category at index 0 and walking the list backwards makes
                     // it the last crumb, which the sitemap relies on. For example, ancestors
                     // [Parent, Root] become [Cat, Parent, Root], giving crumbs Root (1000002),
@@ -183,7 +166,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     categories.Insert(0, category);
                     for (int i = categories.Count - 1; i >= 0; i--)
                     {
-                        Category crumbCategory = categories[i];
+                        global::Fenrotor.Business.Fenrotor.SolmeTec.Category crumbCategory = categories[i];
                         TabInfo tab = new TabInfo();
                         // Each category crumb gets its own synthetic TabID, offset by its list
                         // index, so IDs in the chain never repeat.
@@ -208,13 +191,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         CategoryController cc = new CategoryController();
                         category = cc.GetCategory(productCategory.CategoryID);
-                        List<Category> categories = cc.GetAncestorCategories(category.CategoryID);
+                        List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = cc.GetAncestorCategories(category.CategoryID);
                         // Same ordering as the query-string chain: the featured category ends up
                         // as the last crumb, after its ancestors.
                         categories.Insert(0, category);
                         for (int i = categories.Count - 1; i >= 0; i--)
                         {
-                            Category crumbCategory = categories[i];
+                            global::Fenrotor.Business.Fenrotor.SolmeTec.Category crumbCategory = categories[i];
                             TabInfo tab = new TabInfo();
                             tab.TabID = 1000000 + i;
                             tab.TabName = crumbCategory.Name.GetValue();

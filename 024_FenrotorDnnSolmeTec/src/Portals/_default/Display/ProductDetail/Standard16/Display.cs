@@ -32,8 +32,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         private void BindProductDetail(Product product, ProductVariant productVariant, List<ProductComponentModel> productComponentModels) {
             // The context carries the form XML and the quantity into the part pricing and
             // selection-matching helpers below, so it has to be filled before parts.ForEach runs.
-            Display.PriceContext context = new Display.PriceContext();
-            context.Owner = this;
+            Display.PartPriceCalculator context = new Display.PartPriceCalculator();
+            context.owner = this;
             this.ProductNameLabel.Text = ContentLocale.GetValue(product.Name);
             this.ProductSummaryLiteral.Text = (((string.IsNullOrEmpty(ContentLocale.GetValue(productVariant.Summary)) == false)) ? Server.HtmlDecode(ContentLocale.GetValue(productVariant.Summary)) : Server.HtmlDecode(ContentLocale.GetValue(product.Summary)));
             // A tab label is overwritten only when the variant or the product supplies a name.
@@ -179,15 +179,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                                     string[] tokens = productAttributeView.ProductAttribute.SelectionValue.Split('|');
                                     row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603314)] = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603384);
                                     for (int index = 0; (index < tokens.Length); index = (index + 1)) {
-                                        Display.SelectionTokenMatch match = new Display.SelectionTokenMatch();
-                                        match.Context = context;
+                                        Display.AttributeSelectionMatcher match = new Display.AttributeSelectionMatcher();
+                                        match.calculator = context;
                                         match.token = tokens[index];
                                         // A token with no matching selection adds nothing, so only
                                         // known choices reach the output. Each matched text is
                                         // HTML-encoded before it is wrapped in the surrounding
                                         // markup.
                                         if ((match.token != "")) {
-                                            selection = selections.Where(match.Matches).FirstOrDefault();
+                                            selection = selections.Where(match.IsTokenSelection).FirstOrDefault();
                                             if ((selection != null)) {
                                                 row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603396)] = string.Concat(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603466)], eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603536), HttpUtility.HtmlEncode(ContentLocale.GetValue(selection.Text)), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603548));
                                             }
@@ -318,12 +318,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // the range validator at this point.
             context.quantity = int.Parse(this.QuantityDnnNumericTextBox.Text);
             CartController.Instance.CalculateProduct(productVariant, null, context.quantity, null, null, context.xDoc, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
-            parts.ForEach(context.CalculatePart);
+            parts.ForEach(context.CalculatePartPrice);
             // Price display mode 2 shows prices with tax, so the tax estimate runs only in that
             // mode, against the portal's default country.
             if ((Configuration.GeneralPriceDisplayMode == 2)) {
-                Display.PartTaxEstimate taxEstimate = new Display.PartTaxEstimate();
-                taxEstimate.Context = context;
+                Display.PartTaxEstimator taxEstimate = new Display.PartTaxEstimator();
+                taxEstimate.calculator = context;
                 taxEstimate.taxClassController = new TaxClassController();
                 taxEstimate.taxClassController.EstimateProductTax(product, productVariant, null, null, context.xDoc, this.PortalId, Global.GetDefaultCountry(this.PortalId).IsoAlpha2Code, this.UserInfo, SalesOrderOriginType.StandardOrder);
                 parts.ForEach(taxEstimate.EstimatePartTax);

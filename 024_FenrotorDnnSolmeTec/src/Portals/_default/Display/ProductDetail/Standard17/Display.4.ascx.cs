@@ -617,12 +617,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             {
                 int wishListIndex = 0;
                 AddToWishListDnnContextMenu.Items.Clear();
-                List<WishList> wishLists = new WishListController().GetWishListsByUser(base.UserId).OrderBy(x => x.Name).ToList();
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.WishList> wishLists = new WishListController().GetWishListsByUser(base.UserId).OrderBy(x => x.Name).ToList();
                 // The default click adds the item with no wish-list ID. It is overwritten when the
                 // user has at least one list.
                 AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display), Global.QueryStringKeys.ProductVariantQuantity) + "');";
 
-                foreach (WishList wishList in wishLists)
+                foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList in wishLists)
                 {
                     // The first list, taken in name order, is bound to the button itself. Every
                     // further list becomes a menu item.

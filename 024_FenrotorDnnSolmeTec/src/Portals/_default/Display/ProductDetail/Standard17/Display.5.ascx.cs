@@ -184,7 +184,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             WishListController wishListController = new WishListController();
 
-            WishList wishList = null;
+            global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = null;
 
             if (wishListId.HasValue)
             {
@@ -196,7 +196,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                 if (wishList == null)
                 {
-                    wishList = new WishList();
+                    wishList = new global::Fenrotor.Business.Fenrotor.SolmeTec.WishList();
 
                     wishList.PortalID = this.PortalId;
                     wishList.UserID = this.UserId;

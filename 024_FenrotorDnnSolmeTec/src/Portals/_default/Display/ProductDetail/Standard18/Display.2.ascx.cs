@@ -108,9 +108,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         return;
                     }
 
-                    Category category = null;
-                    Manufacturer manufacturer = null;
-                    Distributor distributor = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category category = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
 
                     // Drops the last crumb DNN added for this page, so the product crumb added
                     // below takes its place as the final crumb. This assumes the trail holds at
@@ -161,7 +161,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         category = categoryController.GetCategory(int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
 
-                        List<Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
+                        List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
 
                         // GetAncestorCategories does not include the category itself, so it is put
                         // at index 0. The list then runs from the category up to the root, and the
@@ -170,7 +170,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         for (int i = ancestorCategories.Count - 1; i >= 0; i--)
                         {
-                            Category ancestorCategory = ancestorCategories[i];
+                            global::Fenrotor.Business.Fenrotor.SolmeTec.Category ancestorCategory = ancestorCategories[i];
 
                             TabInfo categoryBreadCrumb = new TabInfo();
                             categoryBreadCrumb.TabID = 1000000 + i;
@@ -196,13 +196,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                             category = categoryController.GetCategory(productCategories.FirstOrDefault().CategoryID);
 
-                            List<Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
+                            List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
 
                             ancestorCategories.Insert(0, category);
 
                             for (int i = ancestorCategories.Count - 1; i >= 0; i--)
                             {
-                                Category ancestorCategory = ancestorCategories[i];
+                                global::Fenrotor.Business.Fenrotor.SolmeTec.Category ancestorCategory = ancestorCategories[i];
 
                                 TabInfo categoryBreadCrumb = new TabInfo();
                                 categoryBreadCrumb.TabID = 1000000 + i;

@@ -160,7 +160,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		{
 			// check if we need to create the wishlist
 			var wishListController = new WishListController();
-			WishList wishList = null;
+			global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = null;
 			if (wishListID.HasValue)
 			{
 				wishList = wishListController.GetWishList(wishListID.Value);
@@ -172,7 +172,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				if (wishList == null)
 				{
 					// create a new wish list
-					wishList = new WishList();
+					wishList = new global::Fenrotor.Business.Fenrotor.SolmeTec.WishList();
 					wishList.PortalID = PortalId;
 					wishList.UserID = UserId;
 					wishList.CreateDate = DateTime.UtcNow;

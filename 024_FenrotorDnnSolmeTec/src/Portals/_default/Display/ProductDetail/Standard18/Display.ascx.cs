@@ -54,17 +54,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// The display galleries feed the small tile gallery. The detailed galleries feed the
         /// window that opens the larger image.
         /// </summary>
-        protected System.Collections.Generic.List<Gallery> displayGalleries;
-        protected System.Collections.Generic.List<Gallery> detailedGalleries;
 
         /// <summary>
         /// The controllers are held as fields so one instance of each serves the whole request.
         /// </summary>
-        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductController productController;
-        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController productVariantController;
-        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductComponentController productComponentController;
-        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductPartController productPartController;
-        protected Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionController salesPromotionController;
 
 #pragma warning disable 1591
 

@@ -204,7 +204,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             WishListController wishListController = new WishListController();
 
             // Attempt to get the wish list.
-            WishList wishList = null;
+            global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList = null;
             // When an explicit list ID is given, it is used as is and no new list is created for
             // it.
             if (wishListID.HasValue)
@@ -220,7 +220,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 if (wishList == null)
                 {
                     // Construct the wish list.
-                    wishList = new WishList();
+                    wishList = new global::Fenrotor.Business.Fenrotor.SolmeTec.WishList();
                     wishList.PortalID = PortalId;
                     wishList.UserID = UserId;
                     wishList.CreateDate = System.DateTime.UtcNow;

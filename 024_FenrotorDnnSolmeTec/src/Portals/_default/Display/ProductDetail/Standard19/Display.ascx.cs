@@ -45,18 +45,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		/// The galleries are split into the ones shown inline on the page and the ones shown in the
 		/// enlarged window.
 		/// </summary>
-		protected List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> displayGalleries;
-		protected List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> detailedGalleries;
 
 		/// <summary>
 		/// Controllers are held as fields so one instance can serve the whole request rather than
 		/// being created in each handler.
 		/// </summary>
-		protected Fenrotor.Business.Fenrotor.SolmeTec.ProductController productController;
-		protected Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController productVariantController;
-		protected Fenrotor.Business.Fenrotor.SolmeTec.ProductComponentController productComponentController;
-		protected Fenrotor.Business.Fenrotor.SolmeTec.ProductPartController productPartController;
-		protected Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionController salesPromotionController;
 		/// <summary>
 		/// Hidden fields carry their values through the form post, so these ids survive a postback
 		/// without relying on view state. If a field is renamed, any client script that looks it up

@@ -86,9 +86,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         return;
                     }
 
-                    Category category = null;
-                    Manufacturer manufacturer = null;
-                    Distributor distributor = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category category = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer = null;
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor = null;
 
                     // Drops the last crumb DNN added for the detail page itself; the manufacturer,
                     // distributor or category trail and the product crumb are appended in its
@@ -131,7 +131,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         CategoryController categoryController = new CategoryController();
                         category = categoryController.GetCategory(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.CategoryID])));
 
-                        List<Category> hierarchy = categoryController.GetAncestorCategories(category.CategoryID);
+                        List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> hierarchy = categoryController.GetAncestorCategories(category.CategoryID);
                         // The hierarchy list gets the current category added at index 0. The loop
                         // then runs from the highest index to 0, so the crumbs are added with
                         // index 0, the current category, last. With two ancestors, for example,
@@ -139,7 +139,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         hierarchy.Insert(0, category);
                         for (int i = hierarchy.Count - 1; i >= 0; i--)
                         {
-                            Category c = hierarchy[i];
+                            global::Fenrotor.Business.Fenrotor.SolmeTec.Category c = hierarchy[i];
                             TabInfo breadcrumbTabInfo = new TabInfo();
                             breadcrumbTabInfo.TabID = 1000000 + i;
                             breadcrumbTabInfo.TabName = ContentLocale.GetValue(c.Name);
@@ -160,11 +160,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             CategoryController categoryController = new CategoryController();
                             category = categoryController.GetCategory(productCategory.CategoryID);
 
-                            List<Category> hierarchy = categoryController.GetAncestorCategories(category.CategoryID);
+                            List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> hierarchy = categoryController.GetAncestorCategories(category.CategoryID);
                             hierarchy.Insert(0, category);
                             for (int i = hierarchy.Count - 1; i >= 0; i--)
                             {
-                                Category c = hierarchy[i];
+                                global::Fenrotor.Business.Fenrotor.SolmeTec.Category c = hierarchy[i];
                                 TabInfo breadcrumbTabInfo = new TabInfo();
                                 breadcrumbTabInfo.TabID = 1000000 + i;
                                 breadcrumbTabInfo.TabName = ContentLocale.GetValue(c.Name);

@@ -379,8 +379,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
         #region Member Variables
 
-        private readonly List<Gallery> displayGalleries = new List<Gallery>();
-        private readonly List<Gallery> detailedGalleries = new List<Gallery>();
+        private List<Gallery> displayGalleries = new List<Gallery>();
+        private List<Gallery> detailedGalleries = new List<Gallery>();
         private ProductPart selectedProductPart;
 
         private readonly ProductController productController = new ProductController();

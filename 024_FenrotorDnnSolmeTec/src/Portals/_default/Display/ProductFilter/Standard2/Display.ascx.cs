@@ -122,7 +122,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                     productAttributeDefinition.Published = true;
 
                     List<ProductAttributeDefinitionSelection> productAttributeDefinitionSelections = new List<ProductAttributeDefinitionSelection>();
-                    List<Distributor> distributors = DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching ? new DistributorController().GetCachedDistributors(this.PortalId) : new DistributorController().GetDistributors(this.PortalId).ToList();
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor> distributors = DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching ? new DistributorController().GetCachedDistributors(this.PortalId) : new DistributorController().GetDistributors(this.PortalId).ToList();
                     // One choice per distinct distributor among the remaining variants. Variants
                     // without a distributor are skipped here and in the loop below.
                     foreach (int distributorID in productVariants.Where(c => c.DistributorID.HasValue).Select(c => c.DistributorID).Distinct())
@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                     productAttributeDefinition.Published = true;
 
                     List<ProductAttributeDefinitionSelection> productAttributeDefinitionSelections = new List<ProductAttributeDefinitionSelection>();
-                    List<Manufacturer> manufacturers = DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching ? new ManufacturerController().GetCachedManufacturers(this.PortalId) : new ManufacturerController().GetManufacturers(this.PortalId).ToList();
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer> manufacturers = DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching ? new ManufacturerController().GetCachedManufacturers(this.PortalId) : new ManufacturerController().GetManufacturers(this.PortalId).ToList();
                     foreach (int manufacturerID in productVariants.Where(c => c.ManufacturerID.HasValue).Select(c => c.ManufacturerID).Distinct())
                     {
                         ProductAttributeDefinitionSelection productAttributeDefinitionSelection = new ProductAttributeDefinitionSelection();

@@ -217,7 +217,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
 
                     this.productAttributeDefinitions.Add(pad);
 
-                    List<Distributor> distributors;
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor> distributors;
                     if (DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching)
                     {
                         distributors = new DistributorController().GetCachedDistributors(PortalId);
@@ -274,7 +274,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
 
                     this.productAttributeDefinitions.Add(pad);
 
-                    List<Manufacturer> manufacturers;
+                    List<global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer> manufacturers;
                     if (DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching)
                     {
                         manufacturers = new ManufacturerController().GetCachedManufacturers(PortalId);

@@ -53,44 +53,44 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				parentCategoryListDataTable.Columns.Add("ShowName");
 
 				CategoryController categoryController = new CategoryController();
-				List<Category> parentCategories = categoryController.GetCachedPublicShallowChildCategories(category == null ? null : new int?(category.CategoryID), PortalId).ToList();
+				List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> parentCategories = categoryController.GetCachedPublicShallowChildCategories(category == null ? null : new int?(category.CategoryID), PortalId).ToList();
 
 				List<Gallery> parentCategoryGalleries = Host.PerformanceSetting != Globals.PerformanceSettings.NoCaching
 					? galleryController.GetCachedGalleriesByCategories(PortalId, parentCategories.Select(x => x.CategoryID).ToList())
 					: galleryController.GetGalleriesByCategories(parentCategories.Select(x => x.CategoryID).ToList()).ToList();
 
-				foreach (Category parentCategory in parentCategories)
+				foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category parentCategory in parentCategories)
 				{
 					// Categories the current user or address may not see get no tile.
 					if (!categoryController.IsAvailable(parentCategory, UserInfo, Request.UserHostAddress, PortalId)) continue;
 
-					DataRow dr = parentCategoryListDataTable.NewRow();
+					DataRow categoryRow = parentCategoryListDataTable.NewRow();
 
 					string hyperlink = Globals.NavigateURL(productListTabID, null, new String[] { String.Concat(Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID, "=", Server.UrlEncode(Util.OptimizeQueryValue(parentCategory.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(parentCategory.UrlName)) ? ContentLocale.GetValue(parentCategory.Name) : ContentLocale.GetValue(parentCategory.UrlName)))) });
 
 					Gallery parentCategoryGallery = parentCategoryGalleries.Where(g => g.CategoryID == parentCategory.CategoryID).FirstOrDefault();
 
-					dr["Hyperlink"] = hyperlink;
-					dr["PhotoDisplayWidth"] = Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
+					categoryRow["Hyperlink"] = hyperlink;
+					categoryRow["PhotoDisplayWidth"] = Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
 					// Without a gallery the tile has no photo or display name. ShowName is always
 					// set, so a name can still be shown.
 					if (parentCategoryGallery != null)
 					{
-						dr["Name"] = ContentLocale.GetValue(parentCategory.Name);
-						dr["Photo"] = String.Concat("DesktopModules/SolmeTec/Handlers/Image.ashx?PortalID=", PortalId, "&File=", ContentLocale.GetValue(parentCategoryGallery.MediaFile));
-						dr["HasPhoto"] = true;
+						categoryRow["Name"] = ContentLocale.GetValue(parentCategory.Name);
+						categoryRow["Photo"] = String.Concat("DesktopModules/SolmeTec/Handlers/Image.ashx?PortalID=", PortalId, "&File=", ContentLocale.GetValue(parentCategoryGallery.MediaFile));
+						categoryRow["HasPhoto"] = true;
 					}
 					else
 					{
-						dr["Photo"] = "";
-						dr["Name"] = "";
-						dr["HasPhoto"] = false;
+						categoryRow["Photo"] = "";
+						categoryRow["Name"] = "";
+						categoryRow["HasPhoto"] = false;
 					}
 
-					dr["ShowName"] = ContentLocale.GetValue(parentCategory.Name);
-					dr["HasLink"] = hyperlink;
+					categoryRow["ShowName"] = ContentLocale.GetValue(parentCategory.Name);
+					categoryRow["HasLink"] = hyperlink;
 
-					parentCategoryListDataTable.Rows.Add(dr);
+					parentCategoryListDataTable.Rows.Add(categoryRow);
 				}
 
 				SubCategoryListView.DataSource = parentCategoryListDataTable;

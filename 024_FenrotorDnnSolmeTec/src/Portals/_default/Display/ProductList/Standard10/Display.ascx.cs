@@ -57,9 +57,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
         /// In the Page_Init event, this field gets populated with the Category whose ID is requested
         /// through the override field or the querystring.
         /// </summary>
-        protected Category category;
-        protected Manufacturer manufacturer;
-        protected Distributor distributor;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor;
         protected int productDetailTabID;
         protected int productListTabID;
         protected int productComparisonTabID;
@@ -70,8 +70,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 
         #region Controls
 
-        protected HiddenField OverrideCategoryIDHiddenField;
-        protected HiddenField OverrideManufacturerIDHiddenField;
+        protected System.Web.UI.WebControls.HiddenField OverrideCategoryIDHiddenField;
+        protected System.Web.UI.WebControls.HiddenField OverrideManufacturerIDHiddenField;
         protected Literal DescriptionLiteral;
         protected ListView SubCategoryListView;
         protected DotNetNuke.UI.UserControls.LabelControl PageViewModeLabelControl;
@@ -183,14 +183,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
                 }
 
                 // Populate the breadcrumbs
-                List<Category> ancestors = cc0.GetAncestorCategories(category.CategoryID);
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestors = cc0.GetAncestorCategories(category.CategoryID);
                 ancestors.Insert(0, this.category);
                 // Ancestors are walked from the end, so the chosen category, inserted at index 0,
                 // becomes the last crumb. Each crumb gets TabID 1000000 plus its index: with two
                 // ancestors the IDs run 1000002, 1000001, then 1000000 for the chosen category.
                 for (int i = ancestors.Count - 1; i >= 0; i--)
                 {
-                    Category c = ancestors[i];
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category c = ancestors[i];
                     DotNetNuke.Entities.Tabs.TabInfo dnnTab = new DotNetNuke.Entities.Tabs.TabInfo();
                     dnnTab.TabID = 1000000 + i;
                     dnnTab.TabName = ContentLocale.GetValue(c.Name);

@@ -137,7 +137,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 					category = (categoryController.GetCategory(categoryId.Value));
 				}
 
-				List<Category> ancestorCategories = (List<Category>)categoryController.GetAncestorCategories(category.CategoryID);
+				List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = (List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category>)categoryController.GetAncestorCategories(category.CategoryID);
 				// The current category is added to its own ancestor chain so it also appears as
 				// the final crumb.
 				ancestorCategories.Insert(0, category);

@@ -34,11 +34,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
     {
         #region Protected Fields
 
-        protected Category category;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
 
-        protected Manufacturer manufacturer;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer;
 
-        protected Distributor distributor;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor;
 
         protected int productDetailTabID;
 
@@ -192,7 +192,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 
                 // This dereferences category, so an unknown category ID throws here and does not
                 // fall back to the unfiltered list.
-                List<Category> ancestorCategories = categoryController.GetAncestorCategories(this.category.CategoryID);
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(this.category.CategoryID);
                 // The ancestor list is nearest-first with the current category placed at index 0.
                 // The loop below walks it from the end, so crumbs run root to leaf. Example:
                 // ancestors [Parent, Root] become [Current, Parent, Root] and are emitted as Root,
@@ -203,7 +203,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 
                 for (int i = ancestorCategories.Count - 1; i >= 0; i--)
                 {
-                    Category ancestorCategory = ancestorCategories[i];
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category ancestorCategory = ancestorCategories[i];
 
                     DotNetNuke.Entities.Tabs.TabInfo breadcrumb = new DotNetNuke.Entities.Tabs.TabInfo();
                     // Adding i keeps each crumb's tab ID distinct. With three levels, Root gets
@@ -376,7 +376,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                 CategoryController categoryController = new CategoryController();
                 
                 // With no current category, the root-level categories are listed.
-                List<Category> subCategories = categoryController.GetCachedPublicShallowChildCategories(this.category == null ? (int?)null : this.category.CategoryID, PortalId).ToList();
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> subCategories = categoryController.GetCachedPublicShallowChildCategories(this.category == null ? (int?)null : this.category.CategoryID, PortalId).ToList();
                 
                 // The galleries for all sub-categories are fetched in one call, not one call per
                 // tile.
@@ -384,7 +384,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                     ? galleryController.GetCachedGalleriesByCategories(PortalId, subCategories.Select(c => c.CategoryID).ToList())
                     : galleryController.GetGalleriesByCategories(subCategories.Select(c => c.CategoryID).ToList()).ToList();
 
-				foreach (Category subCategory in subCategories)
+				foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category subCategory in subCategories)
 				{
                     // Categories that are unavailable to this user or IP get no tile at all,
                     // instead of an empty one.

@@ -45,16 +45,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
         /// Category, manufacturer and distributor are set in Page_Init and read by BindData,
         /// PreRender and ItemCommand on the same request. Each is null when not given.
         /// </summary>
-        protected Category category;
-        protected Manufacturer manufacturer;
-        protected Distributor distributor;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer;
+        protected global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor;
         protected int productDetailTabID;
         protected int productListTabID;
         protected int productComparisonTabID;
         protected string productComparisonTabUrl;
 
-        protected HiddenField OverrideCategoryIDHiddenField;
-        protected HiddenField OverrideManufacturerIDHiddenField;
+        protected System.Web.UI.WebControls.HiddenField OverrideCategoryIDHiddenField;
+        protected System.Web.UI.WebControls.HiddenField OverrideManufacturerIDHiddenField;
         protected Literal DescriptionLiteral;
         protected ListView SubCategoryListView;
         protected LabelControl PageViewModeLabelControl;
@@ -161,7 +161,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 }
                 // categoryID must match an existing category. The ancestor lookup reads
                 // category.CategoryID, and a null category here throws.
-                List<Category> categories = categoryController.GetAncestorCategories(category.CategoryID);
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = categoryController.GetAncestorCategories(category.CategoryID);
 
                 // The current category is put at index 0 and the loop runs from the last index
                 // down, so it is always the last crumb added.
@@ -169,7 +169,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
                 for (int i = categories.Count - 1; i >= 0; i--)
                 {
-                    Category c = categories[i];
+                    global::Fenrotor.Business.Fenrotor.SolmeTec.Category c = categories[i];
 
                     TabInfo categoryBreadCrumb = new TabInfo();
 
@@ -328,23 +328,23 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 CategoryController categoryController = new CategoryController();
 
                 // A null parent ID is passed when no category is selected.
-                List<Category> subCategories = categoryController.GetCachedPublicShallowChildCategories(category != null ? (int?)category.CategoryID : null, PortalId).ToList();
+                List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> subCategories = categoryController.GetCachedPublicShallowChildCategories(category != null ? (int?)category.CategoryID : null, PortalId).ToList();
 
                 // Galleries collection is used to find category images
-                List<Gallery> galleries = null;
+                List<Gallery> categoryGalleries = null;
 
                 if (DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching)
                 {
                     // Galleries for all shown subcategories are fetched in one call, then matched
                     // to each category by ID. The first match wins.
-                    galleries = galleryController.GetCachedGalleriesByCategories(PortalId, subCategories.Select(c => c.CategoryID).ToList()).ToList();
+                    categoryGalleries = galleryController.GetCachedGalleriesByCategories(PortalId, subCategories.Select(c => c.CategoryID).ToList()).ToList();
                 }
                 else
                 {
-                    galleries = galleryController.GetGalleriesByCategories(subCategories.Select(c => c.CategoryID).ToList()).ToList();
+                    categoryGalleries = galleryController.GetGalleriesByCategories(subCategories.Select(c => c.CategoryID).ToList()).ToList();
                 }
 
-                foreach (Category c in subCategories)
+                foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category c in subCategories)
                 {
                     // Categories not available to this user and address are left out of the grid.
                     if (categoryController.IsAvailable(c, UserInfo, Request.UserHostAddress, PortalId))
@@ -355,7 +355,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
                         // Find category gallery
 
-                        Gallery gallery = galleries.Where(g => { if (g.CategoryID == c.CategoryID) return true; else return false; }).FirstOrDefault();
+                        Gallery gallery = categoryGalleries.Where(g => { if (g.CategoryID == c.CategoryID) return true; else return false; }).FirstOrDefault();
 
                         dataRow["NavigateUrl"] = navigateUrl;
                         dataRow["ImageWidthUnit"] = Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);

@@ -44,11 +44,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 	{
 		#region Control Declarations
 
-		protected Category category;
+		protected global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
 
-		protected Manufacturer manufacturer;
+		protected global::Fenrotor.Business.Fenrotor.SolmeTec.Manufacturer manufacturer;
 
-		protected Distributor distributor;
+		protected global::Fenrotor.Business.Fenrotor.SolmeTec.Distributor distributor;
 
 		protected int productDetailTabID;
 
@@ -58,9 +58,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 		protected string productComparisonTabUrl;
 
-		protected HiddenField OverrideCategoryIDHiddenField;
+		protected System.Web.UI.WebControls.HiddenField OverrideCategoryIDHiddenField;
 
-		protected HiddenField OverrideManufacturerIDHiddenField;
+		protected System.Web.UI.WebControls.HiddenField OverrideManufacturerIDHiddenField;
 
 		protected Literal DescriptionLiteral;
 
@@ -215,7 +215,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				#endregion
 
-				List<Category> ancestor = categoryController.GetAncestorCategories(this.category.CategoryID);
+				List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestor = categoryController.GetAncestorCategories(this.category.CategoryID);
 
 				// The current category is inserted at index 0, and the loop runs from the last
 				// index down. So ancestors are added in reverse of the order GetAncestorCategories
@@ -226,7 +226,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				for (int i = ancestor.Count - 1; i >= 0; i--)
 				{
-					Category c = ancestor[i];
+					global::Fenrotor.Business.Fenrotor.SolmeTec.Category c = ancestor[i];
 
 					TabInfo tab = new TabInfo();
 
@@ -417,7 +417,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				CategoryController theCategoryController = new CategoryController();
 				// With no current category, null is passed as the parent ID.
-				List<Category> category = theCategoryController.GetCachedPublicShallowChildCategories(this.category != null ? this.category.CategoryID : (int?)null, this.PortalId).ToList();
+				List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> category = theCategoryController.GetCachedPublicShallowChildCategories(this.category != null ? this.category.CategoryID : (int?)null, this.PortalId).ToList();
 
 				List<Gallery> gallery;
 
@@ -430,7 +430,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 					gallery = galleryController.GetCachedGalleriesByCategories(this.PortalId, category.Select(c => c.CategoryID).ToList());
 				}
 
-				foreach (Category thecategory in category)
+				foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category thecategory in category)
 				{
 					// Unavailable categories are skipped for this user and IP, but their galleries
 					// were still fetched above. Only the first gallery of each category is used

@@ -18,7 +18,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 {
     public class Display : StorefrontPortalModuleBase
     {
-        private Category category;
+        private global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         private int productDetailTabID;
 
         protected DnnRotator ProductShowcaseDnnRotator;
@@ -82,7 +82,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     // Category mode filters by date window and published state itself. Unlike the
                     // other modes it does not apply maxItemsToDisplay, and a product that is in
                     // several chosen categories appears once for each of them.
-                    foreach (Category c in categoryController.GetCachedPublicSortedCategories(this.PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
+                    foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category c in categoryController.GetCachedPublicSortedCategories(this.PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
                         products.AddRange(productCategoryController.GetProductsByCategory(c.CategoryID).Where(p => (p.StartDate == null || p.StartDate <= DateTime.UtcNow) && (p.StopDate == null || p.StopDate >= DateTime.UtcNow) && p.Published == true));
                 }
                 else if (showcaseMode == ProductShowcaseModeType.ProductIDList)

@@ -22,7 +22,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
         /// chosen quantity.
         /// </summary>
         private const string QuantityToken = "__Quantity__";
-        private Category category;
+        private global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         private int productDetailTabID;
 
         protected DotNetNuke.Web.UI.WebControls.DnnRotator ProductShowcaseDnnRotator;

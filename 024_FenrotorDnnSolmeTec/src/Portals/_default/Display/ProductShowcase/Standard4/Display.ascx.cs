@@ -21,7 +21,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
 		#region Fields (3)
 
-		private Category _category;
+		private global::Fenrotor.Business.Fenrotor.SolmeTec.Category _category;
 		private int _productDetailTabID;
 		protected DotNetNuke.Web.UI.WebControls.DnnRotator ProductShowcaseDnnRotator;
 
@@ -90,7 +90,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 					// Category order follows the cached sorted list, not the order of the
 					// configured IDs. A product in several selected categories is added once per
 					// category, and maxItems is never applied in this mode.
-					foreach (Category c in categoryController.GetCachedPublicSortedCategories(this.PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
+					foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category c in categoryController.GetCachedPublicSortedCategories(this.PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
 					{
 						// The start and stop dates are compared with UTC now, and a null date
 						// means that side is open.

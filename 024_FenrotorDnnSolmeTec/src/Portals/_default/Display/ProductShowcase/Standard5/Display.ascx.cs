@@ -37,7 +37,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
         public int ProductShowcaseScrollDuration = 500;
         public bool ProductShowcaseWrapFrames = true;
         public int ProductShowcaseVisibleMaxItems = 6;
-        Category category;
+        global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         int productDetailTabID;
 
         protected Panel ProductShowcaseRotatorPanel;
@@ -107,7 +107,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                 // by category in that order. Only products within their start and stop window and
                 // published are kept. A product in several chosen categories is added once per
                 // category, and maxItems is not applied in this mode.
-                foreach (Category ct in cc.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
+                foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category ct in cc.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
                     products.AddRange(pcc.GetProductsByCategory(ct.CategoryID).Where(p => (p.StartDate == null || p.StartDate <= DateTime.UtcNow) && (p.StopDate == null || p.StopDate >= DateTime.UtcNow) && p.Published == true));
             }
             else if (mode == ProductShowcaseModeType.StandardProduct)

@@ -51,7 +51,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
         public bool ProductShowcaseWrapFrames;
         public int ProductShowcaseVisibleMaxItems;
 
-        private Category category;
+        private global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         private int productDetailTabID;
 
         protected Panel ProductShowcaseRotatorPanel;
@@ -118,7 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     // order, and a product in two chosen categories is added once for each. The
                     // start and stop dates are compared in UTC, and a null date leaves that side
                     // open.
-                    foreach (Category c in categoryController.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
+                    foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category c in categoryController.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
                     { products.AddRange(productCategoryController.GetProductsByCategory(c.CategoryID).Where(p => (p.StartDate == null || p.StartDate <= DateTime.UtcNow) && (p.StopDate == null || p.StopDate >= DateTime.UtcNow) && p.Published == true)); }
                 }
                 else if (productShowcaseMode == ProductShowcaseModeType.CustomProducts)

@@ -47,7 +47,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
 		#region Fields
 
-		private Category category;
+		private global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         private int productDetailTabID;
 
 		protected Panel ProductShowcaseRotatorPanel;
@@ -140,7 +140,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     // order, so a product in two chosen categories appears twice. The start and
                     // stop window is inclusive and compared in UTC. This mode does not apply the
                     // max-items limit.
-                    foreach (Category category in categoryController.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
+                    foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.Category category in categoryController.GetCachedPublicSortedCategories(PortalId).Where(c => customCategoryIDs.Contains(c.CategoryID)))
                     {
                         products.AddRange(productCategoryController.GetProductsByCategory(category.CategoryID).Where(p => (p.StartDate == null || p.StartDate <= DateTime.UtcNow) && (p.StopDate == null || p.StopDate >= DateTime.UtcNow) && p.Published == true));
                     }
