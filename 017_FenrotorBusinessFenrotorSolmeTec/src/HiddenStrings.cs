@@ -1,0 +1,13 @@
+// The lookup of the store's hidden string table (the obfuscated strings of CommunicationController
+// and some screens). The table itself was not among the project's files: the lookup exists only so
+// its callers compile, and it returns null for every number.
+namespace eIOTCwgtN7fvJXNYMS
+{
+    public static class emYpxP33xAq8jO8oJ1
+    {
+        public static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int n)
+        {
+            return null;
+        }
+    }
+}
