@@ -68,7 +68,14 @@ namespace Fenrotor.Globalization.Currency {
 		Approved = 1,
 		Declined = 100,
 		GatewayError = 200,
-		NetworkError = 300
+		NetworkError = 300,
+
+		// Names used by processors written against another version of this enumeration.
+		Success = Approved,
+		Failure = GatewayError,
+		ResponseMessageError = GatewayError,
+		TransportError = NetworkError,
+		ServiceNotAvailable = NetworkError
 	} // ResponseCodeType
 	#endregion
 }

@@ -17,5 +17,14 @@ namespace Fenrotor.Globalization.Currency {
 			}
 		}
 		#endregion
+
+		#region GetExchangeRate
+		/// <summary>
+		/// Gets the rate that converts one unit of the source currency into the target currency.
+		/// </summary>
+		public virtual CurrencyResponse GetExchangeRate(CurrencyRequest request) {
+			throw new System.NotImplementedException();
+		}
+		#endregion
 	} // Processor
 }

@@ -131,13 +131,13 @@ namespace Fenrotor.Shipping.USPS
 
             // Only shipments from the United States are quoted; every other origin returns
             // InvalidCountry without contacting the gateway.
-            if (shippingRequest.OriginCountryCode == CountryAlpha2Code.US)
+            if (shippingRequest.OriginCountryCode == Country.GetCountryByIsoAlpha2Code("US").IsoAlpha2Code)
             {
                 var xmlString = string.Empty;
 
                 // A domestic destination builds a RateV2 request and any other destination builds
                 // an IntlRateV2 request. Each request has its own element names and order.
-                if (shippingRequest.DestinationCountryCode == CountryAlpha2Code.US)
+                if (shippingRequest.DestinationCountryCode == Country.GetCountryByIsoAlpha2Code("US").IsoAlpha2Code)
                 {
                     // Create the request object.
                     XElement request = new XElement("GlobalShipmentResponseRequest", new XAttribute("USERID", this.userID));

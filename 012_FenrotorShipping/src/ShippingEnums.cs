@@ -28,6 +28,24 @@ namespace Fenrotor.Shipping
 		/// The outcome of the request is not yet known.
 		/// </summary>
 		Pending = 400,
+
+		// Names used by processors written against other versions of this enumeration.
+		Success = Approved,
+		Ok = Approved,
+		RequestOk = Approved,
+		Fail = Declined,
+		InvalidRequest = Declined,
+		InvalidCountry = Declined,
+		ValidateError = Declined,
+		Error = GatewayError,
+		ErrorFromProcessor = GatewayError,
+		ProcessorError = GatewayError,
+		ProcessException = GatewayError,
+		GeneralError = GatewayError,
+		GeneralApplicationError = GatewayError,
+		GeneralWebServiceError = GatewayError,
+		UnknownError = GatewayError,
+		ConnectionError = NetworkError,
 	}
 
 	/// <summary>
@@ -56,7 +74,18 @@ namespace Fenrotor.Shipping
 		/// <summary>
 		/// The processor can provide a list of available shipping methods
 		/// </summary>
-		AvailableShippingMethods = 1
+		AvailableShippingMethods = 1,
+		/// <summary>
+		/// The processor can print the waybill (shipping label) of a shipment
+		/// </summary>
+		PrintWaybill = 2,
+
+		// Names used by processors written against other versions of this enumeration.
+		GetShippingOptions = AvailableShippingMethods,
+		ShippingRates = AvailableShippingMethods,
+		Rate = AvailableShippingMethods,
+		Shipping = AvailableShippingMethods,
+		Prioritized = AvailableShippingMethods
 	}
 
 	/// <summary>
@@ -90,5 +119,21 @@ namespace Fenrotor.Shipping
 		/// i.e. Usually have maximum weight and Max Quantity of items. i.e. To be homogenous item types (or a mix of packaging size and type and items) supported
 		/// </summary>
 		Pallet = 5000,			// Usually have maximum weight and Max Quantity of items.
+		/// <summary>
+		/// A carrier's flat rate envelope (one price regardless of weight, within the envelope's limits)
+		/// </summary>
+		FlatRateEnvelope = 6000,
+		/// <summary>
+		/// i.e. Usually have maximum weight capacity. For liquids or bulk goods
+		/// </summary>
+		Barrel = 7000,
+		/// <summary>
+		/// i.e. Usually have maximum weight and Max Quantity of items. A wooden or rigid freight container
+		/// </summary>
+		Crate = 8000,
+
+		// Names used by processors written against other versions of this enumeration.
+		Flat = Envelope,		// A large envelope (USPS "flat")
+		Pall = Pallet,
 	}
 }

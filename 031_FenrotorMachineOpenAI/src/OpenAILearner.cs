@@ -28,7 +28,7 @@ namespace Fenrotor.Machine.OpenAI
         {
             SupportedMethods = SupportedMethodFlag.TextClassification | SupportedMethodFlag.TextEmbedding;
 
-            gateway = "api.openai.com";
+            gateway = "https://api.openai.com";
             this.apiKey = apiKey;
             this.timeout = timeout;
             // This is set on the process-wide ServicePointManager, so creating any learner changes

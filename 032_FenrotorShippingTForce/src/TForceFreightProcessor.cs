@@ -133,16 +133,16 @@ namespace Fenrotor.Shipping.TForce
 										quantity = 1,
 										weight = new
 										{
-											value = Math.Round(Unit.Gram.Convert(c.Weight, Unit.Pound), 2),
+											value = System.Math.Round(Unit.Gram.Convert(c.Weight, Unit.Pound), 2),
 											unit = "lb"
 										},
 										packagingType = GetPackagingTypeCode(c.PackageType),
 										isStackable = false,
 										dimensions = new
 										{
-											depth = Math.Round(Unit.Centimeter.Convert(c.Depth, Unit.Inch), 2),
-											width = Math.Round(Unit.Centimeter.Convert(c.Width, Unit.Inch), 2),
-											height = Math.Round(Unit.Centimeter.Convert(c.Height, Unit.Inch), 2),
+											depth = System.Math.Round(Unit.Centimeter.Convert(c.Depth, Unit.Inch), 2),
+											width = System.Math.Round(Unit.Centimeter.Convert(c.Width, Unit.Inch), 2),
+											height = System.Math.Round(Unit.Centimeter.Convert(c.Height, Unit.Inch), 2),
 											unit = "in"
 										}
 									};

@@ -227,7 +227,12 @@ namespace Fenrotor.Globalization.Validation
   {
     Undetermined = 1,
     Residential,
-    Commercial
+    Commercial,
+    PostOfficeBox,
+    Carrier,
+
+    // The name used by processors written against another version of this enumeration.
+    Unknown = Undetermined
   }
 
   public enum ResponseCodeType
@@ -235,7 +240,15 @@ namespace Fenrotor.Globalization.Validation
     Approved = 1,
     Declined = 100,
     GatewayError = 200,
-    NetworkError = 300
+    NetworkError = 300,
+
+    // Candidate addresses were returned instead of an exact match; counts as approved (below 100).
+    PartialSuccess = 2,
+
+    // Names used by processors written against another version of this enumeration.
+    Success = Approved,
+    Failure = Declined,
+    Unknown = Declined
   }
   #endregion
 }

@@ -31,7 +31,21 @@ namespace Fenrotor.Risk.Fraud
     Fake = 8,
     Referral = 16,
     Duplicate = 32,
-    Abuse = 64
+    Abuse = 64,
+    // Reasons used by the SiftScience processor (where the fraud was seen)
+    Payment = 128,
+    OrderForm = 256,
+    Login = 512,
+    Customer = 1024,
+    OrderHistory = 2048,
+    Console = 4096,
+    // Reasons used by the SiftScience provider (what the fraud rests on)
+    GeoBlocking = 8192,
+    PaymentGateways = 16384,
+    IPs = 32768,
+    Email = 65536,
+    PaymentBinNumber = 131072,
+    CreditCard = 262144
   }
   #endregion
 
@@ -92,7 +106,13 @@ namespace Fenrotor.Risk.Fraud
     PineapplePayments = 47,
     Cardlink = 48,
     Flutterwave = 49,
-    IPayAfricaWeb = 50
+    IPayAfricaWeb = 50,
+    AmericanExpress = 51,
+    Discover = 52,
+    Visa = 53,
+
+    // The name used by processors written against another version of this enumeration.
+    Braintree = BrainTree
   }
 
   /// <summary>
@@ -104,7 +124,13 @@ namespace Fenrotor.Risk.Fraud
     Approved = 1,
     Declined = 100,
     GatewayError = 200,
-    NetworkError = 300
+    NetworkError = 300,
+
+    // Names used by processors written against other versions of this enumeration.
+    Success = Approved,
+    Failed = Declined,
+    Error = GatewayError,
+    ApplicationError = GatewayError
   }
 
   /// <summary>
@@ -124,7 +150,20 @@ namespace Fenrotor.Risk.Fraud
     Financing = 10,
     Wallet = 11,
     None = 12,
-    ACH = 13
+    ACH = 13,
+    AmericanExpress = 14,
+    Visa = 15,
+    MasterCard = 16,
+    Discover = 17,
+    PayPal = 18,
+    ApplePay = 19,
+    GooglePayment = 20,
+    ByPhone = 21,
+
+    // Names used by processors written against other versions of this enumeration.
+    PayPalExpress = PayPal,
+    GoogleWallet = GooglePayment,
+    BitCoin = CryptoCurrency
   }
   #endregion
   #endregion

@@ -179,8 +179,8 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 				orderRequest.Amount = (int)Math.Round(request.Amount * 100 * 10000);
 				orderRequest.APIKey = this.apiKey;
 				orderRequest.BillingAddress = new SiftScienceAddress();
-				orderRequest.BillingAddress.Address1 = request.BillingStreet1;
-				orderRequest.BillingAddress.Address2 = request.BillingStreet2;
+				orderRequest.BillingAddress.Address1 = request.BillingStreet;
+				orderRequest.BillingAddress.Address2 = request.BillingUnit;
 				orderRequest.BillingAddress.City = request.BillingCity;
 				orderRequest.BillingAddress.Country = request.BillingCountryCode;
 				orderRequest.BillingAddress.Name = request.BillingFirstName + " " + request.BillingLastName;
@@ -277,8 +277,8 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 				}
 
 				orderRequest.ShippingAddress = new SiftScienceAddress();
-				orderRequest.ShippingAddress.Address1 = request.ShippingStreet1;
-				orderRequest.ShippingAddress.Address2 = request.ShippingStreet2;
+				orderRequest.ShippingAddress.Address1 = request.ShippingStreet;
+				orderRequest.ShippingAddress.Address2 = request.ShippingUnit;
 				orderRequest.ShippingAddress.City = request.ShippingCity;
 				orderRequest.ShippingAddress.Country = request.ShippingCountryCode;
 				orderRequest.ShippingAddress.Name = request.ShippingFirstName + " " + request.ShippingLastName;

@@ -10,7 +10,12 @@ namespace Fenrotor.Risk.Spam
         Approved = 1, // Approved
         Declined = 100, // generic decline
         GatewayError = 200, // generic error, can't connect, data error, etc
-        NetworkError = 300 // generic network error/server problem.
+        NetworkError = 300, // generic network error/server problem.
+
+        // Names used by providers written against another version of this enumeration.
+        IsHuman = Approved,
+        Unknown = Declined,
+        Error = GatewayError
     }
 
 
@@ -18,6 +23,7 @@ namespace Fenrotor.Risk.Spam
     public enum SupportedMethodFlag
     {
         GetSpamScore = 0x01,
+        Recaptcha = GetSpamScore, // the name used by the reCAPTCHA provider
     }
 
 

@@ -1,6 +1,6 @@
 using System;
 using Fenrotor.Net;
-using Fenrotor.Risk.Spam.Google.Model;
+using Model = Fenrotor.Risk.Spam;
 using Newtonsoft.Json;
 using System.Web;
 

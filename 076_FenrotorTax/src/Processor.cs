@@ -24,5 +24,37 @@ namespace Fenrotor.Tax {
         /// Defaults to 30000 milliseconds, which is 30 seconds.
         /// </summary>
         private int timeout = 30000;
+
+        /// <summary>
+        /// Sends a test request to the service and reports whether it answered.
+        /// </summary>
+        public virtual bool TestConnection()
+        {
+            throw new System.NotImplementedException();
+        }
+
+        /// <summary>
+        /// Gets the tax amounts for each line of the request.
+        /// </summary>
+        public virtual TaxRateResponse GetTaxRates(TaxRateRequest request)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        /// <summary>
+        /// Records the tax of a completed order with the service.
+        /// </summary>
+        public virtual TaxCommitmentResponse CommitTax(TaxCommitmentRequest request)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        /// <summary>
+        /// Cancels a tax commitment made earlier for an order.
+        /// </summary>
+        public virtual TaxCancellationResponse CancelTax(TaxCancellationRequest request)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

@@ -24,6 +24,15 @@ namespace Fenrotor.Tax
         ///An error occured during communication. Please attempt the transaction again at a later
         ///time.
         ///</summary>
-        NetworkError = 300
+        NetworkError = 300,
+
+        // Names used by processors written against another version of this enumeration.
+        Success = Approved,
+        Decline = Declined,
+        InvalidRequestOrError = Declined,
+        Error = GatewayError,
+        Errors = GatewayError,
+        Exception = NetworkError,
+        IOError = NetworkError
     }
 }

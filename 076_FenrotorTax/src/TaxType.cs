@@ -18,6 +18,11 @@ namespace Fenrotor.Tax
         ///<summary>
         ///Gets a value indicating the tax type is for Handling.
         ///</summary>
-        Handling = 3
+        Handling = 3,
+
+        ///<summary>
+        ///The name used for a product line by processors written against another version of this enumeration.
+        ///</summary>
+        Sales = Product
     }
 }

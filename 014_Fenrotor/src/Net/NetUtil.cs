@@ -79,20 +79,10 @@ namespace Fenrotor.Net
                     stream.Write(bytes, 0, bytes.Length);
                 }
             }
-            try
+            // An HTTP error status throws a WebException, whose Response the callers read.
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             {
-                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                {
-                    return ReadBody(response);
-                }
-            }
-            catch (WebException ex) when (ex.Response is HttpWebResponse)
-            {
-                // The services answer their errors with a body the processors parse.
-                using (HttpWebResponse response = (HttpWebResponse)ex.Response)
-                {
-                    return ReadBody(response);
-                }
+                return ReadBody(response);
             }
         }
 
