@@ -1,4 +1,5 @@
 using System;
+using DotNetNuke.Services.Localization;
 using Strings;
 
 namespace Fenrotor.Business.Fenrotor.AlviDex
@@ -54,6 +55,49 @@ namespace Fenrotor.Business.Fenrotor.AlviDex
         {
             public static readonly String ReturnUrl = StringTable.GetString(880);
             public static readonly String Token = StringTable.GetString(900);
+        }
+
+        /// <summary>
+        /// The address a licence is activated at (the suite's activation address, "{0}" the SKU).
+        /// </summary>
+        public static readonly String ActivationUrlPrefix = "https://licensing.example/activate.aspx?sku={0}";
+
+        public struct ProductCodes
+        {
+            public static readonly String Impersonator = "Impersonator";
+        }
+
+        public struct RoleNames
+        {
+            public static readonly String Administrators = "Administrators";
+        }
+
+        public struct RequestVariables
+        {
+            public static readonly String ServerName = "SERVER_NAME";
+        }
+
+        /// <summary>
+        /// Texts shown to the user, read from the module's shared resource file in its desktop
+        /// module folder (null when the file or key is not there).
+        /// </summary>
+        public struct LocalizedTexts
+        {
+            private static String Get(String key)
+            {
+                return Localization.GetString(key, "~/DesktopModules/" + DesktopModuleNames.Impersonator + "/App_LocalResources/SharedResources.resx");
+            }
+
+            public static String UserName { get { return Get("UserName"); } }
+            public static String UserId { get { return Get("UserId"); } }
+            public static String Email { get { return Get("Email"); } }
+            public static String AnonymousUsersNotSupported { get { return Get("AnonymousUsersNotSupported"); } }
+            public static String LicenseIsExpired { get { return Get("LicenseIsExpired"); } }
+            public static String LicenseNotValidForDomain { get { return Get("LicenseNotValidForDomain"); } }
+            public static String UserNotFound { get { return Get("UserNotFound"); } }
+            public static String UsersAreSuperUsers { get { return Get("UsersAreSuperUsers"); } }
+            public static String AdminUsersNotSupported { get { return Get("AdminUsersNotSupported"); } }
+            public static String ImpersonateFailed { get { return Get("ImpersonateFailed"); } }
         }
     }
 }
