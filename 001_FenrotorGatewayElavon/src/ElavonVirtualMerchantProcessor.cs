@@ -46,8 +46,8 @@ namespace Fenrotor.Gateway.Elavon
             
             // These flags advertise the capabilities to callers. Only Authorize, Purchase,
             // Capture, Refund, Void and Invoice are overridden in this class.
-            SupportedMethods = SupportedMethodFlag.Authorize | SupportedMethodFlag.Capture | SupportedMethodFlag.Purchase | SupportedMethodFlag.Refund | SupportedMethodFlag.Void | SupportedMethodFlag.Credit | SupportedMethodFlag.ReAuthorize | 
-                               SupportedMethodFlag.Query;
+            SupportedMethods = SupportedMethodFlag.Authorize | SupportedMethodFlag.Capture | SupportedMethodFlag.Purchase | SupportedMethodFlag.Refund | SupportedMethodFlag.Void |
+                               SupportedMethodFlag.Invoice;
             
             this.testMode = testMode;
 

@@ -91,7 +91,7 @@ namespace Fenrotor.Gateway.USAePay {
             rs.CvvResponseCode = CvvResponseCodeType.NoMatch;
             break;
           default:
-            rs.CvvResponseCode = CvvResponseCodeType.Error;
+            rs.CvvResponseCode = CvvResponseCodeType.NotAvailable;
             break;
         }
 
@@ -113,11 +113,11 @@ namespace Fenrotor.Gateway.USAePay {
             break;
           case "W":
           case "X":
-            rs.AvsResponseCode = AvsResponseCodeType.ZipOnly;
+            rs.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
             break;
           case "D":
           case "F":
-            rs.AvsResponseCode = AvsResponseCodeType.AddressOnly;
+            rs.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;
             break;
           default:
             rs.AvsResponseCode = AvsResponseCodeType.NoMatch;

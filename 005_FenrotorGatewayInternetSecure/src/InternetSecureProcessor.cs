@@ -576,7 +576,7 @@ namespace Fenrotor.Gateway.InternetSecure
 
                 else if (avsResponse == "D")
                 {
-                    result.AvsResponseCode = AvsResponseCodeType.AoMatchOnly;
+                    result.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;
                 }
 
                 else if (avsResponse == "M" || avsResponse == "Q")

@@ -66,7 +66,7 @@ namespace Fenrotor.Gateway.PSiGate
         public override InvoiceResponse Invoice(InvoiceRequest request)
         {
             // No request is sent to the processor; this always reports SUCCESS.
-            return new InvoiceResponse() { ResponseCode = ResponseCodeType.SUCCESS };
+            return new InvoiceResponse() { ResponseCode = ResponseCodeType.Success };
         }
         #endregion
 
@@ -341,11 +341,11 @@ namespace Fenrotor.Gateway.PSiGate
             switch (result)
             {
                 case "GOOD":
-                    return ResponseCodeType.SUCCESS;
+                    return ResponseCodeType.Success;
                 case "DECLINED":
-                    return ResponseCodeType.DECLINE;
+                    return ResponseCodeType.Declined;
             }
-            return ResponseCodeType.FAIL;
+            return ResponseCodeType.GatewayError;
         }
 
         /// <summary>
@@ -356,12 +356,12 @@ namespace Fenrotor.Gateway.PSiGate
             switch (cvv)
             {
                 case "N":
-                    return CvvResponseCodeType.MATCH;
+                    return CvvResponseCodeType.Match;
                 case "U":
-                    return CvvResponseCodeType.NOMATCH;
+                    return CvvResponseCodeType.NoMatch;
             }
 
-            return CvvResponseCodeType.NOTPROCESSED;
+            return CvvResponseCodeType.NotAvailable;
         }
 
         /// <summary>
@@ -374,17 +374,17 @@ namespace Fenrotor.Gateway.PSiGate
             {
                 case "B":
                 case "D":
-                    return AvsResponseCodeType.BOTH;
+                    return AvsResponseCodeType.ExactMatch;
                 case "C":
-                    return AvsResponseCodeType.ADDRESS;
+                    return AvsResponseCodeType.AddressMatchOnly;
                 case "E":
                 case "F":
-                    return AvsResponseCodeType.ZIP;
+                    return AvsResponseCodeType.PostalCodeMatchOnly;
                 case "0":
-                    return AvsResponseCodeType.NONE;
+                    return AvsResponseCodeType.Declined;
             }
 
-            return AvsResponseCodeType.NOTPROCESSED;
+            return AvsResponseCodeType.NotAvailable;
         }
         #endregion
     }

@@ -99,7 +99,7 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
             configuration.ViewStateStartTime = null;
             configuration.ViewStateStopTime = null;
             configuration.ViewStateStorageDuration = 20;
-            configuration.ViewStateStorageType = (int)Enums.ViewStateStorageType.FileSystem;
+            configuration.ViewStateStorageType = (int)ViewStateStorageType.File;
             configuration.ViewStateTabFilter = null;
             configuration.ViewStateUrlFilter = null;
 

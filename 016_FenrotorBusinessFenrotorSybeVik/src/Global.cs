@@ -35,5 +35,17 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
         {
             public static readonly string PublicKey = "LSb7XlEB";
         }
+
+        /// <summary>
+        /// The storage types under the names the page state persister uses: the values of
+        /// ViewStateStorageType (Client keeps the state in the page, Cache in memory).
+        /// </summary>
+        public enum EnumViewStateStorageType
+        {
+            Client = ViewStateStorageType.Page,
+            Cache = ViewStateStorageType.Memory,
+            File = ViewStateStorageType.File,
+            Database = ViewStateStorageType.Database
+        }
     }
 }

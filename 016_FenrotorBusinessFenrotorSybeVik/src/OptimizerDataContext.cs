@@ -17,6 +17,11 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
 		/// </summary>
 		private static System.Data.Linq.Mapping.MappingSource mappingSource = new AttributeMappingSource();
 		
+		public OptimizerDataContext(string connection) : 
+				base(connection, mappingSource)
+		{
+		}
+		
 		public OptimizerDataContext(string connection, MappingSource mappingSource) : 
 				base(connection, mappingSource)
 		{

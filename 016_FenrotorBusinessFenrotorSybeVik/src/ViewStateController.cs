@@ -26,7 +26,7 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
             // parameters.
             currentDataContext.ExecuteCommand
 
-            ("DELETE FROM " + currentDataContext.Mapping.GetTable(typeof(ViewState)).TableName + " WHERE (PortalID = {0}) AND (UpdateDate > {1})", portalID, lastUpdateDate);
+            ("DELETE FROM " + currentDataContext.Mapping.GetTable(typeof(ViewState)).TableName + " WHERE (PortalID = {0}) AND (UpdateDate < {1})", portalID, lastUpdateDate);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Fenrotor.Gateway.Klarna
 
         public KlarnaPaymentsProcessor(string gatewayUrl, string username, string password, int timeout)
         {
-            SupportedMethods = SupportedMethodFlag.AllowAuth | SupportedMethodFlag.AllowPostAuth | SupportedMethodFlag.AllowPurchase;
+            SupportedMethods = SupportedMethodFlag.Initialize | SupportedMethodFlag.Invoice | SupportedMethodFlag.PostPurchase;
 
             this.gatewayUrl = gatewayUrl;
             this.username = username;

@@ -788,5 +788,10 @@ namespace Fenrotor.Gateway
                 this.authenticationToken = value;
             }
         }
+        public string ClientDevice { get; set; }
+        public decimal ShippingAmount { get; set; }
+        public decimal ShippingTaxAmount { get; set; }
+        public decimal HandlingAmount { get; set; }
+        public decimal HandlingTaxAmount { get; set; }
     }
 }

@@ -82,6 +82,7 @@ namespace Fenrotor.Gateway
                 this.amount = value;
             }
         }
+        public decimal TaxAmount { get; set; }
         public bool RequireShipping
         {
             get

@@ -37,6 +37,7 @@ namespace Fenrotor.Gateway
 		Authenticate = 524288,
 		PostAuthenticate = 1048576,
 		RefreshAccessToken = 2097152,
+		Initialize = 4194304,
 	}
 
 	/// <summary>
@@ -61,6 +62,13 @@ namespace Fenrotor.Gateway
 		VisaDebit = 15,
 		MasterCardDebit = 16,
 		VisaElectron = 17,
+		MasterCardMaestro = 18,
+		MapleMoney = 19,
+		NationalBankMasterCard = 20,
+		NationalBankVisa = 21,
+		ScotiabankMasterCard = 22,
+		ScotiabankVisa = 23,
+		DesjardinsVisa = 24,
 	}
 
 	/// <summary>
@@ -84,6 +92,15 @@ namespace Fenrotor.Gateway
 		///     An unknown error occured while sending or receiving data from gateway.
 		/// </summary>
 		NetworkError = 300,
+		// Names the connectors use for the same four outcomes.
+		Success = Approved,
+		Failure = Declined,
+		Failed = Declined,
+		Error = GatewayError,
+		ERROR = GatewayError,
+		Exception = GatewayError,
+		SystemError = GatewayError,
+		Unknown = GatewayError,
 	}
 
 	/// <summary>
@@ -117,6 +134,19 @@ namespace Fenrotor.Gateway
 		Declined = 200,
 
 		NotAvailable = 300,
+
+		// Names the connectors use for the same results.
+		Match = ExactMatch,
+		Success = ExactMatch,
+		StreetMatch = AddressMatchOnly,
+		Partial = AddressMatchOnly,
+		PostalCodeMatch = PostalCodeMatchOnly,
+		NoMatch = Declined,
+		No = Declined,
+		Failure = Declined,
+		Unavailable = NotAvailable,
+		Unknown = NotAvailable,
+		NotProcessed = NotAvailable,
 	}
 
 	public enum CvvResponseCodeType
@@ -124,6 +154,11 @@ namespace Fenrotor.Gateway
 		Match = 1,
 		NoMatch = 100,
 		NotAvailable = 200,
+		// Names the connectors use for the same results.
+		Success = Match,
+		Failure = NoMatch,
+		Unknown = NotAvailable,
+		NotProcessed = NotAvailable,
 	}
 
 	public enum PaymentChannelType
@@ -134,6 +169,8 @@ namespace Fenrotor.Gateway
 		Mail = 4,
 		Fax = 5,
 		Recurring = 6,
+		Mobile = 7,
+		BankTransfer = 8,
 	}
 
 	/// <summary>
@@ -200,6 +237,14 @@ namespace Fenrotor.Gateway
 		/// <param name="request">The processor request.</param>
 		/// <returns>The processor response.</returns>
 		public virtual InvoiceResponse Invoice(InvoiceRequest request)
+		{
+			throw new NotImplementedException();
+		}
+
+		/// <summary>
+		///     Starts a session with the gateway (e.g. a client token or payment session).
+		/// </summary>
+		public virtual InitializeResponse Initialize(InitializeRequest request)
 		{
 			throw new NotImplementedException();
 		}

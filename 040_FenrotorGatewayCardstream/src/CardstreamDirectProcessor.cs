@@ -91,7 +91,7 @@ namespace Fenrotor.Gateway.Cardstream
             }
             else
             {
-                return ResponseCodeType.FailedInvalidRequest;
+                return ResponseCodeType.GatewayError;
             }
         }
 
@@ -211,7 +211,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 return new PurchaseResponse
                 {
-                    ResponseCode = ResponseCodeType.ProcessingError,
+                    ResponseCode = ResponseCodeType.GatewayError,
                     Message = ex.Message
                 };
             }
@@ -266,7 +266,7 @@ namespace Fenrotor.Gateway.Cardstream
             }
             catch (Exception ex)
             {
-                pResponse.ResponseCode = ResponseCodeType.ProcessingError;
+                pResponse.ResponseCode = ResponseCodeType.GatewayError;
                 pResponse.Message = ex.Message;
 
                 return pResponse;
@@ -286,7 +286,7 @@ namespace Fenrotor.Gateway.Cardstream
             }
             catch (Exception ex)
             {
-                pResponse.ResponseCode = ResponseCodeType.ProcessingError;
+                pResponse.ResponseCode = ResponseCodeType.GatewayError;
                 pResponse.Message = ex.Message;
 
                 return pResponse;
@@ -332,7 +332,7 @@ namespace Fenrotor.Gateway.Cardstream
             }
             catch (Exception ex)
             {
-                pResponse.ResponseCode = ResponseCodeType.ProcessingError;
+                pResponse.ResponseCode = ResponseCodeType.GatewayError;
                 pResponse.Message = ex.Message;
 
                 return pResponse;
@@ -446,7 +446,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 return new AuthorizationResponse
                 {
-                    ResponseCode = ResponseCodeType.ProcessingError,
+                    ResponseCode = ResponseCodeType.GatewayError,
                     Message = ex.Message
                 };
             }
@@ -503,7 +503,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 return new CaptureResponse
                 {
-                    ResponseCode = ResponseCodeType.ProcessingError,
+                    ResponseCode = ResponseCodeType.GatewayError,
                     Message = ex.Message
                 };
             }
@@ -542,7 +542,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 return new RefundResponse
                 {
-                    ResponseCode = ResponseCodeType.ProcessingError,
+                    ResponseCode = ResponseCodeType.GatewayError,
                     Message = ex.Message
                 };
             }
@@ -579,7 +579,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 return new VoidResponse
                 {
-                    ResponseCode = ResponseCodeType.ProcessingError,
+                    ResponseCode = ResponseCodeType.GatewayError,
                     Message = ex.Message
                 };
             }
@@ -618,7 +618,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 // Unlike the other operations, exceptions here are reported as RetryableError,
                 // because the shopper has already completed authentication.
-                response.ResponseCode = ResponseCodeType.RetryableError;
+                response.ResponseCode = ResponseCodeType.NetworkError;
                 response.Message = ex.Message;
             }
 
@@ -654,7 +654,7 @@ namespace Fenrotor.Gateway.Cardstream
             {
                 // Matches PostAuthorize: a failure after the 3-D Secure return is reported as
                 // retryable rather than as a processing error.
-                response.ResponseCode = ResponseCodeType.RetryableError;
+                response.ResponseCode = ResponseCodeType.NetworkError;
                 response.Message = ex.Message;
             }
 

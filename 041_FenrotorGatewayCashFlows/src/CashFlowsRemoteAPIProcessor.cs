@@ -40,9 +40,9 @@ namespace Fenrotor.Gateway.CashFlows
 			// Field 0 "0" means approved and "U" a timeout; every other value, including an empty
 			// one, counts as declined.
 			if (response[0] == "0")
-				return ResponseCodeType.Successful;
+				return ResponseCodeType.Approved;
 			else if (response[0] == "U")
-				return ResponseCodeType.Timeout;
+				return ResponseCodeType.NetworkError;
 			return ResponseCodeType.Declined;
 		}
 
@@ -71,7 +71,7 @@ namespace Fenrotor.Gateway.CashFlows
 							result.CvvResponseCode = CvvResponseCodeType.NoMatch; break;
 
 						default:
-							result.CvvResponseCode = CvvResponseCodeType.CvvNotApplicable; break;
+							result.CvvResponseCode = CvvResponseCodeType.NotAvailable; break;
 					}
 
 					// Character 1 is read with character 2: 2 and 2 gives Match, 2 and other gives
@@ -85,7 +85,7 @@ namespace Fenrotor.Gateway.CashFlows
 								case '2':
 									result.AvsResponseCode = AvsResponseCodeType.Match; break;
 								default:
-									result.AvsResponseCode = AvsResponseCodeType.PartialMatch; break;
+									result.AvsResponseCode = AvsResponseCodeType.Partial; break;
 							}
 							break;
 
@@ -95,7 +95,7 @@ namespace Fenrotor.Gateway.CashFlows
 								case '2':
 									result.AvsResponseCode = AvsResponseCodeType.NoMatch; break;
 								default:
-									result.AvsResponseCode = AvsResponseCodeType.AvsNotApplicable; break;
+									result.AvsResponseCode = AvsResponseCodeType.NotAvailable; break;
 							}
 							break;
 					}
@@ -118,7 +118,7 @@ namespace Fenrotor.Gateway.CashFlows
 		{
 			InvoiceResponse response = new InvoiceResponse();
 			// No call is made; invoices always report success.
-			response.ResponseCode = ResponseCodeType.Successful;
+			response.ResponseCode = ResponseCodeType.Approved;
 			return response;
 		}
 

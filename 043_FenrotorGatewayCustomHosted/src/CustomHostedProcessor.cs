@@ -58,7 +58,7 @@ namespace Fenrotor.Gateway.CustomHosted
                             response.ReferenceID = vals[0];
                             response.SessionID = vals[1];
                             response.TransactionID = request.SourceHttpContext.Request.Params["authorisationReference"];
-                            response.ResponseCode = ResponseCodeType.OK;
+                            response.ResponseCode = ResponseCodeType.Approved;
                         }
                         else
                         {
@@ -69,7 +69,7 @@ namespace Fenrotor.Gateway.CustomHosted
                     else if (request.SourceHttpContext.Request.Params["result"] == "Declined")
                     {
                         // user error, expired card etc.
-                        response.ResponseCode = ResponseCodeType.EndUserError;
+                        response.ResponseCode = ResponseCodeType.Declined;
                     }
                     else if (request.SourceHttpContext.Request.Params["result"] == "Error")
                     {
@@ -79,7 +79,7 @@ namespace Fenrotor.Gateway.CustomHosted
                     else if (request.SourceHttpContext.Request.Params["result"] == "Referred")
                     {
                         // transaction referred, some issue requiring review
-                        response.ResponseCode = ResponseCodeType.BusinessError;
+                        response.ResponseCode = ResponseCodeType.GatewayError;
                     }
                     else
                     {
@@ -168,7 +168,7 @@ namespace Fenrotor.Gateway.CustomHosted
 
                 if (string.IsNullOrEmpty(result))
                 {
-                    response.ResponseCode = ResponseCodeType.EndUserError;
+                    response.ResponseCode = ResponseCodeType.Declined;
                 }
                 else
                 {
@@ -176,12 +176,12 @@ namespace Fenrotor.Gateway.CustomHosted
 
                     if (values["result"] == "Success")
                     {
-                        response.ResponseCode = ResponseCodeType.OK;
+                        response.ResponseCode = ResponseCodeType.Approved;
                         response.PaymentRedirectUrl = values["redirect_url"];
                     }
                     else if (values["status"] == "Cancelled_By_User")
                     {
-                        response.ResponseCode = ResponseCodeType.EndUserError;
+                        response.ResponseCode = ResponseCodeType.Declined;
                     }
                     else if (values["status"] == "Gateway_Configuration_Error")
                     {
@@ -189,7 +189,7 @@ namespace Fenrotor.Gateway.CustomHosted
                     }
                     else if (values["status"] == "Transaction_Request_Error")
                     {
-                        response.ResponseCode = ResponseCodeType.BusinessError;
+                        response.ResponseCode = ResponseCodeType.GatewayError;
                     }
                     else
                     {
@@ -216,7 +216,7 @@ namespace Fenrotor.Gateway.CustomHosted
         {
             PurchaseResponse response = new PurchaseResponse();
 
-            response.ResponseCode = ResponseCodeType.OK;
+            response.ResponseCode = ResponseCodeType.Approved;
             response.TransactionID = request.SourceHttpContext.Request.Params["authorisationReference"];
 
             return response;

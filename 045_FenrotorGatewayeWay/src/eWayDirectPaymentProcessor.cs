@@ -27,7 +27,7 @@ namespace Fenrotor.Gateway.eWay
         {
             // Every operation supported by the base Processor is claimed here, including invoices,
             // which never reach eWay.
-            this.SupportedMethods = SupportedMethodFlag.SUPPORTS_AUTHORIZATION | SupportedMethodFlag.SUPPORTS_CAPTURE | SupportedMethodFlag.SUPPORTS_INVOICE | SupportedMethodFlag.SUPPORTS_PURCHASE | SupportedMethodFlag.SUPPORTS_REFUND | SupportedMethodFlag.SUPPORTS_VOID;
+            this.SupportedMethods = SupportedMethodFlag.Authorize | SupportedMethodFlag.Capture | SupportedMethodFlag.Invoice | SupportedMethodFlag.Purchase | SupportedMethodFlag.Refund | SupportedMethodFlag.Void;
             this.testMode = testMode;
             this.customerID = customerID;
             this.refundPassword = refundPassword;
@@ -42,7 +42,7 @@ namespace Fenrotor.Gateway.eWay
         /// </summary>
         public override InvoiceResponse Invoice(InvoiceRequest request)
         {
-            return new InvoiceResponse { ResponseCode = ResponseCodeType.APPROVED };
+            return new InvoiceResponse { ResponseCode = ResponseCodeType.Approved };
         }
         public override AuthorizationResponse Authorize(AuthorizationRequest request)
         {
@@ -232,11 +232,11 @@ namespace Fenrotor.Gateway.eWay
             // empty, counts as declined.
             if (response.Root.Element("ewayTrxnStatus").Value.ToLower() == "true")
             {
-                result.ResponseCode = ResponseCodeType.APPROVED;
+                result.ResponseCode = ResponseCodeType.Approved;
             }
             else
             {
-                result.ResponseCode = ResponseCodeType.DECLINED;
+                result.ResponseCode = ResponseCodeType.Declined;
             }
             // ewayTrxnError is optional. Without it the message stays unset.
             if (response.Root.Element("ewayTrxnError") != null) result.Message = response.Root.Element("ewayTrxnError").Value;
@@ -256,11 +256,11 @@ namespace Fenrotor.Gateway.eWay
             RefundResponse result = new RefundResponse();
             if (response.Root.Element("ewayTrxnStatus").Value.ToLower() == "true")
             {
-                result.ResponseCode = ResponseCodeType.APPROVED;
+                result.ResponseCode = ResponseCodeType.Approved;
             }
             else
             {
-                result.ResponseCode = ResponseCodeType.DECLINED;
+                result.ResponseCode = ResponseCodeType.Declined;
             }
             if (response.Root.Element("ewayTrxnError") != null) result.Message = response.Root.Element("ewayTrxnError").Value;
             result.TransactionID = response.Root.Element("ewayTrxnNumber").Value;
@@ -274,11 +274,11 @@ namespace Fenrotor.Gateway.eWay
             CaptureResponse result = new CaptureResponse();
             if (response.Root.Element("ewayTrxnStatus").Value.ToLower() == "true")
             {
-                result.ResponseCode = ResponseCodeType.APPROVED;
+                result.ResponseCode = ResponseCodeType.Approved;
             }
             else
             {
-                result.ResponseCode = ResponseCodeType.DECLINED;
+                result.ResponseCode = ResponseCodeType.Declined;
             }
             if (response.Root.Element("ewayTrxnError") != null) result.Message = response.Root.Element("ewayTrxnError").Value;
             result.TransactionID = response.Root.Element("ewayTrxnNumber").Value;
@@ -303,18 +303,18 @@ namespace Fenrotor.Gateway.eWay
             PurchaseResponse result = new PurchaseResponse();
             if (response.Root.Element("ewayTrxnStatus").Value.ToLower() == "true")
             {
-                result.ResponseCode = ResponseCodeType.APPROVED;
+                result.ResponseCode = ResponseCodeType.Approved;
             }
             else
             {
-                result.ResponseCode = ResponseCodeType.DECLINED;
+                result.ResponseCode = ResponseCodeType.Declined;
             }
             if (response.Root.Element("ewayTrxnError") != null) result.Message = response.Root.Element("ewayTrxnError").Value;
             result.TransactionID = response.Root.Element("ewayTrxnNumber").Value;
             // The reply is not read for AVS or CVV results, so these are always set to fixed "not
             // available" values.
-            result.AvsResponseCode = AvsResponseCodeType.NO_AVS_DATA_AVAILABLE;
-            result.CvvResponseCode = CvvResponseCodeType.NO_PROCESSING_PERFORMED_BY_CARD_ASSOCIATON_NOT_ENROLLED_IN_SERVICE;
+            result.AvsResponseCode = AvsResponseCodeType.NotAvailable;
+            result.CvvResponseCode = CvvResponseCodeType.NotAvailable;
             XElement detailedResponse = new XElement("detailedResponse");
             detailedResponse.Add(response.Root.Descendants());
             result.DetailedResponse = detailedResponse.ToString();

@@ -24,7 +24,7 @@ namespace Fenrotor.Gateway.IPayAfrica
             : this(vendorID, secretKey, testMode, 30000) { }
         public IPayAfricaWebProcessor(string vendorID, string secretKey, bool testMode, int timeout)
         {
-            this.SupportedMethods = SupportedMethodFlag.InvoiceWeb | SupportedMethodFlag.InvoiceGUI;
+            this.SupportedMethods = SupportedMethodFlag.Invoice | SupportedMethodFlag.PostPurchase;
             this.gatewayUrl = "https://www.ipayafrica.com/payments/process-payment/";
 
             this.testMode = testMode;

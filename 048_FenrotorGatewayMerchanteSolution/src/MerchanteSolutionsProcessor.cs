@@ -277,13 +277,13 @@ namespace Fenrotor.Gateway.MerchanteSolutions
                 return ResponseCodeType.Declined;
 			else if (errorNumber.StartsWith("20") || errorNumber == "50" ||
 				errorNumber == "60" || errorNumber == "89" || errorNumber == "99")
-                return ResponseCodeType.ProcessorError;
+                return ResponseCodeType.GatewayError;
 			else if (errorNumber.StartsWith("21") || errorNumber.StartsWith("22"))
-                return ResponseCodeType.ProcessorError;
+                return ResponseCodeType.GatewayError;
 			else if (errorNumber.StartsWith("30"))
                 return ResponseCodeType.Declined;
 			else
-                return ResponseCodeType.ProcessorError;
+                return ResponseCodeType.GatewayError;
 
 		}
 
@@ -307,12 +307,12 @@ namespace Fenrotor.Gateway.MerchanteSolutions
                     case "N":
                     case "R":
                     case "U":
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option4;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.Declined;
                         break;
                     case "E":
                     case "O":
                     case "S":
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option2;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.NotAvailable;
                         break;
                     case "D":
                     case "F":
@@ -321,18 +321,18 @@ namespace Fenrotor.Gateway.MerchanteSolutions
                     case "P":
                     case "W":
                     case "Y":
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option1;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.ExactMatch;
                         break;
                     case "L":
                     case "T":
                     case "V":
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option3;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;
                         break;
                     case "Z":
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option5;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
                         break;
                     default:
-                        operationResponse.AvsResponseCode = AvsResponseCodeType.Option4;
+                        operationResponse.AvsResponseCode = AvsResponseCodeType.Declined;
                         break;
                 }
             }
@@ -344,13 +344,13 @@ namespace Fenrotor.Gateway.MerchanteSolutions
                 switch (cvvCode)
                 {
                     case "M":
-                        operationResponse.CvvResponseCode = CvvResponseCodeType.Option1;
+                        operationResponse.CvvResponseCode = CvvResponseCodeType.Match;
                         break;
                     case "N":
-                        operationResponse.CvvResponseCode = CvvResponseCodeType.Option2;
+                        operationResponse.CvvResponseCode = CvvResponseCodeType.NoMatch;
                         break;
                     default:
-                        operationResponse.CvvResponseCode = CvvResponseCodeType.Option3;
+                        operationResponse.CvvResponseCode = CvvResponseCodeType.NotAvailable;
                         break;
                 }
             }

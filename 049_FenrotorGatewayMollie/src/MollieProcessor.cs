@@ -41,7 +41,7 @@ namespace Fenrotor.Gateway.Mollie
         public MollieProcessor(string apiKey, int timeout)
         {
             // Only card brands are advertised for this processor.
-            SupportedMethods = SupportedMethodFlag.Amex | SupportedMethodFlag.MasterCard | SupportedMethodFlag.Visa;
+            SupportedMethods = SupportedMethodFlag.Notification | SupportedMethodFlag.Invoice | SupportedMethodFlag.PostPurchase | SupportedMethodFlag.Purchase;
             this.apiKey = apiKey;
             this.Timeout = timeout;
 

@@ -65,13 +65,13 @@ namespace Fenrotor.Gateway.Moneris
         {
             switch (n)
             {
-                case PaymentChannelType.Phone:
+                case PaymentChannelType.Telephone:
                     return Constants.MonerisPaymentChannelPhone;
                 case PaymentChannelType.Fax:
                     return Constants.MonerisPaymentChannelFax;
                 case PaymentChannelType.Mail:
                     return Constants.MonerisPaymentChannelMail;
-                case PaymentChannelType.Web:
+                case PaymentChannelType.Internet:
                     return Constants.MonerisPaymentChannelWeb;
                 case PaymentChannelType.Mobile:
                     return Constants.MonerisPaymentChannelMobile;
@@ -139,11 +139,11 @@ namespace Fenrotor.Gateway.Moneris
                 }
                 else if ("2" == cvdResponse || "N" == cvdResponse || "U" == cvdResponse || "P" == cvdResponse)
                 {
-                    ret.CvvResponseCode = CvvResponseCodeType.ResponseOk;
+                    ret.CvvResponseCode = CvvResponseCodeType.NoMatch;
                 }
                 else
                 {
-                    ret.CvvResponseCode = CvvResponseCodeType.ResponseBusinessError;
+                    ret.CvvResponseCode = CvvResponseCodeType.NotAvailable;
                 }
 
                 string avsResponse = n.GetAvsResultCode();
@@ -160,7 +160,7 @@ namespace Fenrotor.Gateway.Moneris
                 }
                 else if ("Z" == avsResponse || "W" == avsResponse)
                 {
-                    ret.AvsResponseCode = AvsResponseCodeType.ResponseOk;
+                    ret.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
                 }
                 else if ("R" == avsResponse || "S" == avsResponse)
                 {
@@ -168,7 +168,7 @@ namespace Fenrotor.Gateway.Moneris
                 }
                 else
                 {
-                    ret.AvsResponseCode = AvsResponseCodeType.ResponseBusinessError;
+                    ret.AvsResponseCode = AvsResponseCodeType.NotAvailable;
                 }
 
                 // Keeps every raw receipt field as XML under the processor's own getter names, so
@@ -226,25 +226,25 @@ namespace Fenrotor.Gateway.Moneris
 
                 if (numberCode < 50)
                 {
-                    return ResponseCodeType.Ok;
+                    return ResponseCodeType.Approved;
                 }
 
                 if (numberCode < 150)
                 {
-                    return ResponseCodeType.ResponseOk;
+                    return ResponseCodeType.Declined;
                 }
 
                 if (numberCode == 150)
                 {
-                    return ResponseCodeType.ResponseBusinessError;
+                    return ResponseCodeType.GatewayError;
                 }
 
                 if (numberCode < 800)
                 {
-                    return ResponseCodeType.ResponseOk;
+                    return ResponseCodeType.Declined;
                 }
 
-                return ResponseCodeType.ResponseBusinessError;
+                return ResponseCodeType.GatewayError;
 
             }
             catch
@@ -364,7 +364,7 @@ namespace Fenrotor.Gateway.Moneris
             // Moneris does not support Invoice only, always returns success.
             return new InvoiceResponse()
             {
-                ResponseCode = ResponseCodeType.Ok
+                ResponseCode = ResponseCodeType.Approved
             };
         }
 
@@ -458,7 +458,7 @@ namespace Fenrotor.Gateway.Moneris
             // example, year 2030 and month 11 give "3011".
             string expDate = request.ExpiryYear.Value.ToString();
             expDate = expDate.Substring(expDate.Length - 2, 2) + request.ExpiryMonth.Value.ToString("00");
-            Moneris.Purchase purch = new Moneris.Purchase(request.OrderID, request.CustomerID, Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture), request.CreditCardNumber, expDate, toMonerisPaymentChannel(request.PaymentChannel));
+            global::Moneris.Purchase purch = new global::Moneris.Purchase(request.OrderID, request.CustomerID, Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture), request.CreditCardNumber, expDate, toMonerisPaymentChannel(request.PaymentChannel));
             if (!string.IsNullOrEmpty(request.BillingEmail))
             {
                 purch.SetEmail(request.BillingEmail);
@@ -565,7 +565,7 @@ namespace Fenrotor.Gateway.Moneris
         {
             // Refunds the given amount against an earlier transaction. The amount is rounded and
             // formatted the same way, for example 3.5 becomes "3.50".
-            Moneris.Refund refund = new Moneris.Refund(request.OrderID, Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture), request.TransactionID, toMonerisPaymentChannel(request.PaymentChannel));
+            global::Moneris.Refund refund = new global::Moneris.Refund(request.OrderID, Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture), request.TransactionID, toMonerisPaymentChannel(request.PaymentChannel));
             try
             {
                 var postRequest = new HttpsPostRequest(_host, _storeID, _apiToken, refund);

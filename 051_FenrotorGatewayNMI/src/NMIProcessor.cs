@@ -32,19 +32,16 @@ namespace Fenrotor.Gateway.NMI
             this.username = "";
             this.password = "";
 
-            this.SupportedMethods = EnumFlag.Flag
-            (
-                IntegrationMethodType.CreatePayment,
-                IntegrationMethodType.UpdatePayment,
-                IntegrationMethodType.DeletePayment,
-                IntegrationMethodType.Purchase,
-                IntegrationMethodType.Authorize,
-                IntegrationMethodType.Void,
-                IntegrationMethodType.Refund,
-                IntegrationMethodType.Capture,
-                IntegrationMethodType.PostPurchase,
-                IntegrationMethodType.PostAuthorize
-            );
+            this.SupportedMethods = SupportedMethodFlag.CreatePayment |
+                SupportedMethodFlag.UpdatePayment |
+                SupportedMethodFlag.DeletePayment |
+                SupportedMethodFlag.Purchase |
+                SupportedMethodFlag.Authorize |
+                SupportedMethodFlag.Void |
+                SupportedMethodFlag.Refund |
+                SupportedMethodFlag.Capture |
+                SupportedMethodFlag.PostPurchase |
+                SupportedMethodFlag.PostAuthorize;
 
             if (string.IsNullOrEmpty(gatewayUrl))
             {
@@ -76,11 +73,11 @@ namespace Fenrotor.Gateway.NMI
                 case "Y":
                 case "D":
                 case "M":
-                    return AvsResponseCodeType.FullMatch;
+                    return AvsResponseCodeType.ExactMatch;
 
                 case "A":
                 case "B":
-                    return AvsResponseCodeType.AddressMatch;
+                    return AvsResponseCodeType.AddressMatchOnly;
 
                 case "W":
                 case "Z":
@@ -159,7 +156,7 @@ namespace Fenrotor.Gateway.NMI
                 var responses = HttpUtility.ParseQueryString(NetUtil.HttpWebPost(this.gatewayUrl, postdata, this.Timeout));
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.ProfileNumber = null;
                     response.PaymentNumber = responses["customer_vault_id"];
                     response.PaymentHint = "X" + request.CreditCardNumber.Substring(request.CreditCardNumber.Length - 4);
@@ -243,7 +240,7 @@ namespace Fenrotor.Gateway.NMI
                 var responses = HttpUtility.ParseQueryString(NetUtil.HttpWebPost(this.gatewayUrl, postdata, this.Timeout));
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.ProfileNumber = null;
                     response.PaymentNumber = request.PaymentNumber;
                     response.PaymentHint = "X" + request.CreditCardNumber.Substring(request.CreditCardNumber.Length - 4);
@@ -305,7 +302,7 @@ namespace Fenrotor.Gateway.NMI
                 var responses = HttpUtility.ParseQueryString(NetUtil.HttpWebPost(this.gatewayUrl, postdata, this.Timeout));
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                 }
                 else
                 {
@@ -405,7 +402,7 @@ namespace Fenrotor.Gateway.NMI
                     }
                     returnHtml += "</form><script type=\"text/javascript\">document.getElementById(\"paymentForm\").submit();</script>";
 
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.PaymentFormPost = returnHtml;
                     response.PaymentTarget = "_self";
                 }
@@ -425,7 +422,7 @@ namespace Fenrotor.Gateway.NMI
                         var responses = HttpUtility.ParseQueryString(NetUtil.HttpWebPost(this.gatewayUrl, postdata, this.Timeout));
                         if (responses["response"] == "1")
                         {
-                            response.ResponseCode = ResponseCodeType.Sucess;
+                            response.ResponseCode = ResponseCodeType.Success;
                         }
                         else
                         {
@@ -474,7 +471,7 @@ namespace Fenrotor.Gateway.NMI
 
                 if (parameters["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.TransactionID = parameters["transactionid"];
                     response.AvsResponseCode = GetAvsResponseCodeTypeFromString(parameters["avsresponse"]);
                     response.CvvResponseCode = GetCvvResponseCodeTypeFromString(parameters["cvvresponse"]);
@@ -574,7 +571,7 @@ namespace Fenrotor.Gateway.NMI
                     }
                     returnHtml += "</form><script type=\"text/javascript\">document.getElementById(\"paymentForm\").submit();</script>";
 
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.PaymentFormPost = returnHtml;
                     response.PaymentTarget = "_self";
                 }
@@ -594,7 +591,7 @@ namespace Fenrotor.Gateway.NMI
                         var responses = HttpUtility.ParseQueryString(NetUtil.HttpWebPost(this.gatewayUrl, postdata, this.Timeout));
                         if (responses["response"] == "1")
                         {
-                            response.ResponseCode = ResponseCodeType.Sucess;
+                            response.ResponseCode = ResponseCodeType.Success;
                         }
                         else
                         {
@@ -644,7 +641,7 @@ namespace Fenrotor.Gateway.NMI
 
                 if (parameters["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                     response.AuthorizationCode = parameters["authcode"];
                     response.TransactionID = parameters["transactionid"];
                     response.AvsResponseCode = GetAvsResponseCodeTypeFromString(parameters["avsresponse"]);
@@ -707,7 +704,7 @@ namespace Fenrotor.Gateway.NMI
                 CaptureResponse response = new CaptureResponse();
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                 }
                 else
                 {
@@ -770,7 +767,7 @@ namespace Fenrotor.Gateway.NMI
                 RefundResponse response = new RefundResponse();
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                 }
                 else
                 {
@@ -830,7 +827,7 @@ namespace Fenrotor.Gateway.NMI
                 VoidResponse response = new VoidResponse();
                 if (responses["response"] == "1")
                 {
-                    response.ResponseCode = ResponseCodeType.Sucess;
+                    response.ResponseCode = ResponseCodeType.Success;
                 }
                 else
                 {

@@ -166,7 +166,7 @@ namespace Fenrotor.Gateway.PaymentExpress
             }
             catch (Exception ex)
             {
-                response.ResponseCode = ResponseCodeType.UnhandledException;
+                response.ResponseCode = ResponseCodeType.GatewayError;
                 response.Message = ex.Message;
             }
 
@@ -229,7 +229,7 @@ namespace Fenrotor.Gateway.PaymentExpress
             }
             catch (Exception ex)
             {
-                response.ResponseCode = ResponseCodeType.UnhandledException;
+                response.ResponseCode = ResponseCodeType.GatewayError;
                 response.Message = ex.Message;
 
                 return response;
@@ -293,7 +293,7 @@ namespace Fenrotor.Gateway.PaymentExpress
             }
             catch (Exception ex)
             {
-                response.ResponseCode = ResponseCodeType.UnhandledException;
+                response.ResponseCode = ResponseCodeType.GatewayError;
                 response.Message = ex.Message;
 
                 return response;

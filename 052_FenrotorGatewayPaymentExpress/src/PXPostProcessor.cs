@@ -30,7 +30,7 @@ namespace Fenrotor.Gateway.PaymentExpress
         {
             // These flags declare which payment methods the base Processor may route to this
             // gateway. Storage covers payments made through a stored DpsBillingId.
-            SupportedMethods = SupportedMethodFlag.Visa | SupportedMethodFlag.MasterCard | SupportedMethodFlag.AmericanExpress | SupportedMethodFlag.DinersClub | SupportedMethodFlag.Storage | SupportedMethodFlag.UnionPay | SupportedMethodFlag.JCB;
+            SupportedMethods = SupportedMethodFlag.Authorize | SupportedMethodFlag.Purchase | SupportedMethodFlag.Capture | SupportedMethodFlag.Refund;
 
             this.testMode = testMode;
             if (this.testMode)

@@ -37,7 +37,7 @@ namespace Fenrotor.Gateway.PayPal
             this.password = "";
             this.signature = "";
             // This declares the operations this processor implements. Invoice is not among them.
-            this.SupportedMethods = SupportedMethodFlag.Sale | SupportedMethodFlag.Authorize | SupportedMethodFlag.Credit | SupportedMethodFlag.Capture | SupportedMethodFlag.Void;
+            this.SupportedMethods = SupportedMethodFlag.Purchase | SupportedMethodFlag.Authorize | SupportedMethodFlag.Refund | SupportedMethodFlag.Capture | SupportedMethodFlag.Void;
             this.testMode = testMode;
 
             // The test flag only chooses the endpoint. The credentials are used exactly as given.
@@ -82,14 +82,14 @@ namespace Fenrotor.Gateway.PayPal
             // Only the listed values map to Success or SystemError. Any other value, including a
             // missing key (null), is treated as Failure.
             if (nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvMatch) response.CvvResponseCode = CvvResponseCodeType.Success;
-            else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvNotSupported || nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvMatchInvalid || nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvInvalit) response.CvvResponseCode = CvvResponseCodeType.SystemError;
+            else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvNotSupported || nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvMatchInvalid || nvp[Settings.Default.DirectPaymentNvpOutputVariableCvv_Key] == Settings.Default.DirectPaymentNvpOutputVariableCvvInvalit) response.CvvResponseCode = CvvResponseCodeType.NotAvailable;
             else response.CvvResponseCode = CvvResponseCodeType.Failure;
 
             // The address check is read in four tiers: Success, SystemError, Unavailable, then
             // Failure. Anything unmatched, including a missing key, becomes Unknown rather than
             // Failure.
             if (nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsStreetNumPostCodeZipMatch || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsStreetNumMatch || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsSuccessfulInternational || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsSuccessfulInternationalInternational) response.AvsResponseCode = AvsResponseCodeType.Success;
-            else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsNotSupported || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsCouldNotBeMadeSystemError) response.AvsResponseCode = AvsResponseCodeType.SystemError;
+            else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsNotSupported || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsCouldNotBeMadeSystemError) response.AvsResponseCode = AvsResponseCodeType.NotAvailable;
             else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsGlobalUnavailableInternational || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsRetryInternational || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsServiceNotSupportedInternational) response.AvsResponseCode = AvsResponseCodeType.Unavailable;
             else if (nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsPostCodeZipMatch || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsNeitherStreetMatchNorPostCodeMatch || nvp[Settings.Default.DirectPaymentNvpOutputVariableAvs_Key] == Settings.Default.DirectPaymentNvpOutputVariableAvsAddressNotVerifiedInternational) response.AvsResponseCode = AvsResponseCodeType.Failure;
             else response.AvsResponseCode = AvsResponseCodeType.Unknown;

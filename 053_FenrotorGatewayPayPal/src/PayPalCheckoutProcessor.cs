@@ -22,7 +22,7 @@ namespace Fenrotor.Gateway.PayPal
 		public PayPalCheckoutProcessor(Boolean testMode, String clientID, String secret) : this(testMode, clientID, secret, 30000) { }
 		public PayPalCheckoutProcessor(Boolean testMode, String clientID, String secret, Int32 timeout)
 		{
-			SupportedMethods = SupportedMethodFlag.Invoice | SupportedMethodFlag.Post;
+			SupportedMethods = SupportedMethodFlag.Invoice | SupportedMethodFlag.PostPurchase;
 
 			this.testMode = testMode;
 			if (this.testMode)
@@ -126,7 +126,7 @@ namespace Fenrotor.Gateway.PayPal
 					result.PaymentRedirectUrl = obj.links.Where(l => l.rel == "approve").FirstOrDefault().href;
 				}
 				else {
-					result.ResponseCode = ResponseCodeType.DeclinedGatewayMessaging;
+					result.ResponseCode = ResponseCodeType.Declined;
 				}
 
 				var xml = new XElement("PayPalCheckoutProcessor-Response", resultStr);
@@ -145,7 +145,7 @@ namespace Fenrotor.Gateway.PayPal
 					{
 						resultStr = sr.ReadToEnd();
 					}
-					result.ResponseCode = ResponseCodeType.DeclinedGatewayMessaging;
+					result.ResponseCode = ResponseCodeType.Declined;
 
 					var v = new { name = "", message = "", error_description = "" };
 					var obj = JsonConvert.DeserializeAnonymousType(resultStr, v);
@@ -213,7 +213,7 @@ namespace Fenrotor.Gateway.PayPal
 					}
 					else
 					{
-						result.ResponseCode = ResponseCodeType.DeclinedGatewayMessaging;
+						result.ResponseCode = ResponseCodeType.Declined;
 					}
 
 					var authorizationXml = new XElement("PayPalCheckoutProcessor-Response", authorizationResultStr);
@@ -221,7 +221,7 @@ namespace Fenrotor.Gateway.PayPal
 				}
 				else
 				{
-					result.ResponseCode = ResponseCodeType.DeclinedGatewayMessaging;
+					result.ResponseCode = ResponseCodeType.Declined;
 				}
 
 			}
@@ -238,7 +238,7 @@ namespace Fenrotor.Gateway.PayPal
 					{
 						resultStr = sr.ReadToEnd();
 					}
-					result.ResponseCode = ResponseCodeType.DeclinedGatewayMessaging;
+					result.ResponseCode = ResponseCodeType.Declined;
 
 					var v = new { name = "", message = "", error_description = "" };
 					var obj = JsonConvert.DeserializeAnonymousType(resultStr, v);

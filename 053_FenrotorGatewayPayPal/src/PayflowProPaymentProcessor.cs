@@ -391,20 +391,20 @@ namespace Fenrotor.Gateway.PayPal
 
             if (result["AVSADDR"] == "Y")
             {
-                response.CvvResponseCode = CvvResponseCodeType.Matches;
+                response.CvvResponseCode = CvvResponseCodeType.Match;
             }
             else if (result["AVSADDR"] == "X")
             {
-                response.CvvResponseCode = CvvResponseCodeType.Negative;
+                response.CvvResponseCode = CvvResponseCodeType.NoMatch;
             }
             else
             {
-                response.CvvResponseCode = CvvResponseCodeType.NotComparable;
+                response.CvvResponseCode = CvvResponseCodeType.NotAvailable;
             }
 
             if (result["AVSZIP"] == "Y" && result["AVSADDR"] == "Y")
             {
-                response.AvsResponseCode = AvsResponseCodeType.Full;
+                response.AvsResponseCode = AvsResponseCodeType.ExactMatch;
             }
             else if (result["AVSADDR"] == "X")
             {
@@ -420,7 +420,7 @@ namespace Fenrotor.Gateway.PayPal
             }
             else
             {
-                response.AvsResponseCode = AvsResponseCodeType.NotChecked;
+                response.AvsResponseCode = AvsResponseCodeType.NotAvailable;
             }
 
             // Keeps every returned field for the record. A key that is not a valid XML name makes

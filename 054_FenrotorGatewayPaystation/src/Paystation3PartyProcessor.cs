@@ -26,7 +26,7 @@ namespace Fenrotor.Gateway.Paystation
             this.paystationID = string.Empty;
             this.gatewayID = string.Empty;
 
-            this.SupportedMethods = SupportedMethodFlag.PurchasePost | SupportedMethodFlag.InvoicePost;
+            this.SupportedMethods = SupportedMethodFlag.PostPurchase | SupportedMethodFlag.Invoice;
             this.testMode = testMode;
             this.gatewayUrl = "https://www.paystation.co.nz/direct/paystation.dll";
             this.paystationID = paystationID;

@@ -35,7 +35,7 @@ namespace Fenrotor.Gateway.PayU
       this.accountID = "";
       this.apiKey = "";
 
-      this.SupportedMethods = SupportedMethodFlag.InvoiceEnabled | SupportedMethodFlag.NotificationEnabled | SupportedMethodFlag.PostPurchaseEnabled;
+      this.SupportedMethods = SupportedMethodFlag.Invoice | SupportedMethodFlag.Notification | SupportedMethodFlag.PostPurchase;
 
       this.testMode = testMode;
       if (this.testMode)
@@ -79,7 +79,7 @@ namespace Fenrotor.Gateway.PayU
         }
         else
         {
-          response.ResponseCode = ResponseCodeType.FullDecline;
+          response.ResponseCode = ResponseCodeType.Declined;
         }
         response.Message = request.SourceHttpContext.Request.Form["response_message_pol"];
         XElement xmlResponseData = new XElement("responseData");
@@ -190,7 +190,7 @@ namespace Fenrotor.Gateway.PayU
           }
           else
           {
-            response.ResponseCode = ResponseCodeType.FullDecline;
+            response.ResponseCode = ResponseCodeType.Declined;
           }
           response.Message = request.SourceHttpContext.Request.Form["response_message_pol"];
           XElement xmlResponseData = new XElement("responseData");
@@ -233,7 +233,7 @@ namespace Fenrotor.Gateway.PayU
           }
           else
           {
-            response.ResponseCode = ResponseCodeType.FullDecline;
+            response.ResponseCode = ResponseCodeType.Declined;
             // Declined returns send the customer to the failure page; a success leaves the
             // redirect unset for the caller.
             response.PaymentRedirectUrl = request.FailureReturnUrl;

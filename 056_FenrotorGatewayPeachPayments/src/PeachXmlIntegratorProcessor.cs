@@ -60,9 +60,9 @@ namespace Fenrotor.Gateway.PeachPayments
             {
                 case CreditCardType.AmericanExpress:
                     return "AMEX";
-                case CreditCardType.Diners:
+                case CreditCardType.DinersClub:
                     return "DINERS";
-                case CreditCardType.DiscoverCard:
+                case CreditCardType.Discover:
                     return "DISCOVER";
                 case CreditCardType.JCB:
                     return "JCB";
@@ -78,7 +78,6 @@ namespace Fenrotor.Gateway.PeachPayments
                 case CreditCardType.Switch:
                     return "SWITCH";
                 case CreditCardType.VisaElectron:
-                case CreditCardType.Electron:
                     return "VELEC";
                 case CreditCardType.MasterCardMaestro:
                     return "MAESTRO";
@@ -141,7 +140,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    cpr.ResponseCode = ResponseCodeType.Rejected;
+                    cpr.ResponseCode = ResponseCodeType.Declined;
                 }
                 cpr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -198,7 +197,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    dpr.ResponseCode = ResponseCodeType.Rejected;
+                    dpr.ResponseCode = ResponseCodeType.Declined;
                 }
                 dpr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -265,7 +264,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    upr.ResponseCode = ResponseCodeType.Rejected;
+                    upr.ResponseCode = ResponseCodeType.Declined;
                 }
                 upr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -385,7 +384,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
                 
@@ -506,7 +505,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -572,7 +571,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -633,7 +632,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -698,7 +697,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -745,7 +744,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 
@@ -781,7 +780,7 @@ namespace Fenrotor.Gateway.PeachPayments
                 }
                 else
                 {
-                    tr.ResponseCode = ResponseCodeType.Rejected;
+                    tr.ResponseCode = ResponseCodeType.Declined;
                 }
                 tr.Message = xml.Descendants("processing").FirstOrDefault().Element("description").Value;
 

@@ -38,11 +38,11 @@ namespace Fenrotor.Gateway.Sage
 			clientID = "YOUR_CLIENT_ID";
 			clientSecret = "YOUR_CLIENT_SECRET";
 
-			SupportedMethods = SupportedMethodFlag.AuthorizeOnly |
-					SupportedMethodFlag.AuthorizeAndCapture |
-					SupportedMethodFlag.RefundTransaction |
+			SupportedMethods = SupportedMethodFlag.Authorize |
+					SupportedMethodFlag.Purchase |
+					SupportedMethodFlag.Refund |
 					SupportedMethodFlag.Capture |
-					SupportedMethodFlag.VoidTransaction;
+					SupportedMethodFlag.Void;
 
 			this.merchantID = merchantID;
 			this.merchantKey = merchantKey;
@@ -205,13 +205,13 @@ namespace Fenrotor.Gateway.Sage
 					switch (respond["cvvResult"])
 					{
 						case "Y":
-							response.CvvResponseCode = CvvResponseCodeType.Pass;
+							response.CvvResponseCode = CvvResponseCodeType.Match;
 							break;
 						case "P":
-							response.CvvResponseCode = CvvResponseCodeType.NotChecked;
+							response.CvvResponseCode = CvvResponseCodeType.NotAvailable;
 							break;
 						default:
-							response.CvvResponseCode = CvvResponseCodeType.Fail;
+							response.CvvResponseCode = CvvResponseCodeType.NoMatch;
 							break;
 					}
 
@@ -220,14 +220,14 @@ namespace Fenrotor.Gateway.Sage
 					{
 						case "M":
 						case "Y":
-							response.AvsResponseCode = AvsResponseCodeType.AvsAndZip;
+							response.AvsResponseCode = AvsResponseCodeType.ExactMatch;
 							break;
 						case "P":
-							response.AvsResponseCode = AvsResponseCodeType.Zip;
+							response.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
 							break;
 						case "F":
 						case "B":
-							response.AvsResponseCode = AvsResponseCodeType.Avs;
+							response.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;
 							break;
 						default:
 							response.AvsResponseCode = AvsResponseCodeType.NoMatch;
@@ -371,13 +371,13 @@ namespace Fenrotor.Gateway.Sage
 					switch (respond["cvvResult"])
 					{
 						case "Y":
-							response.CvvResponseCode = CvvResponseCodeType.Pass;
+							response.CvvResponseCode = CvvResponseCodeType.Match;
 							break;
 						case "P":
-							response.CvvResponseCode = CvvResponseCodeType.NotChecked;
+							response.CvvResponseCode = CvvResponseCodeType.NotAvailable;
 							break;
 						default:
-							response.CvvResponseCode = CvvResponseCodeType.Fail;
+							response.CvvResponseCode = CvvResponseCodeType.NoMatch;
 							break;
 					}
 
@@ -385,14 +385,14 @@ namespace Fenrotor.Gateway.Sage
 					{
 						case "M":
 						case "Y":
-							response.AvsResponseCode = AvsResponseCodeType.AvsAndZip;
+							response.AvsResponseCode = AvsResponseCodeType.ExactMatch;
 							break;
 						case "P":
-							response.AvsResponseCode = AvsResponseCodeType.Zip;
+							response.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
 							break;
 						case "F":
 						case "B":
-							response.AvsResponseCode = AvsResponseCodeType.Avs;
+							response.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;
 							break;
 						default:
 							response.AvsResponseCode = AvsResponseCodeType.NoMatch;

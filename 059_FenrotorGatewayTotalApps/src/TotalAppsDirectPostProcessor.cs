@@ -56,7 +56,7 @@ namespace Fenrotor.Gateway.TotalApps
 				case "Y":
 				case "D":
 				case "M":
-					return AvsResponseCodeType.Address_Match;
+					return AvsResponseCodeType.AddressMatchOnly;
 				case "E":
 				case "R":
 				case "S":
@@ -65,15 +65,15 @@ namespace Fenrotor.Gateway.TotalApps
 				case "G":
 				case "I":
 				case "B":
-					return AvsResponseCodeType.Not_Ready;
+					return AvsResponseCodeType.NotAvailable;
 				case "N":
 				case "C":
-					return AvsResponseCodeType.No_Match;
+					return AvsResponseCodeType.Declined;
 				case "Z":
 				case "P":
-					return AvsResponseCodeType.Zip_Match;
+					return AvsResponseCodeType.PostalCodeMatchOnly;
 				default:
-					return AvsResponseCodeType.Not_Applicable;
+					return AvsResponseCodeType.NotAvailable;
 			}
 		}
 
@@ -88,9 +88,9 @@ namespace Fenrotor.Gateway.TotalApps
 				case "M":
 					return CvvResponseCodeType.Match;
 				case "N":
-					return CvvResponseCodeType.Not_Ready;
+					return CvvResponseCodeType.NotAvailable;
 				default:
-					return CvvResponseCodeType.Not_Applicable;
+					return CvvResponseCodeType.NotAvailable;
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -238,7 +238,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -279,7 +279,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -313,7 +313,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -347,7 +347,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -398,7 +398,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -447,7 +447,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;
@@ -482,7 +482,7 @@ namespace Fenrotor.Gateway.TotalApps
 			}
 			catch (Exception ex)
 			{
-				response.ResponseCode = ResponseCodeType.System_Error;
+				response.ResponseCode = ResponseCodeType.SystemError;
 				response.Message = ex.Message;
 			}
 			return response;

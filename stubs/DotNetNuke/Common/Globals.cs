@@ -1,0 +1,133 @@
+// Stands in for the DNN platform (a plain stand-in): DotNetNuke.Common.Globals, URLs of the site's pages.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.StandIn;
+
+namespace DotNetNuke.Common
+{
+    public class Globals
+    {
+        public const string glbRoleAllUsers = "-1";
+        public const string glbRoleAllUsersName = "All Users";
+        public const string glbRoleUnauthUser = "-3";
+        public const string glbRoleUnauthUserName = "Unauthenticated Users";
+
+        public enum PerformanceSettings
+        {
+            NoCaching = 0,
+            LightCaching = 1,
+            ModerateCaching = 3,
+            HeavyCaching = 6
+        }
+
+        public enum PortalRegistrationType
+        {
+            NoRegistration = 0,
+            PrivateRegistration = 1,
+            PublicRegistration = 2,
+            VerifiedRegistration = 3
+        }
+
+        /// <summary>The application's virtual path without a trailing slash ("" at the root).</summary>
+        public static string ApplicationPath
+        {
+            get
+            {
+                string path = HttpRuntime.AppDomainAppVirtualPath;
+                if (string.IsNullOrEmpty(path) || path == "/") return string.Empty;
+                return path.TrimEnd('/');
+            }
+        }
+
+        public static bool IsEditMode()
+        {
+            var settings = PortalSettings.Current;
+            return settings != null && settings.UserMode == PortalSettings.Mode.Edit;
+        }
+
+        private static int CurrentTabId()
+        {
+            var settings = PortalSettings.Current;
+            return settings != null && settings.ActiveTab != null ? settings.ActiveTab.TabID : -1;
+        }
+
+        public static string NavigateURL()
+        {
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, string.Empty);
+        }
+
+        public static string NavigateURL(int tabID)
+        {
+            return NavigateURL(tabID, PortalSettings.Current, string.Empty);
+        }
+
+        public static string NavigateURL(string controlKey)
+        {
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, controlKey);
+        }
+
+        public static string NavigateURL(string controlKey, params string[] additionalParameters)
+        {
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, controlKey, additionalParameters);
+        }
+
+        public static string NavigateURL(int tabID, string controlKey)
+        {
+            return NavigateURL(tabID, PortalSettings.Current, controlKey);
+        }
+
+        public static string NavigateURL(int tabID, string controlKey, params string[] additionalParameters)
+        {
+            return NavigateURL(tabID, PortalSettings.Current, controlKey, additionalParameters);
+        }
+
+        public static string NavigateURL(int tabID, bool isSuperTab, PortalSettings settings, string controlKey, params string[] additionalParameters)
+        {
+            return NavigateURL(tabID, settings, controlKey, additionalParameters);
+        }
+
+        /// <summary>The URL of a tab: "{app}/Default.aspx?tabid=N[&amp;ctl=key][&amp;name=value...]".
+        /// Parameters come as "name=value" (or "name", "value" pairs without '=').</summary>
+        public static string NavigateURL(int tabID, PortalSettings settings, string controlKey, params string[] additionalParameters)
+        {
+            var query = new List<string> { "tabid=" + tabID };
+            if (!string.IsNullOrEmpty(controlKey)) query.Add("ctl=" + HttpUtility.UrlEncode(controlKey));
+            if (additionalParameters != null)
+            {
+                var parts = additionalParameters.Where(p => !string.IsNullOrEmpty(p)).ToArray();
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    if (parts[i].Contains("=")) query.Add(parts[i]);
+                    else if (i + 1 < parts.Length) { query.Add(parts[i] + "=" + parts[i + 1]); i++; }
+                    else query.Add(parts[i]);
+                }
+            }
+            return ApplicationPath + "/" + Site.PageName + "?" + string.Join("&", query);
+        }
+
+        /// <summary>A link given as a tab id becomes that tab's URL; other links are returned resolved.</summary>
+        public static string LinkClick(string Link, int TabID, int ModuleID)
+        {
+            if (string.IsNullOrEmpty(Link)) return string.Empty;
+            int linkTab;
+            if (int.TryParse(Link, out linkTab)) return NavigateURL(linkTab);
+            if (Link.StartsWith("~/")) return ApplicationPath + Link.Substring(1);
+            return Link;
+        }
+
+        public static string LoginURL(string returnURL, bool @override)
+        {
+            var parameters = string.IsNullOrEmpty(returnURL) ? new string[0] : new[] { "returnurl=" + HttpUtility.UrlEncode(returnURL) };
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, "Login", parameters);
+        }
+
+        public static string RegisterURL(string returnURL, string originalURL)
+        {
+            var parameters = string.IsNullOrEmpty(returnURL) ? new string[0] : new[] { "returnurl=" + HttpUtility.UrlEncode(returnURL) };
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, "Register", parameters);
+        }
+    }
+}

@@ -1,0 +1,128 @@
+// Stands in for the DNN platform (a plain stand-in): DotNetNuke.Data.DataProvider, DNN's data
+// provider, running SQL on the database of the "SiteSqlServer" connection string through the
+// ADO.NET provider that connection string names (the SQL Server stand-in here, SQL Server in DNN).
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.Common;
+using System.Text.RegularExpressions;
+
+namespace DotNetNuke.Data
+{
+    public abstract class DataProvider
+    {
+        private static readonly DataProvider instance = new SqlDataProvider();
+
+        public static DataProvider Instance()
+        {
+            return instance;
+        }
+
+        /// <summary>The name of DNN's connection string in &lt;connectionStrings&gt;.</summary>
+        internal const string ConnectionStringName = "SiteSqlServer";
+
+        internal string ConnectionString
+        {
+            get
+            {
+                var entry = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+                if (entry != null) return entry.ConnectionString;
+                var setting = ConfigurationManager.AppSettings[ConnectionStringName];
+                if (setting != null) return setting;
+                throw new ConfigurationErrorsException("The connection string \"" + ConnectionStringName + "\" is not configured.");
+            }
+        }
+
+        /// <summary>"dbo." unless the appSetting "databaseOwner" says otherwise.</summary>
+        internal string DatabaseOwner
+        {
+            get
+            {
+                var owner = ConfigurationManager.AppSettings["databaseOwner"];
+                if (string.IsNullOrEmpty(owner)) return "dbo.";
+                return owner.EndsWith(".") ? owner : owner + ".";
+            }
+        }
+
+        /// <summary>The table name prefix, from the appSetting "objectQualifier" (none by default).</summary>
+        internal string ObjectQualifier
+        {
+            get
+            {
+                var qualifier = ConfigurationManager.AppSettings["objectQualifier"] ?? "";
+                return qualifier.Length > 0 && !qualifier.EndsWith("_") ? qualifier + "_" : qualifier;
+            }
+        }
+
+        internal string ReplaceTokens(string sql)
+        {
+            return sql.Replace("{databaseOwner}", DatabaseOwner).Replace("{objectQualifier}", ObjectQualifier);
+        }
+
+        /// <summary>An open connection made by the provider the connection string names.</summary>
+        internal DbConnection OpenConnection()
+        {
+            var entry = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+            string provider = entry == null || string.IsNullOrEmpty(entry.ProviderName) ? "System.Data.SqlClient" : entry.ProviderName;
+            var connection = DbProviderFactories.GetFactory(provider).CreateConnection();
+            connection.ConnectionString = ConnectionString;
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>
+        /// Runs a query; the reader closes its connection when it is closed. Returns null when the
+        /// query fails.
+        /// </summary>
+        public virtual IDataReader ExecuteSQL(string sql)
+        {
+            DbConnection connection = null;
+            try
+            {
+                connection = OpenConnection();
+                var command = connection.CreateCommand();
+                command.CommandText = ReplaceTokens(sql);
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch (DbException)
+            {
+                if (connection != null) connection.Dispose();
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Runs a script whose batches are separated by GO lines. Each failing batch is reported
+        /// in the returned text (empty when all ran).
+        /// </summary>
+        public virtual string ExecuteScript(string script)
+        {
+            string errors = "";
+            using (var connection = OpenConnection())
+            {
+                foreach (var batch in Regex.Split(ReplaceTokens(script), @"^\s*GO\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline))
+                {
+                    if (batch.Trim().Length == 0) continue;
+                    try
+                    {
+                        using (var command = connection.CreateCommand())
+                        {
+                            command.CommandText = batch;
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        errors += ex + Environment.NewLine + Environment.NewLine + batch + Environment.NewLine + Environment.NewLine;
+                    }
+                }
+            }
+            return errors;
+        }
+    }
+
+    /// <summary>The provider for the "SiteSqlServer" database.</summary>
+    internal class SqlDataProvider : DataProvider
+    {
+    }
+}

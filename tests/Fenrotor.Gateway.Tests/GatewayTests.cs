@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using Fenrotor.Gateway;
+using Fenrotor.Gateway.Cardlink;
+using Fenrotor.Gateway.Elavon;
+using Fenrotor.Gateway.Moneris;
+using Fenrotor.Gateway.PayPal;
+using Xunit;
+
+namespace Fenrotor.Gateway.Tests
+{
+    public class ProcessorTests
+    {
+        [Fact]
+        public void CardTypeFollowsPrefixRulesInOrder()
+        {
+            Assert.Equal(CreditCardType.AmericanExpress, Processor.GetCreditCardTypeByCardNumber("378282246310005"));
+            Assert.Equal(CreditCardType.Discover, Processor.GetCreditCardTypeByCardNumber("6011111111111117"));
+            Assert.Equal(CreditCardType.MasterCard, Processor.GetCreditCardTypeByCardNumber("5555555555554444"));
+            Assert.Equal(CreditCardType.VisaDebit, Processor.GetCreditCardTypeByCardNumber("4013000000000000"));
+            Assert.Equal(CreditCardType.Visa, Processor.GetCreditCardTypeByCardNumber("4111111111111111"));
+            Assert.Equal(CreditCardType.Unknown, Processor.GetCreditCardTypeByCardNumber("9999"));
+        }
+
+        [Fact]
+        public void LuhnCheckAcceptsValidAndRejectsAlteredOrNonNumeric()
+        {
+            Assert.True(Processor.ValidateCreditCardNumber("79927398713"));
+            Assert.False(Processor.ValidateCreditCardNumber("79927398710"));
+            Assert.False(Processor.ValidateCreditCardNumber("4111a11111111111"));
+            Assert.False(Processor.ValidateCreditCardNumber(null));
+        }
+
+        [Fact]
+        public void RoutingNumberChecksumAndRange()
+        {
+            Assert.True(Processor.ValidateRoutingNumber("111000025"));
+            Assert.False(Processor.ValidateRoutingNumber("111000026"));
+            Assert.False(Processor.ValidateRoutingNumber("011000015"));
+            Assert.Throws<FormatException>(() => Processor.ValidateRoutingNumber("abc"));
+        }
+
+        [Fact]
+        public void ElavonInvoiceApprovesWithoutCall()
+        {
+            var response = new ElavonVirtualMerchantProcessor(true, "a", "u", "p").Invoice(new InvoiceRequest());
+            Assert.True(response.Approved);
+        }
+
+        [Fact]
+        public void CardlinkInvoiceBuildsSignedForm()
+        {
+            var processor = new CardlinkRedirectProcessor("mid1", "secret", "https://127.0.0.1/pay", "");
+            var response = processor.Invoice(new InvoiceRequest { UICultureCode = "en-GB", CurrencyCultureCode = "en-GB", Amount = 12.346m, Description = "d" });
+
+            Assert.True(response.Approved);
+            Assert.Contains("action=\"https://127.0.0.1/pay\"", response.PaymentFormPost);
+            Assert.Contains("name=\"orderAmount\" value=\"12.35\"", response.PaymentFormPost);
+            Assert.Contains("name=\"currency\" value=\"GBP\"", response.PaymentFormPost);
+            Assert.Contains("name=\"digest\"", response.PaymentFormPost);
+        }
+
+        [Fact]
+        public void CardlinkPostPurchaseChecksDigestAndStatus()
+        {
+            var processor = new CardlinkRedirectProcessor("mid1", "secret", "https://127.0.0.1/pay", "");
+            Func<string, string, PurchaseResponse> post = (status, digest) =>
+            {
+                string query = "version=2&mid=mid1&orderid=o1&status=" + status + "&orderAmount=10&currency=EUR&txId=t1&digest=" + HttpUtility.UrlEncode(digest);
+                var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/return", query), new HttpResponse(TextWriter.Null));
+                return processor.PostPurchase(new PurchaseRequest { SourceHttpContext = context });
+            };
+            Func<string, string> sign = status => Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("2mid1o1" + status + "10EURt1secret")));
+
+            Assert.True(post("CAPTURED", sign("CAPTURED")).Approved);
+            Assert.False(post("REFUSED", sign("REFUSED")).Approved);
+            var forged = post("CAPTURED", sign("REFUSED"));
+            Assert.False(forged.Approved);
+            Assert.Equal("t1", forged.TransactionID);
+        }
+
+        [Fact]
+        public void MonerisRefusesChannelItCannotMap()
+        {
+            var request = new PurchaseRequest { OrderID = "1", Amount = 1m, CreditCardNumber = "4242424242424242", ExpiryMonth = 1, ExpiryYear = 2030, PaymentChannel = PaymentChannelType.Recurring };
+            Assert.Throws<ArgumentOutOfRangeException>(() => new MonerisProcessor(true, "store", "token").Purchase(request));
+        }
+
+        [Fact]
+        public void PayPalDirectPaymentRefusesUnmappedCardType()
+        {
+            var request = new PurchaseRequest { CurrencyCultureCode = "en-US", CreditCardNumber = "3530111333300000", ExpiryMonth = 1, ExpiryYear = 2030, Amount = 1m };
+            Assert.Throws<ArgumentOutOfRangeException>(() => new DirectPaymentProcessor(true, "u", "p", "s").Purchase(request));
+        }
+    }
+}
