@@ -36,6 +36,12 @@ namespace Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler
             public static readonly string LocalSharedResourceFile = StringResources.StringTable.GetString(1588);
         }
 
+        public struct Urls
+        {
+            /// <summary>The address a licence is activated at (the suite's activation address, "{0}" the SKU).</summary>
+            public static readonly string Admin_LicenseActivation = "https://licensing.example/activate.aspx?sku={0}";
+        }
+
         public struct LocalizedStrings
         {
             public static readonly string Message_ConfirmDelete = StringResources.StringTable.GetString(1774);

@@ -30,7 +30,7 @@ namespace Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler
 
         public void Run()
         {
-            if (task.CommandType == (int)CommandTypes.NET)
+            if (task.CommandType == (int)CommandType.Assembly)
             {
                 Type t = Type.GetType(task.TypeFullName, true);
                 var handlerInstance = Activator.CreateInstance(t);
@@ -44,7 +44,7 @@ namespace Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler
                     mi.Invoke(handlerInstance, new object[] { });
                 }
             }
-            else if (task.CommandType == (int)CommandTypes.PowerShell)
+            else if (task.CommandType == (int)CommandType.PowerShell)
             {
                 var runspace = RunspaceFactory.CreateRunspace();
                 runspace.Open();
@@ -56,7 +56,7 @@ namespace Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler
 
                 runspace.Close();
             }
-            else if (task.CommandType == (int)CommandTypes.Shell)
+            else if (task.CommandType == (int)CommandType.Program)
             {
                 var si = new ProcessStartInfo();
                 si.CreateNoWindow = true;
@@ -76,11 +76,11 @@ namespace Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler
 
                 Process.Start(si);
             }
-            else if (task.CommandType == (int)CommandTypes.TSql)
+            else if (task.CommandType == (int)CommandType.SQL)
             {
                 DataProvider.Instance().ExecuteScript(task.Command);
             }
-            else if (task.CommandType == (int)CommandTypes.Razor)
+            else if (task.CommandType == (int)CommandType.Razor)
             {
                 try
                 {

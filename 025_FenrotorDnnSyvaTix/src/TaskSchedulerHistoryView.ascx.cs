@@ -19,7 +19,6 @@ using DotNetNuke.UI.Skins.Controls;
 
 using Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler;
 using Fenrotor.Dnn.SyvaTix.Models;
-using Fenrotor.Dnn.SyvaTix.ScheduleEditor;
 using Fenrotor.Web.UI.WebControls;
 
 namespace Fenrotor.Dnn.SyvaTix

@@ -8,6 +8,7 @@ using DotNetNuke.UI.Skins.Controls;
 using Fenrotor.Web.UI.WebControls;
 using DotNetNuke.Entities.Modules;
 using Fenrotor.Web.UI.WebUserControls.Dnn;
+using Global = Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.Global;
 
 namespace Fenrotor.Dnn.SyvaTix
 {

@@ -289,7 +289,7 @@ namespace Fenrotor.Dnn.SyvaTix
 		private void FillSchedule(ScheduleItem schedule)
 		{
 			schedule.FriendlyName = "SyvaTix - " + this.NameTextBox.Text;
-			schedule.TypeFullName = "Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.TaskScheduler, Fenrotor.Dnn.SyvaTix";
+			schedule.TypeFullName = "Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.GeneralScheduler, Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler";
 			schedule.ScheduleStartDate = (string.IsNullOrEmpty(this.ScheduleStartDateTextBox.Text)) ? Null.NullDate : DateTime.Parse(this.ScheduleStartDateTextBox.Text);
 			schedule.TimeLapse = int.Parse(this.TimeLapseTextBox.Text);
 			schedule.TimeLapseMeasurement = this.TimeLapseMeasurementDropDownList.SelectedValue;

@@ -1,11 +1,12 @@
 #!/bin/sh
-# Makes the local CA and the remote services stand-in's server certificate (certs/, outside git)
-# and makes Mono trust the CA (cert-sync --user: the CA goes into this user's Mono store).
+# Makes the local CA and the remote services stand-in's server certificate, once per user
+# (~/.local/share/remote-services-stand-in, shared by every checkout on the machine), and makes
+# Mono trust the CA (cert-sync --user: the CA goes into this user's Mono store).
 # Usage: stubs/RemoteServices/make-ca.sh [--force]
 set -e
-cd "$(dirname "$0")"
-mkdir -p certs
-cd certs
+CERTS="${HOME}/.local/share/remote-services-stand-in"
+mkdir -p "$CERTS"
+cd "$CERTS"
 if [ -f server.pfx ] && [ "$1" != "--force" ]; then
   cert-sync --quiet --user ca.crt
   exit 0
@@ -23,7 +24,7 @@ licensing.example activation.example localhost"
 SAN=""
 for h in $HOSTS; do SAN="${SAN:+$SAN,}DNS:$h"; done
 SAN="$SAN,IP:127.0.0.1"
-openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Remote Services Stand-in CA" \
+openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Remote Services Stand-in CA $(date +%s)" \
   -keyout ca.key -out ca.crt -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
 openssl req -newkey rsa:2048 -nodes -subj "/CN=remote-services.stand-in" -keyout server.key -out server.csr 2>/dev/null
 printf "subjectAltName=%s\nbasicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\n" "$SAN" > server.ext

@@ -14,7 +14,7 @@ namespace Fenrotor.Dnn.SyvaTix.Models
         public TaskModel MapTaskModel(Task task)
         {
             Command = task.Command;
-            CommandType = task.CommandType;
+            CommandType = (CommandType)task.CommandType;
             CreateDate = task.CreateDate;
             Description = task.Description;
             TypeFullName = task.TypeFullName;

@@ -59,13 +59,23 @@ namespace DotNetNuke.Data
             return sql.Replace("{databaseOwner}", DatabaseOwner).Replace("{objectQualifier}", ObjectQualifier);
         }
 
+        // Read on first use and kept: outside a web host (tests), Mono's System.Web swaps in its own
+        // configuration once HttpRuntime starts (DataCache), which no longer reads the app's config file.
+        private DbProviderFactory factory;
+        private string connectionString;
+
         /// <summary>An open connection made by the provider the connection string names.</summary>
         internal DbConnection OpenConnection()
         {
-            var entry = ConfigurationManager.ConnectionStrings[ConnectionStringName];
-            string provider = entry == null || string.IsNullOrEmpty(entry.ProviderName) ? "System.Data.SqlClient" : entry.ProviderName;
-            var connection = DbProviderFactories.GetFactory(provider).CreateConnection();
-            connection.ConnectionString = ConnectionString;
+            if (factory == null)
+            {
+                var entry = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+                string provider = entry == null || string.IsNullOrEmpty(entry.ProviderName) ? "System.Data.SqlClient" : entry.ProviderName;
+                connectionString = ConnectionString;
+                factory = DbProviderFactories.GetFactory(provider);
+            }
+            var connection = factory.CreateConnection();
+            connection.ConnectionString = connectionString;
             connection.Open();
             return connection;
         }

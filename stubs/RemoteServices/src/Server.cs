@@ -40,9 +40,14 @@ namespace RemoteServices
 
         public int Port => ((IPEndPoint)this.listener.LocalEndpoint).Port;
 
-        /// <summary>The server certificate made by make-ca.sh, found upward from the program's folder.</summary>
+        /// <summary>The server certificate made by make-ca.sh, in this user's data folder or upward from the program's folder.</summary>
         public static string FindCertificate()
         {
+            string shared = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "remote-services-stand-in", "server.pfx");
+            if (File.Exists(shared))
+            {
+                return shared;
+            }
             for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {
                 foreach (string path in new[] { "certs/server.pfx", "stubs/RemoteServices/certs/server.pfx" })

@@ -1,0 +1,14 @@
+namespace StringResources
+{
+    /// <summary>
+    /// Hidden string table of this assembly (see gaps/other.md B): present only so its callers
+    /// compile. It holds no strings and decodes nothing, so every lookup returns null.
+    /// </summary>
+    internal static class StringTable
+    {
+        internal static string GetString(int offset)
+        {
+            return null;
+        }
+    }
+}

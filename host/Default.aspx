@@ -1,0 +1,12 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Fenrotor.Host.DefaultPage" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title>Site</title></head>
+<body>
+  <form id="Form" runat="server">
+    <div id="menu"><asp:Literal ID="Menu" runat="server" /></div>
+    <h1><asp:Literal ID="TabName" runat="server" /></h1>
+    <asp:PlaceHolder ID="ContentPane" runat="server" />
+  </form>
+</body>
+</html>

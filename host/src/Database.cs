@@ -1,0 +1,88 @@
+// First start: the DNN stand-in's SQL script and each module's SQL scripts run on the empty database,
+// as DNN runs a module's install scripts (batches split at "GO", DNN's tokens replaced).
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Fenrotor.Host
+{
+    public static class Database
+    {
+        public const string ConnectionStringName = "SiteSqlServer";
+
+        public static DbConnection Open()
+        {
+            var settings = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+            var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+            connection.ConnectionString = settings.ConnectionString;
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>The database file named by the connection string ("Data Source"), under App_Data when relative.</summary>
+        public static string FilePath(string appRoot)
+        {
+            var builder = new DbConnectionStringBuilder { ConnectionString = ConfigurationManager.ConnectionStrings[ConnectionStringName].ConnectionString };
+            object source;
+            if (!builder.TryGetValue("Data Source", out source)) return null;
+            string path = ((string)source).Replace("|DataDirectory|", Path.Combine(appRoot, "App_Data") + Path.DirectorySeparatorChar);
+            return Path.IsPathRooted(path) ? path : Path.Combine(appRoot, path);
+        }
+
+        /// <summary>Runs the scripts when the database file does not exist yet.</summary>
+        public static void InstallOnFirstStart(string appRoot, string repoRoot)
+        {
+            string file = FilePath(appRoot);
+            if (file == null || File.Exists(file)) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+
+            var scripts = new List<string>();
+            scripts.AddRange(ScriptsIn(Path.Combine(repoRoot, "stubs", "DotNetNuke")));
+            foreach (var folder in SiteFile.Modules.SelectMany(m => m.SqlFolders).Distinct())
+                scripts.AddRange(ScriptsIn(Path.Combine(repoRoot, folder)));
+
+            try
+            {
+                RunScripts(scripts);
+            }
+            catch
+            {
+                // A half-made database would count as made on the next start.
+                File.Delete(file);
+                throw;
+            }
+        }
+
+        private static void RunScripts(List<string> scripts)
+        {
+            using (var connection = Open())
+            {
+                foreach (var script in scripts)
+                {
+                    foreach (var batch in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                    {
+                        string sql = batch.Replace("{databaseOwner}", "dbo.").Replace("{objectQualifier}", "").Trim();
+                        if (sql.Length == 0) continue;
+                        using (var command = connection.CreateCommand())
+                        {
+                            command.CommandText = sql;
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
+        }
+
+        private static IEnumerable<string> ScriptsIn(string folder)
+        {
+            if (!Directory.Exists(folder)) return new string[0];
+            return Directory.GetFiles(folder, "*.sql", SearchOption.AllDirectories)
+                .Where(f => !f.Contains(Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar) && !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
+                .OrderBy(f => f, StringComparer.Ordinal);
+        }
+    }
+}

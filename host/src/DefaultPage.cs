@@ -1,0 +1,81 @@
+// The one page of the host: it shows a tab of the site with the module on it, the way DNN's skin
+// does: the control for the requested key (view by default, "ctl" in the query for the others) is
+// loaded from its .ascx path and given its ModuleInfo; PortalSettings and the signed-in user come
+// from the request.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using DotNetNuke.Common;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
+using SiteStore = DotNetNuke.StandIn.Site;
+
+namespace Fenrotor.Host
+{
+    public class DefaultPage : Page
+    {
+        protected Literal Menu;
+        protected Literal TabName;
+        protected PlaceHolder ContentPane;
+
+        /// <summary>The request runs in the portal's culture, as DNN's pages set it.</summary>
+        protected override void InitializeCulture()
+        {
+            var culture = new CultureInfo(PortalSettings.Current.CultureCode ?? "en-US");
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
+            base.InitializeCulture();
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            var settings = PortalSettings.Current;
+            var user = UserController.Instance.GetCurrentUserInfo();
+            string key = Request.QueryString["ctl"] ?? string.Empty;
+
+            if (string.Equals(key, "Login", StringComparison.OrdinalIgnoreCase))
+            {
+                Response.Redirect("~/Login.aspx?returnurl=" + HttpUtility.UrlEncode(Globals.NavigateURL()), true);
+                return;
+            }
+
+            var menu = new StringBuilder();
+            lock (SiteStore.SyncRoot)
+                foreach (var tab in SiteStore.Tabs)
+                    menu.AppendFormat("<a href=\"{0}\">{1}</a> | ", HttpUtility.HtmlAttributeEncode(Globals.NavigateURL(tab.TabID)), HttpUtility.HtmlEncode(tab.TabName));
+            menu.Append(user.UserID < 0 ? "<a href=\"Login.aspx\">Sign in</a>" : HttpUtility.HtmlEncode(user.DisplayName) + " <a href=\"Login.aspx?logout=true\">Sign out</a>");
+            Menu.Text = menu.ToString();
+            TabName.Text = HttpUtility.HtmlEncode(settings.ActiveTab.TabName);
+
+            var module = SiteFile.GetModuleOnTab(settings.ActiveTab.TabID);
+            string source;
+            if (module == null || !module.Controls.TryGetValue(key, out source))
+            {
+                if (key.Length > 0) throw new HttpException(404, "No control " + key + " on this page.");
+                return;
+            }
+
+            // As DNN grants by default: anyone views a module, the portal's administrators edit it.
+            if (key.Length > 0 && !user.IsInRole(settings.AdministratorRoleName))
+            {
+                Response.Redirect("~/Login.aspx?returnurl=" + HttpUtility.UrlEncode(Request.RawUrl), true);
+                return;
+            }
+
+            var control = LoadControl("~/" + source);
+            control.ID = Path.GetFileNameWithoutExtension(source);
+            var moduleControl = control as PortalModuleBase;
+            if (moduleControl != null) moduleControl.ModuleConfiguration = module.Info;
+            var container = new Panel { ID = "ctr" + module.Info.ModuleID, CssClass = "DNNModuleContent" };
+            container.Controls.Add(control);
+            ContentPane.Controls.Add(container);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// Global.asax of the host: what DNN does when its application starts and on each request.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Http;
+using System.Xml.Linq;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Services.Exceptions;
+using SiteStore = DotNetNuke.StandIn.Site;
+using DotNetNuke.Web.Api;
+
+namespace Fenrotor.Host
+{
+    public class HostApplication : HttpApplication
+    {
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            HttpCapabilitiesBase.BrowserCapabilitiesProvider = new BrowserCapabilitiesProvider();
+            string appRoot = HttpRuntime.AppDomainAppPath;
+            string sitePath = Path.Combine(appRoot, "site.xml");
+            SiteStore.RootPath = appRoot;
+            SiteFile.Load(sitePath, (string)XElement.Load(sitePath).Element("portal").Attribute("alias"));
+            Database.InstallOnFirstStart(appRoot, Path.GetDirectoryName(appRoot.TrimEnd(Path.DirectorySeparatorChar)));
+            MapServiceRoutes();
+            GlobalConfiguration.Configuration.EnsureInitialized();
+            Scheduler.Start(TimeSpan.FromMinutes(1));
+        }
+
+        protected void Application_End(object sender, EventArgs e)
+        {
+            Scheduler.Stop();
+        }
+
+        /// <summary>Each request knows its portal and active tab, as DNN's pages and services do
+        /// (the tab from "tabid" in the query, or the "TabId" header a service call carries).</summary>
+        protected void Application_BeginRequest(object sender, EventArgs e)
+        {
+            int tabId;
+            if (!int.TryParse(Request.QueryString["tabid"] ?? Request.Headers["TabId"], out tabId)) tabId = -1;
+            PortalAliasInfo alias;
+            lock (SiteStore.SyncRoot) alias = SiteStore.PortalAliases.FirstOrDefault(a => a.PortalID == SiteFile.PortalId);
+            Context.Items["PortalSettings"] = new PortalSettings(tabId, alias);
+        }
+
+        /// <summary>Every IServiceRouteMapper in the site's assemblies maps its routes onto Web API 2,
+        /// under /DesktopModules/&lt;folder&gt;/API/..., as DNN's ServicesRoutingManager does.</summary>
+        private static void MapServiceRoutes()
+        {
+            var mapRoute = new HostMapRoute();
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                foreach (var type in types.Where(t => typeof(IServiceRouteMapper).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface))
+                {
+                    try { ((IServiceRouteMapper)Activator.CreateInstance(type)).RegisterRoutes(mapRoute); }
+                    catch (Exception ex) { Exceptions.LogException(ex); }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+// The host's sign-in page (forms authentication): a user of the site store signs in with name and
+// password and is sent back to the local URL given as "returnurl"; "logout" signs out.
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Users;
+
+namespace Fenrotor.Host
+{
+    public class LoginPage : Page
+    {
+        protected Label Message;
+        protected TextBox Username;
+        protected TextBox Password;
+        protected Button SignIn;
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            SignIn.Click += SignIn_Click;
+            if (Request.QueryString["logout"] != null)
+            {
+                FormsAuthentication.SignOut();
+                Response.Redirect("~/Default.aspx", true);
+            }
+        }
+
+        private void SignIn_Click(object sender, EventArgs e)
+        {
+            var settings = PortalSettings.Current;
+            var user = UserController.GetUserByName(settings.PortalId, Username.Text);
+            if (user == null || user.IsDeleted || !user.Membership.Approved || user.Membership.Password != Password.Text)
+            {
+                Message.Text = "The user name or password is not right.";
+                return;
+            }
+            UserController.UserLogin(settings.PortalId, user, settings.PortalName, Request.UserHostAddress, false);
+            string returnUrl = Request.QueryString["returnurl"];
+            bool local = !string.IsNullOrEmpty(returnUrl) && returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\");
+            Response.Redirect(local ? returnUrl : "~/Default.aspx", false);
+        }
+    }
+}

@@ -1,0 +1,116 @@
+// The host's site file (site.xml): the portal, its pages and the module on each, the admin user and
+// the scheduled tasks, put into the DNN stand-in's site store as DNN reads them from its database.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Modules.Definitions;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Tabs;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Roles;
+using DotNetNuke.Services.Scheduling;
+using DotNetNuke.StandIn;
+
+namespace Fenrotor.Host
+{
+    /// <summary>A module placed on a page: its DNN record, its folder, its control keys and where its SQL scripts are.</summary>
+    public class SiteModule
+    {
+        public ModuleInfo Info;
+        public string Folder;
+        public Dictionary<string, string> Controls = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public string[] SqlFolders = new string[0];
+    }
+
+    public static class SiteFile
+    {
+        public static readonly List<SiteModule> Modules = new List<SiteModule>();
+        public static int PortalId;
+
+        public static SiteModule GetModuleOnTab(int tabId)
+        {
+            return Modules.FirstOrDefault(m => m.Info.TabID == tabId);
+        }
+
+        /// <summary>Reads the site file and fills the site store: portal, alias, roles, admin user, pages, modules, schedule.</summary>
+        public static void Load(string path, string httpAlias)
+        {
+            var site = XElement.Load(path);
+            var portal = site.Element("portal");
+            PortalId = (int)portal.Attribute("id");
+            var pages = site.Elements("page").ToList();
+
+            lock (Site.SyncRoot)
+            {
+                Site.DefaultPortalId = PortalId;
+                var adminRole = new RoleInfo { RoleID = 0, PortalID = PortalId, RoleName = "Administrators" };
+                var registeredRole = new RoleInfo { RoleID = 1, PortalID = PortalId, RoleName = "Registered Users" };
+                Site.Roles.Add(adminRole);
+                Site.Roles.Add(registeredRole);
+                Site.Portals.Add(new PortalInfo
+                {
+                    PortalID = PortalId,
+                    PortalName = (string)portal.Attribute("name"),
+                    HomeDirectory = "Portals/" + PortalId,
+                    HomeTabId = pages.Count > 0 ? (int)pages[0].Attribute("tabId") : -1,
+                    AdministratorRoleId = adminRole.RoleID,
+                    AdministratorRoleName = adminRole.RoleName,
+                    RegisteredRoleName = registeredRole.RoleName
+                });
+                Site.PortalAliases.Add(new PortalAliasInfo { PortalAliasID = 1, PortalID = PortalId, HTTPAlias = httpAlias, IsPrimary = true });
+
+                int order = 0;
+                foreach (var page in pages)
+                {
+                    int tabId = (int)page.Attribute("tabId");
+                    Site.Tabs.Add(new TabInfo { TabID = tabId, PortalID = PortalId, ParentId = -1, TabName = (string)page.Attribute("name"), Title = (string)page.Attribute("name"), IsVisible = true, TabOrder = order++ });
+                    foreach (var module in page.Elements("module"))
+                    {
+                        int moduleId = (int)module.Attribute("id");
+                        var desktopModule = new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("title"), FolderName = (string)module.Attribute("folder") };
+                        var definition = new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = desktopModule.ModuleName, FriendlyName = desktopModule.ModuleName };
+                        var info = new ModuleInfo { ModuleID = moduleId, TabModuleID = moduleId, TabID = tabId, PortalID = PortalId, ModuleDefID = definition.ModuleDefID, ModuleTitle = desktopModule.FriendlyName, PaneName = "ContentPane" };
+                        Site.DesktopModules.Add(desktopModule);
+                        Site.ModuleDefinitions.Add(definition);
+                        Site.Modules.Add(info);
+
+                        var siteModule = new SiteModule { Info = info, Folder = desktopModule.FolderName };
+                        foreach (var control in module.Elements("control"))
+                            siteModule.Controls[(string)control.Attribute("key") ?? ""] = (string)control.Attribute("src");
+                        siteModule.SqlFolders = ((string)module.Attribute("sql") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        Modules.Add(siteModule);
+                    }
+                }
+
+            }
+
+            foreach (var schedule in site.Elements("schedule"))
+            {
+                SchedulingProvider.Instance().AddSchedule(new ScheduleItem
+                {
+                    FriendlyName = (string)schedule.Attribute("name"),
+                    TypeFullName = (string)schedule.Attribute("type"),
+                    TimeLapse = (int)schedule.Attribute("timeLapse"),
+                    TimeLapseMeasurement = (string)schedule.Attribute("measurement"),
+                    Enabled = true
+                });
+            }
+
+            // The admin user, made on each start (users are kept in the site store).
+            var admin = site.Element("admin");
+            var user = new UserInfo { PortalID = PortalId, Username = (string)admin.Attribute("username"), Email = (string)admin.Attribute("email"), DisplayName = "Administrator" };
+            user.Membership.Password = (string)admin.Attribute("password");
+            user.Membership.Approved = true;
+            UserController.CreateUser(ref user);
+            lock (Site.SyncRoot)
+            {
+                Site.UserRoles.Add(new UserRoleInfo { UserRoleID = 1, UserID = user.UserID, RoleID = 0, PortalID = PortalId, RoleName = "Administrators" });
+                Site.UserRoles.Add(new UserRoleInfo { UserRoleID = 2, UserID = user.UserID, RoleID = 1, PortalID = PortalId, RoleName = "Registered Users" });
+                Site.Portals.First(p => p.PortalID == PortalId).AdministratorId = user.UserID;
+            }
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace Fenrotor.Host.Tests
+{
+    /// <summary>Starts the host the README's way (host/start.sh) on a new database and signs in as the admin; stops it at the end.</summary>
+    public class HostFixture : IDisposable
+    {
+        public readonly string HostDir;
+        public readonly CookieContainer Cookies = new CookieContainer();
+        public const string BaseUrl = "http://127.0.0.1:8080/";
+        public const string OptimizerPage = "Default.aspx?tabid=2";
+
+        public HostFixture()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "host", "start.sh"))) dir = Path.GetDirectoryName(dir);
+            HostDir = Path.Combine(dir, "host");
+            File.Delete(Path.Combine(HostDir, "App_Data", "site.db"));
+            Assert.Equal(0, Run("start.sh"));
+
+            var login = Get("Login.aspx");
+            var fields = Form(login);
+            fields["Username"] = "admin";
+            fields["Password"] = "Admin-1234";
+            fields["SignIn"] = "Sign in";
+            string home = Post("Login.aspx", fields);
+            Assert.Contains("Sign out", home);
+        }
+
+        private int Run(string arguments)
+        {
+            var start = new ProcessStartInfo("bash", Path.Combine(HostDir, arguments)) { UseShellExecute = false };
+            using (var process = Process.Start(start))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        public string Get(string path) { return Send(path, null); }
+
+        public string Post(string path, Dictionary<string, string> fields)
+        {
+            return Send(path, string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))));
+        }
+
+        private string Send(string path, string body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(BaseUrl + path);
+            request.CookieContainer = Cookies;
+            request.UserAgent = "Mozilla/5.0";
+            request.Timeout = 300000;
+            if (body != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (var stream = request.GetRequestStream()) { var bytes = Encoding.UTF8.GetBytes(body); stream.Write(bytes, 0, bytes.Length); }
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>The values a browser would post from the page's form: inputs, checked boxes, selected options.</summary>
+        public static Dictionary<string, string> Form(string html)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(html, "<input [^>]*>"))
+            {
+                string name = Attribute(input.Value, "name"), type = Attribute(input.Value, "type");
+                if (name == null || type == "submit" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked"))) continue;
+                fields[name] = Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : "");
+            }
+            foreach (Match select in Regex.Matches(html, "<select [^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                var selected = Regex.Match(select.Groups[1].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                fields[Attribute(select.Value, "name")] = selected.Success ? selected.Groups[1].Value : "";
+            }
+            return fields;
+        }
+
+        private static string Attribute(string tag, string name)
+        {
+            var match = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+            return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+        }
+
+        /// <summary>Saves the optimizer's settings form with view state kept in the database and the given duration.</summary>
+        public string SaveDatabaseStorage(string page, int duration)
+        {
+            var fields = Form(page);
+            fields[Regex.Match(page, "name=\"([^\"]*ViewStateActiveCheckBox)\"").Groups[1].Value] = "on";
+            fields[fields.Keys.First(k => k.EndsWith("ViewStateStorageTypeDropDownList"))] = "4";
+            fields[fields.Keys.First(k => k.EndsWith("ViewStateStorageDurationTextBox"))] = duration.ToString();
+            fields["__EVENTTARGET"] = Regex.Match(page, "(?:&#39;|&quot;)([^&]*SaveLinkButton)(?:&#39;|&quot;)").Groups[1].Value;
+            fields["__EVENTARGUMENT"] = "";
+            return Post(OptimizerPage, fields);
+        }
+
+        public string Scalar(string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(HostDir, "App_Data", "site.db")))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand()) { command.CommandText = sql; return Convert.ToString(command.ExecuteScalar()); }
+            }
+        }
+
+        public void Dispose()
+        {
+            Run("start.sh stop");
+        }
+    }
+
+    public class HostTests : IClassFixture<HostFixture>
+    {
+        private readonly HostFixture host;
+
+        public HostTests(HostFixture host) { this.host = host; }
+
+        [Fact]
+        public void AdminSavesDatabaseStorageOnTheOptimizerPage()
+        {
+            host.SaveDatabaseStorage(host.Get(HostFixture.OptimizerPage), 25);
+
+            Assert.Equal("1|4|25", host.Scalar("SELECT ViewStateActive || '|' || ViewStateStorageType || '|' || ViewStateStorageDuration FROM SybeVik_Configuration WHERE PortalID = 0"));
+        }
+
+        [Fact]
+        public void PostBackKeepsViewStateStoredInTheDatabase()
+        {
+            host.SaveDatabaseStorage(host.Get(HostFixture.OptimizerPage), 20);
+            string page = host.Get(HostFixture.OptimizerPage);
+            string key = StateKey(page);
+
+            string after = host.SaveDatabaseStorage(page, 30);
+
+            // The page carries only the key of its state, kept in the database; the post back loads it
+            // (the tab list, built on the first load only, is still there) and stores it again under the same key.
+            Assert.Equal("1", host.Scalar("SELECT COUNT(*) FROM SybeVik_ViewState WHERE replace(lower(ViewStateGUID), '-', '') = '" + key + "'"));
+            Assert.Equal(key, StateKey(after));
+            Assert.Contains("Optimizer</label>", after);
+            Assert.Equal("30", host.Scalar("SELECT ViewStateStorageDuration FROM SybeVik_Configuration WHERE PortalID = 0"));
+        }
+
+        /// <summary>The key of the state kept in the database ("#4" and a GUID) that the page's view state field holds.</summary>
+        private static string StateKey(string page)
+        {
+            string state = Encoding.UTF8.GetString(Convert.FromBase64String(HostFixture.Form(page)["__VIEWSTATE"]));
+            var key = Regex.Match(state, "#4([0-9a-f]{32})");
+            Assert.True(key.Success, "no database key in the view state");
+            return key.Groups[1].Value;
+        }
+    }
+}
