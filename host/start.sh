@@ -38,9 +38,14 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   [ -n "$folder" ] && [ -n "$source" ] || continue
   (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.resx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
     mkdir -p "$HOST/DesktopModules/$folder/$(dirname "$f")"
-    cp "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"
+    # Copied once: a view's file time is what some modules' trial periods count from.
+    cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"
   done
 done
+
+# The shared user controls (080) go where the modules' views register them: ~/controls/.
+mkdir -p "$HOST/controls"
+cp -n "$ROOT"/080_FenrotorWebUIWebUserControlsDnn/src/*.ascx "$HOST/controls/"
 
 cat > "$RUN/nginx.conf" <<CONF
 daemon on;
@@ -70,6 +75,8 @@ http {
 CONF
 
 cd "$HOST"
+# Mono reads "/path" as an absolute file: URI unless told to do as .NET does.
+export MONO_URI_DOTNETRELATIVEORABSOLUTE=true
 setsid fastcgi-mono-server4 /applications=/:"$HOST" /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=True \
   > "$RUN/fastcgi.log" 2>&1 < /dev/null &
 echo $! > "$RUN/fastcgi.pid"

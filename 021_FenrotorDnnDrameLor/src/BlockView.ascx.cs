@@ -7,6 +7,7 @@ using DotNetNuke.Framework;
 using DotNetNuke.Security;
 
 using Fenrotor.Business.Fenrotor.DrameLor;
+using Content = Fenrotor.Business.Fenrotor.DrameLor.Content;
 
 using System;
 

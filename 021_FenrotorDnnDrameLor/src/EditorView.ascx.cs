@@ -11,6 +11,7 @@ using DotNetNuke.Security;
 using DotNetNuke.Web.Client.ClientResourceManagement;
 
 using Fenrotor.Business.Fenrotor.DrameLor;
+using Content = Fenrotor.Business.Fenrotor.DrameLor.Content;
 
 using Fenrotor.ComponentModel;
 

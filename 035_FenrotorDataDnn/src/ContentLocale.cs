@@ -8,18 +8,8 @@ using DotNetNuke.Services.Localization;
 
 namespace Fenrotor.Data.Dnn
 {
-    public class ContentLocale
+    public static class ContentLocale
     {
-        #region Constructors
-
-        /// <summary>
-        /// Protected constructor: every member is static, so instances are not created directly,
-        /// but subclasses remain possible.
-        /// </summary>
-        protected ContentLocale() { }
-
-        #endregion
-        
         #region Public methods
 
         /// <summary>
@@ -27,7 +17,7 @@ namespace Fenrotor.Data.Dnn
         /// not contain the given culture, fallback is attempted: portal settings > default language > system language
         /// then the first en-xxx, then empty string
         /// </summary>
-        public static string GetValue(XElement xLocale, string cultureCode)
+        public static string GetValue(this XElement xLocale, string cultureCode)
         {
             return GetValue(xLocale, cultureCode, true);
         }
@@ -37,7 +27,7 @@ namespace Fenrotor.Data.Dnn
         /// not contain the given culture, fallback can be attempted based on attemptFallback: 
         /// portal settings > default language > system language, then the first en-xxx, then empty string
         /// </summary>
-        public static string GetValue(XElement xLocale, string cultureCode, bool attemptFallback)
+        public static string GetValue(this XElement xLocale, string cultureCode, bool attemptFallback)
         {
             // Null input gives null, while a found-nothing lookup gives an empty string; callers
             // that test for empty text need to handle both.
@@ -106,7 +96,7 @@ namespace Fenrotor.Data.Dnn
         /// not contain the given culture, fallback is attempted: portal settings > default language > system language
         /// then the first en-xxx, then empty string
         /// </summary>
-        public static string GetValue(XElement xLocale)
+        public static string GetValue(this XElement xLocale)
         {
             // Uses the thread's CurrentCulture name, such as "en-US", not CurrentUICulture.
             return GetValue(xLocale, Thread.CurrentThread.CurrentCulture.Name);
@@ -117,7 +107,7 @@ namespace Fenrotor.Data.Dnn
         /// not contain the given culture, fallback is attempted based on attemptFallback: 
         /// portal settings > default language > system language, then the first en-xxx, then empty string
         /// </summary>
-        public static string GetValue(XElement xLocale, bool attemptFallback)
+        public static string GetValue(this XElement xLocale, bool attemptFallback)
         {
             return GetValue(xLocale, Thread.CurrentThread.CurrentCulture.Name, attemptFallback);
         }
@@ -153,7 +143,7 @@ namespace Fenrotor.Data.Dnn
         /// Create a copy of the locale from the given xml element into a Dictionary, mapping locale name to 
         /// locale value
         /// </summary>
-        public static Dictionary<string, string> GetAllLocales(XElement xLocale)
+        public static Dictionary<string, string> GetAllLocales(this XElement xLocale)
         {
             // Reading and writing of the dictionary and value forms is delegated to DataLocale;
             // this class only adds the culture-aware lookup in GetValue.
@@ -163,7 +153,7 @@ namespace Fenrotor.Data.Dnn
         /// <summary>
         /// Retrieves all values, disregarding named locale
         /// </summary>
-        public static List<string> GetAllValueAnyLocale(XElement xLocale)
+        public static List<string> GetAllValueAnyLocale(this XElement xLocale)
         {
             return DataLocale.GetAllValueAnyLocale(xLocale);
         }
@@ -172,7 +162,7 @@ namespace Fenrotor.Data.Dnn
         /// Add a new name + value to the xml, overwriting if named locale already exists. Appends to the greater xml object if 
         /// Xml is null or does not match the expected format
         /// </summary>
-        public static XElement SetValue(XElement xLocale, string cultureCode, string value)
+        public static XElement SetValue(this XElement xLocale, string cultureCode, string value)
         {
             return DataLocale.SetValue(xLocale, cultureCode, value);
         }
@@ -180,7 +170,7 @@ namespace Fenrotor.Data.Dnn
         /// <summary>
         /// Assumes that there is only one value regardless of locale
         /// </summary>
-        public static XElement SetValue(XElement xLocale, string value)
+        public static XElement SetValue(this XElement xLocale, string value)
         {
             return DataLocale.SetValue(xLocale, value);
         }

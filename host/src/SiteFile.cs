@@ -70,8 +70,8 @@ namespace Fenrotor.Host
                     foreach (var module in page.Elements("module"))
                     {
                         int moduleId = (int)module.Attribute("id");
-                        var desktopModule = new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("title"), FolderName = (string)module.Attribute("folder") };
-                        var definition = new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = desktopModule.ModuleName, FriendlyName = desktopModule.ModuleName };
+                        var desktopModule = new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)module.Attribute("moduleName") ?? (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("title"), FolderName = (string)module.Attribute("folder") };
+                        var definition = new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("definition") };
                         var info = new ModuleInfo { ModuleID = moduleId, TabModuleID = moduleId, TabID = tabId, PortalID = PortalId, ModuleDefID = definition.ModuleDefID, ModuleTitle = desktopModule.FriendlyName, PaneName = "ContentPane" };
                         Site.DesktopModules.Add(desktopModule);
                         Site.ModuleDefinitions.Add(definition);

@@ -1,0 +1,14 @@
+namespace Localization
+{
+    /// <summary>
+    /// The module's hidden string table (see the README): only the lookup, so its callers compile.
+    /// It holds no strings and returns null.
+    /// </summary>
+    public static class StringTable
+    {
+        public static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int index)
+        {
+            return null;
+        }
+    }
+}
