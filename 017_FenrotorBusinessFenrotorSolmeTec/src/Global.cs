@@ -213,6 +213,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductInventoryCache = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventoryCache";
 			public const string ProductInventoryCacheLoaded = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventoryCacheLoaded";
 			public const string ProductInventoryCacheLoading = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventoryCacheLoading";
+			public const string ProductInventoryIDs = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventoryIDs";
 			public const string ProductInventorySummaryByProductVariantDictionary = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventorySummaryByProductVariantDictionary";
 			public const string ProductInventorySummaryByWarehouseDictionary = "Fenrotor.Business.Fenrotor.SolmeTec.ProductInventorySummaryByWarehouseDictionary";
 		}
@@ -1033,6 +1034,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		{
 			public const int Deleted = 1;
 			public const int Quote = 2;
+			public const int Active = 3;
+			public const int Gift = 4;
+			public const int Cancelled = 5;
+			public const int Returned = 6;
 		}
 
 		public static class SalesOrderMethod
@@ -1044,7 +1049,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public enum SalesOrderMethodType
 		{
 			Checkout,
-			PurchaseOrder
+			PurchaseOrder,
+			Order = Checkout,
+			PaymentPrepaid = Checkout,
+			Delivery = Checkout,
+			Layaway = Checkout
 		}
 
 
@@ -1056,12 +1065,48 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class SalesOrderMethods
 		{
 			public const string SalesOrder = "SalesOrder";
+			public const string Sales = SalesOrder;
+			public const string PlaceOrder = SalesOrder;
+			public const string OptionalPayment = SalesOrder;
+			public const string Credit = SalesOrder;
+			public const string PurchaseOrder = "PurchaseOrder";
 		}
 
 		public static class SalesOrderStatusType
 		{
 			public const int AuthorisedForProcessing = 1;
+			public const int Approved = AuthorisedForProcessing;
+			public const int Authorized = AuthorisedForProcessing;
+			public const int Confirmed = AuthorisedForProcessing;
+			public const int Ordered = AuthorisedForProcessing;
+			public const int Open = AuthorisedForProcessing;
+			public const int Paid = AuthorisedForProcessing;
+			public const int Processing = AuthorisedForProcessing;
 			public const int Backordered = 2;
+			public const int Backorder = Backordered;
+			public const int Preordered = Backordered;
+			public const int Waitlist = Backordered;
+			public const int Cart = 3;
+			public const int Incomplete = Cart;
+			public const int Quote = 4;
+			public const int Quoting = Quote;
+			public const int Quoted = 5;
+			public const int Invoice = 6;
+			public const int Pending = 7;
+			public const int Review = Pending;
+			public const int UnderReview = Pending;
+			public const int Research = Pending;
+			public const int Declined = 8;
+			public const int Cancelled = 9;
+			public const int Locked = 10;
+			public const int Shipped = 11;
+			public const int PartiallyDelivered = 12;
+			public const int Delivered = 13;
+			public const int Fulfilled = Delivered;
+			public const int Completed = 14;
+			public const int Complete = Completed;
+			public const int OrderCompleted = Completed;
+			public const int Closed = Completed;
 		}
 
 		public static class SalesPaymentMethod
@@ -1072,12 +1117,36 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class SalesPaymentOriginType
 		{
 			public const int Checkout = 1;
+			public const int WebStorefront = Checkout;
+			public const int Online = Checkout;
+			public const int Site = Checkout;
+			public const int WebManageOrder = 2;
+			public const int Local = 3;
+			public const int WalkIn = Local;
+			public const int Recurring = 4;
 		}
 
 		public static class SalesPaymentStatusType
 		{
 			public const int Payment = 1;
+			public const int AwaitingPayment = Payment;
+			public const int Incomplete = Payment;
+			public const int NotProcessed = Payment;
+			public const int Pending = Payment;
 			public const int Received = 2;
+			public const int PaymentReceived = Received;
+			public const int Approved = Received;
+			public const int Paid = Received;
+			public const int Captured = Received;
+			public const int Completed = Received;
+			public const int Authorized = 3;
+			public const int PartiallyPaid = 4;
+			public const int Declined = 5;
+			public const int Failed = Declined;
+			public const int Cancelled = 6;
+			public const int Refunded = 7;
+			public const int PartiallyRefunded = 8;
+			public const int PartiallyCredited = PartiallyRefunded;
 		}
 
 		public static class SeoControlKeys

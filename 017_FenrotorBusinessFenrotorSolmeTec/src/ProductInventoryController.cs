@@ -13,6 +13,8 @@ using DotNetNuke.Services.Localization;
 
 using Fenrotor;
 using Fenrotor.Data.Dnn;
+using Fenrotor.Data.Linq;
+using CacheKeys = Fenrotor.Business.Fenrotor.SolmeTec.Global.CacheKeys;
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {

@@ -7,7 +7,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 	/// LINQ to SQL context over the store's tables (Sql/SolmeTec.sql).
 	/// </summary>
 	[global::System.Data.Linq.Mapping.DatabaseAttribute(Name="FenrotorDNN")]
-	public class SolmeTecDataContext : System.Data.Linq.ModelAdapter.Dnn.DotNetNukeDataContext
+	public partial class SolmeTecDataContext : System.Data.Linq.ModelAdapter.Dnn.DotNetNukeDataContext
 	{
 		/// <summary>
 		/// Attribute-based mapping that reads the Table, Column and Association attributes on the

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Linq;
+using System.IO;
+using System.Linq;
+using System.Transactions;
+using System.Web.UI;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Xsl;
+
+using DotNetNuke.Common.Utilities;
+
+namespace Fenrotor.Business.Fenrotor.SolmeTec
+{
+    /// <summary>
+    /// The portal-wide lists the catalog controllers keep in the DNN cache. Each list is read once
+    /// per portal with an untracked context, so the entities in it are detached and shared by all
+    /// requests; the controllers' RemoveCache drops the lists after a change.
+    /// </summary>
+    internal static class CatalogCache
+    {
+        private const string Prefix = "Fenrotor.Business.Fenrotor.SolmeTec.Catalog.";
+
+        internal static List<T> GetList<T>(string name, int portalID, Func<DataContext, IEnumerable<T>> load)
+        {
+            string key = Prefix + name + "-" + portalID;
+            var list = Global.DataCacheActive ? DataCache.GetCache<List<T>>(key) : null;
+
+            if (list == null)
+            {
+                using (new TransactionScope(TransactionScopeOption.Suppress))
+                using (var dataContext = new DataContextManager().GetDataContext(false))
+                {
+                    list = load(dataContext).ToList();
+                }
+
+                if (Global.DataCacheActive)
+                    DataCache.SetCache(key, list);
+            }
+
+            return list;
+        }
+
+        internal static void Remove(int portalID, params string[] names)
+        {
+            foreach (var name in names)
+                DataCache.RemoveCache(Prefix + name + "-" + portalID);
+        }
+    }
+
+    /// <summary>
+    /// A pricing or availability rule stored as XML on a variant, product or promotion:
+    /// <c>&lt;rule type="xslt"&gt;&lt;xsl:stylesheet .../&gt;&lt;/rule&gt;</c> transforms the rule input
+    /// into the result, <c>&lt;rule type="data"&gt;&lt;formula sourceType=".." adjustmentType=".."&gt;..&lt;/formula&gt;&lt;/rule&gt;</c>
+    /// holds a price formula that SalesPromotionController reads. A bare stylesheet counts as xslt.
+    /// </summary>
+    [Serializable]
+    public class Rule
+    {
+        [NonSerialized]
+        private XslCompiledTransform transform;
+
+        public Rule(XElement rule)
+        {
+            if (rule == null)
+                throw new ArgumentNullException("rule");
+
+            var type = (string)rule.Attribute("type");
+            this.Type = string.Equals(type, "data", StringComparison.OrdinalIgnoreCase) ? RuleType.Data : RuleType.Xslt;
+            this.Formula = rule.Name.LocalName == "stylesheet" || rule.Name.LocalName == "transform" ? rule : (rule.Elements().FirstOrDefault() ?? rule);
+        }
+
+        public RuleType Type { get; private set; }
+
+        /// <summary>
+        /// The stylesheet (xslt) or the formula element (data).
+        /// </summary>
+        public XElement Formula { get; private set; }
+
+        public XElement DataFormula
+        {
+            get { return this.Type == RuleType.Data ? this.Formula : null; }
+        }
+
+        /// <summary>
+        /// Runs the stylesheet on the input; a data rule has nothing to run and returns the input.
+        /// </summary>
+        public XDocument Transform(XElement input)
+        {
+            if (this.Type == RuleType.Data)
+                return new XDocument(new XElement(input));
+
+            if (this.transform == null)
+            {
+                var t = new XslCompiledTransform();
+                using (var reader = this.Formula.CreateReader())
+                    t.Load(reader);
+                this.transform = t;
+            }
+
+            var output = new XDocument();
+            using (var writer = output.CreateWriter())
+            using (var reader = input.CreateReader())
+                this.transform.Transform(reader, writer);
+            return output;
+        }
+
+        /// <summary>
+        /// True unless the rule's output says false: the text of the result is "false" or "0".
+        /// No rule means available.
+        /// </summary>
+        internal static bool Evaluate(XElement rule, XElement input)
+        {
+            if (rule == null || !rule.HasElements)
+                return true;
+
+            var output = new Rule(rule).Transform(input);
+            var value = output.Root == null ? "" : output.Root.Value.Trim();
+            return !(value.Equals("false", StringComparison.OrdinalIgnoreCase) || value == "0");
+        }
+    }
+
+    /// <summary>
+    /// The code in a DynamicFormCode column: <c>&lt;code type="html|userControl|dynamicForm|inherit|..."&gt;content&lt;/code&gt;</c>.
+    /// An empty column means no code; the content of a user control is its path.
+    /// </summary>
+    public class Code
+    {
+        public Code(XElement code)
+        {
+            this.Element = code;
+            CodeType type = CodeType.None;
+            var typeName = code == null ? null : (string)code.Attribute("type");
+            if (!string.IsNullOrEmpty(typeName))
+                Enum.TryParse(typeName, true, out type);
+            this.Type = type;
+        }
+
+        public XElement Element { get; private set; }
+
+        public CodeType Type { get; private set; }
+
+        public string Content
+        {
+            get { return this.Element == null ? null : (this.Element.HasElements ? string.Concat(this.Element.Nodes()) : this.Element.Value); }
+        }
+
+        /// <summary>
+        /// The control the code shows on the page: a loaded user control, or the html as a literal;
+        /// null for the other kinds. Validators in a loaded control join the given validation group.
+        /// </summary>
+        public Control RenderWebControl(Page page, string controlValidationGroup)
+        {
+            switch (this.Type)
+            {
+                case CodeType.UserControl:
+                    var control = page.LoadControl(this.Content.Trim());
+                    if (!string.IsNullOrEmpty(controlValidationGroup))
+                        SetValidationGroup(control, controlValidationGroup);
+                    return control;
+                case CodeType.Html:
+                    return new LiteralControl(this.Content);
+                default:
+                    return null;
+            }
+        }
+
+        private static void SetValidationGroup(Control control, string validationGroup)
+        {
+            var validator = control as System.Web.UI.WebControls.BaseValidator;
+            if (validator != null)
+                validator.ValidationGroup = validationGroup;
+            foreach (Control child in control.Controls)
+                SetValidationGroup(child, validationGroup);
+        }
+    }
+
+    /// <summary>
+    /// One option of a variant with its group, as the product page lists them.
+    /// </summary>
+    public class ProductVariantOptionView
+    {
+        public int ProductVariantOptionID { get; set; }
+        public int ProductVariantID { get; set; }
+        public int ProductVariantGroupOptionID { get; set; }
+        public int ProductVariantGroupID { get; set; }
+        public string Name { get; set; }
+        public int DisplayOrder { get; set; }
+        public string ProductVariantGroupName { get; set; }
+        public string LocalizedProductVariantGroupName { get { return this.ProductVariantGroupName; } }
+        public string ProductVariantGroupHelpText { get; set; }
+        public int ProductVariantGroupDisplayOrder { get; set; }
+        public ProductVariantGroupFieldType ProductVariantGroupFieldType { get; set; }
+        public ProductVariant ProductVariant { get; set; }
+        public ProductVariantGroupOption ProductVariantGroupOption { get; set; }
+    }
+
+    /// <summary>
+    /// An attribute value with its definition, group and choices, as the filter and comparison
+    /// screens show them.
+    /// </summary>
+    public class ProductAttributeView
+    {
+        public ProductAttribute ProductAttribute { get; set; }
+        public ProductAttributeDefinition ProductAttributeDefinition { get; set; }
+        public ProductAttributeGroup ProductAttributeGroup { get; set; }
+        public List<ProductAttributeDefinitionSelection> ProductAttributeDefinitionSelections { get; set; }
+    }
+}
