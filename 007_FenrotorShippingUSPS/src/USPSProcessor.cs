@@ -366,7 +366,7 @@ namespace Fenrotor.Shipping.USPS
 
                                 // Services whose cleaned name is not in SupportedShippingMethods
                                 // are dropped without any message.
-                                ShippingMethod method = this.SupportedShippingMethods.Where(s => s.ServiceName == mailService).FirstOrDefault();
+                                ShippingMethod method = this.SupportedShippingMethods.Where(s => s.Carrier == mailService).FirstOrDefault();
 
                                 if (method != null)
                                 {
@@ -417,7 +417,7 @@ namespace Fenrotor.Shipping.USPS
                                     // the same service across several packages add into one
                                     // option. For example, two packages quoted 12.50 and 8.25 for
                                     // one service give a single option of 20.75.
-                                    ShippingOption shippingOption = response.ShippingOptions.Where(so => so.ShippingMethod.ServiceName == mailService).FirstOrDefault();
+                                    ShippingOption shippingOption = response.ShippingOptions.Where(so => so.ShippingMethod.Carrier == mailService).FirstOrDefault();
 
                                     if (shippingOption == null)
                                     {
@@ -461,11 +461,11 @@ namespace Fenrotor.Shipping.USPS
                                 mailService = mailService.Replace("&lt;SUP&gt;SM&lt;&#47;SUP&gt;", string.Empty);
                                 mailService = mailService.Replace("*", string.Empty);
 
-                                ShippingMethod method = this.SupportedShippingMethods.Where(s => s.ServiceName == mailService).FirstOrDefault();
+                                ShippingMethod method = this.SupportedShippingMethods.Where(s => s.Carrier == mailService).FirstOrDefault();
 
                                 if (method != null)
                                 {
-                                    ShippingOption shippingOption = response.ShippingOptions.Where(so => so.ShippingMethod.ServiceName == mailService).FirstOrDefault();
+                                    ShippingOption shippingOption = response.ShippingOptions.Where(so => so.ShippingMethod.Carrier == mailService).FirstOrDefault();
 
                                     if (shippingOption == null)
                                     {

@@ -79,13 +79,13 @@ namespace Fenrotor.Business.Fenrotor.AlviDex
 
         /// <summary>
         /// Texts shown to the user, read from the module's shared resource file in its desktop
-        /// module folder (null when the file or key is not there).
+        /// module folder, DesktopModules/AlviDex (null when the file or key is not there).
         /// </summary>
         public struct LocalizedTexts
         {
             private static String Get(String key)
             {
-                return Localization.GetString(key, "~/DesktopModules/" + DesktopModuleNames.Impersonator + "/App_LocalResources/SharedResources.resx");
+                return Localization.GetString(key, "~/DesktopModules/AlviDex/App_LocalResources/SharedResources.resx");
             }
 
             public static String UserName { get { return Get("UserName"); } }

@@ -462,9 +462,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                             // of 0.25 gives take 250 and 4 iterations. With 0 rows
                                             // there are no iterations, but the loaded flag is
                                             // still set.
-                                            int take = Global.DataCacheAsyncMinCount <= count ? (int)Math.Round(Global.DataCacheAsyncFetchSize * count) : Int32.MaxValue;
+                                            int take = Global.DataCacheAsyncMinCount <= count ? (int)System.Math.Round(Global.DataCacheAsyncFetchSize * count) : Int32.MaxValue;
 
-                                            int iterations = (int)Math.Ceiling((double)count / (double)take);
+                                            int iterations = (int)System.Math.Ceiling((double)count / (double)take);
                                             for (int i = 0; i < iterations; i++)
                                             {
                                                 foreach (Favorite favorite in favorites.Skip(skip).Take(take))

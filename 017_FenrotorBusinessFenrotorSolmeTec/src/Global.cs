@@ -1343,7 +1343,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class VoucherPaymentLimitType
 		{
-			public const int AsSubTotalAmount = 1;
+			public const int AsSubTotalAmount = (int)SolmeTec.PaymentLimitType.SubTotal;
 		}
 
 		public static class VoucherStatusType

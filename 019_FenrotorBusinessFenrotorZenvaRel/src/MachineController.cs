@@ -46,19 +46,20 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
             {
                 result = new List<TopicEmbedding>();
 
-                // Embeddings live under Data\Embedding\<moduleID>\ in the application root, one
-                // file per topic.
-                var folder = HttpRuntime.AppDomainAppPath + @"Data\Embedding\" + moduleID.ToString() + @"\";
+                // Embeddings live where MachineScheduler writes them, under
+                // Data/Taldezo/Fenrotor/machines/<moduleID>/ in the application root, one file per
+                // topic.
+                var folder = HttpRuntime.AppDomainAppPath + "//Data//Taldezo//Fenrotor//machines//" + moduleID.ToString() + "//";
                 // With no folder the empty list is returned but not cached, so the folder is
                 // probed again on the next call.
                 if (Directory.Exists(folder))
                 {
-                    var files = Directory.GetFiles(folder, "*.bl");
+                    var files = Directory.GetFiles(folder, "*.bin");
                     foreach (var file in files)
                     {
-                        // File names must be topic_embedding_<topicID>.bl in any case; any other
+                        // File names must be embeddings_<topicID>.bin in any case; any other
                         // name makes int.Parse throw and aborts the whole load.
-                        var topicID = int.Parse(Path.GetFileNameWithoutExtension(file).ToLower().Replace("topic_embedding_", ""));
+                        var topicID = int.Parse(Path.GetFileNameWithoutExtension(file).ToLower().Replace("embeddings_", ""));
 
                         var data = File.ReadAllBytes(file);
                         var embedding = new List<float>();

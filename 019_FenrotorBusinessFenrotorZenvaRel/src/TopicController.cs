@@ -81,7 +81,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 				// and a default locale of length 5 the start is 8 + 5 + 2 = 15. The offset uses
 				// the default locale's length, not the culture's.
 				string sql = @"SELECT TOP 1 t.* 
-						FROM {databaseOwner}[{objectQualifier}fenrotor_Topics] AS t
+						FROM {databaseOwner}[{objectQualifier}ZenvaRel_Topic] AS t
 						WHERE t.ModuleID = @0 AND t.Deleted = 0 AND t.Enabled = 1 AND t.Published = 1 AND (t.PublishDate IS NULL OR t.PublishDate <= GetDate()) AND (t.ExpireDate IS NULL OR t.ExpireDate > GetDate())
 						ORDER BY t.DisplayOrder, CONVERT(CHAR(60), (CASE WHEN t.Name LIKE '#Locale##' + @1 + '#%' THEN SUBSTRING(t.Name, " + (ContentLocale.LocaleIdentifier.Length + ContentLocale.DefaultLocale.Length + 2) + @", LEN(t.Name)) ELSE t.Name END)) ASC";
 
@@ -101,7 +101,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 		{
 			using (IDataContext ctx = DataContext.Instance())
 			{
-				return ctx.GetRepository<Topic>().Find("WHERE ModuleID = @0 ORDER BY DisplayOrder, CONVERT(CHAR(60), (CASE WHEN Name LIKE '#Locale##' + @1 + '#%' THEN SUBSTRING(Name, " + (ContentLocale.LocaleIdentifier.Length + ContentLocale.DefaultLocale.Length + 2) + ", LEN(Name)) ELSE Name END)) ASC", moduleID, moduleID);
+				return ctx.GetRepository<Topic>().Find("WHERE ModuleID = @0 ORDER BY DisplayOrder, CONVERT(CHAR(60), (CASE WHEN Name LIKE '#Locale##' + @1 + '#%' THEN SUBSTRING(Name, " + (ContentLocale.LocaleIdentifier.Length + ContentLocale.DefaultLocale.Length + 2) + ", LEN(Name)) ELSE Name END)) ASC", moduleID, Thread.CurrentThread.CurrentCulture.Name);
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 		{
 			using (IDataContext ctx = DataContext.Instance())
 			{
-				string sql = "SELECT TopicID, ParentTopicID, CreatedByUserID, Deleted, DisplayOrder, Enabled, Expanded, Name, Published, UrlName, UseModuleMetaInformation FROM {databaseOwner}[{objectQualifier}fenrotor_Topics] WHERE ModuleID = @0";
+				string sql = "SELECT TopicID, ParentTopicID, Deleted, DisplayOrder, Enabled, Expanded, Name, Published, UrlName FROM {databaseOwner}[{objectQualifier}ZenvaRel_Topic] WHERE ModuleID = @0";
 				return ctx.ExecuteQuery<TopicIndex>(CommandType.Text, sql, moduleID);
 			}
 		}
@@ -118,7 +118,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 		{
 			using (IDataContext ctx = DataContext.Instance())
 			{
-				return ctx.GetRepository<Topic>().Find("WHERE ModuleID = @0 AND Deleted = 0 ORDER BY DisplayOrder, CONVERT(CHAR(60), (CASE WHEN Name LIKE '#Locale##' + @1 + '#%' THEN SUBSTRING(Name, " + (ContentLocale.LocaleIdentifier.Length + ContentLocale.DefaultLocale.Length + 2) + ", LEN(Name)) ELSE Name END)) ASC", moduleID)
+				return ctx.GetRepository<Topic>().Find("WHERE ModuleID = @0 AND Deleted = 0 ORDER BY DisplayOrder, CONVERT(CHAR(60), (CASE WHEN Name LIKE '#Locale##' + @1 + '#%' THEN SUBSTRING(Name, " + (ContentLocale.LocaleIdentifier.Length + ContentLocale.DefaultLocale.Length + 2) + ", LEN(Name)) ELSE Name END)) ASC", moduleID, Thread.CurrentThread.CurrentCulture.Name)
 					.OrderBy(t => t.DisplayOrder)
 					.ThenBy(t => ContentLocale.GetValue(t.Name));
 			}

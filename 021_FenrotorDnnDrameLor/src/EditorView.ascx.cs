@@ -364,7 +364,7 @@ namespace Fenrotor.Dnn.DrameLor
 
             Page.ClientScript.RegisterStartupScript(typeof(EditorView), "siteroot", @"<script type='text/javascript'>" + "\nvar applicationRoot = '" +
 
-                                                  (Request.ApplicationPath.EndsWith("/") ? Request.ApplicationPath : Request.ApplicationPath + "/") + "';</script>", true);
+                                                  (Request.ApplicationPath.EndsWith("/") ? Request.ApplicationPath : Request.ApplicationPath + "/") + "';</script>", false);
 
 
 
@@ -410,7 +410,7 @@ namespace Fenrotor.Dnn.DrameLor
 
                                                     @"</script>",
 
-                                                            true);
+                                                            false);
 
                 }
 
@@ -438,7 +438,7 @@ namespace Fenrotor.Dnn.DrameLor
 
                                                     @"</script>",
 
-                                                            true);
+                                                            false);
 
                 }
 
@@ -478,7 +478,7 @@ namespace Fenrotor.Dnn.DrameLor
 
                                                     @"</script>",
 
-                                                        true);
+                                                        false);
 
 
 
@@ -510,7 +510,7 @@ namespace Fenrotor.Dnn.DrameLor
 
                                                     @"</script>",
 
-                                                        true);
+                                                        false);
 
             }
 

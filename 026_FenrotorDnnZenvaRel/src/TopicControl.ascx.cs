@@ -84,7 +84,7 @@ namespace Fenrotor.Dnn.ZenvaRel
 		{
 			get
 			{
-				return int.Parse(Request.QueryString["tid"]);
+				return int.Parse(Request.QueryString[Constants.TopicQuerystringKey] ?? "0");
 			}
 		}
 
@@ -278,12 +278,12 @@ namespace Fenrotor.Dnn.ZenvaRel
 		{
 			topic.AllowComment = this.AllowCommentCheckBox.Checked;
 			topic.LockComment = this.LockCommentCheckBox.Checked;
-			topic.MetaDescription = topic.MetaDescription.SetValue(this.MetaDescriptionTextBox.Text);
-			topic.MetaKeywords = topic.MetaKeywords.SetValue(this.MetaKeywordsTextBox.Text);
+			topic.MetaDescription = ContentLocale.SetValue(topic.MetaDescription, this.MetaDescriptionTextBox.Text);
+			topic.MetaKeywords = ContentLocale.SetValue(topic.MetaKeywords, this.MetaKeywordsTextBox.Text);
 			topic.ModuleID = this.ModuleId;
-			topic.Name = topic.Name.SetValue(this.NameTextBox.Text);
+			topic.Name = ContentLocale.SetValue(topic.Name, this.NameTextBox.Text);
 			topic.DisplayOrder = int.Parse(this.DisplayOrderTextBox.Text);
-			topic.PageTitle = topic.PageTitle.SetValue(this.PageTitleTextBox.Text);
+			topic.PageTitle = ContentLocale.SetValue(topic.PageTitle, this.PageTitleTextBox.Text);
 			if (this.ParentTopicIDDropDownList.SelectedValue != "x")
 				topic.ParentTopicID = int.Parse(this.ParentTopicIDDropDownList.SelectedValue);
 			else
@@ -291,9 +291,9 @@ namespace Fenrotor.Dnn.ZenvaRel
 			topic.Published = this.PublishedCheckBox.Checked;
 			topic.Enabled = this.EnabledCheckBox.Checked;
 			topic.Expanded = this.ExpandedCheckBox.Checked;
-			topic.TopicContent = topic.TopicContent.SetValue(Util.CleanDnnRichText(this.TopicContentTextEditor.RichText.Text));
+			topic.TopicContent = ContentLocale.SetValue(topic.TopicContent, Util.CleanDnnRichText(this.TopicContentTextEditor.RichText.Text));
 			topic.UpdateDate = DateTime.UtcNow;
-			topic.UrlName = topic.UrlName.SetValue(this.UrlNameTextBox.Text);
+			topic.UrlName = ContentLocale.SetValue(topic.UrlName, this.UrlNameTextBox.Text);
 			topic.UserID = (UserId > 0) ? UserId : (int?)null;
 		}
 
@@ -315,7 +315,7 @@ namespace Fenrotor.Dnn.ZenvaRel
 						topicController.Insert(topic);
 
 						queryList = new List<string>();
-						queryList.Add("tid=" + Server.UrlEncode(Util.OptimizeQueryValue((topic.TopicID).ToString(), (string.IsNullOrEmpty(topic.UrlName.GetValue()) ? topic.Name.GetValue() : topic.UrlName.GetValue()))));
+						queryList.Add(Constants.TopicQuerystringKey + "=" + Server.UrlEncode(Util.OptimizeQueryValue((topic.TopicID).ToString(), (string.IsNullOrEmpty(topic.UrlName.GetValue()) ? topic.Name.GetValue() : topic.UrlName.GetValue()))));
 						redirectUrl = Globals.NavigateURL("", queryList.ToArray());
 						Response.Redirect(redirectUrl, false);
 

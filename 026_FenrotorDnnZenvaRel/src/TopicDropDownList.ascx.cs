@@ -185,11 +185,11 @@ namespace Fenrotor.Dnn.ZenvaRel
         /// </summary>
         private void PopulateList(List<Topic> topics, Topic parentTopic, int level, int excludeTopicID)
         {
-            // The root item with an empty value is added only while the list is empty, so only on
-            // the first call. Its empty value reads as no selection.
+            // The root item is added only while the list is empty, so only on the first call. Its
+            // value "x" is what TopicControl reads as "no parent".
             if (this.ShowEmptyRoot && TopicDropDownList.Items.Count == 0)
             {
-                ListItem pItem = new ListItem("Topic Test", "");
+                ListItem pItem = new ListItem("Topic Test", "x");
                 this.TopicDropDownList.Items.Add(pItem);
             }
 

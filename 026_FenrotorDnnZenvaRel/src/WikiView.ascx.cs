@@ -29,7 +29,6 @@ using DotNetNuke.Common.Utilities;
 using DotNetNuke.Services.Social.Messaging;
 using DotNetNuke.Services.Search.Entities;
 using DotNetNuke.Services.Search.Controllers;
-using Fenrotor.Data.Dnn.DotNetNuke.Modules.ZenvaRel;
 
 namespace Fenrotor.Dnn.ZenvaRel
 {

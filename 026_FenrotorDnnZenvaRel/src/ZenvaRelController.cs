@@ -15,6 +15,7 @@ namespace Fenrotor.Dnn.ZenvaRel
     using global::DotNetNuke.Services.Deployment; using global::DotNetNuke.Services.Install; using global::DotNetNuke.Entities.Tabs; using global::DotNetNuke.Services.Localization; using global::System.IO; using global::System.Web.Hosting; using global::DotNetNuke.Services.Exceptions; using global::DotNetNuke.Security.Membership; using global::DotNetNuke.Entities.Portals; using global::DotNetNuke.Entities.Users; using global::DotNetNuke.Common;
     using global::DotNetNuke.Services.Scheduling;
     using Fenrotor.Business.Fenrotor.ZenvaRel;
+    using Fenrotor.Data.Dnn;
 
     using System.Collections.Generic;
 

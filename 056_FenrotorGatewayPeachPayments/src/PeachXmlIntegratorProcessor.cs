@@ -291,7 +291,7 @@ namespace Fenrotor.Gateway.PeachPayments
         }
 
         /// <summary>
-        /// Authorize (debit) a customer's payment
+        /// Authorize (preauthorize) a customer's payment
         /// </summary>
         /// <param name="request">AuthorizationRequest object</param>
         /// <returns>AuthorizationResponse object</returns>
@@ -327,7 +327,7 @@ namespace Fenrotor.Gateway.PeachPayments
                             new XElement("referenceId", request.PaymentGuID),
                             new XElement("customer", request.CustomerID),
                             new XElement("merchant", request.OrderID)),
-                        new XElement("payment", new XAttribute("code", "CC.DB"),
+                        new XElement("payment", new XAttribute("code", "CC.PA"),
                             new XElement("recurrence", new XAttribute("mode", "REPEATED")),
                             new XElement("presentation",
                                 new XElement("amount", request.Amount.ToString("0.00", CultureInfo.InvariantCulture)),

@@ -80,9 +80,9 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 
 			try
 			{
-				// CustomerID is URL-encoded because it becomes a path segment. The key goes in the
+				// Labels sit at the API root beside /events. CustomerID is URL-encoded because it becomes a path segment. The key goes in the
 				// query string and is also sent in the body.
-				string url = gatewayUrl + string.Format("/users/{0}/labels", HttpUtility.UrlEncode(request.CustomerID));
+				string url = gatewayUrl.Substring(0, gatewayUrl.LastIndexOf('/')) + string.Format("/users/{0}/labels", HttpUtility.UrlEncode(request.CustomerID));
 				url += "?api_key=" + HttpUtility.UrlEncode(this.apiKey);
 
 				SiftScienceLabelRequest labelRequest = new SiftScienceLabelRequest();
@@ -335,7 +335,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 			{
 				// The score path is built the same way as the label path: an encoded customer id,
 				// with the key in the query string.
-				string url = gatewayUrl + string.Format("/score/{0}", HttpUtility.UrlEncode(fraudScoreRequest.CustomerID));
+				string url = gatewayUrl.Substring(0, gatewayUrl.LastIndexOf('/')) + string.Format("/score/{0}", HttpUtility.UrlEncode(fraudScoreRequest.CustomerID));
 				url += "?api_key=" + HttpUtility.UrlEncode(this.apiKey);
 				string restResponse = NetUtil.HttpWebGet(url, this.Timeout);
 				SiftScienceScoreResponse siftScienceScoreResponse = DataContractSerializerUtil.JsonDeserialize<SiftScienceScoreResponse>(restResponse);

@@ -12,6 +12,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Modules;
+using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using SiteStore = DotNetNuke.StandIn.Site;
@@ -76,6 +77,37 @@ namespace Fenrotor.Host
             var container = new Panel { ID = "ctr" + module.Info.ModuleID, CssClass = "DNNModuleContent" };
             container.Controls.Add(control);
             ContentPane.Controls.Add(container);
+
+            // DNN's module settings page: its Update button has the settings control save its values, then returns to the page.
+            var settingsControl = control as ModuleSettingsBase;
+            if (settingsControl != null)
+            {
+                var update = new LinkButton { ID = "cmdUpdate", Text = "Update" };
+                update.Click += (sender, args) =>
+                {
+                    if (!IsValid) return;
+                    settingsControl.UpdateSettings();
+                    Response.Redirect(Globals.NavigateURL(), false);
+                };
+                ContentPane.Controls.Add(update);
+            }
+
+            // DNN's container shows an editor the module's actions (IActionable) once the module has loaded.
+            var actionable = control as IActionable;
+            if (actionable != null && user.IsInRole(settings.AdministratorRoleName))
+            {
+                var actionMenu = new Literal();
+                ContentPane.Controls.AddAt(0, actionMenu);
+                PreRender += (sender, args) =>
+                {
+                    var links = new StringBuilder();
+                    foreach (ModuleAction action in actionable.ModuleActions)
+                        if (action.Visible) links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(action.Url), HttpUtility.HtmlEncode(action.Title));
+                    if (links.Length > 0) actionMenu.Text = "<div class=\"ModuleActions\">" + links + "</div>";
+                    // DNN's pop-up (dnnModal.show) that the actions' URLs call: here it opens the URL in the window.
+                    ClientScript.RegisterClientScriptBlock(typeof(DefaultPage), "dnnModal", "var dnnModal = { show: function (url) { location.href = url; } };", true);
+                };
+            }
         }
     }
 }

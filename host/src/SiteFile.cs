@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Definitions;
 using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
@@ -98,6 +99,9 @@ namespace Fenrotor.Host
                     Enabled = true
                 });
             }
+
+            // The portal's profile properties and the "DataType" list they use exist from the start, as DNN installs them.
+            ProfileController.GetPropertyDefinitionsByPortal(PortalId, false, false);
 
             // The admin user, made on each start (users are kept in the site store).
             var admin = site.Element("admin");

@@ -153,6 +153,57 @@ namespace Fenrotor.Host.Tests
             Assert.Equal("30", host.Scalar("SELECT ViewStateStorageDuration FROM SybeVik_Configuration WHERE PortalID = 0"));
         }
 
+        [Fact]
+        public void AdminEditsTheBlockAndTheViewShowsIt()
+        {
+            // The editor is opened from the block's action ("Edit Block"), as in DNN.
+            string view = host.Get("Default.aspx?tabid=5");
+            string editor = HttpUtility.HtmlDecode(Regex.Match(view, "dnnModal.show\\(&#39;/([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
+            var fields = HostFixture.Form(host.Get(editor));
+            fields["EditorView$HtmlHiddenField"] = "<p>Block <b>text</b></p>";
+            fields["__EVENTTARGET"] = "EditorView$SaveLinkButton";
+            fields["__EVENTARGUMENT"] = "";
+
+            Assert.Contains("<p>Block <b>text</b></p>", host.Post(editor, fields));
+        }
+
+        [Fact]
+        public void BlockSettingsAreSavedByTheSettingsPagesUpdate()
+        {
+            const string page = "Default.aspx?tabid=5&ctl=Settings";
+            var fields = HostFixture.Form(host.Get(page));
+            fields["BlockSettings$TokenReplaceCheckBox"] = "on";
+            fields["BlockSettings$VersionMaxTextBox"] = "5";
+            fields["__EVENTTARGET"] = "cmdUpdate";
+            fields["__EVENTARGUMENT"] = "";
+            host.Post(page, fields);
+
+            string after = host.Get(page);
+            Assert.Matches("<input id=\"BlockSettings_TokenReplaceCheckBox\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\"", after);
+            Assert.Contains("value=\"5\" name=\"BlockSettings$VersionMaxTextBox\"", after);
+        }
+
+        [Fact]
+        public void TaskSchedulerSettingsShowTheLicenceSet()
+        {
+            string page = host.Get("Default.aspx?tabid=6&ctl=Settings");
+
+            Assert.Contains("TaskSchedulerSettings_LicenseSetControl_AddLinkButton", page);
+        }
+
+        [Fact]
+        public void ImpersonatorRefusesAnUnknownUserId()
+        {
+            string page = host.Get("Default.aspx?tabid=3");
+            var fields = HostFixture.Form(page);
+            fields["ImpersonatorView$SearchTypeDropDownList"] = "UserId";
+            fields["ImpersonatorView$QueryTextBox"] = "999";
+            fields["__EVENTTARGET"] = "ImpersonatorView$ImpersonateLinkButton";
+            fields["__EVENTARGUMENT"] = "";
+
+            Assert.Contains("User not found.", host.Post("Default.aspx?tabid=3", fields));
+        }
+
         /// <summary>The key of the state kept in the database ("#4" and a GUID) that the page's view state field holds.</summary>
         private static string StateKey(string page)
         {

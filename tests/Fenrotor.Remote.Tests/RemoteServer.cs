@@ -18,6 +18,9 @@ namespace Fenrotor.Remote.Tests
 
         public RemoteServer()
         {
+            // Reads app.config's proxy now: a processor assembly that loads System.Web's
+            // configuration later would leave the default proxy unset.
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
             string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RemoteServices/make-ca.sh"));
             using (Process make = Process.Start(new ProcessStartInfo("sh", "\"" + script + "\"") { UseShellExecute = false }))
             {

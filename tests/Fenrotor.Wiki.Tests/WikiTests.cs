@@ -38,6 +38,9 @@ namespace Fenrotor.Wiki.Tests
 
         static WikiTests()
         {
+            // The application ASP.NET would give: its folder (the test's output, holding web.config) at "/".
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
             lock (Site.SyncRoot)
             {
                 Site.Portals.Add(new PortalInfo { PortalID = 0, PortalName = "Site", AdministratorRoleId = 0, AdministratorRoleName = "Administrators" });
@@ -56,7 +59,6 @@ namespace Fenrotor.Wiki.Tests
         public WikiTests()
         {
             Directory.CreateDirectory(folder);
-            ClientConfig();
             AppDomain.CurrentDomain.SetData("DataDirectory", folder);
             Assert.Equal("", DataProvider.Instance().ExecuteScript(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenvaRel.sql"))));
             int id = Site.NextId();
@@ -80,22 +82,8 @@ namespace Fenrotor.Wiki.Tests
             var context = new HttpContext(new HttpRequest("Default.aspx", "http://127.0.0.1/Default.aspx?tabid=" + module.TabID + "&" + query, "tabid=" + module.TabID + "&" + query), new HttpResponse(new StringWriter()));
             context.User = new GenericPrincipal(new GenericIdentity("root", "Forms"), new string[0]);
             HttpContext.Current = context;
-            ClientConfig();
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
         }
-
-        /// <summary>Outside a hosted application Mono's web settings fail while a request is current; the
-        /// tests read app.config as a plain program does.</summary>
-        private static void ClientConfig()
-        {
-            if (ConfigSystem.GetValue(null).GetType().Name != "ClientConfigurationSystem")
-                WebConfigSystem = ConfigSystem.GetValue(null);
-            ConfigSystem.SetValue(null, ClientConfigSystem);
-        }
-
-        private static readonly FieldInfo ConfigSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-        private static readonly object ClientConfigSystem = Activator.CreateInstance(typeof(System.Configuration.ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
-        private static object WebConfigSystem;
 
         /// <summary>The screen as the host loads it: every control field the code declares, on a page of the current request.</summary>
         private T Screen<T>() where T : PortalModuleBase, new()
@@ -104,14 +92,12 @@ namespace Fenrotor.Wiki.Tests
             Fill(screen);
             var context = HttpContext.Current;
             HttpContext.Current = null;
-            if (WebConfigSystem != null) ConfigSystem.SetValue(null, WebConfigSystem);
             var page = new Page { AppRelativeVirtualPath = "~/Default.aspx" };
             screen.AppRelativeVirtualPath = "~/DesktopModules/ZenvaRel/" + typeof(T).Name + ".ascx";
             HttpContext.Current = context;
             typeof(Page).GetMethod("SetContext", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { context });
             page.Controls.Add(screen);
             page.Validate();
-            ClientConfig();
             return screen;
         }
 

@@ -49,7 +49,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public string SellerName
         {
-            get { return Seller != null ? Seller.Name : null; }
+            get { return Seller != null ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(Seller.Name) : null; }
         }
 
         /// <summary>

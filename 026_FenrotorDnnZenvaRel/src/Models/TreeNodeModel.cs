@@ -10,6 +10,18 @@ namespace Fenrotor.Dnn.ZenvaRel.Models
     [JsonObject(IsReference = true)]
     public class TreeNodeModel
     {
+        public TreeNodeModel()
+        {
+            Nodes = new List<TreeNodeModel>();
+        }
+
+        public TreeNodeModel(string text, string value)
+            : this()
+        {
+            Text = text;
+            Value = value;
+        }
+
         [JsonProperty("spriteCssClass")]
         public string IconClass { get; set; }
 

@@ -82,10 +82,10 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
                 // "FriendlyUrl" - the url that needs to be changed to a user friendly key if necessary
 
                 // this won't be entirely elegant... let's start by looking for friendlyUrlPath pattern of path - /path/{key} 
-                var reg = new Regex(@"path/([^/&]+)+$", RegexOptions.IgnoreCase);
+                var reg = new Regex(@"path/(?<optQs>[^/&]+)$", RegexOptions.IgnoreCase);
                 var m = reg.Match(friendlyUrlPath);
                 if (m.Success) {
-                    // The pattern defines no "optQs" group, so this value is always empty here.
+                    // The optimized "<name>-<id>" segment after "path/".
                     var optQs = m.Groups["optQs"].Value;
                     var paramName = Util.ParseOptimizedQueryName(optQs);
                     // int.Parse throws if the parsed value is not numeric, so the optimized value
