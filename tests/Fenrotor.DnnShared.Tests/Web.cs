@@ -18,6 +18,9 @@ namespace Fenrotor.DnnShared.Tests
     {
         static Web()
         {
+            // The application ASP.NET would give, so Mono reads the settings whatever test runs first.
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
             lock (Site.SyncRoot)
                 if (Site.GetPortal(0) == null)
                     Site.Portals.Add(new PortalInfo { PortalID = 0, PortalName = "Site", DefaultLanguage = "de-DE" });
