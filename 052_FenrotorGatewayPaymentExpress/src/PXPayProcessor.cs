@@ -89,8 +89,10 @@ namespace Fenrotor.Gateway.PaymentExpress
                 {
                     successReturnUrl += "?";
                 }
-                // When the URL already has a query string, the marker is appended with no "&", so
-                // "pay?x=1" becomes "pay?x=1PayProcessor=PXPay".
+                else if (!successReturnUrl.EndsWith("?") && !successReturnUrl.EndsWith("&"))
+                {
+                    successReturnUrl += "&";
+                }
                 successReturnUrl += "PayProcessor=PXPay";
             }
 
@@ -100,6 +102,10 @@ namespace Fenrotor.Gateway.PaymentExpress
                 if (!failureReturnUrl.Contains("?"))
                 {
                     failureReturnUrl += "?";
+                }
+                else if (!failureReturnUrl.EndsWith("?") && !failureReturnUrl.EndsWith("&"))
+                {
+                    failureReturnUrl += "&";
                 }
                 failureReturnUrl += "PayProcessor=PXPay";
             }

@@ -105,7 +105,7 @@ namespace Fenrotor.Gateway.Paystation
                 }
             }
 
-            postData = postData + "&pstn_du=" + qs.ToString();
+            postData = postData + "&pstn_du=" + HttpUtility.UrlEncode(qs.ToString());
 
             InvoiceResponse response = new InvoiceResponse();
             try

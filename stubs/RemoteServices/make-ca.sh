@@ -16,7 +16,7 @@ secure.networkmerchants.com sec.paymentexpress.com www.paymentexpress.com uat.pa
 api-3t.sandbox.paypal.com api-3t.paypal.com api.sandbox.paypal.com api.paypal.com
 pilot-payflowpro.paypal.com payflowpro.paypal.com www.paystation.co.nz testsecure.peachpayments.com
 api.ppe.sagepm.uk api.totalprocessing.com cert.merchante-solutions.com api.merchante-solutions.com
-secure.peachpayments.com www.ipayafrica.com
+secure.peachpayments.com www.ipayafrica.com www.mollie.com hosted-gateway.example www.sandbox.paypal.com www.paypal.com
 production.shippingapis.com testing.shippingapis.com api.tforcefreight.com api.abfs.com.au
 api.staging.pargo.co.za api.live.pargo.co.za devwebservices.purolator.com webservices.purolator.com
 www.southeasternfreight.net api.taxjar.com webservice.zip2tax.com download.finance.yahoo.com

@@ -130,6 +130,11 @@ namespace RemoteServices
         public string ContentType = "text/plain";
         public string Body = string.Empty;
 
+        /// <summary>Where a hosted payment page sends the buyer back (a 302 answer).</summary>
+        public string Location;
+
+        public static Response Redirect(string location) => new Response { Status = 302, Location = location };
+
         public static Response Text(int status, string body) => new Response { Status = status, Body = body };
 
         public static Response Xml(string body) => new Response { ContentType = "text/xml; charset=utf-8", Body = body };
@@ -144,6 +149,7 @@ namespace RemoteServices
             string head = "HTTP/1.1 " + this.Status + " " + (this.Status < 400 ? "OK" : "Error") + "\r\n"
                 + "Content-Type: " + this.ContentType + "\r\n"
                 + "Content-Length: " + body.Length + "\r\n"
+                + (this.Location != null ? "Location: " + this.Location + "\r\n" : string.Empty)
                 + "Connection: keep-alive\r\n\r\n";
             byte[] bytes = Encoding.ASCII.GetBytes(head);
             stream.Write(bytes, 0, bytes.Length);
