@@ -17,7 +17,6 @@ using DotNetNuke.Services.Exceptions;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Text;
-using Fenrotor.IO.Csv;
 
 namespace Fenrotor.Dnn.SolmeTec
 {

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Dnn.Control;
 using Fenrotor.Web.UI.WebControls;
 
 using Telerik.Web.UI;

@@ -11,7 +11,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
-using Fenrotor.IO.Csv;
 
 namespace Fenrotor.Dnn.SolmeTec
 {

@@ -10,7 +10,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Transactions;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Text;
-using Fenrotor.IO.Csv;
 using Fenrotor.Math.Units;
 
 namespace Fenrotor.Dnn.SolmeTec

@@ -15,7 +15,7 @@ namespace Fenrotor.Dnn.SolmeTec
     using DotNetNuke.Entities.Users;
     using DotNetNuke.Services.Exceptions;
     using DotNetNuke.UI.Skins;
-    using Data.Dnn;
+    using Fenrotor.Data.Dnn;
     using Web.UI.WebUserControls;
     using DotNetNuke.UI.Skins.Controls;
     using DotNetNuke.Entities.Modules;

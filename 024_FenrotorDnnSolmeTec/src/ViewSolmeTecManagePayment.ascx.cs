@@ -1,3 +1,4 @@
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 namespace Fenrotor.Dnn.SolmeTec
 {
     using DotNetNuke.Common;
@@ -14,7 +15,6 @@ namespace Fenrotor.Dnn.SolmeTec
     using Fenrotor.Gateway;
     using Fenrotor.Globalization;
     using Fenrotor.Globalization.Validation;
-    using Fenrotor.Globalization.Validation.Services;
     using Fenrotor.Security.Cryptography;
     using System;
     using System.Collections.Generic;

@@ -21,6 +21,7 @@ using Fenrotor.Data.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
 using Fenrotor.Web.UI.WebControls;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec
 {

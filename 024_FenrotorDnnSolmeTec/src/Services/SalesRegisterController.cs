@@ -25,7 +25,6 @@ using Fenrotor.Dnn.SolmeTec.Data;
 using Fenrotor.Text;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Web.UI.DynamicControls;
-using Fenrotor.Dnn.SolmeTec.Common;
 using System.Web.Hosting;
 
 namespace Fenrotor.Dnn.SolmeTec.Services

@@ -9,7 +9,7 @@ using System.Xml.Linq;
 using DotNetNuke.Common;
 using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Xml.Linq;
 using Telerik.Web.UI;

@@ -11,7 +11,7 @@ using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
 using Fenrotor.Xml.Linq;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Net;
 using Fenrotor.Web.UI.DynamicControls;

@@ -11,7 +11,6 @@ using Fenrotor.Data.Linq;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Gateway;
 
-using Fenrotor.Dnn.SolmeTec.Business;
 using System.Collections.Generic;
 using DotNetNuke.Common.Utilities;
 

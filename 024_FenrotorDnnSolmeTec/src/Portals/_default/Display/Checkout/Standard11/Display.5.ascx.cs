@@ -9,7 +9,7 @@ using Fenrotor.Data.Dnn;
 using Fenrotor.Gateway;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 {

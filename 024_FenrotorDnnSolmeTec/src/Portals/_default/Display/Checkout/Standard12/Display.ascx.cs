@@ -15,6 +15,7 @@ using DotNetNuke.Services.Localization;
 using Fenrotor.Data.Linq;
 using Fenrotor.Web.UI.DynamicControls;
 using GlobalFormatType = Fenrotor.Business.Fenrotor.SolmeTec.FormatType;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 {

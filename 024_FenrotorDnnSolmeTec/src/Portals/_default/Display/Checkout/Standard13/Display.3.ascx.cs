@@ -9,7 +9,6 @@ using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Dnn.Fenrotor.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Shipping;

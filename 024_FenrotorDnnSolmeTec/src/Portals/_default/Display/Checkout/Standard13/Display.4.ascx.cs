@@ -10,8 +10,6 @@ using System.Collections.Generic;
 using System.Transactions;
 using Telerik.Web.UI;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Dnn.SolmeTec.Common;
-using Fenrotor.Dnn.SolmeTec.Components;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Gateway;
 using Fenrotor.Text;

@@ -15,7 +15,7 @@ using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Xml.Linq;
 using System.Xml.Linq;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Dnn.Global;
 using Fenrotor.Globalization;

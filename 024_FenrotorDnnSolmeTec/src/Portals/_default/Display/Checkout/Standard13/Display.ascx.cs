@@ -17,6 +17,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Localization;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 {

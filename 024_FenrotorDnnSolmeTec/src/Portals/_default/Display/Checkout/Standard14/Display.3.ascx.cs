@@ -7,7 +7,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14 {
     using DotNetNuke.Services.Localization;
     using DotNetNuke.UI.Modules;
     using Fenrotor.Business.Fenrotor.SolmeTec;
-    using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+    using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
     using System;
     using System.Collections.Generic;
     using System.Linq;

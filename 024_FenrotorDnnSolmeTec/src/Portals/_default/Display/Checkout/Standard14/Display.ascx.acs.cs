@@ -9,7 +9,7 @@ using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Mail;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Data.Linq;
 using Fenrotor.Gateway;

@@ -14,10 +14,9 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Utilities;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Dnn.SolmeTec.Library;
-using Fenrotor.Dnn.SolmeTec.Portals._default.UserControls;
 using Control = System.Web.UI.Control;
 using Globalization = Fenrotor.Globalization;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 {

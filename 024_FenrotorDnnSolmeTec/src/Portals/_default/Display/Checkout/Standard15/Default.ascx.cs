@@ -1,4 +1,3 @@
-using Fenrotor.Dnn.SolmeTec.WebUI.UI;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15

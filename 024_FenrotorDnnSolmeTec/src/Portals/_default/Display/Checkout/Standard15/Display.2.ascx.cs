@@ -21,7 +21,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Data.Linq;
 using Fenrotor.Gateway;
-using Fenrotor.IO.Csv;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Text;
 using Fenrotor.Xml.Linq;

@@ -33,9 +33,6 @@ using Fenrotor.Data.Linq;
 using Fenrotor.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.IO;
-using Fenrotor.IO.Csv;
-using Fenrotor.Net.Mail;
-using Fenrotor.Linq;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Web.UI.WebControls;
 

@@ -24,6 +24,7 @@ using DotNetNuke.Security;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Security.Membership;
 using DotNetNuke.Security.Permissions;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 {

@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.Security;
 using System.Web.UI;
 using DotNetNuke.Common;
-using DotNetNuke.UI.Skins.Controls.ModuleMessage;
+using static DotNetNuke.UI.Skins.Controls.ModuleMessage;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.Services.Installer.Blocker;
 using DotNetNuke.Security;
@@ -24,13 +24,7 @@ using Fenrotor.Data.Dnn;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Math.Units;
 using Fenrotor.Web.UI.WebUserControls.Dnn;
-using Fenrotor.Shipping.ABF;
-using Fenrotor.Shipping.AustraliaPost;
-using Fenrotor.Shipping.FedEx;
-using Fenrotor.Shipping.Shipwire;
-using Fenrotor.Shipping.UPS;
 using Fenrotor.Shipping.USPS;
-using Fenrotor.Shipping.Unishippers;
 using Global = Fenrotor.Business.Fenrotor.SolmeTec.Global;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16

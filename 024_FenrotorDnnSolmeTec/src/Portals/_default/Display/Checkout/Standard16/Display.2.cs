@@ -17,11 +17,10 @@ using DotNetNuke.Common;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Gateway;
 using Fenrotor.Web.UI.WebControls;
-using Fenrotor.Net.Mail;
 using Globalization = System.Globalization;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16

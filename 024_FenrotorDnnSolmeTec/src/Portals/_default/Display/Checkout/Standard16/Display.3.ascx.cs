@@ -28,14 +28,8 @@ using GlobalResources = Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStri
 using System.Web.UI.WebControls.WebParts;
 
 using jQueryUIControls = Fenrotor.Web.UI.WebControls.ThirdParty.jQueryUI;
-using Fenrotor.Shipping.FedEx;
 using Fenrotor.Shipping.USPS;
-using Fenrotor.Shipping.UPS;
 using Fenrotor.Shipping;
-using Fenrotor.Shipping.Unishippers;
-using Fenrotor.Shipping.Shipwire;
-using Fenrotor.Shipping.AustraliaPost;
-using Fenrotor.Shipping.ABF;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 {

@@ -13,6 +13,7 @@ using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.UI.Utilities;
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
  
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 {

@@ -12,7 +12,6 @@ using DotNetNuke.UI.Skins.Controls;
 using Fenrotor.IO;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Web.UI;
-using Fenrotor.Web.UI.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 {

@@ -10,12 +10,11 @@ using Fenrotor.Globalization;
 using Fenrotor.Dnn.SolmeTec;
 using Fenrotor.Web.UI.WebControls;
 using Telerik.Web.UI;
-using Fenrotor.Dnn.SolmeTec.UserAddressBook;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Channel;
-using Fenrotor.Dnn.SolmeTec.ProductCatalog;
 using Fenrotor.Fulfillment;
 using DotNetNuke.Common.Lists;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 {

@@ -16,7 +16,7 @@ using DotNetNuke.Common.Lists;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Constants = Fenrotor.Business.Fenrotor.SolmeTec.Common.Constants;
 
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 
 using Fenrotor.Data.Linq;
 

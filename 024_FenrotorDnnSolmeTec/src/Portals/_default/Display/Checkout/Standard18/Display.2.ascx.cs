@@ -10,7 +10,6 @@ using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Common;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Utilities;
 using SalesOrder = Fenrotor.Business.Fenrotor.SolmeTec.SalesOrder;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18

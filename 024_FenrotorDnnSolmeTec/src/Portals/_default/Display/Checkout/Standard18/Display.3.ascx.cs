@@ -17,7 +17,6 @@ using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Web.UI;
 using DotNetNuke.Services.Localization;
 
-using Fenrotor.Dnn.SolmeTec.Common;
 using Configuration = Fenrotor.Business.Fenrotor.SolmeTec.Configuration;
 using Telerik.Web.UI;
 

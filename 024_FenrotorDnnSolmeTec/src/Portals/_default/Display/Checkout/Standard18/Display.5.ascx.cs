@@ -23,7 +23,6 @@ using Telerik.Web.UI;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Drawing;
 using Fenrotor.Globalization;
-using Fenrotor.IO.Csv;
 using Fenrotor.Shipping;
 using Fenrotor.Text;
 using Fenrotor.Web.UI.DynamicControls;

@@ -16,6 +16,7 @@ using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.UserControls;
 using DotNetNuke.Web.UI.WebControls;
 using DotNetNuke.Entities.Portals;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 {

@@ -20,7 +20,7 @@ using DotNetNuke.Security.Membership;
 using DotNetNuke.Security.Roles;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Gateway;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Globalization.Validation;
 using Fenrotor.Shipping;
 using Fenrotor.Globalization;

@@ -25,14 +25,13 @@ using DotNetNuke.Web.Client.ClientResourceManagement;
 using DotNetNuke.UI.Utilities;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Payments;
 using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Globalization;
 using Country = Fenrotor.Globalization.Country;
 using Dimension = Fenrotor.Globalization.Dimension;
 using Fenrotor.Gateway;
 using Fenrotor.Xml.Linq;
-using Fenrotor.Gateway.PayPal;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19

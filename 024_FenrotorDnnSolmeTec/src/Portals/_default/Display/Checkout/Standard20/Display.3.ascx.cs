@@ -17,8 +17,6 @@ using Fenrotor.Gateway;
 using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
 using Fenrotor.Math.Units;
-using Fenrotor.Net.Mail;
-using Fenrotor.Runtime.Serialization.Csv;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Shipping;
 using Fenrotor.Text;

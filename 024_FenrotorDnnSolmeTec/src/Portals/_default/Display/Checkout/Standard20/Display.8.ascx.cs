@@ -22,16 +22,10 @@ using DotNetNuke.Framework.JavaScriptLibraries;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Dnn.SolmeTec;
 using Fenrotor.ComponentModel.Dnn;
-using Fenrotor.Configuration.Dnn;
-using Fenrotor.Configuration.Dnn.Storefront;
 using Fenrotor.Data.Linq;
 using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
-using Fenrotor.Net.Validation;
-using Fenrotor.Math.Finance;
-using Fenrotor.Numeric;
 using Fenrotor.Security.Cryptography;
-using Fenrotor.Text.RegularExpressions;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Web.UI.WebControls;
 

@@ -16,6 +16,7 @@ using DotNetNuke.UI.UserControls;
 using DotNetNuke.Web.UI.WebControls;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 {

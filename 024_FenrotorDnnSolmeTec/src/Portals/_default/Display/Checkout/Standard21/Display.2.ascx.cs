@@ -15,7 +15,6 @@ using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.DataTransferObject;
 using Fenrotor.Web.UI.WebControls;
 using DotNetNuke.Common;
 using Fenrotor.Web.UI;

@@ -18,7 +18,6 @@ using Fenrotor.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Shipping;
-using Fenrotor.Text.RegularExpressions;
 using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Xml.Linq;
 using Permissions = DotNetNuke.Security.Permissions;

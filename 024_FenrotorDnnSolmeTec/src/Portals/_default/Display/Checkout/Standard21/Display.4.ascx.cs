@@ -9,7 +9,7 @@ using Telerik.Web.UI;
 
 using Fenrotor.Dnn.SolmeTec;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Math.Units;
 using Fenrotor.Globalization;
 

@@ -19,7 +19,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
-using Fenrotor.Web.UI.WebUserControls.Storefront;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 {

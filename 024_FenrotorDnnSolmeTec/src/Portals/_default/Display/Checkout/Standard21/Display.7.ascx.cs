@@ -16,7 +16,6 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.WebCustomControls;
 using Fenrotor.Globalization;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Xml;

@@ -14,7 +14,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
     using DotNetNuke.UI.Skins;
     using DotNetNuke.UI.Skins.Controls;
     using Business.Fenrotor.SolmeTec;
-    using Business.Fenrotor.SolmeTec.Globalization;
     using Telerik.Web.UI;
     using Fenrotor.Gateway;
     using Fenrotor.Security.Cryptography;

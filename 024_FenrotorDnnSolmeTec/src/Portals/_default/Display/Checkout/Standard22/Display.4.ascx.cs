@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using DnnPersonalization = DotNetNuke.Services.Personalization.Personalization;
 using Localization = DotNetNuke.Services.Localization.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Gateways;
 using Fenrotor.Data.Linq;
 using Fenrotor.Dnn;
 using Fenrotor.Dnn.SolmeTec;

@@ -15,11 +15,9 @@ using Fenrotor.Data.Linq;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.Security.Membership;
-using Fenrotor.Dnn.Globalization;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Profile;
 using Newtonsoft.Json.Linq;
-using Fenrotor.Globalization.Localization;
 using Fenrotor.Math.Units;
 using DotNetNuke.Common;
 

@@ -10,7 +10,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Web.UI.WebControls;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;

@@ -15,7 +15,6 @@ using DotNetNuke.UI.Skins.Controls;
 using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Globalization;
-using Fenrotor.Web.Mvc.Routing;
 using Fenrotor.Web.UI.WebControls;
 using Globals = DotNetNuke.Common.Globals;
 using ListItem = System.Web.UI.WebControls.ListItem;

@@ -16,7 +16,7 @@ using DotNetNuke.UI.Skins.Controls;
 using Fenrotor.ComponentModel;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Globalization.Validation;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Web.UI;

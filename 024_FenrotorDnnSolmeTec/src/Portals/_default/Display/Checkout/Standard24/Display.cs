@@ -12,7 +12,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
     using DotNetNuke.UI.Skins;
     using DotNetNuke.UI.Skins.Controls;
     using Fenrotor.Business.Fenrotor.SolmeTec;
-    using Fenrotor.Business.Fenrotor.SolmeTec.Security;
     using Fenrotor.Collections.Generic;
     using Fenrotor.Data.Linq;
     using Fenrotor.Dnn.SolmeTec;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Framework;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Data.Dnn.Fenrotor.SolmeTec;
 using Fenrotor.Globalization;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Text;

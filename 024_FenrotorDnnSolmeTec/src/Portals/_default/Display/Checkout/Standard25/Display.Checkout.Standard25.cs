@@ -15,31 +15,11 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Framework;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
-using Fenrotor.Business.Fenrotor.SolmeTec.Web.Controls;
-using Fenrotor.Channel.Model;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Globalization;
 using Fenrotor.Security.Cryptography;
 using Fenrotor.Web.UI.DynamicControls;
-using Fenrotor.Shipping.Services;
-using Fenrotor.Gateway.Services;
-using Fenrotor.Gateway.Service.AffirmCheckout;
-using Fenrotor.Fulfillment.Services;
-using Fenrotor.Shipping.Services.DHL;
-using Fenrotor.Shipping.Services.UPS;
-using Fenrotor.Shipping.Services.USPS;
-using Fenrotor.Shipping.Services.Fedex;
-using Fenrotor.Shipping.Services.Purolator;
-using Fenrotor.Shipping.Services.Canadapost;
-using Fenrotor.Shipping.Services.Abf;
-using Fenrotor.Shipping.Services.CouriersPlease;
-using Fenrotor.Shipping.Services.SkyNet;
-using Fenrotor.Shipping.Services.Southeastern;
-using Fenrotor.Shipping.Services.Shipwire;
-using Fenrotor.Shipping.Services.AustraliaPost;
-using Fenrotor.Shipping.Services.Unishippers;
 using DotNetNuke.Services.Localization;
-using Fenrotor.Dnn.Services.Dashboard.Business;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 {

@@ -15,7 +15,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Globalization;
 using System.Web.UI;
 using Fenrotor.Web.UI.WebControls;
-using Fenrotor.Globalization.Extensions;
 using DotNetNuke.Entities.Users;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25 {

@@ -11,7 +11,6 @@ using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Dnn.SolmeTec.Portals._default;
-using Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Standard;
 using Telerik.Web.UI;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Standard3

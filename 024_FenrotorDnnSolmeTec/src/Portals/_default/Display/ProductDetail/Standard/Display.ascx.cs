@@ -11,7 +11,7 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Utilities;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Web.UI.WebControls;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Text;
 

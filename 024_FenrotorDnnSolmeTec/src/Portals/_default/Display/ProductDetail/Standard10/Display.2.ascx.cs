@@ -10,7 +10,7 @@ using DotNetNuke.Common;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using DotNetNuke.UI.Utilities;
 using Fenrotor.Web.UI.WebControls;
 using Configuration = Fenrotor.Business.Fenrotor.SolmeTec.Configuration;

@@ -9,8 +9,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
     using Business.Fenrotor.SolmeTec;
-    using Business.Fenrotor.SolmeTec.Global;
-    using Data.Dnn;
+    using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
+    using Fenrotor.Data.Dnn;
     using DotNetNuke.Common;
     using DotNetNuke.Entities.Modules;
     using DotNetNuke.Services;

@@ -9,7 +9,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Web.UI.WebUserControls.Dnn;
-using SolmeTecCommon;
 using Telerik.Web.UI;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
@@ -20,7 +19,6 @@ using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Portals;
 using Fenrotor.Data.Linq;
 using Fenrotor.Dnn;
-using Fenrotor.Dnn.Security;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard11
 {

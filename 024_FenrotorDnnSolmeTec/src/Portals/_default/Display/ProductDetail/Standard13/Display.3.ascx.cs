@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
 using DotNetNuke.Common;
-using DotNetNuke.Framework.AJAX;
+using static DotNetNuke.Framework.AJAX;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Utilities;
 using DotNetNuke.Web.Client.ClientResourceManagement;

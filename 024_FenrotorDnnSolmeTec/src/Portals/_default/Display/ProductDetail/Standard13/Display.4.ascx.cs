@@ -10,7 +10,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 	using System.Web.UI.WebControls;
 
 	using Fenrotor.Business.Fenrotor.SolmeTec;
-	using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+	using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 	using Fenrotor.Data.Dnn;
 	using Fenrotor.Globalization;
 	using Fenrotor.Math;

@@ -4,7 +4,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     using DotNetNuke.UI.Utilities;
     using DotNetNuke.Web.UI.WebControls;
     using Fenrotor.Business.Fenrotor.SolmeTec;
-    using Fenrotor.Dnn.ComponentModel;
     using System.Collections.Generic;
     using System.Web;
     using System.Web.UI;

@@ -14,7 +14,6 @@ using DotNetNuke.UI.Utilities;
 using DotNetNuke.Web.UI;
 using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Globalization;
-using Fenrotor.Web.UI.DynamicControls.Business;
 using Fenrotor.Web.UI.WebControls;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard15

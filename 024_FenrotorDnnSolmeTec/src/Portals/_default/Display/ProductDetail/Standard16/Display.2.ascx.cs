@@ -11,9 +11,7 @@ using DotNetNuke.UI.Skins;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Dnn.SolmeTec.Models;
 using Fenrotor.Globalization.Validation;
-using Fenrotor.Shipping.UPS;
 using Fenrotor.Shipping.USPS;
-using Fenrotor.Shipping.Unishippers;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Xml.Linq;
 using System.Web.UI.HtmlControls;
@@ -22,7 +20,6 @@ using System.Xml.Linq;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Math.Units;
 using Fenrotor.Net;
-using Fenrotor.Shipping.FedEx;
 using DNNLocalization = DotNetNuke.Services.Localization.Localization;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard16

@@ -24,7 +24,6 @@ using Stream = System.IO.Stream;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Dnn.SolmeTec.Models;
-using Fenrotor.Dnn.SolmeTec.Modules;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard17
 {

@@ -8,7 +8,6 @@ using DotNetNuke.UI.Utilities;
 using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Dnn.SolmeTec.Models;
-using Fenrotor.Dnn.SolmeTec.Settings;
 using Fenrotor.Xml.Linq;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard17

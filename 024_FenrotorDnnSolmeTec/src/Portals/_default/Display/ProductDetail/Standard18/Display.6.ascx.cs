@@ -14,12 +14,8 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Dnn.SolmeTec.Models.WebForms;
-using Fenrotor.Dnn.WebControls;
-using Fenrotor.Dnn.WebControls.DynamicControls;
-using Fenrotor.Dnn.WebControls.WebForms;
 using Fenrotor.Globalization;
 using Fenrotor.Math.Units;
-using Fenrotor.Web.Mvc.Dnn.Templating;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard18
 {

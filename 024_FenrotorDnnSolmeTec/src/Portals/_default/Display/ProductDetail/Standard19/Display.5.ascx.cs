@@ -14,7 +14,6 @@ using Telerik.Web.UI;
 using Telerik.Web.UI.Calendar;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
-using Fenrotor.Dnn.SolmeTec.Controllers.WebApi.Mobile;
 using Fenrotor.Dnn.SolmeTec.Models.WebForms;
 using Fenrotor.Globalization;
 using Fenrotor.Xml.Xsl;

@@ -17,10 +17,8 @@ using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Utilities;
 
-using Fenrotor.Business.Fenrotor.Fenrotor.Channel;
-using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
-using Fenrotor.Dnn.SolmeTec.Portals._default.Admin.ProductDetail.Generic;
 using Fenrotor.Runtime.Serialization;
 using Fenrotor.Text;
 using Fenrotor.Web.UI.WebControls;

@@ -9,7 +9,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
 	using System.Web.UI.WebControls;
 	using Fenrotor;
 	using Fenrotor.Business.Fenrotor.SolmeTec;
-	using Fenrotor.Net.Mail;
 	using Fenrotor.Security.Cryptography;
 	using Fenrotor.Web.UI;
 	using Fenrotor.Web.UI.WebControls;

@@ -16,7 +16,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
     using DntnUI = DotNetNuke.UI;
     using Localization = DotNetNuke.Services.Localization.Localization;
     using Fenrotor.Business.Fenrotor.SolmeTec;
-    using Fenrotor.Business.Fenrotor.SolmeTec.Global;
+    using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
     using Fenrotor.Data.Dnn;
     using Fenrotor.Data.Linq;
     using Fenrotor.Globalization;

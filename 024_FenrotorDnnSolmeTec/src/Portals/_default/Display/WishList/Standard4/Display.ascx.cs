@@ -6,7 +6,6 @@ using DotNetNuke.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Dnn.SolmeTec;
-using Fenrotor.Dnn.SolmeTec.WebControls;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

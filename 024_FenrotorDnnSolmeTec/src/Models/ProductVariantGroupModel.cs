@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+using Fenrotor.Business.Fenrotor.SolmeTec;
+
+namespace Fenrotor.Dnn.SolmeTec.Models
+{
+    public class ProductVariantGroupModel
+    {
+    }
+}
