@@ -12,6 +12,7 @@ using DotNetNuke.UI.Skins;
 using DotNetNuke.UI.Skins.Controls;
 using System.ComponentModel;
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.ComponentModel;
 using Fenrotor.ComponentModel.Dnn;
 using Fenrotor.Net;

@@ -207,7 +207,7 @@ namespace Fenrotor.Dnn.SolmeTec
             productReviewController.DeleteCachedProductReview(base.PortalId, dataItem);
 
             if (ProductReviewGridView.Rows.Count == 1)
-                ProductReviewGridView.PageIndex = Math.Max(0, ProductReviewGridView.PageIndex - 1);
+                ProductReviewGridView.PageIndex = System.Math.Max(0, ProductReviewGridView.PageIndex - 1);
 
             ProductReviewGridView.DataBind();
         }

@@ -12,6 +12,7 @@ namespace Fenrotor.Dnn.SolmeTec
     using DotNetNuke.UI.Skins;
     using DotNetNuke.UI.Skins.Controls;
     using Fenrotor.Business.Fenrotor.SolmeTec;
+    using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
     using Fenrotor.Gateway;
     using Fenrotor.Globalization;
     using Fenrotor.Globalization.Validation;

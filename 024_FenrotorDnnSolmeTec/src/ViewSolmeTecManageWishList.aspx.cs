@@ -466,7 +466,7 @@ namespace Fenrotor.Dnn.SolmeTec
                 WishList wishList = wishListController.GetWishList((int)WishListGridView.DataKeys[e.RowIndex].Value);
                 wishListController.DeleteWishList(wishList);
 
-                if (WishListGridView.Rows.Count == 1) WishListGridView.PageIndex = Math.Max(0, WishListGridView.PageIndex - 1);
+                if (WishListGridView.Rows.Count == 1) WishListGridView.PageIndex = System.Math.Max(0, WishListGridView.PageIndex - 1);
                 WishListGridView.DataBind();
             }
 
@@ -614,7 +614,7 @@ namespace Fenrotor.Dnn.SolmeTec
                             if (Configuration.ProductReviewsActive && product.AllowProductReview)
                             {
                                 dataRow["EstimatedOverallRatingVisible"] = true;
-                                dataRow["EstimatedOverallRating"] = productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).Any() ? Math.Round(productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value) : 0D;
+                                dataRow["EstimatedOverallRating"] = productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).Any() ? System.Math.Round(productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value) : 0D;
                             }
                             else
                             {
@@ -654,7 +654,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
                             if (variant.CombinedSavings > 0)
                             {
-                                dataRow["SavingsText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
+                                dataRow["SavingsText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
                                 dataRow["SavingsVisible"] = true;
                             }
                             else
@@ -700,7 +700,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                         if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != 3)
                                         {
                                             int partMinOrderQuantity = productPart.MinOrderQuantity == null ? 1 : productPart.MinOrderQuantity.GetValueOrDefault();
-                                            int partQuantityAvailable = (int)Math.Floor((double)productPart.ProductVariant.Inventory / partMinOrderQuantity);
+                                            int partQuantityAvailable = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory / partMinOrderQuantity);
                                             if (variantInventory == null || partQuantityAvailable < variantInventory) variantInventory = partQuantityAvailable;
                                         }
                                     }
@@ -817,7 +817,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     WishListDetail wishListDetail = wishListDetailController.GetWishListDetail((int)WishListDetailGridView.DataKeys[e.RowIndex].Value);
                     wishListDetailController.Delete(wishListDetail);
 
-                    if (WishListDetailGridView.Rows.Count == 1) WishListDetailGridView.PageIndex = Math.Max(0, WishListDetailGridView.PageIndex - 1);
+                    if (WishListDetailGridView.Rows.Count == 1) WishListDetailGridView.PageIndex = System.Math.Max(0, WishListDetailGridView.PageIndex - 1);
                     ReloadDetailGrid();
                 }
 

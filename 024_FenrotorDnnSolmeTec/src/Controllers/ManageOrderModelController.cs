@@ -105,7 +105,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
             // Page count is the total number of orders divided by the page size, rounded up. For
             // example, 23 orders at size 10 gives ceil(2.3) = 3 pages, and 0 orders gives 0 pages.
             // The count query is called with int.MaxValue and 1 so that it is not itself paged.
-            viewModel.SalesOrderPageViewCount = (int)Math.Ceiling((double)salesOrderController.GetCountByUser(viewModel.SalesOrderSortExpression + " " + viewModel.SalesOrderSortDirection, int.MaxValue, 1, StorefrontContext.Current.PortalSettings.PortalId, StorefrontContext.Current.PortalSettings.UserInfo.UserID) / viewModel.SalesOrderPageViewSize);
+            viewModel.SalesOrderPageViewCount = (int)System.Math.Ceiling((double)salesOrderController.GetCountByUser(viewModel.SalesOrderSortExpression + " " + viewModel.SalesOrderSortDirection, int.MaxValue, 1, StorefrontContext.Current.PortalSettings.PortalId, StorefrontContext.Current.PortalSettings.UserInfo.UserID) / viewModel.SalesOrderPageViewSize);
 
             // The index is capped at one past the last page, not at the last page. With 3 pages, a
             // requested page 9 becomes 4, which returns an empty list. With 0 orders the cap is 1,

@@ -106,7 +106,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 				model.Product.ShowProductReviews = configuration.ProductReviewsActive && product.AllowProductReview;
 				model.Product.AllowProductReview = configuration.ProductReviewsActive && product.AllowProductReview;
 				// The average rating is rounded to two decimals.
-				model.Product.AverageOverallRating = Math.Round(new ProductReviewController().GetProductAverageOverallRating(product.ProductID), 2);
+				model.Product.AverageOverallRating = System.Math.Round(new ProductReviewController().GetProductAverageOverallRating(product.ProductID), 2);
 
 				foreach (var productAttributeView in productAttributeController.GetCachedProductAttributeViewsByProduct(product.PortalID, product.ProductID))
 				{

@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using DotNetNuke.Common;
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using Fenrotor.Data.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Models
 {
     public class RequiredProductModel
     {
+        public bool Published { get; set; }
+        public ProductVariantModel ProductVariant { get; set; }
     }
 }

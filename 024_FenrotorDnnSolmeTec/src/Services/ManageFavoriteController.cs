@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
               .MapProductDetail(tabID, product);
             productModel.IsFavorite = true;
             productModel.ShowProductReviews = StorefrontContext.Current.Configuration.ProductReviewsActive && product.AllowProductReview;
-            productModel.AverageOverallRating = Math.Round(productReviewController.GetCachedProductAverageOverallRating(PortalSettings.PortalId, product.ProductID), 2);
+            productModel.AverageOverallRating = System.Math.Round(productReviewController.GetCachedProductAverageOverallRating(PortalSettings.PortalId, product.ProductID), 2);
             productModel.RatingCount = productReviewController.GetCachedProductReviewCount(PortalSettings.PortalId, product.ProductID);
             favoriteModel.Product = productModel;
 

@@ -1,4 +1,5 @@
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Dnn.SolmeTec.Controllers;
 using Fenrotor.Dnn.SolmeTec.Data;
 using Fenrotor.Dnn.SolmeTec.Models;
@@ -393,7 +394,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                         {
                             salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(salesPaymentData.CreditCardNumber, StorefrontContext.Current.Configuration.DecryptedSecurityEncryptionKey);
                             string creditCardDigits = salesPaymentData.CreditCardNumber.Replace(" ", "");
-                            salesPayment.CreditCardHint = creditCardDigits.Remove(0, Math.Max(0, creditCardDigits.Length - 4));
+                            salesPayment.CreditCardHint = creditCardDigits.Remove(0, System.Math.Max(0, creditCardDigits.Length - 4));
                             salesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(salesPaymentData.CreditCardCvv, StorefrontContext.Current.Configuration.DecryptedSecurityEncryptionKey);
                         }
                         salesPayment.CreditCardExpiryMonth = salesPaymentData.CreditCardExpiryMonth == null ? null : SymmetricStringCrypt.Encrypt(salesPaymentData.CreditCardExpiryMonth.ToString(), StorefrontContext.Current.Configuration.DecryptedSecurityEncryptionKey);

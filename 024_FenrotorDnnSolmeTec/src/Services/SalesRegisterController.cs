@@ -21,6 +21,7 @@ using System.Reflection;
 using Fenrotor.Globalization;
 using Fenrotor.Dnn.SolmeTec.Models;
 using Fenrotor.Business.Fenrotor.SolmeTec;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Dnn.SolmeTec.Data;
 using Fenrotor.Text;
 using Fenrotor.Security.Cryptography;

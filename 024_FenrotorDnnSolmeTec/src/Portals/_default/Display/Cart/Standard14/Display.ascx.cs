@@ -1,5 +1,6 @@
 #region - Using Directives -
 
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -781,9 +782,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
 								if (Configuration.ProductReviewsActive && product.AllowProductReview)
 								{
 									row["ProductReviewEditorVisible"] = true;
-									// Math.Round rounds midpoints to even by default, so an
+									// System.Math.Round rounds midpoints to even by default, so an
 									// average of 2.5 shows as 2 and 3.5 shows as 4.
-									row["ProductReviewRating"] = Math.Round(productReviewAverageOverallRating);
+									row["ProductReviewRating"] = System.Math.Round(productReviewAverageOverallRating);
 								}
 								else
 								{
@@ -914,7 +915,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
 											if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryEmptyBehavior.OutOfStock)
 											{
 												var minOrderQuantity = productPart.MinOrderQuantity.HasValue ? productPart.MinOrderQuantity.Value : 1;
-												var reqInventoryLimit = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / minOrderQuantity);
+												var reqInventoryLimit = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / minOrderQuantity);
 												if (requiredMinInventory.HasValue)
 												{
 													if (reqInventoryLimit < requiredMinInventory.Value)

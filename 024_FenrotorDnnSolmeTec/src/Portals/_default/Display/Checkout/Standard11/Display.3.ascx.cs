@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Linq;
 using System.Data.Linq;

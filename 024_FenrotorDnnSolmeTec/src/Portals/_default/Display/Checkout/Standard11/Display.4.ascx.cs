@@ -82,7 +82,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 BillingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> subdivisionList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
                 List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
-                subdivisionList.ForEach(s => s.Text = Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedString(s, regionList));
+                subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
                 subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
                 subdivisionList.ForEach(s => BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Text, s.IsoCode)));
@@ -117,7 +117,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> subdivisionList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
                 List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
-                subdivisionList.ForEach(s => s.Text = Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedString(s, regionList));
+                subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
                 subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
                 subdivisionList.ForEach(s => ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.Text, s.IsoCode)));
@@ -159,7 +159,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
             BillingPostalCodeTextBox.Text = UserInfo.Profile.PostalCode;
 
             List<Country> countryList = Country.GetActiveCountries().Where(c => c.IsShippingDestination == true).ToList();
-            countryList.ForEach(c => c.Text = Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedString(c));
+            countryList.ForEach(c => c.Text = Fenrotor.Dnn.Util.GetLocalizedString(c));
             countryList = countryList.OrderBy(c => c.Text).ToList();
             BillingCountryDropDownList.Items.Clear();
             countryList.ForEach(c => BillingCountryDropDownList.Items.Add(new ListItem(c.Text, c.IsoAlpha2Code)));
@@ -190,7 +190,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 
             List<Subdivision> subdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
             List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
-            subdivisionList.ForEach(s => s.Text = Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedString(s, regionList));
+            subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
             subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
             subdivisionList.ForEach(s => BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Text, s.IsoCode)));
@@ -216,7 +216,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 ShippingCityTextBox.Text = wishList.ShippingCity;
                 List<Subdivision> shippingSubdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
                 regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + wishList.ShippingCountryCode);
-                shippingSubdivisionList.ForEach(ss => ss.Text = Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedString(ss, regionList));
+                shippingSubdivisionList.ForEach(ss => ss.Text = Fenrotor.Dnn.Util.GetLocalizedString(ss, regionList));
                 shippingSubdivisionList = shippingSubdivisionList.OrderBy(ss => ss.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
                 if (!Configuration.GeneralProfileSubdivisionRequired) //display not applicable if subdivision is not required

@@ -17,7 +17,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Globalization;
 using Fenrotor.Web.UI.WebUserControls.Dnn;
 using Fenrotor.Math.Units;
-using UnitConversion = Fenrotor.Web.UI.WebControls.UnitConversion;
 
 #endregion
 

@@ -82,7 +82,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
                     // Set sales order detail url
                     salesOrderDetailDataRow[Global.DataTableColumnNames.SalesOrderDetailUrl] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ?
-                        Global.GetLocalizedDefaultModuleTabID(this.PortalId, Global.ModuleDefinitionNames.ProductDetail, true) : Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(Int32.Parse(product.ProductDetailUrl), this.PortalId), null, queryStringParams);
+                        Global.GetLocalizedDefaultModuleTabID(this.PortalId, Global.ModuleDefinitionNames.ProductDetail, true) : Fenrotor.Dnn.Util.GetLocalizedTabID(Int32.Parse(product.ProductDetailUrl), this.PortalId), null, queryStringParams);
                 }
 
                 // Set product name

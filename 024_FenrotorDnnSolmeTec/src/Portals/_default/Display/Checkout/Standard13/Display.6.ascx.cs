@@ -17,7 +17,6 @@ using Fenrotor.Xml.Linq;
 using System.Xml.Linq;
 using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Data.Dnn;
-using Fenrotor.Dnn.Global;
 using Fenrotor.Globalization;
 using DotNetNuke.Common.Lists;
 using Fenrotor.Shipping;

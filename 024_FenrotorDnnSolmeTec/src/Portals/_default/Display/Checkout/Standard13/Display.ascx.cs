@@ -247,8 +247,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             this.LocalResourceFile = this.ID == null ?
                 this.LocalResourceFile + System.IO.Path.GetFileName(this.AppRelativeVirtualPath) :
                 this.LocalResourceFile.Replace(this.ID, System.IO.Path.GetFileName(this.AppRelativeVirtualPath));
-            Fenrotor.Dnn.SolmeTec.Util.LocalizeListControl(this.SalesOrderMethodsRadioButtonList, this.LocalResourceFile);
-            Fenrotor.Dnn.SolmeTec.Util.LocalizeListControl(this.PaymentMethodRadioButtonList, this.LocalResourceFile);
+            Fenrotor.Dnn.Util.LocalizeListControl(this.SalesOrderMethodsRadioButtonList, this.LocalResourceFile);
+            Fenrotor.Dnn.Util.LocalizeListControl(this.PaymentMethodRadioButtonList, this.LocalResourceFile);
 
             // Check for anonymous access
             if (!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.CheckoutAnonymousAccountActive && !Request.IsAuthenticated)
@@ -259,7 +259,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                 }
                 else
                 {
-                    Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Dnn.SolmeTec.Util.GetLocalizedTabID(int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl), this.PortalId), string.Empty, Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
+                    Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl), this.PortalId), string.Empty, Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
                 }
             }
             else if (this.salesOrder != null && this.salesOrder.SalesOrderDetails.Count > 0)

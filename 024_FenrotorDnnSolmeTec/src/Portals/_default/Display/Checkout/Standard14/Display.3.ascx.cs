@@ -420,7 +420,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14 {
                     if (Configuration.GeneralPriceDisplayMode == Fenrotor.Business.Fenrotor.SolmeTec.Global.Enums.PriceDisplayMode.WithTaxes)
                         taxClassController.EstimateShippingTax(shippingMethod, salesOrder, base.PortalId, base.UserInfo);
 
-                    ShippingMethodDropDownList.Items.Add(new ListItem(Data.Dnn.ContentLocale.GetValue(shippingMethod.Name) + " - " + (Configuration.GeneralPriceDisplayMode ==
+                    ShippingMethodDropDownList.Items.Add(new ListItem(Fenrotor.Data.Dnn.ContentLocale.GetValue(shippingMethod.Name) + " - " + (Configuration.GeneralPriceDisplayMode ==
                         Fenrotor.Business.Fenrotor.SolmeTec.Global.Enums.PriceDisplayMode.WithTaxes ? CurrencyController.Instance.FormatCurrency(PortalId, shippingMethod.EstimatedRate, shippingMethod.EstimatedRateWithTax) :
                         CurrencyController.Instance.FormatCurrency(PortalId, shippingMethod.EstimatedRate)), shippingMethod.ShippingMethodID.ToString()));
                 }

@@ -16,7 +16,7 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Xml.Linq;
 
-using Util = Fenrotor.Business.Fenrotor.SolmeTec.Util;
+using Util = Fenrotor.Dnn.Util;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using EVA = Fenrotor.Business.Fenrotor.SolmeTec.EcommerceValidationAssistant;
 using Fenrotor.Globalization.Validation;
 using System.Web;
 using System.Web.UI;

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,6 @@ using DotNetNuke.Entities.Tabs;
 using GlobalResources = Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings;
 using System.Web.UI.WebControls.WebParts;
 
-using jQueryUIControls = Fenrotor.Web.UI.WebControls.ThirdParty.jQueryUI;
 using Fenrotor.Shipping.USPS;
 using Fenrotor.Shipping;
 

@@ -41,7 +41,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                     // if a check above fails.
                     this.UpdateSalesOrder();
                     this.ShowReviewSection();
-                    Fenrotor.Business.Fenrotor.SolmeTec.Util.ResetScrollPosition(this.Page);
+                    Fenrotor.Dnn.Util.ResetScrollPosition(this.Page);
                 }
                 catch (Exception ex)
                 {

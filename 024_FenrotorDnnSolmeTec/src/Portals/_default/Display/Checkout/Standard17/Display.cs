@@ -14,7 +14,6 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Common.Lists;
 
 using Fenrotor.Business.Fenrotor.SolmeTec;
-using Constants = Fenrotor.Business.Fenrotor.SolmeTec.Common.Constants;
 
 using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 

@@ -22,7 +22,6 @@ using Telerik.Web.UI;
 
 using System.Xml.Linq;
 using Fenrotor.Xml.Linq;
-using Profile = Fenrotor.Business.Fenrotor.SolmeTec.Profile;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 {

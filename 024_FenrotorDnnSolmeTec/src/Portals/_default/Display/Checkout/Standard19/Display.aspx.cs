@@ -28,7 +28,6 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Globalization;
 using Country = Fenrotor.Globalization.Country;
-using Dimension = Fenrotor.Globalization.Dimension;
 using Fenrotor.Gateway;
 using Fenrotor.Xml.Linq;
 using Fenrotor.Web.UI.WebUserControls.Dnn;

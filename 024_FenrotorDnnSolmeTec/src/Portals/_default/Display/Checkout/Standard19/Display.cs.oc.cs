@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using DotNetNuke.Entities.Users;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Gateway;

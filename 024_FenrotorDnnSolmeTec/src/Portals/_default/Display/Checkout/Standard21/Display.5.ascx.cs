@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data.Linq;

@@ -1,6 +1,7 @@
 #region Usings
 
 using System;
+using Fenrotor.Web.UI.WebUserControls.Dnn;
 
 #endregion
 

@@ -1,5 +1,6 @@
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 {
+    using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
     using DotNetNuke.Entities.Users;
     using DotNetNuke.Services.Localization;
     using DotNetNuke.UI.Skins;

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using System;
 using System.Collections.Generic;

@@ -25,6 +25,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard23
 {
     public partial class Display : StorefrontPortalModuleBase 
     {
+        private SalesOrderSet salesOrderSet;
+        private List<SalesPayment> salesPayments;
+        private DotNetNuke.Entities.Users.UserInfo user;
+        private SalesOrderController salesOrderController;
+        private RewardsPointController rewardsPointController;
+
         private void ProcessOrder(bool isCallback)
         {
             try

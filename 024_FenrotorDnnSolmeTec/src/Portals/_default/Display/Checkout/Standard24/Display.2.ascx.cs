@@ -1,5 +1,6 @@
 #region Using Directives
 
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Linq;
 using System.Web;

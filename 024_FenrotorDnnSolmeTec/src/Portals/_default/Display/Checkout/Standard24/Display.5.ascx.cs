@@ -30,7 +30,6 @@ using Fenrotor.Web.UI;
 using Fenrotor.Web.UI.WebControls;
 using Fenrotor.Xml.Xsl;
 using Currency = Fenrotor.Globalization.Currency;
-using CurrencyCollection = Fenrotor.Globalization.CurrencyCollection;
 
 #endregion
 

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Xml.Linq;
 using System.Linq;
@@ -51,7 +52,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     // ProductDetailUrl, when set, must hold a numeric tab id, or int.Parse throws.
                     // The query value uses the localized UrlName, falling back to Name when
                     // UrlName is empty.
-                    dr["ProductNavigateURL"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(prod.ProductDetailUrl) ? Global.GetLocalizedDefaultModuleTabID(base.PortalId, Global.ModuleDefinitionNames.ProductDetail, true) : Util.GetLocalizedTabID(int.Parse(prod.ProductDetailUrl), base.PortalId), null, Global.QueryStringKeys.ProductID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(prod.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(prod.UrlName)) ? Data.Dnn.ContentLocale.GetValue(prod.Name) : Data.Dnn.ContentLocale.GetValue(prod.UrlName))), Global.QueryStringKeys.ProductVariantID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(prv.ProductVariantID.ToString(), prv.GetLocalizedUrlNameOrDefault())));
+                    dr["ProductNavigateURL"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(prod.ProductDetailUrl) ? Global.GetLocalizedDefaultModuleTabID(base.PortalId, Global.ModuleDefinitionNames.ProductDetail, true) : Util.GetLocalizedTabID(int.Parse(prod.ProductDetailUrl), base.PortalId), null, Global.QueryStringKeys.ProductID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(prod.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(prod.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(prod.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(prod.UrlName))), Global.QueryStringKeys.ProductVariantID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(prv.ProductVariantID.ToString(), prv.GetLocalizedUrlNameOrDefault())));
                 }
 
                 // The variant's cart gallery wins; the product's gallery is only the fallback.
@@ -64,8 +65,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 dr["Width"] = System.Web.UI.WebControls.Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
                 if (gallery != null)
                 {
-                    dr["ImageSrc"] = "DesktopModules/StorefrontCore/Handlers/ImageHandler.ashx?portalId=" + base.PortalId + "&fileName=" + Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
-                    dr["ImageAlt"] = Data.Dnn.ContentLocale.GetValue(gallery.AlternateText);
+                    dr["ImageSrc"] = "DesktopModules/StorefrontCore/Handlers/ImageHandler.ashx?portalId=" + base.PortalId + "&fileName=" + Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
+                    dr["ImageAlt"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText);
                     dr["ImageExists"] = true;
                 }
                 else
@@ -73,7 +74,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     dr["ImageExists"] = false;
                 }
 
-                dr["ProductName"] = Data.Dnn.ContentLocale.GetValue(prv.Product.Name) + (string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(prv.Name)) ? "" : " - " + Data.Dnn.ContentLocale.GetValue(prv.Name));
+                dr["ProductName"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(prv.Product.Name) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(prv.Name)) ? "" : " - " + Fenrotor.Data.Dnn.ContentLocale.GetValue(prv.Name));
 
                 // Any inventory unit type other than 1 shows the booking columns, even when both
                 // dates are null.
@@ -125,7 +126,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     string itemizedOrdersHTML = "";
                     foreach (var itemizedOrderDetail in sod.SalesOrderDetails)
                     {
-                        itemizedOrdersHTML += "<span class=\"ItemizedOrderDetail\">" + System.Web.HttpUtility.HtmlEncode(Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductName) + (string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductVariantName)) ? "" : " - " + Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductVariantName))) + "(";
+                        itemizedOrdersHTML += "<span class=\"ItemizedOrderDetail\">" + System.Web.HttpUtility.HtmlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductName) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductVariantName)) ? "" : " - " + Fenrotor.Data.Dnn.ContentLocale.GetValue(itemizedOrderDetail.ProductVariantName))) + "(";
                         itemizedOrdersHTML += "<span class=\"Quantity\">" + System.Web.HttpUtility.HtmlEncode(itemizedOrderDetail.PartQuantity) + "</span>)</span>";
                     }
                     dr["ItemizedOrdersText"] = itemizedOrdersHTML;

@@ -25,7 +25,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
         /// <summary>
         /// Contains all attributes, errors, effective dates of the object.
         /// </summary>
-        private DynamicFormCode dynamicFormCode;
+        private Code dynamicFormCode;
 
         /// <summary>
         /// Contains the dynamic form control based on the code of an item.
@@ -292,7 +292,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
             salesPayments = CartController.Instance.GetSalesPaymentsFromSession(PortalId);
 
             // Fetch the code information of the item.
-            dynamicFormCode = new DynamicFormCode(Configuration.CheckoutDynamicFormCode);
+            dynamicFormCode = new Code(Configuration.CheckoutDynamicFormCode);
 
             // Render the code on Web User Control Object with the validation
             // group of the review order button.

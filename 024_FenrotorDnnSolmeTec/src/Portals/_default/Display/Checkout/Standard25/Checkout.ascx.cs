@@ -26,7 +26,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
         /// Parsed definition of the configurable checkout form. It is created in Page_Init for
         /// every request.
         /// </summary>
-        Business.DynamicFormCode dynamicFormCode;
+        Code dynamicFormCode;
         /// <summary>
         /// The fields of the dynamic form.
         /// </summary>
@@ -36,12 +36,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
         /// The cart's order set for this portal. Page_PreRender relies on it being loaded in
         /// Page_Init.
         /// </summary>
-        Business.SalesOrderSet salesOrderSet;
+        SalesOrderSet salesOrderSet;
 
         /// <summary>
         /// Payments for the cart, held in session rather than in the order set.
         /// </summary>
-        List<Business.SalesPayment> salesPayments;
+        List<SalesPayment> salesPayments;
 
         /// <summary>
         /// The cart's user, or the current user when the cart has none.
@@ -286,7 +286,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 
             // The form definition comes from the module configuration. When it renders no control,
             // nothing is added and the list view stays unbound.
-            dynamicFormCode = new Business.DynamicFormCode(Configuration.CheckoutDynamicFormCode);
+            dynamicFormCode = new Code(Configuration.CheckoutDynamicFormCode);
             // The form is built in Page_Init so its controls exist before view state and posted
             // values are loaded. Otherwise entered values would be lost on each postback. It uses
             // the validation group of ReviewOrderLinkButton, so its validators run together with
@@ -297,11 +297,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                 // Script forms are added as rendered. Only HTML forms whose first child is an
                 // HtmlTable are spread across the list view. Any other HTML form is not added to
                 // the page.
-                if(dynamicFormCode.Type == Business.CodeType.Script)
+                if(dynamicFormCode.Type == CodeType.Script)
                 {
                     DynamicFormPlaceHolder.Controls.Add(dynamicFormControl);
                 }
-                else if(dynamicFormCode.Type == Business.CodeType.Html && dynamicFormControl.Controls.Count > 0 && dynamicFormControl.Controls[0].GetType() == typeof(HtmlTable))
+                else if(dynamicFormCode.Type == CodeType.Html && dynamicFormControl.Controls.Count > 0 && dynamicFormControl.Controls[0].GetType() == typeof(HtmlTable))
                 {
 
                     // The list view gets one item for each row of the rendered HTML table. The
@@ -337,7 +337,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
             // the request is a postback, the page is in single-page mode, and the order is still a
             // cart. So the first GET shows the stored values unchanged, and an order past the cart
             // status is never rewritten here.
-            if (!salesOrderSet.IsEmpty() && IsPostBack && Configuration.CheckoutPageViewMode == Business.CheckoutPageViewMode.SinglePage && salesOrderSet.Status == Business.Status.Cart)
+            if (!salesOrderSet.IsEmpty() && IsPostBack && Configuration.CheckoutPageViewMode == CheckoutPageViewMode.SinglePage && salesOrderSet.Status == Status.Cart)
             {
                 try
                 {

@@ -70,7 +70,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     // tab. Otherwise it must hold a whole-number tab ID, or int.Parse throws. The
                     // query value uses the localized UrlName and falls back to the localized Name
                     // when UrlName is empty.
-                    dataRow[Localization.GetString(LocalizedKeys.PartName.ToString(), FilePaths.LocalResourceFile)] = Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? Global.GetLocalizedDefaultModuleTabID(PortalId, ModuleDefinitionNames.ProductDetail, true) : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, Global.QueryStringKeys.ProductID + Global.QueryStringKeys.QueryStringValueSeparator + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + Global.QueryStringKeys.QueryStringValueSeparator + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())));
+                    dataRow[Localization.GetString(LocalizedKeys.PartName.ToString(), FilePaths.LocalResourceFile)] = Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? Global.GetLocalizedDefaultModuleTabID(PortalId, ModuleDefinitionNames.ProductDetail, true) : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, Global.QueryStringKeys.ProductID + Global.QueryStringKeys.QueryStringValueSeparator + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + Global.QueryStringKeys.QueryStringValueSeparator + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())));
                 }
 
                 // The variant's own gallery comes first, then the product's default gallery.
@@ -87,8 +87,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     // The Label column holds the thumbnail image path, not a label. The path is
                     // the home directory base, then the portal ID, then the product images folder,
                     // then the media file.
-                    dataRow[Localization.GetString(LocalizedKeys.Label.ToString(), FilePaths.LocalResourceFile)] = PortalFiles.HomeDirectoryVirtualPathBase + PortalId + Global.FilePaths.ProductImagesFolder + Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
-                    dataRow[Localization.GetString(LocalizedKeys.ImageAlternateText.ToString(), FilePaths.LocalResourceFile)] = Data.Dnn.ContentLocale.GetValue(gallery.AlternateText);
+                    dataRow[Localization.GetString(LocalizedKeys.Label.ToString(), FilePaths.LocalResourceFile)] = PortalFiles.HomeDirectoryVirtualPathBase + PortalId + Global.FilePaths.ProductImagesFolder + Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
+                    dataRow[Localization.GetString(LocalizedKeys.ImageAlternateText.ToString(), FilePaths.LocalResourceFile)] = Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText);
                     dataRow[Localization.GetString(LocalizedKeys.HasThumbnail.ToString(), FilePaths.LocalResourceFile)] = true;
                 }
                 else
@@ -96,7 +96,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     dataRow[Localization.GetString(LocalizedKeys.HasThumbnail.ToString(), FilePaths.LocalResourceFile)] = false;
                 }
 
-                dataRow[Localization.GetString(LocalizedKeys.ProductFullName.ToString(), FilePaths.LocalResourceFile)] = Data.Dnn.ContentLocale.GetValue(productVariant.Product.Name) + (string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(productVariant.Name)) ? "" : Global.FilePaths.ProductNameSeparator + Data.Dnn.ContentLocale.GetValue(productVariant.Name));
+                dataRow[Localization.GetString(LocalizedKeys.ProductFullName.ToString(), FilePaths.LocalResourceFile)] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariant.Product.Name) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariant.Name)) ? "" : Global.FilePaths.ProductNameSeparator + Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariant.Name));
                 // Any inventory unit type other than Unit is treated as a booking. A null start or
                 // stop date leaves its cell empty.
                 if (productVariant.InventoryUnitType != (int)InventoryUnitType.Unit)
@@ -164,7 +164,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     {
                         // Each part shows its name, with the variant name when one exists,
                         // followed by a line with its part quantity.
-                        htmlResult += Localization.GetString(LocalizedKeys.XElement_HtmlBreak.ToString(), FilePaths.LocalResourceFile) + HttpUtility.HtmlEncode(Data.Dnn.ContentLocale.GetValue(partSod.ProductName) + (string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(partSod.ProductVariantName)) ? "" : Global.FilePaths.ProductNameSeparator + Data.Dnn.ContentLocale.GetValue(partSod.ProductVariantName))) + Localization.GetString(LocalizedKeys.XElement_HtmlBreakClose.ToString(), FilePaths.LocalResourceFile);
+                        htmlResult += Localization.GetString(LocalizedKeys.XElement_HtmlBreak.ToString(), FilePaths.LocalResourceFile) + HttpUtility.HtmlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(partSod.ProductName) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(partSod.ProductVariantName)) ? "" : Global.FilePaths.ProductNameSeparator + Fenrotor.Data.Dnn.ContentLocale.GetValue(partSod.ProductVariantName))) + Localization.GetString(LocalizedKeys.XElement_HtmlBreakClose.ToString(), FilePaths.LocalResourceFile);
                         htmlResult += Localization.GetString(LocalizedKeys.ElementAttributesQty.ToString(), FilePaths.LocalResourceFile) + HttpUtility.HtmlEncode(partSod.PartQuantity) + Localization.GetString(LocalizedKeys.XElement_HtmlBreakClose.ToString(), FilePaths.LocalResourceFile);
                     }
 

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.UI.Skins;

@@ -168,7 +168,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
                 if (productItem.Published)
                 {
                     orderSummaryRow["ProductUrl"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(productItem.ProductDetailUrl) ? Fenrotor.Business.Fenrotor.SolmeTec.Global.GetLocalizedDefaultModuleTabID(this.PortalId, Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductDetail, true) : Util.GetLocalizedTabID(int.Parse(productItem.ProductDetailUrl), this.PortalId), null, new string[] { 
-                        Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Util.OptimizeQueryValue(productItem.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(productItem.UrlName)) ? Data.Dnn.ContentLocale.GetValue(productItem.Name) : Data.Dnn.ContentLocale.GetValue(productItem.UrlName))), 
+                        Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Util.OptimizeQueryValue(productItem.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(productItem.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(productItem.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(productItem.UrlName))), 
                         Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID + "=" + this.Server.UrlEncode(Util.OptimizeQueryValue(variantItem.ProductVariantID.ToString(), variantItem.GetLocalizedUrlNameOrDefault())) });
                 }
 
@@ -183,8 +183,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
 
                 if (galleryItem != null)
                 {
-                    orderSummaryRow["ImageUrl"] = "~/DesktopModules/Fenrotor/SolmeTec/FileStore/ProductMedia/" + PortalId.ToString() + "/Gallery/Item/" + Data.Dnn.ContentLocale.GetValue(galleryItem.MediaFile);
-                    orderSummaryRow["AlternateText"] = Data.Dnn.ContentLocale.GetValue(galleryItem.AlternateText);
+                    orderSummaryRow["ImageUrl"] = "~/DesktopModules/Fenrotor/SolmeTec/FileStore/ProductMedia/" + PortalId.ToString() + "/Gallery/Item/" + Fenrotor.Data.Dnn.ContentLocale.GetValue(galleryItem.MediaFile);
+                    orderSummaryRow["AlternateText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(galleryItem.AlternateText);
                     orderSummaryRow["ShowImage"] = true;
                 }
                 else
@@ -192,7 +192,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
                     orderSummaryRow["ShowImage"] = false;
                 }
 
-                orderSummaryRow["ProductVariantDetail"] = Data.Dnn.ContentLocale.GetValue(variantItem.Product.Name) + (String.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(variantItem.Name)) ? "" : (" - " + Data.Dnn.ContentLocale.GetValue(variantItem.Name)));
+                orderSummaryRow["ProductVariantDetail"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(variantItem.Product.Name) + (String.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(variantItem.Name)) ? "" : (" - " + Fenrotor.Data.Dnn.ContentLocale.GetValue(variantItem.Name)));
 
                 if (orderDetailItem.DynamicFormResult != null)
                 {
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
 
                     foreach (Fenrotor.Business.Fenrotor.SolmeTec.SalesOrderDetail orderDetailOptionItem in orderDetailItem.SalesOrderDetails)
                     {
-                        orderDetailOptionItemDesc += "<tr><td colspan=\"2\">" + HttpUtility.HtmlEncode(Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductName) + (String.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductVariantName)) ? "" : (" - " + Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductVariantName)))) + "</td><td>" + HttpUtility.HtmlEncode(orderDetailOptionItem.PartQuantity) + "</td><td>-</td></tr>";
+                        orderDetailOptionItemDesc += "<tr><td colspan=\"2\">" + HttpUtility.HtmlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductName) + (String.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductVariantName)) ? "" : (" - " + Fenrotor.Data.Dnn.ContentLocale.GetValue(orderDetailOptionItem.ProductVariantName)))) + "</td><td>" + HttpUtility.HtmlEncode(orderDetailOptionItem.PartQuantity) + "</td><td>-</td></tr>";
                     }
 
                     orderSummaryRow["ProductVariantOption"] = orderDetailOptionItemDesc;

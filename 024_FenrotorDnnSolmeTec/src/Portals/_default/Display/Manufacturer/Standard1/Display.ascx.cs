@@ -10,7 +10,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Manufacturer.Standard1
 
 	using Telerik.Web.UI;
 
-	using Util = Fenrotor.Business.Fenrotor.SolmeTec.Util;
+	using Util = Fenrotor.Dnn.Util;
 
 	public class Display : StorefrontPortalModuleBase
 	{

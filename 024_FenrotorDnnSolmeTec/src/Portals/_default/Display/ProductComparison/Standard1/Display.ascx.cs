@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -350,9 +351,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 
                     if (Configuration.ProductReviewsActive && product.AllowProductReview)
                     {
-                        // The rating is rounded before it gets the token prefix. Math.Round rounds
+                        // The rating is rounded before it gets the token prefix. System.Math.Round rounds
                         // halves to even, so 3.6 becomes 4 and 2.5 becomes 2.
-                        row["_Product" + column + "_URL"] = RatingReplacementToken + Math.Round(averageOverallRating);
+                        row["_Product" + column + "_URL"] = RatingReplacementToken + System.Math.Round(averageOverallRating);
                     }
                     
                     // Only parts that are not deleted, are selected and have a positive default
@@ -442,7 +443,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 
                         // The percent is stored as a fraction and rounded up. 0.123 becomes 12.3,
                         // which shows as 13%.
-                        row["_Product" + column + "_URL"] = Configuration.GeneralPriceDisplayMode == (int)PriceDisplayMode.Tax ? (string)row["_Product" + column + "_URL"] + CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)" : (string)row["_Product" + column + "_URL"] + CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
+                        row["_Product" + column + "_URL"] = Configuration.GeneralPriceDisplayMode == (int)PriceDisplayMode.Tax ? (string)row["_Product" + column + "_URL"] + CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)" : (string)row["_Product" + column + "_URL"] + CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
 
                         row["_Product" + column + "_URL"] = (string)row["_Product" + column + "_URL"] + "<br/>";
                     }

@@ -1,5 +1,6 @@
 #region using
 
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -267,9 +268,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 					if (Configuration.ProductReviewsActive && product.AllowProductReview)
 					{
 						// Stores a marker instead of markup. ItemDataBound replaces any cell that
-						// starts with this marker with a read-only DnnRating. Math.Round uses
+						// starts with this marker with a read-only DnnRating. System.Math.Round uses
 						// banker's rounding by default, so 3.5 gives 4 and 2.5 gives 2.
-						dataRow["Column" + columnCount + ""] = @"__RATING__:" + Math.Round(averageOverallRating);
+						dataRow["Column" + columnCount + ""] = @"__RATING__:" + System.Math.Round(averageOverallRating);
 					}
 
 					var variantProductParts = (from pc in productVariant.ActiveProductComponents
@@ -356,11 +357,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 							if (Configuration.GeneralPriceDisplayMode == 2)
 							{
 								// The percentage is rounded up. For example, 0.123 becomes 13%.
-								dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax) + " (" + Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)";
+								dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)";
 							}
 							else
 							{
-								dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings) + " (" + Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
+								dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
 							}
 
 							dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + "</span>";

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -261,7 +262,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
                     dataRow = dataTable.Select("ProductAttributeDefinitionID = " + (int)InternalProductAttributeDefinitionID.OverallRating).FirstOrDefault();
                     if (Configuration.ProductReviewsActive && product.AllowProductReview)
                     {
-                        // Math.Round uses banker's rounding here: 3.5 becomes 4 but 4.5 becomes 4.
+                        // System.Math.Round uses banker's rounding here: 3.5 becomes 4 but 4.5 becomes 4.
                         // The result is always whole, so the later decimal.Parse never meets a
                         // decimal separator.
                         dataRow["ColumnValue" + productColumnIndex] = RatingReplacementToken + System.Math.Round(overallRating);

@@ -19,6 +19,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard
 {
     public partial class Display : StorefrontPortalModuleBase
     {
+        protected Fenrotor.Business.Fenrotor.SolmeTec.Product product;
+        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant variant;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variants;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOptionView> availableProductVariantOptionViews;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOptionView> selectedProductVariantOptionViews;
+        protected int productDetailTabID;
+
         #region Protected Methods
 
         private void Page_PreRender(object sender, EventArgs e)

@@ -17,12 +17,24 @@ using Fenrotor.Data.Dnn;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Web.UI.WebControls;
 using Telerik.Web.UI;
-using Util = Fenrotor.Business.Fenrotor.SolmeTec.Util;
+using Util = Fenrotor.Dnn.Util;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard10
 {
     [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase {
+        protected Fenrotor.Business.Fenrotor.SolmeTec.Product product;
+        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant variant;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variants;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOptionView> availableProductVariantOptionViews;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOptionView> selectedProductVariantOptionViews;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> displayGalleries;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> detailedGalleries;
+        protected Fenrotor.Business.Fenrotor.SolmeTec.Code dynamicFormCode;
+        protected System.Web.UI.Control dynamicFormControl;
+        protected int productDetailTabID;
+        protected int manageWishListTabID;
+
         private void Page_Load(object sender, System.EventArgs e) {
             if (DotNetNuke.Framework.AJAX.IsInstalled()) {
                 DotNetNuke.Framework.AJAX.RegisterScriptManager();
@@ -275,7 +287,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             } else {
                                 // GeneralNavigationLoginUrl holds a tab ID, not a URL, so
                                 // int.Parse throws on any value that is not a number.
-                                Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), String.Empty, Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
+                                Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), String.Empty, Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
                                 return;
                             }
                         } else {

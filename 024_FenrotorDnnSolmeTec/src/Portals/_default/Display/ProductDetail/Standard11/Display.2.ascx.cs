@@ -17,7 +17,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     using DotNetNuke.UI.Utilities;
     using Text;
     using Web.UI.WebControls;
-    using Util = Data.Dnn.Util;
+    using Util = Fenrotor.Dnn.Util;
 
     /// <summary>
     /// Displays the Product.
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     // The variant ID is appended last, joined to its localized URL name through
                     // OptimizeQueryValue, in the same form the canonical link uses.
-                    productVariantQueryString.Add(QueryStringKeys.ProductVariantID + QueryStringKeys.ProductVariantIDUrlNameSeperator + this.Server.UrlEncode(Data.Dnn.Util.OptimizeQueryValue(matchedProductVariant.ProductVariantID.ToString(), matchedProductVariant.GetLocalizedUrlNameOrDefault())));
+                    productVariantQueryString.Add(QueryStringKeys.ProductVariantID + QueryStringKeys.ProductVariantIDUrlNameSeperator + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(matchedProductVariant.ProductVariantID.ToString(), matchedProductVariant.GetLocalizedUrlNameOrDefault())));
 
                     string productVariantUrl = Globals.NavigateURL("", productVariantQueryString.ToArray());
 

@@ -23,7 +23,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     /// Ties this class to the method-call registry under the Standard display's type name, so calls
     /// marked ControlMethod can be routed here.
     /// </summary>
-    [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
         #region members and properties

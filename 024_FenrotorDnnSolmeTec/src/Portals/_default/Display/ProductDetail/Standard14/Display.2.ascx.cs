@@ -22,9 +22,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			// A product ID in the query string is checked after the hidden field, so it wins over
 			// the override value when both are present. A value that is not a valid integer makes
 			// int.Parse throw rather than show the not-available notice.
-			if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID])))
+			if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID])))
 			{
-				productID = new int?(int.Parse(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID])));
+				productID = new int?(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID])));
 			}
 			if (productID.HasValue)
 			{
@@ -58,9 +58,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					// This default is needed because a missing or unmatched variant ID leaves this
 					// first remaining variant selected.
 					this.variant = this.variants[0];
-					if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID])))
+					if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID])))
 					{
-						productVariantID = new int?(int.Parse(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID])));
+						productVariantID = new int?(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID])));
 					}
 					else
 					{
@@ -89,12 +89,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				// least one entry.
 				this.PortalSettings.ActiveTab.BreadCrumbs.RemoveAt(this.PortalSettings.ActiveTab.BreadCrumbs.Count - 1);
 				global::DotNetNuke.Entities.Tabs.TabInfo tabInfo;
-				if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])))
+				if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])))
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.ManufacturerController manufacturerController = new global::Fenrotor.Business.Fenrotor.SolmeTec.ManufacturerController();
 					// The lookup result is dereferenced without a null check, so an ID that
 					// matches no manufacturer throws here.
-					manufacturer = manufacturerController.GetManufacturer(int.Parse(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])));
+					manufacturer = manufacturerController.GetManufacturer(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])));
 					tabInfo = new global::DotNetNuke.Entities.Tabs.TabInfo();
 					// This branch adds a single crumb. The manufacturer branch takes priority over
 					// the distributor and category branches, so only one source builds the trail.
@@ -104,15 +104,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					string[] additionalParameters = new string[]
 					{
 						global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID + "emYpxP33xAq8jO8oJ1"
-						+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.UrlName)))
+						+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(manufacturer.UrlName)))
 					};
 					tabInfo.Url = global::DotNetNuke.Common.Globals.NavigateURL(this.productListTabID, null, additionalParameters);
 					this.PortalSettings.ActiveTab.BreadCrumbs.Add(tabInfo);
 				}
-				else if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])))
+				else if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])))
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.DistributorController distributorController = new global::Fenrotor.Business.Fenrotor.SolmeTec.DistributorController();
-					distributor = distributorController.GetDistributor(int.Parse(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])));
+					distributor = distributorController.GetDistributor(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])));
 					tabInfo = new global::DotNetNuke.Entities.Tabs.TabInfo();
 					tabInfo.TabID = 1000000;
 					tabInfo.TabName = global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.Name);
@@ -120,15 +120,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					string[] additionalParameters = new string[]
 					{
 						global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID + "emYpxP33xAq8jO8oJ1"
-						+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.UrlName)))
+						+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.UrlName)))
 					};
 					tabInfo.Url = global::DotNetNuke.Common.Globals.NavigateURL(this.productListTabID, null, additionalParameters);
 					this.PortalSettings.ActiveTab.BreadCrumbs.Add(tabInfo);
 				}
-				else if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])))
+				else if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])))
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController categoryController = new global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController();
-					category = categoryController.GetCategory(int.Parse(global::Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])));
+					category = categoryController.GetCategory(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])));
 					global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(new int?(category.CategoryID));
 					// The category is put at index 0, ahead of its ancestors, so the reverse loop
 					// below adds it last.
@@ -147,7 +147,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						string[] additionalParameters2 = new string[]
 						{
 							global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID + "emYpxP33xAq8jO8oJ1"
-							+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(category2.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.UrlName)))
+							+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(category2.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category2.UrlName)))
 						};
 						tabInfo2.Url = global::DotNetNuke.Common.Globals.NavigateURL(this.productListTabID, null, additionalParameters2);
 						this.PortalSettings.ActiveTab.BreadCrumbs.Add(tabInfo2);
@@ -178,7 +178,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							string[] additionalParameters3 = new string[]
 							{
 								global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID + "emYpxP33xAq8jO8oJ1"
-								+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(category3.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.UrlName)))
+								+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(category3.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category3.UrlName)))
 							};
 							tabInfo3.Url = global::DotNetNuke.Common.Globals.NavigateURL(this.productListTabID, null, additionalParameters3);
 							this.PortalSettings.ActiveTab.BreadCrumbs.Add(tabInfo3);
@@ -204,13 +204,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				// context.
 				list.Add(
 					global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID + "emYpxP33xAq8jO8oJ1"
-					+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(this.product.ProductID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.UrlName)))
+					+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(this.product.ProductID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(this.product.UrlName)))
 				);
 				if (category != null)
 				{
 					list.Add(
 						global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID + "emYpxP33xAq8jO8oJ1"
-						+ this.Server.UrlEncode(global::Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.UrlName)))
+						+ this.Server.UrlEncode(global::Fenrotor.Dnn.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.UrlName)) ? global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.Name) : global::Fenrotor.Data.Dnn.ContentLocale.GetValue(category.UrlName)))
 					);
 				}
 				// An empty control key with no tab ID makes NavigateURL point at the current tab.

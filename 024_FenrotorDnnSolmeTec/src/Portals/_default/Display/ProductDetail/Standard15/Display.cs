@@ -25,7 +25,6 @@ using Regex = System.Text.RegularExpressions.Regex;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard15
 {
-    [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
         #region Protected Fields
@@ -54,8 +53,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 productID = Int32.Parse(OverrideProductIDHiddenField.Value);
             // The query string is checked after the hidden field, so a ProductID in the URL wins
             // over the override value. Int32.Parse throws if the parsed value is not numeric.
-            if (!String.IsNullOrEmpty(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID])))
-                productID = Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]));
+            if (!String.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID])))
+                productID = Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]));
 
             // If a ProductID is specifed in query string.
             if (productID.HasValue)
@@ -96,7 +95,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // it survived the availability filter, so an unavailable or unknown ID
                     // silently falls back to this default.
                     this.variant = this.variants[0];
-                    int? productVariantID = !String.IsNullOrEmpty(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID])) ? Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID])) : new Nullable<int>();
+                    int? productVariantID = !String.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID])) ? Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID])) : new Nullable<int>();
                     if (productVariantID.HasValue && this.variants.Exists(v => v.ProductVariantID == productVariantID.Value))
                         this.variant = this.variants.Find(v => v.ProductVariantID == productVariantID.Value);
                 }
@@ -123,10 +122,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // to be careful about the order in which we add the elements.)
 
                 // Add ManufacturerID to breadcrumb if it exists.
-                if (!String.IsNullOrEmpty(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
+                if (!String.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
                 {
                     ManufacturerController mc = new ManufacturerController();
-                    manufacturer = mc.GetManufacturer(Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
+                    manufacturer = mc.GetManufacturer(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
                     TabInfo tab = new TabInfo();
                     // These breadcrumb entries are built in memory only and are never saved as
                     // tabs. Only one of manufacturer, distributor or category is used, in that
@@ -136,28 +135,28 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     tab.Title = manufacturer.PageTitle.GetValue();
                     // The link key is followed by the ID combined with the URL name, or with the
                     // display name when no URL name is set, and the result is URL-encoded.
-                    string[] parameters = new string[] { Global.QueryStringKeys.ManufacturerID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), (String.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue()))) };
+                    string[] parameters = new string[] { Global.QueryStringKeys.ManufacturerID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), (String.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue()))) };
                     tab.Url = DotNetNuke.Common.Globals.NavigateURL(productListTabID, "", parameters);
                     this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
                 }
                 // Add DistributorID to breadcrumb if it exists.
-                else if (!String.IsNullOrEmpty(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
+                else if (!String.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
                 {
                     DistributorController dc = new DistributorController();
-                    distributor = dc.GetDistributor(Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])));
+                    distributor = dc.GetDistributor(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])));
                     TabInfo tab = new TabInfo();
                     tab.TabID = 1000000;
                     tab.TabName = distributor.Name.GetValue();
                     tab.Title = distributor.PageTitle.GetValue();
-                    string[] parameters = new string[] { Global.QueryStringKeys.DistributorID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), (String.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue()))) };
+                    string[] parameters = new string[] { Global.QueryStringKeys.DistributorID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), (String.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue()))) };
                     tab.Url = DotNetNuke.Common.Globals.NavigateURL(productListTabID, "", parameters);
                     this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
                 }
                 // Add CategoryID (or CategoryPath from SEO friendly URL) chain to breadcrumb if it exist.
-                else if (!String.IsNullOrEmpty(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])))
+                else if (!String.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])))
                 {
                     CategoryController cc = new CategoryController();
-                    category = cc.GetCategory(Int32.Parse(Fenrotor.Dnn.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
+                    category = cc.GetCategory(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
                     List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = cc.GetAncestorCategories(category.CategoryID);
                     // Putting the current category at index 0 and walking the list backwards makes
                     // it the last crumb, which the sitemap relies on. For example, ancestors
@@ -173,7 +172,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         tab.TabID = 1000000 + i;
                         tab.TabName = crumbCategory.Name.GetValue();
                         tab.Title = crumbCategory.PageTitle.GetValue();
-                        string[] parameters = new string[] { Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(crumbCategory.CategoryID.ToString(), (String.IsNullOrEmpty(crumbCategory.UrlName.GetValue()) ? crumbCategory.Name.GetValue() : crumbCategory.UrlName.GetValue()))) };
+                        string[] parameters = new string[] { Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(crumbCategory.CategoryID.ToString(), (String.IsNullOrEmpty(crumbCategory.UrlName.GetValue()) ? crumbCategory.Name.GetValue() : crumbCategory.UrlName.GetValue()))) };
                         tab.Url = DotNetNuke.Common.Globals.NavigateURL(productListTabID, "", parameters);
                         this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
                     }
@@ -202,7 +201,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             tab.TabID = 1000000 + i;
                             tab.TabName = crumbCategory.Name.GetValue();
                             tab.Title = crumbCategory.PageTitle.GetValue();
-                            string[] parameters = new string[] { Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(crumbCategory.CategoryID.ToString(), (String.IsNullOrEmpty(crumbCategory.UrlName.GetValue()) ? crumbCategory.Name.GetValue() : crumbCategory.UrlName.GetValue()))) };
+                            string[] parameters = new string[] { Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(crumbCategory.CategoryID.ToString(), (String.IsNullOrEmpty(crumbCategory.UrlName.GetValue()) ? crumbCategory.Name.GetValue() : crumbCategory.UrlName.GetValue()))) };
                             tab.Url = DotNetNuke.Common.Globals.NavigateURL(productListTabID, "", parameters);
                             this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
                         }
@@ -222,11 +221,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // 1000000-based category range.
                 tabInfo.TabID = 9999999;
                 List<string> pairs = new List<string>();
-                pairs.Add(Global.QueryStringKeys.ProductID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(this.product.ProductID.ToString(), (String.IsNullOrEmpty(this.product.UrlName.GetValue()) ? this.product.Name.GetValue() : this.product.UrlName.GetValue()))));
+                pairs.Add(Global.QueryStringKeys.ProductID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(this.product.ProductID.ToString(), (String.IsNullOrEmpty(this.product.UrlName.GetValue()) ? this.product.Name.GetValue() : this.product.UrlName.GetValue()))));
                 // Only the category route adds a CategoryID to the product crumb URL. Manufacturer
                 // and distributor context is not carried into it.
                 if (category != null)
-                    pairs.Add(Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.SolmeTec.Util.OptimizeQueryValue(category.CategoryID.ToString(), (String.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue()))));
+                    pairs.Add(Global.QueryStringKeys.CategoryID + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(category.CategoryID.ToString(), (String.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue()))));
                 tabInfo.Url = DotNetNuke.Common.Globals.NavigateURL("", pairs.ToArray());
                 this.PortalSettings.ActiveTab.BreadCrumbs.Add(tabInfo);
 

@@ -24,7 +24,6 @@ using DNNLocalization = DotNetNuke.Services.Localization.Localization;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard16
 {
-    [DotNetNuke.UI.Utilities.ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
 

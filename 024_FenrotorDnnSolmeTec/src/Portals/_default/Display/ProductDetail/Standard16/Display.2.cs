@@ -150,7 +150,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             {
                                 row[Resources.HasProductReviewCount] = true;
                                 // A product with no ratings gets 0. Otherwise the average is
-                                // rounded with Math.Round's default to-even rule, so 4.6 becomes
+                                // rounded with System.Math.Round's default to-even rule, so 4.6 becomes
                                 // 5, 3.5 becomes 4 and 2.5 becomes 2.
                                 row[Resources.ProductReviewCount] = !productAverageRatings.Any(x => x.Key == entityProduct.ProductID)
                                                                         ? 0

@@ -285,7 +285,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							// Part stock is counted in whole bundles of the part's minimum order
 							// quantity, rounded down. For example, 25 in stock with a minimum of
 							// 10 gives 2.
-							var inventQty = (int)Math.Floor((double) productPart.ProductVariant.Inventory.Value / partMinOrderQty); 
+							var inventQty = (int)System.Math.Floor((double) productPart.ProductVariant.Inventory.Value / partMinOrderQty); 
 							
 							// Keep the minimum across all parts, since the bundle can't be sold
 							// more times than its scarcest part allows.

@@ -19,7 +19,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     using DotNetNuke.UI.Utilities;
     using DotNetNuke.Web.UI.WebControls;
     
-    [ControlMethodClassAttribute("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase {
         
         /// <summary>
@@ -379,10 +378,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 if ((Configuration.GeneralPriceDisplayMode == 2)) {
                     // The percent is rounded up. A fraction of 0.123 times 100 gives 12.3, which
                     // shows as 13.
-                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604586), Math.Ceiling((productVariant.CombinedPercentSavingsWithTax * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604594));
+                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604586), System.Math.Ceiling((productVariant.CombinedPercentSavingsWithTax * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604594));
                 }
                 else {
-                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604602), Math.Ceiling((productVariant.CombinedPercentSavings * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604610));
+                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604602), System.Math.Ceiling((productVariant.CombinedPercentSavings * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604610));
                 }
                 this.SavingsPanel.Visible = true;
             }

@@ -11,11 +11,9 @@ using System.Web.UI.WebControls;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using QueryStringKeys = Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys;
 using Fenrotor.Dnn.SolmeTec.Models;
-using Image = Fenrotor.Drawing.Image;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard17
 {
-  [DotNetNuke.UI.Utilities.ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
   public partial class Display : StorefrontPortalModuleBase
   {
     /// <summary>

@@ -41,7 +41,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // The first display image fills the main link as a thumbnail. When a featured
                 // detailed image exists, clicking the link opens that image in full size through
                 // the shadowbox rel attribute.
-                DisplayGalleryHyperLink.ImageUrl = PortalsDefault + base.PortalId + ThumbnailsPath + Data.Dnn.ContentLocale.GetValue(displayGalleries[0].MediaFile);
+                DisplayGalleryHyperLink.ImageUrl = PortalsDefault + base.PortalId + ThumbnailsPath + Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGalleries[0].MediaFile);
                 DisplayGalleryHyperLink.ToolTip = Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGalleries[0].AlternateText);
                 DisplayGalleryHyperLink.Attributes["rel"] = "shadowbox";
                 
@@ -62,11 +62,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         Fenrotor.Business.Fenrotor.SolmeTec.Gallery displayGallery = displayGalleries[i];
                         DataRow dr = dt.NewRow();
-                        string fileDisplayImageName = ResolveUrl(PortalsDefault + base.PortalId + ThumbnailsPath + Data.Dnn.ContentLocale.GetValue(displayGallery.MediaFile));
+                        string fileDisplayImageName = ResolveUrl(PortalsDefault + base.PortalId + ThumbnailsPath + Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.MediaFile));
                         // The tile image goes through the display handler, with the gallery tile
                         // width and the Menu cache level in the query string. The media file name
                         // is URL-encoded so that spaces and other reserved characters survive.
-                        dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Data.Dnn.ContentLocale.GetValue(displayGallery.MediaFile));
+                        dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.MediaFile));
 
                         // Clicking a tile calls a client function with the main link's client ID,
                         // the thumbnail URL and the alternate text. The function receives these
@@ -76,7 +76,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         Fenrotor.Business.Fenrotor.SolmeTec.Gallery detailedGallery = detailedGalleries.Where(x => x.Featured).FirstOrDefault();
                         if (detailedGallery != null)
                         {
-                            dr["DetailedGalleryImageUrl"] = dr["DetailedGalleryImageUrl"] + "|" + ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile)) + "|" + DetailedGalleryImage.ClientID;
+                            dr["DetailedGalleryImageUrl"] = dr["DetailedGalleryImageUrl"] + "|" + ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile)) + "|" + DetailedGalleryImage.ClientID;
                         }
                         dr["DisplayGalleryImageUrl"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.AlternateText);
 
@@ -104,7 +104,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         
                         DataRow dr = dt.NewRow();
                         string fileDetailedImageName = ResolveUrl(PortalsDefault + base.PortalId + ImagesPath + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
-                        dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
+                        dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
                         dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DetailedGalleryImage.ClientID + "' ,'" + fileDetailedImageName + "' ,'" + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText) + "')";
              
                         dr["DisplayGalleryImageUrl"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText);
@@ -411,7 +411,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     DataRow dr = dt.NewRow();
                     // The variant name is added on a second line only when it is not empty.
-                    dr["RequiredProductNameLabelText"] = Data.Dnn.ContentLocale.GetValue(productBase.Name) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.Name)) ? "" : "<br />"+Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.Name));
+                    dr["RequiredProductNameLabelText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productBase.Name) + (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.Name)) ? "" : "<br />"+Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.Name));
                     if (productVAR.PromotionPrice.HasValue)
                     {
                         // The with-tax promotion value is read without a null check whenever a
@@ -424,7 +424,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     }
 
                     // Custom price text on a variant replaces the formatted amount.
-                    if (!string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(productVAR.PriceText)))
+                    if (!string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.PriceText)))
                     {
                         dr["RequiredProductPriceLabelText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVAR.PriceText);
                     }
@@ -463,7 +463,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             // its minimum order quantity, rounded down. For example, a stock of 7
                             // with a minimum of 3 gives 2 bundles. A part with no minimum counts
                             // as 1.
-                            int inventoryAlt = (int)Math.Floor(Convert.ToDecimal(productPart.ProductVariant.Inventory.Value) / minOrderQuantity);
+                            int inventoryAlt = (int)System.Math.Floor(Convert.ToDecimal(productPart.ProductVariant.Inventory.Value) / minOrderQuantity);
 
                             // The lowest cap across all parts becomes the bundle's inventory. The
                             // first qualifying part sets the starting value, because inventory is
@@ -619,7 +619,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 List<global::Fenrotor.Business.Fenrotor.SolmeTec.WishList> wishLists = new WishListController().GetWishListsByUser(base.UserId).OrderBy(x => x.Name).ToList();
                 // The default click adds the item with no wish-list ID. It is overwritten when the
                 // user has at least one list.
-                AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display), Global.QueryStringKeys.ProductVariantQuantity) + "');";
+                AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display), Global.QueryStringKeys.ProductVariantQuantity) + "');";
 
                 foreach (global::Fenrotor.Business.Fenrotor.SolmeTec.WishList wishList in wishLists)
                 {
@@ -636,9 +636,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID 
                             + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID 
-                            + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) 
-                            ? Data.Dnn.ContentLocale.GetValue(product.Name) 
-                            : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" 
+                            + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) 
+                            ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) 
+                            : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" 
                             + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())),
                             Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display),
                             Global.QueryStringKeys.WishListID + "=" + wishList.WishListID,
@@ -652,9 +652,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         menuItem.NavigateUrl = "javascript:pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID 
                             + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID 
-                            + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) 
-                            ? Data.Dnn.ContentLocale.GetValue(product.Name) 
-                            : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" 
+                            + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) 
+                            ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) 
+                            : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" 
                             + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display) 
                             , Global.QueryStringKeys.WishListID + "=" + wishList.WishListID, Global.QueryStringKeys.ProductVariantQuantity) + "');";
                         AddToWishListDnnContextMenu.Items.Add(menuItem);
@@ -667,7 +667,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             {
                 // Anonymous users, or pages with no manage tab, get the same client call without a
                 // wish-list ID.
-                AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display), Global.QueryStringKeys.ProductVariantQuantity) + "');";
+                AddToWishListLinkButton.OnClientClick = "return pblovibjtyy9f9qu5ske('" + QuantityDnnNumericTextBox.ClientID + "','" + DotNetNuke.Common.Globals.NavigateURL("", Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))), Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())), Global.QueryStringKeys.PageAction + "=" + ((int)PageAction.Display), Global.QueryStringKeys.ProductVariantQuantity) + "');";
             }
             #endregion
 

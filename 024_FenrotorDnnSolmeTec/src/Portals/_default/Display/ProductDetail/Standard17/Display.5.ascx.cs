@@ -56,7 +56,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     if (productReviews.Count() > 0)
                     {
-                        ProductReviewAverageOverallRatingDnnRating.Value = (int)Math.Round(productReviews.Select(x => x.OverallRating).Average());
+                        ProductReviewAverageOverallRatingDnnRating.Value = (int)System.Math.Round(productReviews.Select(x => x.OverallRating).Average());
                     }
                     else
                     {

@@ -249,13 +249,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         detailedGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Detail).ToList();
                     }
 
-                    dynamicFormCode = new DynamicFormCode(variant.DynamicFormCode);
+                    dynamicFormCode = new Code(variant.DynamicFormCode);
 
                     // A variant whose form code comes back as CodeType.Parse falls back to the
                     // product's form code. The product's code is used even when it is also Parse.
                     if (dynamicFormCode.Type == CodeType.Parse)
                     {
-                        dynamicFormCode = new DynamicFormCode(product.DynamicFormCode);
+                        dynamicFormCode = new Code(product.DynamicFormCode);
                     }
 
                     // Rendering shares the add-to-cart validation group, so required options are

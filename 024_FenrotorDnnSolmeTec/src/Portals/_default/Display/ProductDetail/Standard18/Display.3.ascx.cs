@@ -135,7 +135,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                                                                                             .Select(apvov => apvov.ProductVariantGroupOption)
                                                                                             .Distinct()
                                                                                             .OrderBy(pvgo => pvgo.DisplayOrder)
-                                                                                            .ThenBy(pvgo => Data.Dnn.ContentLocale.GetValue(pvgo.Name)))
+                                                                                            .ThenBy(pvgo => Fenrotor.Data.Dnn.ContentLocale.GetValue(pvgo.Name)))
                 {
                     // This rebuilds the shopper's current group-to-option choice and then swaps in
                     // this option for this group, giving the combination the link should lead to.
@@ -194,7 +194,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     string navigateUrl = DotNetNuke.Common.Globals.NavigateURL("", navigateUrlParameters.ToArray());
                     if (productVariantGroupFieldType == Storefront.ProductVariantGroupFieldType.DropDownList || productVariantGroupFieldType == Storefront.ProductVariantGroupFieldType.RadioSelection)
                     {
-                        ListItem listItem = new ListItem(Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name), productVariantGroupOption.ProductVariantGroupOptionID.ToString());
+                        ListItem listItem = new ListItem(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name), productVariantGroupOption.ProductVariantGroupOptionID.ToString());
                         // Only the current option keeps its option ID as value and is marked
                         // selected. Every other item carries the navigation URL to its matching
                         // variant as value.
@@ -212,14 +212,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         // Swatches always carry the URL. The current one is only marked with the
                         // inactive class.
-                        ListItem listItem = new ListItem(Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name), navigateUrl);
+                        ListItem listItem = new ListItem(Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name), navigateUrl);
                         if (selectedProductVariantOptionViews.Exists(delegate(Storefront.ProductVariantOptionView spvov) { return spvov.ProductVariantGroupOption.ProductVariantGroupOptionID == productVariantGroupOption.ProductVariantGroupOptionID; }))
                         {
                             listItem.Attributes["class"] = "inactive";
                         }
                         // ColorCode goes into the style attribute exactly as stored.
                         listItem.Attributes["style"] = "background-color: " + productVariantGroupOption.ColorCode;
-                        listItem.Attributes["title"] = Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name);
+                        listItem.Attributes["title"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariantGroupOption.Name);
                         listItem.Attributes["rel"] = "href=" + navigateUrl + " fbeNonAtomic=1";
                         ((BulletedList)displayControl).Items.Add(listItem);
                     }

@@ -16,8 +16,6 @@ using ProductController = Fenrotor.Business.Fenrotor.SolmeTec.ProductController;
 using ProductReview = Fenrotor.Business.Fenrotor.SolmeTec.ProductReview;
 using ProductReviewController = Fenrotor.Business.Fenrotor.SolmeTec.ProductReviewController;
 using SalesPromotionController = Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionController;
-using SalesPromotionMatrixController = Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionMatrixController;
-using SalesPromotionRuleController = Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionRuleController;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard18
 {
@@ -142,7 +140,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             if (Configuration.ProductReviewsActive && p.AllowProductReview)
                             {
                                 dr["AllowProductReview"] = true;
-                                // Products missing from the ratings dictionary show 0. Math.Round
+                                // Products missing from the ratings dictionary show 0. System.Math.Round
                                 // rounds halves to even, so 2.5 shows 2 and 3.5 shows 4.
                                 dr["OverallRating"] = productRatings.Any(pr => pr.Key == p.ProductID) ? System.Math.Round(productRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                             }

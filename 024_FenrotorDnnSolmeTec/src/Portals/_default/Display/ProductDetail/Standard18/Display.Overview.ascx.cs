@@ -1,5 +1,6 @@
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard18
 {
+	using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;

@@ -47,7 +47,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// The dynamic form code and the control built from it are held here so the control can be
         /// placed into the placeholder and read again on postback.
         /// </summary>
-        protected DynamicFormCode dynamicFormCode;
+        protected Code dynamicFormCode;
         protected System.Web.UI.Control dynamicFormControl;
 
         /// <summary>

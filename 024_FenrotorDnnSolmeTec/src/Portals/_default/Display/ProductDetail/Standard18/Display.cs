@@ -1,5 +1,6 @@
 #region Using Directives
 
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,7 +22,6 @@ using Fenrotor.Web.UI.DynamicControls;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard18
 {
-    [DotNetNuke.UI.Utilities.ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
         /// <summary>
@@ -402,14 +402,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             {
                 if (Configuration.GeneralPriceDisplayMode == (int)GeneralPriceDisplayMode.ExcludesTax)
                 {
-                    // The percentages are fractions. Math.Round rounds halves to even by default,
+                    // The percentages are fractions. System.Math.Round rounds halves to even by default,
                     // so 0.125 becomes 12.5 and then shows as 12%, while 0.135 becomes 13.5 and
                     // shows as 14%.
-                    SavingsValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + (Math.Round(productVariant.CombinedPercentSavingsWithTax * 100m)).ToString() + "%)";
+                    SavingsValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + (System.Math.Round(productVariant.CombinedPercentSavingsWithTax * 100m)).ToString() + "%)";
                 }
                 else
                 {
-                    SavingsValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + (Math.Round(productVariant.CombinedPercentSavings * 100m)).ToString() + "%)";
+                    SavingsValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + (System.Math.Round(productVariant.CombinedPercentSavings * 100m)).ToString() + "%)";
                 }
                 SavingsPanel.Visible = true;
             }

@@ -459,7 +459,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             // The stock of one part counts as sets of its minimum order quantity,
                             // rounded down. For example, 25 units with a minimum of 4 give 6 sets.
                             // A missing minimum counts as 1, so the part's raw stock is used.
-                            int compositeInventory = (int)Math.Floor(((decimal)productPart.ProductVariant.Inventory / (decimal)minOrderQuantity));
+                            int compositeInventory = (int)System.Math.Floor(((decimal)productPart.ProductVariant.Inventory / (decimal)minOrderQuantity));
                             // Keeps the smallest set count over all parts, so the scarcest part
                             // decides the total. For example, parts giving 6 and 3 sets result in
                             // 3.
@@ -584,7 +584,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 
             // The update button is hidden for bidding forms only when the quantity box is hidden.
-            if (!QuantityDnnNumericTextBox.Visible && new DynamicFormCode(productVariant.DynamicFormCode).Type == Fenrotor.Business.Fenrotor.SolmeTec.CodeType.Bidding)
+            if (!QuantityDnnNumericTextBox.Visible && new Code(productVariant.DynamicFormCode).Type == Fenrotor.Business.Fenrotor.SolmeTec.CodeType.Bidding)
             {
                 UpdateLinkButton.Visible = false;
             }

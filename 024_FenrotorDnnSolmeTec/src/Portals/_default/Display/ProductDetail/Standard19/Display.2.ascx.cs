@@ -73,12 +73,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         // Groups are ordered by DisplayOrder, and ties are broken by localized
                         // name.
-                        foreach (var productVariantGroup in availableProductVariantOptionViews.Select(apvov => apvov.ProductVariantGroup).Distinct().OrderBy(pvg => pvg.DisplayOrder).ThenBy(pvg => Data.Dnn.ContentLocale.GetValue(pvg.Name)))
+                        foreach (var productVariantGroup in availableProductVariantOptionViews.Select(apvov => apvov.ProductVariantGroup).Distinct().OrderBy(pvg => pvg.DisplayOrder).ThenBy(pvg => Fenrotor.Data.Dnn.ContentLocale.GetValue(pvg.Name)))
                         {
                             var dr = dt.NewRow();
 
-                            dr["ProductVariantGroupName"] = Data.Dnn.ContentLocale.GetValue(productVariantGroup.Name);
-                            dr["ProductVariantGroupHelpText"] = Data.Dnn.ContentLocale.GetValue(productVariantGroup.HelpText);
+                            dr["ProductVariantGroupName"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariantGroup.Name);
+                            dr["ProductVariantGroupHelpText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariantGroup.HelpText);
                             dr["ProductVariantGroupID"] = productVariantGroup.ProductVariantGroupID;
                             dr["FieldType"] = productVariantGroup.FieldType;
 
@@ -100,7 +100,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         {
                             var li = new ListItem();
 
-                            li.Text = Data.Dnn.ContentLocale.GetValue(pv.Name);
+                            li.Text = Fenrotor.Data.Dnn.ContentLocale.GetValue(pv.Name);
 
                             // A variant with no localized name is shown as "Default" rather than
                             // as an empty entry.

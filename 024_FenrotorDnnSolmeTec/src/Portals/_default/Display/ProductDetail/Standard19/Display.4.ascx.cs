@@ -22,7 +22,6 @@ using Fenrotor.Dnn.SolmeTec.Models.WebForms;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard19
 {
-	[ControlMethodClassAttribute(@"Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
 	public partial class Display : StorefrontPortalModuleBase
 	{
 		/// <summary>
@@ -470,8 +469,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				// The percentage is stored as a fraction. For example, 0.254 × 100 rounds to 25,
 				// shown as "25% off".
 				SavingsValueLabel.Text = (Configuration.GeneralPriceDisplayMode == 2)
-											 ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + Math.Round(productVariant.CombinedPercentSavingsWithTax * 100).ToString() + "% off)"
-											 : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + Math.Round(productVariant.CombinedPercentSavings * 100).ToString() + "% off)";
+											 ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Round(productVariant.CombinedPercentSavingsWithTax * 100).ToString() + "% off)"
+											 : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + System.Math.Round(productVariant.CombinedPercentSavings * 100).ToString() + "% off)";
 				SavingsPanel.Visible = true;
 			}
 			else

@@ -22,7 +22,6 @@ using Localization = DotNetNuke.Services.Localization.Localization;
 using Task = System.Threading.Tasks.Task;
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard19
 {
-    [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
         #region Internal Mehtods
@@ -368,7 +367,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             var minqty = productPart.MinOrderQuantity.HasValue ? productPart.MinOrderQuantity.Value : 1;
                             // Flooring drops leftover units that cannot fill one more bundle. For
                             // example, 10 units at 3 per bundle gives 3 bundles.
-                            var partInventory = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / minqty);
+                            var partInventory = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / minqty);
                             if (inventory.HasValue)
                             {
                                 if (partInventory < inventory.Value)

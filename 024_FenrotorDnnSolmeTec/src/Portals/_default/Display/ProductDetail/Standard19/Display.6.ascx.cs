@@ -114,7 +114,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							List<string> urlParameters = new List<string>();
 
 							urlParameters.Add(Global.QueryStringKeys.ProductID + "="
-								+ Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue
+								+ Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue
 									(p.ProductID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(p.UrlName)) ? ContentLocale.GetValue(p.Name) : ContentLocale.GetValue(p.UrlName))));
 
 							// A non-empty ProductDetailUrl must hold an integer tab ID, or
@@ -123,7 +123,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							productViewRow[Global.DataFieldNames.ProductTeaserUrl]
 								= Globals.NavigateURL(
 								String.IsNullOrEmpty(p.ProductDetailUrl) ?
-									productDetailTabID : Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId),
+									productDetailTabID : Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId),
 								"", urlParameters.ToArray());
 
 							productViewRow[Global.DataFieldNames.ProductDetailUrl] = productViewRow[Global.DataFieldNames.ProductTeaserUrl];
@@ -150,7 +150,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 								productViewRow[Global.DataFieldNames.ProductReviewRatingGreaterThanZero] = true;
 								// The average is rounded to a whole number with banker's rounding:
 								// 3.5 gives 4 and 2.5 gives 2. A product with no ratings shows 0.
-								productViewRow[Global.DataFieldNames.ProductReviewRating] = productReviewRatingList.Where(r => r.Key == p.ProductID).Any() ? Math.Round(Convert.ToDouble(productReviewRatingList.Where(r => r.Key == p.ProductID).FirstOrDefault().Value)) : 0;
+								productViewRow[Global.DataFieldNames.ProductReviewRating] = productReviewRatingList.Where(r => r.Key == p.ProductID).Any() ? System.Math.Round(Convert.ToDouble(productReviewRatingList.Where(r => r.Key == p.ProductID).FirstOrDefault().Value)) : 0;
 							}
 							else
 							{
@@ -311,7 +311,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					// Ratings are cut to int before averaging, then rounded with banker's
 					// rounding. For example, 4, 5 and 5 average 4.67 and show 5, while 4 and 5
 					// average 4.5 and show 4.
-					ProductReviewAverageOverallRatingDnnRating.Value = (int)Math.Round(productReviewList.Select(pr => (int)pr.OverallRating).Average());
+					ProductReviewAverageOverallRatingDnnRating.Value = (int)System.Math.Round(productReviewList.Select(pr => (int)pr.OverallRating).Average());
 				}
 				else
 				{

@@ -38,7 +38,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		/// created at run time, and controls added that way must be re-created on every postback to
 		/// get their posted values back.
 		/// </summary>
-		protected Fenrotor.Business.Fenrotor.SolmeTec.DynamicFormCode dynamicFormCode;
+		protected Fenrotor.Business.Fenrotor.SolmeTec.Code dynamicFormCode;
 		protected System.Web.UI.Control dynamicFormControl;
 
 		/// <summary>

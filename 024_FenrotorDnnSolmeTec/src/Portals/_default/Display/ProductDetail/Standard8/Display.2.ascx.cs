@@ -36,7 +36,6 @@ using Telerik.Web.UI;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 {
-    [ControlMethodClass("Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard.Display")]
     public partial class Display : StorefrontPortalModuleBase
     {
         #region Methods
@@ -61,8 +60,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
             if (productDisplayGalleries.Count > 0)
             {
                 DisplayGalleryImage.Visible = true;
-                DisplayGalleryImage.ImageUrl = Util.GetImageProductPath(PortalId, Data.Dnn.ContentLocale.GetValue(productDisplayGalleries[0].MediaFile));
-                DisplayGalleryImage.AlternateText = Data.Dnn.ContentLocale.GetValue(productDisplayGalleries[0].AlternateText);
+                DisplayGalleryImage.ImageUrl = Util.GetImageProductPath(PortalId, Fenrotor.Data.Dnn.ContentLocale.GetValue(productDisplayGalleries[0].MediaFile));
+                DisplayGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(productDisplayGalleries[0].AlternateText);
                 DisplayGalleryImage.ToolTip = DisplayGalleryImage.AlternateText;
                 if (productDisplayGalleries.Count > 1)
                 {
@@ -80,8 +79,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
             if (variantDisplayGalleries.Count > 0)
             {
                 DisplayGalleryImage.Visible = true;
-                DisplayGalleryImage.ImageUrl = Util.GetImageProductVariantPath(PortalId, Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].MediaFile));
-                DisplayGalleryImage.AlternateText = Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].AlternateText);
+                DisplayGalleryImage.ImageUrl = Util.GetImageProductVariantPath(PortalId, Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].MediaFile));
+                DisplayGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].AlternateText);
                 DisplayGalleryImage.ToolTip = DisplayGalleryImage.AlternateText;
                 if (variantDisplayGalleries.Count > 1)
                 {
@@ -105,7 +104,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
                 SeeDetailedGalleryImage.Visible = true;
                 string url = ResolveUrl(
-                    Util.GetImageProductPath(PortalId, Data.Dnn.ContentLocale.GetValue(productDetailedGalleries[0].MediaFile))
+                    Util.GetImageProductPath(PortalId, Fenrotor.Data.Dnn.ContentLocale.GetValue(productDetailedGalleries[0].MediaFile))
                 );
                 // The pop-up window is sized from the image: its width plus 35 and its height plus
                 // 160, kept within the screen and no smaller than 240 by 320. For example, an 800
@@ -117,7 +116,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                     "var win = window.open('" + url +
                     "', '', 'width=' + width + ',height=' + height + ',resizable=yes,scrollbars=yes');" +
                     "win.resizeTo(width, height);";
-                DetailedGalleryImage.AlternateText = Data.Dnn.ContentLocale.GetValue(productDetailedGalleries[0].AlternateText);
+                DetailedGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(productDetailedGalleries[0].AlternateText);
                 DetailedGalleryImage.ToolTip = DetailedGalleryImage.AlternateText;
                 // Clicking the large image closes the window it is shown in, which is the pop-up.
                 DetailedGalleryImage.Attributes["onclick"] = "window.close();";
@@ -139,7 +138,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
                 SeeDetailedGalleryImage.Visible = true;
                 var url = ResolveUrl(
-                    Util.GetImageProductVariantPath(PortalId, Data.Dnn.ContentLocale.GetValue(variantDetailedGalleries[0].MediaFile))
+                    Util.GetImageProductVariantPath(PortalId, Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDetailedGalleries[0].MediaFile))
                 );
                 SeeDetailedGalleryImage.Attributes["onclick"] =
                     "var width = Math.max(240, Math.min(window.screen.availWidth, " + DetailedGalleryImage.ClientID + ".width + 35));" +
@@ -147,7 +146,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                     "var win = window.open('" + url +
                     "', '', 'width=' + width + ',height=' + height + ',resizable=yes,scrollbars=yes');" +
                     "win.resizeTo(width, height);";
-                DetailedGalleryImage.AlternateText = Data.Dnn.ContentLocale.GetValue(variantDetailedGalleries[0].AlternateText);
+                DetailedGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDetailedGalleries[0].AlternateText);
                 DetailedGalleryImage.ToolTip = DetailedGalleryImage.AlternateText;
                 DetailedGalleryImage.Attributes["onclick"] = "window.close();";
 
@@ -231,8 +230,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                     // The variant name is appended after a space only when it is not empty.
                     // Otherwise only the product name is shown.
                     row["Name"] =
-                        Data.Dnn.ContentLocale.GetValue(productRequired.Name) +
-                        (string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(variantRequired.Name)) ? "" : " " + Data.Dnn.ContentLocale.GetValue(variantRequired.Name))
+                        Fenrotor.Data.Dnn.ContentLocale.GetValue(productRequired.Name) +
+                        (string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(variantRequired.Name)) ? "" : " " + Fenrotor.Data.Dnn.ContentLocale.GetValue(variantRequired.Name))
                         ;
                     // A promotion price, when set, is shown in place of the regular price.
                     if (variantRequired.PromotionPrice != null)
@@ -331,7 +330,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                 string[] parametersDefault = new string[] {
                     Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(
                         product.ProductID.ToString(),
-                        string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))),
+                        string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))),
                     Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())),
                     Global.QueryStringKeys.PageAction + "=" + (int)PageAction.WishListAdd ,
                     Global.QueryStringKeys.ProductVariantQuantity + "=__QUANTITY__"
@@ -355,7 +354,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                         string[] parametersFirstItem = new string[] {
                             Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(
                             product.ProductID.ToString(),
-                            string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))),
+                            string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))),
                             Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())),
                             Global.QueryStringKeys.PageAction + "=" + (int)PageAction.WishListAdd ,
                             Global.QueryStringKeys.WishListID + "=" + wishList.WishListID,
@@ -376,7 +375,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                         string[] parameters = new string[] {
                             Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(
                             product.ProductID.ToString(),
-                            string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))),
+                            string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))),
                             Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())),
                             Global.QueryStringKeys.PageAction + "=" + (int)PageAction.WishListAdd ,
                             Global.QueryStringKeys.WishListID + "=" + wishList.WishListID,
@@ -401,7 +400,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                 string[] parameters = new string[] {
                     Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(
                         product.ProductID.ToString(),
-                        string.IsNullOrEmpty(Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Data.Dnn.ContentLocale.GetValue(product.Name) : Data.Dnn.ContentLocale.GetValue(product.UrlName))),
+                        string.IsNullOrEmpty(Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName)) ? Fenrotor.Data.Dnn.ContentLocale.GetValue(product.Name) : Fenrotor.Data.Dnn.ContentLocale.GetValue(product.UrlName))),
                     Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())),
                     Global.QueryStringKeys.PageAction + "=" + (int)PageAction.WishListAdd ,
                     Global.QueryStringKeys.ProductVariantQuantity + "=__QUANTITY__"

@@ -20,7 +20,7 @@ using DotNetNuke.Security;
 using DotNetNuke.UI.Utilities;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
-using Util = Fenrotor.Business.Fenrotor.SolmeTec.Util;
+using Util = Fenrotor.Dnn.Util;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 {

@@ -153,10 +153,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                         if (Configuration.ProductReviewsActive && relatedProduct.AllowProductReview)
                         {
                             drNew["AllowRatings"] = true;
-                            // Math.Round uses banker's rounding by default, so 3.5 becomes 4 but
+                            // System.Math.Round uses banker's rounding by default, so 3.5 becomes 4 but
                             // 2.5 becomes 2. A product with no entry in the ratings shows 0.
                             drNew["AverageRating"] = productAverageRatings.Where(p => p.Key == relatedProduct.ProductID).Any() ?
-                                Math.Round(productAverageRatings.Where(p => p.Key == relatedProduct.ProductID).FirstOrDefault().Value) // rounds value
+                                System.Math.Round(productAverageRatings.Where(p => p.Key == relatedProduct.ProductID).FirstOrDefault().Value) // rounds value
                                 : 0;
                         }
                         else

@@ -20,6 +20,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
 {
     public partial class Display : StorefrontPortalModuleBase
     {
+        protected Fenrotor.Business.Fenrotor.SolmeTec.Product product;
+        protected Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant variant;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variants;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> displayGalleries;
+        protected System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.Gallery> detailedGalleries;
+        protected Fenrotor.Business.Fenrotor.SolmeTec.Code dynamicFormCode;
+        protected System.Web.UI.Control dynamicFormControl;
+        protected int productDetailTabID;
+        protected int productComparisonTabID;
+        protected int manageWishListTabID;
+
         private void Page_Load(object sender, EventArgs e)
         {
             if (AJAX.IsInstalled())

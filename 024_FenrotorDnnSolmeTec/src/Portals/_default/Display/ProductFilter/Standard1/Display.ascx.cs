@@ -180,8 +180,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
                             // Decimal bounds are widened outward to whole numbers so the integer
                             // slider covers every value. Example: values 2.3 and 7.8 give a range
                             // of 2 to 8.
-                            minValue = (int)Math.Floor(productAttributeViews.Where(c => (c.ProductAttributeDefinition.ProductAttributeDefinitionID == productAttributeDefinition.ProductAttributeDefinitionID) && (c.ProductAttribute.DecimalValue != null)).Select(c => (decimal)c.ProductAttribute.DecimalValue).Min());
-                            maxValue = (int)Math.Ceiling(productAttributeViews.Where(c => (c.ProductAttributeDefinition.ProductAttributeDefinitionID == productAttributeDefinition.ProductAttributeDefinitionID) && (c.ProductAttribute.DecimalValue != null)).Select(c => (decimal)c.ProductAttribute.DecimalValue).Max());
+                            minValue = (int)System.Math.Floor(productAttributeViews.Where(c => (c.ProductAttributeDefinition.ProductAttributeDefinitionID == productAttributeDefinition.ProductAttributeDefinitionID) && (c.ProductAttribute.DecimalValue != null)).Select(c => (decimal)c.ProductAttribute.DecimalValue).Min());
+                            maxValue = (int)System.Math.Ceiling(productAttributeViews.Where(c => (c.ProductAttributeDefinition.ProductAttributeDefinitionID == productAttributeDefinition.ProductAttributeDefinitionID) && (c.ProductAttribute.DecimalValue != null)).Select(c => (decimal)c.ProductAttribute.DecimalValue).Max());
                         }
                         else
                         {

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using DotNetNuke.Entities.Modules.Communications;
 using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
@@ -403,11 +404,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
 
                             // Bounds are widened to whole numbers for the slider. For example,
                             // prices 12.30 and 48.75 give a range of 12 to 49.
-                            min = (int)Math.Floor(pass.Min(c => c.DecimalValue.Value));
+                            min = (int)System.Math.Floor(pass.Min(c => c.DecimalValue.Value));
 
                             IEnumerable<ProductAttribute> pass2 = pas2.Where(c => c.DecimalValue.HasValue);
 
-                            max = (int)Math.Ceiling(pass2.Max(c => c.DecimalValue.Value));
+                            max = (int)System.Math.Ceiling(pass2.Max(c => c.DecimalValue.Value));
                         }
                         else
                         {

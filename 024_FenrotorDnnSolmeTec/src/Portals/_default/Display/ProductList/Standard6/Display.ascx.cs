@@ -689,7 +689,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 									row["CanShowReviews"] = true;
 									// The average rating is rounded to a whole number, so 3.6
 									// shows as 4. Products with no reviews show 0.
-									row["ProductReviewRating"] = productReviewAverageOverallRatingLookup.Where(pr => pr.Key == p.ProductID).Any() ? Math.Round(productReviewAverageOverallRatingLookup.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+									row["ProductReviewRating"] = productReviewAverageOverallRatingLookup.Where(pr => pr.Key == p.ProductID).Any() ? System.Math.Round(productReviewAverageOverallRatingLookup.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
 								}
 								else
 								{
@@ -753,11 +753,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 									if (Configuration.GeneralPriceDisplayMode == 2)
 									{
 										// The percentage is rounded up; 0.123 shows as 13%.
-										row["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)";
+										row["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)";
 									}
 									else
 									{
-										row["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
+										row["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
 									}
 
 									row["ShowSavings"] = true;
@@ -828,7 +828,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 												if(productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryBehaviorType.NotUse)
 												{
 													var break_qty = productPart.MinOrderQuantity == null ? 1 : productPart.MinOrderQuantity.Value;
-													var quantityCurrentBreak = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / break_qty);
+													var quantityCurrentBreak = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / break_qty);
 
 													if(potencialInventory != null)
 													{

@@ -30,7 +30,7 @@ using Fenrotor.Dnn;
 using Fenrotor.Text;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Web.UI.WebControls;
-using Util = Fenrotor.Dnn.SolmeTec.Util;
+using Util = Fenrotor.Dnn.Util;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 {
@@ -748,10 +748,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     if (Configuration.ProductReviewsActive && p.AllowProductReview)
                     {
                         detailDataRow["ProductReviewRow"] = true;
-                        // The average is rounded to a whole rating with Math.Round's default
+                        // The average is rounded to a whole rating with System.Math.Round's default
                         // banker's rounding: 3.5 becomes 4 but 2.5 becomes 2. Products with no
                         // reviews get 0.
-                        detailDataRow["Rating"] = productReviews.Where(pr => pr.Key == p.ProductID).Any() ? Math.Round(productReviews.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+                        detailDataRow["Rating"] = productReviews.Where(pr => pr.Key == p.ProductID).Any() ? System.Math.Round(productReviews.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                     }
                     else
                     {
@@ -810,9 +810,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     if (v.CombinedSavings > 0)
                     {
                         if (Configuration.GeneralPriceDisplayMode == 2)
-                            detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavingsWithTax) + " (" + Math.Ceiling(v.CombinedPercentSavingsWithTax * 100) + "%)";
+                            detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(v.CombinedPercentSavingsWithTax * 100) + "%)";
                         else
-                            detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavings) + " (" + Math.Ceiling(v.CombinedPercentSavings * 100) + "%)";
+                            detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavings) + " (" + System.Math.Ceiling(v.CombinedPercentSavings * 100) + "%)";
 
                         detailDataRow["ProductDiscountRow"] = true;
                     }
@@ -884,7 +884,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                                         // or 1 when none is set, so stock is the whole number of
                                         // lots on hand. For example, an inventory of 25 with a
                                         // minimum of 4 gives floor(25 / 4) = 6.
-                                        tempProductVariantQuantityStock = (int)Math.Floor((decimal)pp.ProductVariant.Inventory / productPartMinimumOrderQuantity);
+                                        tempProductVariantQuantityStock = (int)System.Math.Floor((decimal)pp.ProductVariant.Inventory / productPartMinimumOrderQuantity);
 
                                         if (productVariantQuantityStock != null)
                                         {

@@ -126,9 +126,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 			// This check comes after the hidden field, so a manufacturer ID in the query string
 			// replaces the override value. A non-numeric value makes int.Parse throw
 			// FormatException. The category block below follows the same order.
-			if (!string.IsNullOrEmpty(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
+			if (!string.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
 			{
-				manufacturerID = int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID]));
+				manufacturerID = int.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID]));
 			}
 
 			if (manufacturerID.HasValue)
@@ -148,7 +148,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				// When UrlName is empty, the display name goes into the URL instead. The same ID
 				// and name encoding is used for every link this control builds.
-				string[] message = new string[] { Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())) };
+				string[] message = new string[] { Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())) };
 				tab.Url = Globals.NavigateURL((int)this.productListTabID, String.Empty, message);
 
 				this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
@@ -160,9 +160,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 			int? distributorID = null;
 
-			if (!string.IsNullOrEmpty(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
+			if (!string.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
 			{
-				distributorID = int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID]));
+				distributorID = int.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID]));
 			}
 
 			if (distributorID.HasValue)
@@ -177,7 +177,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 				tab.TabName = distributor.Name.GetValue();
 				tab.Title = distributor.PageTitle.GetValue();
 
-				string[] message = new string[] { Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())) };
+				string[] message = new string[] { Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())) };
 				tab.Url = Globals.NavigateURL((int)this.productListTabID, String.Empty, message);
 
 				this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
@@ -193,9 +193,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 				categoryID = int.Parse(OverrideCategoryIDHiddenField.Value);
 			}
 
-			if (!string.IsNullOrEmpty(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])))
+			if (!string.IsNullOrEmpty(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])))
 			{
-				categoryID = int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID]));
+				categoryID = int.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID]));
 			}
 
 			if (categoryID.HasValue)
@@ -234,7 +234,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 					tab.TabName = c.Name.GetValue();
 					tab.Title = c.PageTitle.GetValue();
 
-					string[] message = new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(c.UrlName.GetValue()) ? c.Name.GetValue() : c.UrlName.GetValue())) };
+					string[] message = new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(c.UrlName.GetValue()) ? c.Name.GetValue() : c.UrlName.GetValue())) };
 					tab.Url = Globals.NavigateURL((int)this.productListTabID, String.Empty, message);
 
 					this.PortalSettings.ActiveTab.BreadCrumbs.Add(tab);
@@ -439,7 +439,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 					{
 						DataRow thesubcategory = dataTableCategory.NewRow();
 
-						string url = Globals.NavigateURL(this.productListTabID, string.Empty, new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(thecategory.CategoryID.ToString(), string.IsNullOrEmpty(thecategory.UrlName.GetValue()) ? thecategory.Name.GetValue() : thecategory.UrlName.GetValue())) });
+						string url = Globals.NavigateURL(this.productListTabID, string.Empty, new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(thecategory.CategoryID.ToString(), string.IsNullOrEmpty(thecategory.UrlName.GetValue()) ? thecategory.Name.GetValue() : thecategory.UrlName.GetValue())) });
 						Gallery thesubgallery = gallery.Where(g => g.CategoryID == thecategory.CategoryID).FirstOrDefault();
 
 						thesubcategory[Global.QueryStringKeys.CategoryID] = url;
@@ -751,10 +751,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 						if (Configuration.ProductReviewsActive == true && p.AllowProductReview == true)
 						{
 							dr["hasRating"] = true;
-							// Ratings are rounded to whole numbers. Math.Round on a double rounds
+							// Ratings are rounded to whole numbers. System.Math.Round on a double rounds
 							// halves to even, so 3.5 gives 4 and 2.5 gives 2. A product with no
 							// average rating gets 0.
-							dr["rating"] = productAverageRatings.Any(pr => pr.Key == p.ProductID) == false ? 0.0 : Math.Round(productAverageRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value);
+							dr["rating"] = productAverageRatings.Any(pr => pr.Key == p.ProductID) == false ? 0.0 : System.Math.Round(productAverageRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value);
 						}
 						else
 						{
@@ -1015,27 +1015,27 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				List<string> message = new List<string>();
 
-				message.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(p.ProductID.ToString(), string.IsNullOrEmpty(p.UrlName.GetValue()) ? p.Name.GetValue() : p.UrlName.GetValue())));
+				message.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(p.ProductID.ToString(), string.IsNullOrEmpty(p.UrlName.GetValue()) ? p.Name.GetValue() : p.UrlName.GetValue())));
 
 				// The product link carries the same context the page was opened with, in the order
 				// category, manufacturer, distributor.
 				if (this.category != null)
 				{
-					message.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
 				}
 				else if (this.manufacturer != null)
 				{
-					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
 				}
 				else if (this.distributor != null)
 				{
-					message.Add(Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
 				}
 
 				// A non-empty ProductDetailUrl must hold a numeric tab ID, or int.Parse throws.
 				// That tab is localized before use. The redirects in
 				// ProductListListView_ItemCommand follow the same rule.
-				dr["url"] = Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray());
+				dr["url"] = Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray());
 
 				dr["quantityMaximum"] = dr["quantityMinimum"];
 
@@ -1094,11 +1094,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 					{
 						// The percentage is rounded up. For example, a percent savings of 0.125
 						// shows as 13.
-						dr["savings"] = CurrencyController.Instance.FormatCurrency(this.PortalId, (decimal?)variant.CombinedSavingsWithTax) + "" + Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "";
+						dr["savings"] = CurrencyController.Instance.FormatCurrency(this.PortalId, (decimal?)variant.CombinedSavingsWithTax) + "" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "";
 					}
 					else
 					{
-						dr["savings"] = CurrencyController.Instance.FormatCurrency(this.PortalId, (decimal?)variant.CombinedSavings) + "" + Math.Ceiling(variant.CombinedPercentSavings * 100) + "";
+						dr["savings"] = CurrencyController.Instance.FormatCurrency(this.PortalId, (decimal?)variant.CombinedSavings) + "" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "";
 					}
 
 					dr["showSavings"] = true;
@@ -1189,7 +1189,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 										productPartMinOrderQuantity = productPart.MinOrderQuantity.Value;
 									}
 
-									int quantityPartInventory = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / (double)productPartMinOrderQuantity);
+									int quantityPartInventory = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / (double)productPartMinOrderQuantity);
 
 									if (quantityInventory != null)
 									{
@@ -1721,19 +1721,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				List<string> message = new List<string>();
 
-				message.Add(Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue())));
+				message.Add(Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue())));
 
 				if (this.category != null)
 				{
-					message.Add(Global.QueryStringKeys.CategoryID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.CategoryID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
 				}
 				else if (this.manufacturer != null)
 				{
-					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
 				}
 				else if (this.distributor != null)
 				{
-					message.Add(Global.QueryStringKeys.DistributorID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.DistributorID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
 				}
 
 				if (e.CommandName == "ProductVariantBuyNow")
@@ -1757,30 +1757,30 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				// Navigate
 
-				this.Response.Redirect(Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray()), false);
+				this.Response.Redirect(Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray()), false);
 			}
 			else if (e.CommandName == "ProductVariantDetail")
 			{
 				List<string> message = new List<string>();
 
-				message.Add(Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue())));
+				message.Add(Global.QueryStringKeys.ProductID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue())));
 
 				if (this.category != null)
 				{
-					message.Add(Global.QueryStringKeys.CategoryID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.CategoryID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(category.UrlName.GetValue()) ? category.Name.GetValue() : category.UrlName.GetValue())));
 				}
 				else if (this.manufacturer != null)
 				{
-					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.ManufacturerID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(manufacturer.UrlName.GetValue()) ? manufacturer.Name.GetValue() : manufacturer.UrlName.GetValue())));
 				}
 				else if (this.distributor != null)
 				{
-					message.Add(Global.QueryStringKeys.DistributorID + "=" + this.Server.UrlEncode(Fenrotor.Business.Fenrotor.SolmeTec.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
+					message.Add(Global.QueryStringKeys.DistributorID + "=" + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(distributor.UrlName.GetValue()) ? distributor.Name.GetValue() : distributor.UrlName.GetValue())));
 				}
 
 				// Navigate
 
-				this.Response.Redirect(Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Fenrotor.Business.Fenrotor.SolmeTec.Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray()), false);
+				this.Response.Redirect(Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), this.PortalId), string.Empty, message.ToArray()), false);
 			}
 		}
 

@@ -364,7 +364,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                         dtr["ShowRating"] = true;
                         // Averages are rounded to the nearest whole number for the star display.
                         // Products with no reviews show 0.
-                        dtr["AverageRating"] = reviews.Any(r => r.Key == p.ProductID) ? Math.Round(reviews.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+                        dtr["AverageRating"] = reviews.Any(r => r.Key == p.ProductID) ? System.Math.Round(reviews.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                     }
                     else
                     {
@@ -477,7 +477,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 if (pp.ProductVariant.Inventory != null && pp.ProductVariant.InventoryEmptyBehavior != 3)
                                 {
                                     int unit = pp.MinOrderQuantity == null ? 1 : pp.MinOrderQuantity.Value;
-                                    int subInventory = (int)Math.Floor((double)pp.ProductVariant.Inventory.Value / unit);
+                                    int subInventory = (int)System.Math.Floor((double)pp.ProductVariant.Inventory.Value / unit);
 
                                     if (productInventory != null)
                                     {

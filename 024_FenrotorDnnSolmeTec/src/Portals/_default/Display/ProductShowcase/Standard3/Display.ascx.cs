@@ -9,7 +9,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
     using Fenrotor.Data.Dnn;
     using ComponentModel = Fenrotor.ComponentModel;
     using Shipping = Fenrotor.Shipping;
-    using Util = Fenrotor.Business.Fenrotor.SolmeTec.Util;
+    using Util = Fenrotor.Dnn.Util;
 
     /// <summary>
     /// This rotating product showcase fills a DataTable of display fields per product and binds it
@@ -457,9 +457,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 productItemRow[ProductShowcaseItem.Choice.Stars_Visible] = true;
 
                                 // The average rating is rounded to whole stars. For example, 3.6
-                                // shows 4. Math.Round rounds halves to even, so 2.5 shows 2.
+                                // shows 4. System.Math.Round rounds halves to even, so 2.5 shows 2.
                                 // Products without reviews show 0.
-                                productItemRow[ProductShowcaseItem.Choice.Stars] = (productAverageRatings.Where(pr => pr.Key == p.ProductID).Any()) ? Math.Round(productAverageRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+                                productItemRow[ProductShowcaseItem.Choice.Stars] = (productAverageRatings.Where(pr => pr.Key == p.ProductID).Any()) ? System.Math.Round(productAverageRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                             }
                             else
                             {
@@ -598,7 +598,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                             // lowest result wins. For example, stock 10 with
                                             // minimum 3 gives 3. Stock 7 with no minimum gives 7.
                                             // The bundle limit is then 3.
-                                            int newInventory = (int)Math.Floor((double)tempProductPart.ProductVariant.Inventory.Value / productPart_MinOrderQuantity);
+                                            int newInventory = (int)System.Math.Floor((double)tempProductPart.ProductVariant.Inventory.Value / productPart_MinOrderQuantity);
 
                                             if (inventory != null && newInventory < inventory)
                                             {

@@ -395,7 +395,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 								row["HasProductReviews"] = true;
 								// The average rating is rounded to a whole number, and products
 								// with no reviews get 0.
-								row["AverageOverallRating"] = averageOverallRatings.Where(pr => (pr.Key == p.ProductID)).Any() ? Math.Round(averageOverallRatings.Where(pr => (pr.Key == p.ProductID)).FirstOrDefault().Value) : 0;
+								row["AverageOverallRating"] = averageOverallRatings.Where(pr => (pr.Key == p.ProductID)).Any() ? System.Math.Round(averageOverallRatings.Where(pr => (pr.Key == p.ProductID)).FirstOrDefault().Value) : 0;
 							}
 							else
 							{
@@ -505,7 +505,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 											if (productPart.ProductVariant.InventoryEmptyBehavior != (Int32)InventoryEmptyBehaviorType.ShowNegativeInventory)
 											{
 												int divider = productPart.MinOrderQuantity == null ? 1 : productPart.MinOrderQuantity.Value;
-												int stockQuantityValue = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / divider);
+												int stockQuantityValue = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / divider);
 												if (stockQuantity != null)
 												{
 													if (stockQuantityValue < stockQuantity)

@@ -354,7 +354,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             dr["HasReview"] = true;
                             // Ratings are rounded to a whole score. A product with no rating entry
                             // shows 0.
-                            dr["ReviewScore"] = productRatings.ContainsKey(p.ProductID) ? Math.Round(productRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+                            dr["ReviewScore"] = productRatings.ContainsKey(p.ProductID) ? System.Math.Round(productRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                         }
                         else
                         {
@@ -459,9 +459,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                         int minQuantity = productPart.MinOrderQuantity != null ? productPart.MinOrderQuantity.Value : 1;
                                         // Each part can limit stock to its inventory divided by
                                         // its minimum order quantity, rounded down. For example,
-                                        // inventory 25 with a minimum of 4 gives Math.Floor(6.25)
+                                        // inventory 25 with a minimum of 4 gives System.Math.Floor(6.25)
                                         // = 6. A part with no minimum counts as 1 per unit.
-                                        int quantity = (int)Math.Floor(productPart.ProductVariant.Inventory.Value / Convert.ToDecimal(minQuantity));
+                                        int quantity = (int)System.Math.Floor(productPart.ProductVariant.Inventory.Value / Convert.ToDecimal(minQuantity));
                                         // Keep the minimum across parts, so the scarcest component
                                         // decides how many bundles can be sold. For example, parts
                                         // allowing 6 and 3 give 3.

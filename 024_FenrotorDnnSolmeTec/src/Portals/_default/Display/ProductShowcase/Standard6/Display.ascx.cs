@@ -359,9 +359,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             row["ProductReviewsActiveAndAllowProductReview"] = true;
 
                             // FirstOrDefault on the dictionary yields a pair with Value 0 when the
-                            // product has no ratings, so unrated products show 0. Math.Round uses
+                            // product has no ratings, so unrated products show 0. System.Math.Round uses
                             // banker's rounding: 3.5 becomes 4, but 2.5 becomes 2.
-                            row["AverageOverallRatingRounded"] = Math.Round(averageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value);
+                            row["AverageOverallRatingRounded"] = System.Math.Round(averageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value);
                         }
                         else
                         {
@@ -473,7 +473,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                         // quantity). Example: 7 in stock with a minimum of 2 gives
                                         // 3. The smallest result over all stock-controlled parts
                                         // wins.
-                                        int availableQuantity = (int)Math.Floor(((decimal)p.ProductVariant.Inventory / minOrderQuantity));
+                                        int availableQuantity = (int)System.Math.Floor(((decimal)p.ProductVariant.Inventory / minOrderQuantity));
                                         if (availableProductQuantityInventory != null) { if (availableQuantity < availableProductQuantityInventory) { availableProductQuantityInventory = availableQuantity; } }
                                         else { availableProductQuantityInventory = availableQuantity; }
                                     }

@@ -467,9 +467,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             if ((Configuration.ProductReviewsActive) && (product.AllowProductReview))
                             {
                                 dataRow["ProductOverallHasRating"] = true;
-                                // Math.Round uses banker's rounding, so 3.5 gives 4 and 2.5 gives
+                                // System.Math.Round uses banker's rounding, so 3.5 gives 4 and 2.5 gives
                                 // 2. A product with no reviews gets 0.
-                                dataRow["ProductDefaultRating"] = (averageOverallRatings.Where(pr => pr.Key == product.ProductID).Any()) ? ((int)(Math.Round(averageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value))) : 0;
+                                dataRow["ProductDefaultRating"] = (averageOverallRatings.Where(pr => pr.Key == product.ProductID).Any()) ? ((int)(System.Math.Round(averageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value))) : 0;
                             }
                             else
                             {
@@ -620,7 +620,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                         if ((productPart.ProductVariant.Inventory != null) && (productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryEmptyBehaviorType.Allow))
                                         {
                                             int productPartMinOrderQuantity = productPart.MinOrderQuantity ?? 1;
-                                            int productPartPurchaseCount = (int)Math.Floor(((double)productPart.ProductVariant.Inventory) / productPartMinOrderQuantity);
+                                            int productPartPurchaseCount = (int)System.Math.Floor(((double)productPart.ProductVariant.Inventory) / productPartMinOrderQuantity);
                                             if (variantMaxQuantity != null)
                                             {
 

@@ -257,7 +257,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
                         dr["ShowAverageOverallRating"] = true;
                         // The rating is rounded to a whole number, and 0 is used when the product
                         // has no reviews.
-                        dr["AverageOverallRating"] = productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).Any() ? Math.Round(productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value) : 0;
+                        dr["AverageOverallRating"] = productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).Any() ? System.Math.Round(productAverageOverallRatings.Where(pr => pr.Key == product.ProductID).FirstOrDefault().Value) : 0;
                     }
                     else
                     {
@@ -327,8 +327,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
                     if (productVariant.CombinedSavings > 0)
                     {
                         dr["SavingsText"] = Configuration.GeneralPriceDisplayMode == (int)GeneralPriceDisplayMode.IncludeTax
-                            ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax) + " (" + Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)"
-                            : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings) + " (" + Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
+                            ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)"
+                            : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavings * 100) + "%)";
 
                         dr["ShowSavingsText"] = true;
                     }
@@ -384,7 +384,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
                                     // A part without a minimum order counts as needing 1, so the
                                     // divisor below is never 0 unless a stored minimum is 0.
                                     int minPurchaseQuantity = productPart.MinOrderQuantity.HasValue ? productPart.MinOrderQuantity.Value : 1;
-                                    int availablePurchaseQuantity = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / minPurchaseQuantity);
+                                    int availablePurchaseQuantity = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / minPurchaseQuantity);
 
                                     if (inventory.HasValue)
                                     {

@@ -269,9 +269,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard2
                     if (Configuration.ProductReviewsActive && p.AllowProductReview)
                     {
                         dr["ShowStarRating"] = true;
-                        // Math.Round on a double rounds halves to even, so 2.5 gives 2 and 3.5
+                        // System.Math.Round on a double rounds halves to even, so 2.5 gives 2 and 3.5
                         // gives 4. A product with no ratings gets 0.
-                        dr["StarRating"] = averageOverallRatings.Where(pr => pr.Key == p.ProductID).Any() ? Math.Round(averageOverallRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
+                        dr["StarRating"] = averageOverallRatings.Where(pr => pr.Key == p.ProductID).Any() ? System.Math.Round(averageOverallRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                     }
                     else
                     {
@@ -331,11 +331,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard2
                         {
                             // The fraction is scaled to a percent and rounded up. For example,
                             // 0.123 becomes 12.3 and shows as 13%.
-                            dr["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + Math.Ceiling((variant.CombinedPercentSavingsWithTax * 100)) + "%)";
+                            dr["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling((variant.CombinedPercentSavingsWithTax * 100)) + "%)";
                         }
                         else
                         {
-                            dr["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + Math.Ceiling((variant.CombinedPercentSavings * 100)) + "%)";
+                            dr["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling((variant.CombinedPercentSavings * 100)) + "%)";
                         }
                         dr["HasSavings"] = true;
                     }
@@ -399,7 +399,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard2
                                 if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != 3)
                                 {
                                     int partQuantity = productPart.MinOrderQuantity == null ? 1 : productPart.MinOrderQuantity.Value;
-                                    int availableQuantity = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / partQuantity);
+                                    int availableQuantity = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / partQuantity);
                                     if (cartQuantity == null || availableQuantity < cartQuantity.Value)
                                     {
                                         cartQuantity = availableQuantity;

@@ -1,3 +1,4 @@
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -262,9 +263,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     if (Configuration.ProductReviewsActive && p.AllowProductReview)
                     {
                         dr[Global.DataFieldNames.ShowProductOverallRating] = true;
-                        // A product with no rating shows 0. Math.Round rounds halves to even, so
+                        // A product with no rating shows 0. System.Math.Round rounds halves to even, so
                         // 2.5 becomes 2 and 3.5 becomes 4.
-                        dr[Global.DataFieldNames.ProductOverallRating] = !ratings.Any(pr => pr.Key == p.ProductID) ? 0 : Math.Round(ratings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value); // rating not found implies rating of 0
+                        dr[Global.DataFieldNames.ProductOverallRating] = !ratings.Any(pr => pr.Key == p.ProductID) ? 0 : System.Math.Round(ratings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value); // rating not found implies rating of 0
                     }
                     else
                     {
@@ -325,8 +326,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     if (variant.CombinedSavings > 0)
                     {
                         dr[Global.DataFieldNames.SavingsText] = Configuration.GeneralPriceDisplayMode == 2 ? 
-                            CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavingsWithTax) + " (" + Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" :
-                            CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavings) + " (" + Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
+                            CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" :
+                            CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
                         dr[Global.DataFieldNames.ShowPercentSavings] = true;
                     }
                     else
@@ -399,7 +400,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                                 if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryEmptyBehaviorType.AllowPurchase)
                                 {
                                     var productPartMinimumQuantity = productPart.MinOrderQuantity ?? 1;
-                                    var derivativeQuantity = (int)Math.Floor((double)productPart.ProductVariant.Inventory.Value / productPartMinimumQuantity);
+                                    var derivativeQuantity = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / productPartMinimumQuantity);
                                     if (maxDerivativeProductPartInventory != null)
                                     {
                                         if (derivativeQuantity < maxDerivativeProductPartInventory.Value)

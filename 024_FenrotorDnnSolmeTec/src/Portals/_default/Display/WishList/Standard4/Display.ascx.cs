@@ -365,7 +365,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard4
                     if (Configuration.ProductReviewsActive && p.AllowProductReview)
                     {
                         dr[Global.DataColumns.ShowRating] = true;
-                        // Products with no rating entry show 0. Math.Round on a double rounds
+                        // Products with no rating entry show 0. System.Math.Round on a double rounds
                         // halves to even, so 3.5 shows 4 and 2.5 shows 2.
                         dr[Global.DataColumns.ProductVariantOverallRating] = (productOverallRatings.Where(pr => pr.Key == p.ProductID).Any()) ? System.Math.Round(productOverallRatings.Where(pr => pr.Key == p.ProductID).FirstOrDefault().Value) : 0;
                     }
