@@ -253,7 +253,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                 // Only reached when shipping is required; the click handler already rejects an
                 // empty method list while the shipping panel is visible. An empty selected value
                 // would still fail in int.Parse.
-                ShippingMethod shippingMethod = new ShippingMethodController().GetShippingMethod(int.Parse(ShippingMethodDropDownList.SelectedValue));
+                Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod shippingMethod = new ShippingMethodController().GetShippingMethod(int.Parse(ShippingMethodDropDownList.SelectedValue));
                 salesOrder.ShippingMethodID = shippingMethod.ShippingMethodID;
                 salesOrder.ShippingUniversalServiceName = shippingMethod.UniversalServiceName;
             }

@@ -48,7 +48,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
             this.ShippingSubdivisionDropDownList.Items.Clear();
 
-            if (!global::Configuration.GeneralProfileSubdivisionRequired)
+            if (!Configuration.GeneralProfileSubdivisionRequired)
             {
                 ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
             }
@@ -79,26 +79,26 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             this.HideAll();
             this.BillingAndShippingPanel.Visible = true;
 
-            if (global::Configuration.CheckoutAnonymousAccountActive && !this.Request.IsAuthenticated)
+            if (Configuration.CheckoutAnonymousAccountActive && !this.Request.IsAuthenticated)
             {
                 this.AccountSectionPanel.Visible = true;
 
-                if (String.IsNullOrEmpty(global::Configuration.GeneralNavigationRegistrationUrl))
+                if (String.IsNullOrEmpty(Configuration.GeneralNavigationRegistrationUrl))
                 {
                     this.AccountRegistrationDnnRadButton.NavigateUrl = DG.RegisterURL(HttpUtility.UrlEncode(Request.RawUrl), null);
                 }
                 else
                 {
-                    this.AccountRegistrationDnnRadButton.NavigateUrl = DG.NavigateURL(Util.GetLocalizedTabID(int.Parse(global::Configuration.GeneralNavigationRegistrationUrl), PortalId), null, new String[] { QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl) });
+                    this.AccountRegistrationDnnRadButton.NavigateUrl = DG.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationRegistrationUrl), PortalId), null, new String[] { QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl) });
                 }
 
-                if (String.IsNullOrEmpty(global::Configuration.GeneralNavigationLoginUrl))
+                if (String.IsNullOrEmpty(Configuration.GeneralNavigationLoginUrl))
                 {
                     this.AccountLoginDnnRadButton.NavigateUrl = DG.LoginURL(HttpUtility.UrlEncode(Request.RawUrl), false);
                 }
                 else
                 {
-                    this.AccountLoginDnnRadButton.NavigateUrl = DG.NavigateURL(Util.GetLocalizedTabID(int.Parse(global::Configuration.GeneralNavigationLoginUrl), PortalId), null, new String[] { QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl) });
+                    this.AccountLoginDnnRadButton.NavigateUrl = DG.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), null, new String[] { QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl) });
                 }
             }
             else
@@ -142,7 +142,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
                 
                 this.BillingSubdivisionDropDownList.Items.Clear();
-                if (!global::Configuration.GeneralProfileSubdivisionRequired)
+                if (!Configuration.GeneralProfileSubdivisionRequired)
                 {
                     this.BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
                 }
@@ -181,7 +181,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                     subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
 
                     this.ShippingSubdivisionDropDownList.Items.Clear();
-                    if (!global::Configuration.GeneralProfileSubdivisionRequired)
+                    if (!Configuration.GeneralProfileSubdivisionRequired)
                     {
                         ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
                     }
@@ -194,7 +194,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 }
             }
 
-            BusinessTaxNumberPanel.Visible = global::Configuration.CheckoutBusinessTaxNumberShow;
+            BusinessTaxNumberPanel.Visible = Configuration.CheckoutBusinessTaxNumberShow;
 
             this.ShippingAddressPanel.Visible = false;
             this.ShippingMethodPanel.Visible = false;
@@ -210,7 +210,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 if (salesOrder.ShippingMethodID != null)
                 {
                     ShippingMethodController shippingMethodController = new ShippingMethodController();
-                    ShippingMethod shippingMethod = shippingMethodController.GetShippingMethod((Int32)this.salesOrder.ShippingMethodID);
+                    Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod shippingMethod = shippingMethodController.GetShippingMethod((Int32)this.salesOrder.ShippingMethodID);
 
                     if ((shippingMethod != null) && (!(shippingMethod.Deleted)))
                     {
@@ -260,7 +260,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             
             this.SalesOrderMethodsRadioButtonList.SelectedValue = "0";
 
-            if (global::Configuration.SalesOrderMethodsPurchaseOrderActive)
+            if (Configuration.SalesOrderMethodsPurchaseOrderActive)
             {
                 this.SalesOrderMethodsPanel.Visible = true;
             }
@@ -272,7 +272,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             this.UpdateSalesOrderMethodPanels();
             this.LocalizeSalesOrderMethods();
 
-            if (salesPayments.Count > 0 || !global::Configuration.SalesOrderMethodsPurchaseOrderActive || String.IsNullOrEmpty(salesOrder.PurchaseOrderNumber))
+            if (salesPayments.Count > 0 || !Configuration.SalesOrderMethodsPurchaseOrderActive || String.IsNullOrEmpty(salesOrder.PurchaseOrderNumber))
             {
                 this.SalesOrderMethodsRadioButtonList.SelectedValue = "1";
                 this.UpdateSalesOrderMethodPanels();
@@ -291,10 +291,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
                             if (salesPayment.PaymentMethod == (int)PaymentMethod.CreditCard && !String.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
-                                this.CreditCardNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, global::Configuration.DecryptedSecurityEncryptionKey);
-                                this.CreditCardVerificationNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, global::Configuration.DecryptedSecurityEncryptionKey);
-                                this.ExpirationMonthDropDownList.SelectedValue = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, global::Configuration.DecryptedSecurityEncryptionKey);
-                                this.ExpirationYearTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, global::Configuration.DecryptedSecurityEncryptionKey);
+                                this.CreditCardNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
+                                this.CreditCardVerificationNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                this.ExpirationMonthDropDownList.SelectedValue = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
+                                this.ExpirationYearTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
                             }
                             else if (salesPayment.PaymentMethod == (int)PaymentMethod.Mollie && !String.IsNullOrEmpty(salesPayment.InstitutionNumber))
                             {

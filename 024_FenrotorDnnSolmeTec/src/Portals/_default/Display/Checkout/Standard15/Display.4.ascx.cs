@@ -557,14 +557,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
                 // The order must be built first (see RateShipping), because availability and rates
                 // are worked out from its current shipping fields.
-                List<ShippingMethod> shippingMethods = shippingMethodController.GetActiveShippingMethodsByAvailability(salesOrder, UserInfo, Request.UserHostAddress, PortalId);
+                List<Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod> shippingMethods = shippingMethodController.GetActiveShippingMethodsByAvailability(salesOrder, UserInfo, Request.UserHostAddress, PortalId);
                 // The estimate gets an empty payment list, so vouchers and the chosen payment
                 // method play no part in the rates.
                 shippingMethodController.EstimateShippingRates(shippingMethods, salesOrder, new List<SalesPayment>(), UserInfo, Request.UserHostAddress, PortalId);
 
                 // Methods left with no estimated rate are skipped, so a method that can't be rated
                 // can't be selected.
-                foreach (ShippingMethod shippingMethod in shippingMethods)
+                foreach (Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod shippingMethod in shippingMethods)
                 {
                     // make sure we got a rate
                     if (shippingMethod.EstimatedRate != null)

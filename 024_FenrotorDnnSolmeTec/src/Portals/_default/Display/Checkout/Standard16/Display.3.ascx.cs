@@ -237,7 +237,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 			if (salesOrder.RequireShipping)
 			{
 				ShippingMethodController controller = new ShippingMethodController();
-				ShippingMethod shippingMethod = controller.GetShippingMethod(int.Parse(this.ShippingMethodDropDownList.SelectedValue));
+				Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod shippingMethod = controller.GetShippingMethod(int.Parse(this.ShippingMethodDropDownList.SelectedValue));
 				salesOrder.ShippingMethodID = shippingMethod.ShippingMethodID;
 				salesOrder.ShippingUniversalServiceName = shippingMethod.UniversalServiceName;
 			}

@@ -247,7 +247,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                 // Sets ShippingMethodDropDownList to the current Sales Order Shipping Method
                 if (salesOrder.ShippingMethodID != null)
                 {
-                    ShippingMethod shippingMethod = new ShippingMethodController().GetShippingMethod((int)salesOrder.ShippingMethodID);
+                    Fenrotor.Business.Fenrotor.SolmeTec.ShippingMethod shippingMethod = new ShippingMethodController().GetShippingMethod((int)salesOrder.ShippingMethodID);
 
                     if (shippingMethod != null && !shippingMethod.Deleted)
                     {

@@ -266,7 +266,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // string.
                         if (ProductPartIDs.Count > 0)
                         {
-                            var productComponentModels = GetProductComponentModels(ProductComponentListView, variant);
+                            var productComponentModels = GetProductComponentModels();
 
                             for (var i = 0; i < ProductPartIDs.Count; i++)
                             {
@@ -340,7 +340,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             // part lines below are attached to it.
                             var parentSalesOrderDetail = Business.Fenrotor.SolmeTec.CartController.Instance.AddProductToCart(PortalId, variant, null, quantity, bookingStartDate, bookingStopDate, dynamicFormResult, UserInfo, Request.UserHostAddress, null).Where(sod => !sod.ParentSalesOrderDetailID.HasValue).FirstOrDefault();
 
-                            foreach (var productPart in GetProductComponentModels(ProductComponentListView, variant).SelectMany(pcm => pcm.ProductPartModels).Where(ppm => ppm.Selected && ppm.Quantity > 0).Select(ppm => ppm.ProductPart))
+                            foreach (var productPart in GetProductComponentModels().SelectMany(pcm => pcm.ProductPartModels).Where(ppm => ppm.Selected && ppm.Quantity > 0).Select(ppm => ppm.ProductPart))
                             {
                                 // Part quantity is per unit of the main product. A part quantity
                                 // of 2 with a main quantity of 3 adds 6.
@@ -416,7 +416,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             #endregion
             else if (product != null && variant != null)
             {
-                BindPostBack(product, variant, GetProductComponentModels(ProductComponentListView, variant));
+                BindPostBack(product, variant, GetProductComponentModels());
             }
         }
 

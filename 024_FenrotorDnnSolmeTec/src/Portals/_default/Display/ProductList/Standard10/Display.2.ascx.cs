@@ -24,6 +24,7 @@ using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Search.Controllers;
 using DotNetNuke.Services.Search.Entities;
 using DotNetNuke.UI.Utilities;
+using Convert = Fenrotor.Business.Fenrotor.SolmeTec.Convert;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 {
