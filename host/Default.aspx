@@ -4,6 +4,7 @@
 <head runat="server"><title>Site</title></head>
 <body>
   <form id="Form" runat="server">
+    <asp:ScriptManager ID="ScriptManager" runat="server" />
     <div id="menu"><asp:Literal ID="Menu" runat="server" /></div>
     <h1><asp:Literal ID="TabName" runat="server" /></h1>
     <asp:PlaceHolder ID="ContentPane" runat="server" />

@@ -41,6 +41,13 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
     # Copied once: a view's file time is what some modules' trial periods count from.
     cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"
   done
+  # Resources also go to the folder the module's code reads them from, when it names another one.
+  resources=$(echo "$line" | sed -n 's/.* resourceFolder="\([^"]*\)".*/\1/p')
+  [ -n "$resources" ] || continue
+  (cd "$ROOT/$source" && find . -name '*.resx' -not -path './bin/*' -not -path './obj/*') | while read -r f; do
+    mkdir -p "$HOST/DesktopModules/$resources/$(dirname "$f")"
+    cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$resources/$f"
+  done
 done
 
 # The shared user controls (080) go where the modules' views register them: ~/controls/.

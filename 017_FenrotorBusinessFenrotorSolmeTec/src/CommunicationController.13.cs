@@ -19,7 +19,6 @@ using DotNetNuke.Services.Mail;
 
 using Fenrotor.Data.Linq;
 
-using VendorPurchaseOrderStatus = Fenrotor.Data.Linq.VendorPurchaseOrderStatus;
 
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec

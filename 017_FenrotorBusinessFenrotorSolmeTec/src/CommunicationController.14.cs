@@ -7,7 +7,6 @@ using DotNetNuke.Services.Localization;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Dnn;
 using System.Transactions;
-using System.Web.Razor;
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {

@@ -11,13 +11,6 @@ using DotNetNuke.Services.Mail;
 using Fenrotor;
 using Fenrotor.Data;
 using Fenrotor.Data.Dnn;
-using Fenrotor.Data.Linq.Membership;
-using SolmeTec.BuilderScripts.Cached;
-using Fenrotor.Xml.Fulfillment;
-using Fenrotor.Xml.Fulfillment.Mapping;
-using Fenrotor.Xml.Transformations;
-using Fenrotor.Xml.Validation;
-using Localization = Fenrotor.Globalization.Localization;
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
 	public partial class CommunicationController

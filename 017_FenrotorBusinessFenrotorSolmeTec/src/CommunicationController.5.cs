@@ -5,7 +5,6 @@ using System.Linq;
 using DotNetNuke.Entities.Portals;
 
 using Fenrotor.Business.Fenrotor;
-using Fenrotor.Business.Fenrotor.Fenrotor;
 using Fenrotor.Data.Dnn;
 
 

@@ -17,7 +17,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 	[Table(Name="dbo.SolmeTec_Configuration")]
 	[KnownType(typeof(Configuration))]
 	[Serializable]
-	public class Configuration :
+	public partial class Configuration :
 		INotifyPropertyChanging,
 		INotifyPropertyChanged {
 

@@ -123,11 +123,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Vertical
     }
 
-    public enum PageViewMode
+    /// <summary>
+    /// Values of Configuration.CheckoutPageViewMode under the names the checkout displays use: one page (1) or
+    /// the steps shown one after another, as a wizard, accordion or pop-up (2).
+    /// </summary>
+    public static class PageViewMode
     {
-        Accordion,
-        PopUp,
-        SinglePage
+        public const int Accordion = Global.CheckoutMode.MultiPage;
+        public const int PopUp = Global.CheckoutMode.MultiPage;
+        public const int SinglePage = Global.CheckoutMode.OnePage;
+        public const int Wizard = Global.CheckoutMode.MultiPage;
     }
 
     public enum DefaultModuleType

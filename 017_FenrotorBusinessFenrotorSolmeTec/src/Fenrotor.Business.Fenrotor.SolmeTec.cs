@@ -34,7 +34,6 @@ using DotNetNuke.Services.Log.EventLog;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Services.Mail;
 using Fenrotor.Channel;
-using Fenrotor.Config;
 using Fenrotor.Data;
 using Fenrotor.Data.Linq;
 using Fenrotor.Dnn;

@@ -797,10 +797,6 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductReview = "ProductReview";
 		}
 
-		public static class PageViewMode
-		{
-			public const int Wizard = 1;
-		}
 
 		public static class PageViewModes
 		{
@@ -843,14 +839,6 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string NotSupported = "NotSupported";
 		}
 
-		public static class PaymentMethod
-		{
-			public const int GiftCard = (int)PaymentMethodType.GiftCard;
-			public const int Other = (int)PaymentMethodType.Other;
-			public const int PointRedemption = (int)PaymentMethodType.PointRedemption;
-			public const int StoreCreditAccountBalance = (int)PaymentMethodType.StoreCreditAccountBalance;
-			public const int VoucherCode = (int)PaymentMethodType.Voucher;
-		}
 
 		public static class PaymentMethods
 		{
@@ -1341,15 +1329,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const int AssignOrder = 1;
 		}
 
-		public static class VoucherPaymentLimitType
-		{
-			public const int AsSubTotalAmount = (int)SolmeTec.PaymentLimitType.SubTotal;
-		}
 
-		public static class VoucherStatusType
-		{
-			public const int Available = 1;
-		}
 
 		public static class WebFormControlNames
 		{

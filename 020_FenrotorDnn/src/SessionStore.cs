@@ -191,6 +191,15 @@ namespace Fenrotor.Dnn
         }
 
         /// <summary>
+        /// A text value with its expiration; without it (key, text, expiration) would match both
+        /// the (sessionID, key, value) and the (key, value, expiration) forms.
+        /// </summary>
+        public static void SetValue(string key, string value, TimeSpan slidingExpiration)
+        {
+            SessionStore.SetValue(null, key, value, slidingExpiration);
+        }
+
+        /// <summary>
         /// A null value removes the key. slidingExpiration is measured from this write.
         /// </summary>
         public static void SetValue(string sessionID, string key, object value, TimeSpan slidingExpiration)

@@ -244,6 +244,17 @@ namespace Fenrotor.Dnn
             return user;
         }
 
+        /// <summary>
+        /// The guest account for screens whose address form has no unit field.
+        /// </summary>
+        public static UserInfo CreateGuestUser(string firstName, string lastName, string street, string city,
+            string countryCode, string subdivisionCode, string postalCode, string email, string phone, string cultureCode,
+            int affiliateID, PortalSettings portalSettings, bool reuse)
+        {
+            return CreateGuestUser(firstName, lastName, street, null, city, countryCode, subdivisionCode, postalCode, email, phone,
+                cultureCode, affiliateID, portalSettings, reuse);
+        }
+
         public static UserInfo CreateGuestUser(string firstName, string lastName, string street, string unit, string city,
             string countryCode, string subdivisionCode, string postalCode, string email, string phone, string cultureCode,
             int affiliateID, PortalSettings portalSettings, bool reuse)
@@ -419,6 +430,84 @@ namespace Fenrotor.Dnn
                 return "";
             else
                 return richText;
+        }
+
+        #endregion
+
+        #region Localized Names
+
+        /// <summary>
+        /// The region list entry's text for the subdivision (entries keyed by the code within the
+        /// country), or the subdivision's own name when the list has none.
+        /// </summary>
+        public static string GetLocalizedString(Subdivision subdivision, IEnumerable<ListEntryInfo> regionList)
+        {
+            ListEntryInfo entry = regionList == null ? null : regionList.FirstOrDefault(e => e.Value == subdivision.Code);
+            return entry != null && !string.IsNullOrEmpty(entry.Text) ? entry.Text : subdivision.Name;
+        }
+
+        /// <summary>
+        /// The site's Country list entry text for the country, or its own name when the list has none.
+        /// </summary>
+        public static string GetLocalizedString(Country country)
+        {
+            ListEntryInfo entry = new ListController().GetListEntryInfo("Country", country.IsoAlpha2Code);
+            return entry != null && !string.IsNullOrEmpty(entry.Text) ? entry.Text : country.Name;
+        }
+
+        /// <summary>
+        /// The text for a language out of a locale element (&lt;locale en-US="..." fr-FR="..." /&gt;),
+        /// else the default language's text, else null.
+        /// </summary>
+        public static string GetTranslatedText(string localization, string languageCode, string defaultLanguage)
+        {
+            if( string.IsNullOrEmpty(localization) )
+                return null;
+
+            System.Xml.Linq.XElement xLocale = System.Xml.Linq.XElement.Parse(localization);
+            System.Xml.Linq.XAttribute text = xLocale.Attributes().FirstOrDefault(a => a.Name.LocalName == languageCode)
+                ?? xLocale.Attributes().FirstOrDefault(a => a.Name.LocalName == defaultLanguage);
+            return text != null ? text.Value : null;
+        }
+
+        #endregion
+
+        #region Controls and Paths
+
+        public static void FindControlsRecursiveByMatchingType<T>(List<T> matchingControls, Control control)
+            where T : Control
+        {
+            Fenrotor.Web.UI.WebControls.Util.FindControlsRecursiveByMatchingType<T>(matchingControls, control);
+        }
+
+        public static T FindControlRecursiveByMatchingType<T>(Control control, string id)
+            where T : Control
+        {
+            return Fenrotor.Web.UI.WebControls.Util.FindControlRecursiveByMatchingType<T>(control, id);
+        }
+
+        /// <summary>
+        /// A gallery file of a product, kept under the portal's folder ("{app}/Portals/{portalID}/{mediaFile}").
+        /// </summary>
+        public static string GetImageProductPath(int portalID, string mediaFile)
+        {
+            return Globals.ApplicationPath + "/Portals/" + portalID + "/" + mediaFile;
+        }
+
+        /// <summary>
+        /// A gallery file of a product variant; variant galleries sit beside the product ones.
+        /// </summary>
+        public static string GetImageProductVariantPath(int portalID, string mediaFile)
+        {
+            return GetImageProductPath(portalID, mediaFile);
+        }
+
+        /// <summary>
+        /// A path relative to the application root ("Images/Clear.gif") as a URL.
+        /// </summary>
+        public static string ResolveStaticUrl(string path)
+        {
+            return Globals.ApplicationPath + "/" + path.TrimStart('~', '/');
         }
 
         #endregion

@@ -9,7 +9,7 @@ namespace Fenrotor.Globalization
 	/// change made through any reference, including Subdivisions, is seen by every other caller for
 	/// the life of the process.
 	/// </summary>
-	public class Country
+	public partial class Country
 	{
 		private static Dictionary<string, Country> countryDictionary;
 
@@ -318,22 +318,21 @@ namespace Fenrotor.Globalization
 		}
 
 		/// <summary>
-		/// Returns the dictionary's live ValueCollection, not a copy; it is read-only as an
-		/// ICollection, so Add or Remove throw NotSupportedException. Order follows the dictionary
-		/// and is not guaranteed to be alphabetical.
+		/// Returns a new list of copies that a caller may rename without changing the table. Order
+		/// follows the dictionary and is not guaranteed to be alphabetical.
 		/// </summary>
-		public static ICollection<Country> GetCountries()
+		public static List<Country> GetCountries()
 		{
-			return countryDictionary.Values;
+			return countryDictionary.Values.Select(c => c.Copy()).ToList();
 		}
 
 		/// <summary>
-		/// Lazily evaluated: the Active flag is read on each enumeration, so a later change to
-		/// Active on a shared instance shows up in results already handed out.
+		/// Lazily evaluated: the Active flag is read on each enumeration. Yields copies a caller may
+		/// rename without changing the table.
 		/// </summary>
 		public static IEnumerable<Country> GetActiveCountries()
 		{
-			return countryDictionary.Values.Where(c => c.Active);
+			return countryDictionary.Values.Where(c => c.Active).Select(c => c.Copy());
 		}
 
 		public static Country

@@ -61,20 +61,20 @@ namespace Fenrotor.Globalization
             return subdivisionDictionary.Values.Where(s => s.IsoCode.StartsWith(countryIsoAlpha2Code + "-") && s.Name.ToUpper() == name.ToUpper()).FirstOrDefault();
         }
 
-        public static IEnumerable<Subdivision> GetActiveSubdivisionsByCountryCode(string isoAlpha2Code)
+        public static List<Subdivision> GetActiveSubdivisionsByCountryCode(string isoAlpha2Code)
         {
             Country country = Country.GetCountryByIsoAlpha2Code(isoAlpha2Code);
             if (country != null)
-                return country.ActiveSubdivisions;
+                return country.ActiveSubdivisions.Select(s => s.Copy()).ToList();
             else
-                return Enumerable.Empty<Subdivision>();
+                return new List<Subdivision>();
         }
 
         public static List<Subdivision> GetSubdivisionsByCountryCode(string isoAlpha2Code)
         {
             Country country = Country.GetCountryByIsoAlpha2Code(isoAlpha2Code);
             if (country != null)
-                return country.Subdivisions;
+                return country.Subdivisions.Select(s => s.Copy()).ToList();
             else
                 return new List<Subdivision>();
 

@@ -5,6 +5,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Text;
 using System.Web;
@@ -55,9 +56,11 @@ namespace Fenrotor.Host
             Menu.Text = menu.ToString();
             TabName.Text = HttpUtility.HtmlEncode(settings.ActiveTab.TabName);
 
-            var module = SiteFile.GetModuleOnTab(settings.ActiveTab.TabID);
-            string source;
-            if (module == null || !module.Controls.TryGetValue(key, out source))
+            // The view shows every module on the page; another control key, the one module ("mid", else the first) that has it.
+            int mid;
+            var modules = SiteFile.Modules.Where(m => m.Info.TabID == settings.ActiveTab.TabID && m.Controls.ContainsKey(key)
+                && (key.Length == 0 || !int.TryParse(Request.QueryString["mid"], out mid) || m.Info.ModuleID == mid)).Take(key.Length == 0 ? int.MaxValue : 1).ToList();
+            if (modules.Count == 0)
             {
                 if (key.Length > 0) throw new HttpException(404, "No control " + key + " on this page.");
                 return;
@@ -70,6 +73,13 @@ namespace Fenrotor.Host
                 return;
             }
 
+            foreach (var module in modules)
+                AddModule(module, module.Controls[key], settings, user);
+        }
+
+        /// <summary>The module's control in its container, with DNN's Update button for settings and its actions for editors.</summary>
+        private void AddModule(SiteModule module, string source, PortalSettings settings, UserInfo user)
+        {
             var control = LoadControl("~/" + source);
             control.ID = Path.GetFileNameWithoutExtension(source);
             var moduleControl = control as PortalModuleBase;
@@ -97,7 +107,7 @@ namespace Fenrotor.Host
             if (actionable != null && user.IsInRole(settings.AdministratorRoleName))
             {
                 var actionMenu = new Literal();
-                ContentPane.Controls.AddAt(0, actionMenu);
+                container.Controls.AddAt(0, actionMenu);
                 PreRender += (sender, args) =>
                 {
                     var links = new StringBuilder();

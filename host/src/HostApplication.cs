@@ -25,7 +25,11 @@ namespace Fenrotor.Host
             SiteStore.RootPath = appRoot;
             SiteFile.Load(sitePath, (string)XElement.Load(sitePath).Element("portal").Attribute("alias"));
             Database.InstallOnFirstStart(appRoot, Path.GetDirectoryName(appRoot.TrimEnd(Path.DirectorySeparatorChar)));
+            // Users, settings and the schedule are kept in DNN's tables from here on (DotNetNuke.sql).
+            SiteStore.UseDatabase();
+            SiteFile.LoadAccounts(sitePath);
             MapServiceRoutes();
+            GlobalConfiguration.Configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IHttpControllerSelector), new NamespaceControllerSelector(GlobalConfiguration.Configuration));
             GlobalConfiguration.Configuration.EnsureInitialized();
             Scheduler.Start(TimeSpan.FromMinutes(1));
         }
@@ -39,6 +43,7 @@ namespace Fenrotor.Host
         /// (the tab from "tabid" in the query, or the "TabId" header a service call carries).</summary>
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
+            FriendlyUrls.Rewrite(Context);
             int tabId;
             if (!int.TryParse(Request.QueryString["tabid"] ?? Request.Headers["TabId"], out tabId)) tabId = -1;
             PortalAliasInfo alias;

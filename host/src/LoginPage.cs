@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Membership;
 
 namespace Fenrotor.Host
 {
@@ -31,8 +32,9 @@ namespace Fenrotor.Host
         private void SignIn_Click(object sender, EventArgs e)
         {
             var settings = PortalSettings.Current;
-            var user = UserController.GetUserByName(settings.PortalId, Username.Text);
-            if (user == null || user.IsDeleted || !user.Membership.Approved || user.Membership.Password != Password.Text)
+            var status = UserLoginStatus.LOGIN_FAILURE;
+            var user = UserController.ValidateUser(settings.PortalId, Username.Text, Password.Text, "", settings.PortalName, Request.UserHostAddress, ref status);
+            if (user == null)
             {
                 Message.Text = "The user name or password is not right.";
                 return;

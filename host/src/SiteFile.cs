@@ -10,9 +10,11 @@ using DotNetNuke.Entities.Modules.Definitions;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Tabs;
+using DotNetNuke.Entities.Urls;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using DotNetNuke.Services.Scheduling;
+using DotNetNuke.Services.Sitemap;
 using DotNetNuke.StandIn;
 
 namespace Fenrotor.Host
@@ -29,6 +31,8 @@ namespace Fenrotor.Host
     public static class SiteFile
     {
         public static readonly List<SiteModule> Modules = new List<SiteModule>();
+        public static readonly List<ExtensionUrlProvider> UrlProviders = new List<ExtensionUrlProvider>();
+        public static readonly List<SitemapProvider> SitemapProviders = new List<SitemapProvider>();
         public static int PortalId;
 
         public static SiteModule GetModuleOnTab(int tabId)
@@ -36,7 +40,14 @@ namespace Fenrotor.Host
             return Modules.FirstOrDefault(m => m.Info.TabID == tabId);
         }
 
-        /// <summary>Reads the site file and fills the site store: portal, alias, roles, admin user, pages, modules, schedule.</summary>
+        private static ExtensionUrlProvider CreateUrlProvider(XElement element, int desktopModuleId)
+        {
+            var provider = (ExtensionUrlProvider)Activator.CreateInstance(Type.GetType((string)element.Attribute("type"), true));
+            provider.ProviderConfig = new ExtensionUrlProviderInfo { ExtensionUrlProviderId = UrlProviders.Count + 1, ProviderName = (string)element.Attribute("name"), DesktopModuleId = desktopModuleId };
+            return provider;
+        }
+
+        /// <summary>Reads the site file and fills the site store: portal, alias, roles, pages, modules (LoadAccounts: schedule, admin user).</summary>
         public static void Load(string path, string httpAlias)
         {
             var site = XElement.Load(path);
@@ -71,12 +82,23 @@ namespace Fenrotor.Host
                     foreach (var module in page.Elements("module"))
                     {
                         int moduleId = (int)module.Attribute("id");
-                        var desktopModule = new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)module.Attribute("moduleName") ?? (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("title"), FolderName = (string)module.Attribute("folder") };
-                        var definition = new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("definition") };
+                        var desktopModule = new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)module.Attribute("moduleName") ?? (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("title"), FolderName = (string)module.Attribute("folder"), BusinessControllerClass = (string)module.Attribute("businessController") };
+                        var definition = new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = (string)module.Attribute("definition"), FriendlyName = (string)module.Attribute("friendlyName") ?? (string)module.Attribute("definition") };
                         var info = new ModuleInfo { ModuleID = moduleId, TabModuleID = moduleId, TabID = tabId, PortalID = PortalId, ModuleDefID = definition.ModuleDefID, ModuleTitle = desktopModule.FriendlyName, PaneName = "ContentPane" };
                         Site.DesktopModules.Add(desktopModule);
                         Site.ModuleDefinitions.Add(definition);
                         Site.Modules.Add(info);
+                        // Other names the module's code looks its desktop module and definition up by: records with the same ids.
+                        foreach (var name in module.Elements("name"))
+                        {
+                            if (name.Attribute("moduleName") != null)
+                                Site.DesktopModules.Add(new DesktopModuleInfo { DesktopModuleID = moduleId, ModuleName = (string)name.Attribute("moduleName"), FriendlyName = desktopModule.FriendlyName, FolderName = desktopModule.FolderName, BusinessControllerClass = desktopModule.BusinessControllerClass });
+                            if (name.Attribute("definition") != null || name.Attribute("friendlyName") != null)
+                                Site.ModuleDefinitions.Add(new ModuleDefinitionInfo { ModuleDefID = moduleId, DesktopModuleID = moduleId, DefinitionName = (string)name.Attribute("definition") ?? definition.DefinitionName, FriendlyName = (string)name.Attribute("friendlyName") ?? definition.FriendlyName });
+                        }
+                        // The module's friendly URL providers, as DNN registers them with the desktop module on install.
+                        foreach (var provider in module.Elements("urlProvider"))
+                            UrlProviders.Add(CreateUrlProvider(provider, moduleId));
 
                         var siteModule = new SiteModule { Info = info, Folder = desktopModule.FolderName };
                         foreach (var control in module.Elements("control"))
@@ -88,8 +110,25 @@ namespace Fenrotor.Host
 
             }
 
+            // The site's sitemap providers, as DNN lists them in its configuration.
+            foreach (var provider in site.Elements("sitemapProvider"))
+            {
+                var sitemap = (SitemapProvider)Activator.CreateInstance(Type.GetType((string)provider.Attribute("type"), true));
+                sitemap.Name = (string)provider.Attribute("name");
+                SitemapProviders.Add(sitemap);
+            }
+
+            // The portal's profile properties and the "DataType" list they use exist from the start, as DNN installs them.
+            ProfileController.GetPropertyDefinitionsByPortal(PortalId, false, false);
+        }
+
+        /// <summary>The site file's scheduled tasks and admin user, made when the site store (its database) does not hold them yet.</summary>
+        public static void LoadAccounts(string path)
+        {
+            var site = XElement.Load(path);
             foreach (var schedule in site.Elements("schedule"))
             {
+                if (SchedulingProvider.Instance().GetSchedule((string)schedule.Attribute("type"), null) != null) continue;
                 SchedulingProvider.Instance().AddSchedule(new ScheduleItem
                 {
                     FriendlyName = (string)schedule.Attribute("name"),
@@ -100,21 +139,18 @@ namespace Fenrotor.Host
                 });
             }
 
-            // The portal's profile properties and the "DataType" list they use exist from the start, as DNN installs them.
-            ProfileController.GetPropertyDefinitionsByPortal(PortalId, false, false);
-
-            // The admin user, made on each start (users are kept in the site store).
             var admin = site.Element("admin");
-            var user = new UserInfo { PortalID = PortalId, Username = (string)admin.Attribute("username"), Email = (string)admin.Attribute("email"), DisplayName = "Administrator" };
-            user.Membership.Password = (string)admin.Attribute("password");
-            user.Membership.Approved = true;
-            UserController.CreateUser(ref user);
-            lock (Site.SyncRoot)
+            var user = UserController.GetUserByName(PortalId, (string)admin.Attribute("username"));
+            if (user == null)
             {
-                Site.UserRoles.Add(new UserRoleInfo { UserRoleID = 1, UserID = user.UserID, RoleID = 0, PortalID = PortalId, RoleName = "Administrators" });
-                Site.UserRoles.Add(new UserRoleInfo { UserRoleID = 2, UserID = user.UserID, RoleID = 1, PortalID = PortalId, RoleName = "Registered Users" });
-                Site.Portals.First(p => p.PortalID == PortalId).AdministratorId = user.UserID;
+                user = new UserInfo { PortalID = PortalId, Username = (string)admin.Attribute("username"), Email = (string)admin.Attribute("email"), DisplayName = "Administrator" };
+                user.Membership.Password = (string)admin.Attribute("password");
+                user.Membership.Approved = true;
+                UserController.CreateUser(ref user);
+                Site.AddUserRole(new UserRoleInfo { UserID = user.UserID, RoleID = 0, PortalID = PortalId, RoleName = "Administrators" });
+                Site.AddUserRole(new UserRoleInfo { UserID = user.UserID, RoleID = 1, PortalID = PortalId, RoleName = "Registered Users" });
             }
+            lock (Site.SyncRoot) Site.Portals.First(p => p.PortalID == PortalId).AdministratorId = user.UserID;
         }
     }
 }

@@ -306,6 +306,7 @@ namespace Telerik.Web.UI
         public bool IsSelectable { get; set; } = true;
         public bool IsDisabled { get; set; }
         public string ToolTip { get; set; }
+        public System.Web.UI.WebControls.TableItemStyle ItemStyle { get; } = new System.Web.UI.WebControls.TableItemStyle();
     }
 
     public class RadCalendar

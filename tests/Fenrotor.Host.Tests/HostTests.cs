@@ -47,6 +47,13 @@ namespace Fenrotor.Host.Tests
             }
         }
 
+        /// <summary>Stops the host and starts it again on the same database.</summary>
+        public void Restart()
+        {
+            Run("start.sh stop");
+            Assert.Equal(0, Run("start.sh"));
+        }
+
         public string Get(string path) { return Send(path, null); }
 
         public string Post(string path, Dictionary<string, string> fields)
@@ -83,8 +90,10 @@ namespace Fenrotor.Host.Tests
             }
             foreach (Match select in Regex.Matches(html, "<select [^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
+                // As a browser: the selected option, else the first; a list without options is not sent.
                 var selected = Regex.Match(select.Groups[1].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
-                fields[Attribute(select.Value, "name")] = selected.Success ? selected.Groups[1].Value : "";
+                var first = Regex.Match(select.Groups[1].Value, "<option[^>]* value=\"([^\"]*)\"");
+                if (selected.Success || first.Success) fields[Attribute(select.Value, "name")] = HttpUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
             }
             return fields;
         }
@@ -184,6 +193,21 @@ namespace Fenrotor.Host.Tests
         }
 
         [Fact]
+        public void ModuleSettingSurvivesAHostRestart()
+        {
+            const string page = "Default.aspx?tabid=5&ctl=Settings";
+            var fields = HostFixture.Form(host.Get(page));
+            fields["BlockSettings$VersionMaxTextBox"] = "9";
+            fields["__EVENTTARGET"] = "cmdUpdate";
+            fields["__EVENTARGUMENT"] = "";
+            host.Post(page, fields);
+
+            host.Restart();
+
+            Assert.Contains("value=\"9\" name=\"BlockSettings$VersionMaxTextBox\"", host.Get(page));
+        }
+
+        [Fact]
         public void TaskSchedulerSettingsShowTheLicenceSet()
         {
             string page = host.Get("Default.aspx?tabid=6&ctl=Settings");
@@ -202,6 +226,81 @@ namespace Fenrotor.Host.Tests
             fields["__EVENTARGUMENT"] = "";
 
             Assert.Contains("User not found.", host.Post("Default.aspx?tabid=3", fields));
+        }
+
+        private const string AddTopicPage = "Default.aspx?tabid=7&ctl=AddTopic&mid=6";
+
+        /// <summary>Saves the wiki's topic form (under the parent topic when given).</summary>
+        private string AddTopic(string name, int? parent = null)
+        {
+            string page = AddTopicPage + (parent.HasValue ? "&ptid=" + parent : "");
+            var fields = HostFixture.Form(host.Get(page));
+            fields["TopicControl$NameTextBox"] = name;
+            fields["TopicControl$UrlNameTextBox"] = name.ToLowerInvariant().Replace(' ', '-');
+            fields["TopicControl$TopicContentTextEditor$Editor"] = "<p>About " + name + "</p>";
+            if (parent.HasValue) fields["TopicControl$ParentTopicIDDropDownList$TopicDropDownList"] = parent.ToString();
+            fields["__EVENTTARGET"] = "TopicControl$SaveLinkButton";
+            fields["__EVENTARGUMENT"] = "";
+            return host.Post(page, fields);
+        }
+
+        private int ActiveTopics()
+        {
+            return int.Parse(host.Scalar("SELECT COUNT(*) FROM ZenvaRel_Topic WHERE ModuleID = 6 AND Deleted = 0"));
+        }
+
+        [Fact]
+        public void WikiTopicAddedIsShownByItsFriendlyUrl()
+        {
+            AddTopic("Release Notes");
+            string id = host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic");
+
+            // DNN's friendly form: the page's path, then the query's names and values as path segments.
+            string page = host.Get("Wiki/WikiTopic/release-notes-" + id);
+
+            Assert.Contains("<p>About Release Notes</p>", page);
+        }
+
+        [Fact]
+        public void WikiUserLookupAnswersThroughTheModulesRoute()
+        {
+            var request = (HttpWebRequest)WebRequest.Create(HostFixture.BaseUrl + "DesktopModules/APIModules/API/User/Lookup");
+            request.CookieContainer = host.Cookies;
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            request.Headers["ModuleId"] = "6";
+            request.Headers["TabId"] = "7";
+            using (var stream = request.GetRequestStream()) { var bytes = Encoding.UTF8.GetBytes("{\"Query\":\"Admin\"}"); stream.Write(bytes, 0, bytes.Length); }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                Assert.Contains("\"Username\":\"admin\"", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void UnlicensedWikiRefusesTheEleventhTopic()
+        {
+            // Ten topics under one parent, removed together at the end.
+            int parent = -1;
+            if (ActiveTopics() < 10)
+            {
+                AddTopic("Limit");
+                parent = int.Parse(host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic"));
+            }
+            for (int i = 0; ActiveTopics() < 10; i++) AddTopic("Limit " + i, parent);
+
+            string form = host.Get(AddTopicPage);
+            Assert.Contains("Maximum topics reached", form);
+            Assert.Contains("<a id=\"TopicControl_SaveLinkButton\" class=\"aspNetDisabled\">", form);
+            // Posting the disabled button anyway saves nothing (the page refuses the event).
+            try { AddTopic("Eleventh"); } catch (WebException) { }
+            Assert.Equal(10, ActiveTopics());
+
+            if (parent < 0) return;
+            string edit = "Default.aspx?tabid=7&ctl=EditTopic&mid=6&WikiTopic=" + parent;
+            var fields = HostFixture.Form(host.Get(edit));
+            fields["__EVENTTARGET"] = "TopicControl$DeleteLinkButton";
+            fields["__EVENTARGUMENT"] = "";
+            host.Post(edit, fields);
         }
 
         /// <summary>The key of the state kept in the database ("#4" and a GUID) that the page's view state field holds.</summary>

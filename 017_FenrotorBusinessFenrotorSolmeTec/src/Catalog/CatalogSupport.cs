@@ -194,6 +194,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public ProductVariantGroupFieldType ProductVariantGroupFieldType { get; set; }
         public ProductVariant ProductVariant { get; set; }
         public ProductVariantGroupOption ProductVariantGroupOption { get; set; }
+        public ProductVariantOption ProductVariantOption { get; set; }
+        public ProductVariantGroup ProductVariantGroup { get; set; }
     }
 
     /// <summary>

@@ -228,6 +228,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return this.CurrentDataContext.GetTable<Manufacturer>().Where(m => m.PortalID == portalID);
         }
 
+        /// <summary>
+        /// A sorted page of the portal's manufacturers.
+        /// </summary>
+        public IQueryable<Manufacturer> GetAll(string sortExpression, int maximumRows, int startRowIndex, int portalID)
+        {
+            return this.TakeMaximumRows(this.Sort(this.GetManufacturers(portalID), sortExpression).Skip(startRowIndex), maximumRows);
+        }
+
         public List<Manufacturer> GetCachedManufacturers(int portalID)
         {
             return CatalogCache.GetList<Manufacturer>(CacheName, portalID, dc => dc.GetTable<Manufacturer>().Where(m => m.PortalID == portalID).OrderBy(m => m.DisplayOrder));
@@ -281,6 +289,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public IQueryable<Distributor> GetDistributors(int portalID)
         {
             return this.CurrentDataContext.GetTable<Distributor>().Where(d => d.PortalID == portalID);
+        }
+
+        /// <summary>
+        /// A sorted page of the portal's distributors.
+        /// </summary>
+        public IQueryable<Distributor> GetAll(string sortExpression, int maximumRows, int startRowIndex, int portalID)
+        {
+            return this.TakeMaximumRows(this.Sort(this.GetDistributors(portalID), sortExpression).Skip(startRowIndex), maximumRows);
         }
 
         public List<Distributor> GetCachedDistributors(int portalID)

@@ -31,7 +31,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private System.Xml.Linq.XElement _MetaDescription;
 		private System.Xml.Linq.XElement _MetaKeywords;
 		private System.Xml.Linq.XElement _Extension;
-		private string _UrlName;
+		private System.Xml.Linq.XElement _UrlName;
 		private string _Email;
 		private string _Phone;
 		private string _DisplayTemplate;
@@ -189,9 +189,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_UrlName", DbType="NVarChar(256)")]
+		[Column(Storage="_UrlName", DbType="Xml", UpdateCheck=UpdateCheck.Never)]
 		[DataMember(Order=10)]
-		public string UrlName {
+		public System.Xml.Linq.XElement UrlName {
 			get {
 				return this._UrlName;
 			}

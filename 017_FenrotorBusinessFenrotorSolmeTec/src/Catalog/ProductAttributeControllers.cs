@@ -353,7 +353,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                     ProductVariantGroupDisplayOrder = x.g.DisplayOrder,
                     ProductVariantGroupFieldType = (ProductVariantGroupFieldType)x.g.FieldType,
                     ProductVariant = x.pv,
-                    ProductVariantGroupOption = x.go
+                    ProductVariantGroupOption = x.go,
+                    ProductVariantOption = x.o,
+                    ProductVariantGroup = x.g
                 }).ToList();
         }
 

@@ -27,6 +27,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     public enum VoucherStatusType
     {
         Active = 1,
+        Available = Active,
         Assigned = Active,
         Issued = Active,
         Valid = Active
@@ -72,6 +73,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public enum VoucherPaymentLimitType
     {
+        AsSubTotalAmount = PaymentLimitType.SubTotal,
         ItemsSubTotal = PaymentLimitType.SubTotal,
         LimitSubTotal = PaymentLimitType.SubTotal,
         TotalOrderItems = PaymentLimitType.SubTotal

@@ -27,6 +27,27 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             get { return instance; }
         }
 
+        /// <summary>
+        /// Writes the files posted with a dynamic form (kept in its result as field/postedFile/data)
+        /// into the folder, each under a new name the result then records as storageFileName.
+        /// </summary>
+        public void MovePostedFiles(string folder, XElement dynamicFormResult)
+        {
+            if (dynamicFormResult == null)
+                return;
+            foreach (var postedFile in dynamicFormResult.Elements("field").Elements("postedFile").ToList())
+            {
+                var data = postedFile.Element("data");
+                if (data == null)
+                    continue;
+                System.IO.Directory.CreateDirectory(folder);
+                string storageFileName = Guid.NewGuid().ToString() + System.IO.Path.GetExtension((string)postedFile.Element("fileName") ?? "");
+                System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, storageFileName), System.Convert.FromBase64String(data.Value));
+                data.Remove();
+                postedFile.SetElementValue("storageFileName", storageFileName);
+            }
+        }
+
         #region Cart identity
 
         private static HttpContext Context

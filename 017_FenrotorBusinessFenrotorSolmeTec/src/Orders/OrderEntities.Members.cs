@@ -312,18 +312,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public partial class PaymentMethod
     {
-        public const PaymentMethodType CreditCard = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard;
-        public const PaymentMethodType Mollie = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie;
-        public const PaymentMethodType Other = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Other;
-        public const PaymentMethodType PointRedemption = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PointRedemption;
-        public const PaymentMethodType RewardsPoint = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.RewardsPoint;
-        public const PaymentMethodType PurchaseOrder = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PurchaseOrder;
-        public const PaymentMethodType StoreCredit = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.StoreCreditAccountBalance;
-        public const PaymentMethodType StoreCreditAccountBalance = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.StoreCreditAccountBalance;
-        public const PaymentMethodType Undefined = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None;
-        public const PaymentMethodType Voucher = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher;
-        public const PaymentMethodType VoucherCode = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher;
-        public const PaymentMethodType GiftCard = global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.GiftCard;
+        public const int CreditCard = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard;
+        public const int Mollie = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie;
+        public const int Other = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Other;
+        public const int PointRedemption = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PointRedemption;
+        public const int RewardsPoint = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.RewardsPoint;
+        public const int PurchaseOrder = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PurchaseOrder;
+        public const int StoreCredit = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.StoreCreditAccountBalance;
+        public const int StoreCreditAccountBalance = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.StoreCreditAccountBalance;
+        public const int Undefined = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None;
+        public const int Voucher = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher;
+        public const int VoucherCode = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher;
+        public const int GiftCard = (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.GiftCard;
     }
 
     public partial class ShippingMethod

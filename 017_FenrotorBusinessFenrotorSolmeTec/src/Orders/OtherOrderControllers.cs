@@ -179,6 +179,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
+        /// The currency of the culture; with <paramref name="primaryIfNotFound"/>, the primary
+        /// currency when the culture has none.
+        /// </summary>
+        public Currency GetCachedCurrency(string cultureCode, int portalID, bool primaryIfNotFound)
+        {
+            var currency = GetCachedCurrency(cultureCode, portalID);
+            return currency == null && primaryIfNotFound ? GetCachedPrimaryCurrency(portalID) : currency;
+        }
+
+        /// <summary>
+        /// The visitor's currency, else the primary one.
+        /// </summary>
+        public Currency GetCachedCurrency(int portalID)
+        {
+            return GetCachedCurrency(Global.GetCurrentCulture(), portalID, true);
+        }
+
+        /// <summary>
         /// The portal's primary currency; without one set up, that of the portal's default culture
         /// at rate 1 (not saved).
         /// </summary>
@@ -246,9 +264,31 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return Format(currency.CultureCode, amount * currency.ExchangeRate);
         }
 
+        /// <summary>
+        /// An amount in the visitor's currency; with an amount with tax, that amount is shown.
+        /// </summary>
+        public string FormatCurrency(int portalID, decimal? amount, decimal? amountWithTax)
+        {
+            decimal? value = amountWithTax ?? amount;
+            return value.HasValue ? FormatCurrency(portalID, value.Value) : String.Empty;
+        }
+
         public string FormatPrimaryCurrency(int portalID, decimal amount)
         {
             return Format(GetCachedPrimaryCurrency(portalID).CultureCode, amount);
+        }
+
+        /// <summary>
+        /// An amount of the primary currency, written the way the given culture writes numbers.
+        /// </summary>
+        public string FormatPrimaryCurrency(string cultureCode, int portalID, decimal amount)
+        {
+            CultureInfo culture;
+            try { culture = (CultureInfo)new CultureInfo(String.IsNullOrEmpty(cultureCode) ? Global.GetCurrentCulture() : cultureCode).Clone(); }
+            catch (CultureNotFoundException) { return FormatPrimaryCurrency(portalID, amount); }
+            try { culture.NumberFormat.CurrencySymbol = new CultureInfo(GetCachedPrimaryCurrency(portalID).CultureCode).NumberFormat.CurrencySymbol; }
+            catch (CultureNotFoundException) { }
+            return amount.ToString("C", culture);
         }
     }
 

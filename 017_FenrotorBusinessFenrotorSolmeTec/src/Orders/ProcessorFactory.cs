@@ -82,7 +82,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 return Enum.Parse(target, value, true);
             if (target == typeof(Uri))
                 return new Uri(value);
-            return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+            return System.Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
     }
 }

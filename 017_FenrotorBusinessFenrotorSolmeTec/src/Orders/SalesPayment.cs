@@ -68,7 +68,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		private string _PaymentGatewayProfileNumber;
 		private string _PaymentGatewayPaymentNumber;
 		private string _PaymentGatewayPaymentHint;
-		private int _PaymentGatewayResponseCode;
+		private int? _PaymentGatewayResponseCode;
 		private string _PaymentGatewayResponseMessage;
 		private string _PaymentGatewayPaymentFormPost;
 		private string _FirstName;
@@ -1098,9 +1098,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			}
 		}
 
-		[Column(Storage = "_PaymentGatewayResponseCode", DbType = "Int NOT NULL", CanBeNull = false)]
+		[Column(Storage = "_PaymentGatewayResponseCode", DbType = "Int")]
 		[DataMember(Order = 52)]
-		public int PaymentGatewayResponseCode
+		public int? PaymentGatewayResponseCode
 		{
 			get
 			{

@@ -144,13 +144,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// <summary>
         /// Starts a gateway session for a payment method (a client token for the payment form).
         /// </summary>
-        public InitializeResponse Initialize(PaymentMethodType paymentMethodType, SalesOrderSet salesOrderSet, UserInfo user, int portalID)
+        /// <summary>
+        /// Opens a payment with the method's gateway for the amount the checkout's payment of that
+        /// method holds, else for the balance due.
+        /// </summary>
+        public InitializeResponse Initialize(PaymentMethodType paymentMethodType, SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, int portalID)
         {
             var processor = new PaymentMethodController().CreateProcessor(new PaymentMethodController().GetActivePaymentMethod(paymentMethodType, portalID));
             if (processor == null || !processor.SupportedMethods.HasFlag(SupportedMethodFlag.Initialize))
                 return null;
             var request = new InitializeRequest();
-            FillRequest(request, new SalesPayment { Amount = salesOrderSet.BalanceDue }, salesOrderSet.SalesOrder);
+            var salesPayment = salesPayments == null ? null : salesPayments.FirstOrDefault(p => p.PaymentMethod == (int)paymentMethodType);
+            FillRequest(request, new SalesPayment { Amount = salesPayment != null ? salesPayment.Amount : salesOrderSet.BalanceDue }, salesOrderSet.SalesOrder);
             return processor.Initialize(request);
         }
 

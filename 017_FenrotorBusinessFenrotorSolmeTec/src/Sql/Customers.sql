@@ -1,15 +1,8 @@
 /* The customer tables (src/Customers): address books, wish lists, vouchers, coupons, rewards points,
    rights and sellers; columns as mapped by the entity classes. */
 
-/* DNN's own Users table, as the store reads it (User.cs). A DNN site has it already; the
-   stand-in host, which keeps its users in memory, gets it from here. */
-CREATE TABLE {databaseOwner}[{objectQualifier}Users] (
-    [UserID] Int NOT NULL IDENTITY PRIMARY KEY,
-    [Username] NVarChar(256),
-    [FirstName] NVarChar(256),
-    [LastName] NVarChar(256),
-    [Email] NVarChar(256)
-);
+/* DNN's own Users table, which the store reads (User.cs), is not made here: a DNN site has it, and
+   the stand-in host gets it from stubs/DotNetNuke/DotNetNuke.sql, run before the modules' scripts. */
 
 CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_UserAddress] (
     [UserAddressID] Int NOT NULL IDENTITY PRIMARY KEY,

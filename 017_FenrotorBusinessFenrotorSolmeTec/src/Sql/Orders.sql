@@ -174,7 +174,7 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_SalesPayment] (
     [PaymentGatewayProfileNumber] NVarChar(256),
     [PaymentGatewayPaymentNumber] NVarChar(256),
     [PaymentGatewayPaymentHint] NVarChar(256),
-    [PaymentGatewayResponseCode] Int NOT NULL,
+    [PaymentGatewayResponseCode] Int,
     [PaymentGatewayResponseMessage] NVarChar(MAX),
     [PaymentGatewayPaymentFormPost] NVarChar(MAX),
     [FirstName] NVarChar(256),

@@ -56,17 +56,17 @@ namespace DotNetNuke.Common
 
         public static string NavigateURL()
         {
-            return NavigateURL(CurrentTabId(), PortalSettings.Current, string.Empty);
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, string.Empty, null);
         }
 
         public static string NavigateURL(int tabID)
         {
-            return NavigateURL(tabID, PortalSettings.Current, string.Empty);
+            return NavigateURL(tabID, PortalSettings.Current, string.Empty, null);
         }
 
         public static string NavigateURL(string controlKey)
         {
-            return NavigateURL(CurrentTabId(), PortalSettings.Current, controlKey);
+            return NavigateURL(CurrentTabId(), PortalSettings.Current, controlKey, null);
         }
 
         public static string NavigateURL(string controlKey, params string[] additionalParameters)
@@ -76,7 +76,7 @@ namespace DotNetNuke.Common
 
         public static string NavigateURL(int tabID, string controlKey)
         {
-            return NavigateURL(tabID, PortalSettings.Current, controlKey);
+            return NavigateURL(tabID, PortalSettings.Current, controlKey, null);
         }
 
         public static string NavigateURL(int tabID, string controlKey, params string[] additionalParameters)
@@ -90,8 +90,10 @@ namespace DotNetNuke.Common
         }
 
         /// <summary>The URL of a tab: "{app}/Default.aspx?tabid=N[&amp;ctl=key][&amp;name=value...]".
-        /// Parameters come as "name=value" (or "name", "value" pairs without '=').</summary>
-        public static string NavigateURL(int tabID, PortalSettings settings, string controlKey, params string[] additionalParameters)
+        /// Parameters come as "name=value" (or "name", "value" pairs without '='). The array is
+        /// not a params one, so the screens' NavigateURL(tabId, null, "name=value") binds to the
+        /// (int, string, params string[]) form instead of being ambiguous with this one.</summary>
+        public static string NavigateURL(int tabID, PortalSettings settings, string controlKey, string[] additionalParameters)
         {
             var query = new List<string> { "tabid=" + tabID };
             if (!string.IsNullOrEmpty(controlKey)) query.Add("ctl=" + HttpUtility.UrlEncode(controlKey));

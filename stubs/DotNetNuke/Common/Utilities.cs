@@ -55,9 +55,9 @@ namespace DotNetNuke.Common.Utilities
             }
             // The cache takes one kind of expiry only.
             if (AbsoluteExpiration != Cache.NoAbsoluteExpiration && SlidingExpiration != Cache.NoSlidingExpiration) SlidingExpiration = Cache.NoSlidingExpiration;
-            // Mono's cache fails to replace an entry that has a sliding expiry (its timer list loses the old node), so the
-            // old entry goes first; replacing removes it all the same.
-            if (SlidingExpiration != Cache.NoSlidingExpiration) Store.Remove(CacheKey);
+            // Mono's cache fails to replace an entry (its expiry and LRU lists lose the old node), so the old entry goes
+            // first; replacing removes it all the same.
+            Store.Remove(CacheKey);
             Store.Insert(CacheKey, objObject, objDependency == null ? null : objDependency.CacheDependency, AbsoluteExpiration, SlidingExpiration, Priority, OnRemoveCallback);
         }
 

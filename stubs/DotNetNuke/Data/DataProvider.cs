@@ -101,6 +101,50 @@ namespace DotNetNuke.Data
             }
         }
 
+        /// <summary>Runs SQL whose values are passed as the parameters @p0, @p1, ... in that order.</summary>
+        internal DbCommand Command(DbConnection connection, string sql, object[] values)
+        {
+            var command = connection.CreateCommand();
+            command.CommandText = ReplaceTokens(sql);
+            for (int i = 0; i < values.Length; i++)
+            {
+                var parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = values[i] ?? DBNull.Value;
+                command.Parameters.Add(parameter);
+            }
+            return command;
+        }
+
+        internal int ExecuteNonQuery(string sql, params object[] values)
+        {
+            using (var connection = OpenConnection())
+            using (var command = Command(connection, sql, values))
+                return command.ExecuteNonQuery();
+        }
+
+        internal object ExecuteScalar(string sql, params object[] values)
+        {
+            using (var connection = OpenConnection())
+            using (var command = Command(connection, sql, values))
+                return command.ExecuteScalar();
+        }
+
+        /// <summary>The reader closes its connection when it is closed.</summary>
+        internal IDataReader ExecuteReader(string sql, params object[] values)
+        {
+            var connection = OpenConnection();
+            try
+            {
+                return Command(connection, sql, values).ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
+        }
+
         /// <summary>
         /// Runs a script whose batches are separated by GO lines. Each failing batch is reported
         /// in the returned text (empty when all ran).

@@ -113,10 +113,10 @@ namespace DotNetNuke.Entities.Modules
             return Site.GetModule(moduleId);
         }
 
+        /// <summary>By any name the site store gives the module's definition (the host may list more than one).</summary>
         private static bool OfDefinition(ModuleInfo module, string name)
         {
-            var definition = module.ModuleDefinition;
-            return definition != null && (string.Equals(definition.FriendlyName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(definition.DefinitionName, name, StringComparison.OrdinalIgnoreCase));
+            return Site.ModuleDefinitions.Any(definition => definition.ModuleDefID == module.ModuleDefID && (string.Equals(definition.FriendlyName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(definition.DefinitionName, name, StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>The first module of the definition (by friendly or definition name) in the portal.</summary>

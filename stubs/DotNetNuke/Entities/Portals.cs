@@ -140,7 +140,9 @@ namespace DotNetNuke.Entities.Portals
             UserRegistration = portal.UserRegistration;
             ContentLocalizationEnabled = portal.ContentLocalizationEnabled;
             try { TimeZone = TimeZoneInfo.FindSystemTimeZoneById(portal.TimeZoneId); } catch (Exception) { TimeZone = TimeZoneInfo.Local; }
-            ActiveTab = Site.GetTab(tabID) ?? Site.GetTab(portal.HomeTabId) ?? new TabInfo { TabID = tabID, PortalID = portal.PortalID };
+            // A copy for this request, as DNN's: what a module changes on it (its bread crumbs) stays in the request.
+            var tab = Site.GetTab(tabID) ?? Site.GetTab(portal.HomeTabId);
+            ActiveTab = tab != null ? tab.Clone() : new TabInfo { TabID = tabID, PortalID = portal.PortalID };
             lock (Site.SyncRoot)
                 PortalAlias = Site.PortalAliases.Where(a => a.PortalID == portal.PortalID).OrderByDescending(a => a.IsPrimary).FirstOrDefault();
         }

@@ -40,6 +40,14 @@ namespace DotNetNuke.Entities.Tabs
             get { return TabName; }
         }
 
+        /// <summary>A copy with bread crumbs of its own.</summary>
+        public TabInfo Clone()
+        {
+            var clone = (TabInfo)MemberwiseClone();
+            clone.breadCrumbs = null;
+            return clone;
+        }
+
         /// <summary>"//Parent//Child" as DNN builds it from the tab names.</summary>
         public string TabPath
         {

@@ -38,6 +38,29 @@ namespace DotNetNuke.Entities.Users
         public DateTime CreatedDate { get; set; }
         public string Password { get; set; }
         public bool UpdatePassword { get; set; }
+
+        // The password as kept: a salted hash (PBKDF2), made when the user is created.
+        internal string PasswordHash;
+        internal string PasswordSalt;
+
+        internal static string Hash(string password, string salt)
+        {
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password ?? string.Empty, Convert.FromBase64String(salt), 10000))
+                return Convert.ToBase64String(pbkdf2.GetBytes(32));
+        }
+
+        internal void SetPasswordHash()
+        {
+            var salt = new byte[16];
+            using (var random = RandomNumberGenerator.Create()) random.GetBytes(salt);
+            PasswordSalt = Convert.ToBase64String(salt);
+            PasswordHash = Hash(Password, PasswordSalt);
+        }
+
+        internal bool IsPassword(string password)
+        {
+            return PasswordHash != null && PasswordSalt != null && Hash(password, PasswordSalt) == PasswordHash;
+        }
     }
 
     /// <summary>The profile: named properties over the property collection.</summary>
@@ -252,9 +275,10 @@ namespace DotNetNuke.Entities.Users
                 int portalId = user.PortalID;
                 if (Site.Users.Any(u => (u.PortalID == portalId || u.IsSuperUser) && string.Equals(u.Username, name, StringComparison.OrdinalIgnoreCase)))
                     return UserCreateStatus.DuplicateUserName;
-                user.UserID = Site.NextId();
                 if (user.Membership.CreatedDate == DateTime.MinValue) user.Membership.CreatedDate = DateTime.Now;
                 if (string.IsNullOrEmpty(user.DisplayName)) user.DisplayName = (user.FirstName + " " + user.LastName).Trim();
+                user.Membership.SetPasswordHash();
+                user.UserID = Site.UsesDatabase ? SiteDatabase.AddUser(user) : Site.NextId();
                 Site.Users.Add(user);
             }
             return UserCreateStatus.Success;
@@ -265,7 +289,16 @@ namespace DotNetNuke.Entities.Users
             lock (Site.SyncRoot)
             {
                 int index = Site.Users.FindIndex(u => u.UserID == user.UserID);
-                if (index >= 0) Site.Users[index] = user;
+                if (index >= 0)
+                {
+                    if (user.Membership.PasswordHash == null)
+                    {
+                        user.Membership.PasswordHash = Site.Users[index].Membership.PasswordHash;
+                        user.Membership.PasswordSalt = Site.Users[index].Membership.PasswordSalt;
+                    }
+                    if (Site.UsesDatabase) SiteDatabase.UpdateUser(user);
+                    Site.Users[index] = user;
+                }
             }
             Common.Utilities.DataCache.ClearUserCache(portalId, user.Username);
         }
@@ -275,6 +308,18 @@ namespace DotNetNuke.Entities.Users
         {
             if (objUser.Membership.UpdatePassword && !ignoreExpiring) return UserValidStatus.UPDATEPASSWORD;
             return UserValidStatus.VALID;
+        }
+
+        /// <summary>The user of that name and password, if approved, not locked out and not deleted (else null, and the status says why).</summary>
+        public static UserInfo ValidateUser(int portalId, string Username, string Password, string VerificationCode, string PortalName, string IP, ref UserLoginStatus loginStatus)
+        {
+            var user = GetUserByName(portalId, Username);
+            loginStatus = UserLoginStatus.LOGIN_FAILURE;
+            if (user == null || user.IsDeleted || !user.Membership.IsPassword(Password)) return null;
+            if (user.Membership.LockedOut) { loginStatus = UserLoginStatus.LOGIN_USERLOCKEDOUT; return null; }
+            if (!user.Membership.Approved) { loginStatus = UserLoginStatus.LOGIN_USERNOTAPPROVED; return null; }
+            loginStatus = user.IsSuperUser ? UserLoginStatus.LOGIN_SUPERUSER : UserLoginStatus.LOGIN_SUCCESS;
+            return user;
         }
 
         /// <summary>Signs the user in with the forms authentication cookie (and for the rest of this request).</summary>

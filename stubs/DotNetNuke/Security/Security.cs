@@ -69,6 +69,17 @@ namespace DotNetNuke.Security.Membership
         PasswordMismatch = 16,
         AddUserToPortal = 17
     }
+
+    public enum UserLoginStatus
+    {
+        LOGIN_FAILURE = 0,
+        LOGIN_SUCCESS = 1,
+        LOGIN_SUPERUSER = 2,
+        LOGIN_USERLOCKEDOUT = 3,
+        LOGIN_USERNOTAPPROVED = 4,
+        LOGIN_INSECUREADMINPASSWORD = 5,
+        LOGIN_INSECUREHOSTPASSWORD = 6
+    }
 }
 
 namespace DotNetNuke.Security.Roles

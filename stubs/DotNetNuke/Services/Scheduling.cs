@@ -174,8 +174,8 @@ namespace DotNetNuke.Services.Scheduling
         {
             lock (Site.SyncRoot)
             {
-                scheduleItem.ScheduleID = Site.NextId();
                 scheduleItem.NextStart = scheduleItem.ScheduleStartDate > DateTime.MinValue ? scheduleItem.ScheduleStartDate : DateTime.Now;
+                scheduleItem.ScheduleID = Site.UsesDatabase ? SiteDatabase.AddSchedule(scheduleItem) : Site.NextId();
                 Site.Schedules.Add(scheduleItem);
             }
             return scheduleItem.ScheduleID;
@@ -186,7 +186,9 @@ namespace DotNetNuke.Services.Scheduling
             lock (Site.SyncRoot)
             {
                 int index = Site.Schedules.FindIndex(s => s.ScheduleID == scheduleItem.ScheduleID);
-                if (index >= 0) Site.Schedules[index] = scheduleItem;
+                if (index < 0) return;
+                if (Site.UsesDatabase) SiteDatabase.UpdateSchedule(scheduleItem);
+                Site.Schedules[index] = scheduleItem;
             }
         }
 
@@ -194,6 +196,7 @@ namespace DotNetNuke.Services.Scheduling
         {
             lock (Site.SyncRoot)
             {
+                if (Site.UsesDatabase) SiteDatabase.DeleteSchedule(scheduleItem.ScheduleID);
                 Site.Schedules.RemoveAll(s => s.ScheduleID == scheduleItem.ScheduleID);
                 Site.ScheduleHistory.RemoveAll(h => h.ScheduleID == scheduleItem.ScheduleID);
             }
@@ -207,7 +210,11 @@ namespace DotNetNuke.Services.Scheduling
 
         public virtual void PurgeScheduleHistory()
         {
-            lock (Site.SyncRoot) Site.ScheduleHistory.Clear();
+            lock (Site.SyncRoot)
+            {
+                if (Site.UsesDatabase) SiteDatabase.DeleteScheduleHistory(null);
+                Site.ScheduleHistory.Clear();
+            }
         }
 
         private static Type FindType(string typeFullName)
@@ -245,13 +252,15 @@ namespace DotNetNuke.Services.Scheduling
             history.NextStart = scheduleItem.NextStart;
             lock (Site.SyncRoot)
             {
-                history.ScheduleHistoryID = Site.NextId();
+                history.ScheduleHistoryID = Site.UsesDatabase ? SiteDatabase.AddScheduleHistory(history) : Site.NextId();
                 Site.ScheduleHistory.Add(history);
                 if (scheduleItem.RetainHistoryNum > 0)
                 {
                     var old = Site.ScheduleHistory.Where(h => h.ScheduleID == scheduleItem.ScheduleID).OrderByDescending(h => h.StartDate).Skip(scheduleItem.RetainHistoryNum).ToList();
                     foreach (var item in old) Site.ScheduleHistory.Remove(item);
+                    if (Site.UsesDatabase) SiteDatabase.DeleteScheduleHistory(old.Select(h => h.ScheduleHistoryID));
                 }
+                if (Site.UsesDatabase && Site.Schedules.Any(s => s.ScheduleID == scheduleItem.ScheduleID)) SiteDatabase.UpdateSchedule(scheduleItem);
             }
             return history;
         }

@@ -102,6 +102,33 @@ namespace DotNetNuke.StandIn
         public static readonly List<LogInfo> EventLog = new List<LogInfo>();
         public static readonly List<SearchDocument> SearchDocuments = new List<SearchDocument>();
 
+        /// <summary>Whether users, user roles, settings and schedules are kept in the database (<see cref="UseDatabase"/>).</summary>
+        public static bool UsesDatabase { get; private set; }
+
+        /// <summary>
+        /// From now on keeps users, user roles, settings, schedule items and history in DNN's tables
+        /// (DotNetNuke.sql) of the "SiteSqlServer" database, reading what they hold; the roles, tabs and
+        /// modules already in the site are written there. Without that connection string all stays in memory (false).
+        /// </summary>
+        public static bool UseDatabase()
+        {
+            if (System.Configuration.ConfigurationManager.ConnectionStrings[Data.DataProvider.ConnectionStringName] == null) return false;
+            SiteDatabase.Load();
+            Settings = new DatabaseSettingsStore();
+            UsesDatabase = true;
+            return true;
+        }
+
+        /// <summary>Puts a user in a role.</summary>
+        public static void AddUserRole(UserRoleInfo userRole)
+        {
+            lock (SyncRoot)
+            {
+                userRole.UserRoleID = UsesDatabase ? SiteDatabase.AddUserRole(userRole) : NextId();
+                UserRoles.Add(userRole);
+            }
+        }
+
         /// <summary>The page that shows a tab (Globals.NavigateURL points at it).</summary>
         public static string PageName = "Default.aspx";
 

@@ -284,7 +284,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                             // subtotal minus payments already taken. Otherwise it is capped
                             // against the full total. For example, a subtotal of 80, a total of 95
                             // and 30 already paid leave 50 or 65.
-                            if (voucher.VoucherDefinition.PaymentLimitType == (byte)Fenrotor.Business.Fenrotor.SolmeTec.Global.VoucherPaymentLimitType.AsSubTotalAmount)
+                            if (voucher.VoucherDefinition.PaymentLimitType == (byte)Fenrotor.Business.Fenrotor.SolmeTec.VoucherPaymentLimitType.AsSubTotalAmount)
                             {
                                 salesPaymentAmountRemaining = salesOrder.SubTotalAmount - salesPayments.Sum(q => q.Amount);
                             }

@@ -102,15 +102,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                             // Card number, CVV and expiry parts are stored only in encrypted form
                             // with the configured key. userPayment copies these encrypted values,
                             // not the plain text.
-                            salesPayment.CreditCardNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("-", ""), Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+                            salesPayment.CreditCardNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("-", ""), Configuration.DecryptedSecurityEncryptionKey);
                             // The hint keeps only the last four digits. A 16-digit number has its
                             // first 12 characters removed, leaving the final 4. The validation
                             // just above runs first, so a number shorter than four digits never
                             // reaches this Remove call.
                             salesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace("-", "").Remove(0, creditCardNumber.Length - 4);
-                            salesPayment.CreditCardCvv = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardExpiryMonth = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardExpiryYear = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(ExpirationYearDropDownList.SelectedValue, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+                            salesPayment.CreditCardCvv = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
+                            salesPayment.CreditCardExpiryMonth = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
+                            salesPayment.CreditCardExpiryYear = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(ExpirationYearDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
                         }
                         else if (salesPayment.PaymentMethod == (int)PaymentMethodType.DirectCredit)
                         {
@@ -508,7 +508,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                     voucher.AssignedUserID = salesOrder.UserID.Value;
                                     // Each voucher code is 16 upper-case base-32 characters taken
                                     // from a new GUID. It is stored encrypted.
-                                    voucher.Code = Fenrotor.Security.Cryptography.StringCrypt.Encrypt(Fenrotor.Text.StringConvert.ToBase32String(Guid.NewGuid().ToByteArray()).Substring(0, 16).ToUpper(), Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+                                    voucher.Code = Fenrotor.Security.Cryptography.StringCrypt.Encrypt(Fenrotor.Text.StringConvert.ToBase32String(Guid.NewGuid().ToByteArray()).Substring(0, 16).ToUpper(), Configuration.DecryptedSecurityEncryptionKey);
                                     voucher.InitialAmount = voucherDefinition.Amount;
                                     voucher.IssueDate = DateTime.UtcNow;
                                     voucher.Deleted = false;

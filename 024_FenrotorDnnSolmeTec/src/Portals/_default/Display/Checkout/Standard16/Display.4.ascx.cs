@@ -177,7 +177,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
         /// </summary>
         private static bool IsNotGiftCardPayment(Fenrotor.Business.Fenrotor.SolmeTec.SalesPayment c)
         {
-            return c.PaymentMethod != Fenrotor.Business.Fenrotor.SolmeTec.Global.PaymentMethod.GiftCard;
+            return c.PaymentMethod != Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethod.GiftCard;
         }
 
         #endregion IsNotGiftCardPayment
@@ -186,7 +186,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
         private static bool IsGiftCardPayment(Fenrotor.Business.Fenrotor.SolmeTec.SalesPayment c)
         {
-            return c.PaymentMethod == Fenrotor.Business.Fenrotor.SolmeTec.Global.PaymentMethod.GiftCard;
+            return c.PaymentMethod == Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethod.GiftCard;
         }
 
         #endregion IsGiftCardPayment

@@ -42,8 +42,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         UserID = user.UserID,
                         PortalID = this.PortalId,
                         PaymentMethod = int.Parse(this.PaymentMethodRadioButtonList.SelectedValue),
-                        ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(profileNumber, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey),
-                        PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentNumber, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey)
+                        ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(profileNumber, Configuration.DecryptedSecurityEncryptionKey),
+                        PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentNumber, Configuration.DecryptedSecurityEncryptionKey)
                     };
 
                     //Edit the UserPayment
@@ -91,8 +91,8 @@ $('#PaymentGatewayPaymentFormPostPopupDiv').dialog({ close: function() { __doPos
                         UserID = user.UserID,
                         PortalID = this.PortalId,
                         PaymentMethod = int.Parse(this.PaymentMethodRadioButtonList.SelectedValue),
-                        ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(profileNumber, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey),
-                        PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentNumber, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey)
+                        ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(profileNumber, Configuration.DecryptedSecurityEncryptionKey),
+                        PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentNumber, Configuration.DecryptedSecurityEncryptionKey)
                     };
 
                     //Delete the UserPayment

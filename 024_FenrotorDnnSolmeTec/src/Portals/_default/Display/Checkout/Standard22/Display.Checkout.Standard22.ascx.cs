@@ -98,7 +98,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                     // request, not on postbacks.
                     if (!IsPostBack)
                     {
-                        if (Configuration.CheckoutPageViewMode == (int)Global.PageViewMode.Wizard)
+                        if (Configuration.CheckoutPageViewMode == PageViewMode.Wizard)
                         {
                             // Checkout container initialized to no step 1 view
                             CheckoutPanel.CssClass += " wizardsteptwo";
@@ -113,7 +113,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         {
                             MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.RedError));
 
-                            if (Configuration.CheckoutPageViewMode == (int)Global.PageViewMode.Wizard)
+                            if (Configuration.CheckoutPageViewMode == PageViewMode.Wizard)
                             {
                                 ClearWizardStepTwoData();
                             }
@@ -130,7 +130,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                             {
                                 SessionStore.SetValue(Global.SessionKeys.TransactionToken + "_" + PortalId, null);
 
-                                if (Configuration.CheckoutPageViewMode == (int)Global.PageViewMode.Wizard)
+                                if (Configuration.CheckoutPageViewMode == PageViewMode.Wizard)
                                 {
                                     ClearWizardStepTwoData();
                                 }
@@ -147,7 +147,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                 // sales order methods depend on wizard mode.
                                 ClearWizardStepTwoData();
 
-                                if (Configuration.CheckoutPageViewMode == (int)Global.PageViewMode.Wizard)
+                                if (Configuration.CheckoutPageViewMode == PageViewMode.Wizard)
                                 {
                                     SetSalesOrderMethods();
                                 }
@@ -157,7 +157,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         {
                             ClearWizardStepTwoData();
 
-                            if (Configuration.CheckoutPageViewMode == (int)Global.PageViewMode.Wizard)
+                            if (Configuration.CheckoutPageViewMode == PageViewMode.Wizard)
                             {
                                 SetSalesOrderMethods();
                             }

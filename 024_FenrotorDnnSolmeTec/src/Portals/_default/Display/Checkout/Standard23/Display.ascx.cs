@@ -447,7 +447,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard23
                                     {
                                         VoucherDefinitionID = voucherDefinition.VoucherDefinitionID,
                                         Amount = voucherDefinition.Amount,
-                                        Status = (int)Global.VoucherStatusType.Available,
+                                        Status = (int)VoucherStatusType.Available,
                                         AssignedUserID = salesOrderSet.UserID.Value,
                                         Deleted = false,
                                         AdminNotes = null,

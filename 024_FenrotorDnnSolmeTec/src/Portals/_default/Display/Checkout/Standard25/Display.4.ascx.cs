@@ -490,7 +490,7 @@ public partial class Display
 					salesPayment.InstitutionName = this.InstitutionNameTextBox.Text;
 					salesPayment.InstitutionNumber = this.InstitutionNumberTextBox.Text;
 					salesPayment.AccountType = int.Parse(this.AccountTypeDropDownList.SelectedValue);
-					salesPayment.AccountNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.AccountNumberTextBox.Text, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.AccountNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.AccountNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
 					// Only the last four digits are kept in the clear. A number of four or fewer
 					// digits gets an empty hint. For example, "123456789" gives "6789".
 					salesPayment.PaymentHint = (this.AccountNumberTextBox.Text.Length > 4) ? this.AccountNumberTextBox.Text.Remove(0, this.AccountNumberTextBox.Text.Length - 4) : "";
@@ -508,19 +508,19 @@ public partial class Display
 						throw new ArgumentException("Invalid credit card number.");
 					}
 
-					salesPayment.CreditCardNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(creditCardNumber, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.CreditCardNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(creditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
 					salesPayment.CreditCardHint = (creditCardNumber.Length > 4) ? creditCardNumber.Remove(0, creditCardNumber.Length - 4) : "";
-					salesPayment.CreditCardCvv = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.CreditCardVerificationNumberTextBox.Text, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-					salesPayment.CreditCardExpiryMonth = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.ExpirationMonthDropDownList.SelectedValue, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-					salesPayment.CreditCardExpiryYear = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.ExpirationYearDropDownList.SelectedValue, Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.CreditCardCvv = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.CreditCardExpiryMonth = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.CreditCardExpiryYear = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(this.ExpirationYearDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
 				}
 				else if (salesPayment.PaymentMethod == (int)PaymentMethodType.AuthorizeNetCIM && this.PaymentProfileRadioButtonList.SelectedValue != "")
 				{
 					// The value has the form "profile|payment". Both parts are encrypted
 					// separately, and the item text serves as the hint.
 					var paymentToken = this.PaymentProfileRadioButtonList.SelectedValue.Split('|');
-					salesPayment.ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentToken[0], Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-					salesPayment.PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentToken[1], Fenrotor.Business.Fenrotor.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.ProfileNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentToken[0], Configuration.DecryptedSecurityEncryptionKey);
+					salesPayment.PaymentNumber = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(paymentToken[1], Configuration.DecryptedSecurityEncryptionKey);
 					salesPayment.PaymentHint = this.PaymentProfileRadioButtonList.SelectedItem.Text;
 				}
 

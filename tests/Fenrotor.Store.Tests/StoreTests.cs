@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Xml.Linq;
+using DotNetNuke.Data;
+using DotNetNuke.Entities.Users;
+using Fenrotor.Data.Dnn;
+using Fenrotor.Security.Cryptography;
+using Fenrotor.Business.Fenrotor.SolmeTec;
+using Xunit;
+
+namespace Fenrotor.Store.Tests
+{
+    /// <summary>
+    /// The store's business layer (017) through its own controllers, as the screens call them, on the
+    /// SQL Server stand-in: a fresh SQLite file per test, made by DNN's script and the store's scripts.
+    /// </summary>
+    public class StoreTests : IDisposable
+    {
+        private const int PortalID = 0;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fenrotor-store-" + Guid.NewGuid().ToString("N"));
+
+        static StoreTests()
+        {
+            // The application ASP.NET would give: its folder (the test's output, holding web.config) at "/".
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            // Outside a web host, Mono's System.Web puts its own configuration in place once HttpRuntime
+            // starts (DataCache), and that one does not read the test's config file: put it back.
+            var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object appConfig = configSystem.GetValue(null);
+            System.Web.HttpRuntime.Cache.Remove("");
+            configSystem.SetValue(null, appConfig);
+        }
+
+        public StoreTests()
+        {
+            Directory.CreateDirectory(folder);
+            AppDomain.CurrentDomain.SetData("DataDirectory", folder);
+            foreach (var script in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sql"), "*.sql").OrderBy(f => f, StringComparer.Ordinal))
+                Assert.Equal("", DataProvider.Instance().ExecuteScript(File.ReadAllText(script)));
+            NewRequest();
+            // Each test has its own database: nothing cached from another may be read.
+            foreach (System.Collections.DictionaryEntry entry in System.Web.HttpRuntime.Cache)
+                System.Web.HttpRuntime.Cache.Remove((string)entry.Key);
+        }
+
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>A request to the store's page, as the screens run in one (and keep one data context per request).</summary>
+        private static void NewRequest()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("Default.aspx", "http://127.0.0.1/Default.aspx?tabid=1", "tabid=1"), new HttpResponse(new StringWriter()));
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+        }
+
+        private static Product AddProduct(string name, int displayOrder)
+        {
+            var product = new Product { PortalID = PortalID, Name = ContentLocale.SetValue(name), Active = true, Published = true, AllowInternetOrder = true, DisplayOrder = displayOrder, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new ProductController().Insert(product);
+            return product;
+        }
+
+        private static ProductVariant AddVariant(Product product, string sku, decimal price, Action<ProductVariant> set = null)
+        {
+            var variant = new ProductVariant { PortalID = PortalID, ProductID = product.ProductID, SKU = sku, Name = ContentLocale.SetValue(sku), BasePrice = price, Price = price, Published = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            if (set != null) set(variant);
+            new ProductVariantController().Insert(variant);
+            return variant;
+        }
+
+        private static UserInfo Customer(int userID)
+        {
+            return new UserInfo { UserID = userID, PortalID = PortalID, Username = "customer" + userID, Email = "customer" + userID + "@example.com" };
+        }
+
+        [Fact]
+        public void PortalConfigurationIsMadeOnFirstUseAndAChangedSettingIsReadBackAfterTheCacheIsCleared()
+        {
+            var controller = new ConfigurationController();
+            var configuration = controller.GetCachedConfigurationByPortal(PortalID);
+            Assert.Equal("Store", configuration.GeneralStoreName);
+
+            NewRequest();
+            var saved = new ConfigurationController();
+            var row = saved.GetConfigurationByPortal(PortalID);
+            row.GeneralStoreName = "Corner Shop";
+            saved.Update(row);
+
+            NewRequest();
+            Assert.Equal("Store", new ConfigurationController().GetCachedConfigurationByPortal(PortalID).GeneralStoreName);
+            controller.RemoveCache(PortalID);
+            Assert.Equal("Corner Shop", new ConfigurationController().GetCachedConfigurationByPortal(PortalID).GeneralStoreName);
+        }
+
+        [Fact]
+        public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
+        {
+            var product = AddProduct("Tea", 1);
+            AddVariant(product, "TEA-S", 20m, v => v.PromotionRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>percent</dynamicType><dynamicAmount>-2</dynamicAmount></formula></rule>"));
+            AddVariant(product, "TEA-L", 30m);
+
+            var variants = new ProductVariantController().GetCachedActivePublishedProductVariantsByProduct(PortalID, product.ProductID).OrderBy(v => v.SKU).ToList();
+            foreach (var variant in variants)
+                CartController.Instance.CalculateProduct(variant, null, 1, null, null, null, null, "127.0.0.1", PortalID);
+
+            Assert.Equal(new[] { "TEA-L", "TEA-S" }, variants.Select(v => v.SKU));
+            Assert.Equal(30m, variants[0].SellingPrice);
+            Assert.Null(variants[0].PromotionPrice);
+            Assert.Equal(20m, variants[1].Price);
+            Assert.Equal(18m, variants[1].PromotionPrice);
+        }
+
+        [Fact]
+        public void ASearchAndAManufacturerFilterReturnTheMatchingProducts()
+        {
+            var tea = AddProduct("Green Tea", 1);
+            var coffee = AddProduct("Coffee", 2);
+            AddVariant(tea, "TEA", 5m, v => v.ManufacturerID = 7);
+            AddVariant(coffee, "COF", 6m, v => v.ManufacturerID = 8);
+            var controller = new ProductController();
+
+            Assert.Equal(new[] { tea.ProductID }, controller.GetActivePublishedProductsBySearch(PortalID, "tea").Select(p => p.ProductID));
+            Assert.Equal(new[] { coffee.ProductID }, controller.GetActivePublishedProductsByManufacturer(8, PortalID).Select(p => p.ProductID));
+        }
+
+        [Fact]
+        public void AnOutOfStockVariantFollowsItsInventoryRule()
+        {
+            var product = AddProduct("Mug", 1);
+            var disallow = AddVariant(product, "MUG-1", 9m, v => { v.InventoryUnitType = InventoryUnitType.Unit; v.Inventory = 0; v.InventoryEmptyBehavior = ProductInventoryEmptyBehaviorType.Disallow; });
+            var backorder = AddVariant(product, "MUG-2", 9m, v => { v.InventoryUnitType = InventoryUnitType.Unit; v.Inventory = 0; v.InventoryEmptyBehavior = ProductInventoryEmptyBehaviorType.ContinueSelling; });
+            var controller = new ProductVariantController();
+
+            Assert.False(controller.IsAvailableForPurchase(disallow, portalID: PortalID));
+            Assert.True(controller.IsAvailableForPurchase(backorder, portalID: PortalID));
+        }
+
+        [Fact]
+        public void AFundSpentLowersItsBalanceAndRecordsTheMovement()
+        {
+            var user = Customer(5);
+            var fund = new Fund { PortalID = PortalID, UserID = user.UserID, Amount = 30m, Status = (int)FundStatusType.Active, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            var controller = new FundController();
+            controller.Insert(fund);
+
+            Assert.True(controller.Redeem(fund, 25m, new SalesOrder { SalesOrderID = 12, UserHostAddress = "127.0.0.1" }, user, PortalID));
+            Assert.False(controller.Redeem(fund, 10m, new SalesOrder { SalesOrderID = 13, UserHostAddress = "127.0.0.1" }, user, PortalID));
+
+            Assert.Equal(5m, new FundController().GetFund(fund.FundID).Amount);
+            var history = new FundHistoryController().GetAll().Where(h => h.FundID == fund.FundID).ToList();
+            Assert.Equal(-25m, Assert.Single(history).AmountAdjustment);
+            Assert.Equal(12, history[0].SalesOrderID);
+        }
+
+        [Fact]
+        public void AVoucherIsRedeemedOnceAndRefusedTheSecondTime()
+        {
+            var configuration = new ConfigurationController().GetCachedConfigurationByPortal(PortalID);
+            var voucher = new Voucher { PortalID = PortalID, VoucherDefinitionID = 1, Code = StringCrypt.Encrypt("GIFT50", configuration.DecryptedSecurityEncryptionKey), InitialAmount = 50m, Amount = 50m, Status = (int)VoucherStatusType.Active, IssueDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            var controller = new VoucherController();
+            controller.Insert(voucher);
+
+            var found = controller.GetVoucherByEncryptedCode(StringCrypt.Encrypt("GIFT50", configuration.DecryptedSecurityEncryptionKey));
+            Assert.True(controller.Redeem(found, 50m, null, Customer(5), PortalID));
+            Assert.False(controller.Redeem(found, 50m, null, Customer(5), PortalID));
+            Assert.Equal(0m, new VoucherController().GetVoucherByEncryptedCode(voucher.Code).Amount);
+        }
+
+        [Fact]
+        public void CartTotalsAddTheLinesTheirTaxAndShipping()
+        {
+            var tax = new TaxClass { PortalID = PortalID, Rate1 = 10m, Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new TaxClassController().Insert(tax);
+            var shipping = new ShippingMethod { PortalID = PortalID, BaseRate = 5m, WeightRate = 1m, Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new ShippingMethodController().Insert(shipping);
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 10m, v => { v.TaxClassID = tax.TaxClassID; v.RequireShipping = true; v.Weight = 1d; });
+
+            var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
+            order.ShippingMethodID = shipping.ShippingMethodID;
+            order.ShippingCountryCode = "CA";
+            order.SalesOrderDetails.Add(new SalesOrderDetail { ProductVariantID = variant.ProductVariantID, SKU = variant.SKU, Quantity = 2, TaxClassID = tax.TaxClassID, RequireShipping = true, Status = Global.SalesOrderDetailStatus.Active, CachedProductVariant = variant });
+            CartController.Instance.CalculateAll(order, null, null, "127.0.0.1", PortalID);
+
+            Assert.Equal(20m, order.SubTotalAmount);
+            Assert.Equal(7m, order.TotalShippingAmount);
+            Assert.Equal(2m, order.TotalTaxAmount);
+            Assert.Equal(29m, order.TotalAmount);
+        }
+
+        [Fact]
+        public void RewardsPointsAreEarnedOnAnOrder()
+        {
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 12.5m, v => v.AllowRewardsPoint = true);
+            var order = new SalesOrder { PortalID = PortalID, UserID = 5 };
+            order.SalesOrderDetails.Add(new SalesOrderDetail { ProductVariantID = variant.ProductVariantID, Quantity = 2, Price = 12.5m, Status = Global.SalesOrderDetailStatus.Active });
+            var controller = new RewardsPointController();
+
+            controller.RewardPoints(order, PortalID);
+            controller.RewardPoints(order, PortalID);
+
+            Assert.Equal(48, new RewardsPointController().GetRewardsPointByUser(5).Points);
+        }
+
+        [Fact]
+        public void ACouponIsAppliedOnceAndAWrongCodeIsRefused()
+        {
+            new CouponController().Insert(new Coupon { PortalID = PortalID, Code = "SPRING10", Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+            var order = new SalesOrder { PortalID = PortalID };
+            var controller = new CouponController();
+
+            Assert.Empty(controller.Validate("spring10", order, null, "127.0.0.1", PortalID));
+            order.AddCouponCode("spring10");
+            Assert.Equal(new[] { "spring10" }, order.GetCouponCodeList());
+            Assert.Equal(ValidationType.InvalidCoupon, Assert.Single(controller.Validate("SPRING10", order, null, "127.0.0.1", PortalID)).Type);
+            Assert.Equal(ValidationType.InvalidCoupon, Assert.Single(controller.Validate("WINTER", order, null, "127.0.0.1", PortalID)).Type);
+        }
+    }
+}
