@@ -135,6 +135,26 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Wizard = Global.CheckoutMode.MultiPage;
     }
 
+    /// <summary>
+    /// Values of Configuration.ProductSearchPhraseOperator: with Phrase (1) every word of a search
+    /// is required; otherwise (0, the default) the query goes to the search as typed.
+    /// </summary>
+    public static class SearchPhraseOperatorType
+    {
+        public const int Phrase = 1;
+    }
+
+    /// <summary>
+    /// The store pages Global.GetLocalizedDefaultModuleTabID finds by number.
+    /// </summary>
+    public enum TabID
+    {
+        ShoppingCart = 1,
+        Checkout,
+        ManageOrder,
+        ManageReturn
+    }
+
     public enum DefaultModuleType
     {
         Cart,

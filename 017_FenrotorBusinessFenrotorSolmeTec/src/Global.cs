@@ -111,6 +111,35 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return portal != null ? portal.HomeTabId : Null.NullInteger;
         }
 
+        public static int GetLocalizedDefaultModuleTabID(int portalID, string moduleName)
+        {
+            return GetLocalizedDefaultModuleTabID(portalID, moduleName, false);
+        }
+
+        /// <summary>
+        /// The tab of the module of the given type (its definition name is the type's name).
+        /// </summary>
+        public static int GetLocalizedDefaultModuleTabID(int portalID, DefaultModuleType moduleType, bool nullIfNotFound)
+        {
+            return GetLocalizedDefaultModuleTabID(portalID, moduleType.ToString(), nullIfNotFound);
+        }
+
+        /// <summary>
+        /// The tab of the store page a TabID value names: the cart, the checkout, or the pages that
+        /// manage orders and returns.
+        /// </summary>
+        public static int GetLocalizedDefaultModuleTabID(int portalID, int tabID, bool nullIfNotFound = false)
+        {
+            string moduleName;
+            switch ((TabID)tabID)
+            {
+                case SolmeTec.TabID.ShoppingCart: moduleName = ModuleDefinitionNames.Cart; break;
+                case SolmeTec.TabID.Checkout: moduleName = ModuleDefinitionNames.Checkout; break;
+                default: moduleName = ((TabID)tabID).ToString(); break;
+            }
+            return GetLocalizedDefaultModuleTabID(portalID, moduleName, nullIfNotFound);
+        }
+
         /// <summary>
         /// The URL of the current page with the given query parameters; the second collection is
         /// added after the first.

@@ -124,7 +124,7 @@ namespace Fenrotor.Dnn.ZenvaRel
                             // The link uses the localized UrlName, or the localized Name when
                             // UrlName is empty, so links differ by language.
                             var queryStringParams = new List<string> {
-                            "&topicid=" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(t.TopicID.ToString(),
+                            "&WikiTopic=" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(t.TopicID.ToString(),
                                 string.IsNullOrEmpty(t.UrlName.GetValue(cultureCode))
                                 ? t.Name.GetValue(cultureCode) : t.UrlName.GetValue(cultureCode)))
                         };

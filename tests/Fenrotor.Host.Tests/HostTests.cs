@@ -255,8 +255,8 @@ namespace Fenrotor.Host.Tests
             AddTopic("Release Notes");
             string id = host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic");
 
-            // DNN's friendly form: the page's path, then the query's names and values as path segments.
-            string page = host.Get("Wiki/WikiTopic/release-notes-" + id);
+            // The wiki's URL provider turns the topic's name after the page's path back into its id.
+            string page = host.Get("Wiki/release-notes");
 
             Assert.Contains("<p>About Release Notes</p>", page);
         }

@@ -296,13 +296,13 @@ namespace Fenrotor.Wiki.Tests
             string endingPageName = "Default.aspx";
             bool useDnnPagePath;
 
-            var friendly = provider.ChangeFriendlyUrl(tab, "path/release-notes-" + topic.TopicID, new FriendlyUrlOptions(), "en-US", ref endingPageName, out useDnnPagePath, ref messages);
-            Assert.Equal("path/release-notes", friendly);
+            var friendly = provider.ChangeFriendlyUrl(tab, "WikiTopic/release-notes-" + topic.TopicID, new FriendlyUrlOptions(), "en-US", ref endingPageName, out useDnnPagePath, ref messages);
+            Assert.Equal("WikiTopic/release-notes", friendly);
 
             int status;
             string location;
             var query = provider.TransformFriendlyUrlToQueryString(new[] { "release-notes" }, module.TabID, 0, new FriendlyUrlOptions(), "en-US", Site.PortalAliases[0], ref messages, out status, out location);
-            Assert.Equal("path/release-notes-" + topic.TopicID, query);
+            Assert.Equal("WikiTopic/release-notes-" + topic.TopicID, query);
             Assert.Equal(200, status);
         }
     }

@@ -37,6 +37,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// The product's own galleries (not its variants'). The format type names a display size;
         /// every entry serves each size.
         /// </summary>
+        public IQueryable<Gallery> GetGalleriesByProduct(int productID)
+        {
+            return this.CurrentDataContext.GetTable<Gallery>().Where(g => g.ProductID == productID && g.ProductVariantID == null).OrderBy(g => g.DisplayOrder);
+        }
+
+        public IQueryable<Gallery> GetGalleriesByProductVariant(int productVariantID)
+        {
+            return this.CurrentDataContext.GetTable<Gallery>().Where(g => g.ProductVariantID == productVariantID).OrderBy(g => g.DisplayOrder);
+        }
+
         public IQueryable<Gallery> GetGalleriesByProduct(int productID, GalleryFormatType formatType)
         {
             return this.CurrentDataContext.GetTable<Gallery>().Where(g => g.ProductID == productID && g.ProductVariantID == null).OrderBy(g => g.DisplayOrder);

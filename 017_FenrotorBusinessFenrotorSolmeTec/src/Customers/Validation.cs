@@ -68,6 +68,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     }
 
     /// <summary>
+    /// AddressValidationMethod.ValidationSeverity under the names the recurring order screen uses.
+    /// </summary>
+    public static class AddressValidationSeverityType
+    {
+        public const int Warning = ValidationSeverity.Warning;
+        public const int NotApproved = ValidationSeverity.Error;
+    }
+
+    /// <summary>
     /// AddressValidationMethod.ValidationSeverity: Info (1) checks and lets every address pass.
     /// </summary>
     public static class ValidationSeverityCode

@@ -186,6 +186,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 UserID = user != null && user.UserID > 0 ? user.UserID : (int?)null,
                 OrderDate = now,
                 Status = originType == SalesOrderOriginType.WalkIn ? Global.SalesOrderStatusType.Pending : Global.SalesOrderStatusType.Cart,
+                Origin = (int)originType,
                 SalesPaymentStatus = Global.SalesPaymentStatusType.Payment,
                 CultureCode = Global.GetCurrentCulture(),
                 CurrencyCultureCode = currency != null ? currency.CultureCode : Global.GetCurrentCulture(),

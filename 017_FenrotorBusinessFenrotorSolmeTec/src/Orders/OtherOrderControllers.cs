@@ -376,7 +376,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// <summary>
     /// A count of rows of one status.
     /// </summary>
-    public class StatusReportItem
+    public partial class StatusReportItem
     {
         public int Status { get; set; }
 

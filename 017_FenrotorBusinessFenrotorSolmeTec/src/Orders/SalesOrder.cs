@@ -31,6 +31,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		private string _PurchaseOrderNumber;
 		private DateTime _OrderDate;
 		private int _Status;
+
+		private int _Origin;
 		private int _SalesPaymentStatus;
 		private bool _OrderLocked;
 		private string _CultureCode;
@@ -388,6 +390,28 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					SendPropertyChanging();
 					_OrderDate = value;
 					SendPropertyChanged("OrderDate");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Where the order was taken (SalesOrderOriginType): the storefront, a walk-in sale, a recurring order...
+		/// </summary>
+		[Column(Storage = "_Origin", DbType = "Int NOT NULL", CanBeNull = false)]
+		[DataMember(Order = 74)]
+		public int Origin
+		{
+			get
+			{
+				return _Origin;
+			}
+			set
+			{
+				if (_Origin != value)
+				{
+					SendPropertyChanging();
+					_Origin = value;
+					SendPropertyChanged("Origin");
 				}
 			}
 		}

@@ -4,6 +4,7 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_SalesOrder] (
     [SalesOrderID] Int NOT NULL IDENTITY PRIMARY KEY,
     [SalesOrderGUID] UniqueIdentifier NOT NULL,
     [PortalID] Int NOT NULL,
+    [Origin] Int NOT NULL,
     [ParentSalesOrderID] Int,
     [SellerID] Int,
     [VendorID] Int,

@@ -33,7 +33,7 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.SitemapProviders.SearchSitemapProvider
                     sitemapUrl.Priority = 0.5f;
                     // The topic id is combined with its URL name, or with its name when the URL
                     // name is empty. This is the same name choice the URL provider's lookup makes.
-                    var queryStrings = new List<string>() { "topicid=" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(topic.TopicID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(topic.UrlName)) ? ContentLocale.GetValue(topic.Name) : ContentLocale.GetValue(topic.UrlName))) };
+                    var queryStrings = new List<string>() { "WikiTopic=" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(topic.TopicID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(topic.UrlName)) ? ContentLocale.GetValue(topic.Name) : ContentLocale.GetValue(topic.UrlName))) };
                     sitemapUrl.Url = DotNetNuke.Common.Globals.NavigateURL(module.TabID, null, queryStrings.ToArray());
 
                     urls.Add(sitemapUrl);

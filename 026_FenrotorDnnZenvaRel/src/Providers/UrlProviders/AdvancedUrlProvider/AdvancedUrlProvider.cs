@@ -81,11 +81,11 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
                 //to change the url pieces to user friendly, you must define the following values in the dictionary called messages
                 // "FriendlyUrl" - the url that needs to be changed to a user friendly key if necessary
 
-                // this won't be entirely elegant... let's start by looking for friendlyUrlPath pattern of path - /path/{key} 
-                var reg = new Regex(@"path/(?<optQs>[^/&]+)$", RegexOptions.IgnoreCase);
+                // this won't be entirely elegant... let's start by looking for friendlyUrlPath pattern of path - /WikiTopic/{key} 
+                var reg = new Regex(@"WikiTopic/(?<optQs>[^/&]+)$", RegexOptions.IgnoreCase);
                 var m = reg.Match(friendlyUrlPath);
                 if (m.Success) {
-                    // The optimized "<name>-<id>" segment after "path/".
+                    // The optimized "<name>-<id>" segment after "WikiTopic/", the key the view reads.
                     var optQs = m.Groups["optQs"].Value;
                     var paramName = Util.ParseOptimizedQueryName(optQs);
                     // int.Parse throws if the parsed value is not numeric, so the optimized value
@@ -115,9 +115,9 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
 
                         var message = "ChangeFriendlyUrl matched " + friendlyUrlPath + "-";
 
-                        // Swaps the matched "path/..." tail for the bare name, e.g. "path/x"
-                        // becomes "path/{name}".
-                        friendlyUrlPath = reg.Replace(friendlyUrlPath, "path/" + paramName);
+                        // Swaps the matched "WikiTopic/..." tail for the bare name, e.g.
+                        // "WikiTopic/x" becomes "WikiTopic/{name}".
+                        friendlyUrlPath = reg.Replace(friendlyUrlPath, "WikiTopic/" + paramName);
 
                         message += friendlyUrlPath;
 
@@ -130,7 +130,7 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
             return friendlyUrlPath;
         }
         /// <summary>
-        /// Turns incoming path segments back into "path/{optimized id}" plus the remaining segments
+        /// Turns incoming path segments back into "WikiTopic/{optimized id}" plus the remaining segments
         /// as a query string. It returns an empty string when no segment names a topic, so the
         /// request is handled normally.
         /// </summary>
@@ -179,7 +179,7 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
                             lstUrlParams.Add(val);
                         }
                         else {
-                            result +=  "path/" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(urlLookup[valLower].ToString(), val));
+                            result +=  "WikiTopic/" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(urlLookup[valLower].ToString(), val));
                             found = true;
                         }
                     }
