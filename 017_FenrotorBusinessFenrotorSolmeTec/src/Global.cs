@@ -917,6 +917,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const int Boolean = 2;
 			public const int Integer = 3;
 			public const int Decimal = 4;
+			public const int String = 5;
+			public const int Text = String;
+			public const int Option = Selection;
 		}
 
 		public static class ProductComponentTypes
@@ -1258,58 +1261,67 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class Tokens
 		{
-			public const string ChartDataTableNewRowPrefixDelimitier = "ChartDataTableNewRowPrefixDelimitier";
-			public const string ChartDataTable_newRow_DateStringFormat = "ChartDataTable_newRow_DateStringFormat";
-			public const string ChartDataTable_newRow_NumberDelimitier = "ChartDataTable_newRow_NumberDelimitier";
-			public const string ChartDataTable_newRow_NumberSuffix = "ChartDataTable_newRow_NumberSuffix";
-			public const string ConfigureMessage = "ConfigureMessage";
-			public const string ConfigureMessageFormat = "ConfigureMessageFormat";
-			public const string ConfigureMessageSeparator = "ConfigureMessageSeparator";
-			public const string DashboardNewsRssUrl = "DashboardNewsRssUrl";
-			public const string DaySalesSnapshotDateViewState = "DaySalesSnapshotDateViewState";
-			public const string DaySalesSnapshotPreviousDateViewState = "DaySalesSnapshotPreviousDateViewState";
-			public const string GenerateLineChartScriptCartesianProductToken = "GenerateLineChartScriptCartesianProductToken";
-			public const string GenerateLineChartScriptIdentifier = "GenerateLineChartScriptIdentifier";
-			public const string GenerateLineChartScriptPrefix = "GenerateLineChartScriptPrefix";
-			public const string GenerateLineChartScriptSuffix = "GenerateLineChartScriptSuffix";
-			public const string GoogleChartApiUrl = "GoogleChartApiUrl";
-			public const string GooglePlatformApiUrl = "GooglePlatformApiUrl";
-			public const string MonthSalesSnapshotDateViewState = "MonthSalesSnapshotDateViewState";
-			public const string MonthSalesSnapshotPreviousDateViewState = "MonthSalesSnapshotPreviousDateViewState";
-			public const string NullString = "NullString";
-			public const string PercentChangeAvgOrderAmountStringFormat = "PercentChangeAvgOrderAmountStringFormat";
-			public const string PercentChangeNumberOfOrdersStringFormat = "PercentChangeNumberOfOrdersStringFormat";
-			public const string PercentChangeRevenueStringFormat = "PercentChangeRevenueStringFormat";
+			/// <summary>
+			/// A hidden string table read as Tokens.Name[n]. The table was not among the project's
+			/// files: the lookup exists only so its callers compile, and returns null for every number.
+			/// </summary>
+			public sealed class Table
+			{
+				public string this[int n] { get { return null; } }
+			}
+
+			public static readonly Table ChartDataTableNewRowPrefixDelimitier = new Table();
+			public static readonly Table ChartDataTable_newRow_DateStringFormat = new Table();
+			public static readonly Table ChartDataTable_newRow_NumberDelimitier = new Table();
+			public static readonly Table ChartDataTable_newRow_NumberSuffix = new Table();
+			public static readonly Table ConfigureMessage = new Table();
+			public static readonly Table ConfigureMessageFormat = new Table();
+			public static readonly Table ConfigureMessageSeparator = new Table();
+			public static readonly Table DashboardNewsRssUrl = new Table();
+			public static readonly Table DaySalesSnapshotDateViewState = new Table();
+			public static readonly Table DaySalesSnapshotPreviousDateViewState = new Table();
+			public static readonly Table GenerateLineChartScriptCartesianProductToken = new Table();
+			public static readonly Table GenerateLineChartScriptIdentifier = new Table();
+			public static readonly Table GenerateLineChartScriptPrefix = new Table();
+			public static readonly Table GenerateLineChartScriptSuffix = new Table();
+			public static readonly Table GoogleChartApiUrl = new Table();
+			public static readonly Table GooglePlatformApiUrl = new Table();
+			public static readonly Table MonthSalesSnapshotDateViewState = new Table();
+			public static readonly Table MonthSalesSnapshotPreviousDateViewState = new Table();
+			public static readonly Table NullString = new Table();
+			public static readonly Table PercentChangeAvgOrderAmountStringFormat = new Table();
+			public static readonly Table PercentChangeNumberOfOrdersStringFormat = new Table();
+			public static readonly Table PercentChangeRevenueStringFormat = new Table();
 			/// <summary>
 			/// The licence key of the store. It was not among the project's files, so it stays
 			/// unset and licence checks that need it refuse.
 			/// </summary>
 			public static readonly string PublicKey = null;
-			public const string QuarterSalesSnapshotDateViewState = "QuarterSalesSnapshotDateViewState";
-			public const string QuarterSalesSnapshotPreviousDateViewState = "QuarterSalesSnapshotPreviousDateViewState";
-			public const string ReturnRootUrlParameter = "ReturnRootUrlParameter";
-			public const string RssItem = "RssItem";
-			public const string RssItemDescription = "RssItemDescription";
-			public const string RssItemTitle = "RssItemTitle";
+			public static readonly Table QuarterSalesSnapshotDateViewState = new Table();
+			public static readonly Table QuarterSalesSnapshotPreviousDateViewState = new Table();
+			public static readonly Table ReturnRootUrlParameter = new Table();
+			public static readonly Table RssItem = new Table();
+			public static readonly Table RssItemDescription = new Table();
+			public static readonly Table RssItemTitle = new Table();
 			/// <summary>
 			/// The site's secret that Configuration.SecurityEncryptionKey is encrypted under: the
 			/// appSettings entry "Fenrotor.SolmeTec.SecurityKey" of web.config.
 			/// </summary>
 			public static string SecurityKey { get { return System.Configuration.ConfigurationManager.AppSettings["Fenrotor.SolmeTec.SecurityKey"] ?? ""; } }
-			public const string TargetInstall = "TargetInstall";
-			public const string TargetModules = "TargetModules";
-			public const string TargetOrders = "TargetOrders";
-			public const string TargetRecurringOrders = "TargetRecurringOrders";
-			public const string TargetStoresSettingsModulesFeatures = "TargetStoresSettingsModulesFeatures";
-			public const string VersionLiteralEditionPrefix = "VersionLiteralEditionPrefix";
-			public const string VersionLiteralEditionSeparator = "VersionLiteralEditionSeparator";
-			public const string VersionLiteralPrefix = "VersionLiteralPrefix";
-			public const string VersionLiteralSuffix = "VersionLiteralSuffix";
-			public const string VersionLiteralSuffixFreeTrial = "VersionLiteralSuffixFreeTrial";
-			public const string WeekSalesSnapshotDateViewState = "WeekSalesSnapshotDateViewState";
-			public const string WeekSalesSnapshotPreviousDateViewState = "WeekSalesSnapshotPreviousDateViewState";
-			public const string YearSalesSnapshotDateViewState = "YearSalesSnapshotDateViewState";
-			public const string YearSalesSnapshotPreviousDateViewState = "YearSalesSnapshotPreviousDateViewState";
+			public static readonly Table TargetInstall = new Table();
+			public static readonly Table TargetModules = new Table();
+			public static readonly Table TargetOrders = new Table();
+			public static readonly Table TargetRecurringOrders = new Table();
+			public static readonly Table TargetStoresSettingsModulesFeatures = new Table();
+			public static readonly Table VersionLiteralEditionPrefix = new Table();
+			public static readonly Table VersionLiteralEditionSeparator = new Table();
+			public static readonly Table VersionLiteralPrefix = new Table();
+			public static readonly Table VersionLiteralSuffix = new Table();
+			public static readonly Table VersionLiteralSuffixFreeTrial = new Table();
+			public static readonly Table WeekSalesSnapshotDateViewState = new Table();
+			public static readonly Table WeekSalesSnapshotPreviousDateViewState = new Table();
+			public static readonly Table YearSalesSnapshotDateViewState = new Table();
+			public static readonly Table YearSalesSnapshotPreviousDateViewState = new Table();
 		}
 
 		public static class UserContext

@@ -115,6 +115,34 @@ namespace Fenrotor.Dnn.SolmeTec
         }
 
         /// <summary>
+        /// The session values of the current request, read by the templates as this.SessionStore.
+        /// </summary>
+        public SessionValues SessionStore
+        {
+            get { return SessionValues.Instance; }
+        }
+
+        /// <summary>
+        /// Hands each call on to Fenrotor.Dnn.SessionStore, whose members are static.
+        /// </summary>
+        public sealed class SessionValues
+        {
+            internal static readonly SessionValues Instance = new SessionValues();
+
+            private SessionValues() { }
+
+            public object GetValue(string key) { return Fenrotor.Dnn.SessionStore.GetValue(key); }
+            public object GetValue(string sessionID, string key) { return Fenrotor.Dnn.SessionStore.GetValue(sessionID, key); }
+            public T GetValue<T>(string key) { return Fenrotor.Dnn.SessionStore.GetValue<T>(key); }
+            public T GetValue<T>(string sessionID, string key) { return Fenrotor.Dnn.SessionStore.GetValue<T>(sessionID, key); }
+            public void SetValue(string key, object value) { Fenrotor.Dnn.SessionStore.SetValue(key, value); }
+            public void SetValue(string sessionID, string key, object value) { Fenrotor.Dnn.SessionStore.SetValue(sessionID, key, value); }
+            public void SetValue(string key, object value, TimeSpan slidingExpiration) { Fenrotor.Dnn.SessionStore.SetValue(key, value, slidingExpiration); }
+            public void SetValue(string key, string value, TimeSpan slidingExpiration) { Fenrotor.Dnn.SessionStore.SetValue(key, value, slidingExpiration); }
+            public void SetValue(string sessionID, string key, object value, TimeSpan slidingExpiration) { Fenrotor.Dnn.SessionStore.SetValue(sessionID, key, value, slidingExpiration); }
+        }
+
+        /// <summary>
         /// The nearest module control, from the control upward, that has a configured module;
         /// null when there is none.
         /// </summary>

@@ -164,6 +164,19 @@ namespace Fenrotor.Data.Dnn
         }
 
         /// <summary>
+        /// Gets the simple values held in an element, in document order: the element's own value when
+        /// it has no child elements, else the values of its leaf descendants. Never null.
+        /// </summary>
+        public static List<string> GetValues(this XElement xElement)
+        {
+            var values = new List<string>();
+            if (xElement == null) return values;
+            if (!xElement.HasElements) values.Add(xElement.Value);
+            else values.AddRange(xElement.Descendants().Where(e => !e.HasElements).Select(e => e.Value));
+            return values;
+        }
+
+        /// <summary>
         /// Add a new name + value to the xml, overwriting if named locale already exists. Appends to the greater xml object if 
         /// Xml is null or does not match the expected format
         /// </summary>

@@ -208,6 +208,35 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void AWishListItemMovedToTheCartIsInTheCartAndStaysOnTheListUnordered()
+        {
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 8m);
+            var user = Customer(5);
+            // The product page's wish-list add: the user's first list, made when there is none, one line per variant.
+            var wishList = new WishList { PortalID = PortalID, UserID = user.UserID, Name = "Default", WishListGUID = Guid.NewGuid(), WishListType = (int)WishListType.WishList, Published = true, ShippingCountryCode = "US", CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new WishListController().Insert(wishList);
+            var details = new WishListDetailController();
+            Assert.Null(details.GetMatchingWishListDetail(wishList.WishListID, variant.ProductVariantID));
+            details.Insert(new WishListDetail { WishListID = wishList.WishListID, ProductVariantID = variant.ProductVariantID, DesiredQuantity = 3, WishListDetailDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+
+            // The wish-list screen lists the line; its add to cart goes to the product page, which adds the variant.
+            NewRequest();
+            var listed = Assert.Single(new WishListDetailController().GetWishListDetailViews(new WishListController().GetWishList(wishList.WishListGUID).WishListID).ToList());
+            var line = CartController.Instance.AddProductToCart(PortalID, listed.ProductVariant, null, 2, null, null, new XElement("results"), user, "127.0.0.1", null).Single(d => d.ParentSalesOrderDetailID == null);
+
+            NewRequest();
+            var cart = new SalesOrderController().GetSalesOrder(line.SalesOrder.SalesOrderGUID);
+            Assert.Equal(Global.SalesOrderStatusType.Cart, cart.Status);
+            var inCart = Assert.Single(cart.SalesOrderDetails);
+            Assert.Equal(variant.ProductVariantID, inCart.ProductVariantID);
+            Assert.Equal(2, inCart.Quantity);
+            Assert.Equal(16m, cart.SubTotalAmount);
+            // The line stays on the list as desired, and a cart is not counted as ordered from it.
+            Assert.Equal(3, Assert.Single(new WishListDetailController().GetWishListDetailViews(wishList.WishListID).ToList()).WishListDetail.DesiredQuantity);
+            Assert.Empty(new WishListDetailController().GetOrderedWishListDetailCount(wishList.WishListID));
+        }
+
+        [Fact]
         public void ACouponIsAppliedOnceAndAWrongCodeIsRefused()
         {
             new CouponController().Insert(new Coupon { PortalID = PortalID, Code = "SPRING10", Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });

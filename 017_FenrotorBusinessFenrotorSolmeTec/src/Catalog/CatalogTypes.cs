@@ -121,7 +121,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         UserControl = 3, Control = UserControl, Ascx = UserControl, File = UserControl, ServerControl = UserControl, FormControl = UserControl, ASPNET = UserControl, Aspx = UserControl, Server = UserControl,
         DynamicForm = 4, Dynamic = DynamicForm, Form = DynamicForm, ProductForm = DynamicForm, DynamicControlsCode = DynamicForm, Declarative = DynamicForm,
         Xml = 5, Xsl = 6, Parse = Xsl,
-        JavaScript = 7, Javascript = JavaScript, JAVA_SCRIPT = JavaScript, Client = JavaScript,
+        JavaScript = 7, Javascript = JavaScript, Script = JavaScript, JAVA_SCRIPT = JavaScript, Client = JavaScript,
         Internal = 8, Code = Internal, Programmatic = Internal, Local = Internal, Manual = Internal,
         Hidden = 9,
         Error = 10,
@@ -170,7 +170,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Boolean = Global.ProductAttributeType.Boolean,
         Number = Global.ProductAttributeType.Integer,
         Decimal = Global.ProductAttributeType.Decimal,
-        String = 5
+        String = Global.ProductAttributeType.String
     }
 
     /// <summary>

@@ -377,7 +377,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 if (!salesOrder.OrderLocked)
                     salesOrder.ShippingAmount = shippingMethod != null ? shippingMethodController.CalculateRate(shippingMethod, salesOrder) : 0m;
 
-                HandlingMethod handlingMethod = configuration.HandlingActive ? handlingMethodController.GetActiveHandlingMethodBySeller(salesOrder.SellerID ?? -1, portalID) : null;
+                HandlingMethod handlingMethod = configuration.HandlingActive ? handlingMethodController.GetActiveHandlingMethodBySeller(portalID, salesOrder.SellerID) : null;
                 salesOrder.HandlingMethodID = handlingMethod != null ? handlingMethod.HandlingMethodID : (int?)null;
                 if (!salesOrder.OrderLocked)
                     salesOrder.HandlingAmount = handlingMethod != null ? handlingMethodController.CalculateAmount(handlingMethod, salesOrder) : 0m;

@@ -196,7 +196,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             get { return ParentSalesOrderDetailID; }
         }
 
-        public IEnumerable<SalesOrderDetail> SalesOrderDetails
+        public EntitySet<SalesOrderDetail> SalesOrderDetails
         {
             get { return ChildSalesOrderDetails; }
         }

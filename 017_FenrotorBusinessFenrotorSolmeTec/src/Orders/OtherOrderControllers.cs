@@ -267,7 +267,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// <summary>
         /// An amount in the visitor's currency; with an amount with tax, that amount is shown.
         /// </summary>
-        public string FormatCurrency(int portalID, decimal? amount, decimal? amountWithTax)
+        public string FormatCurrency(int portalID, decimal? amount, decimal? amountWithTax = null)
         {
             decimal? value = amountWithTax ?? amount;
             return value.HasValue ? FormatCurrency(portalID, value.Value) : String.Empty;

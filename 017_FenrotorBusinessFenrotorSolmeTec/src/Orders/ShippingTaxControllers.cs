@@ -134,15 +134,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public HandlingMethodController(System.Data.Linq.DataContext dataContext) : base(dataContext) { }
 
-        public HandlingMethod GetActiveHandlingMethod(int handlingMethodID, int portalID)
+        /// <summary>
+        /// The portal's active handling method of the seller; with no seller, the one for all sellers.
+        /// </summary>
+        public HandlingMethod GetActiveHandlingMethod(int portalID, int? sellerID)
         {
-            return GetAll().Where(hm => hm.HandlingMethodID == handlingMethodID && hm.PortalID == portalID && hm.Active && !hm.Deleted).FirstOrDefault();
+            return GetAll().Where(hm => hm.PortalID == portalID && hm.SellerID == sellerID && hm.Active && !hm.Deleted).FirstOrDefault();
         }
 
         /// <summary>
         /// The seller's handling method, else the portal's handling method for all sellers.
         /// </summary>
-        public HandlingMethod GetActiveHandlingMethodBySeller(int sellerID, int portalID)
+        public HandlingMethod GetActiveHandlingMethodBySeller(int portalID, int? sellerID)
         {
             var methods = GetAll().Where(hm => hm.PortalID == portalID && hm.Active && !hm.Deleted).ToList();
             return methods.FirstOrDefault(hm => hm.SellerID == sellerID) ?? methods.FirstOrDefault(hm => hm.SellerID == null);

@@ -19,6 +19,12 @@ namespace Fenrotor.Dnn.SolmeTec.Models
         public int ComponentType { get; set; }
         public List<ProductPartModel> ProductParts { get; set; }
 
+        /// <summary>
+        /// The same list as ProductParts, under the name the display templates use.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public List<ProductPartModel> ProductPartModels { get { return ProductParts; } }
+
         public ProductComponentModel MapProductComponent(ProductComponent productComponent)
         {
             ProductComponentID = productComponent.ProductComponentID;

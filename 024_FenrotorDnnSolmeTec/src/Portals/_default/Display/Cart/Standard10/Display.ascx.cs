@@ -356,10 +356,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard10
                 {
                     // Each data key is the detail ID bound in BindCart. If two rows carry the same
                     // key, the later row's quantity wins in the dictionary.
-                    int dataKeyPrimaryKeyValue = Convert.ToInt32(SalesOrderDetailGridView.DataKeys[gridViewRow.DataItemIndex].Value);
+                    int dataKeyPrimaryKeyValue = System.Convert.ToInt32(SalesOrderDetailGridView.DataKeys[gridViewRow.DataItemIndex].Value);
                     // The numeric box yields a nullable double. Convert.ToInt32 turns null into 0
                     // and rounds halves to even, so 2.5 becomes 2 and 3.5 becomes 4.
-                    quantities[dataKeyPrimaryKeyValue] = Convert.ToInt32(((RadNumericTextBox)gridViewRow.FindControl("QuantityRadNumericTextBox")).Value);
+                    quantities[dataKeyPrimaryKeyValue] = System.Convert.ToInt32(((RadNumericTextBox)gridViewRow.FindControl("QuantityRadNumericTextBox")).Value);
                 }
             }
 

@@ -359,7 +359,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard11
                     // The quantity text box can be blank, so its value may be null.
                     // Convert.ToInt32 turns null into 0, and that 0 is passed on to
                     // UpdateProductFromCart.
-                    productVariantQuantityByCart[salesOrderDetailID] = Convert.ToInt32(((RadNumericTextBox)gridViewRow.FindControl("ProductVariantQuantityNumericTextBox")).Value);
+                    productVariantQuantityByCart[salesOrderDetailID] = System.Convert.ToInt32(((RadNumericTextBox)gridViewRow.FindControl("ProductVariantQuantityNumericTextBox")).Value);
                 }
             }
 

@@ -400,7 +400,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
 				{
 					int rowIndex = row.DataItemIndex;
 					int id = (int)SalesOrderDetailGridView.DataKeys[rowIndex].Value;
-					updateDictionary[id] = Convert.ToInt32(((DotNetNuke.Web.UI.WebControls.DnnNumericTextBox)row.FindControl("ProductQuantityDnnNumericTextBox")).Value);
+					updateDictionary[id] = System.Convert.ToInt32(((DotNetNuke.Web.UI.WebControls.DnnNumericTextBox)row.FindControl("ProductQuantityDnnNumericTextBox")).Value);
 				}
 			}
 			CartController.Instance.UpdateProductFromCart(PortalId, updateDictionary, salesPayments, UserInfo, Request.UserHostAddress);

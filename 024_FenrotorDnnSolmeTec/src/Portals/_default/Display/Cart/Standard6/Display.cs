@@ -286,7 +286,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard6
                         var salesOrderDetailID = (int)this.SalesOrderDetailGridView.DataKeys[dataGridItem.DataItemIndex].Value;
                         // Convert.ToInt32 turns an empty numeric box (null Value) into 0, and it
                         // rounds fractional input to the nearest integer.
-                        var quantity = Convert.ToInt32(((DnnNumericTextBox)dataGridItem.FindControl("QuantityDnnNumericTextBox")).Value);
+                        var quantity = System.Convert.ToInt32(((DnnNumericTextBox)dataGridItem.FindControl("QuantityDnnNumericTextBox")).Value);
                         var sod = salesOrder.SalesOrderDetails.Where(od => od.SalesOrderDetailID == salesOrderDetailID).FirstOrDefault();
                         if (sod != null)
                         {

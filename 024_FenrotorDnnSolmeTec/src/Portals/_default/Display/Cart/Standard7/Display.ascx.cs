@@ -280,7 +280,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard7
                     int salesOrderDetailID = (int)SalesOrderDetailGridView.DataKeys[row.DataItemIndex].Value;
                     // A fractional entry is rounded to the nearest whole number by
                     // Convert.ToInt32, and an empty box gives 0.
-                    newQuantityDictionary[salesOrderDetailID] = Convert.ToInt32(((RadNumericTextBox)row.FindControl("QuantityRadNumericTextBox")).Value);
+                    newQuantityDictionary[salesOrderDetailID] = System.Convert.ToInt32(((RadNumericTextBox)row.FindControl("QuantityRadNumericTextBox")).Value);
                 }
             }
 

@@ -403,7 +403,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard8
 
                     // An empty box gives a null value, which Convert turns into 0. Fractions are
                     // rounded to even, so 2.5 becomes 2.
-                    salesOrderDetailIDQuantityDictionary[salesOrderDetailID] = Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)gridViewRow.FindControl("SalesOrderDetailQuantityTextBox")).Value);
+                    salesOrderDetailIDQuantityDictionary[salesOrderDetailID] = System.Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)gridViewRow.FindControl("SalesOrderDetailQuantityTextBox")).Value);
                 }
             }
 

@@ -309,7 +309,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard9
 
                     // Convert.ToInt32 rounds to the nearest even integer, so 2.5 becomes 2 and 3.5
                     // becomes 4. An empty box gives a null value, which converts to 0.
-                    updateSalesOrderDetailQuantities[key] = Convert.ToInt32(((DotNetNuke.Web.UI.WebControls.DnnNumericTextBox)gridViewRow.FindControl("QuantityTextBox")).Value);
+                    updateSalesOrderDetailQuantities[key] = System.Convert.ToInt32(((DotNetNuke.Web.UI.WebControls.DnnNumericTextBox)gridViewRow.FindControl("QuantityTextBox")).Value);
                 }
             }
 

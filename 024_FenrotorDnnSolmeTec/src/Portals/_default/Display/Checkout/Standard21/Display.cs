@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             if (RewardsPointPanel.Visible == false)
             {
                 salesPayments.RemoveAll(
-                sp => sp.PaymentMethod == Convert.ToInt32(PaymentMethodType.RewardsPoint));
+                sp => sp.PaymentMethod == System.Convert.ToInt32(PaymentMethodType.RewardsPoint));
             }
 
             // Vouchers follow the same rule as rewards points. The controller check runs only when
@@ -104,7 +104,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             if (VoucherPanel.Visible == false)
             {
                 salesPayments.RemoveAll(
-                    sp => sp.PaymentMethod == Convert.ToInt32(PaymentMethodType.Voucher));
+                    sp => sp.PaymentMethod == System.Convert.ToInt32(PaymentMethodType.Voucher));
             }
             #region payment methods
 

@@ -463,7 +463,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             // its minimum order quantity, rounded down. For example, a stock of 7
                             // with a minimum of 3 gives 2 bundles. A part with no minimum counts
                             // as 1.
-                            int inventoryAlt = (int)System.Math.Floor(Convert.ToDecimal(productPart.ProductVariant.Inventory.Value) / minOrderQuantity);
+                            int inventoryAlt = (int)System.Math.Floor(System.Convert.ToDecimal(productPart.ProductVariant.Inventory.Value) / minOrderQuantity);
 
                             // The lowest cap across all parts becomes the bundle's inventory. The
                             // first qualifying part sets the starting value, because inventory is

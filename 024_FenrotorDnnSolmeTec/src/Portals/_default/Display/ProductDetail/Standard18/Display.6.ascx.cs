@@ -53,7 +53,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     content.CreateDate = DateTime.UtcNow;
                     // Convert.ToInt32 on a decimal rounds half to even, so 3.5 becomes 4 and 4.5
                     // also becomes 4.
-                    content.OverallRating = Convert.ToInt32(AddProductReviewOverallRatingDnnRating.Value);
+                    content.OverallRating = System.Convert.ToInt32(AddProductReviewOverallRatingDnnRating.Value);
                     content.ProductID = product.ProductID;
                     content.Title = ContentLocale.SetValue(content.Title, AddProductReviewTitleTextBox.Text);
                     content.UpdateDate = DateTime.UtcNow;

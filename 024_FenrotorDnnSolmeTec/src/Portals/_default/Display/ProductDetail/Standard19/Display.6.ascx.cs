@@ -150,7 +150,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 								productViewRow[Global.DataFieldNames.ProductReviewRatingGreaterThanZero] = true;
 								// The average is rounded to a whole number with banker's rounding:
 								// 3.5 gives 4 and 2.5 gives 2. A product with no ratings shows 0.
-								productViewRow[Global.DataFieldNames.ProductReviewRating] = productReviewRatingList.Where(r => r.Key == p.ProductID).Any() ? System.Math.Round(Convert.ToDouble(productReviewRatingList.Where(r => r.Key == p.ProductID).FirstOrDefault().Value)) : 0;
+								productViewRow[Global.DataFieldNames.ProductReviewRating] = productReviewRatingList.Where(r => r.Key == p.ProductID).Any() ? System.Math.Round(System.Convert.ToDouble(productReviewRatingList.Where(r => r.Key == p.ProductID).FirstOrDefault().Value)) : 0;
 							}
 							else
 							{

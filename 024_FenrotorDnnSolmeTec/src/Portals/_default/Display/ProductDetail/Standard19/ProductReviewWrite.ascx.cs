@@ -73,7 +73,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             pr.Approved = !Configuration.ProductReviewsModerationActive;
             pr.Comment = ContentLocale.SetValue(pr.Comment, AddProductReviewCommentTextBox.Text);
             pr.CreateDate = DateTime.UtcNow;
-            pr.OverallRating = Convert.ToInt32(AddProductReviewOverallRatingDnnRating.Value);
+            pr.OverallRating = System.Convert.ToInt32(AddProductReviewOverallRatingDnnRating.Value);
             pr.ProductID = product.ProductID;
             pr.Title = ContentLocale.SetValue(pr.Title, AddProductReviewTitleTextBox.Text);
             pr.UpdateDate = DateTime.UtcNow;

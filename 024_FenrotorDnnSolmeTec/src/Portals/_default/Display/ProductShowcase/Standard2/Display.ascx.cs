@@ -172,7 +172,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                 ProductShowcaseDnnRotator.WrapFrames = Configuration.ProductShowcaseWrapFrames;
 
                 if (parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames] != null)
-                    ProductShowcaseDnnRotator.WrapFrames = Convert.ToBoolean(int.Parse((string)parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
+                    ProductShowcaseDnnRotator.WrapFrames = System.Convert.ToBoolean(int.Parse((string)parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
 
                 if (!string.IsNullOrEmpty(Configuration.ProductShowcaseWidth))
                     ProductShowcaseDnnRotator.Width = Unit.Parse(Configuration.ProductShowcaseWidth);

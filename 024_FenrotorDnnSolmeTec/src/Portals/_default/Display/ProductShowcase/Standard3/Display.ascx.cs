@@ -240,7 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                 {
                     // The setting is stored as 0 or 1, so it is parsed as an int before converting
                     // to bool.
-                    ProductShowcaseDnnRotator.WrapFrames = Convert.ToBoolean(int.Parse((string)portalSettingsModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
+                    ProductShowcaseDnnRotator.WrapFrames = System.Convert.ToBoolean(int.Parse((string)portalSettingsModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
                 }
 
                 if (!string.IsNullOrEmpty(Configuration.ProductShowcaseWidth))

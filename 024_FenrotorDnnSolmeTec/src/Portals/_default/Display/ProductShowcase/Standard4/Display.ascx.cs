@@ -218,7 +218,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 				{
 					// The setting is stored as an integer string, so 0 means false and any other
 					// number means true.
-					ProductShowcaseDnnRotator.WrapFrames = Convert.ToBoolean(int.Parse((string)myModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
+					ProductShowcaseDnnRotator.WrapFrames = System.Convert.ToBoolean(int.Parse((string)myModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
 				}
 
 				// Set width.

@@ -181,7 +181,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
             // The wrap setting is stored as 0 or 1 and converted through int, so any non-zero
             // value means true.
             if (moduleParent.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames] != null)
-                ProductShowcaseWrapFrames = Convert.ToBoolean(int.Parse((string)moduleParent.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
+                ProductShowcaseWrapFrames = System.Convert.ToBoolean(int.Parse((string)moduleParent.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
 
             // An empty configured size leaves Unit.Empty, and a module setting still overrides it.
             if (!string.IsNullOrEmpty(Configuration.ProductShowcaseWidth))
@@ -340,7 +340,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                         productParts.ForEach(productPart => CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * variant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId));
 
                         // Estimate Tax
-                        if (Configuration.GeneralPriceDisplayMode == Convert.ToInt32(PriceDisplayModeType.ExclusiveTax))
+                        if (Configuration.GeneralPriceDisplayMode == System.Convert.ToInt32(PriceDisplayModeType.ExclusiveTax))
                         {
                             taxClassController.EstimateProductTax(p, variant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Web);
                             // Distinct keeps a variant that appears through several parts from
@@ -366,12 +366,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             dr["HasPromotion"] = true;
                             // In exclusive-tax mode the promotion is formatted with both the net
                             // and the with-tax amount. Otherwise only the net amount is shown.
-                            dr["PromotionPrice"] = Configuration.GeneralPriceDisplayMode == Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPromotionPrice.Value, (decimal?)variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPromotionPrice.Value);
+                            dr["PromotionPrice"] = Configuration.GeneralPriceDisplayMode == System.Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPromotionPrice.Value, (decimal?)variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPromotionPrice.Value);
                             dr["HasPromotionImage"] = true;
                             dr["PromotionImage"] = "Images/ProductPromotion.gif";
                             // The sortable Price column holds the with-tax promotion price in
                             // exclusive-tax mode, and the net one otherwise.
-                            dr["Price"] = Configuration.GeneralPriceDisplayMode == Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
+                            dr["Price"] = Configuration.GeneralPriceDisplayMode == System.Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
                         }
                         else
                         {
@@ -379,9 +379,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             dr["PromotionPrice"] = "";
                             dr["HasPromotionImage"] = false;
                             dr["PromotionImage"] = "";
-                            dr["Price"] = Configuration.GeneralPriceDisplayMode == Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
+                            dr["Price"] = Configuration.GeneralPriceDisplayMode == System.Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
                         }
-                        dr["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPrice, (decimal?)variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPrice);
+                        dr["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == System.Convert.ToInt32(PriceDisplayModeType.ExclusiveTax) ? CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPrice, (decimal?)variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, (decimal?)variant.CombinedPrice);
                         if (variant.RecurringInterval == 0)
                             dr["FormattedRecurringInterval"] = "";
                         else
@@ -454,14 +454,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             {
                                 foreach (ProductPart productPart in productParts)
                                 {
-                                    if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != Convert.ToInt32(VariantAvailabilityType.Discontinued))
+                                    if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != System.Convert.ToInt32(VariantAvailabilityType.Discontinued))
                                     {
                                         int minQuantity = productPart.MinOrderQuantity != null ? productPart.MinOrderQuantity.Value : 1;
                                         // Each part can limit stock to its inventory divided by
                                         // its minimum order quantity, rounded down. For example,
                                         // inventory 25 with a minimum of 4 gives System.Math.Floor(6.25)
                                         // = 6. A part with no minimum counts as 1 per unit.
-                                        int quantity = (int)System.Math.Floor(productPart.ProductVariant.Inventory.Value / Convert.ToDecimal(minQuantity));
+                                        int quantity = (int)System.Math.Floor(productPart.ProductVariant.Inventory.Value / System.Convert.ToDecimal(minQuantity));
                                         // Keep the minimum across parts, so the scarcest component
                                         // decides how many bundles can be sold. For example, parts
                                         // allowing 6 and 3 give 3.

@@ -183,7 +183,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                 ProductShowcaseWrapFrames = Configuration.ProductShowcaseWrapFrames;
                 // The setting is stored as an integer: 0 means false and any other number means
                 // true.
-                if (portal.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames] != null) { ProductShowcaseWrapFrames = Convert.ToBoolean(int.Parse((string)portal.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames])); }
+                if (portal.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames] != null) { ProductShowcaseWrapFrames = System.Convert.ToBoolean(int.Parse((string)portal.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames])); }
 
                 // The width is parsed as a Unit string. Without either setting it stays
                 // Unit.Empty. The portal setting, applied second, wins.

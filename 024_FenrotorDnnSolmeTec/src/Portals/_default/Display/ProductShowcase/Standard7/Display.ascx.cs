@@ -240,7 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 				{
 					// The setting is stored as an integer string, where any nonzero value means
 					// true.
-					ProductShowcaseWrapFrames = Convert.ToBoolean(int.Parse((string)parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
+					ProductShowcaseWrapFrames = System.Convert.ToBoolean(int.Parse((string)parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseWrapFrames]));
 				}
 
 				// A configured size applies only when non-empty. A module setting, when present,

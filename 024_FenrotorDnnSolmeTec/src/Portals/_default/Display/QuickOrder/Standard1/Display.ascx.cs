@@ -632,7 +632,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
                     // DataItemIndex selects the matching data key for the row.
                     var _ID = (int) SalesOrderDetailGridView.DataKeys[_GridViewRow.DataItemIndex].Value;
                     // An empty box converts to 0.
-                    _Quantities[_ID] = Convert.ToInt32(((DnnNumericTextBox) _GridViewRow.FindControl("QuantityDnnNumericTextBox")).Value);
+                    _Quantities[_ID] = System.Convert.ToInt32(((DnnNumericTextBox) _GridViewRow.FindControl("QuantityDnnNumericTextBox")).Value);
                 }
             }
             CartController.Instance.UpdateProductFromCart(

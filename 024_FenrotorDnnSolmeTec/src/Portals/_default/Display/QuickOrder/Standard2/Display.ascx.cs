@@ -642,7 +642,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard2
                     // The template's numeric box is a DnnNumericTextBox. It is cast up to
                     // RadNumericTextBox to read its nullable Value, and an empty box converts to
                     // 0.
-                    quantities[salesOrderDetailID] = Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)row.FindControl("RadNumericTextBox1")).Value);
+                    quantities[salesOrderDetailID] = System.Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)row.FindControl("RadNumericTextBox1")).Value);
                 }
             }
 

@@ -567,7 +567,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard3
                     var salesOrderDetailID = (int)SalesOrderDetailGridView.DataKeys[((GridViewRow)row).DataItemIndex].Value;
                     // A blank quantity box has a null Value and becomes 0. Fractions round to
                     // even, so 2.5 becomes 2 and 3.5 becomes 4.
-                    updatedSalesOrderDetails[salesOrderDetailID] = Convert.ToInt32 (((DnnNumericTextBox)((GridViewRow)row).FindControl (Properties.Settings.Default.Storefront_Display_QuickOrder_Standard_Display_QuantityControl)).Value);
+                    updatedSalesOrderDetails[salesOrderDetailID] = System.Convert.ToInt32 (((DnnNumericTextBox)((GridViewRow)row).FindControl (Properties.Settings.Default.Storefront_Display_QuickOrder_Standard_Display_QuantityControl)).Value);
                 }
             }
 

@@ -743,7 +743,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard4
 					var salesOrderDetailID = (int)SalesOrderDetailGridView.DataKeys[row.DataItemIndex].Value;
 					// Convert.ToInt32 rounds to the nearest even integer, so 2.5 becomes 2 and 3.5
 					// becomes 4. An empty box has a null value and yields 0.
-					quantityDictionay[salesOrderDetailID] = Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)row.FindControl("QuantityDnnNumericTextBox")).Value);
+					quantityDictionay[salesOrderDetailID] = System.Convert.ToInt32(((RadNumericTextBox)(DnnNumericTextBox)row.FindControl("QuantityDnnNumericTextBox")).Value);
 				}
 			}
 			CartController.Instance.UpdateProductFromCart(PortalId, quantityDictionay, salesPayments, UserInfo, Request.UserHostAddress);

@@ -583,7 +583,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
 
                 if (e.CommandName == "AddToCart")
                 {
-                    navUrlQueryStrings.Add(Global.QueryStringKeys.PageAction + "=" + Convert.ToInt32(PageAction.AddToCart));
+                    navUrlQueryStrings.Add(Global.QueryStringKeys.PageAction + "=" + System.Convert.ToInt32(PageAction.AddToCart));
 
                     // With in-place adding enabled, a return URL lets the detail page send the
                     // shopper back to this list.
@@ -594,7 +594,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
                 }
                 else
                 {
-                    navUrlQueryStrings.Add(Global.QueryStringKeys.PageAction + "=" + Convert.ToInt32(PageAction.OrderNow));
+                    navUrlQueryStrings.Add(Global.QueryStringKeys.PageAction + "=" + System.Convert.ToInt32(PageAction.OrderNow));
                 }
 
                 DotNetNuke.Web.UI.WebControls.DnnNumericTextBox quantityTextBox = (DotNetNuke.Web.UI.WebControls.DnnNumericTextBox)((Control)e.CommandSource).Parent.FindControl("QuantityTextBox");
