@@ -46,6 +46,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     }
 
     /// <summary>
+    /// The GeneralPriceDisplayMode value that shows prices with tax, under the name a product comparison display reads it by.
+    /// </summary>
+    public static class TaxDisplayOption
+    {
+        public const int DisplayPriceWithTax = (int)Configuration.PriceDisplayMode.AmountIncludesTax;
+    }
+
+    /// <summary>
     /// Values of Configuration.CheckoutPageViewMode under the names the screens use: one page (1) or several steps (2).
     /// </summary>
     public static class CheckoutPageViewMode

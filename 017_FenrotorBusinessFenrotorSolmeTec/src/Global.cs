@@ -17,6 +17,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public static class Global
     {
+        /// <summary>
+        /// The date an interval (such as a return period) after the given date ends.
+        /// </summary>
+        public static DateTime DateTimeFromInterval(DateTime date, int interval, IntervalType intervalType)
+        {
+            return RecurringSalesOrderController.AddInterval(date, interval, (int)intervalType);
+        }
+
         #region Settings
 
         /// <summary>
@@ -298,6 +306,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class ControlIDs
 		{
 			public const string SalesOrderMethodForm = "SalesOrderMethodForm";
+			// The ids of the page's meta tags in DNN's default page.
+			public const string MetaKeywords = "MetaKeywords";
+			public const string MetaDescription = "MetaDescription";
+			public const string HEADER_META_KEYWORDS = MetaKeywords;
+			public const string HEADER_META_DESCRIPTION = MetaDescription;
+			// Between a session key and the portal id, as the comparison list is kept elsewhere.
+			public const string POSTFIX = "-";
+			public const string VIEWSTATE_DISPLAY_GALLERIES = "DisplayGalleries";
+			public const string VIEWSTATE_DISPLAY_GALLERIES_INDEX = "DisplayGalleriesIndex";
+			public const string VIEWSTATE_DETAILED_GALLERIES = "DetailedGalleries";
+			public const string VIEWSTATE_DETAILED_GALLERIES_INDEX = "DetailedGalleriesIndex";
 		}
 
 		public static class ControlNames
@@ -1131,7 +1150,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class SalesPaymentMethod
 		{
-			public const string Voucher = "Voucher";
+			public const int Voucher = (int)PaymentMethodType.Voucher;
 		}
 
 		public static class SalesPaymentOriginType

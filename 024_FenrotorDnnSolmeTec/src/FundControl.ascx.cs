@@ -28,6 +28,19 @@ namespace Fenrotor.Dnn.SolmeTec
     /// </summary>
     public class FundControl : StorefrontPortalModuleBase 
     {
+        // The query-string keys of the fund pages, as this control reads them (ctl, Page, FundID,
+        // UserID) and DNN names the module (mid).
+        private static class Key
+        {
+            public const string ControlKey = "ctl";
+            public const string ModuleID = "mid";
+            public const string UserID = "UserID";
+            public const string FundID = "FundID";
+            public const string Page = "Page";
+            public const string Sort = "Sort";
+            public const string OrderBy = "OrderBy";
+        }
+
         #region Private Members
         
         private FundController fundController;

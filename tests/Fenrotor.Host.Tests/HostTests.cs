@@ -12,10 +12,12 @@ using Xunit;
 
 namespace Fenrotor.Host.Tests
 {
-    /// <summary>Starts the host the README's way (host/start.sh) on a new database and signs in as the admin; stops it at the end.</summary>
+    /// <summary>Starts the remote services stand-in (unless one is listening) and the host the README's way
+    /// (host/start.sh) on a new database and signs in as the admin; stops both at the end.</summary>
     public class HostFixture : IDisposable
     {
         public readonly string HostDir;
+        private readonly RemoteServices.Server remote;
         public readonly CookieContainer Cookies = new CookieContainer();
         public const string BaseUrl = "http://127.0.0.1:8080/";
         public const string OptimizerPage = "Default.aspx?tabid=2";
@@ -25,7 +27,11 @@ namespace Fenrotor.Host.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "host", "start.sh"))) dir = Path.GetDirectoryName(dir);
             HostDir = Path.Combine(dir, "host");
+            Assert.Equal(0, Run("../stubs/RemoteServices/make-ca.sh"));
+            try { remote = new RemoteServices.Server(RemoteServices.Server.DefaultPort, null); remote.Start(); }
+            catch (System.Net.Sockets.SocketException) { remote = null; }
             File.Delete(Path.Combine(HostDir, "App_Data", "site.db"));
+            if (Directory.Exists(Path.Combine(HostDir, "Data"))) Directory.Delete(Path.Combine(HostDir, "Data"), true);
             Assert.Equal(0, Run("start.sh"));
 
             var login = Get("Login.aspx");
@@ -128,6 +134,7 @@ namespace Fenrotor.Host.Tests
         public void Dispose()
         {
             Run("start.sh stop");
+            if (remote != null) remote.Dispose();
         }
     }
 
@@ -301,6 +308,34 @@ namespace Fenrotor.Host.Tests
             fields["__EVENTTARGET"] = "TopicControl$DeleteLinkButton";
             fields["__EVENTARGUMENT"] = "";
             host.Post(edit, fields);
+        }
+
+        [Fact]
+        public void WikiSearchShowsTheAIAnswerOfTheClosestTopic()
+        {
+            // The machine setting on, with a key typed in the wiki's settings.
+            const string settings = "Default.aspx?tabid=7&ctl=Settings&mid=6";
+            var fields = HostFixture.Form(host.Get(settings));
+            fields["WikiSettings$MachineActiveCheckBox"] = "on";
+            fields["WikiSettings$MachineProviderDropDownList"] = "OpenAI";
+            fields["WikiSettings$MachineProvidersOpenAIAPIKeyTextBox"] = "sk-test-key";
+            fields["__EVENTTARGET"] = "cmdUpdate";
+            fields["__EVENTARGUMENT"] = "";
+            host.Post(settings, fields);
+            AddTopic("Solar Panels");
+            AddTopic("Garden Tools");
+
+            // The embeddings schedule is made due; the host's scheduler runs it a minute after its start.
+            host.Scalar("UPDATE Schedule SET NextStart = NULL WHERE TypeFullName LIKE '%MachineScheduler%'");
+            host.Restart();
+            string id = host.Scalar("SELECT TopicID FROM ZenvaRel_Topic WHERE Name LIKE '%Solar Panels%'");
+            string file = Path.Combine(host.HostDir, "Data", "Taldezo", "Fenrotor", "machines", "6", "embeddings_" + id + ".bin");
+            for (int i = 0; i < 180 && !File.Exists(file); i++) System.Threading.Thread.Sleep(1000);
+
+            string page = host.Get("Default.aspx?tabid=7&query=" + HttpUtility.UrlEncode("What about solar panels?"));
+
+            Assert.Matches("id=\"WikiView_MachineAnswerLabel\">About Solar Panels</span>", page);
+            Assert.Matches("<a id=\"WikiView_MachineSourceHyperLink\" href=\"[^\"]*\">Solar Panels</a>", page);
         }
 
         /// <summary>The key of the state kept in the database ("#4" and a GUID) that the page's view state field holds.</summary>

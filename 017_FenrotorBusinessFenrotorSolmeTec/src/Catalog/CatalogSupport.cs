@@ -127,6 +127,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public class Code
     {
+        /// <summary>
+        /// The code kept as text (Configuration.CheckoutDynamicFormCode); empty text means no code.
+        /// </summary>
+        public Code(string code) : this(string.IsNullOrWhiteSpace(code) ? null : XElement.Parse(code))
+        {
+        }
+
         public Code(XElement code)
         {
             this.Element = code;
@@ -187,11 +194,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public int ProductVariantGroupID { get; set; }
         public string Name { get; set; }
         public int DisplayOrder { get; set; }
-        public string ProductVariantGroupName { get; set; }
-        public string LocalizedProductVariantGroupName { get { return this.ProductVariantGroupName; } }
-        public string ProductVariantGroupHelpText { get; set; }
+        public XElement ProductVariantGroupName { get; set; }
+        public XElement LocalizedProductVariantGroupName { get { return this.ProductVariantGroupName; } }
+        public XElement ProductVariantGroupHelpText { get; set; }
         public int ProductVariantGroupDisplayOrder { get; set; }
-        public ProductVariantGroupFieldType ProductVariantGroupFieldType { get; set; }
+        public int ProductVariantGroupFieldType { get; set; }
         public ProductVariant ProductVariant { get; set; }
         public ProductVariantGroupOption ProductVariantGroupOption { get; set; }
         public ProductVariantOption ProductVariantOption { get; set; }

@@ -26,6 +26,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return this.CurrentDataContext.GetTable<Category>().Where(c => c.CategoryID == categoryID).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The categories of a portal (the catalog export and import read them all).
+        /// </summary>
+        public IQueryable<Category> GetAll(int portalID)
+        {
+            return GetAll().Where(c => c.PortalID == portalID);
+        }
+
         public List<Category> GetCachedCategories(int portalID)
         {
             return CatalogCache.GetList<Category>(CacheName, portalID, dc => dc.GetTable<Category>().Where(c => c.PortalID == portalID).OrderBy(c => c.DisplayOrder));

@@ -27,9 +27,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private int _ProductAttributeDefinitionID;
 		private Nullable<int> _ProductID;
 		private Nullable<int> _ProductVariantID;
-		private bool _BooleanValue;
-		private decimal _DecimalValue;
-		private int _IntegerValue;
+		private bool? _BooleanValue;
+		private decimal? _DecimalValue;
+		private int? _IntegerValue;
 		private string _SelectionValue;
 		private System.Xml.Linq.XElement _StringValue;
 		private System.DateTime _CreateDate;
@@ -120,9 +120,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_BooleanValue", DbType="Bit NOT NULL", CanBeNull=false)]
+		[Column(Storage="_BooleanValue", DbType="Bit")]
 		[DataMember(Order=6)]
-		public bool BooleanValue {
+		public bool? BooleanValue {
 			get {
 				return this._BooleanValue;
 			}
@@ -136,9 +136,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_DecimalValue", DbType="Decimal(19,4) NOT NULL", CanBeNull=false)]
+		[Column(Storage="_DecimalValue", DbType="Decimal(19,4)")]
 		[DataMember(Order=7)]
-		public decimal DecimalValue {
+		public decimal? DecimalValue {
 			get {
 				return this._DecimalValue;
 			}
@@ -152,9 +152,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_IntegerValue", DbType="Int NOT NULL", CanBeNull=false)]
+		[Column(Storage="_IntegerValue", DbType="Int")]
 		[DataMember(Order=8)]
-		public int IntegerValue {
+		public int? IntegerValue {
 			get {
 				return this._IntegerValue;
 			}

@@ -91,8 +91,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private int _PreorderInterval;
 		private Nullable<System.DateTime> _MinBookingDate;
 		private Nullable<System.DateTime> _MaxBookingDate;
-		private Nullable<System.DateTime> _MinBookingTime;
-		private Nullable<System.DateTime> _MaxBookingTime;
+		private Nullable<System.TimeSpan> _MinBookingTime;
+		private Nullable<System.TimeSpan> _MaxBookingTime;
 		private int _RecurringInterval;
 		private int _RecurringIntervalType;
 		private Nullable<int> _RecurringMinRepeat;
@@ -1249,9 +1249,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_MinBookingTime", DbType="DateTime")]
+		[Column(Storage="_MinBookingTime", DbType="Time")]
 		[DataMember(Order=70)]
-		public Nullable<System.DateTime> MinBookingTime {
+		public Nullable<System.TimeSpan> MinBookingTime {
 			get {
 				return this._MinBookingTime;
 			}
@@ -1265,9 +1265,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 			}
 		}
 
-		[Column(Storage="_MaxBookingTime", DbType="DateTime")]
+		[Column(Storage="_MaxBookingTime", DbType="Time")]
 		[DataMember(Order=71)]
-		public Nullable<System.DateTime> MaxBookingTime {
+		public Nullable<System.TimeSpan> MaxBookingTime {
 			get {
 				return this._MaxBookingTime;
 			}

@@ -142,6 +142,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public class CurrencyController : ControllerBase<Currency, DataContextManager>
     {
+        // The GeneralPriceDisplayMode value under which prices show with their tax (formatted
+        // with both amounts), under the names a confirmation and a quick order display read it by.
+        public static class PriceDisplayMode
+        {
+            public const int Mixed = (int)Configuration.PriceDisplayMode.AmountIncludesTax;
+        }
+
+        public static class TaxPriceDisplayMode
+        {
+            public const int PriceAndTax = (int)Configuration.PriceDisplayMode.AmountIncludesTax;
+        }
+
         private static readonly CurrencyController instance = new CurrencyController(false);
 
         public static CurrencyController Instance
@@ -186,6 +198,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         {
             var currency = GetCachedCurrency(cultureCode, portalID);
             return currency == null && primaryIfNotFound ? GetCachedPrimaryCurrency(portalID) : currency;
+        }
+
+        /// <summary>
+        /// The visitor's currency; when it has none, the primary one if asked for.
+        /// </summary>
+        public Currency GetCachedCurrency(int portalID, bool primaryIfNotFound)
+        {
+            return GetCachedCurrency(Global.GetCurrentCulture(), portalID, primaryIfNotFound);
         }
 
         /// <summary>

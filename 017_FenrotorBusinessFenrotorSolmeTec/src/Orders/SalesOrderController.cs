@@ -9,7 +9,7 @@ using Fenrotor.Data.Linq;
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
-    public class SalesOrderController : ControllerBase<SalesOrder, DataContextManager>
+    public partial class SalesOrderController : ControllerBase<SalesOrder, DataContextManager>
     {
         public SalesOrderController() : base() { }
 

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using Modules = DotNetNuke.Entities.Modules;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
+using static Fenrotor.Business.Fenrotor.SolmeTec.Global;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals
 {
