@@ -28,6 +28,7 @@ namespace Telerik.Web.UI
         public bool Selected { get; set; }
         public bool Expanded { get; set; }
         public object DataItem { get; set; }
+        public CssStyleCollection Style { get; } = new System.Web.UI.AttributeCollection(new StateBag()).CssStyle;
 
         protected List<TItem> ChildList
         {
@@ -42,6 +43,7 @@ namespace Telerik.Web.UI
             foreach (var item in visible)
             {
                 if (!string.IsNullOrEmpty(item.CssClass)) writer.AddAttribute(HtmlTextWriterAttribute.Class, item.CssClass);
+                if (item.Style.Count > 0) writer.AddAttribute(HtmlTextWriterAttribute.Style, item.Style.Value);
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
                 if (!string.IsNullOrEmpty(item.NavigateUrl) && item.Enabled) writer.AddAttribute(HtmlTextWriterAttribute.Href, resolve(item.NavigateUrl));
                 if (!string.IsNullOrEmpty(item.Target)) writer.AddAttribute(HtmlTextWriterAttribute.Target, item.Target);
@@ -192,9 +194,23 @@ namespace Telerik.Web.UI
 
     public class RadTreeNodeCollection : NavigationItemCollection<RadTreeNode>
     {
+        private readonly RadTreeNode owner;
+
         public RadTreeNodeCollection()
         {
             Children = i => i.Nodes;
+        }
+
+        internal RadTreeNodeCollection(RadTreeNode owner) : this()
+        {
+            this.owner = owner;
+        }
+
+        /// <summary>Adds the node and makes this collection's node (null at the tree's top) its parent.</summary>
+        public new void Add(RadTreeNode node)
+        {
+            node.ParentNode = owner;
+            base.Add(node);
         }
 
         public RadTreeNode FindNodeByValue(string value)
@@ -224,7 +240,14 @@ namespace Telerik.Web.UI
             NavigateUrl = navigateUrl;
         }
 
-        public RadTreeNodeCollection Nodes { get; } = new RadTreeNodeCollection();
+        private RadTreeNodeCollection nodes;
+
+        public RadTreeNodeCollection Nodes
+        {
+            get { return nodes ?? (nodes = new RadTreeNodeCollection(this)); }
+        }
+
+        public RadTreeNode ParentNode { get; internal set; }
         public bool Checked { get; set; }
     }
 

@@ -57,10 +57,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 .Where(pv => ProductController.Matches(query, pv.SKU, pv.Name, null) || ProductController.Matches(query, pv.PartNumber, null, null)).ToList();
         }
 
-        public IQueryable<ProductVariant> GetActivePublishedProductVariants(int productID)
+        public List<ProductVariant> GetActivePublishedProductVariants(int productID)
         {
             var now = DateTime.UtcNow;
-            return this.GetActiveProductVariants(productID).Where(pv => pv.Published && (pv.StartDate == null || pv.StartDate <= now) && (pv.StopDate == null || pv.StopDate >= now));
+            return this.GetActiveProductVariants(productID).Where(pv => pv.Published && (pv.StartDate == null || pv.StartDate <= now) && (pv.StopDate == null || pv.StopDate >= now)).ToList();
         }
 
         public IQueryable<ProductVariant> GetActivePublishedProductVariants(List<int> productIDs)
