@@ -6,22 +6,13 @@ using System.Configuration;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using DotNetNuke.Data;
 
 namespace Fenrotor.Host
 {
     public static class Database
     {
         public const string ConnectionStringName = "SiteSqlServer";
-
-        public static DbConnection Open()
-        {
-            var settings = ConfigurationManager.ConnectionStrings[ConnectionStringName];
-            var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
-            connection.ConnectionString = settings.ConnectionString;
-            connection.Open();
-            return connection;
-        }
 
         /// <summary>The database file named by the connection string ("Data Source"), under App_Data when relative.</summary>
         public static string FilePath(string appRoot)
@@ -59,21 +50,11 @@ namespace Fenrotor.Host
 
         private static void RunScripts(List<string> scripts)
         {
-            using (var connection = Open())
+            // DNN's own script runner splits the batches and replaces the tokens.
+            foreach (var script in scripts)
             {
-                foreach (var script in scripts)
-                {
-                    foreach (var batch in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
-                    {
-                        string sql = batch.Replace("{databaseOwner}", "dbo.").Replace("{objectQualifier}", "").Trim();
-                        if (sql.Length == 0) continue;
-                        using (var command = connection.CreateCommand())
-                        {
-                            command.CommandText = sql;
-                            command.ExecuteNonQuery();
-                        }
-                    }
-                }
+                string errors = DataProvider.Instance().ExecuteScript(File.ReadAllText(script));
+                if (errors.Length > 0) throw new InvalidOperationException(script + ": " + errors);
             }
         }
 
