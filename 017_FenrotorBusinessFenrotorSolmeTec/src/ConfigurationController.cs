@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Xml.Linq;
 
 using DotNetNuke.Common.Utilities;
 
+using Fenrotor.Data.Dnn;
 using Fenrotor.Data.Linq;
 using Fenrotor.Security.Cryptography;
 
@@ -142,8 +144,35 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             c.CommunicationSalesOrderReceiptEmailActive = true;
             c.CommunicationSalesOrderAlertEmailActive = true;
 
+            // The order mails' templates (CommunicationController.Mails.cs): subject and text body (a
+            // literal of blanks only between two tokens is dropped, so each line starts "\n- ");
+            // sender and recipient are the store's and the customer's (the store's for an alert).
+            const string order = "{xsl:value-of select=\"/Root/SalesOrder/SalesOrderNumber\"/}";
+            const string store = "{xsl:value-of select=\"/Root/General/StoreName\"/} ";
+            const string lines = "{xsl:for-each select=\"/Root/SalesOrder/SalesOrderDetails/SalesOrderDetail\"}\n- {xsl:value-of select=\"Quantity\"/} x {xsl:value-of select=\"SKU\"/}, {xsl:value-of select=\"ProductName\"/}: {xsl:value-of select=\"DisplayTotalAmount\"/}{/xsl:for-each}"
+                + "\nTotal: {xsl:value-of select=\"/Root/SalesOrder/TotalAmountFormatted\"/}";
+            c.CommunicationSalesOrderReceiptEmailTemplate = MailTemplate(store + "order " + order, "Thank you for your order " + order + "." + lines);
+            c.CommunicationSalesOrderInvoiceEmailTemplate = MailTemplate(store + "invoice " + order, "Invoice for order " + order + "." + lines + "\nBalance due: {xsl:value-of select=\"/Root/SalesOrder/BalanceDueFormatted\"/}");
+            c.CommunicationSalesOrderQuoteEmailTemplate = MailTemplate(store + "quote " + order, "Quote " + order + "." + lines);
+            c.CommunicationSalesOrderAlertEmailTemplate = MailTemplate("New order " + order, "Order " + order + "." + lines);
+            c.CommunicationSalesPaymentAlertEmailTemplate = MailTemplate("Payment for order " + order, "Payments for order " + order + ":"
+                + "{xsl:for-each select=\"/Root/SalesOrder/SalesPayments/salesPayment\"}\n- {xsl:value-of select=\"paymentMethodF\"/}: {xsl:value-of select=\"amountF\"/}{/xsl:for-each}"
+                + "\nBalance due: {xsl:value-of select=\"/Root/SalesOrder/BalanceDueFormatted\"/}");
+            c.CommunicationRightReceiptEmailTemplate = MailTemplate(store + "order " + order, "Your codes for order " + order + ":{xsl:for-each select=\"/Root/SalesOrder/Rights/Right\"}\n- {xsl:value-of select=\"Code\"/}{/xsl:for-each}");
+            c.CommunicationVoucherReceiptEmailTemplate = MailTemplate(store + "order " + order, "Your vouchers for order " + order + ":{xsl:for-each select=\"/Root/SalesOrder/Vouchers/Voucher\"}\n- {xsl:value-of select=\"Code\"/} ({xsl:value-of select=\"Amount\"/}){/xsl:for-each}");
+
             Insert(c);
             RemoveCache(portalID);
+        }
+
+        /// <summary>
+        /// A mail template as a data rule (From/To/Bcc left to the defaults) in the default locale,
+        /// which every culture falls back to.
+        /// </summary>
+        private static XElement MailTemplate(string subject, string textBody)
+        {
+            var rule = new XElement("rule", new XAttribute("type", "data"), new XElement("mail", new XElement("Subject", subject), new XElement("TextBody", textBody)));
+            return ContentLocale.SetValue(new XElement("locale"), ContentLocale.DefaultLocale, rule.ToString(SaveOptions.DisableFormatting));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const string OPERATION_CHANGE_CONTACT = "ChangeContact";
         public const string OPERATION_CHANGE_SHIPPING = "ChangeShipping";
         public const string OPERATION_PLACE_ORDER = "PlaceOrder";
-        public const string SalesOrderMethodCheckout = "Checkout";
+        public const string SalesOrderMethodCheckout = global::Fenrotor.Business.Fenrotor.SolmeTec.Global.SalesOrderMethod.Payment;
         public const string TEMPLATE_BREADCRUMB_LABEL = "BreadcrumbLabel";
         public const string TEMPLATE_BREADCRUMB_TEXT = "BreadcrumbText";
         public const string USER_PAYMENT = "UserPayment";
@@ -93,9 +93,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductReview = "ProductReview";
 		}
 
+		/// <summary>
+		/// The checkout's sales order method list value under which the order is paid by a
+		/// payment method (the other value is a purchase order).
+		/// </summary>
 		public static class OrderingRanks
 		{
-			public const string Global = "Global";
+			public const string Global = global::Fenrotor.Business.Fenrotor.SolmeTec.Global.SalesOrderMethod.Payment;
 		}
 
 		public static class PageTargets

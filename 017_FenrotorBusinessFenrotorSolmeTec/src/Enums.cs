@@ -54,6 +54,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     }
 
     /// <summary>
+    /// The GeneralPriceDisplayMode value that shows prices with tax, under the name a checkout display reads it by.
+    /// </summary>
+    public static class ProductPriceDisplayMode
+    {
+        public const int WithTax = (int)Configuration.PriceDisplayMode.AmountIncludesTax;
+    }
+
+    /// <summary>
     /// Values of Configuration.CheckoutPageViewMode under the names the screens use: one page (1) or several steps (2).
     /// </summary>
     public static class CheckoutPageViewMode
@@ -74,61 +82,81 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Debug = 8;
     }
 
+    /// <summary>
+    /// How long a gallery image fetched through the display handler may be kept (sent as
+    /// Global.QueryStringKeys.CacheLevel): by any cache, or as long as the page's menu.
+    /// </summary>
+    public enum CacheLevel
+    {
+        Public = 1,
+        Menu = 2
+    }
+
+    /// <summary>The product page's query-string action, as its Page_Load reads it: 1 adds to the cart,
+    /// 2 adds and goes to checkout, 3 adds to a wish list; the templates name the same action in
+    /// different words, so those names share a value.</summary>
     public enum PageAction
     {
-        AddToCart,
-        AddToWishList,
-        BuyNow,
-        Display,
-        OrderNow,
-        WishListAdd
+        AddToCart = 1,
+        AddToWishList = 3,
+        BuyNow = 2,
+        Display = 3,
+        OrderNow = 2,
+        WishListAdd = 3
     }
 
+    /// <summary>The showcase's rotation (module setting and Configuration store the number); the
+    /// templates name the same kind in different words, so those names share a value.</summary>
     public enum ProductShowcaseDisplayEffectType
     {
-        Buttons,
-        ButtonsOver,
-        Continous,
-        FromCode,
-        ItemByItem,
-        SlideShow,
-        Slideshow
+        ItemByItem = 0,
+        ButtonsOver = 1,
+        Continous = 1,
+        Buttons = 2,
+        SlideShow = 3,
+        Slideshow = 3,
+        FromCode = 4
     }
 
+    /// <summary>Which products the showcase shows (module setting and Configuration store the number):
+    /// 5 the custom product ID list, 6 the custom category ID list (SetSolmeTecProductShowcase);
+    /// the templates name the same mode in different words, so those names share a value.</summary>
     public enum ProductShowcaseModeType
     {
-        CategoryFeatured,
-        Custom,
-        CustomCategories,
-        CustomProducts,
-        CustomSelection,
-        Featured,
-        LastestProduct,
-        Latest,
-        Newest,
-        Oldest,
-        OldestProduct,
-        ProductCategory,
-        ProductIDList,
-        PromotedProduct,
-        Random,
-        RandomProduct,
-        StandardCategory,
-        StandardProduct
+        Featured = 1,
+        PromotedProduct = 1,
+        Newest = 2,
+        Latest = 2,
+        LastestProduct = 2,
+        Oldest = 3,
+        OldestProduct = 3,
+        Random = 4,
+        RandomProduct = 4,
+        CustomProducts = 5,
+        ProductIDList = 5,
+        StandardProduct = 5,
+        CustomSelection = 5,
+        CustomCategories = 6,
+        ProductCategory = 6,
+        StandardCategory = 6,
+        Custom = 6,
+        CategoryFeatured = 6
     }
 
+    /// <summary>The showcase's scroll direction (module setting and Configuration store the number),
+    /// numbered like the rotator's direction flags; Horizontal and Vertical are the two-way kinds.</summary>
     public enum ProductShowcaseScrollDirectionType
     {
-        Down,
-        Horizontal,
-        Left,
-        LeftRight,
-        NoRotating,
-        Random,
-        Right,
-        Up,
-        UpDown,
-        Vertical
+        NoRotating = 0,
+        Left = 1,
+        Right = 2,
+        LeftRight = 3,
+        Horizontal = 3,
+        Up = 4,
+        Down = 8,
+        UpDown = 12,
+        Vertical = 12,
+        Random = 16
     }
 
     /// <summary>
@@ -173,9 +201,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
     public enum PageActionType
     {
-        AddProductVariantToWishList,
-        CartAdd,
-        CartBuyNow
+        AddProductVariantToWishList = 3,
+        CartAdd = 1,
+        CartBuyNow = 2
     }
 
     public enum ProductListPageViewDisplayOrderType
@@ -198,16 +226,19 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Online
     }
 
+    /// <summary>The product page's query-string action (ProductDetail Standard12): 1 adds to the cart,
+    /// 2 adds and goes on to the wish list page, 3 puts the item on a wish list.</summary>
     public enum ProductDetailsPageAction
     {
-        AddToCart,
-        AddToSavedForLaterCart,
-        AddToWishList
+        AddToCart = 1,
+        AddToSavedForLaterCart = 3,
+        AddToWishList = 2
     }
 
+    /// <summary>The product page's wish-list action (ProductDetail Standard19), numbered as PageAction.</summary>
     public enum ProductPageAction
     {
-        AddToWishList
+        AddToWishList = 3
     }
 
     public enum TaxDisplayModeType

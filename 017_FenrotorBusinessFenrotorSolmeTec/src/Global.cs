@@ -61,7 +61,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const string ApplicationPath = FilePaths.ModuleFolder;
         public const string LocalResourcePath = FilePaths.ModuleFolder + "App_LocalResources/";
         public const string PaymentWebHandlerFilePath = FilePaths.ModuleFolder + "PaymentNotify.ashx";
-        public const string FenrotorDisplayTemplateBaseDirectory = FilePaths.ModuleFolder + "Portals/_default/Display/";
+        public const string FenrotorDisplayTemplateBaseDirectory = FilePaths.ModuleFolder + "Templates/Storefront/CartSummaryDisplay/";
         public const string DefaultGalleryFilePath = "Portals/";
         public const string StorefrontDataFolderPathSuffix = "/";
         public const string GalleryFolderPathSuffix = FolderNames.Gallery + "/";
@@ -157,6 +157,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return RouteUrl(parameters, null);
         }
 
+        /// <summary>
+        /// As RouteUrl(parameters), or, when useFriendlyUrl is false, the page URL with the
+        /// parameters as a plain query string.
+        /// </summary>
+        public static string RouteUrl(NameValueCollection parameters, bool useFriendlyUrl)
+        {
+            if (useFriendlyUrl) return RouteUrl(parameters);
+            string url = RouteUrl(new NameValueCollection());
+            string query = string.Join("&", parameters.AllKeys.Select(key => System.Web.HttpUtility.UrlEncode(key) + QueryStringValueDelimiter + System.Web.HttpUtility.UrlEncode(parameters[key])));
+            return url + (url.IndexOf('?') < 0 ? "?" : "&") + query;
+        }
+
         public static string RouteUrl(NameValueCollection parameters, NameValueCollection additionalParameters)
         {
             var pairs = new System.Collections.Generic.List<string>();
@@ -170,6 +182,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             var portalSettings = PortalSettings.Current;
             int tabID = portalSettings != null && portalSettings.ActiveTab != null ? portalSettings.ActiveTab.TabID : Null.NullInteger;
             return Globals.NavigateURL(tabID, "", pairs.ToArray());
+        }
+
+        /// <summary>
+        /// The address of the current portal's cart page (its home page when it has none).
+        /// </summary>
+        public static string GetCartLink()
+        {
+            return Globals.NavigateURL(GetLocalizedDefaultModuleTabID(PortalSettings.Current.PortalId, ModuleDefinitionNames.Cart));
         }
 
         public static string GetCurrentCulture()
@@ -204,6 +224,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return code != null
                 ? global::Fenrotor.Globalization.Country.GetCountryByIsoAlpha2Code(code)
                 : global::Fenrotor.Globalization.Country.GetActiveCountries().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The first active subdivision of the country; null without a country or subdivisions.
+        /// </summary>
+        public static global::Fenrotor.Globalization.Subdivision GetDefaultSubdivision(int portalID, global::Fenrotor.Globalization.Country country)
+        {
+            return country != null ? global::Fenrotor.Globalization.Subdivision.GetActiveSubdivisionsByCountryCode(country.IsoAlpha2Code).FirstOrDefault() : null;
         }
 
         /// <summary>
@@ -275,10 +303,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class CheckoutPageViewModes
 		{
 			public const int OnePage = CheckoutMode.OnePage;
+			public const int SinglePage = CheckoutMode.OnePage;
+			public const int MultiPage = CheckoutMode.MultiPage;
 		}
 
 		public static class CheckoutWizardFormItemIndex
 		{
+			public const string Wizard1 = "Wizard1";
 			public const string Wizard2 = "Wizard2";
 		}
 
@@ -299,7 +330,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class CommonPageActions
 		{
-			public const string DirectAddToCart = "DirectAddToCart";
+			public const string DirectAddToCart = PageActions.AddToCart;
 			public const string ShowProductDetails = "ShowProductDetails";
 		}
 
@@ -313,6 +344,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string HEADER_META_DESCRIPTION = MetaDescription;
 			// Between a session key and the portal id, as the comparison list is kept elsewhere.
 			public const string POSTFIX = "-";
+			// The container's title labels (plain and heading skins), as the other detail templates name them.
+			public const string VARIANT_TITLE = "lblTitle";
+			public const string VARIANT_TITLE_H1 = "lblPortletTitle";
 			public const string VIEWSTATE_DISPLAY_GALLERIES = "DisplayGalleries";
 			public const string VIEWSTATE_DISPLAY_GALLERIES_INDEX = "DisplayGalleriesIndex";
 			public const string VIEWSTATE_DETAILED_GALLERIES = "DetailedGalleries";
@@ -542,6 +576,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class DesktopModuleNames
 		{
 			public const string ProductDetail = "ProductDetail";
+			public const string ManageProduct = "ManageProduct";
 		}
 
 		public static class DisplayOrderSorts
@@ -632,15 +667,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ForwardSlash = "/";
 			public const string GalleryResource = "Gallery";
 			public const string GalleryRoot = "Gallery/";
-			public const string GlobalSharedResourceFile = "/DesktopModules/Fenrotor/SolmeTec/App_LocalResources/SharedResources.resx";
+			public const string GlobalSharedResourceFile = "/DesktopModules/SolmeTec/App_LocalResources/SharedResources.resx";
 			public const string LocalPaymentMethodTypeResourceFile = "LocalPaymentMethodTypeResourceFile";
 			public const string LocalRecurringIntervalTypeResourceFile = "LocalRecurringIntervalTypeResourceFile";
 			public const string LocalRecurringSalesOrderStatusTypeResourceFile = "LocalRecurringSalesOrderStatusTypeResourceFile";
-			public const string LocalResourceFile = "/DesktopModules/Fenrotor/SolmeTec/App_LocalResources/SharedResources.resx";
-			public const string LocalSharedResourceFile = "/DesktopModules/Fenrotor/SolmeTec/App_LocalResources/SharedResources.resx";
+			public const string LocalResourceFile = "/DesktopModules/SolmeTec/App_LocalResources/SharedResources.resx";
+			public const string LocalSharedResourceFile = "/DesktopModules/SolmeTec/App_LocalResources/SharedResources.resx";
 			public const string LocalTemplateResourceFile = "LocalTemplateResourceFile";
 			public const string LocalWishListTypeResourceFile = "LocalWishListTypeResourceFile";
-			public const string ModuleFolder = "/DesktopModules/Fenrotor/SolmeTec/";
+			public const string ModuleFolder = "/DesktopModules/SolmeTec/";
+
+			/// <summary>
+			/// The folder, under the module folder, that files posted through a portal's checkout form are saved in.
+			/// </summary>
+			public static string DynamicFormTemplateFolderFileName(int portalID)
+			{
+				return "AppData/Portals/" + portalID + "/" + DynamicFormFiles + "/";
+			}
+
 			public const string Next = "Next";
 			public const string PaymentNotifyLoader = "PaymentNotifyLoader";
 			public const string PortalImagesDefaultFolder = "PortalImagesDefaultFolder";
@@ -676,8 +720,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class GeneralValues
 		{
-			public const string SalesOrderMethodsTypePaymentValue = "SalesOrderMethodsTypePaymentValue";
-			public const string SalesOrderMethodsTypePostPaymentValue = "SalesOrderMethodsTypePostPaymentValue";
+			public const string SalesOrderMethodsTypePaymentValue = SalesOrderMethod.Payment;
+			public const string SalesOrderMethodsTypePostPaymentValue = SalesOrderMethod.PurchaseOrder;
 		}
 
 		public static class HttpMethodType
@@ -696,6 +740,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class LocalizedStrings
 		{
 			public const string ActionActive = "ActionActive";
+			public const string AvgPrice = "AvgPrice";
 			public const string CheckoutSalesOrderMethod_Cart = "CheckoutSalesOrderMethod_Cart";
 			public const string CheckoutSalesOrderMethod_Order = "CheckoutSalesOrderMethod_Order";
 			public const string ClosingParenthesis = "ClosingParenthesis";
@@ -726,6 +771,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Message_CreditCardInvalid = "Message_CreditCardInvalid";
 			public const string Message_CreditCardNumberInvalid = "Message_CreditCardNumberInvalid";
 			public const string Message_Default = "Message_Default";
+			public const string Message_CountryNotAllowed = "Message_CountryNotAllowed";
+			public const string Message_EmailAlreadyInUse = "Message_EmailAlreadyInUse";
+			public const string Message_InvalidAccountName = "Message_InvalidAccountName";
 			public const string Message_InvalidCreditCard = "Message_InvalidCreditCard";
 			public const string Message_InvalidRequest = "Message_InvalidRequest";
 			public const string Message_MissingUser = "Message_MissingUser";
@@ -742,6 +790,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Message_SavedSuccess = "Message_SavedSuccess";
 			public const string Message_ShippingMethodsUndefined = "Message_ShippingMethodsUndefined";
 			public const string Message_TransactionInvalid = "Message_TransactionInvalid";
+			public const string Message_UserNotFound = "Message_UserNotFound";
+			public const string Message_CurrentUserUndefined = "Message_CurrentUserUndefined";
 			public const string OpeningParenthesis = "OpeningParenthesis";
 			public const string SalesPriceText = "SalesPriceText";
 			public const string True = "True";
@@ -764,6 +814,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ManageWishList = "ManageWishList";
 			public const string ProductComparison = "ProductComparison";
 			public const string ProductDetail = "ProductDetail";
+			public const string ProductFilter = "ProductFilter";
 			public const string ProductList = "ProductList";
 			public const string ProductSelection = "ProductSelection";
 			public const string WishList = "WishList";
@@ -827,17 +878,22 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string BuyNow = "BuyNow";
 		}
 
+		/// <summary>The PageAction query-string values; the product page's Page_Load acts on "1" (add to
+		/// cart), "2" (add and go to checkout) and "3" (add to a wish list), as PageAction numbers them.
+		/// The others only show the page.</summary>
 		public static class PageActions
 		{
-			public const string AddItem = "AddItem";
-			public const string AddToCart = "AddToCart";
-			public const string AddToCartFromProductDetail = "AddToCartFromProductDetail";
-			public const string AddToWishList = "AddToWishList";
-			public const string BuyNow = "BuyNow";
-			public const string BuyNowFromProductDetail = "BuyNowFromProductDetail";
+			public const string AddItem = "1";
+			public const string AddToCart = "1";
+			public const string AddToCartFromProductDetail = "1";
+			public const string AddToWishList = "3";
+			public const string BuyNow = "2";
+			public const string BuyNowFromProductDetail = "2";
 			public const string Configure = "Configure";
 			public const string Edit = "Edit";
 			public const string QuickView = "QuickView";
+			public const string SigninRedirectToAddToWishList = "SigninRedirectToAddToWishList";
+			public const string ViewCart = "ViewCart";
 		}
 
 		public static class PageTargetNames
@@ -879,12 +935,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Current = "Current";
 		}
 
-		public static class PaymentGatewayResponseCodes
+		/// <summary>
+		/// Gateway answers as kept in SalesPayment.PaymentGatewayResponseCode: Act is a payment
+		/// waiting on the customer (redirect or form post), NotSupported the network/unsupported code.
+		/// </summary>
+		public enum PaymentGatewayResponseCodes
 		{
-			public const string Act = "Act";
-			public const string Declined = "Declined";
-			public const string Error = "Error";
-			public const string NotSupported = "NotSupported";
+			Act = PaymentGatewayResponseCodeType.Pending,
+			Declined = PaymentGatewayResponseCodeType.Declined,
+			Error = PaymentGatewayResponseCodeType.Error,
+			NotSupported = 300
 		}
 
 
@@ -892,11 +952,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		{
 			public const int Check = (int)PaymentMethodType.Check;
 			public const int Voucher = (int)PaymentMethodType.Voucher;
+			// Reward points redeemed at checkout are stored as payment method 16 (Checkout/Standard24, 25).
+			public const int Points = 16;
 		}
 
 		public static class PaymentOrigin
 		{
 			public const int Customer = 1;
+			public const int Order = Customer;
+			public const int Online = Customer;
+			public const int InStore = SalesPaymentOriginType.Local;
 		}
 
 		public enum PaymentReturnActionType
@@ -925,9 +990,20 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string String = "String";
 		}
 
+		/// <summary>
+		/// GeneralPriceDisplayMode values under the names Checkout/Standard13 reads them by: ISIP, the
+		/// prices shown with their tax.
+		/// </summary>
+		public enum ProductStorePriceDisplayMode
+		{
+			ISIP = (int)Configuration.PriceDisplayMode.AmountIncludesTax
+		}
+
 		public static class PriceDisplayModes
 		{
 			public const int AllPricesIncludeTax = (int)Configuration.PriceDisplayMode.AmountIncludesTax;
+			public const int Both = AllPricesIncludeTax;
+			public const int TaxIncluded = AllPricesIncludeTax;
 		}
 
 		public static class ProductAttributeType
@@ -964,6 +1040,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class QueryStringKeys
 		{
+			// The option selection keys (lower case) a product page drops when it links to another variant.
+			public const string AdditionalCategoryQueryKey = "id";
+			public const string SelectionModifierQueryKey = "p11_pvoid";
 			public const string BookingStartDate = "BookingStartDate";
 			public const string BookingStopDate = "BookingStopDate";
 			public const string CacheLevel = "CacheLevel";
@@ -974,6 +1053,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ManufacturerID = "ManufacturerID";
 			public const string MediaFile = "MediaFile";
 			public const string ModuleID = "ModuleID";
+			public const string MetaDescription = "description";
+			public const string MetaKeywords = "keywords";
+			public const string Name = "Name";
+			public const string Page = "Page";
+			public const string ProductUrlName = "ProductUrlName";
+			public const string UrlName = "UrlName";
 			public const string PageAction = "PageAction";
 			public const string PageMode = "PageMode";
 			public const string PageTarget = "PageTarget";
@@ -1035,9 +1120,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class QueryStringValues
 		{
-			public const string AddToList = "AddToList";
+			public const int AddToList = (int)PageAction.AddToWishList;
 			public const string PageActionAddToWishList = "PageActionAddToWishList";
 			public const string PageActionBuyNow = "PageActionBuyNow";
+			// The payment gateway returns to the checkout with the action its confirmation URL carries.
+			public const string Approved = ActionTypes.Payment;
+			public const string Declined = "Declined";
 
 			public static class ObjectType
 			{
@@ -1052,9 +1140,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			}
 		}
 
+		public static class ResourceManager
+		{
+			/// <summary>The text of a resource key, or the given default when the resources have none.</summary>
+			public static string GetString(string key, string resourceFile, string defaultValue)
+			{
+				string text = DotNetNuke.Services.Localization.Localization.GetString(key, resourceFile);
+				return string.IsNullOrEmpty(text) ? defaultValue : text;
+			}
+		}
+
 		public static class ResourceKeys
 		{
 			public const string CountryDescriptionPrefix = "CountryDescriptionPrefix";
+			// The checkout's separators and the coupon list's column, as Checkout/Standard24 reads them.
+			public const string Shared_ObjectPrefix = "-";
+			public const string Shared_ObjectDelimiter = "<br />";
+			public const string Storefront_Voucher = "CouponCode";
+			public const string Storefront_Voucher_CodePrefix = "";
 		}
 
 
@@ -1079,10 +1182,26 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const int Returned = 6;
 		}
 
+		/// <summary>
+		/// Values of the checkout's sales order method list: the number of the SalesOrderMethodType.
+		/// </summary>
 		public static class SalesOrderMethod
 		{
-			public const string Payment = "Payment";
-			public const string PurchaseOrder = "PurchaseOrder";
+			public const string Payment = "0";
+			public const string PurchaseOrder = "1";
+			public const string CreditCard = Payment;
+			public const string PaymentMethod = Payment;
+			public const string CashOnDelivery = PurchaseOrder;
+		}
+
+		/// <summary>
+		/// The sales order method list value of a sale paid at the checkout, under the names the
+		/// payment panel reads it by.
+		/// </summary>
+		public static class SalesMethod
+		{
+			public const string Online = SalesOrderMethod.Payment;
+			public const string W_in = SalesOrderMethod.Payment;
 		}
 
 		public enum SalesOrderMethodType
@@ -1096,9 +1215,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		}
 
 
+		public static class SalesOrderStatuses
+		{
+			// An order being checked out is still the cart.
+			public const int InProgress = SalesOrderStatusType.Cart;
+		}
+
 		public static class SalesOrderMethodTypes
 		{
-			public const string CheckoutSalesOrder = "CheckoutSalesOrder";
+			// The value of the checkout's "pay now" order method (see SalesOrderMethod).
+			public const string CheckoutSalesOrder = SalesOrderMethod.Payment;
 		}
 
 		public static class SalesOrderMethods
@@ -1165,6 +1291,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const int Recurring = 4;
 		}
 
+		public static class SalesPaymentOrigins
+		{
+			public const int Buyer = SalesPaymentOrigin.Storefront;
+		}
+
 		public static class SalesPaymentStatusType
 		{
 			public const int Payment = 1;
@@ -1208,6 +1339,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductComparisonList = "ProductComparisonList";
 			public const string ProductSearchTerm = "ProductSearchTerm";
 			public const string ProductVariantSearchTerm = "ProductVariantSearchTerm";
+			public const string RecentlyViewedProductVariants = "RecentlyViewedProductVariants";
 			public const string TransactionToken = "TransactionToken";
 			public const string UserContext = "UserContext";
 			public const string UserPayment = "UserPayment";
@@ -1351,6 +1483,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class UserContextType
 		{
 			public const int Admin = 1;
+			public const int Manager = Admin;
 		}
 
 		public static class UserContexts

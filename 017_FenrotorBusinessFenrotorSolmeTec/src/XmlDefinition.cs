@@ -44,9 +44,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const string _Profile = "Profile";
         public const string _ProfileProperties = "ProfileProperties";
         public const string _Role = "Role";
+        public const string _Right = "Right";
+        public const string _Rights = "Rights";
         public const string _Roles = "Roles";
         public const string _Root = "Root";
         public const string _SKU = "SKU";
+        public const string _SalesOrder = "SalesOrder";
+        public const string _SalesOrderDetails = "SalesOrderDetails";
+        public const string _SalesPayments = "SalesPayments";
         public const string _Store = "Store";
         public const string _StoreName = "StoreName";
         public const string _Street = "Street";
@@ -61,6 +66,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const string _Url = "Url";
         public const string _UserID = "UserID";
         public const string _Username = "Username";
+        public const string _Voucher = "Voucher";
+        public const string _Vouchers = "Vouchers";
         public const string _Warehouse = "Warehouse";
         public const string _WarehouseID = "WarehouseID";
     }

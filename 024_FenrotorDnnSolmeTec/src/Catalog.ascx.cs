@@ -39,7 +39,7 @@ namespace Fenrotor.Dnn.SolmeTec
 							string tempValue;
 
 							r = null;
-							tempValue = dr["RecordType"].ToString().ToLower();
+							tempValue = dr["Action"].ToString().ToLower();
 							if (tempValue == "insert")
 							{
 								r = new Product();
@@ -72,7 +72,7 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 							else
 							{
-								// Rows with an unrecognised RecordType are skipped silently but
+								// Rows with an unrecognised Action are skipped silently but
 								// still counted.
 								continue;
 							}

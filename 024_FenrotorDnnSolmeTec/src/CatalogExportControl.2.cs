@@ -214,14 +214,14 @@ namespace Fenrotor.Dnn.SolmeTec
                     row["max_booking_date"] = productVariant.MaxBookingDate != null ? TimeZoneInfo.ConvertTimeFromUtc((DateTime)productVariant.MaxBookingDate, this.PortalSettings.TimeZone).ToString("yyy-MM-ddTHH:mm:ss") : null;
                     // Booking times are written as time of day only and are not shifted to the
                     // portal time zone, unlike the booking dates above.
-                    row["max_booking_time"] = productVariant.MaxBookingTime != null ? ((DateTime)productVariant.MaxBookingTime).ToString("HH:mm:ss") : null;
+                    row["max_booking_time"] = productVariant.MaxBookingTime != null ? ((TimeSpan)productVariant.MaxBookingTime).ToString(@"hh\:mm\:ss") : null;
                     row["max_inventory"] = productVariant.MaxInventory;
                     row["max_order_quantity"] = productVariant.MaxOrderQuantity;
                     row["max_order_unit"] = productVariant.MaxOrderUnit;
                     row["meta_description"] = ContentLocale.GetValue(productVariant.MetaDescription);
                     row["meta_keywords"] = ContentLocale.GetValue(productVariant.MetaKeywords);
                     row["min_booking_date"] = productVariant.MinBookingDate != null ? TimeZoneInfo.ConvertTimeFromUtc((DateTime)productVariant.MinBookingDate, this.PortalSettings.TimeZone).ToString("yyy-MM-ddTHH:mm:ss") : null;
-                    row["min_booking_time"] = productVariant.MinBookingTime != null ? ((DateTime)productVariant.MinBookingTime).ToString("HH:mm:ss") : null;
+                    row["min_booking_time"] = productVariant.MinBookingTime != null ? ((TimeSpan)productVariant.MinBookingTime).ToString(@"hh\:mm\:ss") : null;
                     row["min_inventory"] = productVariant.MinInventory;
                     row["min_order_quantity"] = productVariant.MinOrderQuantity;
                     row["min_order_unit"] = productVariant.MinOrderUnit;

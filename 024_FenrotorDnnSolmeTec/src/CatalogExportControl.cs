@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec
 			IQueryable<Warehouse> warehouses = warehouseController.GetActiveWarehouses(base.PortalId);
 			IOrderedQueryable<Warehouse> orderedQueryable = warehouses.OrderBy((Warehouse warehouse) => warehouse.WarehouseID);
 			DataTable dataTable = new DataTable();
-			dataTable.Columns.Add("ExportKey");
+			dataTable.Columns.Add("Crude");
 			dataTable.Columns.Add("WarehouseID");
 			dataTable.Columns.Add("WarehouseKey");
 			dataTable.Columns.Add("City");
@@ -147,7 +147,7 @@ namespace Fenrotor.Dnn.SolmeTec
 			foreach (Warehouse current in orderedQueryable)
 			{
 				DataRow dataRow = dataTable.NewRow();
-				dataRow["ExportKey"] = "";
+				dataRow["Crude"] = "";
 				dataRow["WarehouseID"] = current.WarehouseID;
 				dataRow["WarehouseKey"] = current.WarehouseKey;
 				dataRow["City"] = current.City;

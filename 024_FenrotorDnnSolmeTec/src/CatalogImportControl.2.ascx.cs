@@ -26,8 +26,8 @@ namespace Fenrotor.Dnn.SolmeTec
             var rowNumber = 1;
 
             var productComponentController = new ProductComponentController();
-            // note: cache with urlName as key
-            var productComponentsLookup = productComponentController.GetProductComponents(PortalId).ToLookup(pc => pc.UrlName);
+            // note: cache with key as key
+            var productComponentsLookup = productComponentController.GetProductComponents(PortalId).ToLookup(pc => pc.ProductComponentKey);
             // note: cache with sku as key
             var productVariantsLookup = new ProductVariantController().GetActiveProductVariantsByPortal(PortalId).ToLookup(pv => pv.SKU);
 
@@ -299,9 +299,9 @@ namespace Fenrotor.Dnn.SolmeTec
 
             var pcController = new ProductCategoryController();
             // note: cache with urlName as key
-            var categoriesLookup = new CategoryController().GetAll(PortalId).ToLookup(c => c.UrlName);
+            var categoriesLookup = new CategoryController().GetAll(PortalId).ToLookup(c => Fenrotor.Data.Dnn.ContentLocale.GetValue(c.UrlName));
             // note: cache with urlName as key
-            var productsLookup = new ProductController().GetActiveProducts(PortalId).ToLookup(p => p.UrlName);
+            var productsLookup = new ProductController().GetActiveProducts(PortalId).ToLookup(p => Fenrotor.Data.Dnn.ContentLocale.GetValue(p.UrlName));
 
             // insert or update each row
             using (var transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = IsolationLevel.ReadCommitted }))

@@ -290,9 +290,9 @@ namespace Fenrotor.Dnn.SolmeTec
                         }
 
                         component.DisplayOrder = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423596)].ToString());
-                        // Enum.ToObject does not check that the number is a defined
-                        // ProductComponentType. Any integer in the cell is stored unchanged.
-                        component.ComponentType = (int)(ProductComponentType)Enum.ToObject(typeof(ProductComponentType), int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423624)].ToString()));
+                        // The number is not checked against the ProductComponentType values. Any
+                        // integer in the cell is stored unchanged.
+                        component.ComponentType = (int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423624)].ToString()));
                         component.Name = ContentLocale.SetValue(component.Name, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423654)].ToString());
                         // An empty key cell gets a new GUID, so every component gets a non-empty
                         // key. Repeated imports of the same keyless row therefore produce

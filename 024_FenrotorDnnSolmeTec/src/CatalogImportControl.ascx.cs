@@ -184,12 +184,12 @@ namespace Fenrotor.Dnn.SolmeTec
 		private int ProcessProductAttributeRows(System.Data.DataTable dt)
 		{
 			Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeController productAttributeController = new Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeController();
-			// Build hash of SKU to ProductID
+			// Build hash of key to ProductID
 			// This will speed up processing of ProductAttribute rows
 			// Given how many products and variants there are, do in-memory hashing in advance
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.Product> productLookup = new Fenrotor.Business.Fenrotor.SolmeTec.ProductController().GetActiveProducts(this.PortalId).ToLookup(product => product.Sku);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.Product> productLookup = new Fenrotor.Business.Fenrotor.SolmeTec.ProductController().GetActiveProducts(this.PortalId).ToLookup(product => product.ProductKey);
 			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> productVariantLookup = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController().GetActiveProductVariantsByPortal(this.PortalId).ToLookup(pv => pv.Sku);
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeDefinition> attributeDefinitionLookup = new Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeDefinitionController().GetProductAttributeDefinitions(this.PortalId).ToLookup(pad => pad.AttributeName);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeDefinition> attributeDefinitionLookup = new Fenrotor.Business.Fenrotor.SolmeTec.ProductAttributeDefinitionController().GetProductAttributeDefinitions(this.PortalId).ToLookup(pad => Fenrotor.Data.Dnn.ContentLocale.GetValue(pad.Name));
 			int rowNumber = 1;
 			// All rows commit together or not at all.
 			using (System.Transactions.TransactionScope tso = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, new System.Transactions.TransactionOptions() { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted }))

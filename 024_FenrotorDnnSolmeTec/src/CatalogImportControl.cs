@@ -23,10 +23,10 @@ namespace Fenrotor.Dnn.SolmeTec
             // Name lookups are built once, before any row is processed. A name only matches items
             // that existed when the import started. ToLookup keeps duplicate names, and the first
             // match is the one used.
-            ILookup<string, Product> productLookup = productController.GetActiveProducts(PortalId).ToLookup(x => x.Name);
-            ILookup<string, Distributor> distributorLookup = (new DistributorController()).GetDistributors(PortalId).ToLookup(x => x.Name);
-            ILookup<string, Manufacturer> manufacturerLookup = (new ManufacturerController()).GetManufacturers(PortalId).ToLookup(x => x.Name);
-            ILookup<string, Warehouse> warehouseLookup = (new WarehouseController()).GetActiveWarehouses(PortalId).ToLookup(x => x.Name);
+            ILookup<string, Product> productLookup = productController.GetActiveProducts(PortalId).ToLookup(x => Fenrotor.Data.Dnn.ContentLocale.GetValue(x.Name));
+            ILookup<string, Distributor> distributorLookup = (new DistributorController()).GetDistributors(PortalId).ToLookup(x => Fenrotor.Data.Dnn.ContentLocale.GetValue(x.Name));
+            ILookup<string, Manufacturer> manufacturerLookup = (new ManufacturerController()).GetManufacturers(PortalId).ToLookup(x => Fenrotor.Data.Dnn.ContentLocale.GetValue(x.Name));
+            ILookup<string, Warehouse> warehouseLookup = (new WarehouseController()).GetActiveWarehouses(PortalId).ToLookup(x => Fenrotor.Data.Dnn.ContentLocale.GetValue(x.Name));
             // Starts at 1 and is raised before each row, so the first data row is reported as line
             // 2. The catch block uses it to name the failing row, and the return value subtracts
             // the 1 back out.

@@ -40,7 +40,8 @@ namespace Fenrotor.Dnn.SolmeTec
         }
 
         /// <summary>
-        /// Fills the list from the template folder (app-relative, or absolute from the site root).
+        /// Fills the list from the template folder (app-relative, or absolute from the site root); its
+        /// App_LocalResources folder holds the templates' texts, not a template.
         /// With showNone an empty first item stands for "no template chosen". The portal's own
         /// templates (the folder under the module's Portals/{PortalId}/) come before the shared
         /// ones; a name found in both is listed once, as the loaders take the portal's first.
@@ -78,7 +79,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     continue;
                 }
 
-                var templates = Directory.GetDirectories(physicalFolder).Select(d => new { Name = Path.GetFileName(d), Path = virtualFolder + Path.GetFileName(d) + "/" })
+                var templates = Directory.GetDirectories(physicalFolder).Where(d => Path.GetFileName(d) != "App_LocalResources").Select(d => new { Name = Path.GetFileName(d), Path = virtualFolder + Path.GetFileName(d) + "/" })
                     .Concat(Directory.GetFiles(physicalFolder, "*.ascx").Select(f => new { Name = Path.GetFileNameWithoutExtension(f), Path = virtualFolder + Path.GetFileName(f) }))
                     .OrderBy(t => t.Name, StringComparer.OrdinalIgnoreCase);
 
@@ -94,12 +95,12 @@ namespace Fenrotor.Dnn.SolmeTec
     }
 
     /// <summary>
-    /// The template folders (Portals/_default/Display/{Family}) of the display families that a
-    /// settings screen names by type.
+    /// The template folders (Templates/Storefront/{Family}Display, where their modules load them
+    /// from) of the display families that a settings screen names by type.
     /// </summary>
     public static class DisplayTemplateType
     {
-        public const string ProductSearch = Global.FenrotorDisplayTemplateBaseDirectory + "ProductSearch";
-        public const string ProductShowcase = Global.FenrotorDisplayTemplateBaseDirectory + "ProductShowcase";
+        public const string ProductSearch = Global.FilePaths.ModuleFolder + "Templates/Storefront/ProductSearchDisplay";
+        public const string ProductShowcase = Global.FilePaths.ModuleFolder + "Templates/Storefront/ProductShowcaseDisplay";
     }
 }

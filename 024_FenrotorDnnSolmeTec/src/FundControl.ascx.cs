@@ -247,6 +247,14 @@ namespace Fenrotor.Dnn.SolmeTec
         }
 
         /// <summary>
+        /// The fund list is the funds of this module's portal.
+        /// </summary>
+        protected void FundObjectDataSource_Selecting(object sender, ObjectDataSourceSelectingEventArgs e)
+        {
+            e.InputParameters["portalID"] = PortalId;
+        }
+
+        /// <summary>
         /// Handles the RowDataBound event of the FundGridView control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>

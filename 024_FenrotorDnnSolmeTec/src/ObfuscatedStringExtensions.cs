@@ -11,4 +11,16 @@ namespace Fenrotor.Dnn.SolmeTec
             return null;
         }
     }
+
+    /// <summary>
+    /// <c>EncodedStrings.Get(n)</c>: another hidden string lookup of the first commit. Its table is
+    /// not in the first commit either; it holds no strings and answers null.
+    /// </summary>
+    public static class EncodedStrings
+    {
+        public static string Get(int key)
+        {
+            return null;
+        }
+    }
 }

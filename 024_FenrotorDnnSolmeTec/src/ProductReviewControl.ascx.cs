@@ -282,7 +282,7 @@ namespace Fenrotor.Dnn.SolmeTec
             }
             productReview.UserHostAddress = UserHostAddressLabel.Text;
             productReview.ProductID = (int)ProductID;
-            productReview.OverallRating = Convert.ToInt32(OverallRatingDnnRating.Value);
+            productReview.OverallRating = System.Convert.ToInt32(OverallRatingDnnRating.Value);
             productReview.Title = ContentLocale.SetValue(productReview.Title, TitleTextBox.Text);
             productReview.Comment = ContentLocale.SetValue(productReview.Comment, CommentTextBox.Text);
             productReview.UpdateDate = DateTime.UtcNow;

@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec
 		public override void LoadSettings()
 		{
 			// Index 0 of this list is treated below as "no template chosen".
-			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Native/DisplayTemplates/ProductDetail", true, true, true);
+			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Templates/Storefront/ProductDetailDisplay", true, true, true);
 
 			// Matched by display text because that is what gets stored; an unknown stored name
 			// leaves the default selection.

@@ -22,7 +22,7 @@ namespace Fenrotor.Dnn.SolmeTec
 		{
 			// Populate's flags are passed as they stand; index 0 of the list is treated below as
 			// "no template chosen".
-			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Native/DisplayTemplates/ProductFilter", true, true, true);
+			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Templates/Storefront/ProductFilterDisplay", true, true, true);
 
 			// The stored value is the template's display text, so it is matched by text; a name
 			// missing from the list leaves the default selection.

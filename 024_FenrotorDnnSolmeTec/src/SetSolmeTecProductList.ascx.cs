@@ -25,7 +25,7 @@ namespace Fenrotor.Dnn.SolmeTec
 		{
 			// Populate's three boolean flags are passed as they stand; index 0 of the list is
 			// treated below as "no template chosen".
-			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Native/DisplayTemplates/ProductList", true, true, true);
+			this.DisplayTemplateDropDownList.Populate("DesktopModules/SolmeTec/Templates/Storefront/ProductListDisplay", true, true, true);
 
 			// The stored setting is the template's display text, so it is matched by text; a
 			// stored name no longer in the list leaves the default selection.

@@ -432,6 +432,15 @@ namespace Fenrotor.Dnn.SolmeTec
         /// Builds the edit link and the name and address cells of each data row, and attaches a
         /// confirmation prompt to the delete button.
         /// </summary>
+        /// <summary>
+        /// The list shows the signed-in user's own records: the data source's userID is this
+        /// module's user.
+        /// </summary>
+        protected void UserAddressObjectDataSource_Selecting(object sender, ObjectDataSourceSelectingEventArgs e)
+        {
+            e.InputParameters["userID"] = this.UserId;
+        }
+
         protected void UserAddressGridView_RowDataBound(object sender, GridViewRowEventArgs e)
         {
             if (e.Row.RowType == DataControlRowType.DataRow)

@@ -375,6 +375,15 @@ namespace Fenrotor.Dnn.SolmeTec
             recurringSalesOrder.UpdateDate = DateTime.UtcNow;
         }
 
+        /// <summary>
+        /// The list shows the signed-in user's own records: the data source's userID is this
+        /// module's user.
+        /// </summary>
+        protected void RecurringSalesOrderObjectDataSource_Selecting(object sender, ObjectDataSourceSelectingEventArgs e)
+        {
+            e.InputParameters["userID"] = this.UserId;
+        }
+
         protected void RecurringSalesOrderGridView_RowDataBound(object sender, GridViewRowEventArgs e)
         {
             if (e.Row.RowType == DataControlRowType.DataRow)
@@ -490,7 +499,7 @@ namespace Fenrotor.Dnn.SolmeTec
             {
                 UserPaymentDropDownListControl.SelectedValue = recurringSalesOrder.UserPaymentID.ToString();
             }
-            ShippingMethodIDLabel.Text = (recurringSalesOrder.ShippingMethodID == null) ? "" : new ShippingMethodController().GetShippingMethod(recurringSalesOrder.ShippingMethodID.Value).Name.GetValue();
+            ShippingMethodIDLabel.Text = (recurringSalesOrder.ShippingMethodID == null) ? "" : ContentLocale.GetValue(new ShippingMethodController().GetShippingMethod(recurringSalesOrder.ShippingMethodID.Value).Name);
             ShippingFirstNameTextBox.Text = recurringSalesOrder.ShippingFirstName;
             ShippingLastNameTextBox.Text = recurringSalesOrder.ShippingLastName;
             ShippingCompanyTextBox.Text = recurringSalesOrder.ShippingCompany;

@@ -134,7 +134,7 @@ namespace Fenrotor.Dnn.SolmeTec
             protected void Page_Load(object sender, EventArgs e)
             {
                 if (DotNetNuke.Framework.AJAX.IsInstalled()) DotNetNuke.Framework.AJAX.RegisterScriptManager();
-                ScriptManager.RegisterClientScriptInclude(Page, Page.GetType(), Literal.UtilityAppearCssClickJsIncludeKey, ResolveUrl("~/DesktopModules/Fenrotor.Dnn.SolmeTec/Js/Fenrotor.Utility.AppearCssClick.js"));
+                ScriptManager.RegisterClientScriptInclude(Page, Page.GetType(), "Fenrotor.Utility.AppearCssClick", ResolveUrl("~/DesktopModules/Fenrotor.Dnn.SolmeTec/Js/Fenrotor.Utility.AppearCssClick.js"));
                 ScriptManager.RegisterClientScriptBlock(Page, Page.GetType(), "Fenrotor.Dnn.SolmeTec.ViewSolmeTecManageWishList", @"$(document).ready(function() {
                 $('.Fenrotor_ModalOpenLink').appearCssClick(); });", true);
 
@@ -459,6 +459,15 @@ namespace Fenrotor.Dnn.SolmeTec
 
             #region List Handlers
 
+        /// <summary>
+        /// The list shows the signed-in user's own records: the data source's userID is this
+        /// module's user.
+        /// </summary>
+        protected void WishListObjectDataSource_Selecting(object sender, ObjectDataSourceSelectingEventArgs e)
+        {
+            e.InputParameters["userID"] = this.UserId;
+        }
+
             protected void WishListGridView_RowDeleting(object sender, GridViewDeleteEventArgs e)
             {
                 e.Cancel = true;
@@ -585,7 +594,7 @@ namespace Fenrotor.Dnn.SolmeTec
                             dataRow["ProductImageWidth"] = Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
                             if (gallery != null)
                             {
-                                dataRow["ProductImageUrl"] = File.PortalRoot + PortalId + File.GalleryImagesFolder + "Thumbnails/" + ContentLocale.GetValue(gallery.MediaFile);
+                                dataRow["ProductImageUrl"] = Global.FilePaths.PortalsRootFolder + PortalId + Global.FilePaths.UploadedGalleryFilesFolderView_ConcatFragment + "Thumbnails/" + ContentLocale.GetValue(gallery.MediaFile);
                                 dataRow["ProductImageAlt"] = ContentLocale.GetValue(gallery.AlternateText);
                                 dataRow["ProductImageVisible"] = true;
                             }

@@ -32,6 +32,7 @@ namespace SqlServer.StandIn
     public sealed class SqlStandInConnection : DbConnection
     {
         private string connectionString;
+        private System.Transactions.Transaction enlisted;
 
         static SqlStandInConnection() { TSqlFunctions.Register(); }
 
@@ -74,6 +75,8 @@ namespace SqlServer.StandIn
             if (!builder.ContainsKey("Journal Mode")) builder["Journal Mode"] = "WAL";
             Inner = new SqliteConnection(builder.ConnectionString);
             Inner.Open();
+            // SQLite, like SqlClient, enlists by itself on Open in the current TransactionScope.
+            enlisted = System.Transactions.Transaction.Current;
             using (var pragma = Inner.CreateCommand())
             {
                 // Concurrent connections wait for each other, as SQL Server's locks do, and an
@@ -89,6 +92,7 @@ namespace SqlServer.StandIn
             {
                 Inner.Dispose();
                 Inner = null;
+                enlisted = null;
             }
         }
 
@@ -96,6 +100,19 @@ namespace SqlServer.StandIn
         {
             if (State != ConnectionState.Open) throw new InvalidOperationException("The connection is not open.");
             return new SqlStandInTransaction(this, Inner.BeginTransaction());
+        }
+
+        /// <summary>
+        /// Joins the ambient TransactionScope (as LINQ to SQL asks when one is open): SQLite's own
+        /// enlistment begins a transaction here and commits or rolls it back with the scope. The
+        /// transaction already joined on Open is joined once, as SqlClient does.
+        /// </summary>
+        public override void EnlistTransaction(System.Transactions.Transaction transaction)
+        {
+            if (State != ConnectionState.Open) throw new InvalidOperationException("The connection is not open.");
+            if (transaction != null && transaction.Equals(enlisted)) return;
+            Inner.EnlistTransaction(transaction);
+            enlisted = transaction;
         }
 
         protected override DbCommand CreateDbCommand() { return new SqlStandInCommand { Connection = this }; }

@@ -337,6 +337,7 @@ namespace Telerik.Web.UI
 
     /// <summary>A date box: SelectedDate is the posted date (null when empty), kept within MinDate..MaxDate;
     /// special days that are not selectable are refused.</summary>
+    [ValidationProperty("SelectedDate")]
     public class RadDatePicker : WebControl, IPostBackDataHandler
     {
         public RadDatePicker() : base(HtmlTextWriterTag.Input)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Web;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using DotNetNuke.Data;
@@ -31,18 +29,7 @@ namespace Fenrotor.Checkout.Tests
             HttpRuntime.Cache.Remove("");
             configSystem.SetValue(null, appConfig);
 
-            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RemoteServices/make-ca.sh"));
-            using (Process make = Process.Start(new ProcessStartInfo("sh", "\"" + script + "\"") { UseShellExecute = false }))
-                make.WaitForExit();
-            try
-            {
-                server = new Server(Server.DefaultPort, null);
-                server.Start();
-            }
-            catch (SocketException)
-            {
-                server = null;
-            }
+            server = Server.StartUnlessRunning(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RemoteServices/make-ca.sh")));
         }
 
         public void Dispose()

@@ -27,9 +27,7 @@ namespace Fenrotor.Host.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "host", "start.sh"))) dir = Path.GetDirectoryName(dir);
             HostDir = Path.Combine(dir, "host");
-            Assert.Equal(0, Run("../stubs/RemoteServices/make-ca.sh"));
-            try { remote = new RemoteServices.Server(RemoteServices.Server.DefaultPort, null); remote.Start(); }
-            catch (System.Net.Sockets.SocketException) { remote = null; }
+            remote = RemoteServices.Server.StartUnlessRunning(Path.Combine(dir, "stubs", "RemoteServices", "make-ca.sh"));
             File.Delete(Path.Combine(HostDir, "App_Data", "site.db"));
             if (Directory.Exists(Path.Combine(HostDir, "Data"))) Directory.Delete(Path.Combine(HostDir, "Data"), true);
             Assert.Equal(0, Run("start.sh"));
@@ -84,7 +82,7 @@ namespace Fenrotor.Host.Tests
                 return reader.ReadToEnd();
         }
 
-        /// <summary>The values a browser would post from the page's form: inputs, checked boxes, selected options.</summary>
+        /// <summary>The values a browser would post from the page's form: inputs, checked boxes, text areas, selected options.</summary>
         public static Dictionary<string, string> Form(string html)
         {
             var fields = new Dictionary<string, string>();
@@ -94,6 +92,8 @@ namespace Fenrotor.Host.Tests
                 if (name == null || type == "submit" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked"))) continue;
                 fields[name] = Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : "");
             }
+            foreach (Match area in Regex.Matches(html, "<textarea [^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                fields[Attribute(area.Value, "name")] = HttpUtility.HtmlDecode(area.Groups[1].Value);
             foreach (Match select in Regex.Matches(html, "<select [^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 // As a browser: the selected option, else the first; a list without options is not sent.
@@ -122,6 +122,15 @@ namespace Fenrotor.Host.Tests
             return Post(OptimizerPage, fields);
         }
 
+        public void Execute(string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(HostDir, "App_Data", "site.db")))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand()) { command.CommandText = sql; command.ExecuteNonQuery(); }
+            }
+        }
+
         public string Scalar(string sql)
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(HostDir, "App_Data", "site.db")))
@@ -138,7 +147,7 @@ namespace Fenrotor.Host.Tests
         }
     }
 
-    public class HostTests : IClassFixture<HostFixture>
+    public partial class HostTests : IClassFixture<HostFixture>
     {
         private readonly HostFixture host;
 

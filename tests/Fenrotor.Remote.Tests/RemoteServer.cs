@@ -1,9 +1,7 @@
 namespace Fenrotor.Remote.Tests
 {
     using System;
-    using System.Diagnostics;
     using System.IO;
-    using System.Net.Sockets;
     using Fenrotor.Gateway;
     using RemoteServices;
     using Xunit;
@@ -21,20 +19,7 @@ namespace Fenrotor.Remote.Tests
             // Reads app.config's proxy now: a processor assembly that loads System.Web's
             // configuration later would leave the default proxy unset.
             System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
-            string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RemoteServices/make-ca.sh"));
-            using (Process make = Process.Start(new ProcessStartInfo("sh", "\"" + script + "\"") { UseShellExecute = false }))
-            {
-                make.WaitForExit();
-            }
-            try
-            {
-                this.server = new Server(Server.DefaultPort, null);
-                this.server.Start();
-            }
-            catch (SocketException)
-            {
-                this.server = null;
-            }
+            this.server = Server.StartUnlessRunning(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/RemoteServices/make-ca.sh")));
         }
 
         public void Dispose()

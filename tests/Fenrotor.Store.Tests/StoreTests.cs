@@ -237,6 +237,35 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void APlacedOrdersReceiptMailIsWrittenToThePickupFolderFromANewPortalsTemplate()
+        {
+            DotNetNuke.StandIn.Site.MailPickupFolder = Path.Combine(folder, "mail");
+            var configurationController = new ConfigurationController();
+            var row = configurationController.GetConfigurationByPortal(PortalID);
+            row.GeneralEmailSender = "store@example.com";
+            configurationController.Update(row);
+            configurationController.RemoveCache(PortalID);
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA-GREEN", 8m);
+            var user = Customer(5);
+            var cart = CartController.Instance.AddProductToCart(PortalID, variant, null, 1, null, null, new XElement("results"), user, "127.0.0.1", null).First().SalesOrder;
+            Assert.True(CartController.Instance.ProcessCheckoutPayment(new SalesOrderSet(cart), new System.Collections.Generic.List<SalesPayment>(), user, PortalID, null, null, null, false));
+
+            // As the order screens send it: the text body when there is no HTML body.
+            NewRequest();
+            var order = new SalesOrderController().GetSalesOrder(cart.SalesOrderGUID);
+            string from = "", to = "", bcc = "", subject = "", textBody = "", htmlBody = "";
+            new CommunicationController().CreateSalesOrderReceiptEmail(order, new SalesPayment[0], user, PortalID, ref from, ref to, ref bcc, ref subject, ref textBody, ref htmlBody);
+            Assert.Equal("", htmlBody);
+            Assert.Equal("", DotNetNuke.Services.Mail.Mail.SendMail(from, to, bcc, subject, textBody, "", "", "", "", "", ""));
+
+            string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(folder, "mail"), "*.eml")));
+            Assert.Contains("customer5@example.com", mail);
+            Assert.Contains("store@example.com", mail);
+            Assert.Equal("Store order " + order.SalesOrderNumber, subject);
+            Assert.Equal("Thank you for your order " + order.SalesOrderNumber + ".\n- 1 x TEA-GREEN, Tea: $8.00\nTotal: $8.00", textBody);
+        }
+
+        [Fact]
         public void ACouponIsAppliedOnceAndAWrongCodeIsRefused()
         {
             new CouponController().Insert(new Coupon { PortalID = PortalID, Code = "SPRING10", Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
@@ -248,6 +277,27 @@ namespace Fenrotor.Store.Tests
             Assert.Equal(new[] { "spring10" }, order.GetCouponCodeList());
             Assert.Equal(ValidationType.InvalidCoupon, Assert.Single(controller.Validate("SPRING10", order, null, "127.0.0.1", PortalID)).Type);
             Assert.Equal(ValidationType.InvalidCoupon, Assert.Single(controller.Validate("WINTER", order, null, "127.0.0.1", PortalID)).Type);
+        }
+
+        [Fact]
+        public void AnExportedProductSheetImportsTheProductBackIntoAStoreWithoutIt()
+        {
+            var product = AddProduct("Tea", 3);
+            // The catalog screens' product export and import are private and nothing in the project calls
+            // them (no upload or download handler): reached by reflection, on a page-less control.
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var sheet = (System.Data.DataTable)typeof(Fenrotor.Dnn.SolmeTec.CatalogExportControl).GetMethod("DecodeProducts", Private).Invoke(new Fenrotor.Dnn.SolmeTec.CatalogExportControl(), null);
+            new ProductController().DeleteProduct(product);
+
+            NewRequest();
+            Assert.Equal(1, typeof(Fenrotor.Dnn.SolmeTec.CatalogImportControl).GetMethod("Import", Private).Invoke(new Fenrotor.Dnn.SolmeTec.CatalogImportControl(), new object[] { sheet }));
+
+            NewRequest();
+            var imported = Assert.Single(new ProductController().GetAll().Where(p => !p.Deleted).ToList());
+            Assert.NotEqual(product.ProductID, imported.ProductID);
+            Assert.Equal("Tea", ContentLocale.GetValue(imported.Name));
+            Assert.Equal(3, imported.DisplayOrder);
+            Assert.True(imported.AllowInternetOrder && imported.Published);
         }
     }
 }

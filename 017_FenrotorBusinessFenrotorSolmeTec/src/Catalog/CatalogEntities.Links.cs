@@ -40,6 +40,20 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
     }
 
+    public partial class ProductVariantGroup
+    {
+        /// <summary>
+        /// The column names of a table of groups, as the product page binds its option selectors.
+        /// </summary>
+        public static class ColumnNames
+        {
+            public const string Name = "Name";
+            public const string HelpText = "HelpText";
+            public const string ProductVariantGroupID = "ProductVariantGroupID";
+            public const string FieldType = "FieldType";
+        }
+    }
+
     public partial class ProductAttributeDefinition
     {
         public ProductAttributeGroup ProductAttributeGroup

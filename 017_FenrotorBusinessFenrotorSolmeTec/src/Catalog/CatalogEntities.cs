@@ -103,6 +103,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             get { return new ProductVariantOptionController().GetProductVariantOptionViewsByProduct(this.ProductID).Where(v => v.ProductVariantID == this.ProductVariantID); }
         }
 
+        /// <summary>
+        /// Whether the option is one of this variant's and lies in the group.
+        /// </summary>
+        public bool HasOption(ProductVariantGroup group, ProductVariantOption option)
+        {
+            return option.ProductVariantID == this.ProductVariantID && option.ProductVariantGroupOption.ProductVariantGroupID == group.ProductVariantGroupID;
+        }
+
         public string GetLocalizedUrlNameOrDefault()
         {
             var urlName = ContentLocale.GetValue(this.UrlName);
@@ -240,6 +248,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     {
         [NonSerialized] private Rule compiledAvailabilityRule;
 
+        /// <summary>
+        /// Whether the product is sold to the country: its CountryCodes hold it, or are empty.
+        /// </summary>
+        public bool IsApplicableToCountry(string countryCode)
+        {
+            return OrderCountries.Contains(this.CountryCodes, countryCode);
+        }
+
         internal Rule CompiledAvailabilityRule
         {
             get
@@ -342,6 +358,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             Video = 2,
             StillImage = 3,
             Audio = 4
+        }
+
+        /// <summary>
+        /// The view a gallery serves beside its thumbnail: a still image can be shown enlarged
+        /// (detailed); other media have none.
+        /// </summary>
+        public GalleryType? GalleryType
+        {
+            get { return this.Format == (int)MediaFormat.StillImage ? global::Fenrotor.Business.Fenrotor.SolmeTec.GalleryType.Detailed : (GalleryType?)null; }
         }
     }
 

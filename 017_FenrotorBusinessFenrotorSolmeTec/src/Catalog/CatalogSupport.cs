@@ -203,6 +203,34 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public ProductVariantGroupOption ProductVariantGroupOption { get; set; }
         public ProductVariantOption ProductVariantOption { get; set; }
         public ProductVariantGroup ProductVariantGroup { get; set; }
+        public XElement ProductVariantGroupOptionName { get { return this.ProductVariantGroupOption != null ? this.ProductVariantGroupOption.Name : null; } }
+        public int ProductVariantGroupOptionDisplayOrder { get { return this.DisplayOrder; } }
+        public int ProductID { get { return this.ProductVariant != null ? this.ProductVariant.ProductID : 0; } }
+        /// <summary>Whether the option's variant is published; unknown (null) without a variant.</summary>
+        public bool? Available { get { return this.ProductVariant == null ? (bool?)null : this.ProductVariant.Published; } }
+
+        public bool ExistsByVariantIDAndGroupID(int productVariantID, int productVariantGroupID)
+        {
+            return this.ProductVariantID == productVariantID && this.ProductVariantGroupID == productVariantGroupID;
+        }
+
+        public bool ExistsByVariantIDAndOptionID(int productVariantID, int productVariantOptionID)
+        {
+            return this.ProductVariantID == productVariantID && this.ProductVariantOptionID == productVariantOptionID;
+        }
+
+        /// <summary>
+        /// Whether this option is one of the group and its variant carries every selected option
+        /// of the other groups (of all groups when includeGroup is set), so choosing it keeps the
+        /// other selections.
+        /// </summary>
+        public bool ContainsSelectedProductVariantOptions(IEnumerable<ProductVariantOptionView> selected, int productVariantGroupID, bool includeGroup)
+        {
+            if (this.ProductVariantGroupID != productVariantGroupID || this.ProductVariant == null)
+                return false;
+            var variantOptionIDs = this.ProductVariant.ProductVariantOptions.Select(o => o.ProductVariantGroupOptionID).ToList();
+            return selected.Where(s => includeGroup || s.ProductVariantGroupID != productVariantGroupID).All(s => variantOptionIDs.Contains(s.ProductVariantGroupOptionID));
+        }
     }
 
     /// <summary>
@@ -215,5 +243,22 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public ProductAttributeDefinition ProductAttributeDefinition { get; set; }
         public ProductAttributeGroup ProductAttributeGroup { get; set; }
         public List<ProductAttributeDefinitionSelection> ProductAttributeDefinitionSelections { get; set; }
+
+        /// <summary>
+        /// The value as the product page shows it: the texts of the chosen selections (SelectionValue
+        /// holds their IDs as "|12|15|"), else the text, number or yes/no value.
+        /// </summary>
+        public string DisplayValue
+        {
+            get
+            {
+                var a = this.ProductAttribute;
+                if (a.SelectionValue != null && this.ProductAttributeDefinitionSelections != null)
+                    return string.Join(", ", this.ProductAttributeDefinitionSelections.Where(s => a.SelectionValue.Split('|').Contains(s.ProductAttributeDefinitionSelectionID.ToString())).Select(s => global::Fenrotor.Data.Dnn.ContentLocale.GetValue(s.Text)));
+                if (a.StringValue != null)
+                    return global::Fenrotor.Data.Dnn.ContentLocale.GetValue(a.StringValue);
+                return a.DecimalValue?.ToString() ?? a.IntegerValue?.ToString() ?? a.BooleanValue?.ToString() ?? string.Empty;
+            }
+        }
     }
 }

@@ -62,6 +62,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Ignore = ProductInventoryEmptyBehaviorType.ContinueSelling;
     }
 
+    /// <summary>
+    /// The same value of ProductVariant.InventoryEmptyBehavior under the name of the booking and bundle screens.
+    /// </summary>
+    public static class ProductInventoryEmptyBehavior
+    {
+        public const int DisallowSale = ProductInventoryEmptyBehaviorType.Disallow;
+    }
+
     public static class InventoryEmptyBehaviorType
     {
         public const int NoControl = ProductInventoryEmptyBehaviorType.ContinueSelling;
@@ -99,14 +107,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         RadioButtonList = 2,
         RadioButton = RadioButtonList,
         RadioSelection = RadioButtonList,
-        CheckboxList = RadioButtonList,
-        BulletedList = RadioButtonList,
         ImagePicker = 3,
         BulletedListImage = ImagePicker,
         Swatch = 4,
         Color = Swatch,
         BulletedListColor = Swatch,
-        Custom = 5
+        Custom = 5,
+        // The product page offers these apart from a radio button list.
+        CheckboxList = 6,
+        BulletedList = 7
     }
 
     /// <summary>

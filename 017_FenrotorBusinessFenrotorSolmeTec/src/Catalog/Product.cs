@@ -50,6 +50,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private int _DisplayOrder;
 		private string _DisplayTemplate;
 		private string _ProductDetailUrl;
+		private string _CountryCodes;
 		private string _RedirectUrl;
 		private bool _Active;
 		private bool _Published;
@@ -478,6 +479,25 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 					this.SendPropertyChanging();
 					this._AvailabilityRule = value;
 					this.SendPropertyChanged("AvailabilityRule");
+				}
+			}
+		}
+
+		/// <summary>
+		/// The countries (comma separated ISO codes) the product is sold to; empty for every country.
+		/// </summary>
+		[Column(Storage="_CountryCodes", DbType="NVarChar(MAX)")]
+		[DataMember(Order=55)]
+		public string CountryCodes {
+			get {
+				return this._CountryCodes;
+			}
+			
+			set {
+				if ((this._CountryCodes != value)) {
+					this.SendPropertyChanging();
+					this._CountryCodes = value;
+					this.SendPropertyChanged("CountryCodes");
 				}
 			}
 		}

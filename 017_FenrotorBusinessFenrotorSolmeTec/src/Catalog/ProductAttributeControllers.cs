@@ -206,6 +206,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return this.CurrentDataContext.GetTable<ProductAttributeDefinitionSelection>().Where(s => s.ProductAttributeDefinitionID == productAttributeDefinitionID).OrderBy(s => s.DisplayOrder);
         }
 
+        public IQueryable<ProductAttributeDefinitionSelection> GetProductAttributeDefinitionSelections(List<int> productAttributeDefinitionIDs)
+        {
+            return this.CurrentDataContext.GetTable<ProductAttributeDefinitionSelection>().Where(s => productAttributeDefinitionIDs.Contains(s.ProductAttributeDefinitionID)).OrderBy(s => s.DisplayOrder);
+        }
+
         public List<ProductAttributeDefinitionSelection> GetCachedProductAttributeDefinitionSelections(int portalID)
         {
             return CatalogCache.GetList<ProductAttributeDefinitionSelection>(CacheName, portalID, dc =>

@@ -36,6 +36,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private System.DateTime _CreateDate;
 		private System.DateTime _UpdateDate;
 		private byte[] _RowVersion;
+		private string _ProductAttributeDefinitionKey;
+		private System.Xml.Linq.XElement _Description;
+		private bool _Searchable;
 		
 		public ProductAttributeDefinition() {
 			this.Initialize();
@@ -263,6 +266,27 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 					this.SendPropertyChanged("RowVersion");
 				}
 			}
+		}
+
+		[Column(Storage="_ProductAttributeDefinitionKey", DbType="NVarChar(256)")]
+		[DataMember(Order=15)]
+		public string ProductAttributeDefinitionKey {
+			get { return this._ProductAttributeDefinitionKey; }
+			set { if ((this._ProductAttributeDefinitionKey != value)) { this.SendPropertyChanging(); this._ProductAttributeDefinitionKey = value; this.SendPropertyChanged("ProductAttributeDefinitionKey"); } }
+		}
+
+		[Column(Storage="_Description", DbType="Xml", UpdateCheck=UpdateCheck.Never)]
+		[DataMember(Order=16)]
+		public System.Xml.Linq.XElement Description {
+			get { return this._Description; }
+			set { if ((this._Description != value)) { this.SendPropertyChanging(); this._Description = value; this.SendPropertyChanged("Description"); } }
+		}
+
+		[Column(Storage="_Searchable", DbType="Bit NOT NULL", CanBeNull=false)]
+		[DataMember(Order=17)]
+		public bool Searchable {
+			get { return this._Searchable; }
+			set { if ((this._Searchable != value)) { this.SendPropertyChanging(); this._Searchable = value; this.SendPropertyChanged("Searchable"); } }
 		}
 
 		///<summary>

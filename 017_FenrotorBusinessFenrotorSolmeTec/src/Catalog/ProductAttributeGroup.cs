@@ -29,6 +29,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		private System.DateTime _CreateDate;
 		private System.DateTime _UpdateDate;
 		private byte[] _RowVersion;
+		private System.Xml.Linq.XElement _Description;
 		
 		public ProductAttributeGroup() {
 			this.Initialize();
@@ -144,6 +145,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 					this.SendPropertyChanged("RowVersion");
 				}
 			}
+		}
+
+		[Column(Storage="_Description", DbType="Xml", UpdateCheck=UpdateCheck.Never)]
+		[DataMember(Order=8)]
+		public System.Xml.Linq.XElement Description {
+			get { return this._Description; }
+			set { if ((this._Description != value)) { this.SendPropertyChanging(); this._Description = value; this.SendPropertyChanged("Description"); } }
 		}
 
 		///<summary>

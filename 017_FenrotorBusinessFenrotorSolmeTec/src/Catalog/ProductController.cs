@@ -129,6 +129,33 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return this.GetCachedActiveProducts(portalID).Where(p => variantProductIDs.Contains(p.ProductID) || Matches(query, p.ProductKey, p.Name, null)).OrderBy(p => p.DisplayOrder).ToList();
         }
 
+        /// <summary>
+        /// The portal's products, sorted and paged: active ones from the cache (matched by key,
+        /// name or a variant's SKU or part number), or deleted ones from the database (matched by
+        /// key or name); each filter applies when given (productType when not 0).
+        /// </summary>
+        public IEnumerable<Product> GetCachedAll(string sortExpression, int maximumRows, int startRowIndex, bool deleted, int portalID, string query, int? categoryID, int? manufacturerID, int? distributorID, int productType, int? sellerID)
+        {
+            var variants = new ProductVariantController().GetCachedActiveProductVariants(portalID);
+            IEnumerable<Product> products = deleted
+                ? this.GetAll().Where(p => p.PortalID == portalID && p.Deleted).ToList().Where(p => Matches(query, p.ProductKey, p.Name, null))
+                : this.GetActiveProductsBySKUName(query, portalID);
+            if (categoryID.HasValue)
+            {
+                var categoryProductIDs = new HashSet<int>(this.CurrentDataContext.GetTable<ProductCategory>().Where(pc => pc.CategoryID == categoryID.Value).Select(pc => pc.ProductID));
+                products = products.Where(p => categoryProductIDs.Contains(p.ProductID));
+            }
+            if (manufacturerID.HasValue)
+                products = products.Where(p => variants.Any(v => v.ProductID == p.ProductID && v.ManufacturerID == manufacturerID));
+            if (distributorID.HasValue)
+                products = products.Where(p => variants.Any(v => v.ProductID == p.ProductID && v.DistributorID == distributorID));
+            if (productType != 0)
+                products = products.Where(p => p.ProductType == productType);
+            if (sellerID.HasValue)
+                products = products.Where(p => p.SellerID == sellerID);
+            return this.TakeMaximumRows(this.Sort(products.AsQueryable(), sortExpression).Skip(startRowIndex), maximumRows).ToList();
+        }
+
         internal static bool Matches(string query, string key, XElement name, XElement text)
         {
             if (string.IsNullOrEmpty(query))
@@ -155,6 +182,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public Product GetCachedActiveProduct(int portalID, int productID)
         {
             return this.GetCachedActiveProducts(portalID).FirstOrDefault(p => p.ProductID == productID);
+        }
+
+        /// <summary>
+        /// The product from the cache when it is active and published now, else null.
+        /// </summary>
+        public Product GetCachedActivePublishedProduct(int portalID, int productID)
+        {
+            var product = this.GetCachedActiveProduct(portalID, productID);
+            return product != null && IsPublished(product, DateTime.UtcNow) ? product : null;
         }
 
         public List<Product> GetCachedActivePublishedProducts(int portalID, List<int> productIDs)
@@ -247,5 +283,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
             return null;
         }
+    }
+
+    /// <summary>
+    /// The store's product management module, named by its module definition.
+    /// </summary>
+    public static class ManageProductController
+    {
+        public const string MODULE_NAME = Global.DesktopModuleNames.ManageProduct;
     }
 }

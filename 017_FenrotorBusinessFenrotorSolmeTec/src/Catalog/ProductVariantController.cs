@@ -38,9 +38,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return this.CurrentDataContext.GetTable<ProductVariant>().Where(pv => pv.ProductVariantID == productVariantID && !pv.Deleted).FirstOrDefault();
         }
 
-        public IQueryable<ProductVariant> GetActiveProductVariants(int productID)
+        public List<ProductVariant> GetActiveProductVariants(int productID)
         {
-            return this.CurrentDataContext.GetTable<ProductVariant>().Where(pv => pv.ProductID == productID && !pv.Deleted).OrderBy(pv => pv.DisplayOrder);
+            return this.CurrentDataContext.GetTable<ProductVariant>().Where(pv => pv.ProductID == productID && !pv.Deleted).OrderBy(pv => pv.DisplayOrder).ToList();
         }
 
         public List<ProductVariant> GetActiveProductVariantsByPortal(int portalID)
@@ -112,6 +112,74 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         {
             var now = DateTime.UtcNow;
             return this.GetCachedActiveProductVariants(portalID).Where(pv => pv.ProductID == productID && IsPublished(pv, now)).ToList();
+        }
+
+        /// <summary>
+        /// The variants with a download file on the active lines of the user's placed orders
+        /// (approved, shipped, delivered or completed).
+        /// </summary>
+        public IEnumerable<ProductVariant> GetActivePurchasedDownloadableProductVariants(int userID)
+        {
+            var placed = new[] { Global.SalesOrderStatusType.AuthorisedForProcessing, Global.SalesOrderStatusType.Shipped, Global.SalesOrderStatusType.PartiallyDelivered, Global.SalesOrderStatusType.Delivered, Global.SalesOrderStatusType.Completed };
+            var ids = new SalesOrderDetailController(this.CurrentDataContext).GetAll()
+                .Where(d => d.SalesOrder.UserID == userID && placed.Contains(d.SalesOrder.Status) && d.Status != Global.SalesOrderDetailStatus.Deleted && d.Status != Global.SalesOrderDetailStatus.Cancelled && d.Status != Global.SalesOrderDetailStatus.Returned)
+                .Select(d => d.ProductVariantID).Distinct().ToList();
+            return this.CurrentDataContext.GetTable<ProductVariant>().Where(pv => ids.Contains(pv.ProductVariantID) && !pv.Deleted && pv.DownloadFile != null && pv.DownloadFile != "").ToList();
+        }
+
+        /// <summary>
+        /// The days from startDate to stopDate that the variant's booking rule excludes: each value
+        /// in the rule that reads as a date.
+        /// </summary>
+        public List<DateTime> GetBookingExclusionDates(ProductVariant variant, DateTime startDate, DateTime stopDate)
+        {
+            var dates = new List<DateTime>();
+            if (variant.BookingRule == null)
+                return dates;
+            foreach (var element in variant.BookingRule.DescendantsAndSelf().Where(e => !e.HasElements))
+            {
+                DateTime date;
+                if (DateTime.TryParse(element.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date) && date.Date >= startDate.Date && date.Date <= stopDate.Date)
+                    dates.Add(date.Date);
+            }
+            return dates;
+        }
+
+        /// <summary>
+        /// The days from startDate to stopDate on which placed orders have booked all of the
+        /// variant's stock; none when the variant keeps no stock count.
+        /// </summary>
+        public List<DateTime> GetBookingUnavailableDates(ProductVariant variant, DateTime startDate, DateTime stopDate)
+        {
+            var dates = new List<DateTime>();
+            var details = new SalesOrderDetailController(this.CurrentDataContext);
+            if (!variant.Inventory.HasValue || details.GetMaxBookedQuantity(variant.ProductVariantID, startDate.Date, stopDate.Date.AddDays(1)) < variant.Inventory.Value)
+                return dates;
+            for (var day = startDate.Date; day <= stopDate.Date; day = day.AddDays(1))
+            {
+                if (details.GetMaxBookedQuantity(variant.ProductVariantID, day, day.AddDays(1)) >= variant.Inventory.Value)
+                    dates.Add(day);
+            }
+            return dates;
+        }
+
+        /// <summary>
+        /// Whether quantity can be booked from startDate to stopDate (UTC) as of now: the period
+        /// runs forward from now, lies within the variant's booking dates and lengths, touches no
+        /// excluded day and asks for no more than the variant's stock.
+        /// </summary>
+        public bool IsAvailableForBooking(ProductVariant variant, int quantity, DateTime now, DateTime startDate, DateTime stopDate)
+        {
+            if (stopDate <= startDate || startDate < now)
+                return false;
+            if ((variant.MinBookingDate.HasValue && startDate < variant.MinBookingDate.Value) || (variant.MaxBookingDate.HasValue && stopDate > variant.MaxBookingDate.Value))
+                return false;
+            var length = stopDate - startDate;
+            if ((variant.MinBookingTime.HasValue && length < variant.MinBookingTime.Value) || (variant.MaxBookingTime.HasValue && length > variant.MaxBookingTime.Value))
+                return false;
+            if (variant.Inventory.HasValue && quantity > variant.Inventory.Value)
+                return false;
+            return this.GetBookingExclusionDates(variant, startDate, stopDate).Count == 0;
         }
 
         /// <summary>

@@ -27,6 +27,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return CurrentDataContext.GetTable<UserAddress>().Where(a => a.UserID == userID)
                 .OrderByDescending(a => a.PrimaryBilling).ThenByDescending(a => a.PrimaryShipping).ThenBy(a => a.UserAddressID);
         }
+
+        /// <summary>
+        /// A customer's addresses sorted by the expression (the address book order without one)
+        /// and paged.
+        /// </summary>
+        public IQueryable<UserAddress> GetAllByUser(string sortExpression, int maximumRows, int startRowIndex, int userID)
+        {
+            var query = String.IsNullOrEmpty(sortExpression) ? GetUserAddressesByUser(userID) : Sort(CurrentDataContext.GetTable<UserAddress>().Where(a => a.UserID == userID), sortExpression);
+            return TakeMaximumRows(query.Skip(System.Math.Max(0, startRowIndex)), maximumRows);
+        }
     }
 
     public class WishListController : ControllerBase<WishList, DataContextManager>
@@ -60,6 +70,41 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public WishList GetFirstWishListByUser(int userID)
         {
             return GetWishListsByUser(userID).OrderBy(w => w.CreateDate).ThenBy(w => w.WishListID).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Puts the quantity of the variant on the given list, or on the user's first list (a new
+        /// list named defaultName, shipping to the portal's default country, when the user has
+        /// none); a variant already on the list gets the quantity added. Returns the list's ID.
+        /// </summary>
+        public int AddProductVariantToWishList(int portalID, int userID, int? wishListID, int productVariantID, int quantity, string defaultName)
+        {
+            var wishList = wishListID.HasValue ? GetWishList(wishListID.Value) : GetFirstWishListByUser(userID);
+            if (wishList == null)
+            {
+                var country = Global.GetDefaultCountry(portalID);
+                wishList = new WishList { PortalID = portalID, UserID = userID, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow, Name = defaultName,
+                    WishListGUID = Guid.NewGuid(), WishListType = Global.WishListTypes.Recent, ShippingCountryCode = country != null ? country.IsoAlpha2Code : "US" };
+                var subdivision = global::Fenrotor.Globalization.Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode).FirstOrDefault();
+                if (subdivision != null)
+                    wishList.ShippingSubdivisionCode = subdivision.IsoCode;
+                Insert(wishList);
+            }
+
+            var detailController = new WishListDetailController(CurrentDataContext);
+            var detail = detailController.GetMatchingWishListDetail(wishList.WishListID, productVariantID);
+            if (detail == null)
+            {
+                detailController.Insert(new WishListDetail { WishListID = wishList.WishListID, ProductVariantID = productVariantID, DesiredQuantity = quantity,
+                    CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow, WishListDetailDate = DateTime.UtcNow });
+            }
+            else
+            {
+                detail.DesiredQuantity += quantity;
+                detail.UpdateDate = DateTime.UtcNow;
+                detailController.Update(detail);
+            }
+            return wishList.WishListID;
         }
 
         /// <summary>
@@ -384,7 +429,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             }
         }
 
-        private void CalculatePointEarnings(SalesOrder salesOrder, int portalID)
+        public void CalculatePointEarnings(SalesOrder salesOrder, int portalID)
         {
             ProductVariantController productVariantController = new ProductVariantController();
             int points = 0;

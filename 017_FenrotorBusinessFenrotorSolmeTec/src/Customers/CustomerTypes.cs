@@ -46,6 +46,37 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         PromotionAdjustment = 3
     }
 
+    public static class VoucherOperation
+    {
+        public const int Redeem = (int)VoucherOperationType.Debit;
+    }
+
+    /// <summary>
+    /// Voucher.Status under the name a checkout display reads it by (see VoucherStatusType).
+    /// </summary>
+    public enum VoucherStatus
+    {
+        Active = VoucherStatusType.Active,
+        Assigned = VoucherStatusType.Assigned,
+        Valid = VoucherStatusType.Valid
+    }
+
+    /// <summary>
+    /// VoucherHistory.Operation under the name a checkout display reads it by (see VoucherOperationType).
+    /// </summary>
+    public enum VoucherHistoryType
+    {
+        Issue = VoucherOperationType.Issue
+    }
+
+    /// <summary>
+    /// VoucherHistory.Operation under the other name a checkout display reads it by (see VoucherOperationType).
+    /// </summary>
+    public enum StringOperation
+    {
+        Issue = VoucherOperationType.Issue
+    }
+
     /// <summary>
     /// VoucherHistory.Operation under the other names the screens use (see VoucherOperationType).
     /// </summary>
@@ -66,6 +97,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Total = 1,
         SubTotal = 2,
         Product = SubTotal
+    }
+
+    /// <summary>VoucherDefinition.PaymentLimitType as the checkout screens compare it.</summary>
+    public static class VoucherLimitType
+    {
+        public const int SubTotalAmount = (int)PaymentLimitType.SubTotal;
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		private int _SellerID;
 		private int _PortalID;
 		private XElement _Name;
+		private string _Email;
 		private bool _Deleted;
 		private DateTime _CreateDate;
 		private DateTime _UpdateDate;
@@ -109,6 +110,28 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					SendPropertyChanging();
 					_Name = value;
 					SendPropertyChanged("Name");
+				}
+			}
+		}
+
+		/// <summary>
+		/// The address the seller is told at, e.g. of a review written on its product.
+		/// </summary>
+		[Column(Storage = "_Email", DbType = "NVarChar(256)")]
+		[DataMember(Order = 8)]
+		public string Email
+		{
+			get
+			{
+				return _Email;
+			}
+			set
+			{
+				if (_Email != value)
+				{
+					SendPropertyChanging();
+					_Email = value;
+					SendPropertyChanged("Email");
 				}
 			}
 		}

@@ -56,6 +56,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int HighlyRestrictive = Error;
     }
 
+    /// <summary>AddressValidationMethod.ValidationSeverity as Checkout/Standard25 compares it.</summary>
+    public enum AddressValidationSeverities
+    {
+        Warning = ValidationSeverity.Warning,
+        Exception = ValidationSeverity.Error
+    }
+
     /// <summary>
     /// AddressValidationMethod.ValidationSeverity under the other names the screens use.
     /// </summary>
@@ -65,6 +72,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Warn = ValidationSeverity.Warning;
         public const int Error = ValidationSeverity.Error;
         public const int Reject = ValidationSeverity.Error;
+    }
+
+    /// <summary>
+    /// AddressValidationMethod.ValidationSeverity under the name a checkout display reads it by.
+    /// </summary>
+    public enum Severity
+    {
+        Warning = ValidationSeverity.Warning,
+        Error = ValidationSeverity.Error
     }
 
     /// <summary>

@@ -172,7 +172,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// <summary>
         /// A new order (not saved) for the portal, in the current culture and the primary currency.
         /// </summary>
-        public SalesOrder CreateSalesOrder(int portalID, int? sellerID, int? wishListID, int? affiliateID, UserInfo user, string userHostAddress, SalesOrderOriginType originType)
+        public SalesOrder CreateSalesOrder(int portalID, int? sellerID, int? warehouseID, int? affiliateID, UserInfo user, string userHostAddress)
+        {
+            return CreateSalesOrder(portalID, sellerID, warehouseID, affiliateID, user, userHostAddress, SalesOrderOriginType.Storefront);
+        }
+
+        public SalesOrder CreateSalesOrder(int portalID, int? sellerID, int? warehouseID, int? affiliateID, UserInfo user, string userHostAddress, SalesOrderOriginType originType)
         {
             var currency = CurrencyController.Instance.GetCachedPrimaryCurrency(portalID);
             var now = DateTime.Now;
@@ -181,7 +186,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 SalesOrderGUID = Guid.NewGuid(),
                 PortalID = portalID,
                 SellerID = sellerID,
-                WishListID = wishListID,
+                WarehouseID = warehouseID,
                 AffiliateID = affiliateID,
                 UserID = user != null && user.UserID > 0 ? user.UserID : (int?)null,
                 OrderDate = now,
@@ -219,7 +224,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 salesOrderController.Insert(salesOrder);
                 SetCartGuid(portalID, salesOrder.SalesOrderGUID);
             }
+            return AddProductToCart(portalID, productVariant, productPart, quantity, bookingStartDate, bookingStopDate, extension, user, userHostAddress, new SalesOrderSet(salesOrder), parentSalesOrderDetail, true);
+        }
 
+        /// <summary>
+        /// As above, into the primary order of the given set (an order being edited rather than the
+        /// visitor's cart); the order's totals are worked out again only when calculate is true.
+        /// </summary>
+        public List<SalesOrderDetail> AddProductToCart(int portalID, ProductVariant productVariant, ProductPart productPart, int quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, XElement extension, UserInfo user, string userHostAddress, SalesOrderSet salesOrderSet, SalesOrderDetail parentSalesOrderDetail, bool calculate = true)
+        {
+            var salesOrder = salesOrderSet.SalesOrder;
             SalesOrderDetail salesOrderDetail = null;
             if (productPart == null && parentSalesOrderDetail == null && extension == null && !bookingStartDate.HasValue)
             {
@@ -264,7 +278,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
             salesOrderDetail.CachedProductVariant = productVariant;
             CalculateSalesOrderDetail(salesOrderDetail, salesOrder, user, userHostAddress, portalID);
-            CalculateAll(salesOrder, GetSalesPaymentsFromSession(portalID), user, userHostAddress, portalID);
+            if (calculate)
+                CalculateAll(salesOrderSet, GetSalesPaymentsFromSession(portalID), user, userHostAddress, portalID);
             return new List<SalesOrderDetail> { salesOrderDetail };
         }
 
@@ -327,6 +342,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             new SalesPromotionController().CalculateProductPromotion(productVariant, quantity, bookingStartDate, bookingStopDate, extension, portalID, user, userHostAddress);
         }
 
+        /// <summary>
+        /// Prices a product, or a part of one, for a quantity without booking dates or extension.
+        /// </summary>
+        public void CalculateProduct(ProductVariant productVariant, int quantity, UserInfo userInfo, string userHostAddress, int portalID, ProductPart productPart = null)
+        {
+            this.CalculateProduct(productVariant, productPart, quantity, null, null, null, userInfo, userHostAddress, portalID);
+        }
+
         private void CalculateSalesOrderDetail(SalesOrderDetail salesOrderDetail, SalesOrder salesOrder, UserInfo user, string userHostAddress, int portalID)
         {
             var productVariant = salesOrderDetail.CachedProductVariant;
@@ -350,6 +373,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public void CalculateSalesOrder(SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, UserInfo user, string userHostAddress, int portalID)
         {
             CalculateAll(salesOrderSet, salesPayments, user, userHostAddress, portalID);
+        }
+
+        public void CalculateSalesOrder(SalesOrder salesOrder, List<SalesPayment> salesPayments, UserInfo user, string userHostAddress, int portalID)
+        {
+            CalculateAll(salesOrder, salesPayments, user, userHostAddress, portalID);
         }
 
         /// <summary>

@@ -53,6 +53,23 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
+        /// The lines of the address the order ships to, by field name, for the checkout to show
+        /// under the order's shipping methods; an empty field has a null value.
+        /// </summary>
+        public IEnumerable<KeyValuePair<string, string>> ShippingAddressInstructions
+        {
+            get
+            {
+                return new Dictionary<string, string>
+                {
+                    { "ShippingFirstName", ShippingFirstName }, { "ShippingLastName", ShippingLastName }, { "ShippingCompany", ShippingCompany },
+                    { "ShippingStreet", ShippingStreet }, { "ShippingUnit", ShippingUnit }, { "ShippingCity", ShippingCity },
+                    { "ShippingSubdivisionCode", ShippingSubdivisionCode }, { "ShippingPostalCode", ShippingPostalCode }, { "ShippingCountryCode", ShippingCountryCode }
+                }.Select(p => new KeyValuePair<string, string>(p.Key, String.IsNullOrEmpty(p.Value) ? null : p.Value)).ToList();
+            }
+        }
+
+        /// <summary>
         /// The lines a customer ordered, without the parts of bundles and without deleted lines.
         /// </summary>
         public IEnumerable<SalesOrderDetail> PrimarySalesOrderDetails
@@ -121,6 +138,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
+        /// The amount a payment of the whole order carries: the order's total.
+        /// </summary>
+        public decimal Amount
+        {
+            get { return TotalAmount; }
+        }
+
+        /// <summary>
         /// Coupon codes are kept in CouponCodes, comma separated, each once.
         /// </summary>
         public IEnumerable<string> GetCouponCodeList()
@@ -163,6 +188,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
+        /// Whether the line renews: it has a recurring interval.
+        /// </summary>
+        public bool RecurringOption
+        {
+            get { return RecurringInterval.GetValueOrDefault() > 0; }
+        }
+
+        /// <summary>
         /// The ordered product variant as the catalog cache holds it.
         /// </summary>
         public ProductVariant CachedProductVariant
@@ -176,6 +209,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             set { cachedProductVariant = value; }
         }
 
+        public ProductVariant ProductVariant
+        {
+            get { return CachedProductVariant; }
+        }
+
         public Product Product
         {
             get { return CachedProductVariant != null ? CachedProductVariant.CachedProduct : null; }
@@ -185,6 +223,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// The quantity before the customer's last change (not stored).
         /// </summary>
         public int PreviousQuantity { get; set; }
+
+        /// <summary>
+        /// A line still on the order: not deleted.
+        /// </summary>
+        public bool IsActive
+        {
+            get { return Status != Global.SalesOrderDetailStatus.Deleted; }
+        }
 
         public int? SalesOrderDetailIDParent
         {
@@ -286,6 +332,30 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public static class PaymentStatusType
         {
             public const int Cleared = Global.SalesPaymentStatusType.Received;
+        }
+
+        /// <summary>
+        /// A payment by a payment method, which settles the order; a voucher only goes towards it.
+        /// </summary>
+        public bool Complete
+        {
+            get { return PaymentMethod != (int)global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher; }
+        }
+
+        /// <summary>
+        /// The amount the payment hands over: its amount.
+        /// </summary>
+        public decimal AmountTendered
+        {
+            get { return Amount; }
+        }
+
+        /// <summary>
+        /// The payment method's name, as PaymentMethodType names it.
+        /// </summary>
+        public string PaymentMethodCode
+        {
+            get { return ((global::Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType)PaymentMethod).ToString(); }
         }
 
         public int PaymentMethodTypeID

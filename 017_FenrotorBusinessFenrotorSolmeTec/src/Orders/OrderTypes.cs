@@ -1,19 +1,38 @@
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
     /// <summary>
+    /// Gateways the screens name by type; PaymentMethod.PaymentGateway holds the type's name.
+    /// TokenGate stores cards as tokens ahead of a recurring charge.
+    /// </summary>
+    public enum PaymentGatewayType
+    {
+        TokenGate = 1
+    }
+
+    /// <summary>
+    /// The checkout's sales order method list as numbers: the values of Global.SalesOrderMethod.
+    /// </summary>
+    public enum SalesOrderMethods
+    {
+        Sales = 0,
+        PurchaseOrder = 1
+    }
+
+    /// <summary>
     /// How an order line or payment is paid; the value is kept in SalesPayment.PaymentMethod,
     /// UserPayment.PaymentMethod and PaymentMethod.PaymentMethodType. The screens name several
-    /// methods in more than one way; those names share a value.
+    /// methods in more than one way; those names share a value. The checkout screens also test the
+    /// numbers themselves: 3 credit card, 7 purchase order, 11 Mollie, 18 stored payment profile.
     /// </summary>
     public enum PaymentMethodType
     {
         None = 1,
         NoMethod = None,
         Unspecified = None,
-        CreditCard = 2,
+        CreditCard = 3,
         Card = CreditCard,
         Cc = CreditCard,
-        Check = 3,
+        Check = 2,
         Chq = Check,
         DebitCheque = Check,
         Voucher = 4,
@@ -22,7 +41,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         GiftCard = 5,
         GiftCertificate = GiftCard,
         Other = 6,
-        PointRedemption = 7,
+        PointRedemption = 15,
         RewardsPoint = PointRedemption,
         Points = PointRedemption,
         StoreCreditAccountBalance = 8,
@@ -31,7 +50,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         DepositAccount = StoreCreditAccountBalance,
         Cash = 9,
         CashOnDelivery = 10,
-        MoneyOrder = 11,
+        MoneyOrder = 26,
         WireTransfer = 12,
         BankTransfer = WireTransfer,
         DirectCredit = WireTransfer,
@@ -44,20 +63,20 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         BankAccount = 14,
         FileTransfer = BankAccount,
         OnlineBanking = BankAccount,
-        PurchaseOrder = 15,
+        PurchaseOrder = 7,
         Invoice = PurchaseOrder,
         PayLater = PurchaseOrder,
         Account = 16,
         MerchantAccount = Account,
         Internal = Account,
         Manual = Account,
-        Credit = 17,
-        Refund = 18,
+        Credit = CreditCard,
+        Refund = 20,
         CreditCardToken = 19,
         Token = CreditCardToken,
         TokenPayment = CreditCardToken,
         TokenExpress = CreditCardToken,
-        StoredCreditCard = 20,
+        StoredCreditCard = 18,
         UserPayment = StoredCreditCard,
         Profile = StoredCreditCard,
         PaymentProfile = StoredCreditCard,
@@ -69,7 +88,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         PayPal = 23,
         PayPalExpressCheckout = 24,
         PayPalPayflowPro = 25,
-        Mollie = 26,
+        Mollie = 11,
         Dotpay = 27,
         MasterCardIGSHosted = 28,
         MasterCardIgsHosted = MasterCardIGSHosted,
@@ -230,6 +249,37 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Error = 200
     }
 
+    /// <summary>
+    /// SalesPayment.PaymentGatewayResponseCode under the names a checkout display reads it by: a
+    /// decline, and a failure or a payment no gateway took (both kept as Error).
+    /// </summary>
+    public enum PaymentResponseCode
+    {
+        Declined = PaymentGatewayResponseCodeType.Declined,
+        ErrorFailure = PaymentGatewayResponseCodeType.Error,
+        NotProcessed = PaymentGatewayResponseCodeType.Error
+    }
+
+    /// <summary>
+    /// SalesPayment.PaymentGatewayResponseCode under the other names a checkout display reads it
+    /// by: a decline, an error in the gateway, and one in reaching it (the gateway's NetworkError).
+    /// </summary>
+    public enum ResponseCodes
+    {
+        Failure = PaymentGatewayResponseCodeType.Declined,
+        ProcessingError = PaymentGatewayResponseCodeType.Error,
+        RequestError = global::Fenrotor.Gateway.ResponseCodeType.NetworkError
+    }
+
+    /// <summary>
+    /// SalesPayment.Origin of a payment the customer enters at the checkout.
+    /// </summary>
+    public static class Origin
+    {
+        public const int User = Global.SalesPaymentOriginType.Checkout;
+        public const int Portal = Global.SalesPaymentOriginType.Checkout;
+    }
+
     public enum PaymentGatewayTransactionType
     {
         Approved = 1,
@@ -308,6 +358,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Both = OrderOrQuote;
         public const int Quote = 3;
         public const int Rent = 4;
+    }
+
+    /// <summary>
+    /// The value of ProductVariant.SalesType for variants sold by order (not by quote) under the
+    /// name of the product detail screens.
+    /// </summary>
+    public static class ProductSalesType
+    {
+        public const int SalesOrder = SalesType.ForSale;
     }
 
     public static class SalesReturnStatusType

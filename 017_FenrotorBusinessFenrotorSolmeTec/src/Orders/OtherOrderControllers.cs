@@ -323,6 +323,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return CurrentDataContext.GetTable<RecurringSalesOrder>().Where(r => r.RecurringSalesOrderID == recurringSalesOrderID).FirstOrDefault();
         }
 
+        /// <summary>
+        /// A customer's recurring orders (the list of the recurring-order screen), sorted by the
+        /// expression when one is given.
+        /// </summary>
+        public IQueryable<RecurringSalesOrder> GetRecurringSalesOrdersByUser(string sortExpression, int userID)
+        {
+            return Sort(GetAll().Where(r => r.UserID == userID), sortExpression);
+        }
+
         public IQueryable<RecurringSalesOrder> GetRecurringSalesOrdersByUserPaymentID(int userPaymentID)
         {
             return GetAll().Where(r => r.UserPaymentID == userPaymentID && r.Status != RecurringSalesOrderStatusType.Cancelled && r.Status != RecurringSalesOrderStatusType.Ended);

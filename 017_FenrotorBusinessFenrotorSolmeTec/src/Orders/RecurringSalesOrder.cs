@@ -21,7 +21,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		private int _PortalID;
 		private int _UserID;
 		private int _UserPaymentID;
-		private int _OriginalSalesOrderID;
+		private int? _OriginalSalesOrderID;
 		private int _ProductVariantID;
 		private int _Quantity;
 		private int _RecurringInterval;
@@ -157,9 +157,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			}
 		}
 
-		[Column(Storage = "_OriginalSalesOrderID", DbType = "Int NOT NULL", CanBeNull = false)]
+		[Column(Storage = "_OriginalSalesOrderID", DbType = "Int")]
 		[DataMember(Order = 5)]
-		public int OriginalSalesOrderID
+		public int? OriginalSalesOrderID
 		{
 			get
 			{

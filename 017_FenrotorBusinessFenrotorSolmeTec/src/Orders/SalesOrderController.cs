@@ -15,6 +15,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public SalesOrderController(System.Data.Linq.DataContext dataContext) : base(dataContext) { }
 
+        /// <summary>
+        /// Saves the order; a visitor's cart that was never saved (no line added yet) is inserted.
+        /// </summary>
+        public new void Update(SalesOrder salesOrder)
+        {
+            if (salesOrder.SalesOrderID == 0)
+                Insert(salesOrder);
+            else
+                base.Update(salesOrder);
+        }
+
         public SalesOrder GetSalesOrder(int salesOrderID)
         {
             return CurrentDataContext.GetTable<SalesOrder>().Where(so => so.SalesOrderID == salesOrderID).FirstOrDefault();
@@ -23,6 +34,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public SalesOrder GetSalesOrder(Guid salesOrderGUID)
         {
             return CurrentDataContext.GetTable<SalesOrder>().Where(so => so.SalesOrderGUID == salesOrderGUID).FirstOrDefault();
+        }
+
+        public SalesOrder GetSalesOrder(string salesOrderNumber, int portalID)
+        {
+            return CurrentDataContext.GetTable<SalesOrder>().Where(so => so.SalesOrderNumber == salesOrderNumber && so.PortalID == portalID).FirstOrDefault();
         }
 
         public bool SalesOrderGUIDExists(Guid salesOrderGUID)

@@ -22,4 +22,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public const int Complete = Global.SalesOrderStatusType.Complete;
         public const int Processed = Global.SalesOrderStatusType.Completed;
     }
+
+    public static class SalesPaymentStatus
+    {
+        public const int Paid = Global.SalesPaymentStatusType.Paid;
+    }
 }

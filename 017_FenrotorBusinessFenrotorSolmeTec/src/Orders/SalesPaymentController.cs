@@ -57,6 +57,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             PaymentMethodType.WireTransfer, PaymentMethodType.PurchaseOrder, PaymentMethodType.Account, PaymentMethodType.Other
         };
 
+        /// <summary>
+        /// The gateway name a payment method keeps for the gateway type.
+        /// </summary>
+        public string PaymentGatewayTypeToPaymentGateway(PaymentGatewayType paymentGatewayType)
+        {
+            return paymentGatewayType.ToString();
+        }
+
         public IQueryable<SalesPayment> GetSalesPaymentsBySalesOrder(int? salesOrderID)
         {
             return GetAll().Where(sp => sp.SalesOrderID == salesOrderID);
@@ -319,6 +327,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return CurrentDataContext.GetTable<UserPayment>().Where(up => up.UserPaymentID == userPaymentID).FirstOrDefault();
         }
 
+        public UserPayment GetUserPayment(Guid userPaymentGUID)
+        {
+            return CurrentDataContext.GetTable<UserPayment>().Where(up => up.UserPaymentGUID == userPaymentGUID).FirstOrDefault();
+        }
+
         public IEnumerable<UserPayment> GetAllowedUserPaymentsByUser(int userID, int portalID)
         {
             return GetAll().Where(up => up.UserID == userID && up.PortalID == portalID && !up.Deleted).ToList();
@@ -457,13 +470,22 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public bool Verify(int portalID, UserPayment userPayment, UserInfo user, string userHostAddress, HttpContext context, string cultureCode)
         {
             var configuration = new ConfigurationController().GetCachedConfigurationByPortal(portalID);
+            return Verify(portalID, userPayment, configuration.UserPaymentVerificationAmount, cultureCode, context, userHostAddress);
+        }
+
+        /// <summary>
+        /// As above, authorizing the given amount.
+        /// </summary>
+        public bool Verify(int portalID, UserPayment userPayment, decimal verificationAmount, string cultureCode, HttpContext context, string userHostAddress)
+        {
+            var configuration = new ConfigurationController().GetCachedConfigurationByPortal(portalID);
             var processor = GetProcessor(userPayment, portalID);
             if (!configuration.UserPaymentVerificationActive || processor == null || !processor.SupportedMethods.HasFlag(SupportedMethodFlag.Authorize))
                 return true;
             var response = processor.Authorize(new AuthorizationRequest
             {
                 PaymentGuID = Guid.NewGuid(),
-                Amount = configuration.UserPaymentVerificationAmount,
+                Amount = verificationAmount,
                 ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                 PaymentNumber = userPayment.PaymentGatewayPaymentNumber,
                 CreditCardNumber = userPayment.CreditCardNumber,
@@ -478,7 +500,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             });
             userPayment.PaymentGatewayResponseMessage = response.Message;
             if (response.Approved && processor.SupportedMethods.HasFlag(SupportedMethodFlag.Void))
-                processor.Void(new VoidRequest { TransactionID = response.TransactionID, Amount = configuration.UserPaymentVerificationAmount });
+                processor.Void(new VoidRequest { TransactionID = response.TransactionID, Amount = verificationAmount });
             return response.Approved;
         }
 

@@ -261,15 +261,28 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             };
         }
 
-        public void EstimateProductTax(Product product, ProductVariant productVariant, ProductPart productPart, DateTime? bookingStartDate, DateTime? bookingStopDate, int portalID, string countryCode, UserInfo user, SalesOrderOriginType originType)
+        public void EstimateProductTax(Product product, ProductVariant productVariant, DateTime? bookingStartDate, DateTime? bookingStopDate, System.Xml.Linq.XElement extension, int portalID, string countryCode, UserInfo user, SalesOrderOriginType originType)
         {
-            EstimateProductTax(product, productVariant, productPart, bookingStartDate, bookingStopDate, portalID, countryCode, null, user, originType);
+            EstimateProductTax(product, productVariant, bookingStartDate, bookingStopDate, extension, portalID, countryCode, null, user, originType);
+        }
+
+        public void EstimateProductTax(Product product, ProductVariant productVariant, DateTime? bookingStartDate, DateTime? bookingStopDate, System.Xml.Linq.XElement extension, int portalID, string countryCode, UserInfo user)
+        {
+            EstimateProductTax(product, productVariant, bookingStartDate, bookingStopDate, extension, portalID, countryCode, null, user, SalesOrderOriginType.Storefront);
+        }
+
+        /// <summary>
+        /// Estimates a storefront variant's tax in the destination country, without a part or booking dates.
+        /// </summary>
+        public void EstimateProductTax(Product product, ProductVariant productVariant, int portalID, string destinationCountryCode, UserInfo userInfo)
+        {
+            EstimateProductTax(product, productVariant, null, null, null, portalID, destinationCountryCode, null, userInfo, SalesOrderOriginType.Storefront);
         }
 
         /// <summary>
         /// Sets the variant's prices with tax at the rates of its tax class in the given country.
         /// </summary>
-        public void EstimateProductTax(Product product, ProductVariant productVariant, ProductPart productPart, DateTime? bookingStartDate, DateTime? bookingStopDate, int portalID, string countryCode, string userHostAddress, UserInfo user, SalesOrderOriginType originType)
+        public void EstimateProductTax(Product product, ProductVariant productVariant, DateTime? bookingStartDate, DateTime? bookingStopDate, System.Xml.Linq.XElement extension, int portalID, string countryCode, string userHostAddress, UserInfo user, SalesOrderOriginType originType)
         {
             if (productVariant == null)
                 return;
@@ -289,6 +302,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             string countryCode = !String.IsNullOrEmpty(salesOrder.ShippingCountryCode) ? salesOrder.ShippingCountryCode : salesOrder.BillingCountryCode;
             var taxClass = shippingMethod.TaxClassID.HasValue ? GetTaxClass(shippingMethod.TaxClassID.Value) : null;
             shippingMethod.EstimatedRateWithTax = shippingMethod.EstimatedRate.Value + Apply(Rates(taxClass, countryCode), shippingMethod.EstimatedRate.Value).Sum();
+        }
+
+        /// <summary>
+        /// Reports one placed order's tax, as for a set holding only that order.
+        /// </summary>
+        public void CommitTax(SalesOrder salesOrder, int portalID)
+        {
+            CommitTax(new SalesOrderSet(salesOrder), portalID);
         }
 
         /// <summary>

@@ -30,6 +30,7 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_Product] (
     [DisplayOrder] Int NOT NULL,
     [DisplayTemplate] NVarChar(256),
     [ProductDetailUrl] NVarChar(256),
+    [CountryCodes] NVarChar(MAX),
     [RedirectUrl] NVarChar(256),
     [Active] Bit NOT NULL,
     [Published] Bit NOT NULL,
@@ -395,7 +396,8 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_ProductAttributeGroup] (
     [DisplayOrder] Int NOT NULL,
     [CreateDate] DateTime NOT NULL,
     [UpdateDate] DateTime NOT NULL,
-    [RowVersion] rowversion NOT NULL
+    [RowVersion] rowversion NOT NULL,
+    [Description] Xml
 )
 GO
 
@@ -413,7 +415,10 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_ProductAttributeDefinitio
     [DisplayOrder] Int NOT NULL,
     [CreateDate] DateTime NOT NULL,
     [UpdateDate] DateTime NOT NULL,
-    [RowVersion] rowversion NOT NULL
+    [RowVersion] rowversion NOT NULL,
+    [ProductAttributeDefinitionKey] NVarChar(256),
+    [Description] Xml,
+    [Searchable] Bit NOT NULL DEFAULT 0
 )
 GO
 

@@ -160,6 +160,7 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_Seller] (
     [SellerID] Int NOT NULL IDENTITY PRIMARY KEY,
     [PortalID] Int NOT NULL,
     [Name] Xml,
+    [Email] NVarChar(256),
     [Deleted] Bit NOT NULL,
     [CreateDate] DateTime NOT NULL,
     [UpdateDate] DateTime NOT NULL,

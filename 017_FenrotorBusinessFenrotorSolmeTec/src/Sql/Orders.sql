@@ -368,7 +368,7 @@ CREATE TABLE {databaseOwner}[{objectQualifier}SolmeTec_RecurringSalesOrder] (
     [PortalID] Int NOT NULL,
     [UserID] Int NOT NULL,
     [UserPaymentID] Int NOT NULL,
-    [OriginalSalesOrderID] Int NOT NULL,
+    [OriginalSalesOrderID] Int,
     [ProductVariantID] Int NOT NULL,
     [Quantity] Int NOT NULL,
     [RecurringInterval] Int NOT NULL,

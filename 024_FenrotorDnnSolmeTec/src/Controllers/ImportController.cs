@@ -16,6 +16,9 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 			// rows from 2, counting a header line as row 1. The error message reports this number.
 			var row = 1;
 			
+			// A row names its variant by ID or by key, in the mapped columns.
+			bool hasPVID(DataRow r) => new[] { "ProductVariantID", "ProductVariantKey" }.Any(f => r.Table.Columns.Contains(map.ColumnName(f)) && !string.IsNullOrEmpty(r[map.ColumnName(f)].ToString()));
+
 			// All inserts, updates and deletes share one ReadCommitted transaction. Any exception
 			// leaves Complete uncalled, so the whole import rolls back, not just the failing row.
 			using (var ts = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, new System.Transactions.TransactionOptions() { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted }))

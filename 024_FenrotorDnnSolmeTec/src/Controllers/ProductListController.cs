@@ -20,7 +20,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
     using Models;
     using PerformanceSettings = DotNetNuke.Common.Globals.PerformanceSettings;
 
-    public class ProductListController
+    public class ProductListModelController
     {
         public List<ProductModel> GetProducts(int portalID, UserInfo user, string userHostAddress, int? categoryID, int? manufacturerID, int? distributorID, string searchQuery, ProductListPageViewDisplayOrderType pageViewDisplayOrder, ProductFilterModel productFilterModel, NameValueCollection queryString)
         {

@@ -25,6 +25,23 @@ namespace Fenrotor.Dnn.SolmeTec.Data
             };
         }
 
+        /// <summary>
+        /// Copies the values of an order line; returns this same instance.
+        /// </summary>
+        public SalesOrderDetailData MapSalesOrderDetail(SalesOrderDetail salesOrderDetail)
+        {
+            SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
+            SalesOrderID = salesOrderDetail.SalesOrderID;
+            ParentSalesOrderDetailID = salesOrderDetail.ParentSalesOrderDetailID;
+            ProductVariantID = salesOrderDetail.ProductVariantID;
+            ProductPartID = salesOrderDetail.ProductPartID;
+            Quantity = salesOrderDetail.Quantity;
+            BookingStartDate = salesOrderDetail.BookingStartDate;
+            BookingStopDate = salesOrderDetail.BookingStopDate;
+            DynamicFormResult = salesOrderDetail.DynamicFormResult != null ? salesOrderDetail.DynamicFormResult.ToString() : null;
+            return this;
+        }
+
         public int SalesOrderDetailID
         {
             get;

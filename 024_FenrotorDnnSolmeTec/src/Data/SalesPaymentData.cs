@@ -83,13 +83,13 @@ namespace Fenrotor.Dnn.SolmeTec.Data
             set;
         }
 
-        public string CreditCardExpiryMonth
+        public int? CreditCardExpiryMonth
         {
             get;
             set;
         }
 
-        public string CreditCardExpiryYear
+        public int? CreditCardExpiryYear
         {
             get;
             set;

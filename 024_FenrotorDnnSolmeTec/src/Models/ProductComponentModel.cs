@@ -14,6 +14,18 @@ namespace Fenrotor.Dnn.SolmeTec.Models
             ProductParts = new List<ProductPartModel>();
         }
 
+        /// <summary>
+        /// The model of a component as the product page lists it, with the component kept for the cart.
+        /// </summary>
+        public ProductComponentModel(ProductComponent productComponent) : this()
+        {
+            ProductComponent = productComponent;
+            MapProductComponent(productComponent);
+        }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public ProductComponent ProductComponent { get; set; }
+
         public int ProductComponentID { get; set; }
         public string Name { get; set; }
         public int ComponentType { get; set; }

@@ -33,7 +33,7 @@ namespace Fenrotor.Dnn.SolmeTec.Models
         public bool IsFiltered { get; set; }
         public bool ShowProductReviews { get; set; }
         public bool AllowProductReview { get; set; }
-        public decimal AverageOverallRating { get; set; }
+        public double AverageOverallRating { get; set; }
         public int RatingCount { get; set; }
         public bool ShowAddToCart { get; set; }
         public bool ShowBuyNow { get; set; }

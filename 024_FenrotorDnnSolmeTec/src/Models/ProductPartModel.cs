@@ -9,6 +9,23 @@ namespace Fenrotor.Dnn.SolmeTec.Models
 {
     public class ProductPartModel
     {
+        public ProductPartModel() { }
+
+        /// <summary>
+        /// The model of a part as the product page lists it, with the part kept for the cart.
+        /// </summary>
+        public ProductPartModel(ProductPart productPart)
+        {
+            ProductPart = productPart;
+            MapProductPart(productPart);
+        }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public ProductPart ProductPart { get; set; }
+
+        /// <summary>The part's price as the page shows it.</summary>
+        public string SellingPriceLabel { get; set; }
+
         public int ProductPartID { get; set; }
         public bool Selected { get; set; }
         public int? Quantity { get; set; }

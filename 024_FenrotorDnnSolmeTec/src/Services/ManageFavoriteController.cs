@@ -69,7 +69,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
 
         var tabID = Fenrotor.Business.Fenrotor.SolmeTec.Global.GetLocalizedDefaultModuleTabID(PortalSettings.PortalId, Fenrotor.Business.Fenrotor.SolmeTec.DefaultModuleType.ProductDetail, true);
 
-        var favoriteController = new FavoriteController();
+        var favoriteController = new Fenrotor.Business.Fenrotor.SolmeTec.FavoriteController();
         // Every favourite is added to the model before its product is checked, and the filter at
         // the end drops those that get no product or no variants.
         foreach (var favorite in favoriteController.GetCachedFavoritesByUser(PortalSettings.PortalId, effectiveUser.UserID))

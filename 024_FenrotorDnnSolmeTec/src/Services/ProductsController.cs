@@ -29,7 +29,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
             }
             var productListModelController = new ProductListModelController();
 
-            products = productListModelController.GetProducts(this.PortalSettings.PortalId, this.UserInfo, HttpRequestMessageExtensions.GetIPAddress(this.Request), null, null, null, productSearchData.Query, ProductListPageViewDisplayOrderType.BestMatch, null, null);
+            products = productListModelController.GetProducts(this.PortalSettings.PortalId, this.UserInfo, DotNetNuke.Web.Api.HttpRequestMessageExtensions.GetIPAddress(this.Request), null, null, null, productSearchData.Query, ProductListPageViewDisplayOrderType.BestMatch, null, null);
 
             // A MaxItems of zero or less means no cap. Otherwise only the first MaxItems
             // best-match results are kept; with 25 results and MaxItems 10, RemoveRange(10, 15)

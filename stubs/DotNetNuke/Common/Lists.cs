@@ -82,5 +82,24 @@ namespace DotNetNuke.Common.Lists
                 return Site.ListEntries.Where(e => e.ListName == listName && (string.IsNullOrEmpty(parentKey) || string.Equals(e.ParentKey, parentKey, StringComparison.OrdinalIgnoreCase)))
                     .OrderBy(e => e.SortOrder).ThenBy(e => e.Text).ToList();
         }
+
+        public int AddListEntry(ListEntryInfo listEntry)
+        {
+            lock (Site.SyncRoot)
+            {
+                listEntry.EntryID = Site.NextId();
+                Site.ListEntries.Add(listEntry);
+                return listEntry.EntryID;
+            }
+        }
+
+        public void UpdateListEntry(ListEntryInfo listEntry)
+        {
+            lock (Site.SyncRoot)
+            {
+                var index = Site.ListEntries.FindIndex(e => e.EntryID == listEntry.EntryID);
+                if (index >= 0) Site.ListEntries[index] = listEntry;
+            }
+        }
     }
 }

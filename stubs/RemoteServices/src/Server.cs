@@ -61,6 +61,30 @@ namespace RemoteServices
             throw new FileNotFoundException("server.pfx not found: run stubs/RemoteServices/make-ca.sh");
         }
 
+        /// <summary>Runs make-ca.sh (it makes the CA and certificate once) and starts a server on the
+        /// default port; returns null when one already listens there.</summary>
+        public static Server StartUnlessRunning(string makeCaScript)
+        {
+            using (System.Diagnostics.Process make = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh", "\"" + makeCaScript + "\"") { UseShellExecute = false }))
+            {
+                make.WaitForExit();
+                if (make.ExitCode != 0)
+                {
+                    throw new InvalidOperationException(makeCaScript + " failed");
+                }
+            }
+            try
+            {
+                Server server = new Server(DefaultPort, null);
+                server.Start();
+                return server;
+            }
+            catch (SocketException)
+            {
+                return null;
+            }
+        }
+
         public void Start()
         {
             this.listener.Start();

@@ -102,7 +102,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard11
             // create sales order detail data table
             DataTable SalesOrderDetailDataTable = new DataTable();
 
-            SalesOrderDetailDataTable.Columns.Add("SalesOrderDetailID");
+            SalesOrderDetailDataTable.Columns.Add("SalesOrderDetailID", typeof(int));
             SalesOrderDetailDataTable.Columns.Add("ThumbnailWidth", typeof(Unit));
             SalesOrderDetailDataTable.Columns.Add("DetailUrl");
             SalesOrderDetailDataTable.Columns.Add("ThumbnailImageUrl");

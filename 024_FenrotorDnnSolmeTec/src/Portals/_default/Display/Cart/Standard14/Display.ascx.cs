@@ -29,7 +29,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
 	/// This cart page lists top-level order lines and totals, applies coupons, estimates shipping
 	/// and tax for one address, and offers cross-sell products before checkout.
 	/// </summary>
-	public class Display : StorefrontPortalModuleBase
+	public partial class Display : StorefrontPortalModuleBase
 	{
 		#region " Constants "
 
@@ -127,7 +127,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
         private void BindSalesOrderSet(object sender, EventArgs e)
         {
             DataTable dataTable = new DataTable();
-            dataTable.Columns.Add("SalesOrderDetailID");
+            dataTable.Columns.Add("SalesOrderDetailID", typeof(int));
             dataTable.Columns.Add("ProductImageWidth", typeof(Unit));
             dataTable.Columns.Add("ProductDetailViewUrl");
             dataTable.Columns.Add("CombinedTotalAmountText");
@@ -714,7 +714,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
 						Product product = productController.GetProduct(crosssellProduct.OfferProductID);
 						if (productController.IsAvailableForPurchase(product, null, UserInfo, Request.UserHostAddress, PortalId))
 						{
-							IQueryable<ProductVariant> productVariants = productVariantController.GetActivePublishedProductVariants(product.ProductID);
+							IEnumerable<ProductVariant> productVariants = productVariantController.GetActivePublishedProductVariants(product.ProductID);
 							ProductVariant productVariant = null;
 							foreach (ProductVariant pv in productVariants)
 							{

@@ -62,7 +62,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard6
                 // These choices fall back in turn: the last product detail page, then the last
                 // list page, then a tab ID made of digits only, then the default product list tab.
                 // A session value is used only when it is non-empty.
-                if (Fenrotor.Dnn.SolmeTec.Configuration.CartContinueShoppingNavigateUrl == "Last Viewed Product Detail Page" && !string.IsNullOrEmpty((string)SessionStore.GetValue(SessionKeys.LastViewedProductDetailPage)))
+                if (Configuration.CartContinueShoppingNavigateUrl == "Last Viewed Product Detail Page" && !string.IsNullOrEmpty((string)SessionStore.GetValue(SessionKeys.LastViewedProductDetailPage)))
                 {
                     ContinueShoppingHyperLink.NavigateUrl = (string)SessionStore.GetValue(SessionKeys.LastViewedProductDetailPage);
                 }

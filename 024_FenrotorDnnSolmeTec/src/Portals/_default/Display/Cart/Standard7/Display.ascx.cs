@@ -189,7 +189,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard7
 
                     // In Value_Tax display mode the line total is shown both before and with tax;
                     // otherwise only the pre-tax amount is shown.
-                    dataRow["TotalAmount"] = Configuration.GeneralPriceDisplayMode == CarbonCore.PriceDisplayModes.Value_Tax ? CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount, item.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount);
+                    dataRow["TotalAmount"] = Configuration.GeneralPriceDisplayMode == Global.PriceDisplayModes.AllPricesIncludeTax ? CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount, item.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount);
 
                     dataTable.Rows.Add(dataRow);
                 }
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard7
                     CheckoutDynamicFormResultLiteral.Text = salesOrderDynamicFormResult;
                 }
 
-                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == CarbonCore.PriceDisplayModes.Value_Tax ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
+                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == Global.PriceDisplayModes.AllPricesIncludeTax ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
                 TaxesLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalTaxAmount);
                 TotalLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalAmount);
             }

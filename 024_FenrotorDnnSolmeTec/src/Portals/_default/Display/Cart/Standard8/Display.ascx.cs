@@ -166,7 +166,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard8
         {
             DataTable dataTable = new DataTable();
 
-            dataTable.Columns.Add("SalesOrderDetailID");
+            dataTable.Columns.Add("SalesOrderDetailID", typeof(int));
             dataTable.Columns.Add("ImageVisibleUnit", typeof(Unit));
             dataTable.Columns.Add("ProductDetailUrl");
             dataTable.Columns.Add("GalleryImageSrc");

@@ -92,7 +92,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard9
             // and the DataKeys used when updating and deleting.
             System.Data.DataTable dataTable = new DataTable();
 
-            dataTable.Columns.Add(@"SalesOrderDetailID");
+            dataTable.Columns.Add(@"SalesOrderDetailID", typeof(int));
             dataTable.Columns.Add(@"GalleryWidth", typeof(Unit));
             dataTable.Columns.Add(@"GalleryUrl");
             dataTable.Columns.Add(@"GalleryAlternateText");

@@ -110,7 +110,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.CartSummary.Standard5
                     table.Columns.Add("ImageAlternateText");
                     table.Columns.Add("ImageHasValue");
                     table.Columns.Add("ProductVariantName");
-                    table.Columns.Add("Price", typeof(double));
+                    table.Columns.Add("Price");
                     table.Columns.Add("TotalAmount");
 
                     var productController = new ProductController();
@@ -199,7 +199,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.CartSummary.Standard5
 
                         // Bundle parents get no Price or TotalAmount. Those cells stay empty in
                         // the row.
-                        if (salesOrderDetail.Status != (int)SalesOrderDetail.SalesOrderDetailStatusType.Cart_bundle_parent)
+                        if (salesOrderDetail.ChildSalesOrderDetails.Count == 0)
                         {
                             rowView["Price"] = CurrencyController.Instance.FormatCurrency(base.PortalId, salesOrderDetail.CombinedPrice);
 

@@ -178,7 +178,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
             subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
 
             this.ShippingSubdivisionDropDownList.Items.Clear();
-            subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.RegionCode)));
+            subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.IsoCode)));
             // Setting SelectedValue to a value that is not in the list makes ASP.NET throw. The
             // list was just filled for the same country as the billing list, so the billing value
             // is expected to be present.
@@ -228,7 +228,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 // The list is cleared before filling, so regions from the previous country do not
                 // remain.
                 this.BillingSubdivisionDropDownList.Items.Clear();
-                subdivisions.ForEach(subdivision => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.RegionCode)));
+                subdivisions.ForEach(subdivision => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.IsoCode)));
             }
 
             // When shipping mirrors billing, a change to the billing country must also rebuild
@@ -262,7 +262,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
 
                 this.ShippingSubdivisionDropDownList.Items.Clear();
-                subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.RegionCode)));
+                subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.IsoCode)));
             }
 
             // A change to the shipping country always updates the order, since shipping and taxes

@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 
         protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == "purchaseOrder")
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethod.Payment)
             {
                 ShowPaymentMethods();
             }

@@ -389,7 +389,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 							{
 								foreach (SalesOrder so in salesOrder.SalesOrders)
 								{
-									List<Right> rightReceiptRights = rights.Where(p => p.ProductVariant.RightDefinition != null && p.ProductVariant.RightDefinition.ProductDefinitionProducts.Any(q => q.ProductDefinition.ProductDefinitionID == so.PortalID)).ToList();
+									List<Right> rightReceiptRights = rights.Where(p => so.SalesOrderDetails.Any(d => d.SalesOrderDetailID == p.SalesOrderDetailID)).ToList();
 									if (rightReceiptRights.Count > 0)
 									{
 

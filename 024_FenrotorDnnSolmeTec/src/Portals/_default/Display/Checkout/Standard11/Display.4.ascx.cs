@@ -81,7 +81,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 BillingCityTextBox.Text = userAddress.City;
                 BillingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> subdivisionList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
+                List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode).ToList();
                 subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
                 subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
@@ -116,7 +116,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 ShippingCityTextBox.Text = userAddress.City;
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> subdivisionList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
+                List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode).ToList();
                 subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
                 subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
@@ -189,7 +189,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
             }
 
             List<Subdivision> subdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
-            List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
+            List<DotNetNuke.Common.Lists.ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue).ToList();
             subdivisionList.ForEach(s => s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList));
             subdivisionList = subdivisionList.OrderBy(s => s.Text).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
@@ -215,7 +215,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 ShippingStreetTextBox.Text = wishList.ShippingStreet;
                 ShippingCityTextBox.Text = wishList.ShippingCity;
                 List<Subdivision> shippingSubdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
-                regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + wishList.ShippingCountryCode);
+                regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + wishList.ShippingCountryCode).ToList();
                 shippingSubdivisionList.ForEach(ss => ss.Text = Fenrotor.Dnn.Util.GetLocalizedString(ss, regionList));
                 shippingSubdivisionList = shippingSubdivisionList.OrderBy(ss => ss.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();

@@ -247,7 +247,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             // Each subdivision takes the display text of the region list entry whose value has the
             // subdivision ID after its first dot, and keeps its own name when no entry matches. An
             // entry value with no dot makes the split index throw.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()).Text : x.Name));
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
 
             // Sorting happens after renaming, so the order follows the names the user sees rather
             // than the stored names.
@@ -264,7 +264,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
             }
 
-            subsList.ForEach(x => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(x.Name, x.SubdivisionID.ToString())));
+            subsList.ForEach(x => this.ShippingSubdivisionDropDownList.Items.Add(x.ToListItem()));
 
             // The shipping list is rebuilt from the billing country just above, so the billing
             // subdivision value should exist in it. Setting a value that is absent from the items
@@ -300,7 +300,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             // The region list is keyed by the selected country, so a subdivision takes a region
             // list text only when an entry for that country carries its ID after the first dot;
             // otherwise its stored name stays.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()).Text : x.Name));
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
 
             subsList = subsList.OrderBy(x => x.Name).ToList();
 
@@ -311,7 +311,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 this.BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
             }
 
-            subsList.ForEach(x => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(x.Name, x.SubdivisionID.ToString())));
+            subsList.ForEach(x => this.BillingSubdivisionDropDownList.Items.Add(x.ToListItem()));
 
             // With the shipping address tied to billing, a change of billing country has to be
             // carried over, or shipping would keep the old country's subdivisions.
@@ -334,7 +334,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
             // The same renaming is applied as for billing, so both dropdowns show the same names
             // for the same country.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.SubdivisionID.ToString()).Text : x.Name));
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
 
             subsList = subsList.OrderBy(x => x.Name).ToList();
 
@@ -345,7 +345,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
             }
 
-            subsList.ForEach(x => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(x.Name, x.SubdivisionID.ToString())));
+            subsList.ForEach(x => this.ShippingSubdivisionDropDownList.Items.Add(x.ToListItem()));
 
             // This runs after the subdivision list is refilled, so it works with the entries for
             // the newly selected country.

@@ -95,15 +95,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 BillingCountryDropDownList.SelectedValue = salesOrder.BillingCountryCode;
 
                 List<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
-                ListEntryInfoItemCollection regionList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
-                subdivisions.ForEach(subdivision => subdivision.CustomText = regionList[subdivision.Code].Value);
+                IEnumerable<ListEntryInfo> regionList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
+                subdivisions.ForEach(subdivision => subdivision.CustomText = Fenrotor.Dnn.Util.GetLocalizedString(subdivision, regionList));
                 subdivisions = subdivisions.OrderBy(subdivision => subdivision.CustomText).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
                 if (!Configuration.GeneralProfileSubdivisionRequired)
                 {
                     BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_NotApplicable, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), ""));
                 }
-                subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.CustomText, subdivision.Code)));
+                subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(subdivision.ToListItem()));
                 BillingSubdivisionDropDownList.SelectedValue = string.IsNullOrEmpty(salesOrder.BillingSubdivisionCode) ? null : salesOrder.BillingSubdivisionCode;
 
                 BillingPostalCodeTextBox.Text = salesOrder.BillingPostalCode;
@@ -132,14 +132,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
                     subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(ShippingCountryDropDownList.SelectedValue);
                     regionList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + ShippingCountryDropDownList.SelectedValue);
-                    subdivisions.ForEach(subdivision => subdivision.CustomText = regionList[subdivision.Code].Value);
+                    subdivisions.ForEach(subdivision => subdivision.CustomText = Fenrotor.Dnn.Util.GetLocalizedString(subdivision, regionList));
                     subdivisions = subdivisions.OrderBy(subdivision => subdivision.CustomText).ToList();
                     ShippingSubdivisionDropDownList.Items.Clear();
                     if (!Configuration.GeneralProfileSubdivisionRequired)
                     {
                         ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_NotApplicable, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), ""));
                     }
-                    subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.CustomText, subdivision.Code)));
+                    subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(subdivision.ToListItem()));
                     ShippingSubdivisionDropDownList.SelectedValue = string.IsNullOrEmpty(salesOrder.ShippingSubdivisionCode) ? null : salesOrder.ShippingSubdivisionCode;
 
                     ShippingPostalCodeTextBox.Text = salesOrder.ShippingPostalCode;

@@ -52,7 +52,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                     userPayment.BusinessTaxNumber = salesOrder.BusinessTaxNumber;
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
-                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "A")
+                    if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
                     {
                         var salesPayment = new SalesPayment();
                         salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -139,7 +139,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 }
 
                 XElement xe = null;
-                if (!salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, out xe))
+                if (!salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, ref xe))
                 {
                     SummaryLabel.Text = ContentLocale.GetValue(xe);
                     return;
@@ -156,7 +156,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
                 SalesPayment salesPaymentWithGateway = salesPayments.Where(r => r.PaymentGateway != null && r.PaymentGateway != "").FirstOrDefault();
 
-                string transactionTokenSessionKey = Global.SessionKeys.TransactionToken + "|" + PortalId;
+                string transactionTokenSessionKey = Global.SessionKeys.TransactionToken + PortalId;
                 Guid transactionToken = Guid.NewGuid();
                 SessionStore.SetValue(transactionTokenSessionKey, transactionToken.ToString());
 
@@ -166,18 +166,18 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 {
                     wasPaid = CartController.Instance.ProcessQuotedOrder(salesOrder, PortalId, Context);
                 }
-                else if (SalesOrderMethodsRadioButtonList.SelectedValue == "A")
+                else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
                 {
                     string[] siteReturnArgs = { Global.QueryStringKeys.PaymentReturnAction + "=Process",
                                             Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID,
-                                            Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + "|" + PortalId)};
+                                            Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + PortalId)};
                     string siteReturnUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, siteReturnArgs)).ToString();
 
                     string[] silentPostArgs = { Global.QueryStringKeys.PaymentReturnAction + "=Post",
                                             Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID};
                     string silentPostUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, silentPostArgs)).ToString();
 
-                    string iframeReturnUrl = salesPaymentWithGateway != null ? new Uri(Request.Url, Page.ResolveUrl(PortalAliasController.Instance.GetPortalModuleContentTypeDirectory(PortalId) + "/" + SalesPaymentController.Instance.FilePath
+                    string iframeReturnUrl = salesPaymentWithGateway != null ? new Uri(Request.Url, Page.ResolveUrl(Global.PaymentWebHandlerFilePath
                        + "?" + Global.QueryStringKeys.PortalID + "=" + PortalId
                        + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(salesPaymentWithGateway.PaymentGateway))).ToString() : null;
 
@@ -202,7 +202,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                             break;
                         }
                     }
-                    if (isRecurring || salesOrder.SalesOrderDetails.Where(r => r.DeferDate.HasValue || r.DeferInterval > 0).Count() > 0)
+                    if (isRecurring || salesOrder.HasRecurringProduct)
                     {
                         UserPaymentController userPaymentController = new UserPaymentController();
 
@@ -449,7 +449,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 }
                             }
                         }
-                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == "A")
+                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
                         {
                             if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                             {
@@ -526,7 +526,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                     }
 
                     string[] confirmationUrlArgs = { Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID,
-                                                 Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + "|" + PortalId)};
+                                                 Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + PortalId)};
                     string confirmationUrl = Globals.NavigateURL(Util.GetLocalizedTabID(new ModuleController().GetModuleByDefinition(PortalId, Global.ModuleDefinitionNames.Confirmation).TabID, PortalId), null, confirmationUrlArgs);
 
                     if (alreadyPaid)

@@ -118,7 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
                 // Subdivision names come from the localized region list, so sorting is by the
                 // displayed text rather than by code.
-                subdivisions.ForEach(delegate(Subdivision s) { s.Text = regionList.GetText(s.Code); });
+                subdivisions.ForEach(delegate(Subdivision s) { s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList); });
                 subdivisions = subdivisions.OrderBy(s => s.Text).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
                 // A blank "not applicable" entry is offered only when a region is optional. When
@@ -165,7 +165,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 var subdivisions = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
                 var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
-                subdivisions.ForEach(delegate(Subdivision s) { s.Text = regionList.GetText(s.Code); });
+                subdivisions.ForEach(delegate(Subdivision s) { s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList); });
                 subdivisions = subdivisions.OrderBy(s => s.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
                 if (!(this.Configuration.GeneralProfileSubdivisionRequired))
@@ -294,7 +294,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 payment.PaymentDate = DateTime.UtcNow;
                                 payment.CreateDate = DateTime.UtcNow;
                                 payment.UpdateDate = DateTime.UtcNow;
-                                payment.Origin = (int)SalesPaymentOrigins.Storefront;
+                                payment.Origin = (int)SalesPaymentOrigin.Storefront;
                                 // A promotion amount, when one was calculated for the voucher,
                                 // takes precedence over the voucher's face amount. Either way the
                                 // payment never exceeds the remaining balance.
@@ -404,7 +404,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             var subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
             regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
 
-            subdivisions.ForEach(delegate(Subdivision s) { s.Text = regionList.GetText(s.Code); });
+            subdivisions.ForEach(delegate(Subdivision s) { s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList); });
             subdivisions = subdivisions.OrderBy(s => s.Text).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
             if (!(this.Configuration.GeneralProfileSubdivisionRequired))
@@ -434,7 +434,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
                 regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + wishList.ShippingCountryCode);
 
-                subdivisions.ForEach(delegate(Subdivision s) { s.Text = regionList.GetText(s.Code); });
+                subdivisions.ForEach(delegate(Subdivision s) { s.Text = Fenrotor.Dnn.Util.GetLocalizedString(s, regionList); });
                 subdivisions = subdivisions.OrderBy(s => s.Text).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
                 if (!(this.Configuration.GeneralProfileSubdivisionRequired))

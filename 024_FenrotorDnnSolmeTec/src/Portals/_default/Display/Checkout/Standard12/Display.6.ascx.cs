@@ -192,7 +192,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 this.MolliePanel.Visible = int.Parse(this.PaymentMethodRadioButtonList.SelectedValue) == 11;
                 this.ExpirationYearTextBox.Text = DateTime.UtcNow.Year.ToString();
             }
-            else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Fenrotor.Globalization.Globalization.LocalizedStringTable["Fenrotor.Business.Fenrotor.SolmeTec.SalesOrderMethod.Shipping"])
+            else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
             {
                 this.SummaryLabel.Text = Localization.GetString(LocalizedStrings.Message_PaymentMethodsUndefined, FilePaths.LocalSharedResourceFile);
                 this.PlaceOrderDnnRadButton.Enabled = false;
@@ -201,7 +201,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
         private void UpdateSalesPayments()
         {
-            if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Fenrotor.Globalization.Globalization.LocalizedStringTable["Fenrotor.Business.Fenrotor.SolmeTec.SalesOrderMethod.PickUp"])
+            if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
             {
                 if (this.PaymentMethodRadioButtonList.Items.Cast<ListItem>().Where<ListItem>(i => i.Enabled).Any<ListItem>())
                 {
@@ -336,10 +336,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             DataTable dataTable = new DataTable();
             dataTable.Columns.Add("EncodedVoucherCode");
             dataTable.Columns.Add("FormattedPromotedAmount");
-            foreach (SalesPayment payment in this.salesPayments.Where<SalesPayment>(i => i.PaymentMethod == 10))
+            dataTable.Columns.Add("SalesPaymentGUID");
+            foreach (SalesPayment payment in this.salesPayments.Where<SalesPayment>(i => i.PaymentMethod == PaymentMethods.Voucher))
             {
                 DataRow row = dataTable.NewRow();
                 row["EncodedVoucherCode"] = StringCrypt.Decrypt(payment.VoucherCode, Configuration.DecryptedSecurityEncryptionKey);
+                row["SalesPaymentGUID"] = payment.SalesPaymentGUID;
                 Voucher voucherByEncryptedCode = controller.GetVoucherByEncryptedCode(payment.VoucherCode);
                 row["FormattedPromotedAmount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, (decimal?)(voucherByEncryptedCode.PromotionAmount.HasValue ? voucherByEncryptedCode.PromotionAmount.Value : voucherByEncryptedCode.Amount));
                 dataTable.Rows.Add(row);

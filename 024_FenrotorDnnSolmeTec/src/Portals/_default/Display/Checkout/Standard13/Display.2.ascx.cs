@@ -60,7 +60,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 
 			// Only top-level lines become rows; child lines are kit parts and are listed under
 			// their parent instead.
-			foreach (var salesOrderDetail in salesOrder.SalesOrderDetails.Where(x => x.SalesOrderDetailParent == null))
+			foreach (var salesOrderDetail in salesOrder.SalesOrderDetails.Where(x => x.ParentSalesOrderDetailID == null))
 			{
 
 				var productVariant = new ProductVariantController().GetProductVariant(salesOrderDetail.ProductVariantID);
@@ -239,7 +239,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 			{
 				ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), string.Empty));
 			}
-			subdivisions.ForEach(s => ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.SubdivisionID.ToString())));
+			subdivisions.ForEach(s => ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.Code)));
 			// The billing selection can be copied across because both lists are built from the
 			// same country's subdivisions and carry the subdivision ID as their value.
 			ShippingSubdivisionDropDownList.SelectedValue = BillingSubdivisionDropDownList.SelectedValue;
@@ -288,7 +288,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 			{
 				BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), string.Empty));
 			}
-			subdivisions.ForEach(s => BillingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.SubdivisionID.ToString())));
+			subdivisions.ForEach(s => BillingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.Code)));
 
 			// While shipping mirrors billing, a billing country change must also reset the
 			// shipping fields and the shipping methods, which depend on the destination.
@@ -327,7 +327,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 			{
 				ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), string.Empty));
 			}
-			subdivisions.ForEach(s => ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.SubdivisionID.ToString())));
+			subdivisions.ForEach(s => ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.AlphaCode, s.Code)));
 
 			BindShippingMethods();
 		}

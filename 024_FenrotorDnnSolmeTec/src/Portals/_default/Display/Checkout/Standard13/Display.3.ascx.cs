@@ -112,9 +112,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                 {
                     if (!Configuration.GeneralProfileRegionRequired)
                     {
-                        if (regionList.Count() > 0 && regionList.Where(l => string.Equals(l.Description, subdivision.Name)).Count() > 0)
+                        if (regionList.Count() > 0 && regionList.Where(l => string.Equals(l.Text, subdivision.Name)).Count() > 0)
                         {
-                            regionList = regionList.Where(l => !string.Equals(l.Description, subdivision.Name)).ToList();
+                            regionList = regionList.Where(l => !string.Equals(l.Text, subdivision.Name)).ToList();
                         }
                     }
                 });
@@ -171,9 +171,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                     {
                         if (!Configuration.GeneralProfileRegionRequired)
                         {
-                            if (regionList2.Count() > 0 && regionList2.Where(l => string.Equals(l.Description, subdivision.Name)).Count() > 0)
+                            if (regionList2.Count() > 0 && regionList2.Where(l => string.Equals(l.Text, subdivision.Name)).Count() > 0)
                             {
-                                regionList2 = regionList2.Where(l => !string.Equals(l.Description, subdivision.Name)).ToList();
+                                regionList2 = regionList2.Where(l => !string.Equals(l.Text, subdivision.Name)).ToList();
                             }
                         }
                     });

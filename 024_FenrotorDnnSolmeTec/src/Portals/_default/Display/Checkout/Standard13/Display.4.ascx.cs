@@ -115,11 +115,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 							}
 
 							// store the credit card information
-							salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("-", ""), Fenrotor.Dnn.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+							salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("-", ""), Configuration.DecryptedSecurityEncryptionKey);
 							salesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace("*", "").Remove(0, CreditCardNumberTextBox.Text.Length - 4);
-							salesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Fenrotor.Dnn.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-							salesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Fenrotor.Dnn.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
-							salesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(ExpirationYearTextBox.Text, Fenrotor.Dnn.SolmeTec.Configuration.DecryptedSecurityEncryptionKey);
+							salesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
+							salesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
+							salesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(ExpirationYearTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
 						}
 
 						else if(salesPayment.PaymentMethod == (int)PaymentMethodType.ETransferI)
@@ -177,8 +177,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 				//
 
 				// validate data availability
-				XElement availableMessage;
-				if (!this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, this.Request.UserHostAddress, this.PortalId, out availableMessage))
+				XElement availableMessage = null;
+				if (!this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, this.Request.UserHostAddress, this.PortalId, ref availableMessage))
 				{
 					this.SummaryLabel.Text = ContentLocale.GetValue(availableMessage);
 					return;
@@ -359,7 +359,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 						DataCache.ClearUserCache(this.salesOrder.PortalID, this.UserInfo.Username);
 					}
 
-					if (this.salesOrder.Status == (int)SalesOrderStatusType.Paid || this.salesOrder.SalesPaymentStatus == (int)PaymentStatusType.Paid)
+					if (this.salesOrder.Status == (int)SalesOrderStatusType.Paid || this.salesOrder.SalesPaymentStatus == (int)SalesPaymentStatusType.Paid)
 					{
 						// generate rights
 						List<Right> rights = new List<Right>();
@@ -454,7 +454,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 										AdminNotes = null,
 										PortalID = this.PortalId,
 										UpdateDate = DateTime.UtcNow,
-										Code = StringCrypt.Encrypt(StringConvert.ToBase32String(Guid.NewGuid().ToByteArray()).Substring(0, 16).ToUpper(), Fenrotor.Dnn.SolmeTec.Configuration.DecryptedSecurityEncryptionKey),
+										Code = StringCrypt.Encrypt(StringConvert.ToBase32String(Guid.NewGuid().ToByteArray()).Substring(0, 16).ToUpper(), Configuration.DecryptedSecurityEncryptionKey),
 										InitialAmount = voucherDefinition.Amount,
 										IssueDate = DateTime.UtcNow,
 										CreateDate = DateTime.UtcNow,

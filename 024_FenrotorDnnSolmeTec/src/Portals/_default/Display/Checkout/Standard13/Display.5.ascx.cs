@@ -240,7 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 			// existing UserID.
 			if(user != null) salesOrder.UserID = user.UserID;
 			salesOrder.PortalID = PortalId;
-			salesOrder.Status = (int)OrderStatusType.Incomplete;
+			salesOrder.Status = SalesOrderStatusType.Incomplete;
 			salesOrder.AdminNotes = "";
 			salesOrder.UserHostAddress = Request.UserHostAddress;
 			salesOrder.BillingFirstName = BillingFirstNameTextBox.Text;
@@ -329,12 +329,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 			var dataTable = new DataTable();
 			dataTable.Columns.Add("Code");
 			dataTable.Columns.Add("Amount");
+			dataTable.Columns.Add("VoucherCode");
 
 			foreach(var salesPayment in salesPayments.Where(sp => sp.PaymentMethod == (int)PaymentMethodType.Voucher))
 			{
 				var dataRow = dataTable.NewRow();
 				// The code is stored encrypted. It is decrypted here only for display.
 				dataRow["Code"] = StringCrypt.Decrypt(salesPayment.VoucherCode, Configuration.DecryptedSecurityEncryptionKey);
+				dataRow["VoucherCode"] = salesPayment.VoucherCode;
 
 				// The voucher is looked up by its encrypted code, as stored on the payment.
 				var voucher = voucherController.GetVoucherByEncryptedCode(salesPayment.VoucherCode);

@@ -353,7 +353,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
         {
             // Only the "POP" value shows payment methods; every other value, including an empty
             // selection, falls to the purchase order panel.
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == "POP")
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethod.Payment)
             {
                 ShowPaymentMethods();
             }

@@ -199,7 +199,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             this.user = Fenrotor.Business.Fenrotor.SolmeTec.CartController.Instance.GetUserFromCart(this.PortalId);
             this.salesPayments = Fenrotor.Business.Fenrotor.SolmeTec.CartController.Instance.GetSalesPaymentsFromSession(this.PortalId);
 
-            this.dynamicFormCode = new Fenrotor.Business.Fenrotor.SolmeTec.Code(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.CheckoutDynamicFormCode);
+            this.dynamicFormCode = new Fenrotor.Business.Fenrotor.SolmeTec.Code(Configuration.CheckoutDynamicFormCode);
             this.dynamicFormControl = this.dynamicFormCode.RenderWebControl(this.Page, this.ReviewOrderDnnRadButton.ValidationGroup);
 
             if (this.dynamicFormControl != null)
@@ -251,15 +251,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             Fenrotor.Dnn.Util.LocalizeListControl(this.PaymentMethodRadioButtonList, this.LocalResourceFile);
 
             // Check for anonymous access
-            if (!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.CheckoutAnonymousAccountActive && !Request.IsAuthenticated)
+            if (!Configuration.CheckoutAnonymousAccountActive && !Request.IsAuthenticated)
             {
-                if (String.IsNullOrEmpty(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl))
+                if (String.IsNullOrEmpty(Configuration.GeneralNavigationLoginUrl))
                 {
                     Response.Redirect(DotNetNuke.Common.Globals.LoginURL(HttpUtility.UrlEncode(Request.RawUrl), false), false);
                 }
                 else
                 {
-                    Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl), this.PortalId), string.Empty, Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
+                    Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Fenrotor.Dnn.Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), this.PortalId), string.Empty, Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl + "=" + HttpUtility.UrlEncode(Request.RawUrl)), false);
                 }
             }
             else if (this.salesOrder != null && this.salesOrder.SalesOrderDetails.Count > 0)

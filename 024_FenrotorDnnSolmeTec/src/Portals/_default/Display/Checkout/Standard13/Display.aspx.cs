@@ -91,7 +91,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 
                 BillingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> regionsList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                IList<ListEntryInfo> billingRegionsList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + userAddress.CountryCode);
+                IList<ListEntryInfo> billingRegionsList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + userAddress.CountryCode).ToList();
                 regionsList.ForEach(newSubdivision =>
                 {
                     // Region names come from the portal's Region list for the country where an
@@ -153,7 +153,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 List<Subdivision> regionsList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                IList<ListEntryInfo> shippingRegionsList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + userAddress.CountryCode);
+                IList<ListEntryInfo> shippingRegionsList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + userAddress.CountryCode).ToList();
                 regionsList.ForEach(newSubdivision =>
                 {
                     ListEntryInfo listEntryInfo = shippingRegionsList.FirstOrDefault(q => q.ListName == userAddress.CountryCode && q.Value == newSubdivision.Code);
@@ -303,7 +303,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                                 newSalesPayment.PaymentDate = DateTime.UtcNow;
                                 newSalesPayment.CreateDate = DateTime.UtcNow;
                                 newSalesPayment.UpdateDate = DateTime.UtcNow;
-                                newSalesPayment.Origin = (byte)TransactionOrigin.Affiliate;
+                                newSalesPayment.Origin = (byte)SalesPaymentOrigin.Storefront;
 
                                 if (voucher.PromotionAmount != null)
                                 {
@@ -403,7 +403,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             List<Country> countryList = Country.GetActiveCountries().Where(q=>q.IsoAlpha3Code.ToUpper()!=Fenrotor.Business.Fenrotor.SolmeTec.Global.CountryIsoAlpha3Codes.HKG && q.IsoAlpha3Code.ToUpper() != Fenrotor.Business.Fenrotor.SolmeTec.Global.CountryIsoAlpha3Codes.JPN).ToList();
             countryList.ForEach(newCountry =>
             {
-                ListEntryInfo listEntryInfo = listController.GetListEntryInfoItem(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country, newCountry.IsoAlpha2Code);
+                ListEntryInfo listEntryInfo = listController.GetListEntryInfo(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country, newCountry.IsoAlpha2Code);
                 // The list entry's Value replaces IsoAlpha3Code, but the dropdowns bind
                 // IsoAlpha2Code. The selected values therefore remain two-letter codes.
                 newCountry.IsoAlpha3Code = listEntryInfo != null ? listEntryInfo.Value : newCountry.IsoAlpha3Code;
@@ -444,7 +444,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
             // Billing regions are built from whichever country ended up selected above. When no
             // country was set explicitly, that is the first entry of the sorted list.
             List<Subdivision> regionsList = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
-            IList<ListEntryInfo> regionsListController = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
+            IList<ListEntryInfo> regionsListController = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue).ToList();
             regionsList.ForEach(newSubdivision =>
             {
                 ListEntryInfo listEntryInfo = regionsListController.FirstOrDefault(q => q.ListName == BillingCountryDropDownList.SelectedValue && q.Value == newSubdivision.Code);
@@ -470,7 +470,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                 Subdivision subdivision = Subdivision.GetSubdivisionByIsoCode(UserInfo.Profile.GetRegionCode());
                 if (subdivision != null)
                 {
-                    BillingSubdivisionDropDownList.SelectedValue = subdivision.IsoCode;
+                    BillingSubdivisionDropDownList.SelectedValue = subdivision.Code;
                 }
             }
 
@@ -493,7 +493,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
                 ShippingCityTextBox.Text = wishList.ShippingCity;
 
                 List<Subdivision> shippingRegionsList = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
-                IList<ListEntryInfo> shippingRegionsListController = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + wishList.ShippingCountryCode);
+                IList<ListEntryInfo> shippingRegionsListController = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + wishList.ShippingCountryCode).ToList();
                 shippingRegionsList.ForEach(newSubdivision =>
                 {
                     ListEntryInfo listEntryInfo = shippingRegionsListController.FirstOrDefault(q => q.ListName == wishList.ShippingCountryCode && q.Value == newSubdivision.Code);

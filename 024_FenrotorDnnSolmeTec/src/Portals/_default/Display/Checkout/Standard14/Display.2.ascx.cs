@@ -299,7 +299,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
             PlaceOrderNavigationLinkButton.Font.Bold = true;
 
-            SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethods.Credit).ToString();
+            SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethodType.Checkout).ToString();
 
             if (Configuration.SalesOrderMethodsPurchaseOrderActive)
                 SalesOrderMethodsPanel.Visible = true;
@@ -312,7 +312,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
             if (salesPayments.Count > 0 || !Configuration.SalesOrderMethodsPurchaseOrderActive ||
                 String.IsNullOrEmpty(salesOrder.PurchaseOrderNumber))
             {
-                SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethods.Credit).ToString();
+                SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethodType.Checkout).ToString();
                 ActiveSalesOrderMethodChanged();
 
                 ActivePaymentMethodChanged();
@@ -353,7 +353,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
             }
             else
             {
-                SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethods.PurchaseOrder).ToString();
+                SalesOrderMethodsRadioButtonList.SelectedValue = ((int) SalesOrderMethodType.PurchaseOrder).ToString();
                 ActivePurchaseOrderMethodChanged();
             }
 

@@ -273,11 +273,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
             salesOrderController.Update(salesOrder);
 
-            IList<string> result = null;
+            XElement result = null;
 
             // If the order cannot be placed, the reasons are shown and Place Order is disabled.
             // This stops a stale order from being submitted.
-            if (salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, out result))
+            if (salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, ref result))
             {
                 PlaceOrderDnnRadButton.Enabled = true;
             }

@@ -56,7 +56,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 					userPayment.UpdateDate = DateTime.UtcNow;
 					userPayment.CreateDate = DateTime.UtcNow;
 
-					if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+					if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
 					{
 						SalesPayment salesPayment = new SalesPayment();
 						salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -190,7 +190,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 				{
 					success = CartController.Instance.ProcessQuotedOrder(salesOrder, this.PortalId, this.Context);
 				}
-				else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+				else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
 				{
 					string[] parameters = new string[] { Global.QueryStringKeys.PaymentReturnAction + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796832), Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796852) + salesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796858) + SessionStore.GetValue(SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796864) + this.PortalId) };
 					string notifyUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, parameters)).ToString();
@@ -519,7 +519,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								}
 							}
 						}
-						else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+						else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
 						{
 							if (Configuration.CommunicationSalesOrderReceiptEmailActive)
 							{

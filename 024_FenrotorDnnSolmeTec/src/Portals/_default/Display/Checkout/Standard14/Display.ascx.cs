@@ -45,7 +45,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
                 // SingleOrDefault throws if two list entries share the same abbreviation for this
                 // country. A subdivision with no matching entry keeps its default name.
                 var region = regionList.SingleOrDefault(l => l.Text == s.GetAbbreviation());
-                if (region != null) s.LocalizedName = Util.GetTranslatedText(region.Localization, GetCurrentCultureLanguageCode(), DefaultLanguage);
+                if (region != null) s.LocalizedName = Util.GetLocalizedString(s, regionList);
             });
 
             // Sorting happens after localization, so the order follows the names the user actually
@@ -241,7 +241,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
             subdivisionList.ForEach(s =>
             {
                 var region = regionList.SingleOrDefault(l => l.Text == s.GetAbbreviation());
-                if (region != null) s.LocalizedName = Util.GetTranslatedText(region.Localization, GetCurrentCultureLanguageCode(), DefaultLanguage);
+                if (region != null) s.LocalizedName = Util.GetLocalizedString(s, regionList);
             });
 
             subdivisionList = subdivisionList.OrderBy(s => s.LocalizedNameOrDefault).ToList();

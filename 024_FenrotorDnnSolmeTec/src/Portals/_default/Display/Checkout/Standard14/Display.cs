@@ -343,7 +343,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
                                     PaymentDate = DateTime.UtcNow,
                                     CreateDate = DateTime.UtcNow,
                                     UpdateDate = DateTime.UtcNow,
-                                    Origin = (byte)SalesOriginType.StoreFront
+                                    Origin = (byte)SalesOrderOriginType.Storefront
                                 };
 
                                 // first check if this voucher has a manualy configured promotion
@@ -439,9 +439,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
             List<Country> countryList = Country.GetActiveCountries().Where(x => x.CanShipTo == true).ToList();
             countryList.ForEach(country =>
             {
-                // This assumes every active country has a localized list entry. FirstOrDefault
-                // followed by .Text throws when there is none.
-                country.Name = listController.GetListEntryInfoItems(Global.ListNames.Country, country.Name, "IsoAlpha2Code").FirstOrDefault().Text;
+                // The country's entry in the site's Country list names it; without one it keeps
+                // its own name.
+                country.Name = Fenrotor.Dnn.Util.GetLocalizedString(country);
             });
             countryList = countryList.OrderBy(country => { return country.Name; }).ToList();
             BillingCountryDropDownList.Items.Clear();

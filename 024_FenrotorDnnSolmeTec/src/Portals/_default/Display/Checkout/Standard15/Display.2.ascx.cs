@@ -210,7 +210,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                     Constants.SalesOrderMethodCheckout)
                 {
                     var queryStrings = new string[3];
-                    queryStrings.SetValue(Global.QueryStringKeys.PaymentReturnAction +
+                    queryStrings.SetValue(Global.QueryStringKeys.PaymentReturnAction + "=" +
                         DnnPaymentReturnReturnAction.Approved.ToString(), 0);
                     queryStrings.SetValue(Global.QueryStringKeys.SalesOrderGUID + "=" +
                         salesOrder.SalesOrderGUID, 1);
@@ -224,7 +224,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                             queryStrings)).ToString();
 
                     queryStrings = new string[2];
-                    queryStrings.SetValue(Global.QueryStringKeys.PaymentReturnAction +
+                    queryStrings.SetValue(Global.QueryStringKeys.PaymentReturnAction + "=" +
                         DnnPaymentReturnReturnAction.Failed.ToString(), 0);
                     queryStrings.SetValue(Global.QueryStringKeys.SalesOrderGUID + "=" +
                         salesOrder.SalesOrderGUID, 1);
@@ -473,10 +473,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                             {
                                 foreach (var so in salesOrder.SalesOrders)
                                 {
-                                    var rightsToEmail = rights.Where(x => x.ProductVariant.PartNumber.Equals(so.EmailPartNumber, StringComparison.CurrentCultureIgnoreCase)
-                                        || (so.EmailPartNumber == null && (x.ProductVariant.PartNumber == null
-                                        || x.ProductVariant.PartNumber.Equals(Configuration.GeneralProductVariantPartNumberDefault,
-                                        StringComparison.CurrentCultureIgnoreCase)))).ToList();
+                                    var rightsToEmail = rights.Where(x => so.SalesOrderDetails.Any(d => d.SalesOrderDetailID == x.SalesOrderDetailID)).ToList();
                                     if (rightsToEmail.Count > 0)
                                     {
                                         var communicationController =

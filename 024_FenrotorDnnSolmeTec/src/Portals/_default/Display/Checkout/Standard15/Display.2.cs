@@ -53,7 +53,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
             }
 
-            subdivisions.ForEach(subdivision1 => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision1.Name, subdivision1.SubdivisionCode)));
+            subdivisions.ForEach(subdivision1 => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision1.Name, subdivision1.IsoCode)));
 
             this.Localize();
         }
@@ -146,7 +146,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 {
                     this.BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
                 }
-                subdivisions.ForEach(subdivision => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.SubdivisionCode)));
+                subdivisions.ForEach(subdivision => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.IsoCode)));
                 this.BillingSubdivisionDropDownList.SelectedValue = (String.IsNullOrEmpty(this.salesOrder.BillingSubdivisionCode) ? null : this.salesOrder.BillingSubdivisionCode);
 
                 this.BillingPostalCodeTextBox.Text = this.salesOrder.BillingPostalCode;
@@ -185,7 +185,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                     {
                         ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(LocalizedStrings.Message_NotApplicable, FilePaths.LocalSharedResourceFile), String.Empty));
                     }
-                    subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.SubdivisionCode)));
+                    subdivisions.ForEach(subdivision => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name, subdivision.IsoCode)));
                     this.ShippingSubdivisionDropDownList.SelectedValue = (String.IsNullOrEmpty(this.salesOrder.ShippingSubdivisionCode) ? null : this.salesOrder.ShippingSubdivisionCode);
 
                     this.ShippingPostalCodeTextBox.Text = this.salesOrder.ShippingPostalCode;
@@ -274,7 +274,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
             if (salesPayments.Count > 0 || !Configuration.SalesOrderMethodsPurchaseOrderActive || String.IsNullOrEmpty(salesOrder.PurchaseOrderNumber))
             {
-                this.SalesOrderMethodsRadioButtonList.SelectedValue = "1";
+                this.SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.Payment;
                 this.UpdateSalesOrderMethodPanels();
                 
                 this.PopulatePaymentMethodsRadioButtonList();
@@ -307,7 +307,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             }
             else
             {
-                this.SalesOrderMethodsRadioButtonList.SelectedValue = "2";
+                this.SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.PurchaseOrder;
                 this.UpdatePurchaseOrderPanels();
             }
 

@@ -303,7 +303,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                                 salesPayment.PaymentDate = DateTime.UtcNow;
                                 salesPayment.CreateDate = DateTime.UtcNow;
                                 salesPayment.UpdateDate = DateTime.UtcNow;
-                                salesPayment.Origin = (int)SalesPaymentController.SalesPaymentOrigin.Public;
+                                salesPayment.Origin = SalesPaymentOrigin.Public;
                                 // The payment never exceeds what is still open: a promotion
                                 // amount, when present, takes precedence over the voucher's face
                                 // amount, and either is capped at maximumAmount. For example, a
@@ -319,7 +319,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                                 salesPayment.CountryCode = salesOrder.BillingCountryCode;
                                 salesPayment.Phone = salesOrder.BillingPhone;
                                 salesPayment.Email = salesOrder.BillingEmail;
-                                salesPayment.PaymentMethod = (int)SalesPaymentController.SalesPaymentMethod.Voucher;
+                                salesPayment.PaymentMethod = Global.SalesPaymentMethod.Voucher;
                                 salesPayment.PaymentGateway = null;
                                 salesPayment.VoucherCode = encryptedVoucherCode;
                                 // Only the last four characters are kept readable as a hint, for
@@ -385,7 +385,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             List<Country> supportedCountryList = Country.GetActiveCountries().Where(IsSupportedCountry).ToList();
             supportedCountryList.ForEach(c =>
             {
-                ListEntryInfo listEntryInfo = listController.GetListEntryInfoItem(Global.ListNames.Country, c.IsoAlpha2Code);
+                ListEntryInfo listEntryInfo = listController.GetListEntryInfo(Global.ListNames.Country, c.IsoAlpha2Code);
                 c.Title = listEntryInfo != null ? listEntryInfo.Text : c.Title;
             });
             supportedCountryList = supportedCountryList.OrderBy(c => c.Title).ToList();

@@ -47,7 +47,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                 {
                     // The VAT check runs only when configured, when a number was entered, and when
                     // the billing country is in the EU. It returns before any order state changes.
-                    if (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.SalesOrderBusinessTaxNumberValidate && !string.IsNullOrEmpty(this.BusinessTaxNumberTextBox.Text) && Fenrotor.Globalization.Union.IsEuropeanUnion(this.BillingCountryDropDownList.SelectedValue) && !new TaxClassController().ValidateEuropeVATNumber(this.BusinessTaxNumberTextBox.Text))
+                    if (Configuration.SalesOrderBusinessTaxNumberValidate && !string.IsNullOrEmpty(this.BusinessTaxNumberTextBox.Text) && Fenrotor.Globalization.Union.IsEuropeanUnion(this.BillingCountryDropDownList.SelectedValue) && !new TaxClassController().ValidateEuropeVATNumber(this.BusinessTaxNumberTextBox.Text))
                     {
                         SummaryLabel.Text = Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_BusinessTaxNumberInvalid, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile);
                         return;
@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                         System.Threading.Thread.CurrentThread.CurrentCulture.Name,
                         affiliateID,
                         PortalSettings,
-                        Fenrotor.Business.Fenrotor.SolmeTec.Configuration.CheckoutAnonymousAccountReuse);
+                        Configuration.CheckoutAnonymousAccountReuse);
                     // The later steps read this.user.UserID, so a null guest user must stop
                     // processing here.
                     if (this.user == null)
@@ -269,9 +269,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
         protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // "1" shows the payment methods. Any other value hides them and always shows the
-            // purchase order panel.
-            if (this.SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+            // The payment value shows the payment methods. Any other value hides them and always
+            // shows the purchase order panel.
+            if (this.SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethod.Payment)
             {
                 ShowPaymentOptions();
             }
@@ -292,8 +292,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
         {
             // SelectedValue must parse as an int matching a Payment value. Each panel is visible
             // only for its own method.
-            this.CreditCardPanel.Visible = int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)Payment.CreditCard;
-            this.MolliePanel.Visible = int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)Payment.Mollie;
+            this.CreditCardPanel.Visible = int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)PaymentMethodType.CreditCard;
+            this.MolliePanel.Visible = int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)PaymentMethodType.Mollie;
 
             UpdatePaymentMethod();
             ConfigureCreditCardFields();

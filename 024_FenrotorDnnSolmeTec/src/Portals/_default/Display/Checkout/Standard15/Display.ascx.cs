@@ -37,11 +37,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 			var subdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue);
 
 			var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + this.BillingCountryDropDownList.SelectedValue);
-			// Each subdivision's type name comes from the country's region list entry for its
-			// well-known ID. When no entry exists, the raw ID is shown instead.
-			subdivisionList.ForEach(s => s.SubdivisionTypeName = regionList.GetListEntryInfoItem(s.SubdivisionTypeWellKnownID) != null ? regionList.GetListEntryInfoItem(s.SubdivisionTypeWellKnownID).Value : s.SubdivisionTypeWellKnownID);
+			// Each subdivision's name comes from the country's region list entry for its code.
+			// When no entry exists, the subdivision's own name is shown.
+			subdivisionList.ForEach(s => { var region = regionList.FirstOrDefault(li => li.Value == s.SubdivisionCode); if (region != null) s.Name = region.Text; });
 
-			// Sorting comes after the type names are set, so the dropdown lists regions
+			// Sorting comes after the names are set, so the dropdown lists regions
 			// alphabetically by name.
 			subdivisionList = subdivisionList.OrderBy(sd => sd.Name).ToList();
 
@@ -56,9 +56,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 			subdivisionList.ForEach(sd =>
 			{
 				var itemText = sd.Name;
-				// The text reads "Name, Type", e.g. "Bavaria, State", or just the name when there
-				// is no type. The value is the subdivision code.
-				this.BillingSubdivisionDropDownList.Items.Add(new ListItem(sd.SubdivisionTypeName != null ? (itemText + ", " + sd.SubdivisionTypeName) : itemText, sd.SubdivisionCode));
+				// The text is the name, e.g. "Bavaria". The value is the subdivision's ISO code.
+				this.BillingSubdivisionDropDownList.Items.Add(new ListItem(itemText, sd.IsoCode));
 			});
 
 			// The shipping copy must run after the billing list is rebuilt, so shipping picks up
@@ -101,7 +100,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 			// code is sure to exist in it.
 			var subdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue);
 			var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + this.BillingCountryDropDownList.SelectedValue);
-			subdivisionList.ForEach(s => s.SubdivisionTypeName = regionList.GetListEntryInfoItem(s.SubdivisionTypeWellKnownID) != null ? regionList.GetListEntryInfoItem(s.SubdivisionTypeWellKnownID).Value : s.SubdivisionTypeWellKnownID);
+			subdivisionList.ForEach(s => { var region = regionList.FirstOrDefault(li => li.Value == s.SubdivisionCode); if (region != null) s.Name = region.Text; });
 			subdivisionList = subdivisionList.OrderBy(sd => sd.Name).ToList();
 
 			this.ShippingSubdivisionDropDownList.Items.Clear();
@@ -113,7 +112,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 			subdivisionList.ForEach(sd =>
 			{
 				var itemText = sd.Name;
-				this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(sd.SubdivisionTypeName != null ? (itemText + ", " + sd.SubdivisionTypeName) : itemText, sd.SubdivisionCode));
+				this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(itemText, sd.IsoCode));
 			});
 
 			// This must follow the rebuild. Setting a SelectedValue that is not in a non-empty

@@ -455,7 +455,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
                 // The item value is the shipping method ID, and the text is the name followed by
                 // the formatted rate.
-                ShippingMethodDropDownList.Items.Add(new ListItem(item.Name.GetValue() + 808632.ToObfuscatedString() + ((Configuration.GeneralPriceDisplayMode == (int)PriceDisplayModes.Both) ? CurrencyController.Instance.FormatCurrency(this.PortalId, item.EstimatedRate.Value, item.EstimatedRateWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, item.EstimatedRate.Value)), item.ShippingMethodID.ToString()));
+                ShippingMethodDropDownList.Items.Add(new ListItem(ContentLocale.GetValue(item.Name) + 808632.ToObfuscatedString() + ((Configuration.GeneralPriceDisplayMode == (int)PriceDisplayModes.Both) ? CurrencyController.Instance.FormatCurrency(this.PortalId, item.EstimatedRate.Value, item.EstimatedRateWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, item.EstimatedRate.Value)), item.ShippingMethodID.ToString()));
             }
         }
 

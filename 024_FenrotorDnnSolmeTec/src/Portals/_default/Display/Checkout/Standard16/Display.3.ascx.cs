@@ -277,13 +277,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 			// The order stays saved even when it does not qualify.
 			salesOrderController.Update(salesOrder);
 
-			ValidationResult validationResult = null;
+			System.Xml.Linq.XElement validationResult = null;
 
 			// The place-order button is enabled only when the check passes. On failure a message
 			// is shown only if the localized text is non-empty, but the button is disabled either
 			// way.
 			if (salesOrderController.IsAvailableForCheckout(
-				salesOrder, user, this.Request.UserHostAddress, this.PortalId, out validationResult))
+				salesOrder, user, this.Request.UserHostAddress, this.PortalId, ref validationResult))
 			{
 				this.PlaceOrderLinkButton.Enabled = true;
 			}
@@ -490,7 +490,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
 		protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(Object sender, EventArgs e)
 		{
-			if (this.SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethodType.PurchaseOrder)
+			if (this.SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethod.PurchaseOrder)
 			{
 				this.ShowPaymentMethods();
 			}

@@ -85,7 +85,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                 // This handler lists all subdivisions of the country, while BindCheckout lists
                 // only the active ones.
                 var activeSubdivisions = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + userAddress.CountryCode);
+                var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + userAddress.CountryCode).ToList();
                 activeSubdivisions.ForEach(subdivision => { subdivision.Name = subdivision.DefaultName; });
                 // Sorting happens by default name before labels are rewritten, so the order stays
                 // alphabetical by default name even where the label shows "ISO - region".
@@ -144,7 +144,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
 
                 var activeSubdivisions = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
-                var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + userAddress.CountryCode);
+                var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + userAddress.CountryCode).ToList();
                 activeSubdivisions.ForEach(subdivision => { subdivision.Name = subdivision.DefaultName; });
                 activeSubdivisions = activeSubdivisions.OrderBy(subdivision => subdivision.Name).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
@@ -405,7 +405,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
             // Subdivisions are loaded for whatever billing country ended up selected, including
             // the fallback first item.
             var activeSubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
-            var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
+            var regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue).ToList();
             activeSubdivisions.ForEach(subdivision => { subdivision.Name = subdivision.DefaultName; });
             activeSubdivisions = activeSubdivisions.OrderBy(subdivision => subdivision.Name).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
@@ -449,7 +449,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                 ShippingCityTextBox.Text = wishList.ShippingCity;
 
                 activeSubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
-                regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + wishList.ShippingCountryCode);
+                regionList = listController.GetListEntryInfoItems(Storefront.Global.ListNames.Region, Storefront.Global.ListNames.Country + "." + wishList.ShippingCountryCode).ToList();
                 activeSubdivisions.ForEach(subdivision => { subdivision.Name = subdivision.DefaultName; });
                 activeSubdivisions = activeSubdivisions.OrderBy(subdivision => subdivision.Name).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();

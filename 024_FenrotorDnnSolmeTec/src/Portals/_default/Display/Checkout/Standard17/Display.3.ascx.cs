@@ -197,7 +197,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 			});
 
 			// Sorting runs after renaming so the list follows the names the visitor sees.
-			subdivisionList = subdivisionList.OrderBy(subdivision => subdivision.Name.GetValue()).ToList();
+			subdivisionList = subdivisionList.OrderBy(subdivision => ContentLocale.GetValue(subdivision.Name)).ToList();
 
 			ShippingSubdivisionDropDownList.Items.Clear();
 			// The empty "not applicable" choice is offered only when a subdivision is optional.
@@ -206,7 +206,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 
 			subdivisionList.ForEach(delegate(Subdivision subdivision)
 			{
-				ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name.GetValue(), subdivision.SubdivisionCode));
+				ShippingSubdivisionDropDownList.Items.Add(new ListItem(ContentLocale.GetValue(subdivision.Name), subdivision.SubdivisionCode));
 			});
 			// The selection is set only after the list is refilled, since a value not among the
 			// items cannot be selected.
@@ -239,7 +239,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 					subdivision.Name = listEntryInfo.Value;
 			});
 
-			subdivisionList = subdivisionList.OrderBy(subdivision => subdivision.Name.GetValue()).ToList();
+			subdivisionList = subdivisionList.OrderBy(subdivision => ContentLocale.GetValue(subdivision.Name)).ToList();
 
 			BillingSubdivisionDropDownList.Items.Clear();
 			if (!Configuration.GeneralProfileSubdivisionRequired)
@@ -247,7 +247,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 
 			subdivisionList.ForEach(delegate(Subdivision subdivision)
 			{
-				BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name.GetValue(), subdivision.SubdivisionCode));
+				BillingSubdivisionDropDownList.Items.Add(new ListItem(ContentLocale.GetValue(subdivision.Name), subdivision.SubdivisionCode));
 			});
 
 			// When shipping mirrors billing, shipping is recopied so its region list follows the

@@ -206,7 +206,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                         }
                     }
 
-                    if (canCreateSubscription || salesOrder.SalesOrderDetails.Count(o => o.ProductVariant.SubscriptionDefinitionID != null) > 0)
+                    if (canCreateSubscription || salesOrder.SalesOrderDetails.Count(o => o.IsRecurring) > 0)
                     {
                         var userPaymentController = new UserPaymentController();
                         var userPayment = (UserPayment)SessionStore.GetValue(Global.SessionKeys.UserPayment + "_" + PortalId);

@@ -65,7 +65,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 				var defaultCountry = Global.GetDefaultCountry(this.PortalId);
 				// The default country is selected only when it is in the filtered list. Setting
 				// SelectedValue on a DropDownList to a value that is not among its items throws.
-				if (defaultCountry != null && countries.Exists(x => x.Id == defaultCountry.Id))
+				if (defaultCountry != null && countries.Exists(x => x.IsoAlpha2Code == defaultCountry.IsoAlpha2Code))
 				{
 					this.BillingCountryDropDownList.SelectedValue = defaultCountry.IsoAlpha2Code;
 					// The postal code validators follow the selected country. Both billing and

@@ -21,6 +21,7 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Fenrotor.Globalization;
 using Fenrotor.Globalization.Validation;
+using Fenrotor.Security.Cryptography;
 using Fenrotor.Web.UI.DynamicControls;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
@@ -35,7 +36,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                 this.salesOrder.UserID = this.user.UserID;
             }
             this.salesOrder.PortalID = this.PortalId;
-            this.salesOrder.Status = (int)OrderStatus.IncompleteCheckout;
+            this.salesOrder.Status = (int)SalesOrderStatus.Incomplete;
             this.salesOrder.AdminNotes = String.Empty;
             this.salesOrder.UserHostAddress = this.Request.UserHostAddress;
             this.salesOrder.BillingFirstName = this.BillingFirstNameTextBox.Text;
@@ -485,16 +486,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 
             this.salesOrderController.Update(this.salesOrder);
 
-            string message;
+            XElement messages = null;
             // Place Order is enabled only when checkout is allowed. If the localized message is
             // empty, the button stays disabled with no error shown.
-            if (this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, this.Request.UserHostAddress, this.PortalId, out message))
+            if (this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, this.Request.UserHostAddress, this.PortalId, ref messages))
             {
                 this.PlaceOrderLinkButton.Enabled = true;
             }
             else
             {
-                message = ContentLocale.GetValue(message);
+                string message = ContentLocale.GetValue(messages);
                 if (!String.IsNullOrEmpty(message))
                 {
                     this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, message, ModuleMessage.ModuleMessageType.RedError));

@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                 {
                     // The VAT check runs only when it is enabled, a number was entered and the
                     // billing country is in the EU. An empty number is never checked.
-                    if (Fenrotor.Dnn.SolmeTec.Configuration.SalesOrderBusinessTaxNumberValidate && !string.IsNullOrEmpty(this.BusinessTaxNumberTextBox.Text) && Fenrotor.Globalization.Union.IsEuropeanUnion(this.BillingCountryDropDownList.SelectedValue) && !new Fenrotor.Business.Fenrotor.SolmeTec.TaxClassController().ValidateEuropeVATNumber(this.BusinessTaxNumberTextBox.Text))
+                    if (Configuration.SalesOrderBusinessTaxNumberValidate && !string.IsNullOrEmpty(this.BusinessTaxNumberTextBox.Text) && Fenrotor.Globalization.Union.IsEuropeanUnion(this.BillingCountryDropDownList.SelectedValue) && !new Fenrotor.Business.Fenrotor.SolmeTec.TaxClassController().ValidateEuropeVATNumber(this.BusinessTaxNumberTextBox.Text))
                     {
                         MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_BusinessTaxNumberInvalid, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
                         return;
@@ -61,7 +61,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
         {
             // In sales mode the purchase order number is shown only if the configuration asks for
             // it.
-            this.PurchaseOrderPanel.Visible = Fenrotor.Dnn.SolmeTec.Configuration.CheckoutPurchaseOrderNumberShow;
+            this.PurchaseOrderPanel.Visible = Configuration.CheckoutPurchaseOrderNumberShow;
             this.PaymentMethodsPanel.Visible = true;
         }
 

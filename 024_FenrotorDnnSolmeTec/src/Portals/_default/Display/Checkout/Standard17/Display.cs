@@ -372,7 +372,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 			}
 			else
 			{
-                SalesOrderMethodsRadioButtonList.SelectedValue = "2";
+                SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.PurchaseOrder;
                 DisplayNoPaymentPanel();
 			}
 

@@ -186,8 +186,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
             // Both the list view and the placeholder feed the same result element, so fields from
             // each end up in one XML document.
-            DynamicForm.CollectDynamicFormResult(DynamicFormListView, dynamicFormResult, xml: true, xmlFile: dynamicFormResultXmlFile);
-            DynamicForm.CollectDynamicFormResult(DynamicFormPlaceHolder, dynamicFormResult, xml: true, xmlFile: dynamicFormResultXmlFile);
+            DynamicForm.CollectDynamicFormResult(DynamicFormListView, dynamicFormResult, true, dynamicFormResultXmlFile);
+            DynamicForm.CollectDynamicFormResult(DynamicFormPlaceHolder, dynamicFormResult, true, dynamicFormResultXmlFile);
 
             salesOrder.DynamicFormResult = dynamicFormResult;
 

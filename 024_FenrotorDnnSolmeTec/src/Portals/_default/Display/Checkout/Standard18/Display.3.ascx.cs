@@ -221,11 +221,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
 
             // Map region items
-            subdivisions.ForEach(subdivision => subdivision.MappedListEntry = regionList.SingleOrDefault(region => region.Code == subdivision.SubdivisionCode));
+            subdivisions.ForEach(subdivision => subdivision.Name = MappedRegionName(regionList, subdivision));
             // Regions sort by their mapped list entry text, or by the subdivision's own name when
             // no entry matched its code. SingleOrDefault throws if the region list holds the same
             // code twice.
-            subdivisions = subdivisions.OrderBy(subdivision => subdivision.MappedListEntry == null ? subdivision.Name : subdivision.MappedListEntry.Text.GetValue()).ToList();
+            subdivisions = subdivisions.OrderBy(subdivision => subdivision.Name).ToList();
 
             ShippingSubdivisionDropDownList.Items.Clear();
             // An empty-valued "not applicable" entry is offered only when a subdivision is not
@@ -236,7 +236,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
             }
             // Item text is the display name followed by the code in brackets, for example "Bavaria
             // (BY)". The item value is the bare code.
-            subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(new ListItem((subdivision.MappedListEntry == null ? subdivision.Name : subdivision.MappedListEntry.Text.GetValue()) + " (" + subdivision.SubdivisionCode + ")", subdivision.SubdivisionCode)));
+            subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name + " (" + subdivision.SubdivisionCode + ")", subdivision.SubdivisionCode)));
 
             // This relies on the shipping list just built from the billing country, so both lists
             // offer the same codes.
@@ -269,8 +269,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
 
             // Map region items
-            subdivisions.ForEach(subdivision => subdivision.MappedListEntry = regionList.SingleOrDefault(region => region.Code == subdivision.SubdivisionCode));
-            subdivisions = subdivisions.OrderBy(subdivision => subdivision.MappedListEntry == null ? subdivision.Name : subdivision.MappedListEntry.Text.GetValue()).ToList();
+            subdivisions.ForEach(subdivision => subdivision.Name = MappedRegionName(regionList, subdivision));
+            subdivisions = subdivisions.OrderBy(subdivision => subdivision.Name).ToList();
 
             BillingSubdivisionDropDownList.Items.Clear();
             // An empty-valued "not applicable" entry is offered only when a subdivision is not
@@ -279,7 +279,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
             {
                 BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
             }
-            subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(new ListItem((subdivision.MappedListEntry == null ? subdivision.Name : subdivision.MappedListEntry.Text.GetValue()) + " (" + subdivision.SubdivisionCode + ")", subdivision.SubdivisionCode)));
+            subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.Name + " (" + subdivision.SubdivisionCode + ")", subdivision.SubdivisionCode)));
 
             // Shipping is overwritten only while it mirrors billing. The shipping options are
             // refreshed after the copy.

@@ -171,7 +171,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
         // Subdivision names are replaced by the portal's region list entries for the country, then
         // sorted by those names, so the list shows the localized names in order.
-        List<EntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
+        var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
         subdivisions.ForEach(s =>
           {
             s.Name = GetRegionByName(regionList, s.Name, userAddress.CountryCode);
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
         ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
         List<Subdivision> subdivisions = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
 
-        List<EntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
+        var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + userAddress.CountryCode);
         subdivisions.ForEach(s =>
         {
           s.Name = GetRegionByName(regionList, s.Name, userAddress.CountryCode);

@@ -418,7 +418,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
 				// Only the first payment marked with a true status is restored; if there is none,
 				// the default method set by the binders stays selected.
-				var salesPayment = this.salesPayments.Where(i => i.PaymentStatus == true).FirstOrDefault();
+				var salesPayment = this.salesPayments.Where(i => i.PaymentStatus != SalesPayment.PaymentStatusType.Cleared).FirstOrDefault();
 
 				if (salesPayment != null)
 				{

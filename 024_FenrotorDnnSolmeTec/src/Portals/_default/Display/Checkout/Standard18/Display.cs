@@ -59,7 +59,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
 
-                    if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)SalesMethodType.Payment).ToString())
+                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "OnlinePayment")
                     {
                         // Create new payment.
                         SalesPayment salesPayment = new SalesPayment();
@@ -190,7 +190,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                     {
                         result2 = CartController.Instance.ProcessQuotedOrder(salesOrder, PortalId, this.Context);
                     }
-                    else if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)SalesMethodType.Payment).ToString())
+                    else if (SalesOrderMethodsRadioButtonList.SelectedValue == "OnlinePayment")
                     {
                         string[] returnPostParameters = new string[3] { Global.QueryStringKeys.PaymentReturnAction + Global.ExecutionActionNames.NotifyPaymentGateway, Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID.ToString(), Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + PortalId) };
                         string returnPostUrl = new Uri(Request.Url, DotNetNuke.Common.Globals.NavigateURL(PortalSettings.ActiveTab.TabID, String.Empty, returnPostParameters)).ToString();
@@ -508,7 +508,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     }
                                 }
                             }
-                            else if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)SalesMethodType.Payment).ToString())
+                            else if (SalesOrderMethodsRadioButtonList.SelectedValue == "OnlinePayment")
                             {
                                 if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                                 {

@@ -55,7 +55,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                 {
                     // Both IDs go through Util.OptimizeQueryValue with a URL name (product
                     // UrlName, falling back to Name) and are then URL-encoded.
-                    string[] parameters = { Global.QueryStringKeys.ProductID + "=" + Web.HttpContext.Current.Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), (string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue()))), Global.QueryStringKeys.ProductVariantID + "=" + Web.HttpContext.Current.Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())) };
+                    string[] parameters = { Global.QueryStringKeys.ProductID + "=" + System.Web.HttpContext.Current.Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), (string.IsNullOrEmpty(product.UrlName.GetValue()) ? product.Name.GetValue() : product.UrlName.GetValue()))), Global.QueryStringKeys.ProductVariantID + "=" + System.Web.HttpContext.Current.Server.UrlEncode(Util.OptimizeQueryValue(productVariant.ProductVariantID.ToString(), productVariant.GetLocalizedUrlNameOrDefault())) };
                     // An empty ProductDetailUrl uses the portal's default product detail tab;
                     // otherwise it is parsed as a tab ID, and int.Parse throws on non-numeric
                     // text.
@@ -101,10 +101,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         String name = element.Attribute("id").Value.Replace("_", " ").Replace("DropDownList", "").Replace("TextBox", "").Replace("CheckBoxList", "").Replace("CheckBox", "").Replace("RadioButtonList", "").Replace("RadioButton", "").Replace("DatePicker", "");
                         // Names and values are HTML-encoded because they are inserted into
                         // hand-built <dt>/<dd> markup.
-                        dynamicFormValues += "<dt>" + Web.HttpUtility.HtmlEncode(name) + "</dt>";
+                        dynamicFormValues += "<dt>" + System.Web.HttpUtility.HtmlEncode(name) + "</dt>";
                         foreach (String value in element.GetValues())
                         {
-                            dynamicFormValues += "<dd>" + Web.HttpUtility.HtmlEncode(value) + "</dd>";
+                            dynamicFormValues += "<dd>" + System.Web.HttpUtility.HtmlEncode(value) + "</dd>";
                         }
                     }
                     row["DynamicFormResult"] = dynamicFormValues;
@@ -116,8 +116,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
 
                     foreach (SalesOrderDetail bundledSalesOrderDetail in salesOrderDetail.SalesOrderDetails)
                     {
-                        bundledItemNames += "<dt>" + Web.HttpUtility.HtmlEncode(bundledSalesOrderDetail.ProductName.GetValue() + (string.IsNullOrEmpty(bundledSalesOrderDetail.ProductVariantName.GetValue()) ? "" : " - " + bundledSalesOrderDetail.ProductVariantName.GetValue())) + "</dt>";
-                        bundledItemNames += "<dd>" + Web.HttpUtility.HtmlEncode(bundledSalesOrderDetail.PartQuantity) + "</dd>";
+                        bundledItemNames += "<dt>" + System.Web.HttpUtility.HtmlEncode(bundledSalesOrderDetail.ProductName.GetValue() + (string.IsNullOrEmpty(bundledSalesOrderDetail.ProductVariantName.GetValue()) ? "" : " - " + bundledSalesOrderDetail.ProductVariantName.GetValue())) + "</dt>";
+                        bundledItemNames += "<dd>" + System.Web.HttpUtility.HtmlEncode(bundledSalesOrderDetail.PartQuantity) + "</dd>";
                     }
 
                     row["BundledItems"] = bundledItemNames;
@@ -154,10 +154,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                 foreach (XElement element in salesOrder.DynamicFormResult.Descendants("field"))
                 {
                     String name = element.Attribute("id").Value.Replace("_", " ").Replace("DropDownList", "").Replace("TextBox", "").Replace("CheckBoxList", "").Replace("CheckBox", "").Replace("RadioButtonList", "").Replace("RadioButton", "").Replace("DatePicker", "");
-                    dynamicFormValues += "<dt>" + Web.HttpUtility.HtmlEncode(name) + "</dt>";
+                    dynamicFormValues += "<dt>" + System.Web.HttpUtility.HtmlEncode(name) + "</dt>";
                     foreach (String value in element.GetValues())
                     {
-                        dynamicFormValues += "<dd>" + Web.HttpUtility.HtmlEncode(value) + "</dd>";
+                        dynamicFormValues += "<dd>" + System.Web.HttpUtility.HtmlEncode(value) + "</dd>";
                     }
                 }
                 CheckoutDynamicFormResultLiteral.Text = dynamicFormValues;

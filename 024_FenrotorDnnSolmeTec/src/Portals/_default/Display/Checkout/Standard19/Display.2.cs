@@ -120,7 +120,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                     }
                 }
                 System.Xml.Linq.XElement availabilityMessage = null;
-                if (!this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, base.Request.UserHostAddress, base.PortalId, out availabilityMessage))
+                if (!this.salesOrderController.IsAvailableForCheckout(this.salesOrder, this.user, base.Request.UserHostAddress, base.PortalId, ref availabilityMessage))
                 {
                     string message = Fenrotor.Data.Dnn.ContentLocale.GetValue(availabilityMessage);
                     if (!string.IsNullOrEmpty(message))

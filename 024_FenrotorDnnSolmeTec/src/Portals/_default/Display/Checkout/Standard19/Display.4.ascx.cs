@@ -649,7 +649,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                 // Missing payment methods block the order only for shipment fulfilment. For other
                 // fulfilment methods the place-order button is left as it is and no message is
                 // shown.
-                if (this.SalesOrderMethodsRadioButtonList.SelectedValue == ((int)FulfillmentMethodType.Shipment).ToString())
+                if (this.SalesOrderMethodsRadioButtonList.SelectedValue == ((int)Business.Fenrotor.SolmeTec.Global.SalesOrderMethodType.Order).ToString())
                 {
                     this.MessagePlaceHolder.Controls.Add(
                         Skin.GetModuleMessageControl(

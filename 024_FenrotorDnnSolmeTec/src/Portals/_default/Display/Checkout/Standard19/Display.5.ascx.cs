@@ -310,7 +310,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
         protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
         {
             //Display either the purchase order panel or payment methods panel
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)SalesOrderMethodType.Order).ToString())
             {
                 // "1" shows payment methods; any other value, including none, shows the purchase
                 // order panel.

@@ -107,7 +107,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         (
                             Globals.NavigateURL
                             (
-                                Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Confirmation, throwExceptionIfDoesNotExist: true),
+                                Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Confirmation, true),
                                 controlKey: null,
                                 additionalParameters: args
                             ),

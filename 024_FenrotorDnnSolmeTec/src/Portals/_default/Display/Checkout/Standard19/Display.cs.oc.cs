@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
 		/// </summary>
 		private void LoadCreditCardPayment()
 		{
-			if (SalesOrderMethodsRadioButtonList.SelectedValue == CreditCardStatus.CardOnFile.ToString())
+			if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)SalesOrderMethodType.Order).ToString())
 			{
 				if (PaymentMethodRadioButtonList.Items.Cast<ListItem>().Where(ListItem => ListItem.Selected).Any())
 				{

@@ -26,7 +26,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
 
             var subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(ShippingCountryDropDownList.SelectedValue);
-            var regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + GroupIdentifier.Separator + ShippingCountryDropDownList.SelectedValue);
+            var regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + FenrotorConstants.RegionCountrySeparator + ShippingCountryDropDownList.SelectedValue);
             subdivisions.ForEach(x => x.LocalizedName = regionList.Any(y => y.Value == x.Abbreviation) ? regionList.First(z => z.Value == x.Abbreviation).Text : x.Name);
             subdivisions = subdivisions.OrderBy(x => x.LocalizedName).ToList();
             ShippingSubdivisionDropDownList.Items.Clear();
@@ -75,7 +75,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 }
                 else
                 {
-                    AccountRegistrationHyperLink.NavigateUrl = Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationRegistrationUrl), PortalId), null, QueryStringKeys.ReturnUrl + GroupIdentifier.Separator + HttpUtility.UrlEncode(Request.RawUrl));
+                    AccountRegistrationHyperLink.NavigateUrl = Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationRegistrationUrl), PortalId), null, QueryStringKeys.ReturnUrl + FenrotorConstants.ReturnUrlSeparator + HttpUtility.UrlEncode(Request.RawUrl));
                 }
 
                 if (string.IsNullOrEmpty(Configuration.GeneralNavigationLoginUrl))
@@ -84,7 +84,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 }
                 else
                 {
-                    AccountLoginHyperLink.NavigateUrl = Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), null, QueryStringKeys.ReturnUrl + GroupIdentifier.Separator + HttpUtility.UrlEncode(Request.RawUrl));
+                    AccountLoginHyperLink.NavigateUrl = Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), null, QueryStringKeys.ReturnUrl + FenrotorConstants.ReturnUrlSeparator + HttpUtility.UrlEncode(Request.RawUrl));
                 }
             }
             else
@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 BillingCityTextBox.Text = salesOrder.BillingCity;
                 BillingCountryDropDownList.SelectedValue = salesOrder.BillingCountryCode;
                 var subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
-                var regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + GroupIdentifier.Separator + BillingCountryDropDownList.SelectedValue);
+                var regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + FenrotorConstants.RegionCountrySeparator + BillingCountryDropDownList.SelectedValue);
                 subdivisions.ForEach(x => x.LocalizedName = regionList.Any(y => y.Value == x.Abbreviation) ? regionList.First(z => z.Value == x.Abbreviation).Text : x.Name);
                 subdivisions = subdivisions.OrderBy(x => x.LocalizedName).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
@@ -161,7 +161,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     ShippingCountryDropDownList.SelectedValue = salesOrder.ShippingCountryCode;
                     ShippingCountryDropDownList.SelectedValue = salesOrder.ShippingCountryCode;
                     subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(ShippingCountryDropDownList.SelectedValue);
-                    regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + GroupIdentifier.Separator + ShippingCountryDropDownList.SelectedValue);
+                    regionList = listController.GetListEntryInfoItems(ListNames.Region, ListNames.Country + FenrotorConstants.RegionCountrySeparator + ShippingCountryDropDownList.SelectedValue);
                     subdivisions.ForEach(x => x.LocalizedName = regionList.Any(y => y.Value == x.Abbreviation) ? regionList.First(z => z.Value == x.Abbreviation).Text : x.Name);
                     subdivisions = subdivisions.OrderBy(x => x.LocalizedName).ToList();
                     ShippingSubdivisionDropDownList.Items.Clear();
@@ -272,7 +272,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                             else if (paymentMethodType == PaymentMethodType.PaymentProfile)
                             {
                                 PaymentProfilePanel.Visible = true;
-                                LoadPaymentProfiles();
+                                BindPaymentProfile();
                             }
                             else if (paymentMethodType == PaymentMethodType.Mollie)
                             {
@@ -290,9 +290,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                             {
                                 var profileNumber = SymmetricStringCrypt.Decrypt(salesPayment.ProfileNumber, Configuration.DecryptedSecurityEncryptionKey);
                                 var paymentNumber = SymmetricStringCrypt.Decrypt(salesPayment.PaymentNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                if (PaymentProfileRadioButtonList.Items.FindByValue(profileNumber + GroupIdentifier.Separator + paymentNumber) != null)
+                                if (PaymentProfileRadioButtonList.Items.FindByValue(profileNumber + FenrotorConstants.PaymentProfileSeparator + paymentNumber) != null)
                                 {
-                                    PaymentProfileRadioButtonList.SelectedValue = profileNumber + GroupIdentifier.Separator + paymentNumber;
+                                    PaymentProfileRadioButtonList.SelectedValue = profileNumber + FenrotorConstants.PaymentProfileSeparator + paymentNumber;
                                 }
                             }
                             else if (salesPayment.PaymentMethod == (int) PaymentMethodType.Mollie && !string.IsNullOrEmpty(salesPayment.InstitutionNumber))

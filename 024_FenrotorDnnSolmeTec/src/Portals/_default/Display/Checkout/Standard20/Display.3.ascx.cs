@@ -55,7 +55,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
 
-                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "checkout")
+                    if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)Global.SalesOrderMethodType.PaymentPrepaid).ToString())
                     {
                         SalesPayment newSalesPayment = new SalesPayment();
                         newSalesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -148,8 +148,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 }
 
 
-                XElement errorResult;
-                if (!salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, out errorResult))
+                XElement errorResult = null;
+                if (!salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, ref errorResult))
                 {
                     var errorMessage = ContentLocale.GetValue(errorResult);
                     if (!String.IsNullOrEmpty(errorMessage))
@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 {
                     process = CartController.Instance.ProcessQuotedOrder(salesOrder, PortalId, Context);
                 }
-                else if (SalesOrderMethodsRadioButtonList.SelectedValue == "checkout")
+                else if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)Global.SalesOrderMethodType.PaymentPrepaid).ToString())
                 {
                     var successScreenKeyValues = new string[] {
                                 Global.QueryStringKeys.PaymentReturnAction + "=" + "item-done",
@@ -527,7 +527,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                 }
                             }
                         }
-                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == "checkout")
+                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)Global.SalesOrderMethodType.PaymentPrepaid).ToString())
                         {
                             if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                             {

@@ -31,7 +31,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             if (Page.IsValid)
             {
                 Util.ResetScrollPosition(Page);
-                if (Configuration.CheckoutPageViewMode == (int)PageViewModeOptions.SinglePage)
+                if (Configuration.CheckoutPageViewMode == (int)PageViewMode.SinglePage)
                 {
                     try
                     {
@@ -145,7 +145,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 var listRegionItem = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + Global.ComboBoxDelimiter + userAddress.CountryCode);
                 // A region is displayed only when the portal's region list has a checked entry
                 // whose value equals its name; regions without an entry are hidden.
-                regionList.ForEach(s => s.IsDisplay = listRegionItem.FirstOrDefault(x => x.Value == s.Name) != null ? listRegionItem.FirstOrDefault(x => x.Value == s.Name).Checked : false);
+                regionList.ForEach(s => s.IsDisplay = listRegionItem.FirstOrDefault(x => x.Value == s.Name) != null);
                 regionList = regionList.OrderBy(s => s.Name).ToList();
                 BillingSubdivisionDropDownList.Items.Clear();
                 // The blank "not applicable" entry is offered only when a region is optional, so a
@@ -191,7 +191,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                 ShippingCountryDropDownList.SelectedValue = userAddress.CountryCode;
                 var regionList = Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
                 var listRegionItem = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + Global.ComboBoxDelimiter + userAddress.CountryCode);
-                regionList.ForEach(s => s.IsDisplay = listRegionItem.FirstOrDefault(x => x.Value == s.Name) != null ? listRegionItem.FirstOrDefault(x => x.Value == s.Name).Checked : false);
+                regionList.ForEach(s => s.IsDisplay = listRegionItem.FirstOrDefault(x => x.Value == s.Name) != null);
                 regionList = regionList.OrderBy(s => s.Name).ToList();
                 ShippingSubdivisionDropDownList.Items.Clear();
                 if (!Configuration.GeneralProfileSubdivisionRequired)

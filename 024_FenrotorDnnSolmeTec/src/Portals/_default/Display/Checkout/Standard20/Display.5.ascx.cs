@@ -43,7 +43,7 @@ namespace  Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 				// least the configured minimum. For example, with a minimum of 100, a balance of
 				// 80 hides the panel.
 				if (userRewardsPoint != null
-					&& userRewardsPoint.Status == RewardsPointStatus.Approved
+					&& userRewardsPoint.Status == (int)RewardsPointStatus.Approved
 					&& userRewardsPoint.Points > 0
 					&& userRewardsPoint.Points >= this.Configuration.RewardsPointRedeemMinPointQuantity)
 				{
@@ -103,7 +103,7 @@ namespace  Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 			}
 
 			// Payment Type: Authorize.Net CIM
-			ListItem authorizeNetCimListItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)PaymentMethodType.AuthorizeNetCim).ToString());
+			ListItem authorizeNetCimListItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)PaymentMethodType.PaymentProfile).ToString());
 			if (authorizeNetCimListItem != null)
 			{
 				if (!this.Configuration.PaymentMethodsAuthorizeNetCIMActive)
@@ -112,7 +112,7 @@ namespace  Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 				}
 				else
 				{
-					authorizeNetCimListItem.Enabled = SalesPaymentController.Instance.IsPaymentMethodAvailable(PaymentMethodType.AuthorizeNetCim, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					authorizeNetCimListItem.Enabled = SalesPaymentController.Instance.IsPaymentMethodAvailable(PaymentMethodType.PaymentProfile, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
@@ -368,12 +368,12 @@ namespace  Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 				{
 					this.CreditCardPanel.Visible = true;
 				}
-				else if(paymentMethodType == PaymentMethodType.AuthorizeNetCim)
+				else if(paymentMethodType == PaymentMethodType.PaymentProfile)
 				{
 					this.PaymentProfilePanel.Visible = true;
 					// Stored profiles are loaded only when this method is selected, because only
 					// then is their panel visible.
-					this.LoadPaymentProfiles();
+					this.BindPaymentProfile();
 				}
 				else if(paymentMethodType == PaymentMethodType.Mollie)
 				{
@@ -466,7 +466,7 @@ namespace  Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 						salesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(this.ExpirationMonthDropDownList.SelectedValue, this.Configuration.DecryptedSecurityEncryptionKey);
 						salesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(this.ExpirationYearDropDownList.SelectedValue, this.Configuration.DecryptedSecurityEncryptionKey);
 					}
-					else if(salesPayment.PaymentMethod == (int)PaymentMethodType.AuthorizeNetCim)
+					else if(salesPayment.PaymentMethod == (int)PaymentMethodType.PaymentProfile)
 					{
 						// If no stored profile is selected, the payment is still saved, with its
 						// profile and payment numbers left unset.

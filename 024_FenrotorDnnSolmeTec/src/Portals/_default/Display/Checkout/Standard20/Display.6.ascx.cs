@@ -411,7 +411,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             if (Configuration.CheckoutPageViewMode == 2)
             {
                 XElement xValidationMessages = null;
-                if (salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, out xValidationMessages))
+                if (salesOrderController.IsAvailableForCheckout(salesOrder, user, Request.UserHostAddress, PortalId, ref xValidationMessages))
                 {
                     PlaceOrderLinkButton.Enabled = true;
                 }
@@ -451,7 +451,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     // validated and saved with the same data.
                     if (SameAsBillingCheckBox.Checked)
                     {
-                        CopyBillingAddressToShipping();
+                        CopyBillingAddressToShippingAddress();
                     }
                     // Validation comes before account creation because it may rewrite the address
                     // fields that CreateGuestUser reads.
@@ -488,7 +488,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
         protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Any value other than Payment_Methods selects purchase order.
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == "Payment_Methods")
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == ((int)Global.SalesOrderMethodType.PaymentPrepaid).ToString())
             {
                 SetPaymentMethodsVisible();
             }

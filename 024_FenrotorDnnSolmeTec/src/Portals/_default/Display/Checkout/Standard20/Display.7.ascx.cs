@@ -74,7 +74,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             // Otherwise the shipping validations do not depend on billing.
             if (SameAsBillingCheckBox.Checked)
             {
-                CopyBillingToShippingAddress();
+                CopyBillingAddressToShippingAddress();
                 LoadAddressValidations();
             }
         }

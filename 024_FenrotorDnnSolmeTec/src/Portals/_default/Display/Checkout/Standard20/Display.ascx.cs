@@ -124,7 +124,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                         BindAll();
 
                         //send email to user
-                        EmailManager.SendByPortal(Global.EmailDefinition.OrderReceipt, PortalId, salesOrder.SalesOrderId, Localization.SystemLocale);
+                        EmailManager.SendByPortal(Global.EmailDefinition.OrderReceipt, PortalId, salesOrder.SalesOrderID, Localization.SystemLocale);
 
                         //redirect to confirmation page with order guid querystring
                         string[] args =

@@ -174,7 +174,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
             // Only active countries whose required fields include a billing or shipping address
             // are offered in both country lists.
-            List<Country> countryList = Country.GetActiveCountries().Where(o => o.RequiredFields != null && (o.RequiredFields.Contains((int)ValidationCommon.RequiredFields.BillingAddress) || o.RequiredFields.Contains((int)ValidationCommon.RequiredFields.ShippingAddress))).ToList();
+            List<Country> countryList = Country.GetActiveCountries().Where(o => o.IsBillable || o.IsShippable).ToList();
 
             countryList.ForEach(o =>
             {
@@ -226,7 +226,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
             // may be the list's first entry when no country was preselected.
             List<Subdivision> subdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
 
-            List<ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
+            List<ListEntryInfo> regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue).ToList();
 
             subdivisionList.ForEach(o =>
             {
@@ -285,7 +285,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                 List<Subdivision> shippingSubdivisionList = Subdivision.GetActiveSubdivisionsByCountryCode(wishList.ShippingCountryCode);
 
-                List<ListEntryInfo> shippingRegionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + wishList.ShippingCountryCode);
+                List<ListEntryInfo> shippingRegionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + wishList.ShippingCountryCode).ToList();
 
                 shippingSubdivisionList.ForEach(o =>
                 {

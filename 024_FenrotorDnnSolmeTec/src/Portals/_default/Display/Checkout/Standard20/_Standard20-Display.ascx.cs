@@ -58,7 +58,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 					gallery = new global::Fenrotor.Business.Fenrotor.SolmeTec.GalleryController().GetDefaultGalleryByProduct(product.ProductID, global::Fenrotor.Business.Fenrotor.SolmeTec.GalleryFormatType.Tiny);
 				}
 
-				salesOrderDetailDataRow["SalesOrderDetailImageWidth"] = global::System.Web.UI.WebControls.Unit.Pixel(global::Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GalleryProductsThumbnailWidth);
+				salesOrderDetailDataRow["SalesOrderDetailImageWidth"] = global::System.Web.UI.WebControls.Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
 
 				if (gallery != null) {
 					salesOrderDetailDataRow["SalesOrderDetailImageSourceUrl"] = "~/Portals/" + PortalId + "/Products/" + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
@@ -117,7 +117,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 				salesOrderDetailDataRow["SalesOrderDetailMultipleQuantity"] = salesOrderDetail.Quantity;
 				// In price display mode 2 the amount is formatted together with its tax-inclusive
 				// value. In any other mode only the net amount is shown.
-				salesOrderDetailDataRow["SalesOrderDetailPrice"] = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
+				salesOrderDetailDataRow["SalesOrderDetailPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
 
 				salesOrderDetailDataTable.Rows.Add(salesOrderDetailDataRow);
 			}
@@ -148,9 +148,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 			TotalSalesOrderDetailDiscountLabel.Text = global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalSalesOrderDetailDiscountAmount);
 			// Subtotal, shipping and handling follow the same mode-2 rule as the line prices. Tax,
 			// discount and total are always single amounts.
-			SubTotalLabel.Text = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
-			ShippingLabel.Text = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalShippingAmount, salesOrder.TotalShippingAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalShippingAmount);
-			HandlingLabel.Text = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalHandlingAmount, salesOrder.TotalHandlingAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalHandlingAmount);
+			SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
+			ShippingLabel.Text = Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalShippingAmount, salesOrder.TotalShippingAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalShippingAmount);
+			HandlingLabel.Text = Configuration.GeneralPriceDisplayMode == 2 ? global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalHandlingAmount, salesOrder.TotalHandlingAmountWithTax) : global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalHandlingAmount);
 			TaxesLabel.Text = global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalTaxAmount);
 			TotalDiscountLabel.Text = global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalSavingsAmount);
 			// Savings are stored as a negative amount, so the panel only appears when there is an
@@ -166,7 +166,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 			// 50 paid gives 70.
 			BalanceDueLabel.Text = global::Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalAmount + ((-1) * (salesOrder.TotalPaymentReceived + salesPayments.Sum(e => e.Amount))));
 
-			RewardsPointQualifiedPanel.Visible = global::Fenrotor.Business.Fenrotor.SolmeTec.Configuration.RewardsPointActive && global::Fenrotor.Business.Fenrotor.SolmeTec.Configuration.RewardsPointRewardOrderActive;
+			RewardsPointQualifiedPanel.Visible = Configuration.RewardsPointActive && Configuration.RewardsPointRewardOrderActive;
 			RewardsPointQualifiedLabel.Text = salesOrder.RewardsPointsQualified.ToString();
 		}
 
@@ -189,7 +189,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 				// example, country code 124 and code "on" give "124ON". When no entry matches, the
 				// subdivision keeps its own name. SingleOrDefault throws if two entries share that
 				// value.
-				subdivision.Name = regionList.Where(e => string.Compare(e.Value, System.Convert.ToString((int)subdivision.CountryCode) + subdivision.Code.ToUpperInvariant(), true) == 0).Select(e => e.Entry).SingleOrDefault() ?? subdivision.Name;
+				subdivision.Name = regionList.Where(e => string.Compare(e.Value, subdivision.CountryCode + subdivision.Code.ToUpperInvariant(), true) == 0).Select(e => e.Text).SingleOrDefault() ?? subdivision.Name;
 			});
 
 			// Sort after renaming, so the drop-down is ordered by the names the user actually
@@ -200,7 +200,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 
 			// If a subdivision is optional, a "not applicable" entry with an empty value goes
 			// first. When it is required, there is no empty choice.
-			if (!global::Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralProfileSubdivisionRequired) {
+			if (!Configuration.GeneralProfileSubdivisionRequired) {
 				ShippingSubdivisionDropDownList.Items.Add(new global::System.Web.UI.WebControls.ListItem(global::DotNetNuke.Services.Localization.Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_NotApplicable, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), ""));
 			}
 
@@ -237,7 +237,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 				// Same rule as in CopyBillingAddressToShippingAddress. The list entry's Entry
 				// replaces the subdivision name only on an exact, case-insensitive match of
 				// country code plus upper-cased code.
-				subdivision.Name = regionList.Where(listEntry => string.Compare(listEntry.Value, System.Convert.ToString((int)subdivision.CountryCode) + subdivision.Code.ToUpperInvariant(), true) == 0).Select(listEntry => listEntry.Entry).SingleOrDefault() ?? subdivision.Name;
+				subdivision.Name = regionList.Where(listEntry => string.Compare(listEntry.Value, subdivision.CountryCode + subdivision.Code.ToUpperInvariant(), true) == 0).Select(listEntry => listEntry.Text).SingleOrDefault() ?? subdivision.Name;
 			});
 
 			// Sort after renaming, so the order follows the localized names rather than the
@@ -246,7 +246,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20 {
 
 			BillingSubdivisionDropDownList.Items.Clear();
 
-			if (!global::Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralProfileSubdivisionRequired) {
+			if (!Configuration.GeneralProfileSubdivisionRequired) {
 				BillingSubdivisionDropDownList.Items.Add(new global::System.Web.UI.WebControls.ListItem(global::DotNetNuke.Services.Localization.Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_NotApplicable, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), ""));
 			}
 

@@ -51,7 +51,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 		/// <summary>
 		/// Only countries listed in GeneralCountryAllowed are offered.
 		/// </summary>
-		private bool FindCountryShippingDropDownList_AllowFn(Country c) => Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralCountryAllowed.Contains(c.IsoAlpha2Code);
+		private bool FindCountryShippingDropDownList_AllowFn(Country c) => Configuration.GeneralCountryAllowed.Contains(c.IsoAlpha2Code);
 
 		private void FindCountryShippingDropDownList_ItemCreated(Country c)
 		{
@@ -135,7 +135,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 		/// SellerName is empty when the order has no seller, which keeps so.Seller from being read
 		/// while SellerID is null.
 		/// </summary>
-		private object SalesOrder_SelectItemsText(SalesOrder so) => new { SellerName = so.SellerID.HasValue ? ContentLocale.GetValue(so.Seller.Name) : "", so.SalesOrderID, ProductNames = from d in so.SalesOrderDetails select new { ProductName = ContentLocale.GetValue(d.ProductName) }, ShippingMethods = from m in so.AvailableShippingMethods select new { m.ShippingMethodName, m.ShippingRateName } };
+		private object SalesOrder_SelectItemsText(SalesOrder so) => new { SellerName = so.SellerID.HasValue ? ContentLocale.GetValue(so.Seller.Name) : "", so.SalesOrderID, ProductNames = from d in so.SalesOrderDetails select new { ProductName = ContentLocale.GetValue(d.ProductName) }, ShippingMethods = from m in so.AvailableShippingMethods select new { ShippingMethodName = ContentLocale.GetValue(m.Name), ShippingRateName = m.UniversalServiceName } };
 
 		private static bool SalesOrderPayment_WhereFn(SalesPayment c) => c.PaymentMethod == Global.PaymentMethods.Voucher;
 

@@ -52,7 +52,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             #region sales order detail lisyt
 
             // Lines the customer removed stay in the order but are never listed or totalled here.
-            foreach (var salesOrderDetail in salesOrderSet.SalesOrderDetails.Where(x => x.SalesOrderDetailStatusType != SalesOrderDetailStatusType.RemovedByCustomer))
+            foreach (var salesOrderDetail in salesOrderSet.SalesOrderDetails.Where(x => x.Status != Global.SalesOrderDetailStatus.Deleted))
             {
                 var productVariant = new ProductVariantController().GetProductVariant(salesOrderDetail.ProductVariantID);
                 var dataRow = dt.NewRow();
@@ -228,7 +228,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
             // A region list entry whose Value matches the ISO code replaces the displayed name.
             // Subdivisions with no match keep their own AlternateName.
-            subdivisions.ForEach(x => x.AlternateName = regionList.Any(y => y.Value == x.IsoCode) ? regionList.First(y => y.Value == x.IsoCode).Name : x.AlternateName);
+            subdivisions.ForEach(x => x.AlternateName = regionList.Any(y => y.Value == x.IsoCode) ? regionList.First(y => y.Value == x.IsoCode).Text : x.AlternateName);
             subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
             ShippingSubdivisionDropDownList.Items.Clear();
             // When a subdivision is optional, an empty-valued "not applicable" entry comes first
@@ -266,7 +266,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 
             var subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
-            subdivisions.ForEach(x => x.AlternateName = regionList.Any(y => y.Value == x.IsoCode) ? regionList.First(y => y.Value == x.IsoCode).Name : x.AlternateName);
+            subdivisions.ForEach(x => x.AlternateName = regionList.Any(y => y.Value == x.IsoCode) ? regionList.First(y => y.Value == x.IsoCode).Text : x.AlternateName);
             subdivisions = subdivisions.OrderBy(x => x.Name).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
             if (!Configuration.GeneralProfileSubdivisionRequired)

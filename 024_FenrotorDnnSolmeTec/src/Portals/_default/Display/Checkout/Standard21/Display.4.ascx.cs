@@ -286,7 +286,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             this.PlaceOrderNavigationLinkButton.CssClass += " disabled";
             // Sets purchase order mode before UpdatePaymentMethod and UpdatePaymentProfile run.
             // The branch below then picks the final value and calls the matching update again.
-            this.SalesOrderMethodsRadioButtonList.SelectedValue = "2";
+            this.SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.PurchaseOrder;
 
             // The choice between paying now and a purchase order is offered only when purchase
             // orders are switched on.
@@ -312,7 +312,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             {
                 // The refresh must follow the switch to "1". It rebuilds the payment method list,
                 // so the FindByValue checks below see the entries for paying now.
-                this.SalesOrderMethodsRadioButtonList.SelectedValue = "1";
+                this.SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.Payment;
                 this.UpdatePaymentMethod();
                 this.UpdateCreditCardRequiredFields();
                 this.UpdateMollieRequiredFields();
@@ -383,7 +383,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             }
             else
             {
-                this.SalesOrderMethodsRadioButtonList.SelectedValue = "2";
+                this.SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.PurchaseOrder;
                 this.UpdateSalesOrderMethod();
             }
             // Runs in both branches, so a stored purchase order number is shown even when paying

@@ -286,7 +286,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                         Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrderSet.SalesOrder.SalesOrderGUID })).ToString();
 
                     // Generate the notify url for offline payment methods
-                    string transaction_notify_url = (paymentMethod != null) ? new Uri(Request.Url, Page.ResolveUrl(VirtualRoot + "Resources/Shared/Scripts/Payment-Gateway-Notify.aspx" + "?" + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(paymentMethod.PaymentGateway))).ToString() : null;
+                    string transaction_notify_url = (paymentMethod != null) ? new Uri(Request.Url, Page.ResolveUrl(Global.PaymentWebHandlerFilePath + "?" + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(paymentMethod.PaymentGateway))).ToString() : null;
 
                     // Post data
                     orderProcessed = CartController.Instance.ProcessCheckoutPayment(salesOrderSet, salesPayments, user, PortalId, transaction_return_url, transaction_cancel_url, transaction_notify_url, simulate, Context);

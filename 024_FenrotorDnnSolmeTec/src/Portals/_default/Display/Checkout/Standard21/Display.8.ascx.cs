@@ -135,7 +135,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             }
             // Only orders that require shipping get a row. Instructions with a null value are
             // filtered out.
-            ShippingMethodRepeater.DataSource = salesOrderSet.SalesOrders.Where(x => x.RequireShipping).Select(x => new { InternalSellerName = x.SellerName, x.SellerID, Methods = x.AvailableShippingMethods, AddressInstructions = x.ShippingAddressInstructions.Where(a=> a.Value != null) });
+            ShippingMethodRepeater.DataSource = salesOrderSet.SalesOrders.Where(x => x.RequireShipping).Select(x => new { InternalSellerName = x.SellerName, x.SellerID, x.SalesOrderID, Methods = x.AvailableShippingMethods, AddressInstructions = x.ShippingAddressInstructions.Where(a=> a.Value != null) });
             ShippingMethodRepeater.DataBind();
             ShippingMethodSelectionPanel.Visible = true;
 
@@ -541,7 +541,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             // In CheckoutPageViewMode 1, any warning stops the checkout step, even though the
             // messages were already added above. In other modes, warnings are shown and the step
             // continues.
-            if (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.CheckoutPageViewMode == 1 && warning.Count > 0)
+            if (Configuration.CheckoutPageViewMode == 1 && warning.Count > 0)
             {
                 return false;
             }

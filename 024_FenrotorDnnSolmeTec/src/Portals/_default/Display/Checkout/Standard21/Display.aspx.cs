@@ -150,7 +150,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21 {
 		}
 
 		protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e) {
-			if (SalesOrderMethodsRadioButtonList.SelectedValue == "deposit") {
+			if (SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethod.Payment) {
 				ShowDepositPaymentPanelsOnLoad();
 			} else {
 				HideDepositPaymentPanelsOnLoad();

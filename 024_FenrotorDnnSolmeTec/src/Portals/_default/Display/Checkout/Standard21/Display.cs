@@ -53,7 +53,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                 // hide the panel again.
                 var rewardsPoint = rewardsPointController.GetRewardsPointByUser(user.UserID);
                 if (rewardsPoint != null &&
-                    rewardsPoint.Status == (byte)RewardsPointStatusType.Available &&
+                    rewardsPoint.Status == (byte)RewardsPointStatus.Active &&
                     rewardsPoint.Points > 0 &&
                     rewardsPoint.Points >= Configuration.RewardsPointRedeemMinPointQuantity)
                 {
@@ -530,9 +530,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
             else
             {
                 // When no method can be enabled, the error shows and the order button is blocked
-                // only when the sales order method is "Pickup". The same "Pickup" condition
+                // only when the sales order method is payment. The same payment condition
                 // decides in SaveSalesPaymentData whether a payment is stored at all.
-                if (SalesOrderMethodsRadioButtonList.SelectedValue == "Pickup")
+                if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
                 {
                     MessagePlaceHolder.Controls.Add(
                         Skin.GetModuleMessageControl(
@@ -546,11 +546,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
         /// <summary>
         /// Builds the buyer's payment from the current form and stores it in the session list,
         /// replacing any earlier payment of the same method. When the sales order method is not
-        /// "Pickup", the stored payments are cleared instead.
+        /// payment, the stored payments are cleared instead.
         /// </summary>
         private void SaveSalesPaymentData()
         {
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == "Pickup")
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
             {
                 // Without an enabled method there is nothing valid to save, so the session list is
                 // left as it is.

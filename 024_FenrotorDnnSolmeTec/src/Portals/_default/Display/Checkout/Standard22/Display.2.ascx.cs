@@ -89,7 +89,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
                 // Any inventory unit type other than Item is shown as a booking with start and
                 // stop dates.
-                if (productVariant.InventoryUnitType != (int)ProductVariantInventoryUnitType.Item)
+                if (productVariant.InventoryUnitType != InventoryUnitType.Item)
                 {
                     dataRow["BillingCycle"] = true;
                     if (item.BookingStartDate != null)
@@ -155,7 +155,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
                     // In tax-inclusive display mode, both the net and the with-tax amounts are
                     // formatted together.
-                    dataRow["Total"] = (Configuration.GeneralPriceDisplayMode == (int)ItemCheckoutSpecificationController.ItemCheckoutSpecificationPriceDisplayMode.WTax
+                    dataRow["Total"] = (Configuration.GeneralPriceDisplayMode == PriceDisplayModeType.IncludingTax
                          ? CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount, item.CombinedTotalAmountWithTax)
                          : CurrencyController.Instance.FormatCurrency(PortalId, item.CombinedTotalAmount));
                 }
@@ -202,13 +202,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
             {
                 TotalAmountPanel.Visible = true;
                 TotalSalesOrderDetailDiscountLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalSalesOrderDetailDiscountAmount);
-                SubTotalLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)ItemCheckoutSpecificationController.ItemCheckoutSpecificationPriceDisplayMode.WTax
+                SubTotalLabel.Text = (Configuration.GeneralPriceDisplayMode == PriceDisplayModeType.IncludingTax
                                         ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.SubTotalAmount, salesOrderSet.SubTotalAmountWithTax)
                                         : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.SubTotalAmount));
-                ShippingLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)ItemCheckoutSpecificationController.ItemCheckoutSpecificationPriceDisplayMode.WTax
+                ShippingLabel.Text = (Configuration.GeneralPriceDisplayMode == PriceDisplayModeType.IncludingTax
                                         ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalShippingAmount, salesOrderSet.TotalShippingAmountWithTax)
                                         : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalShippingAmount));
-                HandlingLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)ItemCheckoutSpecificationController.ItemCheckoutSpecificationPriceDisplayMode.WTax
+                HandlingLabel.Text = (Configuration.GeneralPriceDisplayMode == PriceDisplayModeType.IncludingTax
                                         ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalHandlingAmount, salesOrderSet.TotalHandlingAmountWithTax)
                                         : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalHandlingAmount));
                 TaxesLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrderSet.TotalTaxAmount);
@@ -240,7 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
             List<Subdivision> activeSubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
 
-            var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ":" + BillingCountryDropDownList.SelectedValue);
+            var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
 
             activeSubdivisions.ForEach(delegate(Subdivision subdivision)
             {

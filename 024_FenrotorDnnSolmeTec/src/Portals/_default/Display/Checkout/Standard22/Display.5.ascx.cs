@@ -169,13 +169,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                     {
                         foreach (var radioButtonList in radioButtonLists)
                         {
-                            // Radio values have the form "SalesOrderID_ShippingMethodID", for
-                            // example "12_3". Because of this composite key, each saved choice can
+                            // Radio values have the form "SalesOrderID|ShippingMethodID", for
+                            // example "12|3". Because of this composite key, each saved choice can
                             // match only the list of its own order, even though every list is
                             // searched.
-                            if (radioButtonList.Items.FindByValue(salesOrder.SalesOrderID + "_" + salesOrder.ShippingMethodID) != null)
+                            if (radioButtonList.Items.FindByValue(salesOrder.SalesOrderID + "|" + salesOrder.ShippingMethodID) != null)
                             {
-                                radioButtonList.SelectedValue = salesOrder.SalesOrderID + "_" + salesOrder.ShippingMethodID;
+                                radioButtonList.SelectedValue = salesOrder.SalesOrderID + "|" + salesOrder.ShippingMethodID;
                             }
                         }
                     }
@@ -533,7 +533,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
             // Warnings block checkout only in DynamicPerception mode. In every other mode they are
             // shown, but the method still returns true.
-            if (Configuration.CheckoutPageViewMode == (int)CheckoutPageModeType.DynamicPerception && errorMessages.Count > 0)
+            if (Configuration.CheckoutPageViewMode == Global.CheckoutPageViewModes.OnePage && errorMessages.Count > 0)
             {
                 return false;
             }

@@ -88,7 +88,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
       {
         // This uses the UserID of the account just created or updated, so the account step must
         // come first.
-        this.SaveUserAddress(this.user.UserID,
+        this.CreateUserAddresses(this.user.UserID,
                              this.BillingFirstNameTextBox.Text,
                              this.BillingLastNameTextBox.Text,
                              this.BillingCompanyTextBox.Text,
@@ -107,7 +107,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
       {
         // When shipping is the same as billing, only the billing address is saved, which avoids a
         // duplicate.
-        this.SaveUserAddress(this.user.UserID,
+        this.CreateUserAddresses(this.user.UserID,
                              this.ShippingFirstNameTextBox.Text,
                              this.ShippingLastNameTextBox.Text,
                              this.ShippingCompanyTextBox.Text,
@@ -274,7 +274,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
     /// </summary>
     protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
     {
-      if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Constants.Miscellaneous.Quote)
+      if (this.SalesOrderMethodsRadioButtonList.SelectedValue == FenrotorConstants.PaymentSalesOrderMethod)
       {
         this.ShowPaymentMethodPanel();
       }

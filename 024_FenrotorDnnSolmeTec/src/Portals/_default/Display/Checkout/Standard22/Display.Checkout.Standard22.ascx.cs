@@ -38,7 +38,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
             // Setup JavaScript resource files
             ScriptManager.RegisterClientScriptBlock(Page, Page.GetType(), "JSResources",
             @"
-            var gwtLabel = " + JsonUtility.GetJsonString(Localization.GetString("Label_GatewayCaptcha.Text", Global.FilePaths.LocalSharedResourceFile)) + @";
+            var gwtLabel = " + Newtonsoft.Json.JsonConvert.ToString(Localization.GetString("Label_GatewayCaptcha.Text", Global.FilePaths.LocalSharedResourceFile)) + @";
             ", true);
 
             // Only set the local resource file to the name of this module

@@ -61,7 +61,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
 
-                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+                    if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethods.PlaceOrder)
                     {
                         SalesPayment salesPayment = new SalesPayment();
                         salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -161,7 +161,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
                 XElement availableForCheckoutMessageOut = null;
 
-                if (!salesOrderController.IsAvailableForCheckout(salesOrderSet, user, Request.UserHostAddress, PortalId, out availableForCheckoutMessageOut))
+                if (!salesOrderController.IsAvailableForCheckout(salesOrderSet, user, Request.UserHostAddress, PortalId, ref availableForCheckoutMessageOut))
                 {
                     string messageText = ContentLocale.GetValue(availableForCheckoutMessageOut);
 
@@ -193,7 +193,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         {
                             processResult = CartController.Instance.ProcessQuotedOrder(salesOrderSet, PortalId, Context);
                         }
-                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethods.PlaceOrder)
                         {
                             string[] redirectReturnQueryParams = new string[] { Global.QueryStringKeys.PaymentReturnAction + "=r", Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrderSet.SalesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + "-TokenGUID-PortalID" + PortalId) };
                             string redirectReturnUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, string.Empty, redirectReturnQueryParams)).ToString();
@@ -522,7 +522,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                 #endregion
                                 #region Status Email
 
-                                else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
+                                else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethods.PlaceOrder)
                                 {
                                     if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                                     {
@@ -607,7 +607,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         }
                         else
                         {
-                            if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)Fenrotor.Gateway.Global.ResponseCodeType.Redirect)
+                            if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)PaymentGatewayResponseCodeType.Pending)
                             {
                                 if (!String.IsNullOrEmpty(salesPayment.PaymentGatewayPaymentRedirectUrl))
                                 {
@@ -635,11 +635,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                 }
                             }
 
-                            if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)Fenrotor.Gateway.Global.ResponseCodeType.Decline)
+                            if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)PaymentGatewayResponseCodeType.Declined)
                             {
                                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile) + "<BR>" + salesPayment.PaymentGatewayResponseMessage, ModuleMessage.ModuleMessageType.RedError));
                             }
-                            else if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)Fenrotor.Gateway.Global.ResponseCodeType.Error || salesPayment.PaymentGatewayResponseCode.Value == (Int32)Fenrotor.Gateway.Global.ResponseCodeType.Exception)
+                            else if (salesPayment.PaymentGatewayResponseCode.Value == (Int32)PaymentGatewayResponseCodeType.Error)
                             {
                                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_SalesOrderProcessingError, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.RedError));
                                 Exceptions.ProcessModuleLoadException(this, new Exception(salesPayment.PaymentGatewayResponseMessage), false);

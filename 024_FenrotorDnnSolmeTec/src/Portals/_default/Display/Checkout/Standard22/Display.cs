@@ -440,7 +440,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                     ExpirationYearDropDownList.Items.Add(new ListItem(val.ToString(), val.ToString()));
                 }
             }
-            else if (SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethods.PlaceOrder.ToString())
+            else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethods.PlaceOrder.ToString())
             {
                 // With no enabled method, placing an order is impossible, so an error is shown and
                 // both order buttons are hidden; requesting a quote is hidden too.
@@ -458,7 +458,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
         private void ApplySalesOrderPayment()
         {
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == SalesOrderMethods.OptionalPayment.ToString())
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethods.OptionalPayment.ToString())
             {
                 if (PaymentMethodRadioButtonList.Items.Cast<ListItem>()
                     .Any(m => m.Enabled))
@@ -496,7 +496,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         {
                             // An invalid number stops the whole apply step with an exception
                             // before anything is encrypted or stored in the session.
-                            throw new ArgumentException(Localization.GetString(LocalizedStrings.Message_InvalidCreditCardNumber));
+                            throw new ArgumentException(Localization.GetString(LocalizedStrings.Message_CreditCardNumberInvalid));
                         }
 
                         // The full number, verification code and expiry are stored only in

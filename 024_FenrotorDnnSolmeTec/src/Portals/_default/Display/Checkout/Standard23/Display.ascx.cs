@@ -397,7 +397,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard23
                             {
                                 foreach (SalesOrder so in salesOrderSet.SalesOrders)
                                 {
-                                    List<Right> vendorRights = assignedRights.Where(rig => rig.ProductVariant.ProductVariantBase.VendorID == so.VendorID).ToList();
+                                    List<Right> vendorRights = assignedRights.Where(rig => rig.ProductVariant.Product.SellerID == so.SellerID).ToList();
 
                                     if (vendorRights.Count > 0)
                                     {

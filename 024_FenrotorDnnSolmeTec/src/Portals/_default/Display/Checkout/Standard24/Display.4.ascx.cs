@@ -168,8 +168,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       // With no explicit selection, a DropDownList's SelectedValue is the first item's value, so
       // subdivisions load for the first country by name.
       List<Subdivision> list3 = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue).ToList<Subdivision>();
-      ListEntryInfoCollection regionList = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.BillingCountryDropDownList.SelectedValue);
-      list3.ForEach((Action<Subdivision>) (s => s.Name = Global.FormatSubdivision((ListEntryInfo) regionList[s.IsoCode])));
+      var regionList = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.BillingCountryDropDownList.SelectedValue);
+      list3.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList)));
       List<Subdivision> list4 = list3.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
       this.BillingSubdivisionDropDownList.Items.Clear();
       // The "not applicable" entry with an empty value is offered only when the configuration does
@@ -198,8 +198,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
         if (this.ShippingCountryDropDownList.Items.FindByValue(wishList.ShippingCountryCode) != null)
           this.ShippingCountryDropDownList.SelectedValue = wishList.ShippingCountryCode;
         List<Subdivision> list5 = Subdivision.GetActiveSubdivisionsByCountryCode(this.ShippingCountryDropDownList.SelectedValue).ToList<Subdivision>();
-        ListEntryInfoCollection regionList2 = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.ShippingCountryDropDownList.SelectedValue);
-        list5.ForEach((Action<Subdivision>) (s => s.Name = Global.FormatSubdivision((ListEntryInfo) regionList2[s.IsoCode])));
+        var regionList2 = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.ShippingCountryDropDownList.SelectedValue);
+        list5.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList2)));
         List<Subdivision> list6 = list5.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
         this.ShippingSubdivisionDropDownList.Items.Clear();
         if (!Configuration.GeneralProfileSubdivisionRequired)

@@ -71,7 +71,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 // created from the billing fields.
                 if (UpdateUserProfileCheckBox.Checked)
                 {
-                    Util.UpdateUserProfile(user, BillingFirstNameTextBox.Text, BillingLastNameTextBox.Text, BillingStreetTextBox.Text, BillingCityTextBox.Text, BillingCountryDropDownList.SelectedValue, BillingSubdivisionDropDownList.SelectedValue, BillingPostalCodeTextBox.Text, BillingPhoneTextBox.Text,
+                    Util.UpdateUserProfile(user, BillingFirstNameTextBox.Text, BillingLastNameTextBox.Text, BillingStreetTextBox.Text, BillingCityTextBox.Text, BillingCountryDropDownList.SelectedValue, BillingSubdivisionDropDownList.SelectedValue, BillingPostalCodeTextBox.Text, BillingEmailTextBox.Text, BillingPhoneTextBox.Text,
                         Thread.CurrentThread.CurrentCulture.Name, PortalSettings);
                 }
             }
@@ -627,7 +627,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
 
                 // The method already saved on the matching order is preselected, so a rebind keeps
                 // the visitor's choice.
-                if (salesOrderSet.SalesOrders.Where(r => r.SalesOrderID == salesOrderID && r.ShippingMethod == shippingMethodID).Any())
+                if (salesOrderSet.SalesOrders.Where(r => r.SalesOrderID == salesOrderID && r.ShippingMethodID == shippingMethodID).Any())
                 {
                     item.Selected = true;
                 }

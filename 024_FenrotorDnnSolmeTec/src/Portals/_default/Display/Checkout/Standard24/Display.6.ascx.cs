@@ -26,9 +26,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     from sm in so.AvailableShippingMethods
                     select new Tuple<string, string>(
                         string.Concat(
-                            sm.Name.GetValue(),
+                            ContentLocale.GetValue(sm.Name),
                             ": ",
-                            Configuration.GeneralPriceDisplayMode == Fenrotor.Constants.Price.DisplayMode.InclTax
+                            Configuration.GeneralPriceDisplayMode == GeneralPriceDisplayMode.PriceInclTax
                                 ? CurrencyController.Instance.FormatCurrency(PortalId, sm.EstimatedRate.Value, sm.EstimatedRateWithTax.Value)
                                 : CurrencyController.Instance.FormatCurrency(PortalId, sm.EstimatedRate.Value)),
                         string.Concat(

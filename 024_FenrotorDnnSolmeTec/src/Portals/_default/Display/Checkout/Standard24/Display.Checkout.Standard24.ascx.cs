@@ -317,7 +317,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     try
                     {
                         // prior to fraud check but after order complete
-                        if (Configuration.RiskMethodsFraudActive && this.SessionStore.GetValue<string>(Global.SessionKeys.UserContext) != Global.UserContextType.Admin)
+                        if (Configuration.RiskMethodsFraudActive && this.SessionStore.GetValue<string>(Global.SessionKeys.UserContext) != Global.UserContextType.Admin.ToString())
                         {
                             RiskMethodController riskMethodController = new RiskMethodController();
 
@@ -472,7 +472,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                                     voucherHistory.AmountAdjustment = voucher.Amount;
                                     voucherHistory.CreateDate = DateTime.UtcNow;
                                     voucherHistory.HistoryDate = DateTime.UtcNow;
-                                    voucherHistory.Operation = (int)VoucherTransactionType.Create;
+                                    voucherHistory.Operation = (int)VoucherOperationType.Issue;
                                     voucherHistory.UpdateDate = DateTime.UtcNow;
                                     voucherHistory.VoucherID = voucher.VoucherID;
                                     voucherHistory.SalesOrderID = salesOrderDetail.SalesOrderID;

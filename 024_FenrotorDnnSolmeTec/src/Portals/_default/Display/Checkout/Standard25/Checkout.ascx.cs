@@ -337,7 +337,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
             // the request is a postback, the page is in single-page mode, and the order is still a
             // cart. So the first GET shows the stored values unchanged, and an order past the cart
             // status is never rewritten here.
-            if (!salesOrderSet.IsEmpty() && IsPostBack && Configuration.CheckoutPageViewMode == CheckoutPageViewMode.SinglePage && salesOrderSet.Status == Status.Cart)
+            if (!salesOrderSet.IsEmpty() && IsPostBack && Configuration.CheckoutPageViewMode == CheckoutPageViewMode.SinglePage && salesOrderSet.Status == SalesOrderStatus.Cart)
             {
                 try
                 {

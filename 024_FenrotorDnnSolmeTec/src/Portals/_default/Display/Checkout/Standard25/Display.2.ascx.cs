@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     // The Label column holds the thumbnail image path, not a label. The path is
                     // the home directory base, then the portal ID, then the product images folder,
                     // then the media file.
-                    dataRow[Localization.GetString(LocalizedKeys.Label.ToString(), FilePaths.LocalResourceFile)] = PortalFiles.HomeDirectoryVirtualPathBase + PortalId + Global.FilePaths.ProductImagesFolder + Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
+                    dataRow[Localization.GetString(LocalizedKeys.Label.ToString(), FilePaths.LocalResourceFile)] = PortalSettings.HomeDirectory + Global.FilePaths.ProductImagesFolder + Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile);
                     dataRow[Localization.GetString(LocalizedKeys.ImageAlternateText.ToString(), FilePaths.LocalResourceFile)] = Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText);
                     dataRow[Localization.GetString(LocalizedKeys.HasThumbnail.ToString(), FilePaths.LocalResourceFile)] = true;
                 }

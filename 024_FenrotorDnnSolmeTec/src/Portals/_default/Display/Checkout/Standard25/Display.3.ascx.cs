@@ -158,7 +158,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 
             // Each country can be hidden per portal; a missing setting counts as shown. bool.Parse
             // throws on any value other than true or false.
-            var billingCountries = Country.GetActiveCountries().Where(c => bool.Parse(Helper.Fenrotor.GetSetting(this.PortalId, "Country.DisplayEnabled." + c.IsoAlpha2Code, "True"))).ToList();
+            var billingCountries = Country.GetActiveCountries().Where(c => bool.Parse(DotNetNuke.Entities.Portals.PortalController.GetPortalSetting("Country.DisplayEnabled." + c.IsoAlpha2Code, this.PortalId, "True"))).ToList();
             billingCountries.ForEach(c => c.Name = Fenrotor.Business.Fenrotor.SolmeTec.Global.ResourceManager.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.ResourceKeys.CountryDescriptionPrefix + c.IsoAlpha2Code, Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalResourcePath, c.Name));
             // Sort after localizing, so the order follows the names users see. The same list fills
             // both country drop-downs.

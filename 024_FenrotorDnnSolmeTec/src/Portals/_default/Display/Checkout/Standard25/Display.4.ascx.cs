@@ -18,7 +18,7 @@ public partial class Display
 	/// </summary>
 	private void BindPaymentMethods()
 	{
-		this.RewardsPointPanel.Visible = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.RewardsPointActive && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsRewardsPointActive && Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.RewardsPoint, this.salesOrderSet, this.salesPayments, this.user, this.Request.UserHostAddress, this.PortalId);
+		this.RewardsPointPanel.Visible = Configuration.RewardsPointActive && Configuration.PaymentMethodsRewardsPointActive && Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.RewardsPoint, this.salesOrderSet, this.salesPayments, this.user, this.Request.UserHostAddress, this.PortalId);
 
 		if (this.RewardsPointPanel.Visible)
 		{
@@ -26,7 +26,7 @@ public partial class Display
 
 			// The panel needs an active record with at least one point and at least the configured
 			// redemption minimum; otherwise the numeric box would get a minimum above its maximum.
-			if (rewardsPoint != null && rewardsPoint.Status == (int)RewardsPointStatus.Active && rewardsPoint.Points > 0 && rewardsPoint.Points >= Fenrotor.Business.Fenrotor.SolmeTec.Configuration.RewardsPointRedeemMinPointQuantity)
+			if (rewardsPoint != null && rewardsPoint.Status == (int)RewardsPointStatus.Active && rewardsPoint.Points > 0 && rewardsPoint.Points >= Configuration.RewardsPointRedeemMinPointQuantity)
 			{
 				DateTime? expiryDate = this.rewardsPointController.CalculateRewardsPointExpiry(rewardsPoint);
 
@@ -37,7 +37,7 @@ public partial class Display
 					// The box range covers the minimum redeemable quantity up to the whole
 					// balance. For example, with a minimum of 100 and a balance of 250 the shopper
 					// may redeem from 100 to 250.
-					this.RedeemRewardsPointDnnNumericTextBox.MinValue = (double)Fenrotor.Business.Fenrotor.SolmeTec.Configuration.RewardsPointRedeemMinPointQuantity;
+					this.RedeemRewardsPointDnnNumericTextBox.MinValue = (double)Configuration.RewardsPointRedeemMinPointQuantity;
 					this.RedeemRewardsPointDnnNumericTextBox.MaxValue = (double)rewardsPoint.Points;
 				}
 				else
@@ -59,7 +59,7 @@ public partial class Display
 			this.salesPayments.RemoveAll(sp => sp.PaymentMethod == (int)PaymentMethodType.RewardsPoint);
 		}
 
-		this.VoucherPanel.Visible = Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsVoucherActive && Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher, this.salesOrderSet, this.salesPayments, this.user, this.Request.UserHostAddress, this.PortalId);
+		this.VoucherPanel.Visible = Configuration.PaymentMethodsVoucherActive && Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Voucher, this.salesOrderSet, this.salesPayments, this.user, this.Request.UserHostAddress, this.PortalId);
 
 		if (!this.VoucherPanel.Visible)
 		{
@@ -77,7 +77,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsNoneActive)
+			if(!Configuration.PaymentMethodsNoneActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -92,7 +92,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsCashActive)
+			if(!Configuration.PaymentMethodsCashActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -107,7 +107,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsCheckActive)
+			if(!Configuration.PaymentMethodsCheckActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -122,7 +122,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsCreditCardActive)
+			if(!Configuration.PaymentMethodsCreditCardActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -137,7 +137,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsPayPalActive)
+			if(!Configuration.PaymentMethodsPayPalActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -152,7 +152,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsMoneyOrderActive)
+			if(!Configuration.PaymentMethodsMoneyOrderActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -167,7 +167,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsTowahActive)
+			if(!Configuration.PaymentMethodsTowahActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -182,7 +182,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsAuthorizeNetSIMActive)
+			if(!Configuration.PaymentMethodsAuthorizeNetSIMActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -197,7 +197,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsSuomenVerkkomaksutActive)
+			if(!Configuration.PaymentMethodsSuomenVerkkomaksutActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -212,7 +212,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsMasterCardIGSHostedActive)
+			if(!Configuration.PaymentMethodsMasterCardIGSHostedActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -227,7 +227,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsAuthorizeNetCIMActive)
+			if(!Configuration.PaymentMethodsAuthorizeNetCIMActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -242,7 +242,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsMollieActive)
+			if(!Configuration.PaymentMethodsMollieActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -257,7 +257,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsSagePayFormActive)
+			if(!Configuration.PaymentMethodsSagePayFormActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -272,7 +272,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsPaystation3PartyActive)
+			if(!Configuration.PaymentMethodsPaystation3PartyActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -287,7 +287,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsDotpayActive)
+			if(!Configuration.PaymentMethodsDotpayActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -302,7 +302,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsPayFastActive)
+			if(!Configuration.PaymentMethodsPayFastActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -317,7 +317,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsWireTransferActive)
+			if(!Configuration.PaymentMethodsWireTransferActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -332,7 +332,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsPaymentExpressActive)
+			if(!Configuration.PaymentMethodsPaymentExpressActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -347,7 +347,7 @@ public partial class Display
 
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsPayUBusinessActive)
+			if(!Configuration.PaymentMethodsPayUBusinessActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -362,7 +362,7 @@ public partial class Display
 		
 		if(listItem != null)
 		{
-			if(!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsACHActive)
+			if(!Configuration.PaymentMethodsACHActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -377,7 +377,7 @@ public partial class Display
 		
 		if (listItem != null)
 		{
-			if (!Fenrotor.Business.Fenrotor.SolmeTec.Configuration.PaymentMethodsVirtualCardServicesPayActive)
+			if (!Configuration.PaymentMethodsVirtualCardServicesPayActive)
 			{
 				this.PaymentMethodRadioButtonList.Items.Remove(listItem);
 			}
@@ -435,7 +435,7 @@ public partial class Display
 				this.ExpirationYearDropDownList.Items.Add(new ListItem(year.ToString(), year.ToString()));
 			}
 		}
-		else if(this.SalesOrderMethodsRadioButtonList.SelectedValue == this.GetGlobalResourceObject(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.CheckoutSalesOrderMethod_Order))
+		else if(this.SalesOrderMethodsRadioButtonList.SelectedValue == Fenrotor.Business.Fenrotor.SolmeTec.Global.SalesOrderMethod.Payment)
 		{
 			this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_PaymentMethodsUndefined, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
 			this.PlaceOrderLinkButton.Visible = false;
@@ -456,7 +456,7 @@ public partial class Display
 
 		// Only the cart mode stores a payment. In any other mode, every payment, vouchers and
 		// points included, is cleared from the session.
-		if (this.SalesOrderMethodsRadioButtonList.SelectedValue == this.GetGlobalResourceObject(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.CheckoutSalesOrderMethod_Cart))
+		if (this.SalesOrderMethodsRadioButtonList.SelectedValue == Fenrotor.Business.Fenrotor.SolmeTec.Global.SalesOrderMethod.Payment)
 		{
 			if (this.PaymentMethodRadioButtonList.Items.Cast<ListItem>().Where(li => li.Enabled).Any())
 			{

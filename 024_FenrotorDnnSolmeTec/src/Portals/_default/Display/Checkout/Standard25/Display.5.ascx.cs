@@ -128,7 +128,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
         {
             // Only the value Global.AllShippingMethods shows the payment panel. Any other choice
             // hides it.
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.AllShippingMethods)
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
             {
                 ShowPaymentMethodsPanel();
             }
@@ -625,6 +625,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     BillingFirstNameTextBox.Text,
                     BillingLastNameTextBox.Text,
                     BillingStreetTextBox.Text,
+                    string.Empty,
                     BillingCityTextBox.Text,
                     BillingCountryDropDownList.SelectedValue,
                     BillingSubdivisionDropDownList.SelectedValue,

@@ -140,7 +140,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 
         private void SetupCheckoutForm()
         {
-            if (Configuration.CheckoutPageViewMode == storeCheckoutPageViewModeList.MultiPage)
+            if (Configuration.CheckoutPageViewMode == CheckoutPageViewModes.MultiPage)
             {
                 StartCheckout();
             }
@@ -336,7 +336,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
         private void StartOrderPlacement()
         {
             // misc tasks
-            if (Configuration.CheckoutPageViewMode == storeCheckoutPageViewModeList.MultiPage)
+            if (Configuration.CheckoutPageViewMode == CheckoutPageViewModes.MultiPage)
             {
                 StartCheckout();
                 EditCartLinkButton.Visible = false;
@@ -365,7 +365,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
             }
 
             // setup payment method panels, including the [Purchase Order] one
-            SalesOrderMethodsRadioButtonList.SelectedValue = "Payment";
+            SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.Payment;
             if (Configuration.SalesOrderMethodsPurchaseOrderActive == false)
             {
                 SalesOrderMethodsPanel.Visible = false;
@@ -380,7 +380,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
             if (!salesOrderSet.HasQuotedProduct &&
                 ((salesPayments.Count > 0) || (Configuration.SalesOrderMethodsPurchaseOrderActive == false) || string.IsNullOrEmpty(salesOrderSet.PurchaseOrderNumber)))
             {
-                SalesOrderMethodsRadioButtonList.SelectedValue = "Payment";
+                SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.Payment;
                 PaymentMethodsSetupTab();
                 SetupPaymentMethodRadioButtonList();
                 SetupExpirationDropDownLists();
@@ -440,7 +440,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
             }
             else
             {
-                SalesOrderMethodsRadioButtonList.SelectedValue = "PurchaseOrder";
+                SalesOrderMethodsRadioButtonList.SelectedValue = SalesOrderMethod.PurchaseOrder;
                 PurchaseOrderMethodsSetupTab();
             }
 

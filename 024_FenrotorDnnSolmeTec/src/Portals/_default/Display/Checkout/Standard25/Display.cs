@@ -150,11 +150,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 
             // Orders that do not require shipping get no repeater row and no radio list.
             var qry = salesOrderSet.SalesOrders.Where(so => so.RequireShipping == true).Select(so => new {
-                ShopName = so.Seller.ShopName,
+                ShopName = Fenrotor.Data.Dnn.ContentLocale.GetValue(so.Seller.Name),
                 SalesOrderID = so.SalesOrderID,
                 ShippingRates = so.AvailableShippingMethods.Select(sm => new {
                     ShippingMethodID = sm.ShippingMethodID,
-                    DisplayName = string.Format("{0} (+{1})", sm.DisplayName, Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, sm.EstimatedRate.Value))
+                    DisplayName = string.Format("{0} (+{1})", Fenrotor.Data.Dnn.ContentLocale.GetValue(sm.Name), Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, sm.EstimatedRate.Value))
                 })
             });
             ShippingMethodRepeater.DataSource = qry;
@@ -174,9 +174,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                         // Radio item values have the form "SalesOrderID#ShippingMethodID", for
                         // example "12#4". Each list only holds its own order's values, so at most
                         // one list matches.
-                        if (rbl.Items.FindByValue(SalesOrder.SalesOrderID + "#" + SalesOrder.ShippingMethodID) != null)
+                        if (rbl.Items.FindByValue(SalesOrder.SalesOrderID + "|" + SalesOrder.ShippingMethodID) != null)
                         {
-                            rbl.SelectedValue = SalesOrder.SalesOrderID + "#" + SalesOrder.ShippingMethodID;
+                            rbl.SelectedValue = SalesOrder.SalesOrderID + "|" + SalesOrder.ShippingMethodID;
                         }
                     }
                 }

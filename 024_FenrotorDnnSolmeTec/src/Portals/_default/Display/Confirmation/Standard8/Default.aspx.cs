@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard8
                     if (ProductVariant.RecurringInterval > 0)
                         NewRow["Price"] += string.Format(Localization.GetString(Global.LocalizedStrings.Format_RecurringInterval, Global.FilePaths.LocalSharedResourceFile), ProductVariant.RecurringInterval == 1 ? "" : (object)ProductVariant.RecurringInterval, Localization.GetString(ProductVariant.RecurringIntervalType.ToString(), Global.FilePaths.LocalRecurringIntervalTypeResourceFile));
                     NewRow["Quantity"] = SalesOrderDetail.Quantity;
-                    NewRow["LineTotal"] = Configuration.GeneralPriceDisplayMode == (int)EntityEnums.PriceDisplayModeValues.Inclusive ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrderDetail.CombinedTotalAmount, SalesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrderDetail.CombinedTotalAmount);
+                    NewRow["LineTotal"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrderDetail.CombinedTotalAmount, SalesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrderDetail.CombinedTotalAmount);
                     SalesOrderDetails.Rows.Add(NewRow);
                 }
 
@@ -241,9 +241,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard8
                 }
 
                 TotalSalesOrderDetailDiscountReceiptLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalSalesOrderDetailDiscountAmount);
-                SubTotalReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)EntityEnums.PriceDisplayModeValues.Inclusive ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.SubTotalAmount, SalesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.SubTotalAmount);
-                ShippingReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)EntityEnums.PriceDisplayModeValues.Inclusive ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalShippingAmount, SalesOrder.TotalShippingAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalShippingAmount);
-                HandlingReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)EntityEnums.PriceDisplayModeValues.Inclusive ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalHandlingAmount, SalesOrder.TotalHandlingAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalHandlingAmount);
+                SubTotalReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.SubTotalAmount, SalesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.SubTotalAmount);
+                ShippingReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalShippingAmount, SalesOrder.TotalShippingAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalShippingAmount);
+                HandlingReceiptLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalHandlingAmount, SalesOrder.TotalHandlingAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalHandlingAmount);
                 TaxesReceiptLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalTaxAmount);
                 TotalDiscountReceiptLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalSavingsAmount);
                 TotalReceiptLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, SalesOrder.TotalAmount);

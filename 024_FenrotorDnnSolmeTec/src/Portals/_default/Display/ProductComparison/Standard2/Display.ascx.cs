@@ -284,7 +284,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 
 					CartController.Instance.CalculateProduct(
 						productVariant,
-						defaultQuantity: productVariant.DefaultQuantity,
+						quantity: productVariant.DefaultQuantity,
 						userInfo: UserInfo,
 						userHostAddress: this.Request.UserHostAddress,
 						portalID: this.PortalId);
@@ -293,8 +293,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 					// For example, part quantity 2 with default quantity 3 is priced as 6.
 					variantProductParts.ForEach(productPart => CartController.Instance.CalculateProduct(
 						productPart.ProductVariant,
-						productPart,
-						productPart.Quantity * productVariant.DefaultQuantity,
+						productPart: productPart,
+						quantity: productPart.Quantity * productVariant.DefaultQuantity,
 						userInfo: UserInfo,
 						userHostAddress: this.Request.UserHostAddress,
 						portalID: this.PortalId));
@@ -491,7 +491,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 												filteredProductAttributeViewDataRow["Column" + columnCount + ""] = filteredProductAttributeViewDataRow["Column" + columnCount + ""] + ", ";
 											}
 
-											filteredProductAttributeViewDataRow["Column" + columnCount + ""] = filteredProductAttributeViewDataRow["Column" + columnCount + ""] + productAttributeDefinitionSelection.Text.GetValue();
+											filteredProductAttributeViewDataRow["Column" + columnCount + ""] = filteredProductAttributeViewDataRow["Column" + columnCount + ""] + ContentLocale.GetValue(productAttributeDefinitionSelection.Text);
 										}
 									}
 								}

@@ -238,7 +238,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 
                     // ProductDetailUrl holds a tab ID as text and takes precedence over the
                     // default detail tab. A non-numeric value makes int.Parse throw.
-                    string productDetailTabUrl = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : int.Parse(product.ProductDetailUrl).GetLocalizedTabID(PortalId), null, parameters.ToArray());
+                    string productDetailTabUrl = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), null, parameters.ToArray());
 
                     // The variant's own large gallery comes first, then the product's. With
                     // neither, the image cell stays empty.
@@ -292,10 +292,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
                     // estimated twice.
                     if (Configuration.GeneralPriceDisplayMode == (int)TaxDisplayModeType.PriceWithTaxPriceWithoutTaxText)
                     {
-                        taxClassController.EstimateProductTax(product, variant, default(DateTime?), default(DateTime?), default(System.Xml.Linq.XElement), PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Website);
+                        taxClassController.EstimateProductTax(product, variant, default(DateTime?), default(DateTime?), null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Website);
                         variant.CombinedProductVariants.Distinct().ToList().ForEach(
                             delegate(ProductVariant combinedVariant) {
-                                _taxClassController.EstimateProductTax(combinedVariant.Product, combinedVariant, default(DateTime?), default(DateTime?), default(System.Xml.Linq.XElement), PortalId, _defaultCountryCode, UserInfo, SalesOrderOriginType.Website);
+                                _taxClassController.EstimateProductTax(combinedVariant.Product, combinedVariant, default(DateTime?), default(DateTime?), null, PortalId, _defaultCountryCode, UserInfo, SalesOrderOriginType.Website);
                             }
                         );
                     }
@@ -490,7 +490,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
                                                 {
                                                     drPA["ColumnValue" + productColumnIndex] = drPA["ColumnValue" + productColumnIndex] + ", ";
                                                 }
-                                                drPA["ColumnValue" + productColumnIndex] = drPA["ColumnValue" + productColumnIndex] + productAttributeDefinitionSelection.Text.GetValue();
+                                                drPA["ColumnValue" + productColumnIndex] = drPA["ColumnValue" + productColumnIndex] + ContentLocale.GetValue(productAttributeDefinitionSelection.Text);
                                             }
                                         }
                                     }

@@ -168,12 +168,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard
                     {
                         ProductVariantGroupID = PVOView.ProductVariantGroupID,
                         ProductVariantGroupOptionID = PVOView.ProductVariantGroupOptionID,
-                        Name = PVOView.Name,
-                        Sequence=PVOView.ProductVariantGroupOptionSequence
+                        Name = PVOView.ProductVariantGroupOptionName,
+                        DisplayOrder = PVOView.ProductVariantGroupOptionDisplayOrder
                     })
-                    .Distinct()
+                    .GroupBy(PVGO => PVGO.ProductVariantGroupOptionID).Select(g => g.First())
                     .OrderBy(PVGO => PVGO.ProductVariantGroupOptionID)
-                    .ThenBy(PVGO => PVGO.Name);
+                    .ThenBy(PVGO => PVGO.Name.GetValue());
 
                 //For each pvgo, modify the currently selected option views to "see" potential new targets.
                 //Modification will be made into a dictionary version of query-ready option views.

@@ -33,7 +33,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             Page.Header.Title = PortalSettings.PortalName;
             var format = Localization.GetString(LocalizedStrings.Format_PageTitle, FilePaths.LocalSharedResourceFile);
-            foreach (var tab in PortalSettings.ActiveTab.BreadCrumbs)
+            foreach (TabInfo tab in PortalSettings.ActiveTab.BreadCrumbs)
             {
                 Page.Header.Title = string.Format(format, Page.Header.Title, (string.IsNullOrEmpty(tab.Title) ? tab.LocalizedTabName : tab.Title));
             }

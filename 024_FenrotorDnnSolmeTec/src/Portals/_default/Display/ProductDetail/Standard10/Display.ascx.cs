@@ -54,7 +54,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         Name = g.ProductVariantGroupName,
                         HelpText = g.ProductVariantGroupHelpText,
                         FieldType = g.ProductVariantGroupFieldType,
-                        Sequence = g.ProductVariantGroupSequence
+                        DisplayOrder = g.ProductVariantGroupDisplayOrder
                     }).Distinct().Count();
 
                     // Narrows the option views one variant at a time: when the rows for that
@@ -63,14 +63,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // depends on the order of the variants.
                     foreach (var pv1 in variants) {
                         if (availableProductVariantOptionViews.Where(pv =>
-                            pv.ProductVariantID.GetValueOrDefault() == pv1.ProductVariantID ||
-                            pv.ProductVariantID.GetValueOrDefault() == 0).Count() != noOfVariantGroups)
-                            availableProductVariantOptionViews = availableProductVariantOptionViews.Where(pv => pv.ProductVariantID.GetValueOrDefault() == pv1.ProductVariantID || pv.ProductVariantID.GetValueOrDefault() == 0).ToList();
+                            pv.ProductVariantID == pv1.ProductVariantID ||
+                            pv.ProductVariantID == 0).Count() != noOfVariantGroups)
+                            availableProductVariantOptionViews = availableProductVariantOptionViews.Where(pv => pv.ProductVariantID == pv1.ProductVariantID || pv.ProductVariantID == 0).ToList();
                     }
                     
                     // Rows whose ProductVariantID is null count as 0 and so never match the
                     // current variant.
-                    selectedProductVariantOptionViews = availableProductVariantOptionViews.Where(pvov => pvov.ProductVariantID.GetValueOrDefault(0) == variant.ProductVariantID).ToList();
+                    selectedProductVariantOptionViews = availableProductVariantOptionViews.Where(pvov => pvov.ProductVariantID == variant.ProductVariantID).ToList();
 
                     availableProductVariantOptionViews.Select(pvov => pvov.ProductVariantGroupID).Distinct().ToList();
 
@@ -81,7 +81,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // after narrowing. If any variant has none, the page falls back to the
                     // drop-down of links.
                     foreach (ProductVariant item in variants) {
-                        if (!availableProductVariantOptionViews.Exists(pvov => pvov.ProductVariantID.GetValueOrDefault() == item.ProductVariantID)) {
+                        if (!availableProductVariantOptionViews.Exists(pvov => pvov.ProductVariantID == item.ProductVariantID)) {
                             willDisplayOptions = false;
                             break;
                         }
@@ -101,8 +101,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             Name = g.ProductVariantGroupName,
                             HelpText = g.ProductVariantGroupHelpText,
                             FieldType = g.ProductVariantGroupFieldType,
-                            Sequence = g.ProductVariantGroupSequence
-                        }).Distinct().OrderBy(p => p.Sequence).ThenBy(p => p.Name).ToList();
+                            DisplayOrder = g.ProductVariantGroupDisplayOrder
+                        }).Distinct().OrderBy(p => p.DisplayOrder).ThenBy(p => p.Name).ToList();
                         
                         foreach (ProductVariantGroup pvg in pvgList) {
                             DataRow productVariantGroupRow = productVariantGroupTable.NewRow();

@@ -18,6 +18,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     using Text;
     using Web.UI.WebControls;
     using Util = Fenrotor.Dnn.Util;
+    using Localization = DotNetNuke.Services.Localization;
 
     /// <summary>
     /// Displays the Product.
@@ -116,12 +117,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // Set link rel=Canonical element
                 var canonicalUrl = new List<string>();
                 // The product URL name is used when set, with the product name as the fallback.
-                canonicalUrl.Add(QueryStringKeys.ProductID + QueryStringKeys.ProductIDUrlNameSeperator + HttpUtility.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(this.product.UrlName)) ? ContentLocale.GetValue(this.product.Name) : ContentLocale.GetValue(this.product.UrlName))));
+                canonicalUrl.Add(QueryStringKeys.ProductID + QueryStringValueDelimiter + HttpUtility.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(this.product.UrlName)) ? ContentLocale.GetValue(this.product.Name) : ContentLocale.GetValue(this.product.UrlName))));
                 // The variant is put into the canonical URL only when the request named one and it
                 // was resolved; otherwise the canonical link points at the product alone.
                 if (!string.IsNullOrEmpty(this.Request.QueryString[QueryStringKeys.ProductVariantID]) && this.variant != null)
                 {
-                        canonicalUrl.Add(QueryStringKeys.ProductVariantID + QueryStringKeys.ProductVariantIDUrlNameSeperator + HttpUtility.UrlEncode(Util.OptimizeQueryValue(this.variant.ProductVariantID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(this.variant.UrlName)) ? ContentLocale.GetValue(this.variant.Name) : ContentLocale.GetValue(this.variant.UrlName))));
+                        canonicalUrl.Add(QueryStringKeys.ProductVariantID + QueryStringValueDelimiter + HttpUtility.UrlEncode(Util.OptimizeQueryValue(this.variant.ProductVariantID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(this.variant.UrlName)) ? ContentLocale.GetValue(this.variant.Name) : ContentLocale.GetValue(this.variant.UrlName))));
                 }
 
                 var htmlLink = new HtmlLink();
@@ -142,8 +143,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             if (e.Item.ItemType == ListViewItemType.DataItem)
             {
                 var dataKey = ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
-                var currentProductVariantGroupID = (int)dataKey[ProductVariantGroupField.ProductVariantGroupID];
-                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), dataKey[ProductVariantGroupField.ProductVariantGroupFieldType]);
+                var currentProductVariantGroupID = (int)dataKey[DatabaseColumns.ProductVariantGroup.ProductVariantGroupID];
+                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), dataKey[DatabaseColumns.ProductVariantGroup.FieldType]);
                 Control selectionControl = null;
                 
                 if (productVariantGroupFieldType == ProductVariantGroupFieldType.DropDown)
@@ -162,10 +163,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 selectionControl.Visible = true;
 
                 var filteredProductVariantOptionViews = availableProductVariantOptionViews.Where(x => x.ProductVariantGroupID == currentProductVariantGroupID);
-                // Distinct compares whole option objects, so whether duplicate options from
-                // several variants collapse depends on the equality that ProductVariantGroupOption
-                // defines; the result is ordered by group and then by name.
-                var productVariantGroupOptions = filteredProductVariantOptionViews.Select(x => new ProductVariantGroupOption() { ProductVariantGroupOptionID = x.ProductVariantGroupOptionID, ProductVariantGroupID = x.ProductVariantGroupID, Name = x.Name }).Distinct().OrderBy(y => y.ProductVariantGroupID).ThenBy(z => z.Name);
+                // An option shared by several variants is the same loaded entity in every view,
+                // so Distinct keeps it once; the result is ordered by group and then by name.
+                var productVariantGroupOptions = filteredProductVariantOptionViews.Select(x => x.ProductVariantGroupOption).Distinct().OrderBy(y => y.ProductVariantGroupID).ThenBy(z => ContentLocale.GetValue(z.Name));
 
                 foreach (var productVariantGroupOption in productVariantGroupOptions)
                 {
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     // The variant ID is appended last, joined to its localized URL name through
                     // OptimizeQueryValue, in the same form the canonical link uses.
-                    productVariantQueryString.Add(QueryStringKeys.ProductVariantID + QueryStringKeys.ProductVariantIDUrlNameSeperator + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(matchedProductVariant.ProductVariantID.ToString(), matchedProductVariant.GetLocalizedUrlNameOrDefault())));
+                    productVariantQueryString.Add(QueryStringKeys.ProductVariantID + QueryStringValueDelimiter + this.Server.UrlEncode(Fenrotor.Dnn.Util.OptimizeQueryValue(matchedProductVariant.ProductVariantID.ToString(), matchedProductVariant.GetLocalizedUrlNameOrDefault())));
 
                     string productVariantUrl = Globals.NavigateURL("", productVariantQueryString.ToArray());
 
@@ -302,7 +302,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The list is kept in session per portal, so a shopper has a separate comparison list
             // on each site.
-            var productComparisonList = (List<int>)Fenrotor.Runtime.Serialization.SessionStore.GetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId);
+            var productComparisonList = (List<int>)Fenrotor.Dnn.SessionStore.GetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId);
             if (productComparisonList == null)
             {
                 productComparisonList = new List<int>();
@@ -329,7 +329,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             // The list is always written back, even when nothing changed, so a first call also
             // stores an empty list.
-            Runtime.Serialization.SessionStore.SetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId, productComparisonList);
+            Fenrotor.Dnn.SessionStore.SetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId, productComparisonList);
         }
     }
 }

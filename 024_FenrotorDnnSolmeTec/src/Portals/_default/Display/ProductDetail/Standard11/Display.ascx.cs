@@ -149,7 +149,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     breadCrumb.TabID = 1000000;
                     breadCrumb.TabName = ContentLocale.GetValue(manufacturer.Name);
                     breadCrumb.Title = ContentLocale.GetValue(manufacturer.PageTitle);
-                    breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.ManufacturerID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))) });
+                    breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))) });
                     PortalSettings.ActiveTab.BreadCrumbs.Add(breadCrumb);
                 }
                 else if (!String.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
@@ -161,7 +161,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     breadCrumb.TabID = 1000000;
                     breadCrumb.TabName = ContentLocale.GetValue(distributor.Name);
                     breadCrumb.Title = ContentLocale.GetValue(distributor.PageTitle);
-                    breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.DistributorID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))) });
+                    breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))) });
                     PortalSettings.ActiveTab.BreadCrumbs.Add(breadCrumb);
                 }
                 else if (!String.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])))
@@ -186,7 +186,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         breadCrumb.TabID = 1000000 + i;
                         breadCrumb.TabName = ContentLocale.GetValue(breadCrumbCategory.Name);
                         breadCrumb.Title = ContentLocale.GetValue(breadCrumbCategory.PageTitle);
-                        breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.CategoryID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(breadCrumbCategory.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(breadCrumbCategory.UrlName)) ? ContentLocale.GetValue(breadCrumbCategory.Name) : ContentLocale.GetValue(breadCrumbCategory.UrlName))) });
+                        breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(breadCrumbCategory.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(breadCrumbCategory.UrlName)) ? ContentLocale.GetValue(breadCrumbCategory.Name) : ContentLocale.GetValue(breadCrumbCategory.UrlName))) });
                         PortalSettings.ActiveTab.BreadCrumbs.Add(breadCrumb);
                     }
                 }
@@ -194,10 +194,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     // derive category from first available product category
                     List<ProductCategory> productCategories = new ProductCategoryController().GetCachedProductCategoriesByProduct(PortalId, productID.Value);
-                    // Only an active, published, non-deleted category is used. If none qualifies,
-                    // no category crumbs are added and category stays null, so the product crumb
-                    // URL carries no category.
-                    ProductCategory productCategory = productCategories.Where(o => o.Category.Active && o.Category.Published && !o.Category.Deleted).FirstOrDefault();
+                    // Only a published category is used. If none qualifies, no category crumbs are
+                    // added and category stays null, so the product crumb URL carries no category.
+                    ProductCategory productCategory = productCategories.Where(o => o.Category.Published).FirstOrDefault();
                     if (productCategory != null)
                     {
                         CategoryController categoryController = new CategoryController();
@@ -213,7 +212,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             breadCrumb.TabID = 1000000 + i;
                             breadCrumb.TabName = ContentLocale.GetValue(breadCrumbCategory.Name);
                             breadCrumb.Title = ContentLocale.GetValue(breadCrumbCategory.PageTitle);
-                            breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.CategoryID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(breadCrumbCategory.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(breadCrumbCategory.UrlName)) ? ContentLocale.GetValue(breadCrumbCategory.Name) : ContentLocale.GetValue(breadCrumbCategory.UrlName))) });
+                            breadCrumb.Url = Globals.NavigateURL(productListTabID, null, new string[] { Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(breadCrumbCategory.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(breadCrumbCategory.UrlName)) ? ContentLocale.GetValue(breadCrumbCategory.Name) : ContentLocale.GetValue(breadCrumbCategory.UrlName))) });
                             PortalSettings.ActiveTab.BreadCrumbs.Add(breadCrumb);
                         }
                     }
@@ -237,12 +236,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 List<string> r_params = new List<string>();
                 // The URL slug uses UrlName when present, otherwise Name. The same rule applies to
                 // every crumb URL.
-                r_params.Add(Global.QueryStringKeys.ProductID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
+                r_params.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
                 if (category != null)
                 {
                     // Keeps the category in the product crumb URL so following it preserves the
                     // same breadcrumb trail.
-                    r_params.Add(Global.QueryStringKeys.CategoryID + "/" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
+                    r_params.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), String.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
                 }
                 // An empty control key navigates to the current tab, i.e. this detail page.
                 breadCrumbCurrent.Url = Globals.NavigateURL(string.Empty, r_params.ToArray());

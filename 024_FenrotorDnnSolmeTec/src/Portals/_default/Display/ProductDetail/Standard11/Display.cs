@@ -49,7 +49,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     this.availableProductVariantOptionViews =
                         new ProductVariantOptionController().GetProductVariantOptionViewsByProduct(this.product.ProductID).ToList();
 
-                    int totalProductVariantGroupsCount = this.availableProductVariantOptionViews.Select(pvov => pvov.GetProductVariantGroup_())
+                    int totalProductVariantGroupsCount = this.availableProductVariantOptionViews.Select(pvov => pvov.ProductVariantGroup)
                         .Distinct().Count();
 
                     //
@@ -64,16 +64,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // to options that exist for that variant, so each pass can only shrink the
                         // list.
                         if (availableProductVariantOptionViews
-                            .Where(pvov => pv.HasOption(pvov.GetProductVariantGroup_(), pvov.GetProductVariantOption_()))
+                            .Where(pvov => pv.HasOption(pvov.ProductVariantGroup, pvov.ProductVariantOption))
                             .Count() != totalProductVariantGroupsCount)
                         {
                             this.availableProductVariantOptionViews =
                                 this.availableProductVariantOptionViews.Where(
                                     pvov =>
                                     pvov.ExistsByVariantIDAndGroupID(pv.ProductVariantID,
-                                                    pvov.GetProductVariantGroup_().ProductVariantGroupID)
+                                                    pvov.ProductVariantGroup.ProductVariantGroupID)
                                     && pvov.ExistsByVariantIDAndOptionID(pv.ProductVariantID,
-                                                    pvov.GetProductVariantOption_().ProductVariantOptionID)
+                                                    pvov.ProductVariantOption.ProductVariantOptionID)
                                     ).ToList();
                         }
                     }
@@ -82,10 +82,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     //
                     this.selectedProductVariantOptionViews =
                         this.availableProductVariantOptionViews.Where(
-                            pvov => variant.HasOption(pvov.GetProductVariantGroup_(), pvov.GetProductVariantOption_())).ToList();
+                            pvov => variant.HasOption(pvov.ProductVariantGroup, pvov.ProductVariantOption)).ToList();
 
                     // Possible Options
-                    var ProductVariantGroupIDsFound = availableProductVariantOptionViews.Select(pvov => pvov.GetProductVariantGroup_().ProductVariantGroupID).Distinct().ToList();
+                    var ProductVariantGroupIDsFound = availableProductVariantOptionViews.Select(pvov => pvov.ProductVariantGroup.ProductVariantGroupID).Distinct().ToList();
 
                     //
                     // Display All Variants
@@ -97,7 +97,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // per-group selectors, and the page falls back to one drop-down that lists
                         // whole variants.
                         if (availableProductVariantOptionViews
-                            .Exists(pvov => pv.HasOption(pvov.GetProductVariantGroup_(), pvov.GetProductVariantOption_())) == false)
+                            .Exists(pvov => pv.HasOption(pvov.ProductVariantGroup, pvov.ProductVariantOption)) == false)
                         {
                             displayAllVariants = false;
                             break;
@@ -107,15 +107,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     if (displayAllVariants)
                     {
                         DataTable productVariantSelectionsDataTable = new DataTable();
-                        productVariantSelectionsDataTable.Columns.Add("ProductVariantGroupName");
-                        productVariantSelectionsDataTable.Columns.Add("ProductVariantGroupHelpText");
+                        productVariantSelectionsDataTable.Columns.Add("Name");
+                        productVariantSelectionsDataTable.Columns.Add("HelpText");
                         productVariantSelectionsDataTable.Columns.Add("ProductVariantGroupID", typeof(int));
                         productVariantSelectionsDataTable.Columns.Add("FieldType", typeof(int));
 
                         // One row per distinct group, ordered by DisplayOrder and then by name, so
                         // ties keep a stable order.
                         foreach (ProductVariantGroup pvg in availableProductVariantOptionViews
-                            .Select(pvov => pvov.GetProductVariantGroup_()).Distinct().OrderBy(g => g.DisplayOrder).ThenBy(g => g.Name))
+                            .Select(pvov => pvov.ProductVariantGroup).Distinct().OrderBy(g => g.DisplayOrder).ThenBy(g => ContentLocale.GetValue(g.Name)))
                         {
                             DataRow newRow = productVariantSelectionsDataTable.NewRow();
 

@@ -152,7 +152,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // from the data item itself.
                 var dataKey = ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
                 int productVariantGroupID = (int)dataKey[Constants.DataKeys.ProductVariantGroupID];
-                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey[Constants.DataKeys.ProductVariantGroupFieldType]);
+                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["FieldType"]);
                 Control groupInput = null;
                 if (productVariantGroupFieldType == ProductVariantGroupFieldType.RadioButtonList)
                 {
@@ -173,7 +173,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     ProductVariantGroupOptionID = x.ProductVariantGroupOptionID,
                     Name = x.ProductVariantGroupOptionName
-                }).Distinct().OrderBy(x => x.ProductVariantGroupOptionID).ThenBy(x => x.Name);
+                }).GroupBy(x => x.ProductVariantGroupOptionID).Select(g => g.First()).OrderBy(x => x.ProductVariantGroupOptionID).ThenBy(x => x.Name.GetValue());
                 // For each option, the target variant is resolved and then added as a list item or
                 // image tile.
                 foreach (var productVariantGroupOption in productVariantGroupOptions)

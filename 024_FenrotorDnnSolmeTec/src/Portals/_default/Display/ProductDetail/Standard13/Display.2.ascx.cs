@@ -181,7 +181,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     // Only the first primary category is used; with none, no category crumbs are
                     // added.
-                    ProductCategory primaryProductCategory = productCategories.Where(pc => pc.IsPrimary).FirstOrDefault();
+                    ProductCategory primaryProductCategory = productCategories.Where(pc => pc.Primary).FirstOrDefault();
 
                     if (primaryProductCategory != null)
                     {

@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
 using DotNetNuke.Common;
-using static DotNetNuke.Framework.AJAX;
+using AJAX = DotNetNuke.Framework.AJAX;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.UI.Utilities;
 using DotNetNuke.Web.Client.ClientResourceManagement;
@@ -43,7 +43,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // variant that has fewer option rows than this count lacks a value for some
                     // group.
                     int variantGroupCount =
-                        availableProductVariantOptionViews.Select(p => new ProductVariantGroup(p)).Distinct().Count();
+                        availableProductVariantOptionViews.Select(p => p.ProductVariantGroupID).Distinct().Count();
                     foreach (ProductVariant pv in variants)
                     {
                         // If any variant is missing an option for some group, the list is narrowed
@@ -87,8 +87,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // table order stays the same on every request.
                         foreach (
                             ProductVariantGroup pvOptionGroup in (from p in availableProductVariantOptionViews
-                                                                  select new ProductVariantGroup(p)).Distinct().OrderBy(
-                                                                      p => p.ProductVariantGroupID).ThenBy(p => p.Name))
+                                                                  select p.ProductVariantGroup).Distinct().OrderBy(
+                                                                      p => p.ProductVariantGroupID).ThenBy(p => p.Name.GetValue()))
                         {
                             DataRow dr = dt.NewRow();
                             dr["Name"] = pvOptionGroup.Name.GetValue();

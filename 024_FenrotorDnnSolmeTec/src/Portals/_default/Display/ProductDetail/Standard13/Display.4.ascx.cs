@@ -125,7 +125,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			{
 				DataKey dataKey = this.ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
 				int productVariantGroupID = (int)dataKey["ProductVariantGroupID"];
-				ProductVariantGroupFieldType productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["ProductVariantGroupFieldTypeID"]);
+				ProductVariantGroupFieldType productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["FieldType"]);
 				Control pvgopl = null;
 
 				// Get the control for the current variant group
@@ -142,10 +142,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				// Populate the control data from the current variant options
 				foreach (
 					ProductVariantGroupOption productVariantGroupOption in
-					from productVariantGroupOption in (from productVariantOptionGroup in this.availableProductVariantOptionViews where productVariantOptionGroup.ProductVariantGroupID == productVariantGroupID select productVariantOptionGroup.ProductVariantGroupOption).Distinct() orderby productVariantGroupOption.SequenceNumber, productVariantGroupOption.Name select productVariantGroupOption)
+					from productVariantGroupOption in (from productVariantOptionGroup in this.availableProductVariantOptionViews where productVariantOptionGroup.ProductVariantGroupID == productVariantGroupID select productVariantOptionGroup.ProductVariantGroupOption).Distinct() orderby productVariantGroupOption.DisplayOrder, productVariantGroupOption.Name.GetValue() select productVariantGroupOption)
 				{
 					// Calculate the variants matching the currently selected options
-					Dictionary<int, int> selectedProductVariantOption = this.selectedProductVariantOptionViews.Select(sv => sv.ProductVariantOption).ToDictionary(vgo => vgo.ProductVariantGroupID, vgo => vgo.ProductVariantGroupOptionID);
+					Dictionary<int, int> selectedProductVariantOption = this.selectedProductVariantOptionViews.ToDictionary(vgo => vgo.ProductVariantGroupID, vgo => vgo.ProductVariantGroupOptionID);
 					// Swap in this row's option for the current group and keep the other groups'
 					// selections. The link then points at the variant that differs from the
 					// current one only in this group.
@@ -156,7 +156,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					{
 						// Build this variant's group-to-option map from the available option
 						// views, keyed by group ID in the same way as the selection map.
-						Dictionary<int, int> currentProductVariantOption = (from pvo in this.availableProductVariantOptionViews where pvo.ProductVariantID == productVariant.ProductVariantID select pvo.ProductVariantOption).ToDictionary(vgo => vgo.ProductVariantGroupID, vgo => vgo.ProductVariantGroupOptionID);
+						Dictionary<int, int> currentProductVariantOption = (from pvo in this.availableProductVariantOptionViews where pvo.ProductVariantID == productVariant.ProductVariantID select pvo).ToDictionary(vgo => vgo.ProductVariantGroupID, vgo => vgo.ProductVariantGroupOptionID);
 						// A variant matches only when its option set equals the selection exactly:
 						// same number of groups and the same option in every group, so a variant
 						// with an extra or missing group never matches.

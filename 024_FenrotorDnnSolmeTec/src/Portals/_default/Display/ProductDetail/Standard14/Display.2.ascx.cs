@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController categoryController = new global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController();
 					category = categoryController.GetCategory(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])));
-					global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(new int?(category.CategoryID));
+					global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
 					// The category is put at index 0, ahead of its ancestors, so the reverse loop
 					// below adds it last.
 					ancestorCategories.Insert(0, category);
@@ -156,15 +156,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				else
 				{
 					global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory> cachedProductCategoriesByProduct = new global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategoryController().GetCachedProductCategoriesByProduct(this.PortalId, productID.Value);
-					// Only a relationship of type Match is used for the trail. If the product has
+					// Only the primary category is used for the trail. If the product has
 					// none, no category crumbs are added and the product crumb follows directly
 					// after the remaining trail.
-					global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory productCategory = global::System.Linq.Enumerable.FirstOrDefault<global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory>(global::System.Linq.Enumerable.Where<global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory>(cachedProductCategoriesByProduct, (global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory productCategoryRelationship) => productCategoryRelationship.RelationshipType == global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategoryRelationshipType.Match));
+					global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory productCategory = global::System.Linq.Enumerable.FirstOrDefault<global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory>(global::System.Linq.Enumerable.Where<global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory>(cachedProductCategoriesByProduct, (global::Fenrotor.Business.Fenrotor.SolmeTec.ProductCategory productCategoryRelationship) => productCategoryRelationship.Primary));
 					if (productCategory != null)
 					{
 						global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController categoryController2 = new global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController();
 						category = categoryController2.GetCategory(productCategory.CategoryID);
-						global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories2 = categoryController2.GetAncestorCategories(new int?(category.CategoryID));
+						global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories2 = categoryController2.GetAncestorCategories(category.CategoryID);
 						ancestorCategories2.Insert(0, category);
 						// This uses the same ordering as the category branch: the matched category
 						// sits at index 0 and is therefore added last, with TabID 1000000.

@@ -50,13 +50,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                		 // removed from the available list. With two groups, a variant matching only
                		 // one option drops that option, so partial combinations never appear in the
                		 // group selectors.
-               		 if (availableProductVariantOptionViews.Where(povv => pv.ProductVariantOptions.Exists(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)).Count() != numberOfOptionGroups)
+               		 if (availableProductVariantOptionViews.Where(povv => pv.ProductVariantOptions.Any(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)).Count() != numberOfOptionGroups)
                		 {
-               			 availableProductVariantOptionViews = availableProductVariantOptionViews.Where(povv => !pv.ProductVariantOptions.Exists(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)).ToList();
+               			 availableProductVariantOptionViews = availableProductVariantOptionViews.Where(povv => !pv.ProductVariantOptions.Any(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)).ToList();
                		 }
                	 }
                	 // Preselects the options of the current variant that survived the pruning.
-               	 selectedProductVariantOptionViews = availableProductVariantOptionViews.Where(c => variant.ProductVariantOptions.Exists(pvo => pvo.ProductVariantOptionID == c.ProductVariantOptionID)).ToList();
+               	 selectedProductVariantOptionViews = availableProductVariantOptionViews.Where(c => variant.ProductVariantOptions.Any(pvo => pvo.ProductVariantOptionID == c.ProductVariantOptionID)).ToList();
                	 var allProductVariantGroup = availableProductVariantOptionViews.Select(c => c.ProductVariantGroupID).Distinct().ToList();
 
                	 // Check whether every variant is still represented by at least one available option
@@ -66,7 +66,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                		 // If the pruning above left any variant with no option at all, the group
                		 // selectors cannot reach it, so the page falls back to the full variant
                		 // drop-down list.
-               		 if (!availableProductVariantOptionViews.Exists(povv => pv.ProductVariantOptions.Exists(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)))
+               		 if (!availableProductVariantOptionViews.Exists(povv => pv.ProductVariantOptions.Any(pvo => pvo.ProductVariantOptionID == povv.ProductVariantOptionID)))
                		 {
                			 hasAccessToAllProductVariantGroupsInList = false;
                			 break;
@@ -82,7 +82,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                		 productVariantSelectionDataTable.Columns.Add("FieldType", typeof(int));
 
                		 // Groups are shown ordered by Rank first and then by Name.
-               		 foreach (var productVariantGroup in availableProductVariantOptionViews.Select(c => new { ProductVariantGroup = ProductController.Instance.GetProductVariantGroup(c.ProductVariantGroupID) }).Distinct().OrderBy(c => c.ProductVariantGroup.Rank).ThenBy(c => c.ProductVariantGroup.Name))
+               		 foreach (var productVariantGroup in availableProductVariantOptionViews.Select(c => new { ProductVariantGroup = ProductController.Instance.GetProductVariantGroup(c.ProductVariantGroupID) }).Distinct().OrderBy(c => c.ProductVariantGroup.DisplayOrder).ThenBy(c => c.ProductVariantGroup.Name.GetValue()))
                		 {
                			 var productVariantSelectionDataRow = productVariantSelectionDataTable.NewRow();
                			 productVariantSelectionDataRow["Name"] = productVariantGroup.ProductVariantGroup.Name.GetValue();

@@ -137,7 +137,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // stays null.
                 control.Visible = true;
 
-                var productVariantGroupOptions = (from pvo in availableProductVariantOptionViews where pvo.ProductVariantGroupID == productVariantGroupID select pvo.ProductVariantGroupOption).Distinct().OrderBy(pvgo => pvgo.ProductVariantGroupOptionOrder).ThenBy(pvgo => pvgo.Name);
+                var productVariantGroupOptions = (from pvo in availableProductVariantOptionViews where pvo.ProductVariantGroupID == productVariantGroupID select pvo.ProductVariantGroupOption).Distinct().OrderBy(pvgo => pvgo.DisplayOrder).ThenBy(pvgo => pvgo.Name.GetValue());
 
                 foreach (var productVariantGroupOption in productVariantGroupOptions)
                 {

@@ -61,11 +61,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             p =>
                                 (
                                     (
-                                        productVariantGroupCount != productVariant.ProductVariantOptionViews.Count && p.ProductVariantID == productVariant.ProductVariantID
+                                        productVariantGroupCount != productVariant.ProductVariantOptionViews.Count() && p.ProductVariantID == productVariant.ProductVariantID
                                     )
                                     ||
                                     (
-                                        productVariantGroupCount == productVariant.ProductVariantOptionViews.Count && productVariant.ProductVariantOptionViews.Where(q => q.ProductVariantOptionID == p.ProductVariantOptionID).Count() > 0
+                                        productVariantGroupCount == productVariant.ProductVariantOptionViews.Count() && productVariant.ProductVariantOptionViews.Where(q => q.ProductVariantOptionID == p.ProductVariantOptionID).Count() > 0
                                     )
                                 )
                             ).Count() != productVariantGroupCount)

@@ -131,7 +131,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			{
 				DataKey dataKeys = this.ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
 				int productVariantGroupID = (int)dataKeys["ProductVariantGroupID"];
-				ProductVariantGroupFieldType productVariantGroupFieldTypeID = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKeys["ProductVariantGroupFieldTypeID"]);
+				ProductVariantGroupFieldType productVariantGroupFieldTypeID = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKeys[ProductVariantGroup.ColumnNames.FieldType]);
 
 				Control pvgoListControl = null;
 				if (productVariantGroupFieldTypeID == ProductVariantGroupFieldType.DropDown)
@@ -157,7 +157,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				// Sort by sort order, then by name
 				var sortedProductVariantGroupOptions = availableProductVariantGroupOptions
 					.Distinct()
-					.OrderBy(p => p.SortOrder)
+					.OrderBy(p => p.DisplayOrder)
 					.ThenBy(p => p.Name.GetValue());
 
 				foreach (ProductVariantGroupOption pvgo in sortedProductVariantGroupOptions)

@@ -183,9 +183,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // Categories are looked up by the ProductID that was requested, which equals
                     // the loaded product's ID.
                     List<ProductCategory> productCategories = new ProductCategoryController().GetCachedProductCategoriesByProduct(this.PortalId, productID.Value);
-                    // Only a featured product category contributes a trail. Without one, the trail
+                    // Only the primary product category contributes a trail. Without one, the trail
                     // holds just the product crumb.
-                    ProductCategory productCategory = productCategories.Where(item => item.IsFeatured).FirstOrDefault();
+                    ProductCategory productCategory = productCategories.Where(item => item.Primary).FirstOrDefault();
                     if (productCategory != null)
                     {
                         CategoryController cc = new CategoryController();

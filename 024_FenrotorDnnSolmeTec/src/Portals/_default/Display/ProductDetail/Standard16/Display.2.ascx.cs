@@ -322,7 +322,7 @@ $(""#zoom-container > img"").eleZoom({
                         // wish-list action runs again after they sign in.
                         if (!Request.IsAuthenticated)
                         {
-                            if (string.IsNullOrEmpty(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl))
+                            if (string.IsNullOrEmpty(Configuration.GeneralNavigationLoginUrl))
                             {
                                 Response.Redirect(DotNetNuke.Common.Globals.LoginURL(HttpUtility.UrlEncode(Request.RawUrl), false), false);
                             }
@@ -330,7 +330,7 @@ $(""#zoom-container > img"").eleZoom({
                             {
                                 // The configured value is used as a tab ID, and int.Parse throws
                                 // if it isn't an integer.
-                                Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralNavigationLoginUrl), PortalId), "", Global.QueryStringKeys.ReturnUrl + SR.Punctuation.Equal + HttpUtility.UrlEncode(Request.RawUrl)), false);
+                                Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(Util.GetLocalizedTabID(int.Parse(Configuration.GeneralNavigationLoginUrl), PortalId), "", Global.QueryStringKeys.ReturnUrl + SR.Punctuation.Equal + HttpUtility.UrlEncode(Request.RawUrl)), false);
                             }
                         }
                         else

@@ -75,7 +75,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 												"$('#" + DisplayGalleryHyperLink.ClientID + "').unbind('click');";
 
 						// try to find a matching, corresponding, detailed gallery
-						var match = detailedGalleries.Where(g => g.Enabled).FirstOrDefault(g => g.Zoomable == gal.Zoomable && g.Model == gal.Model && g.DisplayOrder == gal.DisplayOrder);
+						var match = detailedGalleries.Where(g => g.Enabled).FirstOrDefault(g => g.Zoomable == gal.Zoomable && g.Family == gal.Family && g.DisplayOrder == gal.DisplayOrder);
 						// When a detailed gallery has the same zoomable flag, model and display
 						// order, the click also points the link at it and fades the detailed image
 						// over to it.
@@ -198,7 +198,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						var productPartModel = new ProductPartModel(productPart);
 						// Price display mode 2 shows the price with and without tax. Every other
 						// mode shows only the price without tax.
-						productPartModel.SellingPriceLabel = (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice, productPart.ProductVariant.SellingPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice);
+						productPartModel.SellingPriceLabel = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice, productPart.ProductVariant.SellingPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice);
 						productPartModel.Selected = productPart.Selected;
 						// Each part model starts at the part's default quantity, whatever quantity
 						// it held before.
@@ -230,7 +230,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					CartController.Instance.CalculateProduct(requiredVariant, null, requiredVariant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId);
 					var requiredProduct = productController.GetProduct(requiredVariant.ProductID);
 
-					if (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2)
+					if (Configuration.GeneralPriceDisplayMode == 2)
 					{
 						// Tax estimates are only needed when prices are shown with tax, and they
 						// use the portal's default country.
@@ -245,11 +245,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					// A promotion price, when set, replaces the regular price in the list.
 					if (requiredVariant.PromotionPrice.HasValue)
 					{
-						row["SellingPrice"] = (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value, requiredVariant.PromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value);
+						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value, requiredVariant.PromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value);
 					}
 					else
 					{
-						row["SellingPrice"] = (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price, requiredVariant.PriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price);
+						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price, requiredVariant.PriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price);
 					}
 
 					// Custom price text replaces any number above, promotional or not.
@@ -474,19 +474,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			
 			// Now globally flip on or off the view of the product detail items based on their configuration setting (global and then tile)
 			
-			this.InventoryPanel.Visible = this.InventoryPanel.Visible && product.ShowInventory && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailInventoryShow;
-			this.SKUPanel.Visible = this.SKUPanel.Visible && product.ShowSKU && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailSKUShow;
-			this.MSRPPricePanel.Visible = this.MSRPPricePanel.Visible && product.ShowMSRP && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailMSRPShow;
-			this.PricePanel.Visible = this.PricePanel.Visible && product.ShowPrice && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailPriceShow;
-			this.SalePricePanel.Visible = this.SalePricePanel.Visible && product.ShowPrice && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailPriceShow;
-			this.SavingsPanel.Visible = this.SavingsPanel.Visible && product.ShowSavings && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailSavingsShow;
-			this.RewardsPointRewardPanel.Visible = this.RewardsPointRewardPanel.Visible && product.ShowRewardPoints && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailRewardPointsShow;
-			this.QuantityPanel.Visible = this.QuantityPanel.Visible && product.ShowQuantity && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailQuantityShow;
-			this.AddToCartLinkButton.Visible = this.AddToCartLinkButton.Visible && product.ShowAddToCart && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailAddToCartShow;
-			this.BuyNowLinkButton.Visible = this.BuyNowLinkButton.Visible && product.ShowBuyNow && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailBuyNowShow;
-			this.AddToWishListLinkButton.Visible = this.AddToWishListLinkButton.Visible && product.ShowAddToWishList && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailAddToWishListShow;
-			this.UpdateLinkButton.Visible = this.UpdateLinkButton.Visible && product.ShowUpdate && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailUpdateShow;
-			this.SocialSharePanel.Visible = this.SocialSharePanel.Visible && product.ShowSocialShare && Fenrotor.Business.Fenrotor.SolmeTec.Configuration.ProductDetailSocialShareShow;
+			this.InventoryPanel.Visible = this.InventoryPanel.Visible && product.ShowInventory && Configuration.ProductDetailInventoryShow;
+			this.SKUPanel.Visible = this.SKUPanel.Visible && product.ShowSKU && Configuration.ProductDetailSKUShow;
+			this.MSRPPricePanel.Visible = this.MSRPPricePanel.Visible && product.ShowMSRP && Configuration.ProductDetailMSRPShow;
+			this.PricePanel.Visible = this.PricePanel.Visible && product.ShowPrice && Configuration.ProductDetailPriceShow;
+			this.SalePricePanel.Visible = this.SalePricePanel.Visible && product.ShowPrice && Configuration.ProductDetailPriceShow;
+			this.SavingsPanel.Visible = this.SavingsPanel.Visible && product.ShowSavings && Configuration.ProductDetailSavingsShow;
+			this.RewardsPointRewardPanel.Visible = this.RewardsPointRewardPanel.Visible && product.ShowRewardPoints && Configuration.ProductDetailRewardPointsShow;
+			this.QuantityPanel.Visible = this.QuantityPanel.Visible && product.ShowQuantity && Configuration.ProductDetailQuantityShow;
+			this.AddToCartLinkButton.Visible = this.AddToCartLinkButton.Visible && product.ShowAddToCart && Configuration.ProductDetailAddToCartShow;
+			this.BuyNowLinkButton.Visible = this.BuyNowLinkButton.Visible && product.ShowBuyNow && Configuration.ProductDetailBuyNowShow;
+			this.AddToWishListLinkButton.Visible = this.AddToWishListLinkButton.Visible && product.ShowAddToWishList && Configuration.ProductDetailAddToWishListShow;
+			this.UpdateLinkButton.Visible = this.UpdateLinkButton.Visible && product.ShowUpdate && Configuration.ProductDetailUpdateShow;
+			this.SocialSharePanel.Visible = this.SocialSharePanel.Visible && product.ShowSocialShare && Configuration.ProductDetailSocialShareShow;
 
 
 		}

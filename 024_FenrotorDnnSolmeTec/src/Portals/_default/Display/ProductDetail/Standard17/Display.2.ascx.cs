@@ -38,21 +38,21 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
           // This is the number of distinct variant groups the options span. It is compared below
           // with how many available options each variant carries.
-          var productVariantGroupCount = availableProductVariantOptionViews.Select(x => new ProductVariantGroup { ProductVariantGroupID = x.ProductVariantGroupID, Name = x.ProductVariantGroupName, HelpText = x.ProductVariantGroupHelpText, Source = x.ProductVariantGroupSource, FieldType = x.ProductVariantGroupFieldType }).Distinct().Count();
+          var productVariantGroupCount = availableProductVariantOptionViews.Select(x => x.ProductVariantGroup).Distinct().Count();
 
           foreach (ProductVariant productVariant in this.variants)
           {
             // When a variant's options don't number exactly one per group, the available options
             // are narrowed to those in that variant. Later variants are then checked against the
             // narrowed list.
-            if (this.availableProductVariantOptionViews.Where(x => Array.BinarySearch(productVariant.ProductVariantOptions.Split(Fenrotor.Business.Fenrotor.SolmeTec.Global.ArraySplit), x.ProductVariantOptionID.ToString()) >= 0).Count() != productVariantGroupCount)
+            if (this.availableProductVariantOptionViews.Where(x => productVariant.ProductVariantOptions.Any(o => o.ProductVariantOptionID == x.ProductVariantOptionID)).Count() != productVariantGroupCount)
             {
-              this.availableProductVariantOptionViews = this.availableProductVariantOptionViews.Where(x => Array.BinarySearch(productVariant.ProductVariantOptions.Split(Fenrotor.Business.Fenrotor.SolmeTec.Global.ArraySplit), x.ProductVariantOptionID.ToString()) >= 0).ToList();
+              this.availableProductVariantOptionViews = this.availableProductVariantOptionViews.Where(x => productVariant.ProductVariantOptions.Any(o => o.ProductVariantOptionID == x.ProductVariantOptionID)).ToList();
             }
           }
 
           // The options shown as selected are the ones listed on the current variant.
-          this.selectedProductVariantOptionViews = this.availableProductVariantOptionViews.Where(x => Array.BinarySearch(this.variant.ProductVariantOptions.Split(Global.ArraySplit), x.ProductVariantOptionID.ToString()) >= 0).ToList();
+          this.selectedProductVariantOptionViews = this.availableProductVariantOptionViews.Where(x => this.variant.ProductVariantOptions.Any(o => o.ProductVariantOptionID == x.ProductVariantOptionID)).ToList();
 
           var selectedProductVariantOptionIDs = availableProductVariantOptionViews.Select(x => x.ProductVariantOptionID).Distinct().ToList();
 
@@ -64,7 +64,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
           foreach (var productVariant in this.variants)
           {
-            if (!this.availableProductVariantOptionViews.Exists(x => Array.BinarySearch(productVariant.ProductVariantOptions.Split(Global.ArraySplit), x.ProductVariantOptionID.ToString()) >= 0))
+            if (!this.availableProductVariantOptionViews.Exists(x => productVariant.ProductVariantOptions.Any(o => o.ProductVariantOptionID == x.ProductVariantOptionID)))
             {
               hasVariantWithAvailableOptions = false;
               break;
@@ -74,7 +74,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
           if (hasVariantWithAvailableOptions)
           {
-            // One row per variant group, ordered by SortOrder and then Name. Group names and help
+            // One row per variant group, ordered by DisplayOrder and then Name. Group names and help
             // text are localized.
             var productVariantSelection = new DataTable();
 
@@ -83,9 +83,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             productVariantSelection.Columns.Add("ProductVariantGroupID", typeof(int));
             productVariantSelection.Columns.Add("FieldType", typeof(int));
 
-            var productVariantGroups = this.availableProductVariantOptionViews.Select(x => new ProductVariantGroup { ProductVariantGroupID = x.ProductVariantGroupID, Name = x.ProductVariantGroupName, SortOrder = x.ProductVariantGroupSortOrder, HelpText = x.ProductVariantGroupHelpText, Source = x.ProductVariantGroupSource, StoreID = x.StoreID, FieldType = x.ProductVariantGroupFieldType }).Distinct();
+            var productVariantGroups = this.availableProductVariantOptionViews.Select(x => x.ProductVariantGroup).Distinct();
 
-            foreach (var productVariantGroup in productVariantGroups.OrderBy(x => x.SortOrder).ThenBy(x => x.Name))
+            foreach (var productVariantGroup in productVariantGroups.OrderBy(x => x.DisplayOrder).ThenBy(x => Fenrotor.Data.Dnn.ContentLocale.GetValue(x.Name)))
             {
               DataRow productVariantSelectionRow = productVariantSelection.NewRow();
 
@@ -114,7 +114,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
               SelectOptionListItem.Text = Fenrotor.Data.Dnn.ContentLocale.GetValue(productVariant.Name);
               if (string.IsNullOrEmpty(SelectOptionListItem.Text))
               {
-                SelectOptionListItem.Text = "(" + variant.Name.GetLocalizedOrDefault() + " " + variant.VariantCase + ")";
+                SelectOptionListItem.Text = "(" + Fenrotor.Data.Dnn.ContentLocale.GetValue(variant.Name, true) + " " + variant.SKU + ")";
               }
 
               List<String> NavigateQueryStrings = new List<string>();
@@ -243,7 +243,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // with the matching ID.
             if (this.ProductPartIDs.Count > 0)
             {
-              var productComponentModels = GetProductComponentModels(this.ProductComponentListView, this.variant);
+              var productComponentModels = GetSelectedProductComponentAndParts(this.ProductComponentListView, this.variant);
 
               // Validate if both parts are still in sync (It's even required to persist part quantities)
               for (var j = 0; j < this.ProductPartIDs.Count; j++)
@@ -304,7 +304,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
               // it as child lines.
               var salesOrderDetail = salesOrderDetails.Where(x => x.SalesOrderDetailParentID == null).FirstOrDefault();
 
-              var productPartIDs = GetProductComponentModels(this.ProductComponentListView, this.variant).SelectMany(x => x.ProductPartModels).Where(x => x.Selected).Select(x => x.ProductPart);
+              var productPartIDs = GetSelectedProductComponentAndParts(this.ProductComponentListView, this.variant).SelectMany(x => x.ProductPartModels).Where(x => x.Selected).Select(x => x.ProductPart);
 
               foreach (var item in productPartIDs)
               {
@@ -392,7 +392,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
       {
         // Postbacks skip the action handling but still rebuild the gallery, this time with the
         // current part models.
-        this.SetupGalleryImages(this.product, this.variant, this.GetProductComponentModels(this.ProductComponentListView, this.variant));
+        this.SetupGalleryImages(this.product, this.variant, this.GetSelectedProductComponentAndParts(this.ProductComponentListView, this.variant));
       }
     }
 

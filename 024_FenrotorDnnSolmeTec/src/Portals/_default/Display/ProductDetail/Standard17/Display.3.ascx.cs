@@ -40,7 +40,7 @@ using Fenrotor.Text;
             var buildPageTitle = DotNetNuke.Services.Localization.Localization.GetString(Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Format_PageTitle, Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile);
             // Each breadcrumb wraps the title built so far. For example, with a format of "{0} >
             // {1}" and crumbs Shop and Shoes, the title becomes "Site > Shop > Shoes".
-            foreach (var breadCrumb in PortalSettings.ActiveTab.BreadCrumbs)
+            foreach (TabInfo breadCrumb in PortalSettings.ActiveTab.BreadCrumbs)
                 Page.Header.Title = string.Format(buildPageTitle, Page.Header.Title, string.IsNullOrEmpty(breadCrumb.Title) ? breadCrumb.LocalizedTabName : breadCrumb.Title);
 
             if (product != null)
@@ -148,7 +148,7 @@ using Fenrotor.Text;
                 var productVariantGroupID = (int)dataKey["ProductVariantGroupID"];
 
                 // Determine the view that will be used to display the options.
-                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["ProductVariantGroupFieldTypeID"]);
+                var productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["FieldType"]);
                 Control productVariantOptionGroupView = null;
                 switch (productVariantGroupFieldType)
                 {
@@ -169,10 +169,10 @@ using Fenrotor.Text;
                 // Build a distinct list of the options belonging to the options matching the product variant group ID (available options for display).
                 IEnumerable<ProductVariantGroupOption> productVariantGroupOptions = (from pvov in availableProductVariantOptionViews
                     where pvov.ProductVariantGroupID == productVariantGroupID
-                    select new ProductVariantGroupOption(pvov.ProductVariantGroupOptionID, pvov.Name, pvov.ProductVariantGroupID))
+                    select pvov.ProductVariantGroupOption)
                     .Distinct()
                     .OrderBy(pvgo => pvgo.ProductVariantGroupID)
-                    .ThenBy(pvgo => pvgo.Name);
+                    .ThenBy(pvgo => ContentLocale.GetValue(pvgo.Name));
 
                 foreach (ProductVariantGroupOption productVariantGroupOption in productVariantGroupOptions)
                 {

@@ -101,7 +101,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     CartController.Instance.AddProductToCart(PortalId, selectedProductPart.ProductVariant, selectedProductPart, (selectedProductPart.Quantity * quantity), null, null, null, UserInfo, Request.UserHostAddress, parentSalesOrderDetail);
                 }
 
-                if (!Fenrotor.Dnn.SolmeTec.Configuration.ProductDetailAddToCartInPlace)
+                if (!Configuration.ProductDetailAddToCartInPlace)
                 {
                     RedirectModule(DotNetNuke.Common.Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Cart, true)));
                 }
@@ -118,7 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             Fenrotor.Web.UI.WebControls.Util.FindControlsRecursiveByMatchingType(checkBoxes, control);
             Fenrotor.Web.UI.WebControls.Util.FindControlsRecursiveByMatchingType(dnnNumericTextBoxes, control);
 
-            foreach (ProductPart productPart in productVariant.ActiveProductComponents.SelectMany(x => x.ProductParts).Where(y => y.Active))
+            foreach (ProductPart productPart in productVariant.ActiveProductComponents.SelectMany(x => x.ProductParts).Where(y => !y.Deleted))
             {
                 if (productPart.ProductComponent.ComponentType == (int)Global.ProductComponentTypes.Cumulative)
                 {

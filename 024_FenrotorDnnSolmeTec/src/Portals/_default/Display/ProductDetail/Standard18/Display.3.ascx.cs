@@ -22,7 +22,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             Page.Header.Title = PortalSettings.PortalName;
             string titleFormat = DotNetNuke.Services.Localization.Localization.GetString(StorefrontCommon.Global.LocalizedStrings.Format_PageTitle, StorefrontCommon.Global.FilePaths.LocalSharedResourceFile);
-            foreach (var breadCrumb in this.PortalSettings.ActiveTab.BreadCrumbs)
+            foreach (DotNetNuke.Entities.Tabs.TabInfo breadCrumb in this.PortalSettings.ActiveTab.BreadCrumbs)
             {
                 // Each pass feeds the title built so far as {0} and this crumb as {1}, so crumbs
                 // pile up in order after the portal name. A crumb without its own title uses its
@@ -110,7 +110,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             {
                 DataKey dataKey = ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
                 int productVariantGroupID = (int)dataKey["ProductVariantGroupID"];
-                Storefront.ProductVariantGroupFieldType productVariantGroupFieldType = (Storefront.ProductVariantGroupFieldType)Enum.ToObject(typeof(Storefront.ProductVariantGroupFieldType), (int)dataKey["ProductVariantGroupFieldTypeID"]);
+                Storefront.ProductVariantGroupFieldType productVariantGroupFieldType = (Storefront.ProductVariantGroupFieldType)Enum.ToObject(typeof(Storefront.ProductVariantGroupFieldType), (int)dataKey["FieldType"]);
                 Control displayControl = null;
 
                 if (productVariantGroupFieldType == Storefront.ProductVariantGroupFieldType.DropDownList)

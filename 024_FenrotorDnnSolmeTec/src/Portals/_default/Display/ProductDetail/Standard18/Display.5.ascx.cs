@@ -115,7 +115,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 else
                 {
                     //checkbox
-                    var checkBox = allCheckBoxes.Where(cb => cb.ID == currentProductPart.PartNumber).FirstOrDefault();
+                    var checkBox = allCheckBoxes.Where(cb => cb.ToolTip == currentProductPart.ProductPartID.ToString()).FirstOrDefault();
                     if (checkBox != null)
                     {
                         var productComponentModel = productComponentModels.FirstOrDefault(pcm => pcm.ProductComponentID == currentProductPart.ProductComponentID);
@@ -131,7 +131,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 }
 
                 //additionally store quantity
-                var numericTextBox = allNumericTextBoxes.Where(ntb => ntb.ID == currentProductPart.PartNumber).FirstOrDefault();
+                var numericTextBox = allNumericTextBoxes.Where(ntb => ntb.ToolTip == currentProductPart.ProductPartID.ToString()).FirstOrDefault();
                 if (numericTextBox != null)
                 {
                     // The cast drops any fraction, so 2.7 becomes 2. Value.Value throws if the box
@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					wishList.Name = Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile);
 					wishList.EventDate = null;
 					wishList.WishListGUID = System.Guid.NewGuid();
-		            wishList.WishListType = (byte) WishList.WishListTypes.Wishlist;
+		            wishList.WishListType = (byte) global::Fenrotor.Business.Fenrotor.SolmeTec.WishList.WishListTypes.Wishlist;
 
 					// set default ship to country
 					var defaultCountry = Global.GetDefaultCountry(PortalId);

@@ -88,7 +88,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     AddProductReviewPanel.Visible = false;
                     AddProductReviewLinkButton.Visible = true;
 
-                    BindProductReviews();
+                    BindProductReviewListView();
 
                     if (Configuration.CommunicationProductReviewsAlertEmailActive)
                     {
@@ -187,7 +187,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             ChangeDefaultPageValues(((DataPager)sender).Controls);
             if (IsPostBack)
             {
-                BindProductReviews();
+                BindProductReviewListView();
             }
         }
 
@@ -228,7 +228,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             ChangeRelatedProductPageValues(((DataPager)sender).Controls);
             if (IsPostBack)
             {
-                BindRelatedProducts();
+                BindRelatedProductListView();
             }
         }
 

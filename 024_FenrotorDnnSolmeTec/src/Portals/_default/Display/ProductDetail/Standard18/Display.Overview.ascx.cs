@@ -227,7 +227,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					Search_OnSearchIndex(product, variant);
 
-					if (Request.QueryString[Global.QueryStringKeys.PageAction] == ((int)PageActions.AddToCart).ToString() || Request.QueryString[Global.QueryStringKeys.PageAction] == ((int)PageActions.AddToWishList).ToString())
+					if (Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToCart || Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToWishList)
 					{
 						// For Re-Order
 
@@ -259,7 +259,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						{
 							// restore setting of product parts
 
-							var ppms = ProductComponentListView_GetDataSource(ProductComponentListView, variant);
+							var ppms = CollectProductParts(ProductComponentListView, variant);
 
 							// ProductPartIDs, ProductPartSelections and ProductPartQuantities are
 							// matched by index. A null entry leaves that part's default selection
@@ -320,7 +320,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							// Parts are read again from the list view, so the selections restored
 							// above apply. A part with quantity 2 and a main quantity of 3 is
 							// added as 6.
-							var addedComponentParts = ProductComponentListView_GetDataSource(ProductComponentListView, variant).SelectMany(pcm => pcm.ProductPartModels).Where(ppm => ppm.Selected == true && ppm.Quantity > 0).Select(ppm => ppm.ProductPart);
+							var addedComponentParts = CollectProductParts(ProductComponentListView, variant).SelectMany(pcm => pcm.ProductPartModels).Where(ppm => ppm.Selected == true && ppm.Quantity > 0).Select(ppm => ppm.ProductPart);
 
 							foreach (var addedComponentPart in addedComponentParts)
 							{
@@ -334,17 +334,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							{
 								Response.Redirect(Request.QueryString[Global.QueryStringKeys.ReturnUrl], false);
 							}
-							else if (Request.QueryString[Global.QueryStringKeys.PageAction] == ((int)PageActions.AddToCart).ToString())
+							else if (Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToCart)
 							{
 								AddToCart_Submit();
 							}
-							else if (Request.QueryString[Global.QueryStringKeys.PageAction] == ((int)PageActions.AddToWishList).ToString())
+							else if (Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToWishList)
 							{
 								AddToWishList_Submit();
 							}
 						}
 					}
-					else if (Request.QueryString[Global.QueryStringKeys.PageAction] == ((int)PageActions.SigninRedirectToAddToWishList).ToString())
+					else if (Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.SigninRedirectToAddToWishList)
 					{
 						if (!Request.IsAuthenticated)
 						{
@@ -367,7 +367,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 								QuantityDnnNumericTextBox.Text = Request.QueryString[Global.QueryStringKeys.ProductVariantQuantity];
 							}
 
-							var wishListItemID = string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.WishListID]) ? AddToWishList(null, (int)QuantityDnnNumericTextBox.Value.Value) : AddToWishList(int.Parse(Request.QueryString[Global.QueryStringKeys.WishListID]), (int)QuantityDnnNumericTextBox.Value.Value);
+							var wishListItemID = string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.WishListID]) ? AddProductVariantToWishList(null, (int)QuantityDnnNumericTextBox.Value.Value) : AddProductVariantToWishList(int.Parse(Request.QueryString[Global.QueryStringKeys.WishListID]), (int)QuantityDnnNumericTextBox.Value.Value);
 
 							// specify <return url> if the item is added from a wish list
 
@@ -391,7 +391,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					// On postback, the current part selections are saved before the page's event
 					// handlers run.
-					SaveProductPartSettings(product, variant, ProductComponentListView_GetDataSource(ProductComponentListView, variant));
+					SaveProductPartSettings(product, variant, CollectProductParts(ProductComponentListView, variant));
 				}
 			}
 		}

@@ -240,7 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 ProductReviewAverageOverallRatingDnnRating.Visible = true;
                 ReviewsDetailsViewPanel.Visible = true;
                 ReviewsTabListItem.Visible = true;
-                BindProductReviews();
+                BindProductReviewListView();
             }
             else
             {

@@ -315,7 +315,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         // Nothing is added to the cart unless the variant's validation group
                         // passes.
-                        Page.Validate(variant.ProductVariantGroupValidationGroup);
+                        Page.Validate(AddToCartLinkButton.ValidationGroup);
 
                         if (Page.IsValid)
                         {
@@ -356,7 +356,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             }
                             else if(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PageAction] == ((int)ProductPageActions.AddToCart).ToString())
                             {
-                                RedirectToCart();
+                                RedirecttoCartPage();
                             }
                             else if(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PageAction] == ((int)ProductPageActions.AddToCartRecurring).ToString())
                             {
@@ -393,11 +393,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             // used in the redirect.
                             if (string.IsNullOrEmpty(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.WishListID]))
                             {
-                                wishListID = AddUpdateProductToWishList(null, (int)QuantityDnnNumericTextBox.Value.Value);
+                                wishListID = SaveToWishList(null, (int)QuantityDnnNumericTextBox.Value.Value);
                             }
                             else
                             {
-                                wishListID = AddUpdateProductToWishList(int.Parse(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.WishListID]), (int)QuantityDnnNumericTextBox.Value.Value);
+                                wishListID = SaveToWishList(int.Parse(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.WishListID]), (int)QuantityDnnNumericTextBox.Value.Value);
                             }
 
                             if (IsLocalReturnUrl(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl]))

@@ -118,7 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // DataItemIndex selects this row's keys: the group ID and its field type.
                 DataKey dataKey = ProductVariantSelectionListView.DataKeys[((ListViewDataItem)e.Item).DataItemIndex];
                 int productVariantGroupID = (int)dataKey["ProductVariantGroupID"];
-                ProductVariantGroupFieldType productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["ProductVariantGroupFieldType"]);
+                ProductVariantGroupFieldType productVariantGroupFieldType = (ProductVariantGroupFieldType)Enum.ToObject(typeof(ProductVariantGroupFieldType), (int)dataKey["FieldType"]);
                 Control pvvdd = null;
                 if (productVariantGroupFieldType == ProductVariantGroupFieldType.DropDownList)
                 {

@@ -19,6 +19,7 @@ using Fenrotor.Business;
 using Fenrotor.Business.Fenrotor;
 using Fenrotor.Web.UI.DynamicControls;
 using Fenrotor.Dnn.SolmeTec.Models.WebForms;
+using BaseLocalization = System.Globalization.CultureInfo;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard19
 {
@@ -206,7 +207,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 							if (att != null)
                             {
-								dr[AttributeValueColumnName] = dr[AttributeValueColumnName]?.ToString() + AttributeValueSeparator + HttpUtility.HtmlEncode(att.Text.GetValue()) + AttributeValueClosingSeparator;
+								dr[AttributeValueColumnName] = dr[AttributeValueColumnName]?.ToString() + AttributeValueSeparator + HttpUtility.HtmlEncode(ContentLocale.GetValue(att.Text)) + AttributeValueClosingSeparator;
 							}
 						}
 

@@ -59,7 +59,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // The alternate text is JavaScript-encoded because it is placed inside a
                         // quoted string in the inline handler.
                         galleryRow["ImageFunction"] = "changeProductImage('" + DisplayGalleryHyperLink.ClientID + "', '" + detailedImageUrl + "', '" + HttpUtility.JavaScriptStringEncode(displayGallery.AlternateText.GetValue()) + "');";
-                        var detailedGallery2 = detailedGalleries.Where(g => g.GalleryType == GalleryType.Detailed && g.GalleryGuid.Equals(displayGallery.GalleryGuid)).FirstOrDefault();
+                        var detailedGallery2 = detailedGalleries.Where(g => g.GalleryType == GalleryType.Detailed && g.GalleryID == displayGallery.GalleryID).FirstOrDefault();
                         if (detailedGallery2 != null)
                         {
                             galleryRow["ImageFunction"] = galleryRow["ImageFunction"] + "changeProductImage('" + DetailedGalleryImage.ClientID + "', '" + ResolveUrl("~/DesktopModules/Fenrotor/API/Internal/File/GetMedia.ashx?portalid=" + PortalId + "&mediafile=" + detailedGallery2.MediaFile.GetValue()) + "');";
@@ -124,7 +124,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             if (Configuration.ProductComparisonActive && productComparisonTabID != 0 && productVariant.AllowProductComparison)
             {
                 ProductComparisonPanel.Visible = true;
-                var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
+                var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId);
                 ProductComparisonCheckBox.Checked = productComparisonList != null && productComparisonList.Contains(productVariant.ProductVariantID);
                 ProductComparisonCheckBox.Attributes["onclick"] = "productComparisonCheckboxClicked('" + productVariant.ProductVariantID + "');";
                 ProductComparisonHyperLink.NavigateUrl = Globals.NavigateURL(productComparisonTabID);
@@ -319,7 +319,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var requiredProduct = productController.GetProduct(requiredProductVariant.ProductID);
                     if (Configuration.GeneralPriceDisplayMode == GeneralPriceDisplayMode.PricesIncludeAllTax)
                     {
-                        (new TaxClassController()).EstimateProductTax(requiredProduct, requiredProductVariant, portalID: PortalId, defaultCountryCode: Global.GetDefaultCountry(PortalId).IsoAlpha2Code, userHostAddress: Request.UserHostAddress, userInfo: base.UserInfo);
+                        (new TaxClassController()).EstimateProductTax(requiredProduct, requiredProductVariant, null, null, null, PortalId, Global.GetDefaultCountry(PortalId).IsoAlpha2Code, Request.UserHostAddress, base.UserInfo, SalesOrderOriginType.Storefront);
                     }
                     var productRow = galleryDataTable.NewRow();
                     // The title is the product name, followed by the variant name when the variant

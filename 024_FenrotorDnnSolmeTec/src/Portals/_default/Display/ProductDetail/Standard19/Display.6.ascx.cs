@@ -96,7 +96,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							productViewRow[Global.DataFieldNames.ProductAlternateTextImage] = ContentLocale.GetValue(p.Name);
 
 							Gallery gallery =
-								galleryList.Where(g => g.RelatedProductID == p.ProductID).FirstOrDefault();
+								galleryList.Where(g => g.ProductID == p.ProductID).FirstOrDefault();
 
 							if (gallery != null)
 							{

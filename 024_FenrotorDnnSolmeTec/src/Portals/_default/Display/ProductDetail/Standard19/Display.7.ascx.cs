@@ -17,6 +17,7 @@ using System.Web.UI.HtmlControls;
 using DotNetNuke.Services.Exceptions;
 using System.Web.UI;
 using Telerik.Web.UI;
+using Fenrotor.Globalization;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard19
 {

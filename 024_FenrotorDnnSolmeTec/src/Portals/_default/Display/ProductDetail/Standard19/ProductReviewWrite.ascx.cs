@@ -105,7 +105,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             AddProductReviewPanel.Visible = false;
             AddProductReviewLinkButton.Visible = true;
-            BindProductReviews();
+            LoadProductReviews();
 
             if (Configuration.CommunicationProductReviewsAlertEmailActive)
             {
@@ -207,7 +207,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // change during event handling.
             if (IsPostBack)
             {
-                BindProductReviews();
+                LoadProductReviews();
             }
         }
 
@@ -249,7 +249,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             if (IsPostBack)
             {
-                BindRelatedProducts();
+                LoadRelatedProducts();
             }
         }
 

@@ -115,7 +115,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 							SelectOptionLabelControl.Visible = false;
 						}
 
-						Render(product, variant, productDisplayGalleries, productDetailedGalleries, productVariantDisplayGalleries, productVariantDetailedGalleries);
+						settingsUpdate(product, variant, productDisplayGalleries, productDetailedGalleries, productVariantDisplayGalleries, productVariantDetailedGalleries);
 
 						// Actions run only on the first GET and only when a variant exists. "1"
 						// and "2" add to the cart, "3" adds to a wish list, and any other value

@@ -126,7 +126,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                 this.ProductComparisonPanel.Visible = true;
                 // The comparison list is stored in session per portal. It may be absent, and then
                 // the checkbox starts unchecked.
-                List<int> productComparisonList = (List<int>)this.SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "-" + this.PortalId.ToString());
+                List<int> productComparisonList = (List<int>)this.SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + this.PortalId.ToString());
                 this.ProductComparisonCheckBox.Checked = productComparisonList != null && productComparisonList.Contains(productVariant.ProductVariantID);
                 this.ProductComparisonCheckBox.Attributes["onclick"] = "javascript:if(this.checked) { DisplayNotification('" + productVariant.ProductVariantID.ToString() + "'); } else { HideNotification(); }";
                 this.ProductComparisonHyperLink.NavigateUrl = DotNetNuke.Common.Globals.NavigateURL(this.productComparisonTabID, string.Empty);

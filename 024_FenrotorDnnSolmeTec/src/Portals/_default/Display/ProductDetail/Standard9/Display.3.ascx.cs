@@ -45,6 +45,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                 dataTable.Columns.Add("DisplayPromotionPrice");
                 dataTable.Columns.Add("TrueDisplayPrice");
                 dataTable.Columns.Add("PriceRecurringInterval");
+                dataTable.Columns.Add("AllowRatings");
                 dataTable.Columns.Add("AverageRating");
                 dataTable.Columns.Add("IsRatedByCurrentUser");
                 dataTable.Columns.Add("RatedByCurrentUserRatingValue");

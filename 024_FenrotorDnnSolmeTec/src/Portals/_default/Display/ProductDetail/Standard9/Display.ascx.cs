@@ -314,7 +314,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
         {
             Page.Header.Title = PortalSettings.PortalName;
             string format = Localization.GetString(Global.LocalizedStrings.Format_PageTitle, Global.FilePaths.LocalSharedResourceFile);
-            foreach (var tab in PortalSettings.ActiveTab.BreadCrumbs)
+            foreach (TabInfo tab in PortalSettings.ActiveTab.BreadCrumbs)
             {
                 // Each breadcrumb wraps the title built so far. With the format "{0} > {1}" and
                 // crumbs A then B, the title becomes "Portal > A > B". A crumb with no Title uses

@@ -135,7 +135,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                         productAttributeDefinitionSelection.ProductAttributeDefinitionID = productAttributeDefinition.ProductAttributeDefinitionID;
                         // Expects every distributor ID on a variant to be present in the portal's
                         // distributor list. FirstOrDefault returning null would throw here.
-                        productAttributeDefinitionSelection.Text = distributors.Where(m => m.DistributorID == distributorID).FirstOrDefault().Name;
+                        productAttributeDefinitionSelection.Text = distributors.Where(m => m.DistributorID == distributorID).FirstOrDefault().Name?.ToString();
                         productAttributeDefinitionSelections.Add(productAttributeDefinitionSelection);
                     }
 
@@ -189,7 +189,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                         // below 1000000.
                         productAttributeDefinitionSelection.ProductAttributeDefinitionSelectionID = -2000000 - manufacturerID;
                         productAttributeDefinitionSelection.ProductAttributeDefinitionID = productAttributeDefinition.ProductAttributeDefinitionID;
-                        productAttributeDefinitionSelection.Text = manufacturers.Where(m => m.ManufacturerID == manufacturerID).FirstOrDefault().Name;
+                        productAttributeDefinitionSelection.Text = manufacturers.Where(m => m.ManufacturerID == manufacturerID).FirstOrDefault().Name?.ToString();
                         productAttributeDefinitionSelections.Add(productAttributeDefinitionSelection);
                     }
 
@@ -401,7 +401,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                         // Takes the selection list from the first view of this definition, so all
                         // views of one definition are expected to carry the same list. Choices are
                         // ordered by display order, then by text.
-                        List<ProductAttributeDefinitionSelection> productAttributeDefinitionSelections = productAttributeViews.Where(c => c.ProductAttributeDefinition.ProductAttributeDefinitionID == pad.ProductAttributeDefinitionID).FirstOrDefault().ProductAttributeDefinitionSelections.OrderBy(c => c.DisplayOrder).ThenBy(c => c.Text.GetValue()).ToList();
+                        List<ProductAttributeDefinitionSelection> productAttributeDefinitionSelections = productAttributeViews.Where(c => c.ProductAttributeDefinition.ProductAttributeDefinitionID == pad.ProductAttributeDefinitionID).FirstOrDefault().ProductAttributeDefinitionSelections.OrderBy(c => c.DisplayOrder).ThenBy(c => ContentLocale.GetValue(c.Text)).ToList();
 
                         for (int m = 0; m < productAttributeDefinitionSelections.Count; m++)
                         {
@@ -409,7 +409,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                             // values in use.
                             if (processedSelections.Exists(v => v == productAttributeDefinitionSelections[m].ProductAttributeDefinitionSelectionID.ToString()))
                             {
-                                string name = productAttributeDefinitionSelections[m].Text.GetValue();
+                                string name = ContentLocale.GetValue(productAttributeDefinitionSelections[m].Text);
 
                                 ClientProductFilterItem clientProductFilterItem = clientProductFilter.Items.Where(f => f.ProductAttributeDefinitionID == pad.ProductAttributeDefinitionID).FirstOrDefault();
                                 bool isChecked = false;

@@ -155,7 +155,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
         {
             // Only the product list's message to this filter is handled. Its value must be a
             // DataTable with ProductID and ProductCalculatedPrice columns.
-            if (ev.Sender == Global.ModuleDefinitionNames.ProductList && ev.Target == SolmeTecContentModules.ProductFilter)
+            if (ev.Sender == Global.ModuleDefinitionNames.ProductList && ev.Target == ModuleDefinitionNames.ProductFilter)
             {
                 ClientProductFilter cpff = new ClientProductFilter();
                 cpff.Parse(Request.QueryString[Global.QueryStringKeys.ProductFilter]);
@@ -239,7 +239,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
                         pads.ProductAttributeDefinitionID = pad.ProductAttributeDefinitionID;
                         // Every distributor ID found on a variant is expected to exist in the
                         // portal's distributor list.
-                        pads.Text = distributors.Where(m => m.DistributorID == distributorID.Value).FirstOrDefault().Name;
+                        pads.Text = distributors.Where(m => m.DistributorID == distributorID.Value).FirstOrDefault().Name?.ToString();
 
                         this.productAttributeDefinitionSelections.Add(pads);
                     }
@@ -293,7 +293,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
                         // below 1000000.
                         pads.ProductAttributeDefinitionSelectionID = -2000000 - manufacturerID.Value;
                         pads.ProductAttributeDefinitionID = pad.ProductAttributeDefinitionID;
-                        pads.Text = manufacturers.Where(m => m.ManufacturerID == manufacturerID.Value).FirstOrDefault().Name;
+                        pads.Text = manufacturers.Where(m => m.ManufacturerID == manufacturerID.Value).FirstOrDefault().Name?.ToString();
 
                         this.productAttributeDefinitionSelections.Add(pads);
                     }
@@ -343,13 +343,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
                 ProductAttributeController pac = new ProductAttributeController();
                 if (DotNetNuke.Entities.Host.Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching)
                 {
-                    this.productAttributes.AddRange(pac.GetCachedFilterableProductAttributesByProducts(PortalId, productIDs));
-                    this.productAttributes.AddRange(pac.GetCachedFilterableProductAttributesByProductVariants(PortalId, productVariants.Select(c => c.ProductVariantID).ToList()));
+                    this.productAttributes.AddRange(pac.GetCachedFilterableProductAttributesByProducts(PortalId, productIDs).Select(v => v.ProductAttribute));
+                    this.productAttributes.AddRange(pac.GetCachedFilterableProductAttributesByProductVariants(PortalId, productVariants.Select(c => c.ProductVariantID).ToList()).Select(v => v.ProductAttribute));
                 }
                 else
                 {
-                    this.productAttributes.AddRange(pac.GetFilterableProductAttributesByProducts(productIDs).ToList());
-                    this.productAttributes.AddRange(pac.GetFilterableProductAttributesByProductVariants(productVariants.Select(c => c.ProductVariantID).ToList()));
+                    this.productAttributes.AddRange(pac.GetFilterableProductAttributesByProducts(productIDs).ToList().Select(v => v.ProductAttribute));
+                    this.productAttributes.AddRange(pac.GetFilterableProductAttributesByProductVariants(productVariants.Select(c => c.ProductVariantID).ToList()).Select(v => v.ProductAttribute));
                 }
 
                 List<ProductAttributeDefinition> pads2 = productAttributeDefinitions;

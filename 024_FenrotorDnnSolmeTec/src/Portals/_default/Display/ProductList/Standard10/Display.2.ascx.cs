@@ -245,7 +245,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				// the variant is priced, and only then are the parts calculated. The Combined*
 				// prices read later depend on this sequence.
 				List<ProductPart> productParts = new List<ProductPart>();
-				productComponentLookup[defaultVariant.ProductVariantID].ToList().ForEach(e => productParts.Add(new ProductPart(e, e.ProductComponentLookupID, productPartLookup[e.ProductComponentID].ToList())));
+				productComponentLookup[defaultVariant.ProductVariantID].ToList().ForEach(e => productParts.AddRange(productPartLookup[e.ProductComponentID]));
 				productParts.ForEach(pp => pp.Initialize());
 
 				defaultVariant.Combine(productParts);
@@ -397,7 +397,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				if (Configuration.GeneralPriceDisplayMode == 2)
 				{
 					taxClassController.EstimateProductTax(currentProduct, currentVariant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.ProductList );
-					currentVariant.CombinedProductVariants.Distinct().ToList().ForEach(x => x.Initialize());
+					currentVariant.CombinedProductVariants.Distinct().ToList().ForEach(x => taxClassController.EstimateProductTax(x.CachedProduct, x, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.ProductList));
 				}
 
 				dataRow["ProductVariantID"] = currentVariant.ProductVariantID;

@@ -302,7 +302,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
                 ProductListDataPager.SetPageProperties(startRowIndex, ProductListDataPager.PageSize, false);
                 FooterProductListDataPager.SetPageProperties(startRowIndex, ProductListDataPager.PageSize, false);
 
-                BindData();
+                DataBindListView();
             }
         }
 

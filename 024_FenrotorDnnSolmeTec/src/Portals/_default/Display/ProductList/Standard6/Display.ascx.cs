@@ -825,7 +825,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 												// Parts with no stock figure, or whose empty
 												// behaviour is NotUse, place no limit on the
 												// combined quantity.
-												if(productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryBehaviorType.NotUse)
+												if(productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryEmptyBehaviorType.NoControl)
 												{
 													var break_qty = productPart.MinOrderQuantity == null ? 1 : productPart.MinOrderQuantity.Value;
 													var quantityCurrentBreak = (int)System.Math.Floor((double)productPart.ProductVariant.Inventory.Value / break_qty);

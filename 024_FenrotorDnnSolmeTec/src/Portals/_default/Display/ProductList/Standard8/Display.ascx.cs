@@ -1314,9 +1314,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             // Header, footer and empty items do not contain these labels.
             if (e.Item.ItemType == ListViewItemType.DataItem)
             {
-                ((LabelControl)e.Item.FindControl("ProductListItem.ProductPricingLabel")).Text = Localization.GetString("ProductListItem.ProductPricingLabel.Text", base.LocalResourceFile);
-                ((LabelControl)e.Item.FindControl("ProductListItem.ProductQuantityLabel")).Text = Localization.GetString("ProductListItem.ProductQuantityLabel.Text", base.LocalResourceFile);
-                ((LabelControl)e.Item.FindControl("ProductListItem.ProductComparisonLabel")).Text = Localization.GetString("ProductListItem.ProductComparisonLabel.Text", base.LocalResourceFile);
+                ((LabelControl)e.Item.FindControl("ProductListItem_ProductPricingLabel")).Text = Localization.GetString("ProductListItem.ProductPricingLabel.Text", base.LocalResourceFile);
+                ((LabelControl)e.Item.FindControl("ProductListItem_ProductQuantityLabel")).Text = Localization.GetString("ProductListItem.ProductQuantityLabel.Text", base.LocalResourceFile);
+                ((LabelControl)e.Item.FindControl("ProductListItem_ProductComparisonLabel")).Text = Localization.GetString("ProductListItem.ProductComparisonLabel.Text", base.LocalResourceFile);
             }
         }
 
@@ -1395,7 +1395,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
             if (e.CommandName == "AddToCart" || e.CommandName == "BuyNow")
             {
-                DnnNumericTextBox radNumericTextBox = (DnnNumericTextBox)e.Item.FindControl("ProductListItem.ProductQuantityDetailsRadNumericTextBox");
+                DnnNumericTextBox radNumericTextBox = (DnnNumericTextBox)e.Item.FindControl("ProductListItem_ProductQuantityDetailsRadNumericTextBox");
 
                 List<string> queryStringKeys = new List<string>();
 

@@ -870,7 +870,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 			#region Limits
 
-			LicenseSet appLink = (LicenseSet)new DnnLicenseProvider().GetLicense(LicenseManager.CurrentContext, this.GetType(), new LicenseControl(Global.Tokens.PublicKey, Display.GetPortalModuleContext(this)), true);
+			LicenseSet appLink = (LicenseSet)new DnnLicenseProvider().GetLicense(LicenseManager.CurrentContext, this.GetType(), new LicenseControl(Global.Tokens.PublicKey, this.GetPortalModuleContext(this)), true);
 			List<ApplicationLicense> check = appLink.ApplicationLicenses;
 
 			// When any license edition matches this literal, the list is cut to its first 10 rows
@@ -1175,7 +1175,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 						{
 							foreach (ProductPart productPart in productPartLookup[productComponent.ProductComponentID])
 							{
-								if ((productPart.ProductVariant.Inventory != null) && (productPart.ProductVariant.InventoryEmptyBehavior != (int)ProductInventoryEmptyBehavior.Ignore))
+								if ((productPart.ProductVariant.Inventory != null) && (productPart.ProductVariant.InventoryEmptyBehavior != (int)InventoryEmptyBehavior.Ignore))
 								{
 									int productPartMinOrderQuantity;
 

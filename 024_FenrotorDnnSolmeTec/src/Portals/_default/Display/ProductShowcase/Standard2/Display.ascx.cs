@@ -50,7 +50,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                 ProductShowcaseModeType showcaseMode = (ProductShowcaseModeType)Enum.ToObject(typeof(ProductShowcaseModeType), Configuration.ProductShowcaseShowcaseMode);
                 // Assumes this control sits inside a user control whose parent is the storefront
                 // module, and reads that module's settings. Any other nesting fails the cast.
-                StorefrontPortalModuleBase parentModule = ((StorefrontPortalModuleBase)((UserControl)this.Parent).Parent);
+                StorefrontPortalModuleBase parentModule = (StorefrontPortalModuleBase)this.Parent.Parent;
 
                 if (parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseShowcaseMode] != null)
                     showcaseMode = (ProductShowcaseModeType)Enum.ToObject(typeof(ProductShowcaseModeType), int.Parse((string)parentModule.Settings[Global.ModuleSettingKeys.ProductShowcaseShowcaseMode]));
@@ -306,7 +306,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
                     if (defaultGallery != null)
                     {
-                        dtr["ImageUrl"] = Global.ApplicationPath + "/DesktopModules/" + Global.ParentModuleFolderName + "/SolmeTec/" + this.PortalId + "/Galleries/Files/" + ContentLocale.GetValue(defaultGallery.MediaFile);
+                        dtr["ImageUrl"] = String.Concat("~/", Configuration.GalleryRepositoryFolder, this.PortalId, '/', ContentLocale.GetValue(defaultGallery.MediaFile));
                         dtr["ImageAlternateText"] = ContentLocale.GetValue(defaultGallery.AlternateText);
                         dtr["ShowProductImage"] = true;
                     }
@@ -429,19 +429,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                         // Both URL lists copy the shared keys, so the add-to-cart and view-cart
                         // actions do not leak into each other.
                         List<string> navigateUrlKeysViewDetails = navigateUrlKeys.ToList();
-                        navigateUrlKeysViewDetails.Add(Global.QueryStringKeys.PageAction + "=" + Actions.AddToCart);
+                        navigateUrlKeysViewDetails.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToCart);
 
                         // With in-place adding, the current raw URL is passed as the return URL so
                         // the user comes back to this page after adding.
                         if (Configuration.ProductShowcaseAddToCartInPlace)
                             navigateUrlKeysViewDetails.Add(Global.QueryStringKeys.ReturnUrl + "=" + Server.UrlEncode(Request.RawUrl));
 
-                        dtr["AddToCartPostBackUrl"] = Global.ApplicationPath + "/" + DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), "", navigateUrlKeysViewDetails.ToArray());
+                        dtr["AddToCartPostBackUrl"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), "", navigateUrlKeysViewDetails.ToArray());
 
                         List<string> navigateUrlKeysViewInCart = navigateUrlKeys.ToList();
-                        navigateUrlKeysViewInCart.Add(Global.QueryStringKeys.PageAction + "=" + Actions.ViewCart);
+                        navigateUrlKeysViewInCart.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.ViewCart);
 
-                        dtr["ViewOptionsUrl"] = Global.ApplicationPath + "/" + DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), "", navigateUrlKeysViewInCart.ToArray());
+                        dtr["ViewOptionsUrl"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), this.PortalId), "", navigateUrlKeysViewInCart.ToArray());
 
                         if (selectedVariant.MinOrderQuantity != null)
                         {

@@ -346,7 +346,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 							row["ImageWidth"] = Unit.Pixel(Configuration.GalleryProductsThumbnailWidth);
 							if (productGallery != null)
 							{
-								row["ImageUrl"] = Global.FilePaths.GalleryRoot + this.PortalId.ToString() + "/" + ContentLocale.GetValue(productGallery.MediaFile);
+								row["ImageUrl"] = String.Concat("~/", Configuration.GalleryRepositoryFolder, this.PortalId, '/', ContentLocale.GetValue(productGallery.MediaFile));
 								row["ImageAlternateText"] = ContentLocale.GetValue(productGallery.AlternateText);
 								row["HasImage"] = true;
 							}
@@ -367,7 +367,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 							// A ProductDetailUrl, when set, must hold a numeric tab ID; otherwise
 							// the default product detail tab is used.
 							row["NavigateUrl"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? this._productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId), "", queryList.ToArray());
-							row["Url"] = ResolveUrl("~") + DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? this._productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId), "", queryList.ToArray());
+							row["Url"] = DotNetNuke.Common.Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? this._productDetailTabID : Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId), "", queryList.ToArray());
 							row["ProductReviewNavigateUrl"] = row["NavigateUrl"];
 
 							// Build price label

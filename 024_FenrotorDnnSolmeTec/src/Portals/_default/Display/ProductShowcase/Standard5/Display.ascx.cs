@@ -418,11 +418,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 addToCartQueryStringItems.Add(Global.QueryStringKeys.ReturnUrl + "=" + Server.UrlEncode(Request.RawUrl));
                             // Action URLs end at the product action anchor so the detail page
                             // scrolls to the ordering area.
-                            dr["AddToCartUrl"] = "/" + Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID :
+                            dr["AddToCartUrl"] = Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID :
                                                                                    Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId), "", addToCartQueryStringItems.ToArray()) + "#fenrotor-product-action-data";
                             List<string> buyNowQueryStringItems = queryStringItems.ToList();
                             buyNowQueryStringItems.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.BuyNow);
-                            dr["BuyNowUrl"] = "/" + Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID :
+                            dr["BuyNowUrl"] = Globals.NavigateURL(string.IsNullOrEmpty(p.ProductDetailUrl) ? productDetailTabID :
                                                                                     Util.GetLocalizedTabID(int.Parse(p.ProductDetailUrl), PortalId), "", buyNowQueryStringItems.ToArray()) + "#fenrotor-product-action-data";
                             // A minimum order quantity also becomes the starting quantity.
                             if (variant.MinOrderQuantity != null)
@@ -454,7 +454,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             {
                                 foreach (ProductPart productPart in productParts)
                                 {
-                                    if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != System.Convert.ToInt32(VariantAvailabilityType.Discontinued))
+                                    if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != InventoryEmptyBehaviorType.NoControl)
                                     {
                                         int minQuantity = productPart.MinOrderQuantity != null ? productPart.MinOrderQuantity.Value : 1;
                                         // Each part can limit stock to its inventory divided by

@@ -310,7 +310,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
                         if (defaultGallery != null)
                         {
-                            row["ImageUrl"] = "PortalID=" + PortalId + "&FilePath=" + ContentLocale.GetValue(defaultGallery.MediaFile);
+                            row["ImageUrl"] = String.Concat("~/", Configuration.GalleryRepositoryFolder, PortalId, '/', ContentLocale.GetValue(defaultGallery.MediaFile));
                             row["ImageAlternateText"] = ContentLocale.GetValue(defaultGallery.AlternateText);
                             row["ImageHasValue"] = true;
                         }

@@ -426,7 +426,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             // A non-empty ProductDetailUrl must hold a tab id, or int.Parse
                             // throws. An empty one falls back to the default product detail tab.
                             dataRow["ProductURL"] = Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, queryStringParameters.ToArray());
-                            dataRow["ProductImageHyperLink"] = String.Concat("/", Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, queryStringParameters.ToArray()));
+                            dataRow["ProductImageHyperLink"] = Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, queryStringParameters.ToArray());
                             dataRow["SeeDetailsNavigateURL"] = dataRow["ProductURL"];
 
                             List<ProductComponent> productComponentViewOptions = productComponentLookup[variant.ProductVariantID].ToList();
@@ -532,7 +532,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             // and are counted in whole units. Any other product gets every action
                             // hidden.
                             if ((product.AllowInternetOrder) && new Code(product.DynamicFormCode).Type == CodeType.None &&
-                                new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == (int)BusinessRuleInventoryUnitType.Whole)
+                                new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == (int)InventoryUnitType.Unit)
                             {
                                 dataRow["QuantityInputVisible"] = true;
                                 dataRow["SeeDetailsVisible"] = false;
@@ -573,14 +573,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                     addToCartBuyNowParameters.Add(String.Concat(Global.QueryStringKeys.ReturnUrl, "=", ((UserControl)this).Server.UrlEncode(((UserControl)this).Request.RawUrl)));
                                 }
 
-                                dataRow["AddToCartNavigateURL"] = String.Concat("/", Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, addToCartBuyNowParameters.ToArray()));
+                                dataRow["AddToCartNavigateURL"] = Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, addToCartBuyNowParameters.ToArray());
                                 // Add-to-cart and buy-now share one URL carrying the buy-now page
                                 // action.
                                 dataRow["BuyNowNavigateURL"] = dataRow["AddToCartNavigateURL"];
 
                                 List<string> addToWishListQuoteParamters = queryStringParameters.ToList();
                                 addToWishListQuoteParamters.Add(String.Concat(Global.QueryStringKeys.PageAction, "=", Global.QueryStringValues.PageActionAddToWishList));
-                                dataRow["AddToWishListNavigateURL"] = String.Concat("/", Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, addToWishListQuoteParamters.ToArray()));
+                                dataRow["AddToWishListNavigateURL"] = Globals.NavigateURL(String.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), string.Empty, addToWishListQuoteParamters.ToArray());
                                 dataRow["AddToQuoteNavigateURL"] = dataRow["AddToWishListNavigateURL"];
 
                                 if (variant.MinOrderQuantity != null)

@@ -90,7 +90,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
                 // Display result set limited to 50 items.
                 ProductController _ProductController = new ProductController();
                 // The search text is kept in the session for only ten seconds.
-                SessionStore.SetValue(Variables.ProductSearchKey, e.Text, TimeSpan.FromSeconds(10));
+                SessionStore.SetValue(Global.SessionKeys.ProductSearchTerm, e.Text, TimeSpan.FromSeconds(10));
 
                 Int32 _Limiter = 0;
                 foreach (Product _Product in _ProductController.GetActivePublishedProductsBySearch(PortalId, e.Text)) {
@@ -195,7 +195,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
 
                     // A SKU stored in the session preselects the variant with the same SKU,
                     // ignoring case. Variants without a SKU are never preselected.
-                    string _SKU = (string) SessionStore.GetValue(Variables.SkuSearchKey);
+                    string _SKU = (string) SessionStore.GetValue(Global.SessionKeys.ProductVariantSearchTerm);
                     if ((!string.IsNullOrEmpty(_SKU)) && (_ProductVariant.SKU.ToLower() == _SKU.ToLower())) {
                         _ListItem.Selected = true;
                     }

@@ -449,7 +449,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard3
                     var gallery = new GalleryController ().GetDefaultGalleryByProductVariant (so.ProductVariantID, GalleryFormatType.Details);
                     if (gallery == null)
                         gallery = new GalleryController ().GetDefaultGalleryByProduct (product.ProductID, GalleryFormatType.Details);
-                    dataRow[Properties.Settings.Default.Storefront_Display_QuickOrder_Standard_Display_Column_ThumbnailWidth] = Unit.Pixel (Fenrotor.Business.Fenrotor.SolmeTec.Configuration.GalleryProductsThumbnailWidth);
+                    dataRow[Properties.Settings.Default.Storefront_Display_QuickOrder_Standard_Display_Column_ThumbnailWidth] = Unit.Pixel (this.Configuration.GalleryProductsThumbnailWidth);
                     if (gallery != null)
                     {
                         dataRow[Properties.Settings.Default.Storefront_Display_QuickOrder_Standard_Display_Column_ImageURL] = Properties.Settings.Default.Core_Global_ApplicationPath +

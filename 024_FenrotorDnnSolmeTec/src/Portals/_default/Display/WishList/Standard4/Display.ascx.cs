@@ -25,7 +25,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard4
     /// Shows the wish list search and, when a list GUID is in the query string, that list's details
     /// with purchase links.
     /// </summary>
-    public class Display : StorefrontPortalModuleBase
+    public partial class Display : StorefrontPortalModuleBase
     {
         #region Page events
 

@@ -1,0 +1,8 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="Fenrotor.Dnn.SolmeTec.ManageRegisterSettings" %>
+<%@ Register TagPrefix="dnn" Namespace="DotNetNuke.UI.UserControls" Assembly="DotNetNuke" %>
+<%@ Register TagPrefix="store" TagName="DisplayTemplateDropDownList" Src="DisplayTemplateDropDownList.ascx" %>
+<asp:PlaceHolder ID="MessagePlaceHolder" runat="server" />
+<dnn:LabelControl ID="OverrideDisplayTemplateLabelControl" runat="server" ControlName="DisplayTemplateDropDownList" Text="Display template" />
+<store:DisplayTemplateDropDownList ID="DisplayTemplateDropDownList" runat="server" />
+<dnn:LabelControl ID="ManageRegisterKeyLabelControl" runat="server" ControlName="ManageRegisterKeyTextBox" Text="Register key" />
+<asp:TextBox ID="ManageRegisterKeyTextBox" runat="server" />

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Linq;
+using DotNetNuke.Common;
+using DotNetNuke.Services.Localization;
+using Fenrotor.Business.Fenrotor.SolmeTec;
+
+namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard15
+{
+    public partial class Display
+    {
+        /// <summary>
+        /// Puts the shown variant first in the session's recently viewed list of this portal (each
+        /// variant once, at most ProductShowcaseMaxItems entries).
+        /// </summary>
+        private void LoadRecentlyViewedProduct(Product product, ProductVariant variant)
+        {
+            string key = Global.SessionKeys.RecentlyViewedProductVariants + "-" + PortalId;
+            var productVariantIDs = (List<int>)SessionStore.GetValue(key) ?? new List<int>();
+            productVariantIDs.Remove(variant.ProductVariantID);
+            productVariantIDs.Insert(0, variant.ProductVariantID);
+            SessionStore.SetValue(key, productVariantIDs.Take(Configuration.ProductShowcaseMaxItems).ToList());
+        }
+
+        /// <summary>
+        /// On postback the variant shown (perhaps another option) moves to the front of the list.
+        /// </summary>
+        private void UpdateRecentlyView(Product product, ProductVariant variant)
+        {
+            LoadRecentlyViewedProduct(product, variant);
+        }
+
+        private void ProceedToCheckout()
+        {
+            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
+        }
+
+        /// <summary>
+        /// The checkout page takes a visitor who is not signed in as a guest, so a guest goes to the
+        /// same page.
+        /// </summary>
+        private void ProceedToCheckoutAsGuest()
+        {
+            ProceedToCheckout();
+        }
+
+        /// <summary>
+        /// Puts the shown variant on the given wish list, or on the user's first list (made for the
+        /// user when there is none); returns the list's ID.
+        /// </summary>
+        private int CreateWishListForCurrentUser(int? wishListID, int quantity)
+        {
+            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
+                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="Fenrotor.Dnn.SolmeTec.Portals._default.Display.CartSummary.Standard1.Display" %>
+<%@ Register TagPrefix="dnn" Namespace="DotNetNuke.UI.UserControls" Assembly="DotNetNuke" %>
+<dnn:LabelControl ID="SalesOrderDetailCountLabelControl" runat="server" Text="Sales Order Detail Count" />
+<asp:Label ID="SalesOrderDetailCountLabel" runat="server" />
+<dnn:LabelControl ID="SubTotalLabelControl" runat="server" Text="Sub Total" />
+<asp:Label ID="SubTotalLabel" runat="server" />
+<asp:HyperLink ID="ViewCartHyperLink" runat="server" Text="View Cart" />
+<asp:HyperLink ID="CheckoutHyperLink" runat="server" Text="Checkout" />
+<asp:Label ID="PaymentAcceptanceMarkLabel" runat="server" />
