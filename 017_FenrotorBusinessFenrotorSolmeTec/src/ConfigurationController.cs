@@ -68,6 +68,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
             // General
             c.GeneralStoreName = "Store";
+            // Mails go from, and alerts to, the portal's address until the store sets its own.
+            var portal = new DotNetNuke.Entities.Portals.PortalController().GetPortal(portalID);
+            c.GeneralEmailSender = c.GeneralEmailRecipient = portal != null ? portal.Email : null;
             c.GeneralCountryAllowed = String.Join(Global.ListNames.Delimiter, global::Fenrotor.Globalization.Country.GetActiveCountries().Select(co => co.IsoAlpha2Code));
             c.GeneralPriceDisplayMode = 1;
             c.GeneralLogLevel = 0;
@@ -142,6 +145,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             // Payment and communication
             c.PaymentMethodsNoneActive = true;
             c.CommunicationSalesOrderReceiptEmailActive = true;
+            c.CommunicationSalesOrderInvoiceEmailActive = true;
             c.CommunicationSalesOrderAlertEmailActive = true;
 
             // The order mails' templates (CommunicationController.Mails.cs): subject and text body (a

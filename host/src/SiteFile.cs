@@ -70,7 +70,8 @@ namespace Fenrotor.Host
                     HomeTabId = pages.Count > 0 ? (int)pages[0].Attribute("tabId") : -1,
                     AdministratorRoleId = adminRole.RoleID,
                     AdministratorRoleName = adminRole.RoleName,
-                    RegisteredRoleName = registeredRole.RoleName
+                    RegisteredRoleName = registeredRole.RoleName,
+                    Email = (string)site.Element("admin").Attribute("email")
                 });
                 Site.PortalAliases.Add(new PortalAliasInfo { PortalAliasID = 1, PortalID = PortalId, HTTPAlias = httpAlias, IsPrimary = true });
 

@@ -170,12 +170,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
         /// </summary>
         private void UpdateShippingMethods()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            BindShippingMethodDropDownList();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-            {
-                ShippingMethodDropDownList.SelectedValue = selected;
-            }
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, BindShippingMethodDropDownList);
         }
 
         /// <summary>

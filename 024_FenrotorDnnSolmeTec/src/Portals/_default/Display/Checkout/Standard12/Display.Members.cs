@@ -99,14 +99,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
         /// </summary>
         private void GetHeaderBillAndShipInformation()
         {
-            BillingInformationLabel.Text = FormatAddress(salesOrder.BillingFirstName + " " + salesOrder.BillingLastName, salesOrder.BillingCompany, salesOrder.BillingStreet, salesOrder.BillingPostalCode + " " + salesOrder.BillingCity, salesOrder.BillingSubdivisionCode, salesOrder.BillingCountryCode, salesOrder.BillingEmail, salesOrder.BillingPhone);
+            BillingInformationLabel.Text = CheckoutTemplate.BillingAddressHtml(salesOrder);
             ShippingInformationLabel.Visible = salesOrder.RequireShipping;
-            ShippingInformationLabel.Text = FormatAddress(salesOrder.ShippingFirstName + " " + salesOrder.ShippingLastName, salesOrder.ShippingCompany, salesOrder.ShippingStreet, salesOrder.ShippingPostalCode + " " + salesOrder.ShippingCity, salesOrder.ShippingSubdivisionCode, salesOrder.ShippingCountryCode, salesOrder.ShippingEmail, salesOrder.ShippingPhone);
-        }
-
-        private static string FormatAddress(params string[] lines)
-        {
-            return string.Join("<br />", lines.Where(line => !string.IsNullOrWhiteSpace(line)).Select(line => HttpUtility.HtmlEncode(line.Trim())));
+            ShippingInformationLabel.Text = CheckoutTemplate.ShippingAddressHtml(salesOrder);
         }
 
         /// <summary>
@@ -164,12 +159,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
         /// </summary>
         private void UpdateShippingMethods()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            BindShippingMethods();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-            {
-                ShippingMethodDropDownList.SelectedValue = selected;
-            }
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, BindShippingMethods);
         }
 
         private void ShippingCountryAndSubdivisionInitialization()

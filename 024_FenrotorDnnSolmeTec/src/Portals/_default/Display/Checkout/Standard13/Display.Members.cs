@@ -120,12 +120,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
         /// </summary>
         private void RefreshShippingMethods()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            BindShippingMethods();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-            {
-                ShippingMethodDropDownList.SelectedValue = selected;
-            }
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, BindShippingMethods);
         }
 
         /// <summary>

@@ -109,12 +109,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
         /// </summary>
         private void BindShippingMethodDropDownList()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            BindShippingMethods();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-            {
-                ShippingMethodDropDownList.SelectedValue = selected;
-            }
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, BindShippingMethods);
         }
 
         private void Bind_ShippingMethodDropDownList()

@@ -240,12 +240,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
         /// </summary>
         private void GetShippingMethodList()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            if (selected == "" && salesOrder.ShippingMethodID != null)
-                selected = salesOrder.ShippingMethodID.ToString();
-            RateShipping();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-                ShippingMethodDropDownList.SelectedValue = selected;
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, RateShipping, salesOrder.ShippingMethodID?.ToString());
         }
 
         #endregion

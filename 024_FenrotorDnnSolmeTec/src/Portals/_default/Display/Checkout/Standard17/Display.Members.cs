@@ -145,18 +145,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
         /// </summary>
         private void PopulateBillingAddress()
         {
-            BillingAddressLiteral.Text = FormatAddress(salesOrder.BillingFirstName + " " + salesOrder.BillingLastName, salesOrder.BillingCompany, salesOrder.BillingStreet, salesOrder.BillingPostalCode + " " + salesOrder.BillingCity, salesOrder.BillingSubdivisionCode, salesOrder.BillingCountryCode, salesOrder.BillingEmail, salesOrder.BillingPhone);
+            BillingAddressLiteral.Text = CheckoutTemplate.BillingAddressHtml(salesOrder);
         }
 
         private void PopulateShippingAddressSection()
         {
             ShippingAddressLiteral.Visible = salesOrder.RequireShipping;
-            ShippingAddressLiteral.Text = FormatAddress(salesOrder.ShippingFirstName + " " + salesOrder.ShippingLastName, salesOrder.ShippingCompany, salesOrder.ShippingStreet, salesOrder.ShippingPostalCode + " " + salesOrder.ShippingCity, salesOrder.ShippingSubdivisionCode, salesOrder.ShippingCountryCode, salesOrder.ShippingEmail, salesOrder.ShippingPhone);
-        }
-
-        private static string FormatAddress(params string[] lines)
-        {
-            return string.Join("<br />", lines.Where(line => !string.IsNullOrWhiteSpace(line)).Select(line => HttpUtility.HtmlEncode(line.Trim())));
+            ShippingAddressLiteral.Text = CheckoutTemplate.ShippingAddressHtml(salesOrder);
         }
 
         /// <summary>
@@ -187,14 +182,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
         /// </summary>
         private void UpdateShippingMethods()
         {
-            string selected = ShippingMethodDropDownList.SelectedValue;
-            if (selected == "" && salesOrder.ShippingMethodID != null)
-                selected = salesOrder.ShippingMethodID.ToString();
-            if (SameAsBillingCheckBox.Checked)
-                CopyVisitorToShipping();
-            LoadShippingMethods();
-            if (ShippingMethodDropDownList.Items.FindByValue(selected) != null)
-                ShippingMethodDropDownList.SelectedValue = selected;
+            CheckoutTemplate.RebindKeepingSelection(ShippingMethodDropDownList, () =>
+            {
+                if (SameAsBillingCheckBox.Checked)
+                    CopyVisitorToShipping();
+                LoadShippingMethods();
+            }, salesOrder.ShippingMethodID?.ToString());
         }
 
         private void CalculateShippingMethods()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Common;
@@ -29,54 +28,20 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             productDetailTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ProductDetail, true);
             manageWishListTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ManageWishList, false);
 
-            string productID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]);
-            var productController = new ProductController();
-            var productVariantController = new ProductVariantController();
-            product = String.IsNullOrEmpty(productID) ? null : productController.GetActivePublishedProduct(int.Parse(productID));
-            if (product != null && productController.IsAvailableForPurchase(product, null, UserInfo, Request.UserHostAddress, PortalId))
-            {
-                variants = productVariantController.GetActivePublishedProductVariants(product.ProductID).ToList();
-                variants.RemoveAll(pv => !productVariantController.IsAvailableForPurchase(pv, null, UserInfo, Request.UserHostAddress, PortalId));
-                string productVariantID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID]);
-                variant = variants.Find(pv => !String.IsNullOrEmpty(productVariantID) && pv.ProductVariantID == int.Parse(productVariantID)) ?? variants.FirstOrDefault();
-            }
+            variant = ProductDetailTemplate.LoadBuyableVariant(this, null, out product, out variants);
 
             if (variant == null)
             {
-                product = null;
                 Skin.AddModuleMessage(this, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning);
                 ProductDetailPanel.Visible = false;
                 return;
             }
 
-            // galleries of the variant, else the ones common to the product
-            var galleryController = new GalleryController();
-            displayGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Display).ToList();
-            detailedGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Detailed).ToList();
-            if (displayGalleries.Count == 0 && detailedGalleries.Count == 0)
-            {
-                displayGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Display).ToList();
-                detailedGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Detailed).ToList();
-            }
-            // the first display image links to the first detailed one (uploaded under the portal's Gallery folder)
-            if (displayGalleries.Count > 0)
-            {
-                DisplayGalleryHyperLink.ImageUrl = PortalSettings.HomeDirectory + "Gallery/" + ContentLocale.GetValue(displayGalleries[0].MediaFile);
-                DisplayGalleryHyperLink.NavigateUrl = PortalSettings.HomeDirectory + "Gallery/" + ContentLocale.GetValue((detailedGalleries.Count > 0 ? detailedGalleries[0] : displayGalleries[0]).MediaFile);
-            }
-            DetailedGalleryImage.Visible = detailedGalleries.Count > 0;
-            if (detailedGalleries.Count > 0)
-            {
-                DetailedGalleryImage.ImageUrl = PortalSettings.HomeDirectory + "Gallery/" + ContentLocale.GetValue(detailedGalleries[0].MediaFile);
-            }
+            ProductDetailTemplate.LoadGalleries(product, variant, out displayGalleries, out detailedGalleries);
+            ProductDetailTemplate.ShowFirstGalleryImages(PortalSettings.HomeDirectory, displayGalleries, detailedGalleries, DisplayGalleryHyperLink, DetailedGalleryImage);
 
             // dynamic cart form: the variant's, or the product's when the variant inherits it
-            dynamicFormCode = new Code(variant.DynamicFormCode);
-            if (dynamicFormCode.Type == CodeType.Inherit)
-            {
-                dynamicFormCode = new Code(product.DynamicFormCode);
-            }
-            dynamicFormControl = dynamicFormCode.RenderWebControl(Page, Configuration.GeneralValidationGroup);
+            dynamicFormControl = ProductDetailTemplate.RenderDynamicForm(Page, product, variant, Configuration.GeneralValidationGroup, out dynamicFormCode);
             if (dynamicFormControl != null)
             {
                 if (dynamicFormCode.Type == CodeType.Declarative)
@@ -86,12 +51,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 else if (dynamicFormCode.Type == CodeType.Programmatic && dynamicFormControl.Controls.Count > 0 && dynamicFormControl.Controls[0] is HtmlTable)
                 {
                     // one empty row per form row: DynamicFormListView_ItemCreated moves the row's controls in
-                    var rows = new DataTable();
-                    for (int i = 0; i < ((HtmlTable)dynamicFormControl.Controls[0]).Rows.Count; i++)
-                    {
-                        rows.Rows.Add(rows.NewRow());
-                    }
-                    DynamicFormListView.DataSource = rows;
+                    DynamicFormListView.DataSource = ProductDetailTemplate.DynamicFormRows(dynamicFormControl);
                     DynamicFormListView.DataBind();
                 }
             }
@@ -186,24 +146,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             LoadBreadCrumb(product, variant);
         }
 
-        private void RedirectToCart()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Cart, true)), false);
-        }
+        private void RedirectToCart() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Cart);
 
-        private void RedirectToCheckout()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
-        }
+        private void RedirectToCheckout() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);
 
         /// <summary>
         /// Puts the shown variant on the given wish list, or on the user's first list; returns the
         /// list's ID.
         /// </summary>
-        private int AddProductToWishList(int? wishListID, int quantity)
-        {
-            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
-                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
-        }
+        private int AddProductToWishList(int? wishListID, int quantity) => ProductDetailTemplate.AddToWishList(this, wishListID, variant, quantity);
     }
 }

@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using DotNetNuke.Common;
-using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard15
@@ -12,14 +8,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// Puts the shown variant first in the session's recently viewed list of this portal (each
         /// variant once, at most ProductShowcaseMaxItems entries).
         /// </summary>
-        private void LoadRecentlyViewedProduct(Product product, ProductVariant variant)
-        {
-            string key = Global.SessionKeys.RecentlyViewedProductVariants + "-" + PortalId;
-            var productVariantIDs = (List<int>)SessionStore.GetValue(key) ?? new List<int>();
-            productVariantIDs.Remove(variant.ProductVariantID);
-            productVariantIDs.Insert(0, variant.ProductVariantID);
-            SessionStore.SetValue(key, productVariantIDs.Take(Configuration.ProductShowcaseMaxItems).ToList());
-        }
+        private void LoadRecentlyViewedProduct(Product product, ProductVariant variant) => ProductDetailTemplate.AddRecentlyViewed(this, variant);
 
         /// <summary>
         /// On postback the variant shown (perhaps another option) moves to the front of the list.
@@ -29,10 +18,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             LoadRecentlyViewedProduct(product, variant);
         }
 
-        private void ProceedToCheckout()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
-        }
+        private void ProceedToCheckout() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);
 
         /// <summary>
         /// The checkout page takes a visitor who is not signed in as a guest, so a guest goes to the
@@ -47,10 +33,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// Puts the shown variant on the given wish list, or on the user's first list (made for the
         /// user when there is none); returns the list's ID.
         /// </summary>
-        private int CreateWishListForCurrentUser(int? wishListID, int quantity)
-        {
-            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
-                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
-        }
+        private int CreateWishListForCurrentUser(int? wishListID, int quantity) => ProductDetailTemplate.AddToWishList(this, wishListID, variant, quantity);
     }
 }

@@ -39,45 +39,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             productComparisonTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ProductComparison, false);
             manageWishListTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ManageWishList, false);
 
-            string productID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]);
-            if (String.IsNullOrEmpty(productID))
-            {
-                productID = OverrideProductIDHiddenField.Value;
-            }
-            product = String.IsNullOrEmpty(productID) ? null : productController.GetActivePublishedProduct(int.Parse(productID));
-            if (product != null && productController.IsAvailableForPurchase(product, null, UserInfo, Request.UserHostAddress, PortalId))
-            {
-                variants = productVariantController.GetActivePublishedProductVariants(product.ProductID).ToList();
-                variants.RemoveAll(pv => !productVariantController.IsAvailableForPurchase(pv, null, UserInfo, Request.UserHostAddress, PortalId));
-                string productVariantID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID]);
-                variant = variants.Find(pv => !String.IsNullOrEmpty(productVariantID) && pv.ProductVariantID == int.Parse(productVariantID)) ?? variants.FirstOrDefault();
-            }
+            variant = ProductDetailTemplate.LoadBuyableVariant(this, OverrideProductIDHiddenField.Value, out product, out variants);
 
             if (variant == null)
             {
-                product = null;
                 Skin.AddModuleMessage(this, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning);
                 ProductDetailPanel.Visible = false;
                 return;
             }
 
-            // galleries of the variant, else the ones common to the product
-            var galleryController = new GalleryController();
-            displayGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Display).ToList();
-            detailedGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Detailed).ToList();
-            if (displayGalleries.Count == 0 && detailedGalleries.Count == 0)
-            {
-                displayGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Display).ToList();
-                detailedGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Detailed).ToList();
-            }
+            ProductDetailTemplate.LoadGalleries(product, variant, out displayGalleries, out detailedGalleries);
 
             // dynamic cart form: the variant's, or the product's when the variant inherits it
-            dynamicFormCode = new Code(variant.DynamicFormCode);
-            if (dynamicFormCode.Type == CodeType.Inherit)
-            {
-                dynamicFormCode = new Code(product.DynamicFormCode);
-            }
-            dynamicFormControl = dynamicFormCode.RenderWebControl(Page, Global.ValidationGroupKeys.ProductVariantAddToCart);
+            dynamicFormControl = ProductDetailTemplate.RenderDynamicForm(Page, product, variant, Global.ValidationGroupKeys.ProductVariantAddToCart, out dynamicFormCode);
             if (dynamicFormControl != null)
             {
                 DynamicFormPlaceHolder.Controls.Add(dynamicFormControl);
@@ -249,56 +223,20 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             SessionStore.SetValue(key, productComparisonList.Skip(System.Math.Max(0, productComparisonList.Count - Configuration.ProductComparisonMaxProducts)).ToList());
         }
 
-        private List<int> ProductPartIDs
-        {
-            get
-            {
-                int id;
-                return QueryStringList(Global.QueryStringKeys.ProductPartIDs).Where(s => int.TryParse(s, out id)).Select(int.Parse).ToList();
-            }
-        }
+        private List<int> ProductPartIDs => ProductDetailTemplate.ProductPartIDs(Request);
 
-        private List<bool?> ProductPartSelections
-        {
-            get
-            {
-                bool selected;
-                return QueryStringList(Global.QueryStringKeys.ProductPartSelections).Select(s => bool.TryParse(s, out selected) ? selected : (bool?)null).ToList();
-            }
-        }
+        private List<bool?> ProductPartSelections => ProductDetailTemplate.ProductPartSelections(Request);
 
-        private List<int?> ProductPartQuantities
-        {
-            get
-            {
-                int quantity;
-                return QueryStringList(Global.QueryStringKeys.ProductPartQuantities).Select(s => int.TryParse(s, out quantity) ? quantity : (int?)null).ToList();
-            }
-        }
+        private List<int?> ProductPartQuantities => ProductDetailTemplate.ProductPartQuantities(Request);
 
-        private IEnumerable<string> QueryStringList(string key)
-        {
-            return String.IsNullOrEmpty(Request.QueryString[key]) ? new string[0] : Request.QueryString[key].Split('|');
-        }
+        private void RedirectToCart() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Cart);
 
-        private void RedirectToCart()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Cart, true)), false);
-        }
-
-        private void RedirectToBuyNow()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
-        }
+        private void RedirectToBuyNow() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);
 
         /// <summary>
         /// Puts the shown variant on the given wish list, or on the user's first list; returns the
         /// list's ID.
         /// </summary>
-        private int AddProductToWishList(int? wishListID, int quantity)
-        {
-            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
-                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
-        }
+        private int AddProductToWishList(int? wishListID, int quantity) => ProductDetailTemplate.AddToWishList(this, wishListID, variant, quantity);
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Web.UI.HtmlControls;
-using System.Web.UI.WebControls;
 using System.Xml.Linq;
 using DotNetNuke.Common;
 using DotNetNuke.Services.Localization;
@@ -20,41 +18,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 {
     public partial class Display
     {
-        /// <summary>
-        /// The pipe-separated part IDs of the query string; entries that don't parse are dropped.
-        /// </summary>
-        private List<int> ProductPartIDs
-        {
-            get
-            {
-                int id;
-                return QueryStringList(Global.QueryStringKeys.ProductPartIDs).Where(s => int.TryParse(s, out id)).Select(int.Parse).ToList();
-            }
-        }
+        private List<int> ProductPartIDs => ProductDetailTemplate.ProductPartIDs(Request);
 
-        /// <summary>
-        /// The part selections of the query string, by position; an entry that doesn't parse is null.
-        /// </summary>
-        private List<bool?> ProductPartSelections
-        {
-            get
-            {
-                bool selected;
-                return QueryStringList(Global.QueryStringKeys.ProductPartSelections).Select(s => bool.TryParse(s, out selected) ? selected : (bool?)null).ToList();
-            }
-        }
+        private List<bool?> ProductPartSelections => ProductDetailTemplate.ProductPartSelections(Request);
 
-        /// <summary>
-        /// The part quantities of the query string, by position; an entry that doesn't parse is null.
-        /// </summary>
-        private List<int?> ProductPartQuantities
-        {
-            get
-            {
-                int quantity;
-                return QueryStringList(Global.QueryStringKeys.ProductPartQuantities).Select(s => int.TryParse(s, out quantity) ? quantity : (int?)null).ToList();
-            }
-        }
+        private List<int?> ProductPartQuantities => ProductDetailTemplate.ProductPartQuantities(Request);
 
         // Gallery files of a portal: /Portals/<id>/Gallery/ holds the detailed images, its Thumbnails/
         // folder the display ones; the tiles are sized by the image handler beside them.
@@ -77,32 +45,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             productComparisonTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ProductComparison, false);
             manageWishListTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ManageWishList, false);
 
-            string productID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]);
-            if (string.IsNullOrEmpty(productID)) productID = OverrideProductIDHiddenField.Value;
-            product = string.IsNullOrEmpty(productID) ? null : productController.GetActivePublishedProduct(int.Parse(productID));
-            if (product != null && productController.IsAvailableForPurchase(product, null, UserInfo, Request.UserHostAddress, PortalId))
-            {
-                variants = productVariantController.GetActivePublishedProductVariants(product.ProductID).ToList();
-                variants.RemoveAll(pv => !productVariantController.IsAvailableForPurchase(pv, null, UserInfo, Request.UserHostAddress, PortalId));
-                string productVariantID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID]);
-                variant = variants.Find(pv => !string.IsNullOrEmpty(productVariantID) && pv.ProductVariantID == int.Parse(productVariantID)) ?? variants.FirstOrDefault();
-            }
+            variant = ProductDetailTemplate.LoadBuyableVariant(this, OverrideProductIDHiddenField.Value, out product, out variants);
 
             if (variant == null)
             {
-                product = null;
                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
                 ProductDetailPanel.Visible = false;
                 return;
             }
 
             // the variant's form, or the product's when the variant inherits it
-            dynamicFormCode = new Code(variant.DynamicFormCode);
-            if (dynamicFormCode.Type == CodeType.Inherit)
-            {
-                dynamicFormCode = new Code(product.DynamicFormCode);
-            }
-            dynamicFormControl = dynamicFormCode.RenderWebControl(Page, AddToCartLinkButton.ValidationGroup);
+            dynamicFormControl = ProductDetailTemplate.RenderDynamicForm(Page, product, variant, AddToCartLinkButton.ValidationGroup, out dynamicFormCode);
             if (dynamicFormControl != null)
             {
                 DynamicFormPlaceHolder.Controls.Add(dynamicFormControl);
@@ -116,14 +69,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// </summary>
         private void SetupGalleryImages(Product product, ProductVariant variant, List<ProductComponentModel> productComponentModels = null)
         {
-            var galleryController = new GalleryController();
-            displayGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Display).ToList();
-            detailedGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Detailed).ToList();
-            if (displayGalleries.Count == 0 && detailedGalleries.Count == 0)
-            {
-                displayGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Display).ToList();
-                detailedGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Detailed).ToList();
-            }
+            ProductDetailTemplate.LoadGalleries(product, variant, out displayGalleries, out detailedGalleries);
 
             // (element ID, image URL, alternate text): the element or the image inside it shows the URL
             Page.ClientScript.RegisterClientScriptBlock(GetType(), "mpuacse8mj2yiefdhs8c",
@@ -157,11 +103,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 SellerHyperLink.Text = HttpUtility.HtmlEncode(ContentLocale.GetValue(new SellerController().GetCachedSeller(PortalId, product.SellerID.Value).Name));
             }
 
-            ShowDetailTab(OverviewDetailsViewPanel, OverviewTabListItem, OverviewLiteral, productVariant.Overview, product.Overview);
-            ShowDetailTab(SpecificationsDetailsViewPanel, SpecificationsTabListItem, SpecificationsLiteral, productVariant.Specifications, product.Specifications);
-            ShowDetailTab(TermsDetailsViewPanel, TermsTabListItem, TermsLiteral, productVariant.Terms, product.Terms);
-            ShowDetailTab(FAQDetailsViewPanel, FAQTabListItem, FAQLiteral, productVariant.FAQ, product.FAQ);
-            ShowDetailTab(BuyingGuideDetailsViewPanel, BuyingGuideTabListItem, BuyingGuideLiteral, productVariant.BuyingGuide, product.BuyingGuide);
+            ProductDetailTemplate.ShowDetailTabs(this, product, productVariant,
+                new[] { OverviewDetailsViewPanel, SpecificationsDetailsViewPanel, TermsDetailsViewPanel, FAQDetailsViewPanel, BuyingGuideDetailsViewPanel },
+                new[] { OverviewTabListItem, SpecificationsTabListItem, TermsTabListItem, FAQTabListItem, BuyingGuideTabListItem },
+                new[] { OverviewLiteral, SpecificationsLiteral, TermsLiteral, FAQLiteral, BuyingGuideLiteral });
             bool reviews = Configuration.ProductReviewsActive && product.AllowProductReview;
             ReviewsDetailsViewPanel.Visible = ReviewsTabListItem.Visible = ProductReviewAverageOverallRatingDnnRating.Visible = reviews;
             if (reviews)
@@ -231,17 +176,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
         }
 
-        private void ShowDetailTab(Panel panel, HtmlGenericControl tabListItem, Literal literal, XElement variantText, XElement productText)
-        {
-            string text = ContentLocale.GetValue(variantText);
-            if (string.IsNullOrEmpty(text))
-                text = ContentLocale.GetValue(productText);
-            if (Configuration.GeneralStringTokenizerActive && !string.IsNullOrEmpty(text))
-                text = StringTokenizer.ReplaceTokens(text, null, null, PortalId, false);
-            panel.Visible = tabListItem.Visible = !string.IsNullOrEmpty(text);
-            literal.Text = Server.HtmlDecode(text);
-        }
-
         /// <summary>
         /// Puts on the page the script the wish list button and menu call with the quantity box and
         /// this page's wish list address (its last key waits for the quantity).
@@ -264,19 +198,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
         }
 
-        private IEnumerable<string> QueryStringList(string key)
-        {
-            return string.IsNullOrEmpty(Request.QueryString[key]) ? new string[0] : Request.QueryString[key].Split('|');
-        }
+        private void RedirectToShoppingCart() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Cart);
 
-        private void RedirectToShoppingCart()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Cart, true)), false);
-        }
-
-        private void RedirectToCheckout()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
-        }
+        private void RedirectToCheckout() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);
     }
 }

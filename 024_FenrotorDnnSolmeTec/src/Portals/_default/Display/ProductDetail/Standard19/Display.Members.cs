@@ -51,11 +51,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// </summary>
         private void InsertProductView(Product product, ProductVariant productVariant)
         {
-            string key = Global.SessionKeys.RecentlyViewedProductVariants + "-" + PortalId;
-            var productVariantIDs = (List<int>)SessionStore.GetValue(key) ?? new List<int>();
-            productVariantIDs.Remove(productVariant.ProductVariantID);
-            productVariantIDs.Insert(0, productVariant.ProductVariantID);
-            SessionStore.SetValue(key, productVariantIDs.Take(Configuration.ProductShowcaseMaxItems).ToList());
+            ProductDetailTemplate.AddRecentlyViewed(this, productVariant);
 
             PopulateProductComponentInventory(product, productVariant);
             LoadRelatedProducts();

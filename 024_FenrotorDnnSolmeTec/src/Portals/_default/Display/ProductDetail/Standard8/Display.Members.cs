@@ -1,5 +1,3 @@
-using DotNetNuke.Common;
-using DotNetNuke.Services.Localization;
 using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Data.Dnn;
 using Product = Fenrotor.Business.Fenrotor.SolmeTec.Product;
@@ -49,10 +47,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
             SavingsValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, withTax ? variant.CombinedSavingsWithTax : variant.CombinedSavings);
         }
 
-        private void RedirectAddToCart()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Cart, true)), false);
-        }
+        private void RedirectAddToCart() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Cart);
 
         /// <summary>
         /// After an add with "continue shopping": back to the product list last viewed, else this
@@ -68,10 +63,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
         /// Puts the shown variant on the given wish list, or on the user's first list; returns the
         /// list's ID.
         /// </summary>
-        private int AddToWishList(int? wishListID, int quantity)
-        {
-            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
-                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
-        }
+        private int AddToWishList(int? wishListID, int quantity) => ProductDetailTemplate.AddToWishList(this, wishListID, variant, quantity);
     }
 }

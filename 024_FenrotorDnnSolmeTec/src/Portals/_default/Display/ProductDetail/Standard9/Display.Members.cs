@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Common;
@@ -32,53 +30,24 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
             productComparisonTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ProductComparison, false);
             manageWishListTabID = Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.ManageWishList, false);
 
-            string productID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductID]);
-            var productController = new ProductController();
-            var productVariantController = new ProductVariantController();
-            product = String.IsNullOrEmpty(productID) ? null : productController.GetActivePublishedProduct(int.Parse(productID));
-            if (product != null && productController.IsAvailableForPurchase(product, null, UserInfo, Request.UserHostAddress, PortalId))
-            {
-                variants = productVariantController.GetActivePublishedProductVariants(product.ProductID).ToList();
-                variants.RemoveAll(pv => !productVariantController.IsAvailableForPurchase(pv, null, UserInfo, Request.UserHostAddress, PortalId));
-                string productVariantID = Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ProductVariantID]);
-                variant = variants.Find(pv => !String.IsNullOrEmpty(productVariantID) && pv.ProductVariantID == int.Parse(productVariantID)) ?? variants.FirstOrDefault();
-            }
+            variant = ProductDetailTemplate.LoadBuyableVariant(this, null, out product, out variants);
 
             if (variant == null)
             {
-                product = null;
                 Skin.AddModuleMessage(this, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning);
                 return;
             }
 
-            // galleries of the variant, else the ones common to the product
-            var galleryController = new GalleryController();
-            displayGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Display).ToList();
-            detailedGalleries = galleryController.GetGalleriesByProductVariant(variant.ProductVariantID, GalleryFormatType.Detailed).ToList();
-            if (displayGalleries.Count == 0 && detailedGalleries.Count == 0)
-            {
-                displayGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Display).ToList();
-                detailedGalleries = galleryController.GetGalleriesByProduct(product.ProductID, GalleryFormatType.Detailed).ToList();
-            }
+            ProductDetailTemplate.LoadGalleries(product, variant, out displayGalleries, out detailedGalleries);
 
             // dynamic cart form: the variant's, or the product's when the variant inherits it; a form
             // laid out as a table is spread over the list view (DynamicFormListView_ItemCreated)
-            dynamicFormCode = new Code(variant.DynamicFormCode);
-            if (dynamicFormCode.Type == CodeType.Inherit)
-            {
-                dynamicFormCode = new Code(product.DynamicFormCode);
-            }
-            dynamicFormControl = dynamicFormCode.RenderWebControl(Page, "AddToCart");
+            dynamicFormControl = ProductDetailTemplate.RenderDynamicForm(Page, product, variant, "AddToCart", out dynamicFormCode);
             if (dynamicFormControl != null)
             {
                 if (dynamicFormCode.Type == CodeType.DynamicForm && dynamicFormControl.Controls.Count > 0 && dynamicFormControl.Controls[0] is HtmlTable)
                 {
-                    var rows = new DataTable();
-                    for (int i = 0; i < ((HtmlTable)dynamicFormControl.Controls[0]).Rows.Count; i++)
-                    {
-                        rows.Rows.Add(rows.NewRow());
-                    }
-                    DynamicFormListView.DataSource = rows;
+                    DynamicFormListView.DataSource = ProductDetailTemplate.DynamicFormRows(dynamicFormControl);
                     DynamicFormListView.DataBind();
                 }
                 else
@@ -149,14 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
         /// Puts the shown variant first in the session's recently viewed list of this portal (each
         /// variant once, at most ProductShowcaseMaxItems entries).
         /// </summary>
-        private void AddProductToRecentlyViewed(Product product, ProductVariant variant)
-        {
-            string key = Global.SessionKeys.RecentlyViewedProductVariants + "-" + PortalId;
-            var productVariantIDs = (List<int>)SessionStore.GetValue(key) ?? new List<int>();
-            productVariantIDs.Remove(variant.ProductVariantID);
-            productVariantIDs.Insert(0, variant.ProductVariantID);
-            SessionStore.SetValue(key, productVariantIDs.Take(Configuration.ProductShowcaseMaxItems).ToList());
-        }
+        private void AddProductToRecentlyViewed(Product product, ProductVariant variant) => ProductDetailTemplate.AddRecentlyViewed(this, variant);
 
         /// <summary>
         /// After an add with "continue shopping": back to the product list last viewed, else this
@@ -168,19 +130,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
             Response.Redirect(string.IsNullOrEmpty(lastListPage) ? (string)SessionStore.GetValue(Global.SessionKeys.LastViewedProductDetailPage) ?? Request.RawUrl : lastListPage, false);
         }
 
-        private void CheckoutQueryPageAction()
-        {
-            Response.Redirect(Globals.NavigateURL(Global.GetLocalizedDefaultModuleTabID(PortalId, Global.ModuleDefinitionNames.Checkout, true)), false);
-        }
+        private void CheckoutQueryPageAction() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);
 
         /// <summary>
         /// Puts the shown variant on the given wish list, or on the user's first list; returns the
         /// list's ID.
         /// </summary>
-        private int AddWishListQueryPageAction(int? wishListID, int quantity)
-        {
-            return new WishListController().AddProductVariantToWishList(PortalId, UserId, wishListID, variant.ProductVariantID, quantity,
-                Localization.GetString(Global.LocalizedStrings.Message_Default, Global.FilePaths.LocalSharedResourceFile));
-        }
+        private int AddWishListQueryPageAction(int? wishListID, int quantity) => ProductDetailTemplate.AddToWishList(this, wishListID, variant, quantity);
     }
 }
