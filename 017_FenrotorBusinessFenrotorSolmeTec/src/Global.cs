@@ -575,7 +575,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class DesktopModuleNames
 		{
-			public const string ProductDetail = "ProductDetail";
+			public const string ProductDetail = "Fenrotor.Dnn.SolmeTec.ProductDetail";
 			public const string ManageProduct = "ManageProduct";
 		}
 
@@ -813,7 +813,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Confirmation = "Confirmation";
 			public const string ManageWishList = "ManageWishList";
 			public const string ProductComparison = "ProductComparison";
-			public const string ProductDetail = "ProductDetail";
+			public const string ProductDetail = "Fenrotor.Dnn.SolmeTec.ProductDetail";
 			public const string ProductFilter = "ProductFilter";
 			public const string ProductList = "ProductList";
 			public const string ProductSelection = "ProductSelection";

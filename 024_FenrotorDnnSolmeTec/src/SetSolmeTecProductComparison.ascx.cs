@@ -20,7 +20,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
 		public override void LoadSettings()
 		{
-			DisplayTemplateDropDownList.Populate("Fenrotor.Fenrotor.ProductComparisonModernStorefront", true, true, true);
+			DisplayTemplateDropDownList.Populate(Global.FilePaths.ModuleFolder + "Templates/Storefront/ProductComparisonDisplay", true, true, true);
 
 			// The stored setting holds the template's display text, not its value, so the saved
 			// name is matched by text; if no item has that text, the list keeps its default

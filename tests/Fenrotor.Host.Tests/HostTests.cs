@@ -232,6 +232,14 @@ namespace Fenrotor.Host.Tests
         }
 
         [Fact]
+        public void TaskHistoryLeadsBackToItsReturnAddress()
+        {
+            string page = host.Get("Default.aspx?tabid=6&ctl=ScheduleView&returnurl=" + HttpUtility.UrlEncode("/Default.aspx?tabid=6"));
+
+            Assert.Matches("href=\"/Default.aspx\\?tabid=6\"[^>]*>Back<", page);
+        }
+
+        [Fact]
         public void ImpersonatorRefusesAnUnknownUserId()
         {
             string page = host.Get("Default.aspx?tabid=3");
