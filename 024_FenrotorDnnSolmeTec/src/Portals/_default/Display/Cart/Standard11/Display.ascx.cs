@@ -115,6 +115,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard11
             SalesOrderDetailDataTable.Columns.Add("ProductVariantWeight", typeof(double));
             SalesOrderDetailDataTable.Columns.Add("RecurringProductVariant", typeof(bool));
             SalesOrderDetailDataTable.Columns.Add("PriceBreaks");
+            SalesOrderDetailDataTable.Columns.Add("ProductVariantImageExist", typeof(bool));
 
             // get sales order from cart
             SalesOrder cart = CartController.Instance.GetSalesOrderFromCart(PortalId);

@@ -45,6 +45,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.ShowZoomButton, typeof(int));
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.ZoomUrl);
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.ProductName);
+            mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.ProductUrl);
+            mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.ShowImage, typeof(bool));
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.DynamicFormResult);
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.SalesOrderDetailKit);
             mockSalesOrderDetailDataTable.Columns.Add(Global.DataColumnNames.SalesOrderDetailPrice);
