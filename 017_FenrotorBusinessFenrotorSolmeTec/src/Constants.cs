@@ -48,7 +48,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class Defaults
 		{
-			public const string DefaultInt = "DefaultInt";
+			// The id of a record not yet saved: an edit screen opened with it shows a new record.
+			public const int DefaultInt = 0;
 		}
 
 		public static class DropDownLists

@@ -149,8 +149,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
-        /// The URL of the current page with the given query parameters; the second collection is
-        /// added after the first.
+        /// The URL of the current page with the given query parameters; the second collection (the
+        /// current query, as the screens pass it) adds the keys the first does not set. A "controlkey"
+        /// parameter names the control to open (DNN's ctl).
         /// </summary>
         public static string RouteUrl(NameValueCollection parameters)
         {
@@ -176,12 +177,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             {
                 if (collection == null) continue;
                 foreach (string key in collection.AllKeys)
-                    pairs.Add(key + QueryStringValueDelimiter + System.Web.HttpUtility.UrlEncode(collection[key]));
+                    if (!String.Equals(key, "controlkey", StringComparison.OrdinalIgnoreCase)
+                        && (collection == parameters || (key != null && parameters[key] == null && !String.Equals(key, "tabid", StringComparison.OrdinalIgnoreCase))))
+                        pairs.Add(key + QueryStringValueDelimiter + System.Web.HttpUtility.UrlEncode(collection[key]));
             }
 
             var portalSettings = PortalSettings.Current;
             int tabID = portalSettings != null && portalSettings.ActiveTab != null ? portalSettings.ActiveTab.TabID : Null.NullInteger;
-            return Globals.NavigateURL(tabID, "", pairs.ToArray());
+            return Globals.NavigateURL(tabID, parameters["controlkey"] ?? "", pairs.ToArray());
         }
 
         /// <summary>

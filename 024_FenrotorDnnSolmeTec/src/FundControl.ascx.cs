@@ -199,6 +199,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     {
                         { Key.ControlKey, "FundDetail" },
                         {  Key.UserID, UserID.ToString() },
+                        {  Key.FundID, "0" },
                         {  Key.ModuleID, ModuleId.ToString() },
                         { "state", Request.RawUrl }
                     });

@@ -21,12 +21,12 @@ namespace Fenrotor.Dnn.SolmeTec
 
                 // Setting a value that is not among the list items can throw; a stored provider
                 // missing from the list would break the first load.
-                this.MachineProviderDropDownList.SelectedValue = keys.RiskMethodsFraudRiskProvider;
+                this.MachineProviderDropDownList.SelectedValue = keys.MachineProvider;
                 // The definition link is built only when a provider is chosen; with an empty value
                 // it keeps its markup default.
                 if (!string.IsNullOrEmpty(this.MachineProviderDropDownList.SelectedValue))
                 {
-                    this.MachineProviderHyperLink.NavigateUrl = Fenrotor.Business.Fenrotor.SolmeTec.Global.RouteUrl(new NameValueCollection { { "Controlkey", "control\\fraud\\machine\\definition" }, { "fraudriskprovider", this.MachineProviderDropDownList.SelectedValue }, { "returnurl", this.Request.RawUrl } });
+                    this.MachineProviderHyperLink.NavigateUrl = Fenrotor.Business.Fenrotor.SolmeTec.Global.RouteUrl(new NameValueCollection { { "Controlkey", "control\\fraud\\machine\\definition" }, { "MachineProvider", this.MachineProviderDropDownList.SelectedValue }, { "returnurl", this.Request.RawUrl } });
                 }
             }
         }
@@ -65,8 +65,6 @@ namespace Fenrotor.Dnn.SolmeTec
                     var controller = new Fenrotor.Business.Fenrotor.SolmeTec.ConfigurationController();
                     var keys = controller.GetConfigurationByPortal(this.PortalId);
                     keys.UpdateDate = DateTime.UtcNow;
-                    // The value read on load is RiskMethodsFraudRiskProvider, but the value saved
-                    // is MachineProvider, so the two are distinct fields.
                     keys.MachineProvider = this.MachineProviderDropDownList.SelectedValue;
                     controller.Update(keys);
 
@@ -87,7 +85,7 @@ namespace Fenrotor.Dnn.SolmeTec
         {
             if (!string.IsNullOrEmpty(this.MachineProviderDropDownList.SelectedValue))
             {
-                this.MachineProviderHyperLink.NavigateUrl = Fenrotor.Business.Fenrotor.SolmeTec.Global.RouteUrl(new NameValueCollection { { "Controlkey", "control\\fraud\\machine\\definition" }, { "fraudriskprovider", this.MachineProviderDropDownList.SelectedValue }, { "returnurl", this.Request.RawUrl } });
+                this.MachineProviderHyperLink.NavigateUrl = Fenrotor.Business.Fenrotor.SolmeTec.Global.RouteUrl(new NameValueCollection { { "Controlkey", "control\\fraud\\machine\\definition" }, { "MachineProvider", this.MachineProviderDropDownList.SelectedValue }, { "returnurl", this.Request.RawUrl } });
             }
             else
             {

@@ -44,7 +44,7 @@ namespace Fenrotor.Dnn.SolmeTec
         var storefrontConfiguration = storefrontConfigurationController.GetConfigurationByPortal(this.PortalId);
         // Runs only on first load, so a postback keeps the administrator's unsaved choice instead
         // of resetting it to the stored one.
-        ManageFavoriteDisplayTemplateDropDownListControl.Populate("433238002", false, true, true);
+        ManageFavoriteDisplayTemplateDropDownListControl.Populate(Global.GetTemplatesFolderPath() + "/ManageFavoriteDisplay/", false, true, true);
         // Select current display template on dropsown list
         if (ManageFavoriteDisplayTemplateDropDownListControl.Items.FindByText(storefrontConfiguration.ManageFavoriteDisplayTemplate) != null)
         {

@@ -137,7 +137,7 @@ namespace Fenrotor.Dnn.SolmeTec
                         // The variant name and its colon are added only when the localized variant
                         // name is non-empty, so an unnamed variant shows just the product name and
                         // SKU.
-                        this.ProductVariantCheckBoxList.Items.Add(new System.Web.UI.WebControls.ListItem(ContentLocale.GetValue(oProduct.Name) + (string.IsNullOrEmpty(ContentLocale.GetValue(oProductVariant.Name)) ? "" : ": " + ContentLocale.GetValue(oProductVariant.Name)) + " (" + oProductVariant.SKU, oProductVariant.ProductVariantID.ToString()));
+                        this.ProductVariantCheckBoxList.Items.Add(new System.Web.UI.WebControls.ListItem(ContentLocale.GetValue(oProduct.Name) + (string.IsNullOrEmpty(ContentLocale.GetValue(oProductVariant.Name)) ? "" : ": " + ContentLocale.GetValue(oProductVariant.Name)) + " (" + oProductVariant.SKU + ")", oProductVariant.ProductVariantID.ToString()));
                     }
                 }
             }
