@@ -36,7 +36,7 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   folder=$(echo "$line" | sed -n 's/.* folder="\([^"]*\)".*/\1/p')
   source=$(echo "$line" | sed -n 's/.* source="\([^"]*\)".*/\1/p')
   [ -n "$folder" ] && [ -n "$source" ] || continue
-  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.resx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
+  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
     mkdir -p "$HOST/DesktopModules/$folder/$(dirname "$f")"
     # Copied once: a view's file time is what some modules' trial periods count from.
     cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"

@@ -77,6 +77,17 @@ namespace Fenrotor.Host
                 AddModule(module, module.Controls[key], settings, user);
         }
 
+        /// <summary>
+        /// DNN's services framework: when a module asked for anti-forgery support, the page carries the
+        /// visitor's token (and its cookie), which the module's scripts send as the service header.
+        /// </summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Context.Items[DotNetNuke.Framework.ServicesFramework.AntiForgeryKey] != null)
+                ClientScript.RegisterHiddenField(DotNetNuke.Web.Api.ValidateAntiForgeryTokenAttribute.CookieName, DotNetNuke.Web.Api.ValidateAntiForgeryTokenAttribute.GetToken(Context));
+        }
+
         /// <summary>The module's control in its container, with DNN's Update button for settings and its actions for editors.</summary>
         private void AddModule(SiteModule module, string source, PortalSettings settings, UserInfo user)
         {

@@ -30,6 +30,9 @@ namespace Fenrotor.Host
             SiteFile.LoadAccounts(sitePath);
             MapServiceRoutes();
             GlobalConfiguration.Configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IHttpControllerSelector), new NamespaceControllerSelector(GlobalConfiguration.Configuration));
+            // The store's view models link children back to their parents (a variant to its product, an
+            // order line to its order): a reference already being written is left out of the JSON.
+            GlobalConfiguration.Configuration.Formatters.JsonFormatter.SerializerSettings.ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore;
             GlobalConfiguration.Configuration.EnsureInitialized();
             Scheduler.Start(TimeSpan.FromMinutes(1));
         }

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Fenrotor.Host.Tests
+{
+    /// <summary>The store's Web API services (024 Services/) at DesktopModules/SolmeTec/API/..., called as the
+    /// modules' pages do: the module and tab in headers, the page's anti-forgery token on writes. Page 14 of
+    /// host/site.xml (Account) holds the account modules.</summary>
+    public partial class HostTests
+    {
+        private const string AccountPage = "Default.aspx?tabid=14";
+
+        /// <summary>Calls a store service for the given module; returns the status code and the body.</summary>
+        private (HttpStatusCode Status, string Body) CallService(string method, string path, int moduleId, int tabId, string json = null, bool token = true)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(HostFixture.BaseUrl + "DesktopModules/SolmeTec/API/" + path);
+            request.CookieContainer = host.Cookies;
+            request.Method = method;
+            request.Headers["ModuleId"] = moduleId.ToString();
+            request.Headers["TabId"] = tabId.ToString();
+            var cookie = host.Cookies.GetCookies(new Uri(HostFixture.BaseUrl))["__RequestVerificationToken"];
+            if (token && cookie != null) request.Headers["RequestVerificationToken"] = cookie.Value;
+            if (json != null)
+            {
+                request.ContentType = "application/json";
+                using (var stream = request.GetRequestStream()) { var bytes = Encoding.UTF8.GetBytes(json); stream.Write(bytes, 0, bytes.Length); }
+            }
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException ex) when (ex.Response != null) { response = (HttpWebResponse)ex.Response; }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return (response.StatusCode, reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void ACustomersPaidOrderAppearsUnderManageOrder()
+        {
+            StockStore();
+            AddToCart(1);
+            const string checkout = "Default.aspx?tabid=12";
+            string page = ReviewOrder("Note");
+            page = Submit(checkout, page, f => { f[Regex.Match(page, "name=\"([^\"]*PaymentMethodRadioButtonList)\"").Groups[1].Value] = "3"; f["__EVENTTARGET"] = f.Keys.First(k => k.EndsWith("$PaymentMethodRadioButtonList")); });
+            page = Submit(checkout, page, f =>
+            {
+                Set(f, "$CreditCardNumberTextBox", "4111111111111111"); Set(f, "$CreditCardVerificationNumberTextBox", "123");
+                Set(f, "$ExpirationMonthDropDownList", "12"); Set(f, "$ExpirationYearTextBox", (DateTime.Now.Year + 2).ToString());
+                f[Regex.Match(page, "name=\"([^\"]*PlaceOrderDnnRadButton)\"").Groups[1].Value] = "Place order";
+            });
+            Assert.Contains("Order Confirmation", page);
+            string last = "FROM SolmeTec_SalesOrder WHERE SalesOrderID = (SELECT MAX(SalesOrderID) FROM SolmeTec_SalesOrder WHERE SalesOrderNumber IS NOT NULL)";
+            string number = host.Scalar("SELECT SalesOrderNumber " + last), guid = host.Scalar("SELECT SalesOrderGUID " + last);
+
+            // The order history lists it with its line; its GUID opens the order itself.
+            var list = CallService("GET", "ManageOrder/ViewModel?salesOrderPageViewSize=1000", 21, 14);
+            Assert.Equal(HttpStatusCode.OK, list.Status);
+            Assert.Contains("\"SalesOrderNumber\":\"" + number + "\"", list.Body);
+            Assert.Contains("\"Name\":\"Green tea\"", list.Body);
+            var detail = CallService("GET", "ManageOrder/ViewModel?salesOrderGUID=" + guid, 21, 14);
+            Assert.Contains("\"ListView\":false", detail.Body);
+            Assert.Contains("\"SalesOrderNumber\":\"" + number + "\"", detail.Body);
+
+            // An order that is not the user's is refused, and the service answers only its own module.
+            Assert.Equal(HttpStatusCode.BadRequest, CallService("GET", "ManageOrder/ViewModel?salesOrderGUID=" + Guid.NewGuid(), 21, 14).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, CallService("GET", "ManageOrder/ViewModel", 22, 14).Status);
+        }
+
+        [Fact]
+        public void AFavoriteIsAddedListedAndRemoved()
+        {
+            StockStore();
+            host.Get(AccountPage); // the page gives the anti-forgery token
+            string product = host.Scalar("SELECT MAX(ProductID) FROM SolmeTec_Product");
+            string body = "{\"ProductID\":" + product + "}";
+
+            // Without the page's token the write is refused; with it, posting twice keeps one favourite.
+            Assert.Equal(HttpStatusCode.Unauthorized, CallService("POST", "Favorite/Product", 22, 14, body, token: false).Status);
+            Assert.Equal(HttpStatusCode.OK, CallService("POST", "Favorite/Product", 22, 14, body).Status);
+            Assert.Equal(HttpStatusCode.OK, CallService("POST", "Favorite/Product", 22, 14, body).Status);
+            Assert.Equal("1", host.Scalar("SELECT COUNT(*) FROM SolmeTec_Favorite WHERE UserID = 1 AND ProductID = " + product));
+            string model = CallService("GET", "ManageFavorite/ViewModel", 22, 14).Body;
+            Assert.Contains("\"ProductID\":" + product + ",\"Product\":{\"ProductID\":" + product + ",\"Name\":\"Green tea\"", model);
+            // An unknown product is refused as an anonymous caller is.
+            Assert.Equal(HttpStatusCode.Unauthorized, CallService("POST", "Favorite/Product", 22, 14, "{\"ProductID\":-5}").Status);
+
+            Assert.Equal(HttpStatusCode.OK, CallService("DELETE", "Favorite/Product", 22, 14, body).Status);
+            Assert.Contains("\"Favorites\":[]", CallService("GET", "ManageFavorite/ViewModel", 22, 14).Body);
+        }
+
+        [Fact]
+        public void TheProductServicesFindTheStockedProduct()
+        {
+            StockStore();
+            string product = host.Scalar("SELECT MAX(ProductID) FROM SolmeTec_Product");
+
+            var variants = CallService("POST", "ProductVariants/Search", 13, 10, "{\"ProductID\":" + product + "}");
+            Assert.Equal(HttpStatusCode.OK, variants.Status);
+            Assert.Contains("\"SKU\":\"TEA-GREEN\"", variants.Body);
+            Assert.Contains("\"CombinedSellingPrice\":8.0", variants.Body);
+
+            // The lookup answers the store's admin module by name, and no storefront module.
+            var lookup = CallService("POST", "Products/Lookup", 9, 8, "{\"Query\":\"Green tea\",\"MaxItems\":10}");
+            Assert.Contains("\"ProductID\":" + product + ",\"Name\":\"Green tea\"", lookup.Body);
+            Assert.Equal(HttpStatusCode.Unauthorized, CallService("POST", "Products/Lookup", 13, 10, "{\"Query\":\"Green tea\",\"MaxItems\":10}").Status);
+        }
+
+        [Fact]
+        public void AWishListLineIsSavedForTheUser()
+        {
+            StockStore();
+            host.Get(AccountPage);
+            string variant = host.Scalar("SELECT MAX(ProductVariantID) FROM SolmeTec_ProductVariant");
+
+            var saved = CallService("POST", "WishListDetail/WishListDetail", 13, 10, "{\"ProductVariantID\":" + variant + ",\"DesiredQuantity\":3}");
+            Assert.Equal(HttpStatusCode.OK, saved.Status);
+            string id = Regex.Match(saved.Body, "\"WishListDetailID\":(\\d+)").Groups[1].Value;
+            Assert.Equal("3|" + variant + "|1", host.Scalar("SELECT d.DesiredQuantity || '|' || d.ProductVariantID || '|' || w.UserID FROM SolmeTec_WishListDetail d JOIN SolmeTec_WishList w ON w.WishListID = d.WishListID WHERE d.WishListDetailID = " + id));
+        }
+
+        /// <summary>The user's funds (the admin's fund screen is another job, so the row is put in the table);
+        /// the account page renders the favourite and fund views that load these models.</summary>
+        [Fact]
+        public void ManageFundAnswersWithTheUsersFunds()
+        {
+            string now = "'" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            host.Execute("INSERT INTO SolmeTec_Fund (PortalID, UserID, Deleted, Amount, Status, CreateDate, UpdateDate) VALUES (0, 1, 0, 25.5, 1, " + now + ", " + now + "), (0, 1, 1, 40, 1, " + now + ", " + now + ")");
+            string fund = host.Scalar("SELECT MAX(FundID) - 1 FROM SolmeTec_Fund");
+            try
+            {
+                string model = CallService("GET", "ManageFund/ViewModel", 23, 14).Body;
+                Assert.Contains("{\"FundID\":" + fund + ",\"Amount\":25.5", model);
+                Assert.DoesNotContain("\"Amount\":40", model);
+
+                string page = host.Get(AccountPage);
+                Assert.DoesNotContain("Unable to render Display Template", page);
+                Assert.Contains("id=\"ManageFavoriteView22\"", page);
+                Assert.Contains("\"/DesktopModules/SolmeTec/API/ManageFund/ViewModel\"", page);
+            }
+            finally
+            {
+                host.Execute("DELETE FROM SolmeTec_Fund WHERE UserID = 1");
+            }
+        }
+    }
+}
