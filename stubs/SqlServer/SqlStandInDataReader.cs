@@ -44,8 +44,25 @@ namespace SqlServer.StandIn
         public override string GetName(int ordinal) { return inner.GetName(ordinal); }
         public override int GetOrdinal(string name) { return inner.GetOrdinal(name); }
         public override string GetDataTypeName(int ordinal) { return inner.GetDataTypeName(ordinal); }
-        public override Type GetFieldType(int ordinal) { return inner.GetFieldType(ordinal); }
-        public override DataTable GetSchemaTable() { return inner.GetSchemaTable(); }
+        public override Type GetFieldType(int ordinal) { return IsIdentity(ordinal) ? typeof(int) : inner.GetFieldType(ordinal); }
+
+        public override DataTable GetSchemaTable()
+        {
+            var table = inner.GetSchemaTable();
+            if (table != null && table.Columns.Contains("DataType"))
+                for (int i = 0; i < table.Rows.Count && i < FieldCount; i++)
+                    if (IsIdentity(i)) table.Rows[i]["DataType"] = typeof(int);
+            return table;
+        }
+
+        /// <summary>
+        /// An int IDENTITY column is SQLite's INTEGER rowid alias (the only columns the scripts declare
+        /// INTEGER): it is an int, as on SQL Server, also where the results are buffered in a DataTable.
+        /// </summary>
+        private bool IsIdentity(int ordinal)
+        {
+            return string.Equals(inner.GetDataTypeName(ordinal), "INTEGER", StringComparison.OrdinalIgnoreCase);
+        }
         public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
 
         public override bool IsDBNull(int ordinal) { return inner.IsDBNull(ordinal); }

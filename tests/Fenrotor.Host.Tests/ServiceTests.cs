@@ -38,12 +38,11 @@ namespace Fenrotor.Host.Tests
                 return (response.StatusCode, reader.ReadToEnd());
         }
 
-        [Fact]
-        public void ACustomersPaidOrderAppearsUnderManageOrder()
+        /// <summary>Places an order with a card, as the purchase test does; returns its number and GUID.</summary>
+        private (string Number, string Guid) BuyWithACard()
         {
-            StockStore();
-            AddToCart(1);
             const string checkout = "Default.aspx?tabid=12";
+            AddToCart(1);
             string page = ReviewOrder("Note");
             page = Submit(checkout, page, f => { f[Regex.Match(page, "name=\"([^\"]*PaymentMethodRadioButtonList)\"").Groups[1].Value] = "3"; f["__EVENTTARGET"] = f.Keys.First(k => k.EndsWith("$PaymentMethodRadioButtonList")); });
             page = Submit(checkout, page, f =>
@@ -54,11 +53,20 @@ namespace Fenrotor.Host.Tests
             });
             Assert.Contains("Order Confirmation", page);
             string last = "FROM SolmeTec_SalesOrder WHERE SalesOrderID = (SELECT MAX(SalesOrderID) FROM SolmeTec_SalesOrder WHERE SalesOrderNumber IS NOT NULL)";
-            string number = host.Scalar("SELECT SalesOrderNumber " + last), guid = host.Scalar("SELECT SalesOrderGUID " + last);
+            return (host.Scalar("SELECT SalesOrderNumber " + last), host.Scalar("SELECT SalesOrderGUID " + last));
+        }
 
-            // The order history lists it with its line; its GUID opens the order itself.
+        [Fact]
+        public void ACustomersPaidOrdersAppearUnderManageOrder()
+        {
+            StockStore();
+            var first = BuyWithACard();
+            var (number, guid) = BuyWithACard();
+
+            // The order history lists both with their lines; a GUID opens the order itself.
             var list = CallService("GET", "ManageOrder/ViewModel?salesOrderPageViewSize=1000", 21, 14);
             Assert.Equal(HttpStatusCode.OK, list.Status);
+            Assert.Contains("\"SalesOrderNumber\":\"" + first.Number + "\"", list.Body);
             Assert.Contains("\"SalesOrderNumber\":\"" + number + "\"", list.Body);
             Assert.Contains("\"Name\":\"Green tea\"", list.Body);
             var detail = CallService("GET", "ManageOrder/ViewModel?salesOrderGUID=" + guid, 21, 14);
@@ -122,8 +130,31 @@ namespace Fenrotor.Host.Tests
             Assert.Equal("3|" + variant + "|1", host.Scalar("SELECT d.DesiredQuantity || '|' || d.ProductVariantID || '|' || w.UserID FROM SolmeTec_WishListDetail d JOIN SolmeTec_WishList w ON w.WishListID = d.WishListID WHERE d.WishListDetailID = " + id));
         }
 
+        /// <summary>A walk-in sale at the sales register: a new sale, a line, a cash payment, then place order.</summary>
+        [Fact]
+        public void TheSalesRegisterSellsForCash()
+        {
+            StockStore();
+            host.Get(AccountPage);
+            string variant = host.Scalar("SELECT MAX(ProductVariantID) FROM SolmeTec_ProductVariant");
+
+            string sale = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":1}").Body;
+            string id = Regex.Match(sale, "\"SalesOrderID\":(\\d+)").Groups[1].Value, guid = Regex.Match(sale, "\"SalesOrderGUID\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesOrderDetail", 25, 14, "{\"SalesOrderID\":" + id + ",\"ProductVariantID\":" + variant + ",\"Quantity\":2}").Status);
+            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesPayment", 25, 14, "{\"SalesOrderID\":" + id + ",\"PaymentMethod\":9,\"Amount\":16,\"TransactionType\":\"Purchase\"}").Status);
+            CallService("PUT", "SalesRegister/SalesOrderSet", 25, 14, "{\"SalesOrderGUID\":\"" + guid + "\",\"Operation\":\"PlaceOrder\"}");
+
+            string number = host.Scalar("SELECT SalesOrderNumber FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id);
+            Assert.NotEqual("", number);
+            Assert.Equal("16|16", host.Scalar("SELECT CAST(TotalAmount AS INTEGER) || '|' || CAST(TotalPaymentReceived AS INTEGER) FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id));
+            string model = CallService("GET", "SalesRegister/ViewModel?salesOrderNumber=" + number, 25, 14).Body;
+            Assert.Contains("\"SalesOrderGUID\":\"" + guid + "\",\"Status\"", model);
+            // The register is the store's own module's: a storefront module may not call it.
+            Assert.Equal(HttpStatusCode.Unauthorized, CallService("GET", "SalesRegister/ViewModel", 22, 14).Status);
+        }
+
         /// <summary>The user's funds (the admin's fund screen is another job, so the row is put in the table);
-        /// the account page renders the favourite and fund views that load these models.</summary>
+        /// the account page renders the favourite, fund and sales register views that load these models.</summary>
         [Fact]
         public void ManageFundAnswersWithTheUsersFunds()
         {
@@ -139,6 +170,7 @@ namespace Fenrotor.Host.Tests
                 string page = host.Get(AccountPage);
                 Assert.DoesNotContain("Unable to render Display Template", page);
                 Assert.Contains("id=\"ManageFavoriteView22\"", page);
+                Assert.Contains("id=\"SalesRegisterView25\"", page);
                 Assert.Contains("\"/DesktopModules/SolmeTec/API/ManageFund/ViewModel\"", page);
             }
             finally

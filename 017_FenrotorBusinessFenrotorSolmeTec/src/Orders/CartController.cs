@@ -206,6 +206,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 salesOrder.BillingLastName = salesOrder.ShippingLastName = user.LastName;
                 salesOrder.BillingEmail = salesOrder.ShippingEmail = user.Email;
             }
+            // A walk-in sale is the sales register's working order from the start (its lines are
+            // posted to its id), so it is saved at once; a cart is saved with its first line.
+            if (originType == SalesOrderOriginType.WalkIn)
+                new SalesOrderController().Insert(salesOrder);
             return salesOrder;
         }
 
@@ -280,6 +284,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             CalculateSalesOrderDetail(salesOrderDetail, salesOrder, user, userHostAddress, portalID);
             if (calculate)
                 CalculateAll(salesOrderSet, GetSalesPaymentsFromSession(portalID), user, userHostAddress, portalID);
+            else if (salesOrder.SalesOrderID != 0)
+                new SalesOrderController().Update(salesOrder);
             return new List<SalesOrderDetail> { salesOrderDetail };
         }
 
