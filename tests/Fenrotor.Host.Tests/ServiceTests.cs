@@ -73,6 +73,22 @@ namespace Fenrotor.Host.Tests
             Assert.Contains("\"ListView\":false", detail.Body);
             Assert.Contains("\"SalesOrderNumber\":\"" + number + "\"", detail.Body);
 
+            // Email sends its receipt again; Reorder copies the lines of products counted in units to the cart.
+            host.Get(AccountPage);
+            string body = "{\"SalesOrderGUID\":\"" + guid + "\"}";
+            Assert.Equal(HttpStatusCode.OK, CallService("PUT", "ManageOrder/Email", 21, 14, body).Status);
+            Assert.Contains(Directory.GetFiles(Path.Combine(host.HostDir, "App_Data", "Mail"), "*.eml").Select(File.ReadAllText), m => m.Contains("Subject: Store order " + number));
+            try
+            {
+                host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 1; UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3");
+                Assert.Equal(HttpStatusCode.OK, CallService("PUT", "ManageOrder/Reorder", 21, 14, body).Status);
+                Assert.Equal("1", host.Scalar("SELECT COUNT(*) FROM SolmeTec_SalesOrderDetail d JOIN SolmeTec_SalesOrder o ON o.SalesOrderID = d.SalesOrderID WHERE o.Status = 3 AND o.UserID = 1 AND d.SKU = 'TEA-GREEN'"));
+            }
+            finally
+            {
+                host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 0; UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3");
+            }
+
             // An order that is not the user's is refused, and the service answers only its own module.
             Assert.Equal(HttpStatusCode.BadRequest, CallService("GET", "ManageOrder/ViewModel?salesOrderGUID=" + Guid.NewGuid(), 21, 14).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, CallService("GET", "ManageOrder/ViewModel", 22, 14).Status);
@@ -98,6 +114,10 @@ namespace Fenrotor.Host.Tests
 
             Assert.Equal(HttpStatusCode.OK, CallService("DELETE", "Favorite/Product", 22, 14, body).Status);
             Assert.Contains("\"Favorites\":[]", CallService("GET", "ManageFavorite/ViewModel", 22, 14).Body);
+            // Products clears them all.
+            CallService("POST", "Favorite/Product", 22, 14, body);
+            Assert.Equal(HttpStatusCode.OK, CallService("DELETE", "Favorite/Products", 22, 14).Status);
+            Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM SolmeTec_Favorite WHERE UserID = 1"));
         }
 
         [Fact]

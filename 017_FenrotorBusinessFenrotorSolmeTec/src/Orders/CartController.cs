@@ -238,6 +238,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public List<SalesOrderDetail> AddProductToCart(int portalID, ProductVariant productVariant, ProductPart productPart, int quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, XElement extension, UserInfo user, string userHostAddress, SalesOrderSet salesOrderSet, SalesOrderDetail parentSalesOrderDetail, bool calculate = true)
         {
             var salesOrder = salesOrderSet.SalesOrder;
+            if (salesOrder.SalesOrderID == 0 && salesOrder.Status == Global.SalesOrderStatusType.Cart)
+            {
+                // An empty cart (as GetSalesOrderSetFromCart gives it, e.g. for a reorder) is saved
+                // with its first line, as above.
+                salesOrder.UserHostAddress = userHostAddress;
+                new SalesOrderController().Insert(salesOrder);
+                SetCartGuid(portalID, salesOrder.SalesOrderGUID);
+            }
             SalesOrderDetail salesOrderDetail = null;
             if (productPart == null && parentSalesOrderDetail == null && extension == null && !bookingStartDate.HasValue)
             {

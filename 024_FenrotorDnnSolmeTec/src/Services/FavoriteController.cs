@@ -5,6 +5,7 @@ using Fenrotor.Business.Fenrotor.SolmeTec;
 using Fenrotor.Dnn.SolmeTec.Data;
 
 using System;
+using System.Linq;
 using System.Net.Http.Headers;
 using System.Web.Http;
 
@@ -135,8 +136,9 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                 var favoriteController = new BusinessFavoriteController();
                 // This reads the uncached list, unlike the cached lookup used when posting, and
                 // deletes one favorite at a time; if a delete throws, earlier deletes stay done
-                // and the caller gets an error.
-                foreach (var favorite in favoriteController.GetFavoritesByUser(UserInfo.UserID))
+                // and the caller gets an error. The list is read in full first: a delete may not
+                // run while the query's reader is open on the same connection.
+                foreach (var favorite in favoriteController.GetFavoritesByUser(UserInfo.UserID).ToList())
                 {
                     favoriteController.Delete(favorite);
                 }
