@@ -206,6 +206,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 salesOrder.BillingLastName = salesOrder.ShippingLastName = user.LastName;
                 salesOrder.BillingEmail = salesOrder.ShippingEmail = user.Email;
             }
+            // A walk-in sale is the sales register's working order from the start (its lines are
+            // posted to its id), so it is saved at once; a cart is saved with its first line.
+            if (originType == SalesOrderOriginType.WalkIn)
+                new SalesOrderController().Insert(salesOrder);
             return salesOrder;
         }
 
@@ -234,6 +238,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public List<SalesOrderDetail> AddProductToCart(int portalID, ProductVariant productVariant, ProductPart productPart, int quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, XElement extension, UserInfo user, string userHostAddress, SalesOrderSet salesOrderSet, SalesOrderDetail parentSalesOrderDetail, bool calculate = true)
         {
             var salesOrder = salesOrderSet.SalesOrder;
+            if (salesOrder.SalesOrderID == 0 && salesOrder.Status == Global.SalesOrderStatusType.Cart)
+            {
+                // An empty cart (as GetSalesOrderSetFromCart gives it, e.g. for a reorder) is saved
+                // with its first line, as above.
+                salesOrder.UserHostAddress = userHostAddress;
+                new SalesOrderController().Insert(salesOrder);
+                SetCartGuid(portalID, salesOrder.SalesOrderGUID);
+            }
             SalesOrderDetail salesOrderDetail = null;
             if (productPart == null && parentSalesOrderDetail == null && extension == null && !bookingStartDate.HasValue)
             {
@@ -280,6 +292,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             CalculateSalesOrderDetail(salesOrderDetail, salesOrder, user, userHostAddress, portalID);
             if (calculate)
                 CalculateAll(salesOrderSet, GetSalesPaymentsFromSession(portalID), user, userHostAddress, portalID);
+            else if (salesOrder.SalesOrderID != 0)
+                new SalesOrderController().Update(salesOrder);
             return new List<SalesOrderDetail> { salesOrderDetail };
         }
 
