@@ -149,8 +149,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
-        /// The URL of the current page with the given query parameters; the second collection is
-        /// added after the first.
+        /// The URL of the current page with the given query parameters; the second collection adds
+        /// the keys the first lacks.
         /// </summary>
         public static string RouteUrl(NameValueCollection parameters)
         {
@@ -176,7 +176,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             {
                 if (collection == null) continue;
                 foreach (string key in collection.AllKeys)
+                {
+                    // The page's own query (additionalParameters) gives way to the new values and to the tab NavigateURL sets.
+                    if (key == null || (collection == additionalParameters && (parameters[key] != null || key.Equals("tabid", StringComparison.OrdinalIgnoreCase)))) continue;
                     pairs.Add(key + QueryStringValueDelimiter + System.Web.HttpUtility.UrlEncode(collection[key]));
+                }
             }
 
             var portalSettings = PortalSettings.Current;

@@ -107,7 +107,7 @@
       <asp:DropDownList ID="CountryDropDownList" runat="server" OnSelectedIndexChanged="CountryDropDownList_SelectedIndexChanged" AutoPostBack="true" />
       <dnn:LabelControl ID="StreetLabelControl" runat="server" Text="Street" ControlName="StreetTextBox" />
       <asp:RequiredFieldValidator ID="StreetRequiredFieldValidator" runat="server" ControlToValidate="StreetTextBox" Display="Dynamic" ErrorMessage="*" />
-      <asp:RegularExpressionValidator ID="StreetRegularExpressionValidator" runat="server" ControlToValidate="StreetTextBox" Display="Dynamic" ErrorMessage="*" />
+      <asp:RegularExpressionValidator ID="StreetRegularExpressionValidator" runat="server" ControlToValidate="StreetTextBox" Display="Dynamic" ErrorMessage="*" ValidationExpression="^[\s\S]{0,250}$" />
       <asp:TextBox ID="StreetTextBox" runat="server" />
       <dnn:LabelControl ID="CityLabelControl" runat="server" Text="City" ControlName="CityTextBox" />
       <asp:RequiredFieldValidator ID="CityRequiredFieldValidator" runat="server" ControlToValidate="CityTextBox" Display="Dynamic" ErrorMessage="*" />

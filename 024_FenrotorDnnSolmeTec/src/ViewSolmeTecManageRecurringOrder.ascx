@@ -60,7 +60,7 @@
       <asp:DropDownList ID="ShippingCountryDropDownList" runat="server" OnSelectedIndexChanged="ShippingCountryDropDownList_SelectedIndexChanged" AutoPostBack="true" />
       <dnn:LabelControl ID="ShippingStreetLabelControl" runat="server" Text="ShippingStreet" ControlName="ShippingStreetTextBox" />
       <asp:RequiredFieldValidator ID="ShippingStreetRequiredFieldValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" />
-      <asp:RegularExpressionValidator ID="ShippingStreetRegularExpressionValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" />
+      <asp:RegularExpressionValidator ID="ShippingStreetRegularExpressionValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" ValidationExpression="^[\s\S]{0,250}$" />
       <asp:TextBox ID="ShippingStreetTextBox" runat="server" />
       <dnn:LabelControl ID="ShippingCityLabelControl" runat="server" Text="ShippingCity" ControlName="ShippingCityTextBox" />
       <asp:RequiredFieldValidator ID="ShippingCityRequiredFieldValidator" runat="server" ControlToValidate="ShippingCityTextBox" Display="Dynamic" ErrorMessage="*" />

@@ -65,7 +65,7 @@
       <asp:DropDownList ID="ShippingCountryDropDownList" runat="server" OnSelectedIndexChanged="ShippingCountryDropDownList_SelectedIndexChanged" AutoPostBack="true" />
       <dnn:LabelControl ID="ShippingStreetLabelControl" runat="server" Text="ShippingStreet" ControlName="ShippingStreetTextBox" />
       <asp:RequiredFieldValidator ID="ShippingStreetRequiredFieldValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" />
-      <asp:RegularExpressionValidator ID="ShippingStreetRegularExpressionValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" />
+      <asp:RegularExpressionValidator ID="ShippingStreetRegularExpressionValidator" runat="server" ControlToValidate="ShippingStreetTextBox" Display="Dynamic" ErrorMessage="*" ValidationExpression="^[\s\S]{0,250}$" />
       <asp:TextBox ID="ShippingStreetTextBox" runat="server" />
       <dnn:LabelControl ID="ShippingCityLabelControl" runat="server" Text="ShippingCity" ControlName="ShippingCityTextBox" />
       <asp:RequiredFieldValidator ID="ShippingCityRequiredFieldValidator" runat="server" ControlToValidate="ShippingCityTextBox" Display="Dynamic" ErrorMessage="*" />
@@ -96,8 +96,8 @@
     <asp:TemplateField HeaderText="Product"><ItemTemplate><asp:HyperLink ID="ProductHyperLink" runat="server" NavigateUrl='<%# Eval("ProductDetailUrl") %>' Text='<%# Eval("ProductNameText") %>' /> <%# Eval("ProductOptionNameHtml") %> <%# Eval("PriceHtml") %></ItemTemplate></asp:TemplateField>
     <asp:TemplateField HeaderText="Desired quantity"><ItemTemplate><telerik:RadNumericTextBox ID="DesiredQuantityTextBox" runat="server" Text='<%# Eval("DesiredQuantity") %>' /></ItemTemplate></asp:TemplateField>
     <asp:TemplateField HeaderText="Order"><ItemTemplate><telerik:RadNumericTextBox ID="OrderQuantityTextBox" runat="server" Text='<%# Eval("OrderQuantityDefaultValue") %>' Visible='<%# Eval("OrderQuantityVisible").Equals(true) %>' />
-      <asp:LinkButton ID="AddToCartLinkButton" runat="server" CommandName="AddToCart" CommandArgument='<%# Eval("ProductVariantID") %>' CausesValidation="false" Text='<%# Eval("AddToCartText") %>' Visible='<%# Eval("AddToCartVisible").Equals(true) %>' />
-      <asp:LinkButton ID="BuyNowLinkButton" runat="server" CommandName="BuyNow" CommandArgument='<%# Eval("ProductVariantID") %>' CausesValidation="false" Text="Buy now" Visible='<%# Eval("BuyNowVisible").Equals(true) %>' />
+      <asp:LinkButton ID="AddToCartLinkButton" runat="server" CommandName="1" CommandArgument='<%# Eval("ProductVariantID") %>' CausesValidation="false" Text="Add to cart" Visible='<%# Eval("AddToCartVisible").Equals(true) %>' />
+      <asp:LinkButton ID="BuyNowLinkButton" runat="server" CommandName="2" CommandArgument='<%# Eval("ProductVariantID") %>' CausesValidation="false" Text="Buy now" Visible='<%# Eval("BuyNowVisible").Equals(true) %>' />
       <asp:LinkButton ID="DeleteLinkButton" runat="server" CommandName="Delete" CausesValidation="false" Text="Remove" /></ItemTemplate></asp:TemplateField>
   </Columns>
       </asp:GridView>

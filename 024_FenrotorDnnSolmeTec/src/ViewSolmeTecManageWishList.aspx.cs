@@ -557,6 +557,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     dataTable.Columns.Add("OrderQuantityMax");
                     dataTable.Columns.Add("OrderQuantityDefaultValue");
                     dataTable.Columns.Add("OrderQuantityVisible", typeof(bool));
+                    dataTable.Columns.Add("OrderQuantityRowVisible", typeof(bool));
                     dataTable.Columns.Add("OrderQuantityReadOnly", typeof(bool));
                     dataTable.Columns.Add("OrderQuantityEnabled", typeof(bool));
                     dataTable.Columns.Add("InventoryVisible", typeof(bool));
@@ -566,7 +567,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     dataTable.Columns.Add("AddToCartVisible", typeof(bool));
                     dataTable.Columns.Add("AddToCartText");
                     dataTable.Columns.Add("AddToCartEnabled", typeof(bool));
-                    dataTable.Columns.Add("BuyNowVisible", typeof(bool));
+                    dataTable.Columns.Add("BuyNowVisible", typeof(bool)).DefaultValue = false; // no row sets it before it is read below
                     dataTable.Columns.Add("BuyNowText");
                     dataTable.Columns.Add("BuyNowEnabled", typeof(bool));
 

@@ -355,7 +355,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         /// <summary>
         /// Stores a payment method with the gateway (a profile) and keeps its hint; the card or
-        /// account number is not kept here once the gateway holds it.
+        /// account number is not kept here once the gateway holds it. The caller saves the row.
         /// </summary>
         public bool CreatePayment(UserPayment userPayment, int portalID)
         {
@@ -393,13 +393,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 userPayment.CreditCardNumber = null;
                 userPayment.CreditCardCvv = null;
             }
-            var now = DateTime.Now;
             if (userPayment.UserPaymentGUID == Guid.Empty)
                 userPayment.UserPaymentGUID = Guid.NewGuid();
             userPayment.PortalID = portalID;
-            userPayment.CreateDate = now;
-            userPayment.UpdateDate = now;
-            Insert(userPayment);
             return true;
         }
 
