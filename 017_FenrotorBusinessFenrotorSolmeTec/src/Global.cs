@@ -816,18 +816,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductDetail = "Fenrotor.Dnn.SolmeTec.ProductDetail";
 			public const string ProductFilter = "ProductFilter";
 			public const string ProductList = "ProductList";
-			public const string ProductSelection = "ProductSelection";
 			public const string WishList = "WishList";
-		}
-
-		public static class ModuleMessageNames
-		{
-			public const string FuseDataTable = "FuseDataTable";
-		}
-
-		public static class ModuleMessageTargets
-		{
-			public const string ModifyProductFilterItems = "ModifyProductFilterItems";
 		}
 
 		public static class ModuleSettingKeys

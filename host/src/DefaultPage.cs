@@ -14,6 +14,7 @@ using System.Web.UI.WebControls;
 using DotNetNuke.Common;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Actions;
+using DotNetNuke.Entities.Modules.Communications;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using SiteStore = DotNetNuke.StandIn.Site;
@@ -75,6 +76,8 @@ namespace Fenrotor.Host
 
             foreach (var module in modules)
                 AddModule(module, module.Controls[key], settings, user);
+            // As DNN's skin: the modules that send messages are joined to those that listen.
+            ModuleCommunicate.Connect(ContentPane.Controls.OfType<Panel>().Select(p => p.Controls[p.Controls.Count - 1]));
         }
 
         /// <summary>The module's control in its container, with DNN's Update button for settings and its actions for editors.</summary>

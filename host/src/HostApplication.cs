@@ -28,6 +28,10 @@ namespace Fenrotor.Host
             // Users, settings and the schedule are kept in DNN's tables from here on (DotNetNuke.sql).
             SiteStore.UseDatabase();
             SiteFile.LoadAccounts(sitePath);
+            // DNN's lists hold each country's regions ("Region" under "Country.<code>"): the store's
+            // checkouts name their subdivisions from them.
+            foreach (var subdivision in Fenrotor.Globalization.Subdivision.GetSubdivisions())
+                new DotNetNuke.Common.Lists.ListController().AddListEntry(new DotNetNuke.Common.Lists.ListEntryInfo { ListName = "Region", Value = subdivision.IsoCode, Text = subdivision.Name, ParentKey = "Country." + subdivision.CountryIsoAlpha2Code, PortalID = -1 });
             MapServiceRoutes();
             GlobalConfiguration.Configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IHttpControllerSelector), new NamespaceControllerSelector(GlobalConfiguration.Configuration));
             GlobalConfiguration.Configuration.EnsureInitialized();

@@ -125,7 +125,8 @@ namespace Telerik.Web.UI
 
     public class GridGroupHeaderItem : GridItem
     {
-        public GridGroupHeaderItem(int itemIndex) : base(null, itemIndex)
+        /// <summary>The data item is the group's row: its select fields' values under their aliases.</summary>
+        public GridGroupHeaderItem(int itemIndex, object dataItem) : base(dataItem, itemIndex)
         {
             DataCell = new TableCell();
             Cells.Add(DataCell);
@@ -180,7 +181,8 @@ namespace Telerik.Web.UI
             var table = new Table { CssClass = "rgMasterTable" };
             Controls.Add(table);
             var columns = MasterTableView.Columns.Where(c => c.Visible).ToList();
-            var rows = (DataSource as IEnumerable ?? new object[0]).Cast<object>().ToList();
+            // A DataTable (an IListSource) binds through its default view, as data-bound controls do.
+            var rows = ((DataSource is System.ComponentModel.IListSource ? ((System.ComponentModel.IListSource)DataSource).GetList() : DataSource) as IEnumerable ?? new object[0]).Cast<object>().ToList();
             if (MasterTableView.ShowHeader)
             {
                 var header = new GridHeaderItem();
@@ -204,9 +206,12 @@ namespace Telerik.Web.UI
             {
                 if (expression != null && expression.GroupByFields.Count > 0)
                 {
-                    var groupHeader = new GridGroupHeaderItem(index);
-                    groupHeader.DataCell.ColumnSpan = Math.Max(columns.Count, 1);
                     var fields = expression.SelectFields.Count > 0 ? expression.SelectFields : expression.GroupByFields;
+                    var groupRow = new System.Data.DataTable();
+                    foreach (var f in fields) groupRow.Columns.Add(f.FieldAlias ?? f.FieldName, typeof(object));
+                    groupRow.Rows.Add(fields.Select(f => DataBinder.Eval(group.First(), f.FieldName)).ToArray());
+                    var groupHeader = new GridGroupHeaderItem(index, groupRow.DefaultView[0]);
+                    groupHeader.DataCell.ColumnSpan = Math.Max(columns.Count, 1);
                     groupHeader.DataCell.Text = System.Web.HttpUtility.HtmlEncode(string.Join("; ", fields.Select(f =>
                     {
                         object value = DataBinder.Eval(group.First(), f.FieldName);
@@ -218,9 +223,10 @@ namespace Telerik.Web.UI
                 foreach (object row in group)
                 {
                     var item = new GridDataItem(row, index++);
-                    foreach (var column in columns)
+                    // A hidden column's cell is there for the code but not rendered, as in the grid.
+                    foreach (var column in MasterTableView.Columns)
                     {
-                        var cell = new TableCell();
+                        var cell = new TableCell { Visible = column.Visible };
                         column.InitializeCell(cell, row);
                         item.Cells.Add(cell);
                         if (!string.IsNullOrEmpty(column.UniqueName)) item.CellsByName[column.UniqueName] = cell;

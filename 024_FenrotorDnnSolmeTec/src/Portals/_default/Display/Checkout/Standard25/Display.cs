@@ -150,7 +150,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
 
             // Orders that do not require shipping get no repeater row and no radio list.
             var qry = salesOrderSet.SalesOrders.Where(so => so.RequireShipping == true).Select(so => new {
-                ShopName = Fenrotor.Data.Dnn.ContentLocale.GetValue(so.Seller.Name),
+                ShopName = so.SellerID.HasValue ? Fenrotor.Data.Dnn.ContentLocale.GetValue(so.Seller.Name) : "",
                 SalesOrderID = so.SalesOrderID,
                 ShippingRates = so.AvailableShippingMethods.Select(sm => new {
                     ShippingMethodID = sm.ShippingMethodID,

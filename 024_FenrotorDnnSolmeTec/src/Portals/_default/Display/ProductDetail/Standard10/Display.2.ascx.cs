@@ -271,7 +271,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		{
 			// The list is kept per portal in the session, so each portal keeps its own comparison
 			// list.
-			var productComparisonIDs = (List<int>)this.SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "/" + this.PortalId);
+			var productComparisonIDs = (List<int>)this.SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + this.PortalId);
 			if (productComparisonIDs == null)
 			{
 				productComparisonIDs = new List<int>();
@@ -295,7 +295,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 			// Written back every time, so a list created here is stored even when nothing was
 			// changed.
-			this.SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + "/" + this.PortalId, productComparisonIDs);
+			this.SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + this.PortalId, productComparisonIDs);
 		}
 		#endregion
 	}

@@ -59,12 +59,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
         #endregion
 
         /// <summary>
-        /// Reacts only to the product list's FuseDataTable message. The table arrives by reference,
+        /// Reacts only to the product list's message to the filter. The table arrives by reference,
         /// and rows removed here disappear from the list that raised the event.
         /// </summary>
         public void OnRoutedModuleCommunication(object s, ModuleCommunicationEventArgs ev)
         {
-            if ((ev.Sender == Global.ModuleDefinitionNames.ProductList) && (ev.Target == Global.ModuleMessageNames.FuseDataTable))
+            if ((ev.Sender == Global.ModuleDefinitionNames.ProductList) && (ev.Target == Global.ModuleDefinitionNames.ProductFilter))
             {
                 var clientProductFilter = new ClientProductFilter();
                 clientProductFilter.FromQueryString(Request.QueryString.Get(Global.QueryStringKeys.ProductFilter));
@@ -317,7 +317,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
                         // variant fails the filter.
                         if (!productAttributeViewsIsProducts.Contains(productID) && productAttributeViewsIsProductVariants.Intersect(productVariantIDs).Count() == 0)
                         {
-                            var dataRow = dataTable.Select("@ProductID=" + productID).FirstOrDefault();
+                            var dataRow = dataTable.Select("ProductID=" + productID).FirstOrDefault();
 
                             if (dataRow != null)
                             {
@@ -343,7 +343,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
 
                                 if (productAttributeDefinitionsCurrent.Count() == 0)
                                 {
-                                    var dataRow = dataTable.Select("@ProductID=" + productID).FirstOrDefault();
+                                    var dataRow = dataTable.Select("ProductID=" + productID).FirstOrDefault();
 
                                     if (dataRow != null)
                                     {
@@ -360,7 +360,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
 
                                 if (productAttributeDefinitionsCurrent.Count() == 0)
                                 {
-                                    var dataRow = dataTable.Select("@ProductID=" + productID).FirstOrDefault();
+                                    var dataRow = dataTable.Select("ProductID=" + productID).FirstOrDefault();
 
                                     if (dataRow != null)
                                     {
@@ -377,7 +377,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
 
                                 if (productAttributeDefinitionsCurrent.Count() == 0)
                                 {
-                                    var dataRow = dataTable.Select("@ProductID=" + productID).FirstOrDefault();
+                                    var dataRow = dataTable.Select("ProductID=" + productID).FirstOrDefault();
 
                                     if (dataRow != null)
                                     {
@@ -408,7 +408,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
                                 // shared selection ID keeps the product.
                                 if (clientProductFilterItem.Values.Intersect(selectionValues).Count() == 0)
                                 {
-                                    var dataRow = dataTable.Select("@ProductID=" + productID).FirstOrDefault();
+                                    var dataRow = dataTable.Select("ProductID=" + productID).FirstOrDefault();
 
                                     if (dataRow != null)
                                     {

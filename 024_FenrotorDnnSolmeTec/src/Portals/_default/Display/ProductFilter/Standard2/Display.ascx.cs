@@ -58,13 +58,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
         }
         
         /// <summary>
-        /// Reacts only to the product list's ModifyProductFilterItems message. ev.Value must be a
-        /// DataTable with an int "ProductID" column and a decimal "Amount" column. Rows are removed
+        /// Reacts only to the product list's message to the filter. ev.Value must be a
+        /// DataTable with an int "ProductID" column and a decimal "Price" column. Rows are removed
         /// from that table in place, so the sender sees the filtered result.
         /// </summary>
         public void OnRoutedModuleCommunication(object s, DotNetNuke.Entities.Modules.Communications.ModuleCommunicationEventArgs ev)
         {
-            if ((ev.Sender == Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductList) && (ev.Target == Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleMessageTargets.ModifyProductFilterItems))
+            if ((ev.Sender == Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductList) && (ev.Target == Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductFilter))
             {
                 ClientProductFilter clientProductFilter = new ClientProductFilter();
                 // Parses the shopper's current choices from the query string. An absent or empty
@@ -237,7 +237,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                         productAttributeView.ProductAttribute = new ProductAttribute();
                         productAttributeView.ProductAttribute.ProductAttributeDefinitionID = productAttributeDefinition.ProductAttributeDefinitionID;
                         productAttributeView.ProductAttribute.ProductID = (int)priceViewRow["ProductID"];
-                        productAttributeView.ProductAttribute.DecimalValue = (decimal)priceViewRow["Amount"];
+                        productAttributeView.ProductAttribute.DecimalValue = (decimal)priceViewRow["Price"];
                         productAttributeViews.Add(productAttributeView);
                     }
                 }

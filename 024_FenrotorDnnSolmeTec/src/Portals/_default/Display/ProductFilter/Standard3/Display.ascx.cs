@@ -154,7 +154,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
         public void OnRoutedModuleCommunication(object s, DotNetNuke.Entities.Modules.Communications.ModuleCommunicationEventArgs ev)
         {
             // Only the product list's message to this filter is handled. Its value must be a
-            // DataTable with ProductID and ProductCalculatedPrice columns.
+            // DataTable with ProductID and Price columns.
             if (ev.Sender == Global.ModuleDefinitionNames.ProductList && ev.Target == ModuleDefinitionNames.ProductFilter)
             {
                 ClientProductFilter cpff = new ClientProductFilter();
@@ -334,7 +334,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
                         // Price is attached to the product, not to a variant. It comes from the
                         // list row's calculated price, so product-level matching covers it.
                         pa.ProductID = (int)pvr["ProductID"];
-                        pa.DecimalValue = (decimal)pvr["ProductCalculatedPrice"];
+                        pa.DecimalValue = (decimal)pvr["Price"];
 
                         this.productAttributes.Add(pa);
                     }

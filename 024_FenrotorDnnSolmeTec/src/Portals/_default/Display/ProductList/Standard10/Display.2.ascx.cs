@@ -314,7 +314,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 			// display columns are added. Receiving modules see only the base columns.
 			ModuleCommunicationEventArgs message = new ModuleCommunicationEventArgs();
 			message.Sender = Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductList;
-			message.Target = "ProductListDisplay";
+			message.Target = Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductFilter;
 			message.Value = dataSource;
 
 			((ViewSolmeTecProductList)Parent.Parent).RouteInterModuleCommunication(this, message);

@@ -982,7 +982,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 
 			var moduleCommunicationEventArgs = new ModuleCommunicationEventArgs();
 			moduleCommunicationEventArgs.Sender = Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductList;
-			moduleCommunicationEventArgs.Target = "PaypalShippingAddress";
+			moduleCommunicationEventArgs.Target = Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductFilter;
 			// The bound product table is handed to the parent module under the Target name set
 			// above.
 			moduleCommunicationEventArgs.Value = dataTable;

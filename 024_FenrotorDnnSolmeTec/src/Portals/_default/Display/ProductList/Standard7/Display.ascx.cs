@@ -509,7 +509,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
             // ProductSortName holds an integer rank, not text, so a natural sort can be applied
             // with DataView.Sort.
             productsDataTable.Columns.Add("ProductSortName", typeof(int));
-            productsDataTable.Columns.Add("ProductListPrice", typeof(decimal));
+            productsDataTable.Columns.Add("Price", typeof(decimal));
             productsDataTable.Columns.Add("productNameText");
             productsDataTable.Columns.Add("ProductUrl");
             productsDataTable.Columns.Add("ProductImageUrl");
@@ -741,9 +741,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                             productDataRow["priceListPromotionalVisible"] = true;
                             productDataRow["priceListPromotionalLabelVisible"] = true;
                             productDataRow["priceListVisible"] = true;
-                            // ProductListPrice is the numeric price in the display currency and is
-                            // used only for price sorting.
-                            productDataRow["ProductListPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPrice.Value);
+                            // Price is the numeric price in the display currency, for price sorting
+                            // and the product filter.
+                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPrice.Value);
                         }
                         else
                         {
@@ -751,7 +751,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                             productDataRow["PriceListPromotional"] = "";
                             productDataRow["priceListPromotionalLabelVisible"] = false;
                             productDataRow["priceListVisible"] = false;
-                            productDataRow["ProductListPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPrice);
+                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPrice);
                         }
 
                         if (defaultVariant.CombinedMSRP.HasValue)
@@ -998,11 +998,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
             }
             else if (pageViewDisplayOrder == Global.DisplayOrderSorts.PriceHighest)
             {
-                productsDataTable.DefaultView.Sort = "ProductListPrice DESC";
+                productsDataTable.DefaultView.Sort = "Price DESC";
             }
             else if (pageViewDisplayOrder == Global.DisplayOrderSorts.PriceLowest)
             {
-                productsDataTable.DefaultView.Sort = "ProductListPrice ASC";
+                productsDataTable.DefaultView.Sort = "Price ASC";
             }
             else if (pageViewDisplayOrder == Global.DisplayOrderSorts.RatingLowest)
             {
@@ -1018,7 +1018,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 			
 			ModuleCommunicationEventArgs moduleCommunicationEventArgs = new ModuleCommunicationEventArgs();
 			moduleCommunicationEventArgs.Sender = Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductList;
-			moduleCommunicationEventArgs.Target = "ProductDetail";
+			moduleCommunicationEventArgs.Target = Fenrotor.Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.ProductFilter;
 			moduleCommunicationEventArgs.Value = productsDataTable;
             // Assumes the grandparent control is the product list module; any other host throws an
             // invalid-cast error here.

@@ -497,7 +497,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             dataTable.Columns.Add("DisplayOrder", typeof(int));
             dataTable.Columns.Add("Name");
             dataTable.Columns.Add("SortOrder", typeof(int));
-            dataTable.Columns.Add("ProductPrice", typeof(decimal));
+            dataTable.Columns.Add("Price", typeof(decimal));
             dataTable.Columns.Add("ImageUrl");
             dataTable.Columns.Add("NavigateUrl");
             dataTable.Columns.Add("Title");
@@ -766,17 +766,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                         detailDataRow["ShowProductPromotionPriceRow"] = true;
                         detailDataRow["ProductPromotionPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice, v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice);
                         detailDataRow["ProductDiscountPriceRow"] = true;
-                        // ProductPrice is the numeric, currency-converted value that the cost
-                        // sorts use. When a promotion exists, the promotion price drives the sort
-                        // rather than the regular price.
-                        detailDataRow["ProductPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPrice);
+                        // Price is the numeric, currency-converted value that the cost
+                        // sorts and the product filter use. When a promotion exists, the
+                        // promotion price drives them rather than the regular price.
+                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPrice);
                     }
                     else
                     {
                         detailDataRow["ShowProductPromotionPriceRow"] = false;
                         detailDataRow["ProductPromotionPrice"] = "";
                         detailDataRow["ProductDiscountPriceRow"] = "";
-                        detailDataRow["ProductPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, v.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPrice);
+                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, v.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPrice);
                     }
 
                     // Product MSRP
@@ -983,8 +983,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 else dataTable.DefaultView.Sort = "Name Asc";
             }
             else if (pageViewDisplayOrder == "Rating") dataTable.DefaultView.Sort = "Rating Desc";
-            else if (pageViewDisplayOrder == "LowestToHighestCost") dataTable.DefaultView.Sort = "ProductPrice Asc";
-            else if (pageViewDisplayOrder == "HighestToLowestCost") dataTable.DefaultView.Sort = "ProductPrice Desc";
+            else if (pageViewDisplayOrder == "LowestToHighestCost") dataTable.DefaultView.Sort = "Price Asc";
+            else if (pageViewDisplayOrder == "HighestToLowestCost") dataTable.DefaultView.Sort = "Price Desc";
             else if (pageViewDisplayOrder == "LowestToHighestDiscount") dataTable.DefaultView.Sort = "ProductDiscount Asc";
             else if (pageViewDisplayOrder == "HighestToLowestDiscount") dataTable.DefaultView.Sort = "ProductDiscount Desc";
 
@@ -997,8 +997,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             ModuleCommunicationEventArgs moduleCommunicationEventArgs = new ModuleCommunicationEventArgs();
 
             moduleCommunicationEventArgs.Sender = Global.ModuleDefinitionNames.ProductList;
-            moduleCommunicationEventArgs.Target = Global.ModuleDefinitionNames.ProductSelection;
-            // The selection module receives the full sorted table, before the edition and
+            moduleCommunicationEventArgs.Target = Global.ModuleDefinitionNames.ProductFilter;
+            // The filter module receives the full sorted table, before the edition and
             // ProductListResultsMax limits are applied.
             moduleCommunicationEventArgs.Value = dataTable;
 

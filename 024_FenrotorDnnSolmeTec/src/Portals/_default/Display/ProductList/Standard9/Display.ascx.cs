@@ -858,7 +858,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 			ModuleCommunicationEventArgs eventArgs = new ModuleCommunicationEventArgs();
 
 			eventArgs.Sender = Global.ModuleDefinitionNames.ProductList;
-			eventArgs.Target = Global.ModuleDefinitionNames.Category;
+			eventArgs.Target = Global.ModuleDefinitionNames.ProductFilter;
 			// Other modules receive the sorted table before the result cap is applied and before
 			// the detail columns are added. The cast requires this control to sit two levels below
 			// a ViewSolmeTecProductList; anywhere else it throws InvalidCastException.
