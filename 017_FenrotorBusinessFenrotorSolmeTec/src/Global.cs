@@ -343,7 +343,6 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string HEADER_META_KEYWORDS = MetaKeywords;
 			public const string HEADER_META_DESCRIPTION = MetaDescription;
 			// Between a session key and the portal id, as the comparison list is kept elsewhere.
-			public const string POSTFIX = "-";
 			// The container's title labels (plain and heading skins), as the other detail templates name them.
 			public const string VARIANT_TITLE = "lblTitle";
 			public const string VARIANT_TITLE_H1 = "lblPortletTitle";

@@ -340,7 +340,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 						continue;
 					}
 					// load comparison lists and then set if the product is compared
-					var comparelist = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "-" + portal.PortalId);
+					var comparelist = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + portal.PortalId);
 					productVariantModel.IsCompared = comparelist != null && comparelist.Contains(variant.ProductVariantID);
 
 					foreach (var productAttributeView in productAttributeController.GetCachedProductAttributeViewsByProductVariant(variant.PortalID, variant.ProductVariantID))

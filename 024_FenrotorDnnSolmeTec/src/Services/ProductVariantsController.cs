@@ -106,7 +106,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
 
                     // The comparison list is kept per portal in the session. If no list exists,
                     // IsCompared is false.
-                    var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "-" + PortalSettings.PortalId);
+                    var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalSettings.PortalId);
                     productVariant.IsCompared = ((productComparisonList != null) && productComparisonList.Contains(variant.ProductVariantID));
 
                     productVariant.Product.ProductAttributes.AddRange(productAttributeModelController.GetProductAttributeModelsByProductVariant(variant.PortalID, variant.ProductVariantID));

@@ -75,7 +75,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 		{
 			// The key combines the comparison list key with the portal, so each portal keeps its
 			// own list. It must match the key read in BindData.
-			var l = SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + @":CAT:" + PortalId) as List<int>;
+			var l = SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId) as List<int>;
 			if (l == null)
 				return;
 
@@ -84,7 +84,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 			l.Remove(productVariantID);
 			// The list is written back after the change so the session store holds the updated
 			// list.
-			SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + @":CAT:" + PortalId, l);
+			SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + PortalId, l);
 		}
 
 		#region Page_Load
@@ -118,7 +118,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 			productComparisonDataTable.Columns.Add("Column8");
 			// A missing or wrongly typed session value counts as an empty list, which shows the
 			// "missing" label.
-			var productVariantIDs = SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + ":CAT:" + PortalId) as List<int> ?? new List<int>();
+			var productVariantIDs = SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId) as List<int> ?? new List<int>();
 			if (productVariantIDs.Count > 0)
 			{
 				var dataRow = productComparisonDataTable.NewRow();

@@ -334,7 +334,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard
             // The list is kept per portal by adding the portal ID to the session key, so each site
             // in one installation has its own comparison list.
             var productComparisonProductVariantIDs =
-                 (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + "-" + this.PortalId);
+                 (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + this.PortalId);
             // A shopper with no stored list starts from an empty one. It is written to the session
             // at the end either way.
             if (productComparisonProductVariantIDs == null)
@@ -359,7 +359,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard
 
             // Written back even when it was only changed in place, so a newly created list is also
             // stored.
-            SessionStore.SetValue(SessionKeys.ProductComparisonList + "-" +
+            SessionStore.SetValue(SessionKeys.ProductComparisonList +
                 this.PortalId, productComparisonProductVariantIDs);
         }
 

@@ -94,8 +94,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 }
                 else
                 {
-                    var productCategory = new ProductCategoryController().GetCachedProductCategoriesByProduct(PortalId, product.ProductID).FirstOrDefault(pc => pc.Category.Published);
-                    category = productCategory == null ? null : categoryController.GetCategory(productCategory.CategoryID);
+                    // the cached product categories come without their category
+                    category = new ProductCategoryController().GetCachedProductCategoriesByProduct(PortalId, product.ProductID).Select(pc => categoryController.GetCategory(pc.CategoryID)).FirstOrDefault(c => c != null && c.Published);
                 }
                 if (category != null)
                 {

@@ -302,7 +302,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The list is kept in session per portal, so a shopper has a separate comparison list
             // on each site.
-            var productComparisonList = (List<int>)Fenrotor.Dnn.SessionStore.GetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId);
+            var productComparisonList = (List<int>)Fenrotor.Dnn.SessionStore.GetValue(SessionKeys.ProductComparisonList + this.PortalId);
             if (productComparisonList == null)
             {
                 productComparisonList = new List<int>();
@@ -329,7 +329,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             // The list is always written back, even when nothing changed, so a first call also
             // stores an empty list.
-            Fenrotor.Dnn.SessionStore.SetValue(SessionKeys.ProductComparisonList + ControlMethodProductIDArgument + this.PortalId, productComparisonList);
+            Fenrotor.Dnn.SessionStore.SetValue(SessionKeys.ProductComparisonList + this.PortalId, productComparisonList);
         }
     }
 }

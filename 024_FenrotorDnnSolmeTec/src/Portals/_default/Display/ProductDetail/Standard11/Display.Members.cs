@@ -7,11 +7,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     public partial class Display
     {
         /// <summary>
-        /// Between the comparison list's session key and the portal id, as the list is kept elsewhere.
-        /// </summary>
-        private const string ControlMethodProductIDArgument = Global.ControlIDs.POSTFIX;
-
-        /// <summary>
         /// Puts the shown variant first in the session's recently viewed list of this portal (each
         /// variant once, at most ProductShowcaseMaxItems entries).
         /// </summary>

@@ -296,7 +296,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The list is kept per portal by suffixing the portal ID to the session key, so each
             // site in the installation has its own comparison list.
-            var productVariantIDs = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + "_" + this.PortalId);
+            var productVariantIDs = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + this.PortalId);
             if (productVariantIDs == null)
             {
                 productVariantIDs = new List<int>();
@@ -318,7 +318,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
             // The list is written back every time, which also stores a new empty list in the
             // session the first time this runs.
-            SessionStore.SetValue(SessionKeys.ProductComparisonList + "_" + this.PortalId, productVariantIDs);
+            SessionStore.SetValue(SessionKeys.ProductComparisonList + this.PortalId, productVariantIDs);
         }
 
         #endregion

@@ -238,7 +238,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		{
 			// The comparison list is stored per session and per portal. The key joins the shared
 			// list key, a fixed suffix and the portal ID, so each portal keeps its own list.
-			List<int> productComparisonList = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + "-ProductIDStandard" + this.PortalId);
+			List<int> productComparisonList = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + this.PortalId);
 			if (productComparisonList == null)
 				productComparisonList = new List<int>();
 
@@ -256,7 +256,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 			// Write the list back to the session so the add or remove is kept, including when the
 			// list was newly created above.
-			SessionStore.SetValue(SessionKeys.ProductComparisonList + "-ProductIDStandard" + this.PortalId, productComparisonList);
+			SessionStore.SetValue(SessionKeys.ProductComparisonList + this.PortalId, productComparisonList);
 		}
 		#endregion Public Methods
 	}

@@ -261,7 +261,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The key includes the portal ID so each site in the installation keeps its own list
             // within one session.
-            var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "-" + PortalId);
+            var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
 
             if (productComparisonList == null)
                 productComparisonList = new List<int>();
@@ -278,7 +278,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			else
 				productComparisonList.Remove(productVariantID);
             // Written back every time, so a list created here on first use gets stored.
-            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + "-" + PortalId, productComparisonList);
+            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + PortalId, productComparisonList);
         }
 
     }

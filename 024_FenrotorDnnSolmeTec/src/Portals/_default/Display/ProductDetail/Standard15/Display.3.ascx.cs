@@ -280,7 +280,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 		{
 			// The comparison list is kept per portal within the session, so each portal has its
 			// own list.
-			List<Int32> productComparisonList = (List<Int32>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId);
+			List<Int32> productComparisonList = (List<Int32>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
 			if (productComparisonList == null)
 			{
 				productComparisonList = new List<int>();
@@ -299,7 +299,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			{
 				productComparisonList.Remove(productVariantID);
 			}
-			SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId, productComparisonList);
+			SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + PortalId, productComparisonList);
 		}
 	}
 }

@@ -162,7 +162,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 				// The comparison list is stored per portal in the session. If no list exists yet,
 				// the box is left unchecked.
-				List<int> productComparisonList = (List<int>) SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId);
+				List<int> productComparisonList = (List<int>) SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
 				this.ProductComparisonCheckBox.Checked = productComparisonList != null ? productComparisonList.Contains(productVariant.ProductVariantID) : false;
 				this.ProductComparisonCheckBox.Attributes["onclick"] = "ProductComparisonCheckBox_Click(this, " + productVariant.ProductVariantID.ToString() + ");";
 				this.ProductComparisonHyperLink.NavigateUrl = DotNetNuke.Common.Globals.NavigateURL(productComparisonTabID);

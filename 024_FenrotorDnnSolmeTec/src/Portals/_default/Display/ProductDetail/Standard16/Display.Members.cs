@@ -213,7 +213,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         [ControlMethod]
         public void SetProductComparison(int productVariantID, bool include)
         {
-            string key = Global.SessionKeys.ProductComparisonList + "_" + PortalId;
+            string key = Global.SessionKeys.ProductComparisonList + PortalId;
             var productComparisonList = (List<int>)SessionStore.GetValue(key) ?? new List<int>();
             productComparisonList.Remove(productVariantID);
             if (include)

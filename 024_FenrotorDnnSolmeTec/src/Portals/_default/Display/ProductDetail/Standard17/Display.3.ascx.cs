@@ -280,7 +280,7 @@ using Fenrotor.Text;
         {
             // The key includes PortalId so each site keeps its own comparison list within one
             // session. The value is null until something has been stored.
-            var productComparisonList = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "_" + PortalId);
+            var productComparisonList = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + PortalId);
             if (productComparisonList == null)
                 productComparisonList = new List<int>();
 
@@ -303,7 +303,7 @@ using Fenrotor.Text;
                 productComparisonList.Remove(productVariantID);
 
             // Always written back, because the list may have been newly created above.
-            SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "_" + PortalId, productComparisonList);
+            SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + PortalId, productComparisonList);
         }
     }
 }

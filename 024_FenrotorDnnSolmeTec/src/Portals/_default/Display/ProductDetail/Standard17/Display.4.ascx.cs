@@ -159,7 +159,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 ProductComparisonPanel.Visible = true;
                 // The comparison list is kept in the session under a key suffixed with the portal
                 // ID, so each portal has its own list. A missing list leaves the box unchecked.
-                List<int> productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + base.PortalId);
+                List<int> productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + base.PortalId);
                 ProductComparisonCheckBox.Checked = productComparisonList != null && productComparisonList.Contains(productVariant.ProductVariantID);
                 // Toggling runs on the client and posts the variant ID, not the product ID.
                 ProductComparisonCheckBox.Attributes["onclick"] = "TagService.ToggleProduct(" + productVariant.ProductVariantID + ");";

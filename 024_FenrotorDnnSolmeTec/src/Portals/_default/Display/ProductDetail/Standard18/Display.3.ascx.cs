@@ -250,7 +250,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The list is keyed per portal so comparisons on different sites sharing a session
             // stay apart.
-            List<int> productComparisonList = (List<int>)SessionStore.GetValue(StorefrontCommon.Global.SessionKeys.ProductComparisonList + "." + this.PortalId.ToString());
+            List<int> productComparisonList = (List<int>)SessionStore.GetValue(StorefrontCommon.Global.SessionKeys.ProductComparisonList + this.PortalId.ToString());
             if (productComparisonList == null)
             {
                 productComparisonList = new List<int>();
@@ -273,7 +273,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
 
             // The list is always written back, which also stores a newly created empty list.
-            SessionStore.SetValue(StorefrontCommon.Global.SessionKeys.ProductComparisonList + "." + this.PortalId.ToString(), productComparisonList);
+            SessionStore.SetValue(StorefrontCommon.Global.SessionKeys.ProductComparisonList + this.PortalId.ToString(), productComparisonList);
         }
     }
 }

@@ -262,7 +262,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             // The comparison list is kept per site, so each portal's session key has the portal ID
             // appended.
-            List<int> productComparisonList = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + "_" + PortalId.ToString());
+            List<int> productComparisonList = (List<int>)SessionStore.GetValue(SessionKeys.ProductComparisonList + PortalId.ToString());
             if (productComparisonList == null)
             {
                 productComparisonList = new List<int>();
@@ -287,7 +287,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 productComparisonList.Remove(productVariantID);
             }
             // Write the list back every time, so a list created above is stored as well.
-            SessionStore.SetValue(SessionKeys.ProductComparisonList + "_" + PortalId.ToString(), productComparisonList);
+            SessionStore.SetValue(SessionKeys.ProductComparisonList + PortalId.ToString(), productComparisonList);
         }
         #endregion
     }

@@ -124,7 +124,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             if (Configuration.ProductComparisonActive && productComparisonTabID != 0 && productVariant.AllowProductComparison)
             {
                 ProductComparisonPanel.Visible = true;
-                var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId);
+                var productComparisonList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
                 ProductComparisonCheckBox.Checked = productComparisonList != null && productComparisonList.Contains(productVariant.ProductVariantID);
                 ProductComparisonCheckBox.Attributes["onclick"] = "productComparisonCheckboxClicked('" + productVariant.ProductVariantID + "');";
                 ProductComparisonHyperLink.NavigateUrl = Globals.NavigateURL(productComparisonTabID);

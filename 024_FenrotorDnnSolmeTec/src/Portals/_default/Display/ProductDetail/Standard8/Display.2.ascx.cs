@@ -175,7 +175,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                 // The comparison list is stored per portal in session. It is null until something
                 // has been added, which leaves the checkbox unchecked.
                 var productComparisonList = (List<int>)
-                    SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + PortalId);
+                    SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
                 ProductComparisonCheckBox.Checked =
                     productComparisonList != null &&
                     productComparisonList.Contains(productVariant.ProductVariantID);

@@ -143,7 +143,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
         {
             // The key ends in the portal ID, so each site keeps its own comparison list within one
             // session. A missing list is treated as empty.
-            var comparisonList = (List<int>)SessionStore.GetValue( BVSSessionKeys.ProductComparisonList + ControlIDs.POSTFIX + this.PortalId );
+            var comparisonList = (List<int>)SessionStore.GetValue( BVSSessionKeys.ProductComparisonList + this.PortalId );
             if ( comparisonList == null )
             {
                 comparisonList = new List<int>();
@@ -169,7 +169,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
             }
             // The list is written back every time, including on removal and when nothing changed,
             // so the session always holds the current list.
-            SessionStore.SetValue( BVSSessionKeys.ProductComparisonList + ControlIDs.POSTFIX + this.PortalId, comparisonList );
+            SessionStore.SetValue( BVSSessionKeys.ProductComparisonList + this.PortalId, comparisonList );
         }
 
         #region Display Properties

@@ -208,7 +208,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 			Decimal exchangeRate = 1.00M;
 			if (currency != null) exchangeRate = currency.ExchangeRate;
 
-			List<Int32> productComparisonList = (List<Int32>)SessionStore.GetValue(String.Concat(Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList, "_", PortalId));
+			List<Int32> productComparisonList = (List<Int32>)SessionStore.GetValue(String.Concat(Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList, PortalId));
 
 			// Only components that belong to variants of the listed products are kept. They are
 			// keyed by variant ID for the part building and the inventory walk below.

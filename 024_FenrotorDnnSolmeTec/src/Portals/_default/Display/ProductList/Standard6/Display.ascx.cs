@@ -168,7 +168,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 		{
 			// The session key carries the portal id, so each portal in the installation keeps its
 			// own comparison list.
-			var productVariantIDs = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "-" + this.PortalId);
+			var productVariantIDs = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + this.PortalId);
 
 
 			if (productVariantIDs == null)
@@ -196,7 +196,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 
 			// The list is written back even when unchanged, so a null session entry becomes an
 			// empty list after the first call.
-			SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "-" + this.PortalId, productVariantIDs);
+			SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + this.PortalId, productVariantIDs);
 		}
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -555,7 +555,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 
 							var defaultCountryCode = Fenrotor.Business.Fenrotor.SolmeTec.Global.GetDefaultCountry(this.PortalId).IsoAlpha2Code;
 
-							var productComparisonVariantIDs = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + "-" + this.PortalId);
+							var productComparisonVariantIDs = (List<int>)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.ProductComparisonList + this.PortalId);
 
 							IEnumerable<ProductComponent> activeProductComponents;
 							if (Host.PerformanceSetting != DotNetNuke.Common.Globals.PerformanceSettings.NoCaching)

@@ -233,7 +233,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 		[ControlMethod]
 		public void SetProductComparison(int productVariantID, bool include)
 		{
-			List<int> productComparisonProductVariantIDs = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + this.PortalId);
+			List<int> productComparisonProductVariantIDs = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + this.PortalId);
 
 			// The first toggle in a session finds no list, so an empty one is started.
 			if (productComparisonProductVariantIDs == null)
@@ -263,7 +263,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 
             // The list is written back every time, so the removal and eviction changes above
             // persist.
-            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + "_" + this.PortalId, productComparisonProductVariantIDs);
+            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + this.PortalId, productComparisonProductVariantIDs);
 		}
 
 		#endregion
@@ -607,7 +607,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                 // address is known on a list page.
                 string defaultCountryCode = Global.GetDefaultCountry(PortalId).IsoAlpha2Code;
 
-				List<int> productComparisonProductVariantIDs = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "_" + this.PortalId);
+				List<int> productComparisonProductVariantIDs = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + this.PortalId);
 
 				// This is a deferred query that checks every variant for each component, but it
 				// runs only once, when ToLookup materializes it.

@@ -201,7 +201,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
         {
             // Key layout is list key, fixed segment, portal ID, so each portal keeps its own
             // comparison list. BindData reads the same key, so both strings must stay identical.
-            List<int> productComparisonProductVariantIDList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "-" + "{086CD954-9F46-4F8B-A0E8-36ADFB4B1B97}" + "-" + PortalId);
+            List<int> productComparisonProductVariantIDList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
 
             // Create a new list if not found in session store
 
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
             // Update session store w/ modified comparison list
 
-            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + "-" + "{086CD954-9F46-4F8B-A0E8-36ADFB4B1B97}" + "-" + PortalId, productComparisonProductVariantIDList);
+            SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + PortalId, productComparisonProductVariantIDList);
         }
 
         private void Page_Load(object sender, EventArgs e)
@@ -610,7 +610,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
             // Get product comparison list
 
-            List<int> productComparisonProductVariantIDList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + "-" + "{086CD954-9F46-4F8B-A0E8-36ADFB4B1B97}" + "-" + PortalId);
+            List<int> productComparisonProductVariantIDList = (List<int>)SessionStore.GetValue(Global.SessionKeys.ProductComparisonList + PortalId);
 
             // Load product components of the loaded product variants
 
