@@ -346,7 +346,6 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string HEADER_META_KEYWORDS = MetaKeywords;
 			public const string HEADER_META_DESCRIPTION = MetaDescription;
 			// Between a session key and the portal id, as the comparison list is kept elsewhere.
-			public const string POSTFIX = "-";
 			// The container's title labels (plain and heading skins), as the other detail templates name them.
 			public const string VARIANT_TITLE = "lblTitle";
 			public const string VARIANT_TITLE_H1 = "lblPortletTitle";
@@ -819,18 +818,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductDetail = "Fenrotor.Dnn.SolmeTec.ProductDetail";
 			public const string ProductFilter = "ProductFilter";
 			public const string ProductList = "ProductList";
-			public const string ProductSelection = "ProductSelection";
 			public const string WishList = "WishList";
-		}
-
-		public static class ModuleMessageNames
-		{
-			public const string FuseDataTable = "FuseDataTable";
-		}
-
-		public static class ModuleMessageTargets
-		{
-			public const string ModifyProductFilterItems = "ModifyProductFilterItems";
 		}
 
 		public static class ModuleSettingKeys
