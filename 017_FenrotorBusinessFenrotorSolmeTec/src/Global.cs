@@ -815,7 +815,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Confirmation = "Confirmation";
 			public const string ManageWishList = "ManageWishList";
 			public const string ProductComparison = "ProductComparison";
-			public const string ProductDetail = "Fenrotor.Dnn.SolmeTec.ProductDetail";
+			public const string ProductDetail = "ProductDetail";
 			public const string ProductFilter = "ProductFilter";
 			public const string ProductList = "ProductList";
 			public const string WishList = "WishList";

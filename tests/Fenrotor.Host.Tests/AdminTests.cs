@@ -52,7 +52,7 @@ namespace Fenrotor.Host.Tests
         public void ReviewAddedIsListedAndDeleted()
         {
             StockStore();
-            string list = AdminScreen + "ProductReviewControl&ProductID=" + host.Scalar("SELECT MAX(ProductID) FROM SolmeTec_Product");
+            string list = AdminScreen + "ProductReviewControl&ProductID=" + host.Scalar("SELECT ProductID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
             string page = host.Get(list + "&ProductReviewID=0");
             Click(list + "&ProductReviewID=0", page, "SaveLinkButton", f =>
             {

@@ -41,16 +41,8 @@ namespace Fenrotor.Host.Tests
         /// <summary>Places an order with a card, as the purchase test does; returns its number and GUID.</summary>
         private (string Number, string Guid) BuyWithACard()
         {
-            const string checkout = "Default.aspx?tabid=12";
             AddToCart(1);
-            string page = ReviewOrder("Note");
-            page = Submit(checkout, page, f => { f[Regex.Match(page, "name=\"([^\"]*PaymentMethodRadioButtonList)\"").Groups[1].Value] = "3"; f["__EVENTTARGET"] = f.Keys.First(k => k.EndsWith("$PaymentMethodRadioButtonList")); });
-            page = Submit(checkout, page, f =>
-            {
-                Set(f, "$CreditCardNumberTextBox", "4111111111111111"); Set(f, "$CreditCardVerificationNumberTextBox", "123");
-                Set(f, "$ExpirationMonthDropDownList", "12"); Set(f, "$ExpirationYearTextBox", (DateTime.Now.Year + 2).ToString());
-                f[Regex.Match(page, "name=\"([^\"]*PlaceOrderDnnRadButton)\"").Groups[1].Value] = "Place order";
-            });
+            string page = PlaceOrderWithACard(ReviewOrder("Note"));
             Assert.Contains("Order Confirmation", page);
             string last = "FROM SolmeTec_SalesOrder WHERE SalesOrderID = (SELECT MAX(SalesOrderID) FROM SolmeTec_SalesOrder WHERE SalesOrderNumber IS NOT NULL)";
             return (host.Scalar("SELECT SalesOrderNumber " + last), host.Scalar("SELECT SalesOrderGUID " + last));
@@ -99,7 +91,7 @@ namespace Fenrotor.Host.Tests
         {
             StockStore();
             host.Get(AccountPage); // the page gives the anti-forgery token
-            string product = host.Scalar("SELECT MAX(ProductID) FROM SolmeTec_Product");
+            string product = host.Scalar("SELECT ProductID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
             string body = "{\"ProductID\":" + product + "}";
 
             // Without the page's token the write is refused; with it, posting twice keeps one favourite.
@@ -124,7 +116,7 @@ namespace Fenrotor.Host.Tests
         public void TheProductServicesFindTheStockedProduct()
         {
             StockStore();
-            string product = host.Scalar("SELECT MAX(ProductID) FROM SolmeTec_Product");
+            string product = host.Scalar("SELECT ProductID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
 
             var variants = CallService("POST", "ProductVariants/Search", 13, 10, "{\"ProductID\":" + product + "}");
             Assert.Equal(HttpStatusCode.OK, variants.Status);
@@ -142,7 +134,7 @@ namespace Fenrotor.Host.Tests
         {
             StockStore();
             host.Get(AccountPage);
-            string variant = host.Scalar("SELECT MAX(ProductVariantID) FROM SolmeTec_ProductVariant");
+            string variant = host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
 
             var saved = CallService("POST", "WishListDetail/WishListDetail", 13, 10, "{\"ProductVariantID\":" + variant + ",\"DesiredQuantity\":3}");
             Assert.Equal(HttpStatusCode.OK, saved.Status);
@@ -156,7 +148,7 @@ namespace Fenrotor.Host.Tests
         {
             StockStore();
             host.Get(AccountPage);
-            string variant = host.Scalar("SELECT MAX(ProductVariantID) FROM SolmeTec_ProductVariant");
+            string variant = host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
 
             string sale = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":1}").Body;
             string id = Regex.Match(sale, "\"SalesOrderID\":(\\d+)").Groups[1].Value, guid = Regex.Match(sale, "\"SalesOrderGUID\":\"([^\"]+)\"").Groups[1].Value;
