@@ -127,6 +127,14 @@ namespace Fenrotor.Host.Tests
             var lookup = CallService("POST", "Products/Lookup", 9, 8, "{\"Query\":\"Green tea\",\"MaxItems\":10}");
             Assert.Contains("\"ProductID\":" + product + ",\"Name\":\"Green tea\"", lookup.Body);
             Assert.Equal(HttpStatusCode.Unauthorized, CallService("POST", "Products/Lookup", 13, 10, "{\"Query\":\"Green tea\",\"MaxItems\":10}").Status);
+
+            // The search reads DNN's search index, which the host's crawler fills from the product
+            // detail module every minute.
+            string found = "";
+            for (int i = 0; i < 150 && !found.Contains("\"ProductID\":" + product + ",\"Name\":\"Green tea\""); i++, System.Threading.Thread.Sleep(1000))
+                found = CallService("POST", "Products/Search", 13, 10, "{\"Query\":\"Green\",\"MaxItems\":10}").Body;
+            Assert.Contains("\"ProductID\":" + product + ",\"Name\":\"Green tea\"", found);
+            Assert.DoesNotContain("Black tea", found);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ using Fenrotor.Data.Dnn;
 
 namespace Fenrotor.Dnn.SolmeTec.Controllers
 {
-	public class ProductDetailController
+	public class ProductDetailController : DotNetNuke.Entities.Modules.ModuleSearchBase
 	{
 		public ProductDetailViewModel GetViewModel(DotNetNuke.Entities.Portals.PortalSettings portal, DotNetNuke.Entities.Users.UserInfo user, string userHostAddress, Product product, List<ProductVariant> variants, ProductVariant productVariant, int? quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, List<ProductPartModel> selectedProductPartModels, System.Xml.Linq.XElement dynamicFormResult)
 		{
@@ -531,6 +531,28 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 			}
 
 			return model;
+		}
+
+		/// <summary>
+		/// The product detail module's documents for DNN's search index: one a published product
+		/// changed since the last crawl, keyed by its ProductID, which the product search reads back.
+		/// </summary>
+		public override IList<DotNetNuke.Services.Search.Entities.SearchDocument> GetModifiedSearchDocuments(DotNetNuke.Entities.Modules.ModuleInfo moduleInfo, DateTime beginDateUtc)
+		{
+			return new ProductController().GetActivePublishedProducts(moduleInfo.PortalID).ToList()
+				.Where(p => p.UpdateDate.ToUniversalTime() >= beginDateUtc)
+				.Select(p => new DotNetNuke.Services.Search.Entities.SearchDocument
+				{
+					UniqueKey = Global.QueryStringKeys.ProductID + p.ProductID,
+					PortalId = moduleInfo.PortalID,
+					TabId = moduleInfo.TabID,
+					ModuleId = moduleInfo.ModuleID,
+					ModuleDefId = moduleInfo.ModuleDefID,
+					Title = p.Name.GetValue(),
+					Body = p.Name.GetValue() + " " + (p.Summary == null ? "" : p.Summary.GetValue()),
+					ModifiedTimeUtc = p.UpdateDate.ToUniversalTime(),
+					NumericKeys = new Dictionary<string, int> { { Global.QueryStringKeys.ProductID, p.ProductID } }
+				}).ToList();
 		}
 	}
 }
