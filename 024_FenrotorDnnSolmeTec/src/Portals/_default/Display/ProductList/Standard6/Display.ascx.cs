@@ -1267,7 +1267,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 					// returntabid and ctl so the link stays on this listing's page.
 					if (hyperLink.NavigateUrl.IndexOf("&SearchQuery=") >= 0)
 					{
-						var queryStrings = HttpUtility.ParseQueryString(hyperLink.NavigateUrl.Substring(hyperLink.NavigateUrl.IndexOf("&SearchQuery=")));
+						var queryStrings = HttpUtility.ParseQueryString(hyperLink.NavigateUrl.Substring(hyperLink.NavigateUrl.IndexOf("&SearchQuery=") + 1));
 						var newQueryStrings = new List<string>();
 
 						foreach (var queryString in queryStrings.AllKeys)
