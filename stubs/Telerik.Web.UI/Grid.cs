@@ -209,14 +209,12 @@ namespace Telerik.Web.UI
                     var fields = expression.SelectFields.Count > 0 ? expression.SelectFields : expression.GroupByFields;
                     var groupRow = new System.Data.DataTable();
                     foreach (var f in fields) groupRow.Columns.Add(f.FieldAlias ?? f.FieldName, typeof(object));
-                    groupRow.Rows.Add(fields.Select(f => DataBinder.Eval(group.First(), f.FieldName)).ToArray());
+                    object[] values = fields.Select(f => DataBinder.Eval(group.First(), f.FieldName)).ToArray();
+                    groupRow.Rows.Add(values);
                     var groupHeader = new GridGroupHeaderItem(index, groupRow.DefaultView[0]);
                     groupHeader.DataCell.ColumnSpan = Math.Max(columns.Count, 1);
-                    groupHeader.DataCell.Text = System.Web.HttpUtility.HtmlEncode(string.Join("; ", fields.Select(f =>
-                    {
-                        object value = DataBinder.Eval(group.First(), f.FieldName);
-                        return (f.HeaderText ?? f.FieldAlias ?? f.FieldName) + f.HeaderValueSeparator + (string.IsNullOrEmpty(f.FormatString) ? Convert.ToString(value) : string.Format(f.FormatString, value));
-                    })));
+                    groupHeader.DataCell.Text = System.Web.HttpUtility.HtmlEncode(string.Join("; ", fields.Select((f, i) =>
+                        (f.HeaderText ?? f.FieldAlias ?? f.FieldName) + f.HeaderValueSeparator + (string.IsNullOrEmpty(f.FormatString) ? Convert.ToString(values[i]) : string.Format(f.FormatString, values[i])))));
                     table.Rows.Add(groupHeader);
                     Raise(groupHeader);
                 }

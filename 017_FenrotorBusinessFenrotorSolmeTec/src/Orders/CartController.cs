@@ -220,15 +220,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// </summary>
         public List<SalesOrderDetail> AddProductToCart(int portalID, ProductVariant productVariant, ProductPart productPart, int quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, XElement extension, UserInfo user, string userHostAddress, SalesOrderDetail parentSalesOrderDetail = null)
         {
-            var salesOrderController = new SalesOrderController();
-            var salesOrder = GetSalesOrderFromCart(portalID);
-            if (salesOrder.SalesOrderID == 0)
-            {
-                salesOrder.UserHostAddress = userHostAddress;
-                salesOrderController.Insert(salesOrder);
-                SetCartGuid(portalID, salesOrder.SalesOrderGUID);
-            }
-            return AddProductToCart(portalID, productVariant, productPart, quantity, bookingStartDate, bookingStopDate, extension, user, userHostAddress, new SalesOrderSet(salesOrder), parentSalesOrderDetail, true);
+            // A new cart is saved with its first line by the overload below.
+            return AddProductToCart(portalID, productVariant, productPart, quantity, bookingStartDate, bookingStopDate, extension, user, userHostAddress, new SalesOrderSet(GetSalesOrderFromCart(portalID)), parentSalesOrderDetail, true);
         }
 
         /// <summary>
@@ -240,8 +233,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             var salesOrder = salesOrderSet.SalesOrder;
             if (salesOrder.SalesOrderID == 0 && salesOrder.Status == Global.SalesOrderStatusType.Cart)
             {
-                // An empty cart (as GetSalesOrderSetFromCart gives it, e.g. for a reorder) is saved
-                // with its first line, as above.
+                // An empty cart (as GetSalesOrderFromCart gives it) is saved with its first line.
                 salesOrder.UserHostAddress = userHostAddress;
                 new SalesOrderController().Insert(salesOrder);
                 SetCartGuid(portalID, salesOrder.SalesOrderGUID);
