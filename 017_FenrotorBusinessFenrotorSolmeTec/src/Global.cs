@@ -825,6 +825,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		{
 			public const string CartSummaryDisplayTemplate = "CartSummaryDisplayTemplate";
 			public const string DefaultControl = "DefaultControl";
+			public const string DistributorDisplayTemplate = "DistributorDisplayTemplate";
+			public const string ManufacturerDisplayTemplate = "ManufacturerDisplayTemplate";
 			public const string OperationMode = "OperationMode";
 			public const string ProductComparisonDisplayTemplate = "ProductComparisonDisplayTemplate";
 			public const string ProductDetailDisplayTemplate = "ProductDetailDisplayTemplate";
@@ -844,6 +846,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductShowcaseVisibleMaxItems = "ProductShowcaseVisibleMaxItems";
 			public const string ProductShowcaseWidth = "ProductShowcaseWidth";
 			public const string ProductShowcaseWrapFrames = "ProductShowcaseWrapFrames";
+			public const string QuickOrderDisplayTemplate = "QuickOrderDisplayTemplate";
+			public const string WishListDisplayTemplate = "WishListDisplayTemplate";
 		}
 
 		public static class NavigateUrlOptions

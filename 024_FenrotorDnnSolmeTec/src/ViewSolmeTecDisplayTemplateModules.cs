@@ -74,4 +74,24 @@ namespace Fenrotor.Dnn.SolmeTec
   {
     public ViewSolmeTecProductShowcase() : base("ProductShowcase", Global.ModuleSettingKeys.ProductShowcaseDisplayTemplate) { }
   }
+
+  public class ViewSolmeTecWishList : ViewSolmeTecDisplayTemplateModule
+  {
+    public ViewSolmeTecWishList() : base("WishList", Global.ModuleSettingKeys.WishListDisplayTemplate) { }
+  }
+
+  public class ViewSolmeTecQuickOrder : ViewSolmeTecDisplayTemplateModule
+  {
+    public ViewSolmeTecQuickOrder() : base("QuickOrder", Global.ModuleSettingKeys.QuickOrderDisplayTemplate) { }
+  }
+
+  public class ViewSolmeTecManufacturer : ViewSolmeTecDisplayTemplateModule
+  {
+    public ViewSolmeTecManufacturer() : base("Manufacturer", Global.ModuleSettingKeys.ManufacturerDisplayTemplate) { }
+  }
+
+  public class ViewSolmeTecDistributor : ViewSolmeTecDisplayTemplateModule
+  {
+    public ViewSolmeTecDistributor() : base("Distributor", Global.ModuleSettingKeys.DistributorDisplayTemplate) { }
+  }
 }
