@@ -42,7 +42,8 @@ namespace Telerik.Web.UI
             writer.RenderBeginTag(HtmlTextWriterTag.Ul);
             foreach (var item in visible)
             {
-                if (!string.IsNullOrEmpty(item.CssClass)) writer.AddAttribute(HtmlTextWriterAttribute.Class, item.CssClass);
+                string css = item.Selected ? (item.CssClass + " selected").Trim() : item.CssClass;
+                if (!string.IsNullOrEmpty(css)) writer.AddAttribute(HtmlTextWriterAttribute.Class, css);
                 if (item.Style.Count > 0) writer.AddAttribute(HtmlTextWriterAttribute.Style, item.Style.Value);
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
                 if (!string.IsNullOrEmpty(item.NavigateUrl) && item.Enabled) writer.AddAttribute(HtmlTextWriterAttribute.Href, resolve(item.NavigateUrl));
