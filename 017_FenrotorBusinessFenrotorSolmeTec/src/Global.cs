@@ -431,7 +431,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string ProductVariantMaxQuantity = "ProductVariantMaxQuantity";
 			public const string ProductVariantMinQuantity = "ProductVariantMinQuantity";
 			public const string ProductVariantName = "ProductVariantName";
-			public const string ProductVariantNameSortByName = "ProductVariantNameSortByName";
+			public const string ProductVariantNameSortByName = ProductVariantName;
 			public const string ProductVariantOverallRating = "ProductVariantOverallRating";
 			public const string ProductVariantPercentSavings = "ProductVariantPercentSavings";
 			public const string ProductVariantPrice = "ProductVariantPrice";
@@ -531,7 +531,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class DataFormatStrings
 		{
-			public const string UniversallyUniqueIdentifier = "UniversallyUniqueIdentifier";
+			public const string UniversallyUniqueIdentifier = "D";
 		}
 
 		public static class DataKeys
@@ -869,8 +869,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class PageActionValues
 		{
-			public const string AddToCart = "AddToCart";
-			public const string BuyNow = "BuyNow";
+			public const string AddToCart = PageActions.AddToCart;
+			public const string BuyNow = PageActions.BuyNow;
 		}
 
 		/// <summary>The PageAction query-string values; the product page's Page_Load acts on "1" (add to

@@ -103,7 +103,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
             templateDt.Columns.Add(Global.DataFieldNames.ShowPriceSavings, typeof(bool));
             templateDt.Columns.Add(Global.DataFieldNames.ShowPriceMSRP, typeof(bool));
             templateDt.Columns.Add(Global.DataFieldNames.PercentSavings, typeof(double));
-            templateDt.Columns.Add(Global.DataFieldNames.ShowPercentSavings);
+            templateDt.Columns.Add(Global.DataFieldNames.ShowPercentSavings, typeof(bool));
             templateDt.Columns.Add(Global.DataFieldNames.ProductSku);
             templateDt.Columns.Add(Global.DataFieldNames.VariantSku);
             templateDt.Columns.Add(Global.DataFieldNames.ShowPriceCallForPricing, typeof(bool));
@@ -117,6 +117,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
             templateDt.Columns.Add(Global.DataFieldNames.BuyNowUrlText);
             templateDt.Columns.Add(Global.DataFieldNames.NumberOfWishes, typeof(int));
             templateDt.Columns.Add(Global.DataFieldNames.NumberOfOrderedWishes, typeof(int));
+            templateDt.Columns.Add(Global.DataFieldNames.ShowProductImageThumbnail);
+            templateDt.Columns.Add(Global.DataFieldNames.ShowProductSummary);
+            templateDt.Columns.Add(Global.DataFieldNames.ShowPriceSavingsText);
+            templateDt.Columns.Add(Global.DataFieldNames.DefaultQuantity);
+            templateDt.Columns.Add(Global.DataFieldNames.MinOrderQuantity);
+            templateDt.Columns.Add(Global.DataFieldNames.MaxOrderQuantity);
+            templateDt.Columns.Add(Global.DataFieldNames.AllowQuantitySelection);
+            templateDt.Columns.Add(Global.DataFieldNames.AllowInternetOrder);
+            templateDt.Columns.Add(Global.DataFieldNames.AllowAddToCart);
+            templateDt.Columns.Add(Global.DataFieldNames.AllowBuyNow);
 
             var wishListController = new WishListController();
             // new Guid throws FormatException when the query value is not a GUID string. The
@@ -355,8 +365,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     dr[Global.DataFieldNames.BuyNowUrlText] = "";
 
                     // Ordering is offered only when internet orders are allowed, both the product
-                    // and variant codes are of type DynamicForm, and stock is counted per item.
-                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.DynamicForm && new Code(variant.DynamicFormCode).Type == CodeType.DynamicForm && variant.InventoryUnitType == (byte)InventoryUnitType.Item)
+                    // and variant have no dynamic form code, and stock is counted per item.
+                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == (byte)InventoryUnitType.Item)
                     {
                         dr[Global.DataFieldNames.AllowInternetOrder] = true;
                         dr[Global.DataFieldNames.ShowAddToCart] = true;
@@ -450,6 +460,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     else
                     {
                         dr[Global.DataFieldNames.AllowInternetOrder] = false;
+                        dr[Global.DataFieldNames.ShowAddToCart] = false;
+                        dr[Global.DataFieldNames.ShowBuyNow] = false;
                         dr[Global.DataFieldNames.AllowAddToCart] = false;
                         dr[Global.DataFieldNames.AllowBuyNow] = false;
                     }
@@ -464,7 +476,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     dr[Global.DataFieldNames.ShowAddToCart] = (bool)dr[Global.DataFieldNames.ShowAddToCart] && p.ShowAddToCart;
                     dr[Global.DataFieldNames.ShowBuyNow] = (bool)dr[Global.DataFieldNames.ShowBuyNow] && p.ShowBuyNow;
 
-                    dr[Global.DataFieldNames.Quantity] = wishListDetailView.WishListDetail.DesiredQuantity;
+                    dr[Global.DataFieldNames.NumberOfWishes] = wishListDetailView.WishListDetail.DesiredQuantity;
 
                     // Ordered counts are keyed by variant ID, and a variant with no orders shows
                     // 0.
