@@ -124,7 +124,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// </summary>
     public enum CodeType
     {
-        None = 0, Unset = None, Default = None, Tokenless = None,
+        None = 0, Unset = None, Default = None, Tokenless = None, NewNonSerialized = None,
         Inherit = 1, Inherited = Inherit, InheritFromParent = Inherit, Inherit_From_Parent = Inherit,
         Html = 2, HTML = Html, HTMLText = Html, HtmlString = Html, RawHtml = Html, XHtml = Html, HtmlEditor = Html, HtmlTable = Html, Table = Html, HtmlVelocity = Html, Liquid = Html,
         UserControl = 3, Control = UserControl, Ascx = UserControl, File = UserControl, ServerControl = UserControl, FormControl = UserControl, ASPNET = UserControl, Aspx = UserControl, Server = UserControl,
@@ -134,7 +134,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         Internal = 8, Code = Internal, Programmatic = Internal, Local = Internal, Manual = Internal,
         Hidden = 9,
         Error = 10,
-        Addon, Bidding, CalculationHtmlAppend, CatalogManagerCode, Choice, DataGrid, Gallery, GiftCertificate, Integer, Master, NewNonSerialized,
+        Addon, Bidding, CalculationHtmlAppend, CatalogManagerCode, Choice, DataGrid, Gallery, GiftCertificate, Integer, Master,
         OperationOverrideCode, ProductType, ProductVariant, QuantityMinimum, SQLStatement, SingleDimension, Validate
     }
 

@@ -452,9 +452,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard4
                     dr[Global.DataColumns.ProductVariantMaxQuantity] = Global.CheckBoxValues.True;
 
                     // A row is orderable only when internet orders are allowed, both the product
-                    // and variant have no dynamic form code, and stock is
+                    // and variant dynamic form codes are of type NewNonSerialized, and stock is
                     // counted in units. Every other row keeps the defaults set above.
-                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == (int)InventoryUnitType.Unit)
+                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.NewNonSerialized && new Code(variant.DynamicFormCode).Type == CodeType.NewNonSerialized && variant.InventoryUnitType == (int)InventoryUnitType.Unit)
                     {
                         dr[Global.DataColumns.ProductVariantIsInStock] = true;
                         // The ShowAddToCart/ShowBuyNow pair and the AddToCartVisible/BuyNowVisible
