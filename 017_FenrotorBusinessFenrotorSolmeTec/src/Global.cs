@@ -1333,7 +1333,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string LastViewedProductListPage = "LastViewedProductListPage";
 			public const string ProductComparisonList = "ProductComparisonList";
 			public const string ProductSearchTerm = "ProductSearchTerm";
-			public const string ProductVariantSearchTerm = "ProductVariantSearchTerm";
+			// The quick order reads the search text it keeps under ProductSearchTerm back under this
+			// name, to preselect the variant whose SKU was searched: one session entry.
+			public const string ProductVariantSearchTerm = ProductSearchTerm;
 			public const string RecentlyViewedProductVariants = "RecentlyViewedProductVariants";
 			public const string TransactionToken = "TransactionToken";
 			public const string UserContext = "UserContext";
@@ -1344,7 +1346,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		public static class SessionValueKeys
 		{
 			public const string ProductSearch = "ProductSearch";
-			public const string ProductVariantSKU = "ProductVariantSKU";
+			public const string ProductVariantSKU = ProductSearch; // as SessionKeys.ProductVariantSearchTerm
 		}
 
 		public static class Settings

@@ -155,8 +155,10 @@ namespace Telerik.Web.UI
 
     public delegate void RadComboBoxItemsRequestedEventHandler(object sender, RadComboBoxItemsRequestedEventArgs e);
 
-    /// <summary>A drop-down list of RadComboBoxItems, posted back as its selected value.</summary>
-    public class RadComboBox : WebControl, IPostBackDataHandler
+    /// <summary>A drop-down list of RadComboBoxItems, posted back as its selected value. With EnableLoadOnDemand a
+    /// text box before it asks for the items that match what is typed (an ASP.NET callback that raises
+    /// ItemsRequested); the item then chosen is posted back with its text, as it is not kept in view state.</summary>
+    public class RadComboBox : WebControl, IPostBackDataHandler, ICallbackEventHandler
     {
         private string oldText, oldValue;
 
@@ -269,6 +271,8 @@ namespace Telerik.Web.UI
             if (posted == null) return false;
             oldText = Text;
             oldValue = SelectedValue;
+            if (EnableLoadOnDemand && posted.Length > 0 && Items.FindItemByValue(posted) == null)
+                Items.Add(new RadComboBoxItem(postCollection[UniqueID + "$Input"] ?? posted, posted));
             SelectedValue = posted;
             return oldValue != posted;
         }
@@ -279,10 +283,43 @@ namespace Telerik.Web.UI
             if (handler != null) handler(this, new RadComboBoxSelectedIndexChangedEventArgs(Text, oldText, SelectedValue, oldValue));
         }
 
+        public void RaiseCallbackEvent(string eventArgument)
+        {
+            RequestItems(eventArgument ?? string.Empty);
+        }
+
+        /// <summary>The options of the items the handlers gave, for the list.</summary>
+        public string GetCallbackResult()
+        {
+            using (var text = new System.IO.StringWriter(CultureInfo.InvariantCulture))
+            using (var writer = new HtmlTextWriter(text))
+            {
+                RenderContents(writer);
+                writer.Flush();
+                return text.ToString();
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (EnableLoadOnDemand && Page != null)
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");
+                writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID + "$Input");
+                writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
+                if (!string.IsNullOrEmpty(EmptyMessage)) writer.AddAttribute("placeholder", EmptyMessage);
+                writer.AddAttribute("onkeyup", Page.ClientScript.GetCallbackEventReference(this, "this.value", "function (options, list) { list.innerHTML = options; }", "this.nextSibling", true));
+                writer.RenderBeginTag(HtmlTextWriterTag.Input);
+                writer.RenderEndTag();
+            }
+            base.Render(writer);
+        }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            if (AutoPostBack && Page != null) writer.AddAttribute(HtmlTextWriterAttribute.Onchange, Page.ClientScript.GetPostBackEventReference(this, string.Empty));
+            string choose = EnableLoadOnDemand ? "this.previousSibling.value = this.options[this.selectedIndex].text;" : string.Empty;
+            if (AutoPostBack && Page != null) writer.AddAttribute(HtmlTextWriterAttribute.Onchange, choose + Page.ClientScript.GetPostBackEventReference(this, string.Empty));
             base.AddAttributesToRender(writer);
         }
 

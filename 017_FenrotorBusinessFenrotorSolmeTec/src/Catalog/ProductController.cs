@@ -109,13 +109,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
-        /// Published products whose name, summary or key holds the text (any language), in
-        /// display order.
+        /// Published products whose name, summary or key holds the text (any language), or the SKU
+        /// of one of their variants, in display order.
         /// </summary>
         public IEnumerable<Product> GetActivePublishedProductsBySearch(int portalID, string query)
         {
             var now = DateTime.UtcNow;
-            return this.GetCachedActiveProducts(portalID).Where(p => IsPublished(p, now) && Matches(query, p.ProductKey, p.Name, p.Summary)).OrderBy(p => p.DisplayOrder).ToList();
+            var skuProductIDs = new HashSet<int>(new ProductVariantController().GetCachedActiveProductVariants(portalID).Where(pv => Matches(query, pv.SKU, null, null)).Select(pv => pv.ProductID));
+            return this.GetCachedActiveProducts(portalID).Where(p => IsPublished(p, now) && (Matches(query, p.ProductKey, p.Name, p.Summary) || skuProductIDs.Contains(p.ProductID))).OrderBy(p => p.DisplayOrder).ToList();
         }
 
         /// <summary>
