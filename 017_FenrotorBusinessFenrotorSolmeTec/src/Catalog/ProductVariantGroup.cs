@@ -295,5 +295,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		public void OnDeserializing(StreamingContext context) {
 			Initialize();
 		}
+
+		[NonSerialized] private int? hashCode;
+
+		///<summary>
+		///Rows are equal by their id (the product pages count and list them with <c>Distinct()</c>); one not yet saved (id 0) only to itself.
+		///</summary>
+		public override bool Equals(object obj) {
+			var other = obj as ProductVariantGroup;
+			return ReferenceEquals(this, other) || (other != null && this.ProductVariantGroupID != 0 && this.ProductVariantGroupID == other.ProductVariantGroupID);
+		}
+
+		///<summary>
+		///Kept from its first use, so an entity the change tracker holds keeps its hash when saving gives it its id.
+		///</summary>
+		public override int GetHashCode() {
+			if (this.hashCode == null)
+				this.hashCode = this.ProductVariantGroupID != 0 ? this.ProductVariantGroupID : base.GetHashCode();
+			return this.hashCode.Value;
+		}
 	}
 }

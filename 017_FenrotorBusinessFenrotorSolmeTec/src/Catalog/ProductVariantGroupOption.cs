@@ -322,5 +322,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec {
 		public void OnDeserializing(StreamingContext context) {
 			Initialize();
 		}
+
+		[NonSerialized] private int? hashCode;
+
+		///<summary>
+		///Rows are equal by their id (the product pages count and list them with <c>Distinct()</c>); one not yet saved (id 0) only to itself.
+		///</summary>
+		public override bool Equals(object obj) {
+			var other = obj as ProductVariantGroupOption;
+			return ReferenceEquals(this, other) || (other != null && this.ProductVariantGroupOptionID != 0 && this.ProductVariantGroupOptionID == other.ProductVariantGroupOptionID);
+		}
+
+		///<summary>
+		///Kept from its first use, so an entity the change tracker holds keeps its hash when saving gives it its id.
+		///</summary>
+		public override int GetHashCode() {
+			if (this.hashCode == null)
+				this.hashCode = this.ProductVariantGroupOptionID != 0 ? this.ProductVariantGroupOptionID : base.GetHashCode();
+			return this.hashCode.Value;
+		}
 	}
 }
