@@ -83,6 +83,7 @@
   <asp:Panel ID="SelectOptionPanel" runat="server" CssClass="SelectOptionPanel">
     <dnn:LabelControl ID="SelectOptionLabelControl" runat="server" ControlName="SelectOptionDropDownList" Text="Select Option" />
     <asp:DropDownList ID="SelectOptionDropDownList" runat="server" />
+  </asp:Panel>
     <asp:ListView ID="ProductVariantSelectionListView" runat="server" DataKeyNames="ProductVariantGroupID,FieldType" OnItemDataBound="ProductVariantSelectionListView_ItemDataBound">
       <LayoutTemplate><div class="ProductVariantSelection"><asp:PlaceHolder ID="itemPlaceholder" runat="server" /></div></LayoutTemplate>
       <ItemTemplate>
@@ -94,7 +95,6 @@
         </div>
       </ItemTemplate>
     </asp:ListView>
-  </asp:Panel>
   <asp:Panel ID="InventoryPanel" runat="server" CssClass="InventoryPanel">
     <dnn:LabelControl ID="InventoryLabelControl" runat="server" Text="Inventory" />
     <asp:Label ID="InventoryLabel" runat="server" />
