@@ -23,8 +23,7 @@
     <Columns>
       <asp:TemplateField>
         <ItemTemplate>
-          <asp:HyperLink ID="ProductVariantURLHyperLink" runat="server" NavigateUrl='<%# Eval("ProductVariantURL") %>' Text="Product Variant URL" />
-          <asp:Literal ID="ProductVariantNameLiteral" runat="server" Text='<%# Eval("ProductVariantName") %>' />
+          <asp:HyperLink ID="ProductVariantURLHyperLink" runat="server" NavigateUrl='<%# Eval("ProductVariantURL") %>'><asp:Literal ID="ProductVariantNameLiteral" runat="server" Text='<%# Eval("ProductVariantName") %>' /></asp:HyperLink>
           <asp:Literal ID="DynamicFormResultLiteral" runat="server" Text='<%# Eval("DynamicFormResult") %>' />
           <asp:Literal ID="DynamicFormKitComponentsResultLiteral" runat="server" Text='<%# Eval("DynamicFormKitComponentsResult") %>' />
           <asp:Literal ID="QuantityLiteral" runat="server" Text='<%# Eval("Quantity") %>' />

@@ -23,12 +23,9 @@
     <Columns>
       <asp:TemplateField>
         <ItemTemplate>
-          <asp:Literal ID="AlternateTextLiteral" runat="server" Text='<%# Eval("AlternateText") %>' />
-          <asp:Image ID="ImageUrlImage" runat="server" ImageUrl='<%# Eval("ImageUrl") %>' />
-          <asp:Literal ID="ShowImageLiteral" runat="server" Text='<%# Eval("ShowImage") %>' />
-          <asp:HyperLink ID="ProductUrlHyperLink" runat="server" NavigateUrl='<%# Eval("ProductUrl") %>' Text="Product Url" />
-          <asp:HyperLink ID="ProductVariantUrlHyperLink" runat="server" NavigateUrl='<%# Eval("ProductVariantUrl") %>' Text="Product Variant Url" />
-          <asp:Literal ID="ProductVariantDetailLiteral" runat="server" Text='<%# Eval("ProductVariantDetail") %>' />
+          <asp:Image ID="ImageUrlImage" runat="server" ImageUrl='<%# Eval("ImageUrl") %>' AlternateText='<%# Eval("AlternateText") %>' Visible='<%# "True".Equals(Eval("ShowImage")) %>' />
+          <asp:HyperLink ID="ProductUrlHyperLink" runat="server" NavigateUrl='<%# Eval("ProductUrl") %>'><asp:Literal ID="ProductVariantDetailLiteral" runat="server" Text='<%# Eval("ProductVariantDetail") %>' /></asp:HyperLink>
+          <asp:HyperLink ID="ProductVariantUrlHyperLink" runat="server" NavigateUrl='<%# Eval("ProductVariantUrl") %>' />
           <asp:Literal ID="ProductVariantOptionLiteral" runat="server" Text='<%# Eval("ProductVariantOption") %>' />
           <asp:Literal ID="ProductVariantPriceTextLiteral" runat="server" Text='<%# Eval("ProductVariantPriceText") %>' />
           <asp:Literal ID="QuantityLiteral" runat="server" Text='<%# Eval("Quantity") %>' />

@@ -213,7 +213,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
                         orderDetailItemDesc += "</td></tr>";
                     }
 
-                    orderSummaryRow["ProductVariantDetail"] = orderDetailItemDesc;
+                    orderSummaryRow["ProductVariantDetail"] += orderDetailItemDesc;
                 }
 
                 if (orderDetailItem.SalesOrderDetails.Count > 0)
