@@ -139,7 +139,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					})
 					.Distinct()
 					.OrderBy(o => o.DisplayOrder)
-					.ThenBy(o => o.Name);
+					.ThenBy(o => ContentLocale.GetValue(o.Name));
 
 				foreach (var productVariantGroupOption in productVariantGroupOptions)
 				{

@@ -102,7 +102,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             HelpText = g.ProductVariantGroupHelpText,
                             FieldType = g.ProductVariantGroupFieldType,
                             DisplayOrder = g.ProductVariantGroupDisplayOrder
-                        }).Distinct().OrderBy(p => p.DisplayOrder).ThenBy(p => p.Name).ToList();
+                        }).Distinct().OrderBy(p => p.DisplayOrder).ThenBy(p => ContentLocale.GetValue(p.Name)).ToList();
                         
                         foreach (ProductVariantGroup pvg in pvgList) {
                             DataRow productVariantGroupRow = productVariantGroupTable.NewRow();

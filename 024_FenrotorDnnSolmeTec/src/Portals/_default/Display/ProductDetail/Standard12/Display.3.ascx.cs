@@ -88,7 +88,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             .Select(x => x.ProductVariantGroup)
                             .Distinct()
                             .OrderBy(x => x.DisplayOrder)
-                            .ThenBy(x => x.Name))
+                            .ThenBy(x => x.Name.GetValue()))
                         {
                             DataRow dr = dt.NewRow();
                             dr["Name"] = pvg.Name.GetValue();

@@ -109,7 +109,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                                     ProductVariantGroupID = p.ProductVariantGroupID,Name = p.ProductVariantGroupName,
                                     HelpText = p.ProductVariantGroupHelpText,FieldType = p.ProductVariantGroupFieldType,
                                     DisplayOrder = p.ProductVariantGroupDisplayOrder
-                                }).Distinct().OrderBy(p => p.DisplayOrder).ThenBy(p => p.Name)
+                                }).Distinct().OrderBy(p => p.DisplayOrder).ThenBy(p => p.Name?.ToString())
                             )
                         {
                             DataRow dataRow = dataTable.NewRow();
