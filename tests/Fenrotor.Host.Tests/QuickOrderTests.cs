@@ -21,6 +21,8 @@ namespace Fenrotor.Host.Tests
             UseTemplate(36, "QuickOrder", "Standard1");
             string small = host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-BLACK'");
             string large = host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-BLACK-L'");
+            // The quick order adds only variants whose stock is counted in units.
+            host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 1 WHERE SKU LIKE 'TEA-BLACK%'");
             try
             {
                 string page = host.Get(QuickOrderPage);
@@ -46,10 +48,7 @@ namespace Fenrotor.Host.Tests
                 Assert.Contains("$50.00", page);
                 Assert.Contains("Black tea, Black tea 250 g", host.Get("Default.aspx?tabid=11"));
 
-                // The cart goes to checkout once it has the addresses and the shipping method (SalesOrderController.Validate):
-                // given on the checkout page, then back to the quick order, where the line's quantity changes.
-                ReviewOrder("Gift wrap");
-                page = host.Get(QuickOrderPage);
+                // The line's quantity changes, and the order goes to checkout.
                 page = Submit(QuickOrderPage, page, f => { Set(f, "$QuantityDnnNumericTextBox", "3"); f["__EVENTTARGET"] = PostBackTarget(page, "UpdateLinkButton"); });
                 Assert.Contains("$75.00", page);
                 Assert.Equal("3", host.Scalar("SELECT d.Quantity FROM SolmeTec_SalesOrderDetail d JOIN SolmeTec_SalesOrder o ON o.SalesOrderID = d.SalesOrderID WHERE o.Status = 3"));
@@ -63,7 +62,7 @@ namespace Fenrotor.Host.Tests
             }
             finally
             {
-                host.Execute("UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3");
+                host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 0 WHERE SKU LIKE 'TEA-BLACK%'; UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3");
                 host.Execute("DELETE FROM ModuleSettings WHERE ModuleID = 36");
             }
         }

@@ -125,7 +125,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     public enum CodeType
     {
         None = 0, Unset = None, Default = None, Tokenless = None, NewNonSerialized = None,
-        Inherit = 1, Inherited = Inherit, InheritFromParent = Inherit, Inherit_From_Parent = Inherit,
+        // An empty code takes its parent's: a variant without a form of its own uses its product's.
+        Inherit = None, Inherited = Inherit, InheritFromParent = Inherit, Inherit_From_Parent = Inherit,
         Html = 2, HTML = Html, HTMLText = Html, HtmlString = Html, RawHtml = Html, XHtml = Html, HtmlEditor = Html, HtmlTable = Html, Table = Html, HtmlVelocity = Html, Liquid = Html,
         UserControl = 3, Control = UserControl, Ascx = UserControl, File = UserControl, ServerControl = UserControl, FormControl = UserControl, ASPNET = UserControl, Aspx = UserControl, Server = UserControl,
         DynamicForm = 4, Dynamic = DynamicForm, Form = DynamicForm, ProductForm = DynamicForm, DynamicControlsCode = DynamicForm, Declarative = DynamicForm,

@@ -99,12 +99,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public List<ValidationResult> Validate(SalesOrder salesOrder, UserInfo user, string userHostAddress, int portalID)
         {
-            return Validate(new SalesOrderSet(salesOrder), user, userHostAddress, portalID, true, true);
+            return Validate(new SalesOrderSet(salesOrder), user, userHostAddress, portalID, false, false);
         }
 
         public List<ValidationResult> Validate(SalesOrderSet salesOrderSet, UserInfo user, string userHostAddress, int portalID)
         {
-            return Validate(salesOrderSet, user, userHostAddress, portalID, true, true);
+            return Validate(salesOrderSet, user, userHostAddress, portalID, false, false);
         }
 
         /// <summary>

@@ -272,14 +272,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
             // Determine if the add to cart button should be shown
             Code _Code = new Code(_ProductVariant.DynamicFormCode);
 
-            // A variant without a form code of its own takes the code of its product.
-            if (_Code.Type == CodeType.Default) {
+            // A variant whose form code is Inherit takes the code of its product.
+            if (_Code.Type == CodeType.Inherit) {
                 _Code = new Code(_Product.DynamicFormCode);
             }
             // Add to cart is hidden when a form is still required after the fallback, when the
-            // variant has active components, or when it is booked by time. The
+            // variant has active components, or when its inventory is not counted in units. The
             // message tells the shopper to order from the product detail page instead.
-            if ((_Code.Type != CodeType.Default) || (_ProductVariant.ActiveProductComponents.Count() > 0) || (_ProductVariant.InventoryUnitType >  InventoryUnitType.Unit)) { 
+            if ((_Code.Type != CodeType.Inherit) || (_ProductVariant.ActiveProductComponents.Count() > 0) || (_ProductVariant.InventoryUnitType !=  InventoryUnitType.Unit)) { 
                 AddToCartLinkButton.Visible = false;
                 SummaryLabel.Visible = true;
                 SummaryLabel.Text = DotNetNuke.Services.Localization.Localization.GetString(Global.LocalizedStrings.Message_AddToCartFromProductDetailOnly, Global.FilePaths.LocalSharedResourceFile);

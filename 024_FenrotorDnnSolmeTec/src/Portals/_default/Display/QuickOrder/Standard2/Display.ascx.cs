@@ -261,13 +261,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard2
 
             var dynamicFormCode = new Code(productVariant.DynamicFormCode);
 
-            if (dynamicFormCode.Type == CodeType.Default) dynamicFormCode = new Code(product.DynamicFormCode);
+            if (dynamicFormCode.Type == CodeType.Inherited) dynamicFormCode = new Code(product.DynamicFormCode);
 
-            // A variant can only be added from this page when neither it nor its product has a
-            // dynamic form, the variant has no active components, and it is not booked by time
-            // (inventory unit type above 1). Otherwise the shopper is directed to the product detail
+            // A variant can only be added from this page when the dynamic form is inherited at
+            // both the variant and product levels, the variant has no active components, and its
+            // inventory unit type is 1. Otherwise the shopper is directed to the product detail
             // page.
-            if (dynamicFormCode.Type != CodeType.Default || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType > 1)
+            if (dynamicFormCode.Type != CodeType.Inherited || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType != 1)
             {
                 AddToCartLinkButton.Visible = false;
                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_AddToCartFromProductDetailOnly, Global.FilePaths.LocalSharedResourceFile), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));

@@ -215,9 +215,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard3
             var code = new Code (productVariant.DynamicFormCode);
             if (code.Type == CodeType.Default)
                 code = new Code (product.DynamicFormCode);
-            // A dynamic form, active components or booking by time need the product detail page
+            // A dynamic form, active components or non-unit inventory need the product detail page
             // to be set up. The button is hidden and a warning is shown instead.
-            if (code.Type != CodeType.Default || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType > InventoryUnitType.Units)
+            if (code.Type != CodeType.Default || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType != InventoryUnitType.Units)
             {
                 AddToCartLinkButton.Visible = false;
                 MessagePlaceHolder.Controls.Add (Skin.GetModuleMessageControl (null, Localization.GetString (Global.LocalizedStrings.Message_AddToCartFromProductDetailOnly, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));

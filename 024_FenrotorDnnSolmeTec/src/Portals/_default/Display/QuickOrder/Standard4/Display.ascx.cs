@@ -304,15 +304,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard4
 			SeeDetailsHyperLink.NavigateUrl = Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabId : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), PortalId), null, queryString.ToArray());
 
 			var productVariantForm = new Fenrotor.Business.Fenrotor.SolmeTec.Code(productVariant.DynamicFormCode);
-			if (productVariantForm.Type == CodeType.Default)
+			if (productVariantForm.Type == CodeType.Inherit)
 			{
 				productVariantForm = new Code(product.DynamicFormCode);
 			}
 			// This page collects no form answers, component choices or booking dates, and adds
 			// items with an empty form result. A variant that needs any of these can only be added
 			// from the product detail page. The form code falls back to the product's when the
-			// variant has none.
-			if (productVariantForm.Type != CodeType.Default || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType > (int)InventoryUnitType.Item)
+			// variant's code is Inherit.
+			if (productVariantForm.Type != CodeType.Inherit || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType != (int)InventoryUnitType.Item)
 			{
 				AddToCartLinkButton.Visible = false;
 				AddToQuoteLinkButton.Visible = false;
@@ -602,7 +602,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard4
 					}
 
 					row["ReportParameterFormat"] = productVariant.Product.Name.GetValue() + (string.IsNullOrEmpty(productVariant.Name.GetValue()) ? "" : " - " + productVariant.Name.GetValue());
-					if (productVariant.InventoryUnitType > (int)InventoryUnitType.Item)
+					if (productVariant.InventoryUnitType != (int)InventoryUnitType.Item)
 					{
 						row["ProductBookingServicePeriodVisible"] = true;
 						if (salesOrderDetail.BookingStartDate != null)
