@@ -466,7 +466,8 @@ namespace Telerik.Web.UI
         {
             OnDataBinding(EventArgs.Empty);
             Controls.Clear();
-            var data = DataSource as IEnumerable;
+            // A DataTable is bound through its list source (its rows' views), as data bound controls do.
+            var data = DataSource is IListSource ? ((IListSource)DataSource).GetList() : DataSource as IEnumerable;
             if (data == null) return;
             int index = 0;
             foreach (object row in data)
