@@ -19,7 +19,7 @@ namespace Fenrotor.Host.Tests
         public readonly string HostDir;
         private readonly RemoteServices.Server remote;
         public readonly CookieContainer Cookies = new CookieContainer();
-        public const string BaseUrl = "http://127.0.0.1:8080/";
+        public static readonly string BaseUrl = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("HOST_PORT") ?? "8080") + "/";
         public const string OptimizerPage = "Default.aspx?tabid=2";
 
         public HostFixture()
