@@ -25,7 +25,9 @@ namespace Fenrotor.Checkout.Tests
 
         private static SalesPayment Card(string number)
         {
-            return new SalesPayment { PaymentMethod = (int)PaymentMethodType.CreditCard, PaymentType = (int)SalesPaymentType.Payment, CreditCardNumber = number, CreditCardExpiryMonth = "12", CreditCardExpiryYear = (DateTime.Now.Year + 2).ToString(), CreditCardCvv = "123" };
+            // Encrypted with the store's key, as the checkout screens keep a card.
+            Func<string, string> encrypt = v => Fenrotor.Security.Cryptography.SymmetricStringCrypt.Encrypt(v, new ConfigurationController().GetCachedConfigurationByPortal(PortalID).DecryptedSecurityEncryptionKey);
+            return new SalesPayment { PaymentMethod = (int)PaymentMethodType.CreditCard, CreditCardNumber = encrypt(number), CreditCardExpiryMonth = encrypt("12"), CreditCardExpiryYear = encrypt((DateTime.Now.Year + 2).ToString()), CreditCardCvv = encrypt("123") };
         }
 
         private static Tuple<bool, SalesOrder, SalesPayment> Checkout(string cardNumber)

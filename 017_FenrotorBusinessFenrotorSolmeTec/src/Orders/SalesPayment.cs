@@ -4,6 +4,7 @@ using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Runtime.Serialization;
 using System.Xml.Linq;
+using Methods = Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType;
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
@@ -714,6 +715,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					SendPropertyChanging();
 					_PaymentMethod = value;
 					SendPropertyChanged("PaymentMethod");
+					// The screens name a payment by its method only: vouchers and gift cards redeem a voucher,
+					// point redemption points, every other method pays money.
+					var method = (Methods)value;
+					PaymentType = method == Methods.Voucher || method == Methods.GiftCard ? (int)SalesPaymentType.Voucher
+						: method == Methods.PointRedemption ? (int)SalesPaymentType.RewardsPoint : (int)SalesPaymentType.Payment;
 				}
 			}
 		}

@@ -251,10 +251,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             int month, year;
             request.PaymentGuID = salesPayment.SalesPaymentGUID;
             request.Amount = salesPayment.Amount;
-            request.CreditCardNumber = salesPayment.CreditCardNumber;
-            request.ExpiryMonth = Int32.TryParse(salesPayment.CreditCardExpiryMonth, out month) ? month : (int?)null;
-            request.ExpiryYear = Int32.TryParse(salesPayment.CreditCardExpiryYear, out year) ? year : (int?)null;
-            request.Cvv = salesPayment.CreditCardCvv;
+            request.CreditCardNumber = UserPaymentController.Plain(salesPayment.CreditCardNumber, salesOrder.PortalID);
+            request.ExpiryMonth = Int32.TryParse(UserPaymentController.Plain(salesPayment.CreditCardExpiryMonth, salesOrder.PortalID), out month) ? month : (int?)null;
+            request.ExpiryYear = Int32.TryParse(UserPaymentController.Plain(salesPayment.CreditCardExpiryYear, salesOrder.PortalID), out year) ? year : (int?)null;
+            request.Cvv = UserPaymentController.Plain(salesPayment.CreditCardCvv, salesOrder.PortalID);
             request.InstitutionName = salesPayment.InstitutionName;
             request.InstitutionNumber = salesPayment.InstitutionNumber;
             request.AccountNumber = salesPayment.AccountNumber;
@@ -366,10 +366,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                     CustomerID = userPayment.UserID.ToString(),
-                    CreditCardNumber = userPayment.CreditCardNumber,
-                    Cvv = userPayment.CreditCardCvv,
-                    ExpiryMonth = ToInt(userPayment.CreditCardExpiryMonth),
-                    ExpiryYear = ToInt(userPayment.CreditCardExpiryYear),
+                    CreditCardNumber = Plain(userPayment.CreditCardNumber, portalID),
+                    Cvv = Plain(userPayment.CreditCardCvv, portalID),
+                    ExpiryMonth = ToInt(Plain(userPayment.CreditCardExpiryMonth, portalID)),
+                    ExpiryYear = ToInt(Plain(userPayment.CreditCardExpiryYear, portalID)),
                     AccountNumber = userPayment.AccountNumber,
                     InstitutionNumber = userPayment.InstitutionNumber,
                     BillingFirstName = userPayment.FirstName,
@@ -408,8 +408,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                     PaymentNumber = userPayment.PaymentGatewayPaymentNumber,
-                    ExpiryMonth = ToInt(userPayment.CreditCardExpiryMonth),
-                    ExpiryYear = ToInt(userPayment.CreditCardExpiryYear),
+                    ExpiryMonth = ToInt(Plain(userPayment.CreditCardExpiryMonth, portalID)),
+                    ExpiryYear = ToInt(Plain(userPayment.CreditCardExpiryYear, portalID)),
                     BillingFirstName = userPayment.FirstName,
                     BillingLastName = userPayment.LastName,
                     BillingStreet = userPayment.Street,
@@ -484,10 +484,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 Amount = verificationAmount,
                 ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                 PaymentNumber = userPayment.PaymentGatewayPaymentNumber,
-                CreditCardNumber = userPayment.CreditCardNumber,
-                Cvv = userPayment.CreditCardCvv,
-                ExpiryMonth = ToInt(userPayment.CreditCardExpiryMonth),
-                ExpiryYear = ToInt(userPayment.CreditCardExpiryYear),
+                CreditCardNumber = Plain(userPayment.CreditCardNumber, portalID),
+                Cvv = Plain(userPayment.CreditCardCvv, portalID),
+                ExpiryMonth = ToInt(Plain(userPayment.CreditCardExpiryMonth, portalID)),
+                ExpiryYear = ToInt(Plain(userPayment.CreditCardExpiryYear, portalID)),
                 BillingPostalCode = userPayment.PostalCode,
                 BillingCountryCode = userPayment.CountryCode,
                 CustomerIPAddress = userHostAddress,
@@ -504,6 +504,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         {
             int result;
             return Int32.TryParse(value, out result) ? result : (int?)null;
+        }
+
+        /// <summary>
+        /// The screens keep a card's number, verification number and expiry encrypted with the
+        /// store's key (Configuration.DecryptedSecurityEncryptionKey); the gateway gets them plain.
+        /// </summary>
+        internal static string Plain(string value, int portalID)
+        {
+            return String.IsNullOrEmpty(value) ? value
+                : global::Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(value, new ConfigurationController().GetCachedConfigurationByPortal(portalID).DecryptedSecurityEncryptionKey);
         }
     }
 }

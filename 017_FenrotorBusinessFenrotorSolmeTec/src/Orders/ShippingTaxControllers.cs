@@ -206,8 +206,14 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 var taxClass = taxClassOf(d.TaxClassID);
                 if (taxClass != null && !String.IsNullOrEmpty(taxClass.ProcessorType))
                 {
-                    processorDetails.Add(Tuple.Create(d, taxClass));
-                    continue;
+                    // The processor works the tax out for the destination: before an address is given, the
+                    // line has none, as a class's rates give none outside its countries.
+                    if (!String.IsNullOrEmpty(countryCode) && !String.IsNullOrEmpty(salesOrder.ShippingPostalCode ?? salesOrder.BillingPostalCode))
+                    {
+                        processorDetails.Add(Tuple.Create(d, taxClass));
+                        continue;
+                    }
+                    taxClass = null;
                 }
                 var tax = Apply(Rates(taxClass, countryCode), d.TotalAmount);
                 d.TaxAmount1 = tax[0]; d.TaxAmount2 = tax[1]; d.TaxAmount3 = tax[2]; d.TaxAmount4 = tax[3]; d.TaxAmount5 = tax[4];
