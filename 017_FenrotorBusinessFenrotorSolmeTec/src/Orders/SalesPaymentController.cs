@@ -366,6 +366,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                     CustomerID = userPayment.UserID.ToString(),
+                    PaymentNonce = userPayment.PaymentNonce,
                     CreditCardNumber = Plain(userPayment.CreditCardNumber, portalID),
                     Cvv = Plain(userPayment.CreditCardCvv, portalID),
                     ExpiryMonth = ToInt(Plain(userPayment.CreditCardExpiryMonth, portalID)),
@@ -408,6 +409,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     ProfileNumber = userPayment.PaymentGatewayProfileNumber,
                     PaymentNumber = userPayment.PaymentGatewayPaymentNumber,
+                    PaymentNonce = userPayment.PaymentNonce,
                     ExpiryMonth = ToInt(Plain(userPayment.CreditCardExpiryMonth, portalID)),
                     ExpiryYear = ToInt(Plain(userPayment.CreditCardExpiryYear, portalID)),
                     BillingFirstName = userPayment.FirstName,
@@ -421,6 +423,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 userPayment.PaymentGatewayResponseMessage = response.Message;
                 if (!response.Approved)
                     return false;
+                // A gateway may replace the stored method (Braintree does): keep the number it answers.
+                if (!String.IsNullOrEmpty(response.PaymentNumber))
+                    userPayment.PaymentGatewayPaymentNumber = response.PaymentNumber;
+                if (!String.IsNullOrEmpty(response.PaymentHint))
+                    userPayment.PaymentGatewayPaymentHint = response.PaymentHint;
             }
             userPayment.UpdateDate = DateTime.Now;
             Update(userPayment);
