@@ -572,7 +572,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const string Billing = "Billing";
 			public const string PurchaseOrder = "PurchaseOrder";
 			public const string ShoppingList = "ShoppingList";
-			public const string Unspecified = "Unspecified";
+			// Checkout Standard11 keeps its transaction token under this key and reads it back under "_".
+			public const string Unspecified = "_";
 		}
 
 		public static class DesktopModuleNames
@@ -1027,10 +1028,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			public const int Regular = 1;
 		}
 
+		// The payment return actions Checkout Standard11 puts in its return and cancel addresses.
 		public static class QueryStringActionValues
 		{
-			public const string Cancel = "Cancel";
-			public const string Return = "Return";
+			public const string Cancel = "cancel";
+			public const string Return = "success";
 		}
 
 		public static class QueryStringKeys

@@ -465,21 +465,24 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// Places the cart as an order and takes its payments: each payment goes to the gateway of
         /// its payment method (purchase, or authorization when the credit card transaction type
         /// says so); payments of offline methods are recorded. Returns false when a payment is
-        /// declined; the order then stays in the cart.
+        /// declined or waits on the gateway's hosted page; the order then stays in the cart. The
+        /// hosted page sends the buyer back to returnUrl (cancelUrl when cancelled), where the
+        /// template calls this again with returnPostBack set; with a context, the buyer is sent to
+        /// the page.
         /// </summary>
         public bool ProcessCheckoutPayment(SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, UserInfo user, int portalID, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack, HttpContext context = null)
         {
-            return ProcessPayments(salesOrderSet, salesPayments, portalID, Global.SalesOrderStatusType.Ordered);
+            return ProcessPayments(salesOrderSet, salesPayments, portalID, Global.SalesOrderStatusType.Ordered, returnUrl, cancelUrl, notificationUrl, returnPostBack, context);
         }
 
         public bool ProcessManageOrderPayment(SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, UserInfo user, int portalID, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack)
         {
-            return ProcessPayments(salesOrderSet, salesPayments, portalID, salesOrderSet.Status == Global.SalesOrderStatusType.Cart ? Global.SalesOrderStatusType.Ordered : salesOrderSet.Status);
+            return ProcessPayments(salesOrderSet, salesPayments, portalID, salesOrderSet.Status == Global.SalesOrderStatusType.Cart ? Global.SalesOrderStatusType.Ordered : salesOrderSet.Status, returnUrl, cancelUrl, notificationUrl, returnPostBack, null);
         }
 
         public bool ProcessRegisterPayment(SalesOrderSet salesOrderSet)
         {
-            return ProcessPayments(salesOrderSet, salesOrderSet.SalesOrder.SalesPayments.Where(p => p.SalesPaymentID == 0).ToList(), salesOrderSet.PortalID, Global.SalesOrderStatusType.Completed);
+            return ProcessPayments(salesOrderSet, salesOrderSet.SalesOrder.SalesPayments.Where(p => p.SalesPaymentID == 0).ToList(), salesOrderSet.PortalID, Global.SalesOrderStatusType.Completed, null, null, null, false, null);
         }
 
         public bool ProcessPurchaseOrder(SalesOrder salesOrder, int portalID, HttpContext context = null)
@@ -510,36 +513,40 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return true;
         }
 
-        private bool ProcessPayments(SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, int portalID, int placedStatus)
+        private bool ProcessPayments(SalesOrderSet salesOrderSet, List<SalesPayment> salesPayments, int portalID, int placedStatus, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack, HttpContext context)
         {
             var salesOrder = salesOrderSet.SalesOrder;
             var salesPaymentController = new SalesPaymentController();
             if (salesOrder.SalesOrderID == 0)
                 new SalesOrderController().Insert(salesOrder);
 
-            bool declined = false, pending = false;
-            foreach (var salesPayment in salesPayments ?? new List<SalesPayment>())
+            bool declined = false;
+            string redirectUrl = null;
+            foreach (var givenPayment in salesPayments ?? new List<SalesPayment>())
             {
-                if (salesPayment.SalesPaymentID != 0 && salesPayment.IsApproval)
+                // A payment recorded on an earlier request is taken again only while it waits on the
+                // gateway's page (approved, declined or offline ones are done), as the order's own row.
+                var salesPayment = givenPayment.SalesPaymentID == 0 ? givenPayment : salesOrder.SalesPayments.FirstOrDefault(p => p.SalesPaymentID == givenPayment.SalesPaymentID);
+                if (salesPayment == null || salesPayment.SalesPaymentID != 0 && salesPayment.PaymentGatewayResponseCode != (int)PaymentGatewayResponseCodeType.Pending)
                     continue;
                 salesPayment.Amount = salesPayment.Amount == 0m ? salesOrder.BalanceDue : salesPayment.Amount;
-                bool approved = salesPaymentController.Process(salesPayment, salesOrder, portalID);
-                if (!approved)
+                if (!salesPaymentController.Process(salesPayment, salesOrder, portalID, returnUrl, cancelUrl, notificationUrl, returnPostBack, context))
                 {
-                    if (!String.IsNullOrEmpty(salesPayment.PaymentGatewayPaymentRedirectUrl) || !String.IsNullOrEmpty(salesPayment.PaymentGatewayPaymentFormPost)
-                        || salesPayment.PaymentGatewayResponseCode == (int)PaymentGatewayResponseCodeType.Pending)
-                        pending = true;
-                    else
-                        declined = true;
+                    declined = true;
+                    redirectUrl = redirectUrl ?? salesPayment.PaymentGatewayPaymentRedirectUrl;
                 }
             }
             if (declined)
+            {
+                if (context != null && !String.IsNullOrEmpty(redirectUrl))
+                    context.Response.Redirect(redirectUrl, false);
                 return false;
+            }
 
             salesOrder.TotalPaymentReceived = salesOrder.SalesPayments.Where(p => p.IsApproval && !p.Voided).Sum(p => p.Amount);
             int paymentStatus = salesOrder.TotalPaymentReceived >= salesOrder.TotalAmount ? Global.SalesPaymentStatusType.Received
                 : salesOrder.TotalPaymentReceived > 0m ? Global.SalesPaymentStatusType.PartiallyPaid : Global.SalesPaymentStatusType.Payment;
-            PlaceOrder(salesOrderSet, pending ? Global.SalesOrderStatusType.Pending : placedStatus, paymentStatus, portalID);
+            PlaceOrder(salesOrderSet, placedStatus, paymentStatus, portalID);
             return true;
         }
 

@@ -111,12 +111,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public bool Purchase(SalesPayment salesPayment, SalesOrder salesOrder, int portalID)
         {
-            return Send(salesPayment, salesOrder, portalID, false);
+            return Send(salesPayment, salesOrder, portalID, false, null, null, null, false, null);
         }
 
         public bool Authorize(SalesPayment salesPayment, SalesOrder salesOrder, int portalID)
         {
-            return Send(salesPayment, salesOrder, portalID, true);
+            return Send(salesPayment, salesOrder, portalID, true, null, null, null, false, null);
         }
 
         /// <summary>
@@ -138,6 +138,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         /// </summary>
         public bool Process(SalesPayment salesPayment, SalesOrder salesOrder, int portalID)
         {
+            return Process(salesPayment, salesOrder, portalID, null, null, null, false, null);
+        }
+
+        /// <summary>
+        /// As above, with the checkout's addresses for a gateway's hosted payment page (the buyer's
+        /// return and cancel, the gateway's notification); returnPostBack tells that this request is
+        /// the buyer's return from that page, whose answer the gateway reads from the context.
+        /// </summary>
+        public bool Process(SalesPayment salesPayment, SalesOrder salesOrder, int portalID, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack, HttpContext context)
+        {
             var type = (PaymentMethodType)salesPayment.PaymentMethod;
             if (salesPayment.PaymentType != (int)SalesPaymentType.Payment || type == PaymentMethodType.Voucher || type == PaymentMethodType.GiftCard
                 || type == PaymentMethodType.PointRedemption || type == PaymentMethodType.StoreCreditAccountBalance)
@@ -146,7 +156,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 return Record(salesPayment, salesOrder, false, (int)SalesPaymentTransactionType.Purchase) || true;
             var configuration = new ConfigurationController().GetCachedConfigurationByPortal(portalID);
             bool authorize = salesPayment.AuthorizeTransaction || (type == PaymentMethodType.CreditCard && configuration.PaymentMethodsCreditCardTransactionType == (int)CreditCardTransactionType.Authorization);
-            return Send(salesPayment, salesOrder, portalID, authorize);
+            return Send(salesPayment, salesOrder, portalID, authorize, returnUrl, cancelUrl, notificationUrl, returnPostBack, context);
         }
 
         /// <summary>
@@ -167,7 +177,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return processor.Initialize(request);
         }
 
-        private bool Send(SalesPayment salesPayment, SalesOrder salesOrder, int portalID, bool authorize)
+        private bool Send(SalesPayment salesPayment, SalesOrder salesOrder, int portalID, bool authorize, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack, HttpContext context)
         {
             var paymentMethod = new PaymentMethodController().GetActivePaymentMethod((PaymentMethodType)salesPayment.PaymentMethod, portalID);
             var processor = new PaymentMethodController().CreateProcessor(paymentMethod);
@@ -179,30 +189,40 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             }
             salesPayment.PaymentGateway = paymentMethod.PaymentGateway;
 
-            PurchaseResponse response;
+            InvoiceResponse response;
+            bool invoiced = false;
             try
             {
-                if (authorize)
+                PurchaseRequest request = authorize ? new AuthorizationRequest() : new PurchaseRequest();
+                FillRequest(request, salesPayment, salesOrder);
+                request.SuccessReturnUrl = returnUrl;
+                request.FailureReturnUrl = cancelUrl;
+                request.NotificationUrl = notificationUrl;
+                request.SourceHttpContext = context ?? request.SourceHttpContext;
+                // A payment that brings no card, account, nonce or stored method, to a gateway that
+                // invoices, is paid on the gateway's page; the buyer's return with it waiting there
+                // asks the gateway for the outcome.
+                bool waiting = salesPayment.PaymentGatewayResponseCode == (int)PaymentGatewayResponseCodeType.Pending;
+                if (waiting && returnPostBack && processor.SupportedMethods.HasFlag(SupportedMethodFlag.PostPurchase))
+                    response = processor.PostPurchase(request);
+                else if (processor.SupportedMethods.HasFlag(SupportedMethodFlag.Invoice) && (waiting || String.IsNullOrEmpty(request.CreditCardNumber) && String.IsNullOrEmpty(request.AccountNumber)
+                    && String.IsNullOrEmpty(request.PaymentNonce) && String.IsNullOrEmpty(request.PaymentNumber)))
                 {
-                    var request = new AuthorizationRequest();
-                    FillRequest(request, salesPayment, salesOrder);
-                    response = processor.Authorize(request);
+                    invoiced = true;
+                    response = processor.Invoice(request);
                 }
                 else
-                {
-                    var request = new PurchaseRequest();
-                    FillRequest(request, salesPayment, salesOrder);
-                    response = processor.Purchase(request);
-                }
+                    response = authorize ? processor.Authorize((AuthorizationRequest)request) : processor.Purchase(request);
             }
             catch (Exception ex)
             {
                 response = new PurchaseResponse { ResponseCode = ResponseCodeType.NetworkError, Message = ex.Message };
             }
 
-            salesPayment.IsApproval = response.Approved;
-            salesPayment.PaymentGatewayResponseCode = response.Approved ? (int)PaymentGatewayResponseCodeType.Approved
-                : !String.IsNullOrEmpty(response.PaymentRedirectUrl) || !String.IsNullOrEmpty(response.PaymentFormPost) ? (int)PaymentGatewayResponseCodeType.Pending
+            bool approved = response.Approved && !invoiced;
+            salesPayment.IsApproval = approved;
+            salesPayment.PaymentGatewayResponseCode = approved ? (int)PaymentGatewayResponseCodeType.Approved
+                : response.Approved || !String.IsNullOrEmpty(response.PaymentRedirectUrl) || !String.IsNullOrEmpty(response.PaymentFormPost) ? (int)PaymentGatewayResponseCodeType.Pending
                 : response.ResponseCode == ResponseCodeType.Declined ? (int)PaymentGatewayResponseCodeType.Declined : (int)PaymentGatewayResponseCodeType.Error;
             salesPayment.PaymentGatewayResponseMessage = response.Message;
             salesPayment.PaymentGatewayDetailedResponse = response.DetailedResponse;
@@ -216,8 +236,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             // The card itself is not kept once the gateway has answered.
             salesPayment.CreditCardNumber = null;
             salesPayment.CreditCardCvv = null;
-            Record(salesPayment, salesOrder, response.Approved, authorize ? (int)SalesPaymentTransactionType.Authorize : (int)SalesPaymentTransactionType.Purchase);
-            return response.Approved;
+            Record(salesPayment, salesOrder, approved, authorize ? (int)SalesPaymentTransactionType.Authorize : (int)SalesPaymentTransactionType.Purchase);
+            return approved;
         }
 
         private bool Record(SalesPayment salesPayment, SalesOrder salesOrder, bool approved, int transactionType)
@@ -304,6 +324,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             request.HandlingAmount = salesOrder.TotalHandlingAmount;
             request.HandlingTaxAmount = salesOrder.HandlingTaxAmount;
             request.SourceHttpContext = HttpContext.Current;
+            request.OrderDetails = salesOrder.SalesOrderDetails.Where(d => d.Status != Global.SalesOrderDetailStatus.Deleted && !d.ParentSalesOrderDetailID.HasValue)
+                .Select(d => new OrderDetail(d.Quantity, d.SKU, global::Fenrotor.Data.Dnn.ContentLocale.GetValue(d.ProductName, salesOrder.CultureCode), d.TotalAmount, d.RequireShipping, d.RecurringOption)).ToList();
         }
     }
 
