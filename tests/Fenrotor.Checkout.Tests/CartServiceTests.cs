@@ -51,6 +51,12 @@ namespace Fenrotor.Checkout.Tests
             };
             new TaxClassController().Insert(taxJar);
             var order = Cart(taxJar.TaxClassID);
+            // Before the address step (as at the first add to cart) the service has no destination: no tax yet.
+            string postalCode = order.ShippingPostalCode;
+            order.BillingPostalCode = order.ShippingPostalCode = null;
+            CartController.Instance.CalculateAll(order, null, null, "127.0.0.1", PortalID);
+            Assert.Equal(0m, order.TotalTaxAmount);
+            order.BillingPostalCode = order.ShippingPostalCode = postalCode;
 
             CartController.Instance.CalculateAll(order, null, null, "127.0.0.1", PortalID);
 
