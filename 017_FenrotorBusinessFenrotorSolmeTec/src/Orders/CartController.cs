@@ -524,10 +524,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             string redirectUrl = null;
             foreach (var givenPayment in salesPayments ?? new List<SalesPayment>())
             {
-                // A payment recorded on an earlier request is taken again only while it waits on the
-                // gateway's page (approved, declined or offline ones are done), as the order's own row.
+                // A payment recorded on an earlier request is done (approved, declined, offline), but for
+                // one waiting on the gateway's page when the buyer returns from it: the order's own row.
                 var salesPayment = givenPayment.SalesPaymentID == 0 ? givenPayment : salesOrder.SalesPayments.FirstOrDefault(p => p.SalesPaymentID == givenPayment.SalesPaymentID);
-                if (salesPayment == null || salesPayment.SalesPaymentID != 0 && salesPayment.PaymentGatewayResponseCode != (int)PaymentGatewayResponseCodeType.Pending)
+                if (salesPayment == null || salesPayment.SalesPaymentID != 0 && !(returnPostBack && salesPayment.PaymentGatewayResponseCode == (int)PaymentGatewayResponseCodeType.Pending))
                     continue;
                 salesPayment.Amount = salesPayment.Amount == 0m ? salesOrder.BalanceDue : salesPayment.Amount;
                 if (!salesPaymentController.Process(salesPayment, salesOrder, portalID, returnUrl, cancelUrl, notificationUrl, returnPostBack, context))

@@ -202,11 +202,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // A payment that brings no card, account, nonce or stored method, to a gateway that
                 // invoices, is paid on the gateway's page; the buyer's return with it waiting there
                 // asks the gateway for the outcome.
-                bool waiting = salesPayment.PaymentGatewayResponseCode == (int)PaymentGatewayResponseCodeType.Pending;
-                if (waiting && returnPostBack && processor.SupportedMethods.HasFlag(SupportedMethodFlag.PostPurchase))
+                if (returnPostBack && salesPayment.PaymentGatewayResponseCode == (int)PaymentGatewayResponseCodeType.Pending && processor.SupportedMethods.HasFlag(SupportedMethodFlag.PostPurchase))
                     response = processor.PostPurchase(request);
-                else if (processor.SupportedMethods.HasFlag(SupportedMethodFlag.Invoice) && (waiting || String.IsNullOrEmpty(request.CreditCardNumber) && String.IsNullOrEmpty(request.AccountNumber)
-                    && String.IsNullOrEmpty(request.PaymentNonce) && String.IsNullOrEmpty(request.PaymentNumber)))
+                else if (processor.SupportedMethods.HasFlag(SupportedMethodFlag.Invoice) && String.IsNullOrEmpty(request.CreditCardNumber) && String.IsNullOrEmpty(request.AccountNumber)
+                    && String.IsNullOrEmpty(request.PaymentNonce) && String.IsNullOrEmpty(request.PaymentNumber))
                 {
                     invoiced = true;
                     response = processor.Invoice(request);
