@@ -162,8 +162,8 @@ namespace Fenrotor.Gateway.InternetSecure
         /// <returns>Purchase response</returns>
         public override PurchaseResponse Purchase(PurchaseRequest request)
         {
-            // Sends the same request as Authorize, including transaction type "A". Only the
-            // response object type differs.
+            // Sends the same request as Authorize with transaction type "S" (sale), which
+            // captures the charge at once. The response object type differs too.
             try
             {
                 var parameters = new NameValueCollection();
@@ -171,7 +171,7 @@ namespace Fenrotor.Gateway.InternetSecure
 
                 var authorization = new XElement("transaction",
                     new XElement("gateway_id", gatewayID),
-                    new XElement("transaction_type", "A"),
+                    new XElement("transaction_type", "S"),
                     new XElement("invoice_id", request.OrderID),
                     new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture) + "<description>" + request.Description.Replace("&", "") + "</description>"),
                     new XElement("cardholder", request.BillingFirstName + " " + request.BillingLastName),

@@ -646,11 +646,10 @@ namespace Fenrotor.Gateway
 		{
 			int nr = int.Parse(routingNumber);
 
-			if (nr < 100000000) return false;
-			// Only values from 100000000 to 999999999 pass, so the number must be nine digits with
-			// no leading zero. int.Parse throws on null, empty or non-numeric input instead of
-			// returning false.
-			if (nr > 999999999) return false;
+			// The number must be nine digits; its first may be 0 (021000021), which the parsed value
+			// drops, so the text's length is checked. int.Parse throws on null, empty or non-numeric
+			// input instead of returning false.
+			if (routingNumber.Length != 9 || nr < 0) return false;
 
 			// This splits the number into its nine decimal digits, most significant first, so that
 			// digit[0] is the leftmost digit.

@@ -136,7 +136,7 @@ namespace Fenrotor.Gateway.PayPal
             }
             flags = flags + "&ZIP=" + HttpUtility.UrlEncode(request.BillingPostalCode);
 
-            if (currencyCode == "USD" || currencyCode == "CAD" || currencyCode == "EUR")
+            if (currencyCode == Settings.Default.ZeroDecimalCurrencyCode1 || currencyCode == Settings.Default.ZeroDecimalCurrencyCode2 || currencyCode == Settings.Default.ZeroDecimalCurrencyCode3)
             {
                 flags = flags + "&AMT=" + HttpUtility.UrlEncode(Math.Round(request.Amount).ToString("F2", CultureInfo.InvariantCulture));
             }
@@ -215,7 +215,7 @@ namespace Fenrotor.Gateway.PayPal
             }
             flags = flags + "&ZIP=" + HttpUtility.UrlEncode(request.BillingPostalCode);
 
-            if (currencyCode == "USD" || currencyCode == "CAD" || currencyCode == "EUR")
+            if (currencyCode == Settings.Default.ZeroDecimalCurrencyCode1 || currencyCode == Settings.Default.ZeroDecimalCurrencyCode2 || currencyCode == Settings.Default.ZeroDecimalCurrencyCode3)
             {
                 flags = flags + "&AMT=" + HttpUtility.UrlEncode(Math.Round(request.Amount).ToString("F2", CultureInfo.InvariantCulture));
             }

@@ -60,7 +60,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 		/// Amount paid in currency micros of the currency, eg for $1.00 USD, the amount would be 1000000 
 		/// </summary>
 		[DataMember(Name = "$amount")]
-		public int Amount { get; set; } 
+		public long Amount { get; set; } 
 
 		/// <summary>
 		/// Three-letter currency code according ISO 4217 

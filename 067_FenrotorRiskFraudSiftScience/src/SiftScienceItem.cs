@@ -30,7 +30,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 		/// Per item price, in "micros" of the currency (e.g.: in USD, this is millionths of a dollar). For example, $1.00 USD = 1,000,000 
 		/// </summary>
 		[DataMember(Name = "$price")]
-		public int Price { get; set; } 
+		public long Price { get; set; } 
 
 		/// <summary>
 		/// Three-letter currency code according ISO 4217 

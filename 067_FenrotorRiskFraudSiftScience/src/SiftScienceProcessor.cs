@@ -176,7 +176,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 
 				SiftScienceCreateOrderEventRequest orderRequest = new SiftScienceCreateOrderEventRequest();
 				// The amount is scaled by 1,000,000. For example, 12.34 becomes 12340000.
-				orderRequest.Amount = (int)Math.Round(request.Amount * 100 * 10000);
+				orderRequest.Amount = (long)Math.Round(request.Amount * 100 * 10000);
 				orderRequest.APIKey = this.apiKey;
 				orderRequest.BillingAddress = new SiftScienceAddress();
 				orderRequest.BillingAddress.Address1 = request.BillingStreet;
@@ -199,7 +199,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 					SiftScienceItem orderItem = new SiftScienceItem();
 					// This is the unit price, the line amount divided by quantity, with the same
 					// 1,000,000 scale. For example, 30.00 over 3 items gives 10000000.
-					orderItem.Price = (int)Math.Round((orderDetail.Amount / orderDetail.Quantity) * 100 * 10000);
+					orderItem.Price = (long)Math.Round((orderDetail.Amount / orderDetail.Quantity) * 100 * 10000);
 					orderItem.ProductTitle = orderDetail.Product;
 					orderItem.Quantity = orderDetail.Quantity;
 					orderItem.SKU = orderDetail.SKU;

@@ -190,7 +190,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 				string address = gatewayUrl + "/events";
 
 				SiftScienceCreateOrderEventRequest orderRequest = new SiftScienceCreateOrderEventRequest();
-				orderRequest.Amount = (int)Math.Round(request.Amount * 100 * 10000);
+				orderRequest.Amount = (long)Math.Round(request.Amount * 100 * 10000);
 				orderRequest.APIKey = this.apiKey;
 
 				orderRequest.BillingAddress = new SiftScienceAddress();
@@ -210,7 +210,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 				foreach (var detail in request.OrderDetails)
 				{
 					SiftScienceItem item = new SiftScienceItem();
-					item.Price = (int)Math.Round(detail.Amount / (decimal)detail.Quantity * 100 * 10000);
+					item.Price = (long)Math.Round(detail.Amount / (decimal)detail.Quantity * 100 * 10000);
 					item.ProductTitle = detail.Product;
 					item.Quantity = detail.Quantity;
 					item.SKU = detail.SKU;

@@ -39,7 +39,8 @@ namespace Fenrotor.Gateway.Tests
         {
             Assert.True(Processor.ValidateRoutingNumber("111000025"));
             Assert.False(Processor.ValidateRoutingNumber("111000026"));
-            Assert.False(Processor.ValidateRoutingNumber("011000015"));
+            Assert.True(Processor.ValidateRoutingNumber("021000021"));
+            Assert.False(Processor.ValidateRoutingNumber("21000021"));
             Assert.Throws<FormatException>(() => Processor.ValidateRoutingNumber("abc"));
         }
 

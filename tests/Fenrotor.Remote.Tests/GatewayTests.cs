@@ -66,6 +66,43 @@ namespace Fenrotor.Remote.Tests
         [Fact]
         public void PayflowPro() => AuthorizeCaptureRefund(new Fenrotor.Gateway.PayPal.PayflowProPaymentProcessor(true, "user", "vendor", "PayPal", "pass"));
 
+        /// <summary>
+        /// Rules mended after use: PayflowPro sends a dollar amount's cents (44.13 meets the
+        /// stand-in's 13-cent decline); InternetSecure's purchase is captured, so it is refunded
+        /// once and then refused; Sift Science takes an order over 2147.48 (its micros pass int).
+        /// </summary>
+        [Fact]
+        public void MendedRules()
+        {
+            var payflow = new Fenrotor.Gateway.PayPal.PayflowProPaymentProcessor(true, "user", "vendor", "PayPal", "pass");
+            Assert.Equal(ResponseCodeType.Declined, payflow.Authorize(Cards.Payment<AuthorizationRequest>(Cards.Good, 44.13m)).ResponseCode);
+            PurchaseRefund(new Fenrotor.Gateway.InternetSecure.InternetSecureProcessor(true, "gateway"));
+            var sift = new Fenrotor.Risk.Fraud.SiftScience.SiftScienceProcessor("key", "snippet");
+            var order = new Fenrotor.Risk.Fraud.FraudOrderCompletedEventRequest { CustomerID = "c" + System.Guid.NewGuid().ToString("N"), OrderID = "1001", Amount = 2500m, CurrencyCultureCode = "en-US", BillingCountryCode = "US", ShippingCountryCode = "US" };
+            var registered = sift.RegisterOrderCompletedEvent(order);
+            Assert.True(registered.Approved, registered.Message);
+            Assert.Equal(0.30m, sift.GetFraudScore(new Fenrotor.Risk.Fraud.FraudScoreRequest { CustomerID = order.CustomerID }).Score);
+        }
+
+        /// <summary>Sage's card vault: a stored card is charged by its payment number, replaced, and deleted once.</summary>
+        [Fact]
+        public void SageCardVault()
+        {
+            var processor = new Fenrotor.Gateway.Sage.SageDirectProcessor("merchant", "key");
+            int year = System.DateTime.Now.Year + 2;
+            CreatePaymentResponse stored = processor.CreatePayment(new CreatePaymentRequest { CreditCardNumber = Cards.Good, ExpiryMonth = 12, ExpiryYear = year });
+            Assert.Equal(ResponseCodeType.Success, stored.ResponseCode);
+            AuthorizationRequest charge = Cards.Payment<AuthorizationRequest>(null, 25.00m);
+            charge.PaymentNumber = stored.PaymentNumber;
+            Assert.True(processor.Authorize(charge).Approved);
+            var update = new UpdatePaymentRequest { PaymentNumber = stored.PaymentNumber, CreditCardNumber = Cards.Declined, ExpiryMonth = 12, ExpiryYear = year };
+            Assert.Equal(ResponseCodeType.Success, processor.UpdatePayment(update).ResponseCode);
+            Assert.False(processor.Authorize(charge).Approved);
+            var delete = new DeletePaymentRequest { PaymentNumber = stored.PaymentNumber };
+            Assert.Equal(ResponseCodeType.Success, processor.DeletePayment(delete).ResponseCode);
+            Assert.NotEqual(ResponseCodeType.Success, processor.DeletePayment(delete).ResponseCode);
+        }
+
         [Fact]
         public void PXPost() => PurchaseRefund(new Fenrotor.Gateway.PaymentExpress.PXPostProcessor(false, "user", "pass"));
     }

@@ -38,10 +38,14 @@ namespace Fenrotor.Remote.Tests
         [Fact]
         public void Zip2TaxRate()
         {
-            TaxRateResponse response = new Fenrotor.Tax.Zip2Tax.Zip2TaxProcessor("user", "pass").GetTaxRates(TaxRequest());
+            var processor = new Fenrotor.Tax.Zip2Tax.Zip2TaxProcessor("user", "pass");
+            TaxRateResponse response = processor.GetTaxRates(TaxRequest());
             Assert.True(response.Approved, response.Message);
             Assert.Equal(4.30m, response.ResponseDetails[0].TaxAmount2);
             Assert.Equal(1.00m, response.ResponseDetails[0].TaxAmount3);
+            TaxRateRequest unknown = TaxRequest();
+            unknown.DestinationPostalCode = "23299";
+            Assert.False(processor.GetTaxRates(unknown).Approved);
         }
 
         [Fact]

@@ -38,7 +38,11 @@ namespace Fenrotor.Remote.Tests
         public void USPS() => Priced(new Fenrotor.Shipping.USPS.USPSProcessor(true, "user", "pass"), "US", "95113", "CA", "M5V 2T6");
 
         [Fact]
-        public void TForce() => Priced(new Fenrotor.Shipping.TForce.TForceFreightProcessor("client", "secret"), "US", "95113", "US", "10001");
+        public void TForce()
+        {
+            Priced(new Fenrotor.Shipping.TForce.TForceFreightProcessor("client", "secret"), "US", "95113", "US", "10001");
+            Assert.False(new Fenrotor.Shipping.TForce.TForceFreightProcessor("", "").GetShippingOptions(Request<ShippingRequest>("US", "95113", "US", "10001"), null).Approved);
+        }
 
         [Fact]
         public void ABF() => Priced(new Fenrotor.Shipping.ABF.ABFProcessor("secure"), "AU", "2000", "AU", "3000");

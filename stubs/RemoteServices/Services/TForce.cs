@@ -2,8 +2,8 @@
 // hands out a bearer token; POST /rating/v2/quote prices the shipmentCharges (weight in lb,
 // dimensions in inches) from origin to destination by the Freight formula, the service named by
 // customerContext.shipmentTracingRef setting the factor (guaranteed by 5 PM 1.6, by 12 PM 2.0,
-// end of day 1.0, other 0.9). A quote without a token issued here answers 401. Called by 032
-// TForceFreightProcessor.
+// end of day 1.0, other 0.9). A token request with empty credentials, or a quote without a token
+// issued here, answers 401. Called by 032 TForceFreightProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections;
@@ -27,7 +27,7 @@ namespace RemoteServices.Services
             var json = new JavaScriptSerializer();
             if (request.Path == "/session/token")
             {
-                if (request.BasicUser == null && request.Form["client_id"] == null) return Response.Json(json.Serialize(new { error = "invalid_client" }), 401);
+                if (string.IsNullOrEmpty(request.BasicUser) && (string.IsNullOrEmpty(request.Form["client_id"]) || string.IsNullOrEmpty(request.Form["client_secret"]))) return Response.Json(json.Serialize(new { error = "invalid_client" }), 401);
                 string token = "tforce-" + Book.NewId();
                 lock (tokens) tokens.Add(token);
                 return Response.Json(json.Serialize(new { access_token = token, token_type = "Bearer", expires_in = "3600" }));

@@ -1,6 +1,6 @@
 // Stands in for the Zip2Tax web service (GET /rates.asmx/GetTaxRate?name=&pass=&zip=&state=
 // &city=&address=): answers the sales tax rate of the ZIP code (its state taken from the stand-in's
-// ZIP table, else from state) from the stand-in's own rate table (Places.Rates), as XML with
+// ZIP table) from the stand-in's own rate table (Places.Rates), as XML with
 // Response/Code 1.1.1.1 and one Rate per zone (State, County, City, Special District) whose
 // BreakDowns give the percentages; an unknown ZIP code answers code 1.4.1.1, missing credentials
 // 1.3.1.1. Called by 078 Zip2TaxProcessor.
@@ -20,8 +20,8 @@ namespace RemoteServices.Services
             if (string.IsNullOrEmpty(q["name"]) || string.IsNullOrEmpty(q["pass"])) return Reply("1.3.1.1", "Login failed", null);
             string zip = (q["zip"] ?? string.Empty).Trim();
             zip = zip.Length >= 5 ? zip.Substring(0, 5) : zip;
-            string state = Places.Zips.TryGetValue(zip, out string[] place) ? place[1] : q["state"];
-            if (place == null && string.IsNullOrEmpty(state)) return Reply("1.4.1.1", "Zip code not found", null);
+            if (!Places.Zips.TryGetValue(zip, out string[] place)) return Reply("1.4.1.1", "Zip code not found", null);
+            string state = place[1];
             decimal[] rates = Places.RatesFor(state, zip);
             string[] zones = { "State", "County", "City", "Special District" };
             XElement breakdowns = new XElement("BreakDowns");

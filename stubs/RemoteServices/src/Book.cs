@@ -98,6 +98,7 @@ namespace RemoteServices
                 if (t.Voided) return "transaction voided";
                 if (t.Captured == 0) return "transaction not captured";
                 decimal rest = t.Captured - t.Refunded;
+                if (rest <= 0) return "transaction already refunded";
                 if (amount > rest) return "amount exceeds captured amount";
                 t.Refunded += amount <= 0 ? rest : amount;
                 return null;
