@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the host (README-host.md): builds it, installs what is missing, copies the modules' views,
 # starts fastcgi-mono-server4 behind nginx on http://127.0.0.1:8080/ and waits until the site answers.
-# "host/start.sh stop" stops both.
+# "host/start.sh stop" stops both, and the remote services stand-in if this script started it.
 set -e
 HOST="$(cd "$(dirname "$0")" && pwd)"
 ROOT="$(dirname "$HOST")"
@@ -14,7 +14,11 @@ stop() {
   if [ -f "$RUN/fastcgi.pid" ]; then kill -- "-$(cat "$RUN/fastcgi.pid")" 2>/dev/null || kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true; rm -f "$RUN/fastcgi.pid"; fi
 }
 
-if [ "$1" = "stop" ]; then stop; echo "host stopped"; exit 0; fi
+if [ "$1" = "stop" ]; then
+  stop
+  if [ -f "$RUN/remote.pid" ]; then kill "$(cat "$RUN/remote.pid")" 2>/dev/null || true; rm -f "$RUN/remote.pid"; fi
+  echo "host stopped"; exit 0
+fi
 
 # What the site runs on: installed only when a command is missing.
 missing=""
@@ -29,6 +33,16 @@ fi
 
 stop
 mkdir -p "$RUN" "$HOST/App_Data"
+
+# The remote services stand-in (web.config's proxy, 127.0.0.1:8888), unless something listens there:
+# its certificate made and trusted by make-ca.sh, then built and started; its pid in .run/remote.pid.
+if ! (echo > /dev/tcp/127.0.0.1/8888) 2>/dev/null; then
+  sh "$ROOT/stubs/RemoteServices/make-ca.sh"
+  dotnet build "$ROOT/stubs/RemoteServices/RemoteServices.csproj" -nologo -v q
+  setsid mono "$ROOT/stubs/RemoteServices/bin/Debug/net48/RemoteServices.exe" > "$RUN/remote.log" 2>&1 < /dev/null &
+  echo $! > "$RUN/remote.pid"
+  for i in $(seq 1 30); do (echo > /dev/tcp/127.0.0.1/8888) 2>/dev/null && break; sleep 0.5; done
+fi
 dotnet build "$HOST/Fenrotor.Host.csproj" -nologo -v q
 
 # Each module's views and resources go where its code loads them from: DesktopModules/<folder>/...
