@@ -188,7 +188,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         internal List<ProductCategory> GetCachedProductCategories(int portalID)
         {
-            return CatalogCache.GetList<ProductCategory>(CacheName, portalID, dc => dc.GetTable<ProductCategory>().Where(pc => pc.PortalID == portalID).OrderBy(pc => pc.DisplayOrder));
+            // Each with its Category, which the screens read from the cached list.
+            return CatalogCache.GetList<ProductCategory>(CacheName, portalID, dc =>
+            {
+                var categories = dc.GetTable<Category>().Where(c => c.PortalID == portalID).ToDictionary(c => c.CategoryID);
+                var productCategories = dc.GetTable<ProductCategory>().Where(pc => pc.PortalID == portalID).OrderBy(pc => pc.DisplayOrder).ToList();
+                foreach (var pc in productCategories)
+                    if (categories.TryGetValue(pc.CategoryID, out var category))
+                        pc.Category = category;
+                return productCategories;
+            });
         }
 
         public List<ProductCategory> GetCachedProductCategoriesByProduct(int portalID, int productID)

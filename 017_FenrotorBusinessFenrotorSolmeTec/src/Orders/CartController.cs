@@ -231,6 +231,9 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         public List<SalesOrderDetail> AddProductToCart(int portalID, ProductVariant productVariant, ProductPart productPart, int quantity, DateTime? bookingStartDate, DateTime? bookingStopDate, XElement extension, UserInfo user, string userHostAddress, SalesOrderSet salesOrderSet, SalesOrderDetail parentSalesOrderDetail, bool calculate = true)
         {
             var salesOrder = salesOrderSet.SalesOrder;
+            // A product page's form with no fields collects an empty element: no form answer.
+            if (extension != null && !extension.HasElements)
+                extension = null;
             if (salesOrder.SalesOrderID == 0 && salesOrder.Status == Global.SalesOrderStatusType.Cart)
             {
                 // An empty cart (as GetSalesOrderFromCart gives it) is saved with its first line.

@@ -83,11 +83,12 @@
         <asp:Label runat="server" CssClass="Range" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowRange"))) %>' Text='<%# Eval("RangeMin") + " - " + Eval("RangeMax") %>' />
       </asp:PlaceHolder>
       <asp:LinkButton runat="server" CommandName="ViewDetails" Text="See details" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowSeeDetails"))) %>' />
-      <asp:LinkButton runat="server" CommandName="AddToCart" Text="Add to cart" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) && "True".Equals(System.Convert.ToString(Eval("ShowAddToCartLink"))) %>' />
-      <asp:HyperLink runat="server" NavigateUrl='<%# Eval("AddHyperlink") %>' Text="Buy now" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowBuyNow"))) && "True".Equals(System.Convert.ToString(Eval("ShowBuyNowLink"))) %>' />
-      <asp:LinkButton runat="server" CommandName="AddToWishlist" Text="Add to wish list" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) && "True".Equals(System.Convert.ToString(Eval("ShowAddToCartLink"))) %>' />
-      <asp:LinkButton runat="server" CommandName="AddToRegistry" Text="Add to registry" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) && "True".Equals(System.Convert.ToString(Eval("ShowAddToCartLink"))) %>' />
-      <asp:LinkButton runat="server" CommandName="AddToGiftRegistry" Text="Add to gift registry" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) && "True".Equals(System.Convert.ToString(Eval("ShowAddToCartLink"))) %>' />
+      <asp:LinkButton runat="server" CommandName="AddToCart" Text="Add to cart" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) %>' />
+      <asp:HyperLink runat="server" NavigateUrl='<%# Eval("AddHyperlink") %>' Text="Add to cart" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCartLink"))) %>' />
+      <asp:HyperLink runat="server" NavigateUrl='<%# Eval("AddHyperlink") %>' Text="Buy now" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowBuyNowLink"))) %>' />
+      <asp:LinkButton runat="server" CommandName="AddToWishlist" Text="Add to wish list" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) %>' />
+      <asp:LinkButton runat="server" CommandName="AddToRegistry" Text="Add to registry" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) %>' />
+      <asp:LinkButton runat="server" CommandName="AddToGiftRegistry" Text="Add to gift registry" Visible='<%# "True".Equals(System.Convert.ToString(Eval("ShowAddToCart"))) %>' />
     </td>
   </ItemTemplate>
   <EmptyDataTemplate><div class="NoProducts">No products found.</div></EmptyDataTemplate>

@@ -265,7 +265,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 this.salesOrder.UserID = new int?(this.user.UserID);
             }
             this.salesOrder.PortalID = base.PortalId;
-            this.salesOrder.Status = 7;
+            this.salesOrder.Status = SalesOrderStatusType.Cart;
             this.salesOrder.AdminNotes = "";
             this.salesOrder.UserHostAddress = base.Request.UserHostAddress;
             this.salesOrder.BillingFirstName = this.BillingFirstNameTextBox.Text;

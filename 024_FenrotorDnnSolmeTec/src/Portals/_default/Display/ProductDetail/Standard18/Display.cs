@@ -81,6 +81,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             BuyingGuideDetailsViewPanel.Visible = ((!string.IsNullOrEmpty(ContentLocale.GetValue(productVariant.BuyingGuide)) || !string.IsNullOrEmpty(ContentLocale.GetValue(product.BuyingGuide))));
             BuyingGuideTabListItem.Visible = BuyingGuideDetailsViewPanel.Visible;
             BuyingGuideLiteral.Text = string.IsNullOrEmpty(ContentLocale.GetValue(productVariant.BuyingGuide)) ? Server.HtmlDecode(Configuration.GeneralStringTokenizerActive ? StringTokenizer.ReplaceTokens(ContentLocale.GetValue(product.BuyingGuide), null, null, PortalId, false) : ContentLocale.GetValue(product.BuyingGuide)) : Server.HtmlDecode(Configuration.GeneralStringTokenizerActive ? StringTokenizer.ReplaceTokens(ContentLocale.GetValue(productVariant.BuyingGuide), null, null, PortalId, false) : ContentLocale.GetValue(productVariant.BuyingGuide));
+            // The booking dates (and their required validators) only for a variant booked by time.
+            ProductBookingPanel.Visible = productVariant.InventoryUnitType != InventoryUnitType.Unlimited && productVariant.InventoryUnitType != InventoryUnitType.Unit;
             var attributeRows = new DataTable();
             attributeRows.Columns.Add("AttributeGroupName");
             attributeRows.Columns.Add("PrintHeaderRow");

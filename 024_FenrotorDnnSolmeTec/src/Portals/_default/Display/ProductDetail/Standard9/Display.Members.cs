@@ -105,13 +105,18 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
 
         private string PageActionScript(PageActionType pageAction)
         {
-            string url = Globals.NavigateURL(string.Empty,
-                Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), !string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.UrlName) : ContentLocale.GetValue(product.Name))),
-                Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(variant.ProductVariantID.ToString(), variant.GetLocalizedUrlNameOrDefault())),
-                Global.QueryStringKeys.PageAction + "=" + ((int)pageAction).ToString(),
+            string url = ProductUrl(Global.QueryStringKeys.PageAction + "=" + ((int)pageAction).ToString(),
                 Global.QueryStringKeys.ProductVariantQuantity + "={{QuantityDnnNumericTextBox}}");
             return "function(sender, args) { args.set_cancel(true); var quantityTextBox = $find('" + QuantityDnnNumericTextBox.ClientID + "'); var url = '" + url + "'; RadAjaxManager_OnRequestStart(url.replace('{{QuantityDnnNumericTextBox}}', quantityTextBox.get_value()) + DynamicFormQuery('"
                 + Global.QueryStringKeys.DynamicFormResult + "')); }";
+        }
+
+        /// <summary>This variant's page with the given further query values.</summary>
+        private string ProductUrl(params string[] query)
+        {
+            return Globals.NavigateURL(string.Empty, new[] {
+                Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), !string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.UrlName) : ContentLocale.GetValue(product.Name))),
+                Global.QueryStringKeys.ProductVariantID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(variant.ProductVariantID.ToString(), variant.GetLocalizedUrlNameOrDefault())) }.Concat(query).ToArray());
         }
 
         /// <summary>
@@ -127,7 +132,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
         private void ContinueQueryPageAction()
         {
             string lastListPage = (string)SessionStore.GetValue(Global.SessionKeys.LastViewedProductListPage);
-            Response.Redirect(string.IsNullOrEmpty(lastListPage) ? (string)SessionStore.GetValue(Global.SessionKeys.LastViewedProductDetailPage) ?? Request.RawUrl : lastListPage, false);
+            Response.Redirect(string.IsNullOrEmpty(lastListPage) ? (string)SessionStore.GetValue(Global.SessionKeys.LastViewedProductDetailPage) ?? ProductUrl() : lastListPage, false);
         }
 
         private void CheckoutQueryPageAction() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Checkout);

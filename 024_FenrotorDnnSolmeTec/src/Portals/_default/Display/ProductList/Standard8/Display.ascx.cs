@@ -108,7 +108,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 manufacturerBreadCrumb.TabID = 1000000; // Unique bread crumb ID
                 manufacturerBreadCrumb.TabName = ContentLocale.GetValue(manufacturer.Name);
                 manufacturerBreadCrumb.Title = ContentLocale.GetValue(manufacturer.PageTitle);
-                manufacturerBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.ManufacturerID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
+                manufacturerBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
 
                 PortalSettings.ActiveTab.BreadCrumbs.Add(manufacturerBreadCrumb);
             }
@@ -130,7 +130,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 distributorBreadCrumb.TabID = 1000000; // Unique bread crumb ID
                 distributorBreadCrumb.TabName = ContentLocale.GetValue(distributor.Name);
                 distributorBreadCrumb.Title = ContentLocale.GetValue(distributor.PageTitle);
-                distributorBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.DistributorID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
+                distributorBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
 
                 PortalSettings.ActiveTab.BreadCrumbs.Add(distributorBreadCrumb);
             }
@@ -179,7 +179,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     categoryBreadCrumb.TabID = 1000000 + i; // Unique bread crumb ID
                     categoryBreadCrumb.TabName = ContentLocale.GetValue(c.Name);
                     categoryBreadCrumb.Title = ContentLocale.GetValue(c.PageTitle);
-                    categoryBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.CategoryID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(c.UrlName)) ? ContentLocale.GetValue(c.Name) : ContentLocale.GetValue(c.UrlName))));
+                    categoryBreadCrumb.Url = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(c.UrlName)) ? ContentLocale.GetValue(c.Name) : ContentLocale.GetValue(c.UrlName))));
 
                     PortalSettings.ActiveTab.BreadCrumbs.Add(categoryBreadCrumb);
                 }
@@ -351,7 +351,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     {
                         DataRow dataRow = dataTable.NewRow();
 
-                        string navigateUrl = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.CategoryID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(c.UrlName)) ? ContentLocale.GetValue(c.Name) : ContentLocale.GetValue(c.UrlName))));
+                        string navigateUrl = Globals.NavigateURL(productListTabID, "", Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(c.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(c.UrlName)) ? ContentLocale.GetValue(c.Name) : ContentLocale.GetValue(c.UrlName))));
 
                         // Find category gallery
 
@@ -696,19 +696,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
                     // The product key comes first. At most one context key follows, with category
                     // taking precedence over manufacturer and manufacturer over distributor.
-                    queryStringKeys.Add(Global.QueryStringKeys.ProductID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(p.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(p.UrlName)) ? ContentLocale.GetValue(p.Name) : ContentLocale.GetValue(p.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(p.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(p.UrlName)) ? ContentLocale.GetValue(p.Name) : ContentLocale.GetValue(p.UrlName))));
 
                     if (category != null)
                     {
-                        queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
+                        queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
                     }
                     else if (manufacturer != null)
                     {
-                        queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
+                        queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
                     }
                     else if (distributor != null)
                     {
-                        queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
+                        queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
                     }
 
                     // A product-specific detail tab must be a numeric tab ID. It is localized for
@@ -1399,24 +1399,24 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
                 List<string> queryStringKeys = new List<string>();
 
-                queryStringKeys.Add(Global.QueryStringKeys.ProductID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
+                queryStringKeys.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
 
                 if (category != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
                 }
                 else if (manufacturer != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
                 }
                 else if (distributor != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
                 }
 
                 if (e.CommandName == "BuyNow")
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.PageAction + "=" + "BuyNow");
+                    queryStringKeys.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.BuyNow);
 
                     // Return url to keep user in the product list
 
@@ -1429,7 +1429,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                 }
                 else
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.PageAction + "=" + "AddToCart");
+                    queryStringKeys.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToCart);
                 }
 
                 // The quantity box text is passed on as entered, and the detail page receives it
@@ -1444,19 +1444,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             {
                 List<string> queryStringKeys = new List<string>();
 
-                queryStringKeys.Add(Global.QueryStringKeys.ProductID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
+                queryStringKeys.Add(Global.QueryStringKeys.ProductID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(product.ProductID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(product.UrlName)) ? ContentLocale.GetValue(product.Name) : ContentLocale.GetValue(product.UrlName))));
 
                 if (category != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.CategoryID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(category.CategoryID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(category.UrlName)) ? ContentLocale.GetValue(category.Name) : ContentLocale.GetValue(category.UrlName))));
                 }
                 else if (manufacturer != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.ManufacturerID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(manufacturer.ManufacturerID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(manufacturer.UrlName)) ? ContentLocale.GetValue(manufacturer.Name) : ContentLocale.GetValue(manufacturer.UrlName))));
                 }
                 else if (distributor != null)
                 {
-                    queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "-" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
+                    queryStringKeys.Add(Global.QueryStringKeys.DistributorID + "=" + Server.UrlEncode(Util.OptimizeQueryValue(distributor.DistributorID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(distributor.UrlName)) ? ContentLocale.GetValue(distributor.Name) : ContentLocale.GetValue(distributor.UrlName))));
                 }
 
                 Response.Redirect(Globals.NavigateURL(string.IsNullOrEmpty(product.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(product.ProductDetailUrl), base.PortalId), "", queryStringKeys.ToArray()), false);
