@@ -22,6 +22,9 @@ command -v mono >/dev/null || missing="$missing mono-complete"
 command -v fastcgi-mono-server4 >/dev/null || missing="$missing mono-fastcgi-server4"
 command -v nginx >/dev/null || missing="$missing nginx"
 ldconfig -p 2>/dev/null | grep -q libsqlite3.so.0 || missing="$missing libsqlite3-0"
+[ -f /usr/share/javascript/jquery/jquery.min.js ] || missing="$missing libjs-jquery"
+[ -f /usr/share/javascript/jquery-ui/jquery-ui.min.js ] || missing="$missing libjs-jquery-ui"
+[ -f /usr/share/javascript/json/json2.js ] || missing="$missing libjs-json"
 if [ -n "$missing" ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update -q && apt-get install -y -q $missing
@@ -36,10 +39,12 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   folder=$(echo "$line" | sed -n 's/.* folder="\([^"]*\)".*/\1/p')
   source=$(echo "$line" | sed -n 's/.* source="\([^"]*\)".*/\1/p')
   [ -n "$folder" ] && [ -n "$source" ] || continue
-  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
+  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' -o -name '*.js' -o -name '*.css' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
     mkdir -p "$HOST/DesktopModules/$folder/$(dirname "$f")"
     # Copied once: a view's file time is what some modules' trial periods count from.
     cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"
+    # Scripts under the module's Portals/ are the portal's files, which its code loads from ~/Portals/.
+    case "$f" in ./Portals/*.js) mkdir -p "$HOST/$(dirname "$f")"; cp -n "$ROOT/$source/$f" "$HOST/$f";; esac
   done
   # Resources also go to the folder the module's code reads them from, when it names another one.
   resources=$(echo "$line" | sed -n 's/.* resourceFolder="\([^"]*\)".*/\1/p')
@@ -53,6 +58,11 @@ done
 # The shared user controls (080) go where the modules' views register them: ~/controls/.
 mkdir -p "$HOST/controls"
 cp -n "$ROOT"/080_FenrotorWebUIWebUserControlsDnn/src/*.ascx "$HOST/controls/"
+
+# DNN's shared scripts (jQuery and jQuery UI on every page, json2), from Debian's packages.
+mkdir -p "$HOST/Resources/Shared/Scripts/jquery"
+cp /usr/share/javascript/jquery/jquery.min.js /usr/share/javascript/jquery-ui/jquery-ui.min.js "$HOST/Resources/Shared/Scripts/jquery/"
+cp /usr/share/javascript/json/json2.js "$HOST/Resources/Shared/Scripts/"
 
 cat > "$RUN/nginx.conf" <<CONF
 daemon on;

@@ -1158,7 +1158,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 		public static class ResourcePaths
 		{
-			public const string DNNJSON = "DNNJSON";
+			public const string DNNJSON = "~/Resources/Shared/Scripts/json2.js";
 		}
 
 		public static class ReturnActions

@@ -83,7 +83,7 @@ namespace Fenrotor.Dnn.SolmeTec
         {
           Value = "Store/Home.ascx",
           NavigateUrl = this.AddMenuRouteUrl("Store/Home.ascx"),
-          ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Storefront.jpg"
+          ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Storefront.jpg"
         });
         if (MainDnnMenu.Items.FindItemByValue(target, true) != null)
         {
@@ -102,7 +102,7 @@ namespace Fenrotor.Dnn.SolmeTec
         List<string> controls = new List<string>();
         
         var systemMenu = new DnnMenuItem("System")
-        { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Administration.jpg" };
+        { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Administration.jpg" };
 
         if (Configuration.ProductAttributeActive)
         {
@@ -179,7 +179,7 @@ namespace Fenrotor.Dnn.SolmeTec
       {
         List<string> controls = new List<string>();
         
-        var catalogMenu = new DnnMenuItem("Catalog") { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Catalog.jpg" };
+        var catalogMenu = new DnnMenuItem("Catalog") { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Catalog.jpg" };
         catalogMenu.Items.Add(new DnnMenuItem("Categories") { Value = "Catalog/Left/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Catalog/Left/Index.ascx") });
         catalogMenu.Items.Add(new DnnMenuItem("Promotions") { Value = "Catalog/Left/Promotion/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Catalog/Left/Promotion/Index.ascx") });
         catalogMenu.Items.Add(new DnnMenuItem("Taxes") { Value = "Catalog/Left/Tax/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Catalog/Left/Tax/Index.ascx") });
@@ -197,7 +197,7 @@ namespace Fenrotor.Dnn.SolmeTec
       {
         List<string> controls = new List<string>();
         
-        var accountMenu = new DnnMenuItem("Account") { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Account.jpg" };
+        var accountMenu = new DnnMenuItem("Account") { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Account.jpg" };
         accountMenu.Items.Add(new DnnMenuItem("Profile") { Value = "Account/Left/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Account/Left/Index.ascx") });
         controls.Add("Account/Left/Edit.ascx");
         if (Configuration.SellerMarketplaceActive)
@@ -223,7 +223,7 @@ namespace Fenrotor.Dnn.SolmeTec
       {
         List<string> controls = new List<string>();
         
-        var topicMenu = new DnnMenuItem("Services") { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Topic.jpg" };
+        var topicMenu = new DnnMenuItem("Services") { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Topic.jpg" };
         
         if (this.Configuration.ProductBookingActive)
         {
@@ -278,7 +278,7 @@ namespace Fenrotor.Dnn.SolmeTec
       {
         List<string> controls = new List<string>();
         
-        var siteMenu = new DnnMenuItem("Site") { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Site.jpg" };
+        var siteMenu = new DnnMenuItem("Site") { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Site.jpg" };
 
         if (operationMode == OperationMode.Online && this.Seller == null)
         {
@@ -514,7 +514,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
       if (operationMode == OperationMode.Online && this.Seller == null)
       {
-        var infoMenu = new DnnMenuItem("Info") { ImageUrl = "DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Info.jpg" };
+        var infoMenu = new DnnMenuItem("Info") { ImageUrl = "~/DesktopModules/SolmeTec/App_Themes/SolmeTec/Images/Menu/Info.jpg" };
         // Info links open in a new window through Target "_blank".
         infoMenu.Items.Add(new DnnMenuItem("Google Plus +1") { NavigateUrl = "https://plus.google.com/share?url=https%3A%2F%2FGitHub.com%2Ffenrotor.net%2FDnn.SolmeTec", Target = "_blank" });
         infoMenu.Items.Add(new DnnMenuItem("Twitter Tweet") { NavigateUrl = "https://twitter.com/home?status=Dnn.SolmeTec: SolmeTec is a ecommerce storefront module for DotNetNuke and Open-Edition CMS. Made in ASP.NET, C#", Target = "_blank" });

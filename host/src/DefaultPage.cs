@@ -42,6 +42,9 @@ namespace Fenrotor.Host
             var settings = PortalSettings.Current;
             var user = UserController.Instance.GetCurrentUserInfo();
             string key = Request.QueryString["ctl"] ?? string.Empty;
+            // DNN puts jQuery and jQuery UI on every page, ahead of the modules' scripts.
+            foreach (string script in new[] { "jquery.min.js", "jquery-ui.min.js" })
+                Header.Controls.Add(new LiteralControl("<script type=\"text/javascript\" src=\"" + ResolveUrl("~/Resources/Shared/Scripts/jquery/" + script) + "\"></script>"));
 
             if (string.Equals(key, "Login", StringComparison.OrdinalIgnoreCase))
             {
