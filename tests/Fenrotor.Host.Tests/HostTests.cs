@@ -93,7 +93,7 @@ namespace Fenrotor.Host.Tests
                 fields[name] = Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : "");
             }
             foreach (Match area in Regex.Matches(html, "<textarea [^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                fields[Attribute(area.Value, "name")] = HttpUtility.HtmlDecode(area.Groups[1].Value);
+                if (Attribute(area.Value, "name") != null) fields[Attribute(area.Value, "name")] = HttpUtility.HtmlDecode(area.Groups[1].Value);
             foreach (Match select in Regex.Matches(html, "<select [^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 // As a browser: the selected option, else the first; a list without options is not sent.
