@@ -1,7 +1,7 @@
-<%@ Page Language="C#" AutoEventWireup="false" Inherits="Fenrotor.Host.DefaultPage" %>
+<%@ Page Language="C#" AutoEventWireup="false" ContentType="text/html; charset=utf-8" Inherits="Fenrotor.Host.DefaultPage" %>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>Site</title></head>
+<head runat="server"><meta charset="utf-8" /><title>Site</title></head>
 <body>
   <form id="Form" runat="server">
     <asp:ScriptManager ID="ScriptManager" runat="server" />

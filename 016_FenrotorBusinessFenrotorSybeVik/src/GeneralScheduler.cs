@@ -30,7 +30,6 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
                 lock (syncLock)
                 {
                     var dnnController = new PortalAliasController();
-                    String root = HttpRuntime.AppDomainAppPath + @"\";
 
                     ConfigurationController ConfigurationController = new ConfigurationController();
                     ViewStateController ViewStateController = new ViewStateController();
@@ -46,10 +45,11 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
                             // With a duration of 20, the cutoff is 20 minutes before now in UTC;
                             // anything older is removed.
                             var minDate = DateTime.UtcNow.AddMinutes(config.ViewStateStorageDuration * -1);
-                            var cacheFolder = root + @"Portals\" + portal.PortalID + @"\ViewStates";
+                            // The folder the page state persister writes its files to.
+                            var cacheFolder = Path.Combine(HttpRuntime.AppDomainAppPath, Global.FilePaths.ModuleFolder.TrimStart('/'), portal.PortalID.ToString(), "viewstates");
                             if (Directory.Exists(cacheFolder))
                             {
-                                var files = Directory.GetFiles(root + @"Portals\" + portal.PortalID.ToString() + @"\ViewStates");
+                                var files = Directory.GetFiles(cacheFolder);
                                 foreach (string file in files)
                                 {
                                     // Age is judged by last access time, so a file that is still
@@ -60,11 +60,10 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
                                     }
 
                                 }
-
-                                // Database rows are only cleared for portals whose view state
-                                // folder exists.
-                                ViewStateController.DeleteExpired(portal.PortalID, minDate);
                             }
+
+                            // The expired database rows are cleared for every portal.
+                            ViewStateController.DeleteExpired(portal.PortalID, minDate);
 
                         }
                         catch (Exception ex)

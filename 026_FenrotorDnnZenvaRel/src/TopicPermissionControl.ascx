@@ -3,16 +3,17 @@
 <asp:PlaceHolder ID="MessagePlaceHolder" runat="server" />
 <asp:UpdatePanel ID="UpdatePanel1" runat="server">
   <ContentTemplate>
+    <%-- Each button carries its row's TopicPermissionID, which the row command reads. --%>
     <asp:GridView ID="TopicPermissionGridView" runat="server" AutoGenerateColumns="false" OnRowCommand="TopicPermissionGridView_RowCommand">
       <Columns>
         <asp:BoundField DataField="Title" HeaderText="Role or user" />
-        <asp:ButtonField ButtonType="Button" DataTextField="ViewTopic" CommandName="ViewTopicToggle" HeaderText="View" />
-        <asp:ButtonField ButtonType="Button" DataTextField="AddTopic" CommandName="AddTopicToggle" HeaderText="Add" />
-        <asp:ButtonField ButtonType="Button" DataTextField="EditTopic" CommandName="EditTopicToggle" HeaderText="Edit" />
-        <asp:ButtonField ButtonType="Button" DataTextField="MoveTopic" CommandName="MoveTopicToggle" HeaderText="Move" />
-        <asp:ButtonField ButtonType="Button" DataTextField="DeleteTopic" CommandName="DeleteTopicToggle" HeaderText="Delete" />
-        <asp:ButtonField ButtonType="Button" DataTextField="EditPermission" CommandName="EditPermissionToggle" HeaderText="Permissions" />
-        <asp:ButtonField ButtonType="Button" Text="Remove" CommandName="Delete" />
+        <asp:TemplateField HeaderText="View"><ItemTemplate><asp:Button ID="ViewTopicToggleButton" runat="server" Text='<%# Eval("ViewTopic") %>' CommandName="ViewTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField HeaderText="Add"><ItemTemplate><asp:Button ID="AddTopicToggleButton" runat="server" Text='<%# Eval("AddTopic") %>' CommandName="AddTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField HeaderText="Edit"><ItemTemplate><asp:Button ID="EditTopicToggleButton" runat="server" Text='<%# Eval("EditTopic") %>' CommandName="EditTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField HeaderText="Move"><ItemTemplate><asp:Button ID="MoveTopicToggleButton" runat="server" Text='<%# Eval("MoveTopic") %>' CommandName="MoveTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField HeaderText="Delete"><ItemTemplate><asp:Button ID="DeleteTopicToggleButton" runat="server" Text='<%# Eval("DeleteTopic") %>' CommandName="DeleteTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField HeaderText="Permissions"><ItemTemplate><asp:Button ID="EditPermissionToggleButton" runat="server" Text='<%# Eval("EditPermission") %>' CommandName="EditPermissionToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField><ItemTemplate><asp:Button ID="DeleteButton" runat="server" Text="Remove" CommandName="Delete" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
       </Columns>
     </asp:GridView>
     <asp:Panel ID="AddRolePanel" runat="server">

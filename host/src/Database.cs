@@ -7,6 +7,8 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using DotNetNuke.Data;
+using DotNetNuke.Entities.Modules;
+using DotNetNuke.Services.Exceptions;
 
 namespace Fenrotor.Host
 {
@@ -24,11 +26,11 @@ namespace Fenrotor.Host
             return Path.IsPathRooted(path) ? path : Path.Combine(appRoot, path);
         }
 
-        /// <summary>Runs the scripts when the database file does not exist yet.</summary>
-        public static void InstallOnFirstStart(string appRoot, string repoRoot)
+        /// <summary>Runs the scripts when the database file does not exist yet; true when it did.</summary>
+        public static bool InstallOnFirstStart(string appRoot, string repoRoot)
         {
             string file = FilePath(appRoot);
-            if (file == null || File.Exists(file)) return;
+            if (file == null || File.Exists(file)) return false;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
 
             var scripts = new List<string>();
@@ -45,6 +47,27 @@ namespace Fenrotor.Host
                 // A half-made database would count as made on the next start.
                 File.Delete(file);
                 throw;
+            }
+            return true;
+        }
+
+        /// <summary>As DNN's installer: each module's business controller that is IUpgradeable is called
+        /// with each of the module's versions ("upgradeVersions" in site.xml), once per controller.</summary>
+        public static void UpgradeModules()
+        {
+            foreach (var module in SiteFile.Modules.Where(m => m.UpgradeVersions.Length > 0 && m.Info.DesktopModule != null && !string.IsNullOrEmpty(m.Info.DesktopModule.BusinessControllerClass))
+                .GroupBy(m => m.Info.DesktopModule.BusinessControllerClass).Select(g => g.First()))
+            {
+                try
+                {
+                    var controller = Activator.CreateInstance(Type.GetType(module.Info.DesktopModule.BusinessControllerClass, true)) as IUpgradeable;
+                    if (controller == null) continue;
+                    foreach (var version in module.UpgradeVersions) controller.UpgradeModule(version);
+                }
+                catch (Exception ex)
+                {
+                    Exceptions.LogException(ex);
+                }
             }
         }
 

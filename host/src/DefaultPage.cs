@@ -127,6 +127,9 @@ namespace Fenrotor.Host
                     var links = new StringBuilder();
                     foreach (ModuleAction action in actionable.ModuleActions)
                         if (action.Visible) links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(action.Url), HttpUtility.HtmlEncode(action.Title));
+                    // DNN adds Export Content and Import Content for a module whose business controller is IPortable.
+                    foreach (var portable in PortableModule.ControlKeys.Where(module.Controls.ContainsKey))
+                        links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(Globals.NavigateURL(settings.ActiveTab.TabID, portable, "mid=" + module.Info.ModuleID)), portable == "ExportModule" ? "Export Content" : "Import Content");
                     if (links.Length > 0) actionMenu.Text = "<div class=\"ModuleActions\">" + links + "</div>";
                     // DNN's pop-up (dnnModal.show) that the actions' URLs call: here it opens the URL in the window.
                     ClientScript.RegisterClientScriptBlock(typeof(DefaultPage), "dnnModal", "var dnnModal = { show: function (url) { location.href = url; } };", true);

@@ -83,15 +83,20 @@ namespace Fenrotor.Host
                 int amp = custom.IndexOf('&');
                 string pathPart = amp < 0 ? custom : custom.Substring(0, amp);
                 AppendPairs(query, pathPart.TrimStart('?').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries), true);
-                if (amp >= 0) query.Append(custom.Substring(amp));
+                if (amp >= 0) AppendPairs(query, QueryPairs(custom.Substring(amp + 1)), true);
             }
             else
             {
                 AppendPairs(query, parameters, false);
             }
-            string original = context.Request.Url.Query.TrimStart('?');
-            if (original.Length > 0) query.Append('&').Append(original);
+            AppendPairs(query, QueryPairs(context.Request.Url.Query.TrimStart('?')), true);
             context.RewritePath("~/" + SiteStore.PageName, string.Empty, query.ToString());
+        }
+
+        /// <summary>"a=1&amp;b=2" as "a", "1", "b", "2".</summary>
+        private static string[] QueryPairs(string query)
+        {
+            return query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(new[] { '=' }, 2)).SelectMany(p => new[] { p[0], p.Length > 1 ? p[1] : string.Empty }).ToArray();
         }
 
         private static void AppendPairs(StringBuilder query, string[] parts, bool encoded)
@@ -99,6 +104,10 @@ namespace Fenrotor.Host
             for (int i = 0; i < parts.Length; i += 2)
             {
                 string name = parts[i], value = i + 1 < parts.Length ? parts[i + 1] : string.Empty;
+                // The page is the path's (a "tabid" pair would give a second one, as links that pass
+                // every query key have), and a name without a value adds nothing to one already given.
+                if (string.Equals(name, "tabid", StringComparison.OrdinalIgnoreCase)
+                    || (value.Length == 0 && query.ToString().IndexOf("&" + name + "=", StringComparison.OrdinalIgnoreCase) >= 0)) continue;
                 query.Append('&').Append(encoded ? name : HttpUtility.UrlEncode(name)).Append('=').Append(encoded ? value : HttpUtility.UrlEncode(value));
             }
         }

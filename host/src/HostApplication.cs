@@ -24,10 +24,11 @@ namespace Fenrotor.Host
             string sitePath = Path.Combine(appRoot, "site.xml");
             SiteStore.RootPath = appRoot;
             SiteFile.Load(sitePath, (string)XElement.Load(sitePath).Element("portal").Attribute("alias"));
-            Database.InstallOnFirstStart(appRoot, Path.GetDirectoryName(appRoot.TrimEnd(Path.DirectorySeparatorChar)));
+            bool installed = Database.InstallOnFirstStart(appRoot, Path.GetDirectoryName(appRoot.TrimEnd(Path.DirectorySeparatorChar)));
             // Users, settings and the schedule are kept in DNN's tables from here on (DotNetNuke.sql).
             SiteStore.UseDatabase();
             SiteFile.LoadAccounts(sitePath);
+            if (installed) Database.UpgradeModules();
             // DNN's lists hold each country's regions ("Region" under "Country.<code>"): the store's
             // checkouts name their subdivisions from them.
             foreach (var subdivision in Fenrotor.Globalization.Subdivision.GetSubdivisions())

@@ -26,12 +26,13 @@ namespace Fenrotor.Host
         public string Folder;
         public Dictionary<string, string> Controls = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public string[] SqlFolders = new string[0];
+        public string[] UpgradeVersions = new string[0];
     }
 
     public static class SiteFile
     {
         public static readonly List<SiteModule> Modules = new List<SiteModule>();
-        public static readonly List<ExtensionUrlProvider> UrlProviders = new List<ExtensionUrlProvider>();
+        public static readonly List<ExtensionUrlProvider> UrlProviders = Site.UrlProviders;
         public static readonly List<SitemapProvider> SitemapProviders = new List<SitemapProvider>();
         public static int PortalId;
 
@@ -105,6 +106,11 @@ namespace Fenrotor.Host
                         foreach (var control in module.Elements("control"))
                             siteModule.Controls[(string)control.Attribute("key") ?? ""] = (string)control.Attribute("src");
                         siteModule.SqlFolders = ((string)module.Attribute("sql") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        siteModule.UpgradeVersions = ((string)module.Attribute("upgradeVersions") ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        // DNN offers Export Content and Import Content on a module whose business controller is IPortable.
+                        var controller = desktopModule.BusinessControllerClass == null ? null : Type.GetType(desktopModule.BusinessControllerClass, false);
+                        if (controller != null && typeof(IPortable).IsAssignableFrom(controller))
+                            foreach (var key in PortableModule.ControlKeys) siteModule.Controls[key] = "Admin/Modules/" + key + ".ascx";
                         Modules.Add(siteModule);
                     }
                 }

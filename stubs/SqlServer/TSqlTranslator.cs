@@ -582,6 +582,13 @@ namespace SqlServer.StandIn
                     t.RemoveRange(identity, idEnd - identity + 1);
                     t.RemoveRange(type, typeEnd - type + 1);
                     t.Insert(type, new Tok(Kind.Word, "INTEGER"));
+                    // SQL Server never hands an identity value out twice: AUTOINCREMENT keeps SQLite from
+                    // reusing a deleted row's id. It goes with the column's PRIMARY KEY (a table's
+                    // "PRIMARY KEY (column)" moves onto the column).
+                    int end = FindColumnEnd(t, type, Close(t, open)), primary = -1;
+                    for (int i = type + 1; i < end; i++) if (t[i].Is("PRIMARY")) { primary = i; break; }
+                    if (primary >= 0) t.Insert(NextSig(t, primary) + 1, new Tok(Kind.Word, " AUTOINCREMENT"));
+                    else if (DropTablePrimaryKey(t, open)) t.Insert(type + 1, new Tok(Kind.Word, " PRIMARY KEY AUTOINCREMENT"));
                 }
                 else if (typeName == "ROWVERSION" || typeName == "TIMESTAMP")
                 {
@@ -597,6 +604,29 @@ namespace SqlServer.StandIn
                     t.Insert(typeEnd + 1, new Tok(Kind.Word, " COLLATE NOCASE"));
                 }
             }
+        }
+
+        /// <summary>Removes the table's "[CONSTRAINT name] PRIMARY KEY (column)" of one column; false when it has none.</summary>
+        private static bool DropTablePrimaryKey(List<Tok> t, int open)
+        {
+            int close = Close(t, open), depth = 0;
+            for (int i = open + 1; i < close; i++)
+            {
+                if (t[i].IsPunct("(")) depth++;
+                else if (t[i].IsPunct(")")) depth--;
+                if (depth != 0 || !t[i].Is("PRIMARY")) continue;
+                int list = NextSig(t, NextSig(t, i));
+                int listClose = Close(t, list);
+                if (t.GetRange(list, listClose - list).Count(x => x.Kind == Kind.Word || x.Kind == Kind.Quoted) != 1) return false;
+                int start = PrevSig(t, i);
+                if (PrevSig(t, start) >= 0 && t[PrevSig(t, start)].Is("CONSTRAINT")) start = PrevSig(t, start);
+                else start = i;
+                int from = PrevSig(t, start);
+                if (!t[from].IsPunct(",")) return false;
+                t.RemoveRange(from, FindColumnEnd(t, listClose, close) - from);
+                return true;
+            }
+            return false;
         }
 
         private static int FindColumnEnd(List<Tok> t, int from, int tableClose)

@@ -19,7 +19,7 @@ namespace Fenrotor.Host.Tests
 
         private static string Link(string page, string text)
         {
-            return HttpUtility.HtmlDecode(Regex.Match(page, "href=\"/([^\"]*)\"[^>]*>" + Regex.Escape(text) + "<").Groups[1].Value);
+            return HttpUtility.HtmlDecode(Regex.Match(page, "href=\"(?:http://[^/\"]*)?/([^\"]*)\"[^>]*>" + Regex.Escape(text) + "<").Groups[1].Value);
         }
 
         /// <summary>

@@ -67,7 +67,8 @@ namespace Fenrotor.Host.Tests
 
         private string Send(string path, string body)
         {
-            var request = (HttpWebRequest)WebRequest.Create(BaseUrl + path);
+            // A path of the site, or an absolute URL (the site's links are, as DNN's).
+            var request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http") ? path : BaseUrl + path);
             request.CookieContainer = Cookies;
             request.UserAgent = "Mozilla/5.0";
             request.Timeout = 300000;
@@ -182,14 +183,7 @@ namespace Fenrotor.Host.Tests
         public void AdminEditsTheBlockAndTheViewShowsIt()
         {
             // The editor is opened from the block's action ("Edit Block"), as in DNN.
-            string view = host.Get("Default.aspx?tabid=5");
-            string editor = HttpUtility.HtmlDecode(Regex.Match(view, "dnnModal.show\\(&#39;/([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
-            var fields = HostFixture.Form(host.Get(editor));
-            fields["EditorView$HtmlHiddenField"] = "<p>Block <b>text</b></p>";
-            fields["__EVENTTARGET"] = "EditorView$SaveLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-
-            Assert.Contains("<p>Block <b>text</b></p>", host.Post(editor, fields));
+            Assert.Contains("<p>Block <b>text</b></p>", SaveBlock("<p>Block <b>text</b></p>"));
         }
 
         [Fact]

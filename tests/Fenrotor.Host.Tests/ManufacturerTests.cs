@@ -30,13 +30,14 @@ namespace Fenrotor.Host.Tests
         {
             string page = host.Get("Default.aspx?tabid=9");
             Assert.Contains(">Black tea<", page);
-            string link = HttpUtility.HtmlDecode(Regex.Match(page, "href=\"[^\"]*[?&](?:amp;)?(" + family + "ID=[^\"&]+)[^\"]*\"[^>]*>" + name + "<").Groups[1].Value);
+            // The link's pair, in the query string or in the friendly path ("/<family>ID/<value>").
+            string link = HttpUtility.HtmlDecode(Regex.Match(page, "href=\"[^\"]*[?&/](?:amp;)?(" + family + "ID[=/][^\"&/]+)[^\"]*\"[^>]*>" + name + "<").Groups[1].Value).Replace('/', '=');
             Assert.NotEmpty(link);
 
             page = host.Get("Default.aspx?tabid=9&" + link);
             Assert.Contains(">Green tea<", page);
             Assert.DoesNotContain(">Black tea<", page);
-            Assert.Matches("<li class=\"selected\"[^>]*><a href=\"[^\"]*" + family + "ID=[^>]*>" + name + "<", page);
+            Assert.Matches("<li class=\"selected\"[^>]*><a href=\"[^\"]*" + family + "ID[=/][^>]*>" + name + "<", page);
         }
 
         [Fact]
@@ -53,7 +54,7 @@ namespace Fenrotor.Host.Tests
                 string page = host.Get("Default.aspx?tabid=9");
                 Assert.DoesNotContain("There was a problem loading the display template 'Standard", page);
                 // Standard2's nodes, without Standard1's indent.
-                Assert.Matches("<li><a href=\"[^\"]*ManufacturerID=[^>]*>Hillside Estates<", page);
+                Assert.Matches("<li><a href=\"[^\"]*ManufacturerID[=/][^>]*>Hillside Estates<", page);
             }
             finally
             {

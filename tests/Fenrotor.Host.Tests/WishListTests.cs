@@ -27,8 +27,8 @@ namespace Fenrotor.Host.Tests
                 host.Get("Default.aspx?tabid=10&ProductID=" + host.Scalar("SELECT ProductID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'") + "&PageAction=3&WishListID=" + wishList + "&ProductVariantQuantity=2");
 
                 string share = HttpUtility.HtmlDecode(Regex.Match(host.Get(Account + "&WishListID=" + wishList), "id=\"[^\"]*ShareLinkHyperLink\" href=\"([^\"]*)\"").Groups[1].Value);
-                Assert.Contains("tabid=17", share);
-                string path = share.Substring(share.IndexOf("Default.aspx", StringComparison.Ordinal));
+                Assert.Matches("tabid=17|/Wishlist/", share);
+                string path = share.StartsWith("http") ? share : share.Substring(share.IndexOf("Default.aspx", StringComparison.Ordinal));
                 string page = host.Get(path);
                 Assert.Contains("Wedding", page);
                 Assert.Matches(new Regex(">Green tea</a>.*\\$8\\.00.*<td>2</td>", RegexOptions.Singleline), page);

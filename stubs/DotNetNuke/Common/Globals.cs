@@ -2,8 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Urls;
 using DotNetNuke.StandIn;
 
 namespace DotNetNuke.Common
@@ -89,7 +92,10 @@ namespace DotNetNuke.Common
             return NavigateURL(tabID, settings, controlKey, additionalParameters);
         }
 
-        /// <summary>The URL of a tab: "{app}/Default.aspx?tabid=N[&amp;ctl=key][&amp;name=value...]".
+        /// <summary>The URL of a tab, absolute and friendly as DNN's: "http://{alias}/{page path}/ctl/key/name/value...",
+        /// the path offered to the friendly URL providers of the tab's modules (ChangeFriendlyUrl); a pair
+        /// whose name or value is not a plain path word stays in the query string, and a "tabid" pair is
+        /// the page path itself. Without a portal alias (no request): "{app}/Default.aspx?tabid=N[&amp;...]".
         /// Parameters come as "name=value" (or "name", "value" pairs without '='). The array is
         /// not a params one, so the screens' NavigateURL(tabId, null, "name=value") binds to the
         /// (int, string, params string[]) form instead of being ambiguous with this one.</summary>
@@ -107,7 +113,47 @@ namespace DotNetNuke.Common
                     else query.Add(parts[i]);
                 }
             }
-            return ApplicationPath + "/" + Site.PageName + "?" + string.Join("&", query);
+            var tab = Site.GetTab(tabID);
+            if (settings == null || settings.PortalAlias == null || tab == null)
+                return ApplicationPath + "/" + Site.PageName + "?" + string.Join("&", query);
+
+            var path = new List<string>();
+            var rest = new List<string>();
+            foreach (string pair in query.Skip(1))
+            {
+                int eq = pair.IndexOf('=');
+                string name = eq < 0 ? pair : pair.Substring(0, eq), value = eq < 0 ? string.Empty : pair.Substring(eq + 1);
+                if (string.Equals(name, "tabid", StringComparison.OrdinalIgnoreCase)) continue;
+                if (Regex.IsMatch(name, "^[A-Za-z0-9_.~-]+$") && Regex.IsMatch(value, "^[A-Za-z0-9_.~-]+$")) path.Add(name + "/" + value);
+                else rest.Add(pair);
+            }
+            string friendlyPath = string.Join("/", path), pageName = string.Empty;
+            bool useDnnPagePath = true;
+            List<ExtensionUrlProvider> providers;
+            lock (Site.SyncRoot) providers = Site.UrlProviders.Where(p => p.ProviderConfig.IsActive && Site.Modules.Any(m => m.TabID == tabID && m.DesktopModuleID == p.ProviderConfig.DesktopModuleId)).ToList();
+            foreach (var provider in providers)
+            {
+                var messages = new List<string>();
+                bool usePagePath;
+                try
+                {
+                    string changed = provider.ChangeFriendlyUrl(tab, friendlyPath, new FriendlyUrlOptions(), settings.CultureCode ?? "en-US", ref pageName, out usePagePath, ref messages);
+                    if (changed == friendlyPath) continue;
+                    friendlyPath = changed ?? string.Empty;
+                    useDnnPagePath = usePagePath;
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    Services.Exceptions.Exceptions.LogException(ex);
+                }
+            }
+            var url = new StringBuilder(HttpContext.Current != null && HttpContext.Current.Request.IsSecureConnection ? "https://" : "http://").Append(settings.PortalAlias.HTTPAlias.TrimEnd('/'));
+            if (useDnnPagePath) url.Append(tab.TabPath.Replace("//", "/"));
+            if (friendlyPath.Length > 0) url.Append('/').Append(friendlyPath.TrimStart('/'));
+            if (!string.IsNullOrEmpty(pageName)) url.Append('/').Append(pageName);
+            if (rest.Count > 0) url.Append('?').Append(string.Join("&", rest));
+            return url.ToString();
         }
 
         /// <summary>A link given as a tab id becomes that tab's URL; other links are returned resolved.</summary>

@@ -101,6 +101,8 @@ namespace DotNetNuke.StandIn
         public static readonly List<ScheduleHistoryItem> ScheduleHistory = new List<ScheduleHistoryItem>();
         public static readonly List<LogInfo> EventLog = new List<LogInfo>();
         public static readonly List<SearchDocument> SearchDocuments = new List<SearchDocument>();
+        /// <summary>The modules' friendly URL providers (DNN's ExtensionUrlProviders), as the site registers them.</summary>
+        public static readonly List<DotNetNuke.Entities.Urls.ExtensionUrlProvider> UrlProviders = new List<DotNetNuke.Entities.Urls.ExtensionUrlProvider>();
 
         /// <summary>Whether users, user roles, settings and schedules are kept in the database (<see cref="UseDatabase"/>).</summary>
         public static bool UsesDatabase { get; private set; }
