@@ -3,7 +3,7 @@
 <asp:UpdateProgress ID="UpdateProgress" runat="server"><ProgressTemplate>Loading...</ProgressTemplate></asp:UpdateProgress>
 <dnn:DnnMenu ID="MainDnnMenu" runat="server" />
 <dnn:DnnPanelBar ID="MainDnnPanelBar" runat="server" />
-<asp:Panel ID="WelcomePanel" runat="server">
+<asp:Panel ID="WelcomePanel" runat="server" Visible="false">
   <asp:HyperLink ID="GeneralWelcomeHyperLink" runat="server" Text="General" />
   <asp:HyperLink ID="TaxesWelcomeHyperLink" runat="server" Text="Taxes" />
   <asp:HyperLink ID="PaymentWelcomeHyperLink" runat="server" Text="Payment" />

@@ -27,10 +27,13 @@ namespace Fenrotor.Host
         protected Literal TabName;
         protected PlaceHolder ContentPane;
 
-        /// <summary>The request runs in the portal's culture, as DNN's pages set it.</summary>
+        /// <summary>The request runs in the portal's culture, as DNN's pages set it: the "language" asked for when the site has that locale enabled.</summary>
         protected override void InitializeCulture()
         {
-            var culture = new CultureInfo(PortalSettings.Current.CultureCode ?? "en-US");
+            var settings = PortalSettings.Current;
+            string language = Request.QueryString["language"];
+            if (!string.IsNullOrEmpty(language) && DotNetNuke.Services.Localization.LocaleController.Instance.GetLocale(settings.PortalId, language) != null) settings.CultureCode = language;
+            var culture = new CultureInfo(settings.CultureCode ?? "en-US");
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
             base.InitializeCulture();

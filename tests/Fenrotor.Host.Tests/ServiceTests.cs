@@ -150,23 +150,30 @@ namespace Fenrotor.Host.Tests
             Assert.Equal("3|" + variant + "|1", host.Scalar("SELECT d.DesiredQuantity || '|' || d.ProductVariantID || '|' || w.UserID FROM SolmeTec_WishListDetail d JOIN SolmeTec_WishList w ON w.WishListID = d.WishListID WHERE d.WishListDetailID = " + id));
         }
 
-        /// <summary>A walk-in sale at the sales register: a new sale, a line, a cash payment, then place order.</summary>
+        /// <summary>A walk-in sale at the sales register: a new sale, two lines, a cash payment, place order, then its receipt mailed.</summary>
         [Fact]
         public void TheSalesRegisterSellsForCash()
         {
-            StockStore();
+            StockStorefront();
             host.Get(AccountPage);
-            string variant = host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'");
-
-            string sale = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":1}").Body;
+            // The cashier's new customer, then the sale for that customer.
+            string customer = Regex.Match(CallService("POST", "SalesRegister/User", 25, 14, "{\"Username\":\"walkin\",\"FirstName\":\"Walk\",\"LastName\":\"In\",\"Email\":\"walkin@example.com\"}").Body, "\"UserID\":(\\d+)").Groups[1].Value;
+            Assert.NotEmpty(customer);
+            string sale = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":" + customer + "}").Body;
             string id = Regex.Match(sale, "\"SalesOrderID\":(\\d+)").Groups[1].Value, guid = Regex.Match(sale, "\"SalesOrderGUID\":\"([^\"]+)\"").Groups[1].Value;
-            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesOrderDetail", 25, 14, "{\"SalesOrderID\":" + id + ",\"ProductVariantID\":" + variant + ",\"Quantity\":2}").Status);
-            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesPayment", 25, 14, "{\"SalesOrderID\":" + id + ",\"PaymentMethod\":9,\"Amount\":16,\"TransactionType\":\"Purchase\"}").Status);
+            // Two lines: 2 x Green tea ($8) and 1 x Black tea 100 g ($12).
+            foreach (var line in new[] { "TEA-GREEN|2", "TEA-BLACK|1" })
+                Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesOrderDetail", 25, 14, "{\"SalesOrderID\":" + id + ",\"ProductVariantID\":" + host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = '" + line.Split('|')[0] + "'") + ",\"Quantity\":" + line.Split('|')[1] + "}").Status);
+            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesPayment", 25, 14, "{\"SalesOrderID\":" + id + ",\"PaymentMethod\":9,\"Amount\":28,\"TransactionType\":\"Purchase\"}").Status);
             CallService("PUT", "SalesRegister/SalesOrderSet", 25, 14, "{\"SalesOrderGUID\":\"" + guid + "\",\"Operation\":\"PlaceOrder\"}");
 
             string number = host.Scalar("SELECT SalesOrderNumber FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id);
             Assert.NotEqual("", number);
-            Assert.Equal("16|16", host.Scalar("SELECT CAST(TotalAmount AS INTEGER) || '|' || CAST(TotalPaymentReceived AS INTEGER) FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id));
+            Assert.Equal("28|28", host.Scalar("SELECT CAST(TotalAmount AS INTEGER) || '|' || CAST(TotalPaymentReceived AS INTEGER) FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id));
+            // The sale's mail to the customer.
+            var email = CallService("PUT", "SalesRegister/Email", 25, 14, "{\"SalesOrderGUID\":\"" + guid + "\"}");
+            Assert.True(email.Status == HttpStatusCode.OK, email.Body);
+            Assert.Contains(System.IO.Directory.GetFiles(System.IO.Path.Combine(host.HostDir, "App_Data", "Mail"), "*.eml"), m => System.IO.File.ReadAllText(m).Contains("To: walkin@example.com"));
             string model = CallService("GET", "SalesRegister/ViewModel?salesOrderNumber=" + number, 25, 14).Body;
             Assert.Contains("\"SalesOrderGUID\":\"" + guid + "\",\"Status\"", model);
             // The register is the store's own module's: a storefront module may not call it.

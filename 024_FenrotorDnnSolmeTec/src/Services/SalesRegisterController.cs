@@ -484,16 +484,18 @@ namespace Fenrotor.Dnn.SolmeTec.Services
         {
             try
             {
-                // Look up sales order based on sales order data
+                // Look up sales order based on sales order data (the register's sale is its customer's, or a walk-in's, not the cashier's)
                 SalesOrder so = this.salesOrderController.GetSalesOrder(salesOrderData.SalesOrderGUID);
 
-                if (so == null || so.PortalID != this.PortalSettings.PortalId || so.UserID != this.UserInfo.UserID)
+                if (so == null || so.PortalID != this.PortalSettings.PortalId)
                 {
                     this.ModelState.AddModelError(Constants.MODEL_ERROR_DEFAULT, Localization.GetString("SalesOrderLookupError", Constants.LOCAL_RESOURCE_FILE));
                     return this.BadRequest(this.ModelState);
                 }
 
-                if (so.Status == (int)SalesOrderStatusType.Quote ||
+                // A sale the register placed is complete.
+                if (so.Status == (int)SalesOrderStatusType.Complete ||
+                    so.Status == (int)SalesOrderStatusType.Quote ||
                     so.Status == (int)SalesOrderStatusType.Invoice ||
                     so.Status == (int)SalesOrderStatusType.Pending ||
                     so.Status == (int)SalesOrderStatusType.Backorder ||
@@ -502,7 +504,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                     so.Status == (int)SalesOrderStatusType.Research)
                 {
                     List<SalesPayment> pp = this.salesPaymentController.GetSalesPaymentsBySalesOrder(so.SalesOrderID).ToList();
-                    UserInfo user = UserController.GetUserById(this.PortalSettings.PortalId, so.UserID.Value);
+                    UserInfo user = so.UserID.HasValue ? UserController.GetUserById(this.PortalSettings.PortalId, so.UserID.Value) : null;
                     string fromEmail = "", toEmail = "", bccEmail = "", subject = "", textBody = "", htmlBody = "";
 
                     if (so.Status == (int)SalesOrderStatusType.Quote)

@@ -13,7 +13,7 @@ namespace Fenrotor.Dnn.SolmeTec.Providers.UrlProviders.AdvancedUrlProvider
 		/// Initializes a new instance of the <see cref="ProductDetailAdvancedUrlProvider"/> class.
 		/// </summary>
 		public ProductDetailAdvancedUrlProvider()
-			: base()
+			: base(Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductID)
 		{
 
 		}
