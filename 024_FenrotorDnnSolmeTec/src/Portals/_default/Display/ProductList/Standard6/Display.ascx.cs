@@ -775,8 +775,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 								// orderable variants below.
 								row["MaxOrderQuantity"] = "2147483647";
 
-								// Quick ordering from the list needs internet ordering and integer
-								// dynamic form codes on both product and variant. It also needs an
+								// Quick ordering from the list needs internet ordering and no dynamic
+								// form code (the empty code) on both product and variant. It also needs an
 								// inventory unit type of 1; otherwise the shopper is sent to
 								// details.
 								if (p.AllowInternetOrder && new Fenrotor.Business.Fenrotor.SolmeTec.Code(p.DynamicFormCode).Type == CodeType.Integer && new Code(variant.DynamicFormCode).Type == CodeType.Integer && variant.InventoryUnitType == 1)

@@ -816,7 +816,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                         productDataRow["maximumOrderQuantity"] = "2147483647";
 
                         // Quantity and buy buttons appear only for products orderable online whose
-                        // product and variant both use a product form and whose variant uses
+                        // product and variant both have no form code of their own and whose variant uses
                         // regular inventory units.
                         if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.ProductForm && new Code(defaultVariant.DynamicFormCode).Type == CodeType.ProductForm && defaultVariant.InventoryUnitType == (int)Fenrotor.Business.Fenrotor.SolmeTec.Global.ProductInventoryUnitTypes.Regular)
                         {

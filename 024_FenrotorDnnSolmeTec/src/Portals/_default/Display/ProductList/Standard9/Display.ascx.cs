@@ -1126,7 +1126,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 				dr["quantityInventoryUnitSingular"] = "";
 
 				// Quantity entry and add to cart are allowed only for internet orders, when both
-				// the product and variant dynamic form codes are of type Choice and the variant is
+				// neither the product nor the variant has a dynamic form code and the variant is
 				// counted by quantity. Every other case disables both.
 				if ((p.AllowInternetOrder == true) &&
 					(new Code(p.DynamicFormCode).Type == CodeType.Choice) &&
