@@ -122,7 +122,7 @@ namespace Fenrotor.Host
             // The languages the site has enabled (DNN's Languages screen); without any, the portal's default alone.
             lock (DotNetNuke.Services.Localization.LocaleController.Locales)
                 foreach (var language in portal.Elements("language"))
-                    DotNetNuke.Services.Localization.LocaleController.Locales.Add(new DotNetNuke.Services.Localization.Locale { Code = (string)language.Attribute("code"), Text = System.Globalization.CultureInfo.GetCultureInfo((string)language.Attribute("code")).NativeName, Fallback = "en-US" });
+                    DotNetNuke.Services.Localization.LocaleController.Locales.Add(new DotNetNuke.Services.Localization.Locale { Code = (string)language.Attribute("code"), Text = System.Globalization.CultureInfo.GetCultureInfo((string)language.Attribute("code")).NativeName, Fallback = DotNetNuke.Services.Localization.Localization.SystemLocale });
 
             // The portal's profile properties and the "DataType" list they use exist from the start, as DNN installs them.
             ProfileController.GetPropertyDefinitionsByPortal(PortalId, false, false);
