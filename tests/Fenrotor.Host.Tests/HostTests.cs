@@ -31,12 +31,7 @@ namespace Fenrotor.Host.Tests
             File.Delete(Path.Combine(HostDir, "App_Data", "site.db"));
             if (Directory.Exists(Path.Combine(HostDir, "Data"))) Directory.Delete(Path.Combine(HostDir, "Data"), true);
             Assert.Equal(0, Run("start.sh"));
-            SignIn();
-        }
 
-        /// <summary>Signs in as the site's administrator.</summary>
-        public void SignIn()
-        {
             var login = Get("Login.aspx");
             var fields = Form(login);
             fields["Username"] = "admin";
