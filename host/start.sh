@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the host (README-host.md): builds it, installs what is missing, copies the modules' views,
 # starts fastcgi-mono-server4 behind nginx on http://127.0.0.1:8080/ and waits until the site answers.
-# "host/start.sh stop" stops both.
+# "host/start.sh stop" stops both, and the remote services stand-in if this script started it.
 set -e
 HOST="$(cd "$(dirname "$0")" && pwd)"
 ROOT="$(dirname "$HOST")"
@@ -14,7 +14,11 @@ stop() {
   if [ -f "$RUN/fastcgi.pid" ]; then kill -- "-$(cat "$RUN/fastcgi.pid")" 2>/dev/null || kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true; rm -f "$RUN/fastcgi.pid"; fi
 }
 
-if [ "$1" = "stop" ]; then stop; echo "host stopped"; exit 0; fi
+if [ "$1" = "stop" ]; then
+  stop
+  if [ -f "$RUN/remote.pid" ]; then kill "$(cat "$RUN/remote.pid")" 2>/dev/null || true; rm -f "$RUN/remote.pid"; fi
+  echo "host stopped"; exit 0
+fi
 
 # What the site runs on: installed only when a command is missing.
 missing=""
@@ -22,6 +26,9 @@ command -v mono >/dev/null || missing="$missing mono-complete"
 command -v fastcgi-mono-server4 >/dev/null || missing="$missing mono-fastcgi-server4"
 command -v nginx >/dev/null || missing="$missing nginx"
 ldconfig -p 2>/dev/null | grep -q libsqlite3.so.0 || missing="$missing libsqlite3-0"
+[ -f /usr/share/javascript/jquery/jquery.min.js ] || missing="$missing libjs-jquery"
+[ -f /usr/share/javascript/jquery-ui/jquery-ui.min.js ] || missing="$missing libjs-jquery-ui"
+[ -f /usr/share/javascript/json/json2.js ] || missing="$missing libjs-json"
 if [ -n "$missing" ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update -q && apt-get install -y -q $missing
@@ -29,6 +36,16 @@ fi
 
 stop
 mkdir -p "$RUN" "$HOST/App_Data"
+
+# The remote services stand-in (web.config's proxy, 127.0.0.1:8888), unless something listens there:
+# its certificate made and trusted by make-ca.sh, then built and started; its pid in .run/remote.pid.
+if ! (echo > /dev/tcp/127.0.0.1/8888) 2>/dev/null; then
+  sh "$ROOT/stubs/RemoteServices/make-ca.sh"
+  dotnet build "$ROOT/stubs/RemoteServices/RemoteServices.csproj" -nologo -v q
+  setsid mono "$ROOT/stubs/RemoteServices/bin/Debug/net48/RemoteServices.exe" > "$RUN/remote.log" 2>&1 < /dev/null &
+  echo $! > "$RUN/remote.pid"
+  for i in $(seq 1 30); do (echo > /dev/tcp/127.0.0.1/8888) 2>/dev/null && break; sleep 0.5; done
+fi
 dotnet build "$HOST/Fenrotor.Host.csproj" -nologo -v q
 
 # Each module's views and resources go where its code loads them from: DesktopModules/<folder>/...
@@ -36,10 +53,12 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   folder=$(echo "$line" | sed -n 's/.* folder="\([^"]*\)".*/\1/p')
   source=$(echo "$line" | sed -n 's/.* source="\([^"]*\)".*/\1/p')
   [ -n "$folder" ] && [ -n "$source" ] || continue
-  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
+  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' -o -name '*.js' -o -name '*.css' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
     mkdir -p "$HOST/DesktopModules/$folder/$(dirname "$f")"
     # Copied once: a view's file time is what some modules' trial periods count from.
     cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"
+    # Scripts under the module's Portals/ are the portal's files, which its code loads from ~/Portals/.
+    case "$f" in ./Portals/*.js) mkdir -p "$HOST/$(dirname "$f")"; cp -n "$ROOT/$source/$f" "$HOST/$f";; esac
   done
   # Resources also go to the folder the module's code reads them from, when it names another one.
   resources=$(echo "$line" | sed -n 's/.* resourceFolder="\([^"]*\)".*/\1/p')
@@ -53,6 +72,11 @@ done
 # The shared user controls (080) go where the modules' views register them: ~/controls/.
 mkdir -p "$HOST/controls"
 cp -n "$ROOT"/080_FenrotorWebUIWebUserControlsDnn/src/*.ascx "$HOST/controls/"
+
+# DNN's shared scripts (jQuery and jQuery UI on every page, json2), from Debian's packages.
+mkdir -p "$HOST/Resources/Shared/Scripts/jquery"
+cp /usr/share/javascript/jquery/jquery.min.js /usr/share/javascript/jquery-ui/jquery-ui.min.js "$HOST/Resources/Shared/Scripts/jquery/"
+cp /usr/share/javascript/json/json2.js "$HOST/Resources/Shared/Scripts/"
 
 cat > "$RUN/nginx.conf" <<CONF
 daemon on;

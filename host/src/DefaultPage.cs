@@ -27,10 +27,13 @@ namespace Fenrotor.Host
         protected Literal TabName;
         protected PlaceHolder ContentPane;
 
-        /// <summary>The request runs in the portal's culture, as DNN's pages set it.</summary>
+        /// <summary>The request runs in the portal's culture, as DNN's pages set it: the "language" asked for when the site has that locale enabled.</summary>
         protected override void InitializeCulture()
         {
-            var culture = new CultureInfo(PortalSettings.Current.CultureCode ?? "en-US");
+            var settings = PortalSettings.Current;
+            string language = Request.QueryString["language"];
+            if (!string.IsNullOrEmpty(language) && DotNetNuke.Services.Localization.LocaleController.Instance.GetLocale(settings.PortalId, language) != null) settings.CultureCode = language;
+            var culture = new CultureInfo(settings.CultureCode ?? "en-US");
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
             base.InitializeCulture();
@@ -42,6 +45,9 @@ namespace Fenrotor.Host
             var settings = PortalSettings.Current;
             var user = UserController.Instance.GetCurrentUserInfo();
             string key = Request.QueryString["ctl"] ?? string.Empty;
+            // DNN puts jQuery and jQuery UI on every page, ahead of the modules' scripts.
+            foreach (string script in new[] { "jquery.min.js", "jquery-ui.min.js" })
+                Header.Controls.Add(new LiteralControl("<script type=\"text/javascript\" src=\"" + ResolveUrl("~/Resources/Shared/Scripts/jquery/" + script) + "\"></script>"));
 
             if (string.Equals(key, "Login", StringComparison.OrdinalIgnoreCase))
             {
@@ -127,6 +133,9 @@ namespace Fenrotor.Host
                     var links = new StringBuilder();
                     foreach (ModuleAction action in actionable.ModuleActions)
                         if (action.Visible) links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(action.Url), HttpUtility.HtmlEncode(action.Title));
+                    // DNN adds Export Content and Import Content for a module whose business controller is IPortable.
+                    foreach (var portable in PortableModule.ControlKeys.Where(module.Controls.ContainsKey))
+                        links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(Globals.NavigateURL(settings.ActiveTab.TabID, portable, "mid=" + module.Info.ModuleID)), portable == "ExportModule" ? "Export Content" : "Import Content");
                     if (links.Length > 0) actionMenu.Text = "<div class=\"ModuleActions\">" + links + "</div>";
                     // DNN's pop-up (dnnModal.show) that the actions' URLs call: here it opens the URL in the window.
                     ClientScript.RegisterClientScriptBlock(typeof(DefaultPage), "dnnModal", "var dnnModal = { show: function (url) { location.href = url; } };", true);
