@@ -63,7 +63,7 @@ namespace Fenrotor.Host.Tests
             try
             {
                 string page = host.Get("Default.aspx?tabid=9");
-                Assert.Matches("<a class=\"ProductName\" href=\"[^\"]*(?:tabid=10&amp;|/Product/)ProductID[=/][^\"]*-" + product + "\">Black tea</a>", page);
+                Assert.Matches("<a class=\"ProductName\" href=\"[^\"]*(?:tabid=10&amp;ProductID=|/Product/)[^\"]*-" + product + "\">Black tea</a>", page);
                 Assert.DoesNotMatch("class=\"ProductName\"[^>]*>Green tea<", page);
             }
             finally
