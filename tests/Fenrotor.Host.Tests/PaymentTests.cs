@@ -51,7 +51,7 @@ namespace Fenrotor.Host.Tests
             Assert.StartsWith(HostFixture.BaseUrl, back);
             page = host.Get(back.Substring(HostFixture.BaseUrl.Length));
 
-            Assert.Contains("tabid=13", Regex.Match(page, "document.location.href=\"[^\"]*\"").Value);
+            Assert.Contains("/Confirmation", Regex.Match(page, "document.location.href=\"[^\"]*\"").Value);
             Assert.Equal("1|1", host.Scalar("SELECT COUNT(*) || '|' || SUM(p.IsApproval) FROM SolmeTec_SalesPayment p JOIN SolmeTec_SalesOrder o ON o.SalesOrderID = p.SalesOrderID "
                 + "WHERE o.SalesOrderNumber IS NOT NULL AND o.Status <> 3 AND p.PaymentMethod = 23 AND p.PaymentGateway = 'PayPal Checkout' AND p.Amount = o.TotalAmount"));
         }

@@ -43,7 +43,7 @@ namespace Fenrotor.Host.Tests
         [Fact]
         public void AnOldVersionOfTheBlockPickedInTheEditorIsSavedAgain()
         {
-            System.Func<string> editor = () => HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;/([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
+            System.Func<string> editor = () => HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;/?([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
             System.Func<string, string, string> save = (path, html) =>
             {
                 var form = HostFixture.Form(host.Get(path));
