@@ -13,6 +13,7 @@ namespace Fenrotor.Host.Tests
             UseTemplate(20, "CartSummary", "Standard1");
             try
             {
+                host.Execute("UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3"); // a new cart, whatever earlier tests left
                 AddToCart(2);
                 string page = host.Get("Default.aspx?tabid=11");
                 Assert.Matches("SalesOrderDetailCountLabel\"[^>]*>2<", page);
