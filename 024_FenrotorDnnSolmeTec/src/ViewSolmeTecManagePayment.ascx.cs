@@ -1200,6 +1200,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                             if (string.IsNullOrEmpty(salesPayment.PaymentGateway) || salesPayment.PaymentGatewayResponseCode.Value == 1)
                                             {
                                                 // update sales order balance.
+                                                salesOrder.TotalPaymentReceived += salesPayment.Amount;
                                                 salesOrder.SalesPaymentStatus = (int)SalesPaymentStatusType.Completed;
                                                 salesOrder.UpdateDate = DateTime.UtcNow;
                                                 salesOrderController.Update(salesOrder);
