@@ -164,7 +164,7 @@
                     </asp:Panel>
                     <asp:ListView ID="ProductReviewListView" runat="server">
                         <LayoutTemplate><div class="Reviews"><asp:PlaceHolder ID="itemPlaceholder" runat="server" /></div></LayoutTemplate>
-                        <ItemTemplate><div class="Review"><dnnweb:DnnRating runat="server" ReadOnly="true" Value='<%# System.Convert.ToDecimal(Eval("OverallRating")) %>' /> <strong><%# Eval("Title") %></strong> <span><%# Eval("Submitter") %>, <%# Eval("CreateDateFormatted") %></span><p><%# Eval("CommentWithLineBreaks") %></p></div></ItemTemplate>
+                        <ItemTemplate><div class="Review"><dnnweb:DnnRating runat="server" ReadOnly="true" Value='<%# System.Convert.ToDecimal(DataBinder.Eval(Container, "DataItem.OverallRating")) %>' /> <strong><%# DataBinder.Eval(Container, "DataItem.Title") %></strong> <span><%# DataBinder.Eval(Container, "DataItem.Submitter") %>, <%# DataBinder.Eval(Container, "DataItem.CreateDateFormatted") %></span><p><%# DataBinder.Eval(Container, "DataItem.CommentWithLineBreaks") %></p></div></ItemTemplate>
                     </asp:ListView>
                     <asp:DataPager ID="ProductReviewDataPager" runat="server" PagedControlID="ProductReviewListView" PageSize="10" OnPreRender="ProductReviewDataPager_PreRender">
                         <Fields><asp:NumericPagerField /></Fields>
