@@ -48,12 +48,12 @@ if ! (echo > /dev/tcp/127.0.0.1/8888) 2>/dev/null; then
 fi
 dotnet build "$HOST/Fenrotor.Host.csproj" -nologo -v q
 
-# Each module's views and resources go where its code loads them from: DesktopModules/<folder>/...
+# Each module's views, handlers and resources go where its code loads them from: DesktopModules/<folder>/...
 grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   folder=$(echo "$line" | sed -n 's/.* folder="\([^"]*\)".*/\1/p')
   source=$(echo "$line" | sed -n 's/.* source="\([^"]*\)".*/\1/p')
   [ -n "$folder" ] && [ -n "$source" ] || continue
-  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' -o -name '*.js' -o -name '*.css' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
+  (cd "$ROOT/$source" && find . \( -name '*.ascx' -o -name '*.cshtml' -o -name '*.resx' -o -name '*.js' -o -name '*.css' -o -name '*.ashx' \) -not -path './bin/*' -not -path './obj/*') | while read -r f; do
     mkdir -p "$HOST/DesktopModules/$folder/$(dirname "$f")"
     # Copied once: a view's file time is what some modules' trial periods count from.
     cp -n "$ROOT/$source/$f" "$HOST/DesktopModules/$folder/$f"

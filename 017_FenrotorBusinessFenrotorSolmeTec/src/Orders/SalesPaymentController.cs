@@ -160,6 +160,30 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
+        /// A gateway's notification, posted to the checkout's notification address (which names the
+        /// portal and gateway), of a payment on its hosted page: the gateway's Notification names the
+        /// payment; one still waiting there is taken as paid when approved, so the buyer's return
+        /// places the order (else the return asks the gateway, as before).
+        /// </summary>
+        public bool Notification(int portalID, string paymentGateway, HttpContext context)
+        {
+            var paymentMethod = new PaymentMethodController().GetAll().FirstOrDefault(pm => pm.PortalID == portalID && pm.PaymentGateway == paymentGateway && pm.Active);
+            var processor = new PaymentMethodController().CreateProcessor(paymentMethod);
+            if (processor == null || !processor.SupportedMethods.HasFlag(SupportedMethodFlag.Notification))
+                return false;
+            var response = processor.Notification(new NotificationRequest { SourceHttpContext = context });
+            Guid salesPaymentGuid;
+            var salesPayment = Guid.TryParse(response.ReferenceID, out salesPaymentGuid) ? GetAll().FirstOrDefault(p => p.SalesPaymentGUID == salesPaymentGuid) : null;
+            if (!response.Approved || salesPayment == null || salesPayment.PaymentGatewayResponseCode != (int)PaymentGatewayResponseCodeType.Pending)
+                return false;
+            salesPayment.PaymentGatewayResponseCode = (int)PaymentGatewayResponseCodeType.Approved;
+            salesPayment.PaymentGatewayResponseMessage = response.Message;
+            salesPayment.PaymentGatewayDetailedResponse = response.DetailedResponse;
+            salesPayment.PaymentNumber = response.TransactionID;
+            return Record(salesPayment, salesPayment.SalesOrder, true, salesPayment.TransactionType);
+        }
+
+        /// <summary>
         /// Starts a gateway session for a payment method (a client token for the payment form).
         /// </summary>
         /// <summary>

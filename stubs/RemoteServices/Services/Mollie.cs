@@ -3,7 +3,8 @@
 // recurringType "recurring", charges the card behind the customer's mandate at once ("open" when
 // approved, "failed" when declined); GET /v2/payments/{id} answers the payment. The checkout page
 // (www.mollie.com/checkout/select-method/{id}, field card) charges the card by the decline rule,
-// marks the payment "paid" (with a mandate for a first recurring payment) or "failed" and sends
+// marks the payment "paid" (with a mandate for a first recurring payment) or "failed", posts
+// id=<payment id> to its webhookUrl (when it has one, as Mollie does on a status change) and sends
 // the buyer to its redirectUrl. Amounts are plain numbers, as the processor reads them. Called by
 // 049 MollieProcessor.
 namespace RemoteServices.Services
@@ -86,7 +87,26 @@ namespace RemoteServices.Services
                     if ((p["recurringType"] as string) == "first") p["mandateId"] = Book.Store(Book.NewId("mdt_"), card);
                 }
             }
+            Webhook(p.TryGetValue("webhookUrl", out object w) ? w as string : null, id);
             return Response.Redirect((string)p["redirectUrl"]);
+        }
+
+        /// <summary>Posts the payment's id to the webhook address, straight (not through a proxy).</summary>
+        static void Webhook(string url, string id)
+        {
+            if (string.IsNullOrEmpty(url)) return;
+            try
+            {
+                using (var client = new System.Net.WebClient { Proxy = null })
+                {
+                    client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    client.UploadString(url, "id=" + Uri.EscapeDataString(id));
+                }
+            }
+            catch (System.Net.WebException ex)
+            {
+                Console.Error.WriteLine("Mollie webhook " + url + ": " + ex.Message);
+            }
         }
 
         static Response Error(JavaScriptSerializer json, int status, string message)
