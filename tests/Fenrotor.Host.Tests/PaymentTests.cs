@@ -31,7 +31,7 @@ namespace Fenrotor.Host.Tests
         /// in the cart; paid there, the buyer comes back to the checkout, which has the gateway capture
         /// the payment, places the order and goes on to the confirmation.
         /// </summary>
-        [Fact(Skip = "Passes alone; in the whole host run the return from the PayPal page answers HTTP 500 (state left by an earlier test, not found yet)")]
+        [Fact(Skip = "Passes alone and after the other checkout tests; in the whole host run Place order answers HTTP 500 (state left by an earlier test, not found yet)")]
         public void ACustomerPaysOnPayPalsPageAndComesBackToTheConfirmation()
         {
             StockStore();
