@@ -14,7 +14,7 @@ namespace Fenrotor.Host.Tests
         /// <summary>Posts the screen's form with the given link button clicked.</summary>
         private string Click(string path, string page, string button, System.Action<System.Collections.Generic.Dictionary<string, string>> change = null)
         {
-            return Submit(path, page, f => { change?.Invoke(f); f["__EVENTTARGET"] = Regex.Match(page, "(?:&#39;|&quot;)([^&]*\\$" + Regex.Escape(button) + ")(?:&#39;|&quot;)").Groups[1].Value; });
+            return Submit(path, page, f => { change?.Invoke(f); f["__EVENTTARGET"] = PostBackTarget(page, "\\$" + Regex.Escape(button)); });
         }
 
         private static string Link(string page, string text)

@@ -18,11 +18,7 @@ namespace Fenrotor.Host.Tests
         {
             string editor = Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;(http[^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value;
             editor = HttpUtility.HtmlDecode(editor);
-            var fields = HostFixture.Form(host.Get(editor));
-            fields["EditorView$HtmlHiddenField"] = html;
-            fields["__EVENTTARGET"] = "EditorView$SaveLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            return host.Post(editor, fields);
+            return Submit(editor, host.Get(editor), f => { f["EditorView$HtmlHiddenField"] = html; f["__EVENTTARGET"] = "EditorView$SaveLinkButton"; });
         }
 
         [Fact]
@@ -78,23 +74,14 @@ namespace Fenrotor.Host.Tests
             Assert.Contains("&lt;p&gt;Exported text&lt;/p&gt;", content);
 
             SaveBlock("<p>Changed text</p>");
-            var fields = HostFixture.Form(host.Get(import));
-            fields[fields.Keys.Single(k => k.EndsWith("ContentTextBox"))] = content;
-            fields["__EVENTTARGET"] = Regex.Match(host.Get(import), "(?:&#39;|&quot;)([^&]*ImportLinkButton)(?:&#39;|&quot;)").Groups[1].Value;
-            fields["__EVENTARGUMENT"] = "";
-
-            Assert.Contains("<p>Exported text</p>", host.Post(import, fields));
+            string form = host.Get(import);
+            Assert.Contains("<p>Exported text</p>", Submit(import, form, f => { Set(f, "ContentTextBox", content); f["__EVENTTARGET"] = PostBackTarget(form, "ImportLinkButton"); }));
         }
 
         [Fact]
         public void WikiSearchBoxShowsTheResultsOnTheWikiPage()
         {
-            var fields = HostFixture.Form(host.Get("Default.aspx?tabid=7"));
-            fields["WikiSearchView$QueryTextBox"] = "garden";
-            fields["__EVENTTARGET"] = "WikiSearchView$SearchLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-
-            string page = host.Post("Default.aspx?tabid=7", fields);
+            string page = Submit("Default.aspx?tabid=7", host.Get("Default.aspx?tabid=7"), f => { f["WikiSearchView$QueryTextBox"] = "garden"; f["__EVENTTARGET"] = "WikiSearchView$SearchLinkButton"; });
 
             Assert.Contains("<h1>Wiki</h1>", page);
             Assert.Contains("containing \"garden\"", page);
@@ -117,13 +104,10 @@ namespace Fenrotor.Host.Tests
             StockStorefront();
             UseTemplate(12, "ProductList", "Standard6");
             string page = host.Get("Default.aspx?tabid=9");
-            var fields = HostFixture.Form(page);
-            string sort = fields.Keys.Single(k => k.EndsWith("PageViewDisplayOrderDropDownList"));
-            fields[sort] = Regex.Matches(Regex.Match(page, "<select name=\"" + Regex.Escape(sort) + "\".*?</select>", RegexOptions.Singleline).Value, "value=\"([^\"]*)\"").Cast<Match>().Last().Groups[1].Value;
-            fields["__EVENTTARGET"] = sort;
-            fields["__EVENTARGUMENT"] = "";
+            string sort = HostFixture.Form(page).Keys.Single(k => k.EndsWith("PageViewDisplayOrderDropDownList"));
+            string last = Regex.Matches(Regex.Match(page, "<select name=\"" + Regex.Escape(sort) + "\".*?</select>", RegexOptions.Singleline).Value, "value=\"([^\"]*)\"").Cast<Match>().Last().Groups[1].Value;
 
-            page = host.Post("Default.aspx?tabid=9", fields);
+            page = Submit("Default.aspx?tabid=9", page, f => { f[sort] = last; f["__EVENTTARGET"] = sort; });
 
             Assert.Contains("<h1>Products</h1>", page);
             Assert.Contains(">Green tea<", page);
@@ -134,18 +118,14 @@ namespace Fenrotor.Host.Tests
         {
             // The Unauthenticated Users role (-1) on the wiki's own permissions (topic 0) comes with View granted.
             const string page = "Default.aspx?tabid=7&ctl=PermissionTopic&mid=6&topicId=0";
-            var fields = HostFixture.Form(host.Get(page));
-            fields["TopicPermissionControl$RoleDropDownList"] = "-1";
-            fields["__EVENTTARGET"] = "TopicPermissionControl$AddRoleUserLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            string form = host.Post(page, fields);
+            string form = Submit(page, host.Get(page), f => { f["TopicPermissionControl$RoleDropDownList"] = "-1"; f["__EVENTTARGET"] = "TopicPermissionControl$AddRoleUserLinkButton"; });
             string id = host.Scalar("SELECT MAX(TopicPermissionID) FROM ZenvaRel_TopicPermission WHERE RoleID = -1");
 
             // Each toggle is a submit button of the row: granted, denied, inherited.
             for (int press = 0; press < 2; press++)
             {
                 var toggle = Regex.Match(form, "<input type=\"submit\" name=\"([^\"]*ViewTopicToggleButton)\" value=\"([^\"]*)\"");
-                fields = HostFixture.Form(form);
+                var fields = HostFixture.Form(form);
                 fields[toggle.Groups[1].Value] = HttpUtility.HtmlDecode(toggle.Groups[2].Value);
                 form = host.Post(page, fields);
                 Assert.Equal(press == 0 ? "False" : "", host.Scalar("SELECT ViewTopic FROM ZenvaRel_TopicPermission WHERE TopicPermissionID = " + id));
@@ -158,16 +138,10 @@ namespace Fenrotor.Host.Tests
             AddTopic("Removed Topic");
             string removed = host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic");
             string edit = "Default.aspx?tabid=7&ctl=EditTopic&mid=6&WikiTopic=" + removed;
-            var fields = HostFixture.Form(host.Get(edit));
-            fields["__EVENTTARGET"] = "TopicControl$DeleteLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(edit, fields);
+            Submit(edit, host.Get(edit), f => f["__EVENTTARGET"] = "TopicControl$DeleteLinkButton");
             // The recycle bin emptied: the topic's row is gone.
             const string bin = "Default.aspx?tabid=7&ctl=TrunkTopics&mid=6";
-            fields = HostFixture.Form(host.Get(bin));
-            fields["__EVENTTARGET"] = "RecycleBinControl$EmptyLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(bin, fields);
+            Submit(bin, host.Get(bin), f => f["__EVENTTARGET"] = "RecycleBinControl$EmptyLinkButton");
             Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM ZenvaRel_Topic WHERE TopicID = " + removed));
 
             AddTopic("Added Topic");

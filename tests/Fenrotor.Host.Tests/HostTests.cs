@@ -190,12 +190,7 @@ namespace Fenrotor.Host.Tests
         public void BlockSettingsAreSavedByTheSettingsPagesUpdate()
         {
             const string page = "Default.aspx?tabid=5&ctl=Settings";
-            var fields = HostFixture.Form(host.Get(page));
-            fields["BlockSettings$TokenReplaceCheckBox"] = "on";
-            fields["BlockSettings$VersionMaxTextBox"] = "5";
-            fields["__EVENTTARGET"] = "cmdUpdate";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(page, fields);
+            Submit(page, host.Get(page), f => { f["BlockSettings$TokenReplaceCheckBox"] = "on"; f["BlockSettings$VersionMaxTextBox"] = "5"; f["__EVENTTARGET"] = "cmdUpdate"; });
 
             string after = host.Get(page);
             Assert.Matches("<input id=\"BlockSettings_TokenReplaceCheckBox\" type=\"checkbox\" name=\"[^\"]*\" checked=\"checked\"", after);
@@ -206,11 +201,7 @@ namespace Fenrotor.Host.Tests
         public void ModuleSettingSurvivesAHostRestart()
         {
             const string page = "Default.aspx?tabid=5&ctl=Settings";
-            var fields = HostFixture.Form(host.Get(page));
-            fields["BlockSettings$VersionMaxTextBox"] = "9";
-            fields["__EVENTTARGET"] = "cmdUpdate";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(page, fields);
+            Submit(page, host.Get(page), f => { f["BlockSettings$VersionMaxTextBox"] = "9"; f["__EVENTTARGET"] = "cmdUpdate"; });
 
             host.Restart();
 
@@ -236,14 +227,14 @@ namespace Fenrotor.Host.Tests
         [Fact]
         public void ImpersonatorRefusesAnUnknownUserId()
         {
-            string page = host.Get("Default.aspx?tabid=3");
-            var fields = HostFixture.Form(page);
-            fields["ImpersonatorView$SearchTypeDropDownList"] = "UserId";
-            fields["ImpersonatorView$QueryTextBox"] = "999";
-            fields["__EVENTTARGET"] = "ImpersonatorView$ImpersonateLinkButton";
-            fields["__EVENTARGUMENT"] = "";
+            string page = Submit("Default.aspx?tabid=3", host.Get("Default.aspx?tabid=3"), f =>
+            {
+                f["ImpersonatorView$SearchTypeDropDownList"] = "UserId";
+                f["ImpersonatorView$QueryTextBox"] = "999";
+                f["__EVENTTARGET"] = "ImpersonatorView$ImpersonateLinkButton";
+            });
 
-            Assert.Contains("User not found.", host.Post("Default.aspx?tabid=3", fields));
+            Assert.Contains("User not found.", page);
         }
 
         private const string AddTopicPage = "Default.aspx?tabid=7&ctl=AddTopic&mid=6";
@@ -252,14 +243,14 @@ namespace Fenrotor.Host.Tests
         private string AddTopic(string name, int? parent = null)
         {
             string page = AddTopicPage + (parent.HasValue ? "&ptid=" + parent : "");
-            var fields = HostFixture.Form(host.Get(page));
-            fields["TopicControl$NameTextBox"] = name;
-            fields["TopicControl$UrlNameTextBox"] = name.ToLowerInvariant().Replace(' ', '-');
-            fields["TopicControl$TopicContentTextEditor$Editor"] = "<p>About " + name + "</p>";
-            if (parent.HasValue) fields["TopicControl$ParentTopicIDDropDownList$TopicDropDownList"] = parent.ToString();
-            fields["__EVENTTARGET"] = "TopicControl$SaveLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            return host.Post(page, fields);
+            return Submit(page, host.Get(page), f =>
+            {
+                f["TopicControl$NameTextBox"] = name;
+                f["TopicControl$UrlNameTextBox"] = name.ToLowerInvariant().Replace(' ', '-');
+                f["TopicControl$TopicContentTextEditor$Editor"] = "<p>About " + name + "</p>";
+                if (parent.HasValue) f["TopicControl$ParentTopicIDDropDownList$TopicDropDownList"] = parent.ToString();
+                f["__EVENTTARGET"] = "TopicControl$SaveLinkButton";
+            });
         }
 
         private int ActiveTopics()
@@ -315,10 +306,7 @@ namespace Fenrotor.Host.Tests
 
             if (parent < 0) return;
             string edit = "Default.aspx?tabid=7&ctl=EditTopic&mid=6&WikiTopic=" + parent;
-            var fields = HostFixture.Form(host.Get(edit));
-            fields["__EVENTTARGET"] = "TopicControl$DeleteLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(edit, fields);
+            Submit(edit, host.Get(edit), f => f["__EVENTTARGET"] = "TopicControl$DeleteLinkButton");
         }
 
         [Fact]
@@ -326,13 +314,13 @@ namespace Fenrotor.Host.Tests
         {
             // The machine setting on, with a key typed in the wiki's settings.
             const string settings = "Default.aspx?tabid=7&ctl=Settings&mid=6";
-            var fields = HostFixture.Form(host.Get(settings));
-            fields["WikiSettings$MachineActiveCheckBox"] = "on";
-            fields["WikiSettings$MachineProviderDropDownList"] = "OpenAI";
-            fields["WikiSettings$MachineProvidersOpenAIAPIKeyTextBox"] = "sk-test-key";
-            fields["__EVENTTARGET"] = "cmdUpdate";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(settings, fields);
+            Submit(settings, host.Get(settings), f =>
+            {
+                f["WikiSettings$MachineActiveCheckBox"] = "on";
+                f["WikiSettings$MachineProviderDropDownList"] = "OpenAI";
+                f["WikiSettings$MachineProvidersOpenAIAPIKeyTextBox"] = "sk-test-key";
+                f["__EVENTTARGET"] = "cmdUpdate";
+            });
             AddTopic("Solar Panels");
             AddTopic("Garden Tools");
 

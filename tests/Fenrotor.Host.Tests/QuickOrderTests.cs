@@ -9,11 +9,6 @@ namespace Fenrotor.Host.Tests
     {
         private const string QuickOrderPage = "Default.aspx?tabid=18";
 
-        private static string PostBackTarget(string page, string id)
-        {
-            return Regex.Match(page, "(?:&#39;|&quot;)([^&]*" + id + ")(?:&#39;|&quot;)").Groups[1].Value;
-        }
-
         [Fact]
         public void AVisitorFindsAProductBySkuOnTheQuickOrderAddsItsOtherSizeEditsTheLineAndChecksOut()
         {

@@ -29,13 +29,13 @@ namespace Fenrotor.Host.Tests
             Assert.Contains("IndexDroppedLinkButton", host.Get(Regex.Match(wiki, "src=\"/(DesktopModules/ZenvaRel/js/WikiIndexView\\.js)\"").Groups[1].Value));
 
             // The index script's drop of the child onto the middle of the parent's link.
-            var fields = HostFixture.Form(wiki);
-            fields["WikiIndexView$IndexSourceIDHiddenField"] = child;
-            fields["WikiIndexView$IndexDestinationIDHiddenField"] = parent;
-            fields["WikiIndexView$IndexDropPositionHiddenField"] = "inside";
-            fields["__EVENTTARGET"] = "WikiIndexView$IndexDroppedLinkButton";
-            fields["__EVENTARGUMENT"] = "";
-            host.Post(page, fields);
+            Submit(page, wiki, f =>
+            {
+                f["WikiIndexView$IndexSourceIDHiddenField"] = child;
+                f["WikiIndexView$IndexDestinationIDHiddenField"] = parent;
+                f["WikiIndexView$IndexDropPositionHiddenField"] = "inside";
+                f["__EVENTTARGET"] = "WikiIndexView$IndexDroppedLinkButton";
+            });
 
             Assert.Equal(parent, host.Scalar("SELECT ParentTopicID FROM ZenvaRel_Topic WHERE TopicID = " + child));
         }
@@ -43,30 +43,19 @@ namespace Fenrotor.Host.Tests
         [Fact]
         public void AnOldVersionOfTheBlockPickedInTheEditorIsSavedAgain()
         {
-            System.Func<string> editor = () => HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;/?([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
-            System.Func<string, string, string> save = (path, html) =>
-            {
-                var form = HostFixture.Form(host.Get(path));
-                form["EditorView$HtmlHiddenField"] = html; // as the editor's field fills it on input
-                form["__EVENTTARGET"] = "EditorView$SaveLinkButton";
-                form["__EVENTARGUMENT"] = "";
-                return host.Post(path, form);
-            };
-            save(editor(), "<p>Old version</p>");
-            save(editor(), "<p>New version</p>");
+            SaveBlock("<p>Old version</p>");
+            SaveBlock("<p>New version</p>");
 
             // The editor's field shows the hidden field's HTML; the version list reloads it with the one picked.
-            string path = editor();
+            string path = HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;/?([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
             string page = host.Get(path);
             Assert.Contains("<textarea id=\"HtmlEditor\"", page);
-            var fields = HostFixture.Form(page);
-            fields["EditorView$VersionDropDownList"] = Regex.Match(page, "<option value=\"(\\d+)\">").Groups[1].Value; // the newest version first
-            fields["__EVENTTARGET"] = "EditorView$VersionDropDownList";
-            fields["__EVENTARGUMENT"] = "";
-            string html = HttpUtility.HtmlDecode(Regex.Match(host.Post(path, fields), "name=\"EditorView\\$HtmlHiddenField\" value=\"([^\"]*)\"").Groups[1].Value);
+            string newest = Regex.Match(page, "<option value=\"(\\d+)\">").Groups[1].Value; // the newest version first
+            page = Submit(path, page, f => { f["EditorView$VersionDropDownList"] = newest; f["__EVENTTARGET"] = "EditorView$VersionDropDownList"; });
+            string html = HttpUtility.HtmlDecode(Regex.Match(page, "name=\"EditorView\\$HtmlHiddenField\" value=\"([^\"]*)\"").Groups[1].Value);
             Assert.Equal("<p>Old version</p>", html);
 
-            Assert.Contains("<p>Old version</p>", save(path, html));
+            Assert.Contains("<p>Old version</p>", SaveBlock(html));
         }
     }
 }
