@@ -246,8 +246,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
             // Each subdivision takes the display text of the region list entry whose value has the
             // subdivision ID after its first dot, and keeps its own name when no entry matches. An
-            // entry value with no dot makes the split index throw.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
+            // entry value with no dot matches nothing.
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code).Text : x.Name));
 
             // Sorting happens after renaming, so the order follows the names the user sees rather
             // than the stored names.
@@ -300,7 +300,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             // The region list is keyed by the selected country, so a subdivision takes a region
             // list text only when an entry for that country carries its ID after the first dot;
             // otherwise its stored name stays.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code).Text : x.Name));
 
             subsList = subsList.OrderBy(x => x.Name).ToList();
 
@@ -334,7 +334,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
             // The same renaming is applied as for billing, so both dropdowns show the same names
             // for the same country.
-            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.')[1] == x.Code).Text : x.Name));
+            subsList.ForEach(x => x.Name = (regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code) != null ? regionList.FirstOrDefault(y => y.Value.Split('.').ElementAtOrDefault(1) == x.Code).Text : x.Name));
 
             subsList = subsList.OrderBy(x => x.Name).ToList();
 
