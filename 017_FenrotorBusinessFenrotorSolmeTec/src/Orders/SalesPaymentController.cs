@@ -134,17 +134,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         /// <summary>
         /// Takes a checkout payment: vouchers, points and offline methods are recorded (offline ones
-        /// as not yet received), gateway methods go to their gateway.
-        /// </summary>
-        public bool Process(SalesPayment salesPayment, SalesOrder salesOrder, int portalID)
-        {
-            return Process(salesPayment, salesOrder, portalID, null, null, null, false, null);
-        }
-
-        /// <summary>
-        /// As above, with the checkout's addresses for a gateway's hosted payment page (the buyer's
-        /// return and cancel, the gateway's notification); returnPostBack tells that this request is
-        /// the buyer's return from that page, whose answer the gateway reads from the context.
+        /// as not yet received), gateway methods go to their gateway, with the checkout's addresses
+        /// for a hosted payment page (the buyer's return and cancel, the gateway's notification);
+        /// returnPostBack tells that this request is the buyer's return from that page, whose answer
+        /// the gateway reads from the context.
         /// </summary>
         public bool Process(SalesPayment salesPayment, SalesOrder salesOrder, int portalID, string returnUrl, string cancelUrl, string notificationUrl, bool returnPostBack, HttpContext context)
         {
