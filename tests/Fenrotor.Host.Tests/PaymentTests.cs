@@ -15,6 +15,7 @@ namespace Fenrotor.Host.Tests
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.AllowAutoRedirect = false;
             request.CookieContainer = host.Cookies;
+            request.UserAgent = "Mozilla/5.0"; // as a browser: the host's browser file (App_Browsers) gives the optimizer's page state to a known browser only
             if (!url.StartsWith(HostFixture.BaseUrl)) request.Proxy = new WebProxy("http://127.0.0.1:8888");
             if (body != null)
             {
@@ -31,7 +32,7 @@ namespace Fenrotor.Host.Tests
         /// in the cart; paid there, the buyer comes back to the checkout, which has the gateway capture
         /// the payment, places the order and goes on to the confirmation.
         /// </summary>
-        [Fact(Skip = "Passes alone and after the other checkout tests; in the whole host run Place order answers HTTP 500 (state left by an earlier test, not found yet)")]
+        [Fact]
         public void ACustomerPaysOnPayPalsPageAndComesBackToTheConfirmation()
         {
             StockStore();
