@@ -78,9 +78,18 @@ namespace Fenrotor.Host.Tests
                 request.ContentType = "application/x-www-form-urlencoded";
                 using (var stream = request.GetRequestStream()) { var bytes = Encoding.UTF8.GetBytes(body); stream.Write(bytes, 0, bytes.Length); }
             }
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return reader.ReadToEnd();
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return reader.ReadToEnd();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                // The site's error page (customErrors Off) names the exception and its stack.
+                using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+                    throw new WebException(ex.Message + " " + path + "\n" + Regex.Replace(reader.ReadToEnd(), "<[^>]*>", ""), ex, ex.Status, null);
+            }
         }
 
         /// <summary>The values a browser would post from the page's form: inputs, checked boxes, text areas, selected options.</summary>

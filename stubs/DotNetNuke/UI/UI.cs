@@ -354,7 +354,10 @@ namespace DotNetNuke.UI.Utilities
             context.Response.Clear();
             context.Response.ContentType = "text/plain";
             context.Response.Write(result == null ? string.Empty : Convert.ToString(result, System.Globalization.CultureInfo.InvariantCulture));
-            context.Response.End();
+            // Sent and ended without Response.End's thread abort, which Mono may raise again in the thread's next request.
+            context.Response.Flush();
+            context.Response.SuppressContent = true;
+            context.ApplicationInstance.CompleteRequest();
         }
     }
 }
