@@ -13,11 +13,16 @@ namespace Fenrotor.Host.Tests
     /// import, friendly URLs, the schedule's cleanup, the page's character set; and the faults found by use.</summary>
     public partial class HostTests
     {
-        /// <summary>Saves the block's text through its editor, opened from the block's action ("Edit Block").</summary>
+        /// <summary>The block's editor, as the block's action ("Edit Block") opens it.</summary>
+        private string BlockEditor()
+        {
+            return HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;(http[^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
+        }
+
+        /// <summary>Saves the block's text through its editor.</summary>
         private string SaveBlock(string html)
         {
-            string editor = Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;(http[^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value;
-            editor = HttpUtility.HtmlDecode(editor);
+            string editor = BlockEditor();
             return Submit(editor, host.Get(editor), f => { f["EditorView$HtmlHiddenField"] = html; f["__EVENTTARGET"] = "EditorView$SaveLinkButton"; });
         }
 

@@ -47,7 +47,7 @@ namespace Fenrotor.Host.Tests
             SaveBlock("<p>New version</p>");
 
             // The editor's field shows the hidden field's HTML; the version list reloads it with the one picked.
-            string path = HttpUtility.HtmlDecode(Regex.Match(host.Get("Default.aspx?tabid=5"), "dnnModal.show\\(&#39;/?([^&]*(?:&amp;[^&]*)*?)&#39;").Groups[1].Value);
+            string path = BlockEditor();
             string page = host.Get(path);
             Assert.Contains("<textarea id=\"HtmlEditor\"", page);
             string newest = Regex.Match(page, "<option value=\"(\\d+)\">").Groups[1].Value; // the newest version first
