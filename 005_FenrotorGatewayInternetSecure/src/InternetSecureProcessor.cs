@@ -100,7 +100,8 @@ namespace Fenrotor.Gateway.InternetSecure
                     new XElement("gateway_id", gatewayID),
                     new XElement("transaction_type", "A"),
                     new XElement("invoice_id", request.OrderID),
-                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture) + "<description>" + request.Description.Replace("&", "") + "</description>"),
+                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture)),
+                    new XElement("description", request.Description.Replace("&", "")),
                     new XElement("cardholder", request.BillingFirstName + " " + request.BillingLastName),
                     new XElement("company", request.BillingCompany),
                     new XElement("address", request.BillingStreetSingleLine),
@@ -173,7 +174,8 @@ namespace Fenrotor.Gateway.InternetSecure
                     new XElement("gateway_id", gatewayID),
                     new XElement("transaction_type", "S"),
                     new XElement("invoice_id", request.OrderID),
-                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture) + "<description>" + request.Description.Replace("&", "") + "</description>"),
+                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture)),
+                    new XElement("description", request.Description.Replace("&", "")),
                     new XElement("cardholder", request.BillingFirstName + " " + request.BillingLastName),
                     new XElement("company", request.BillingCompany),
                     new XElement("address", request.BillingStreetSingleLine),
@@ -245,7 +247,8 @@ namespace Fenrotor.Gateway.InternetSecure
                     new XElement("gateway_id", gatewayID),
                     new XElement("transaction_type", "C"),
                     new XElement("transaction_id", request.TransactionID),
-                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture) + "<description>" + request.Description.Replace("&", "") + "</description>")
+                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture)),
+                    new XElement("description", request.Description.Replace("&", ""))
                     );
 
                 StringBuilder sb = new StringBuilder();
@@ -289,8 +292,8 @@ namespace Fenrotor.Gateway.InternetSecure
                 var authorization = new XElement("transaction",
                     new XElement("gateway_id", gatewayID),
                     new XElement("transaction_type", "R"),
-                    new XElement("transaction_id", "TRANACTIONID"),
-                    new XElement("amount", "AMOUNTOFREFUND")
+                    new XElement("transaction_id", request.TransactionID),
+                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture))
                     );
 
                 StringBuilder sb = new StringBuilder();
@@ -333,8 +336,8 @@ namespace Fenrotor.Gateway.InternetSecure
                 var authorization = new XElement("transaction",
                     new XElement("gateway_id", gatewayID),
                     new XElement("transaction_type", "V"),
-                    new XElement("transaction_id", "TRANSACTIONID"),
-                    new XElement("amount", "AMOUNT")
+                    new XElement("transaction_id", request.TransactionID),
+                    new XElement("amount", Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture))
                     );
 
                 StringBuilder sb = new StringBuilder();

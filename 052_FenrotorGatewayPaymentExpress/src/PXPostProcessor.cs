@@ -86,7 +86,7 @@ namespace Fenrotor.Gateway.PaymentExpress
                     new XElement("TxnId", request.OrderID),
                     new XElement("DpsBillingId", request.PaymentNumber),
                     new XElement("EnableAvsData", "0"),
-                    new XElement("TxnType", testMode ? "TxnType_Validate" : "Purchase"));
+                    new XElement("TxnType", testMode ? "TxnType_Validate" : "Auth"));
 
                 // A raw card is sent only when there is no stored PaymentNumber. DateExpiry is
                 // MMYY: month 3 and year 2027 give "0327". This assumes a year of at least three

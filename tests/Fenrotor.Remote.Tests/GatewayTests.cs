@@ -69,14 +69,21 @@ namespace Fenrotor.Remote.Tests
         /// <summary>
         /// Rules mended after use: PayflowPro sends a dollar amount's cents (44.13 meets the
         /// stand-in's 13-cent decline); InternetSecure's purchase is captured, so it is refunded
-        /// once and then refused; Sift Science takes an order over 2147.48 (its micros pass int).
+        /// in part, then the rest, and then refused, and its authorization is voided by its id; Sift
+        /// Science takes an order over 2147.48 (its micros pass int).
         /// </summary>
         [Fact]
         public void MendedRules()
         {
             var payflow = new Fenrotor.Gateway.PayPal.PayflowProPaymentProcessor(true, "user", "vendor", "PayPal", "pass");
             Assert.Equal(ResponseCodeType.Declined, payflow.Authorize(Cards.Payment<AuthorizationRequest>(Cards.Good, 44.13m)).ResponseCode);
-            PurchaseRefund(new Fenrotor.Gateway.InternetSecure.InternetSecureProcessor(true, "gateway"));
+            var isecure = new Fenrotor.Gateway.InternetSecure.InternetSecureProcessor(true, "gateway");
+            PurchaseResponse sale = isecure.Purchase(Cards.Payment<PurchaseRequest>(Cards.Good, 25.00m));
+            Assert.True(isecure.Refund(Cards.Refund(sale, 10.00m)).Approved);
+            Assert.True(isecure.Refund(Cards.Refund(sale, 15.00m)).Approved);
+            Assert.False(isecure.Refund(Cards.Refund(sale, 1.00m)).Approved);
+            AuthorizationResponse auth = isecure.Authorize(Cards.Payment<AuthorizationRequest>(Cards.Good, 25.00m));
+            Assert.True(isecure.Void(new VoidRequest { TransactionID = auth.TransactionID, Amount = 25.00m }).Approved);
             var sift = new Fenrotor.Risk.Fraud.SiftScience.SiftScienceProcessor("key", "snippet");
             var order = new Fenrotor.Risk.Fraud.FraudOrderCompletedEventRequest { CustomerID = "c" + System.Guid.NewGuid().ToString("N"), OrderID = "1001", Amount = 2500m, CurrencyCultureCode = "en-US", BillingCountryCode = "US", ShippingCountryCode = "US" };
             var registered = sift.RegisterOrderCompletedEvent(order);
@@ -104,6 +111,6 @@ namespace Fenrotor.Remote.Tests
         }
 
         [Fact]
-        public void PXPost() => PurchaseRefund(new Fenrotor.Gateway.PaymentExpress.PXPostProcessor(false, "user", "pass"));
+        public void PXPost() => AuthorizeCaptureRefund(new Fenrotor.Gateway.PaymentExpress.PXPostProcessor(false, "user", "pass"));
     }
 }

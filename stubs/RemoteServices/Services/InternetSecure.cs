@@ -1,10 +1,9 @@
 // Stands in for the InternetSecure gateway (/api/transact.php and /void_response/index.php, test
 // and live hosts): form fields in (transaction = XML <transaction>, request_id, token), XML
 // <response> out (result 1 = approved, 2 = declined). Called by 005 InternetSecureProcessor.
-// A follow-up names its transaction by transaction_id, or by the token handed out with it.
+// A follow-up names its transaction by transaction_id; an unknown id or an amount that is no number is refused.
 namespace RemoteServices.Services
 {
-    using System.Text.RegularExpressions;
     using System.Xml.Linq;
 
     public sealed class InternetSecure : Service
@@ -17,8 +16,12 @@ namespace RemoteServices.Services
             var form = request.Form;
             XElement txn = XElement.Parse(form["transaction"]);
             string F(string name) => (string)txn.Element(name) ?? string.Empty;
-            decimal amount = Book.Amount(Regex.Match(F("amount"), @"^\s*[0-9.]*").Value);
+            decimal amount = Book.Amount(F("amount"));
             string type = F("transaction_type");
+            if (amount <= 0 && type != "V")
+            {
+                return Reply("2", "Invalid amount", form["request_id"], "", "");
+            }
             if (request.Path.StartsWith("/void_response") && type != "V")
             {
                 return Reply("99", "Only voids are taken here", form["request_id"], "", "");
@@ -30,8 +33,7 @@ namespace RemoteServices.Services
                     ? Reply("2", "Declined", form["request_id"], Book.NewId(), "")
                     : Reply("1", "Approved", form["request_id"], t.Id, "T" + t.Id);
             }
-            // The transaction is named by its id, else by its token.
-            string id = Book.Find(F("transaction_id")) != null ? F("transaction_id") : (form["token"] ?? string.Empty).TrimStart('T');
+            string id = F("transaction_id");
             string error;
             switch (type)
             {
