@@ -159,11 +159,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
-        /// The message the check gave, else the type's name.
+        /// The message the check gave, else the type's text from the shared resource file.
         /// </summary>
         public string Message
         {
-            get { return this.message ?? this.ResourceKey; }
+            get { return this.message ?? this.ResourceString; }
         }
 
         public string ConditionId { get { return this.ResourceKey; } }
