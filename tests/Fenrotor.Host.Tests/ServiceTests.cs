@@ -150,26 +150,42 @@ namespace Fenrotor.Host.Tests
             Assert.Equal("3|" + variant + "|1", host.Scalar("SELECT d.DesiredQuantity || '|' || d.ProductVariantID || '|' || w.UserID FROM SolmeTec_WishListDetail d JOIN SolmeTec_WishList w ON w.WishListID = d.WishListID WHERE d.WishListDetailID = " + id));
         }
 
-        /// <summary>A walk-in sale at the sales register: a new sale, two lines, a cash payment, place order, then its receipt mailed.</summary>
+        /// <summary>A walk-in sale at the sales register: a new sale, two lines, a cash payment, place order, then its receipt mailed;
+        /// the black tea's right goes to the paid sale's customer, none to a sale left unpaid (invoiced).</summary>
         [Fact]
         public void TheSalesRegisterSellsForCash()
         {
             StockStorefront();
             host.Get(AccountPage);
+            string now = "'" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            host.Execute("INSERT INTO SolmeTec_RightDefinition (PortalID, Name, CreateDate, UpdateDate) VALUES (0, '<locale en-US=\"Tea club\" />', " + now + ", " + now + ")");
+            host.Execute("UPDATE SolmeTec_ProductVariant SET RightDefinitionID = (SELECT MAX(RightDefinitionID) FROM SolmeTec_RightDefinition) WHERE SKU = 'TEA-BLACK'");
+            host.Execute("INSERT INTO SolmeTec_Right (PortalID, RightDefinitionID, ProductVariantID, Code, CreateDate, UpdateDate) SELECT 0, RightDefinitionID, ProductVariantID, 'TEA-' || c.n, " + now + ", " + now + " FROM SolmeTec_ProductVariant, (SELECT 1 AS n UNION SELECT 2) c WHERE SKU = 'TEA-BLACK'");
             // The cashier's new customer, then the sale for that customer.
             string customer = Regex.Match(CallService("POST", "SalesRegister/User", 25, 14, "{\"Username\":\"walkin\",\"FirstName\":\"Walk\",\"LastName\":\"In\",\"Email\":\"walkin@example.com\"}").Body, "\"UserID\":(\\d+)").Groups[1].Value;
             Assert.NotEmpty(customer);
-            string sale = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":" + customer + "}").Body;
-            string id = Regex.Match(sale, "\"SalesOrderID\":(\\d+)").Groups[1].Value, guid = Regex.Match(sale, "\"SalesOrderGUID\":\"([^\"]+)\"").Groups[1].Value;
+            Func<string, string[], (string, string)> sell = (paid, lines) =>
+            {
+                string made = CallService("POST", "SalesRegister/SalesOrder", 25, 14, "{\"UserID\":" + customer + "}").Body;
+                string madeId = Regex.Match(made, "\"SalesOrderID\":(\\d+)").Groups[1].Value;
+                foreach (var line in lines)
+                    Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesOrderDetail", 25, 14, "{\"SalesOrderID\":" + madeId + ",\"ProductVariantID\":" + host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = '" + line.Split('|')[0] + "'") + ",\"Quantity\":" + line.Split('|')[1] + "}").Status);
+                if (paid != null)
+                    Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesPayment", 25, 14, "{\"SalesOrderID\":" + madeId + ",\"PaymentMethod\":9,\"Amount\":" + paid + ",\"TransactionType\":\"Purchase\"}").Status);
+                string madeGuid = Regex.Match(made, "\"SalesOrderGUID\":\"([^\"]+)\"").Groups[1].Value;
+                CallService("PUT", "SalesRegister/SalesOrderSet", 25, 14, "{\"SalesOrderGUID\":\"" + madeGuid + "\",\"Operation\":\"PlaceOrder\"}");
+                return (madeId, madeGuid);
+            };
             // Two lines: 2 x Green tea ($8) and 1 x Black tea 100 g ($12).
-            foreach (var line in new[] { "TEA-GREEN|2", "TEA-BLACK|1" })
-                Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesOrderDetail", 25, 14, "{\"SalesOrderID\":" + id + ",\"ProductVariantID\":" + host.Scalar("SELECT ProductVariantID FROM SolmeTec_ProductVariant WHERE SKU = '" + line.Split('|')[0] + "'") + ",\"Quantity\":" + line.Split('|')[1] + "}").Status);
-            Assert.Equal(HttpStatusCode.OK, CallService("POST", "SalesRegister/SalesPayment", 25, 14, "{\"SalesOrderID\":" + id + ",\"PaymentMethod\":9,\"Amount\":28,\"TransactionType\":\"Purchase\"}").Status);
-            CallService("PUT", "SalesRegister/SalesOrderSet", 25, 14, "{\"SalesOrderGUID\":\"" + guid + "\",\"Operation\":\"PlaceOrder\"}");
+            var (id, guid) = sell("28", new[] { "TEA-GREEN|2", "TEA-BLACK|1" });
 
             string number = host.Scalar("SELECT SalesOrderNumber FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id);
             Assert.NotEqual("", number);
-            Assert.Equal("28|28", host.Scalar("SELECT CAST(TotalAmount AS INTEGER) || '|' || CAST(TotalPaymentReceived AS INTEGER) FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id));
+            Assert.Equal("28|28|14", host.Scalar("SELECT CAST(TotalAmount AS INTEGER) || '|' || CAST(TotalPaymentReceived AS INTEGER) || '|' || Status FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + id));
+            string unpaid = sell(null, new[] { "TEA-BLACK|1" }).Item1;
+            Assert.Equal("6|1", host.Scalar("SELECT Status || '|' || SalesPaymentStatus FROM SolmeTec_SalesOrder WHERE SalesOrderID = " + unpaid));
+            Assert.Equal(customer + "|1", host.Scalar("SELECT MAX(AssignedUserID) || '|' || COUNT(*) FROM SolmeTec_Right WHERE AssignedUserID IS NOT NULL AND Code LIKE 'TEA-%'"));
+            host.Execute("UPDATE SolmeTec_ProductVariant SET RightDefinitionID = NULL; DELETE FROM SolmeTec_Right WHERE Code LIKE 'TEA-%'; DELETE FROM SolmeTec_RightDefinition WHERE Name LIKE '%Tea club%'");
             // The sale's mail to the customer.
             var email = CallService("PUT", "SalesRegister/Email", 25, 14, "{\"SalesOrderGUID\":\"" + guid + "\"}");
             Assert.True(email.Status == HttpStatusCode.OK, email.Body);

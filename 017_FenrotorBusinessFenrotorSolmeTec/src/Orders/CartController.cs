@@ -483,9 +483,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             return ProcessPayments(salesOrderSet, salesPayments, portalID, salesOrderSet.Status == Global.SalesOrderStatusType.Cart ? Global.SalesOrderStatusType.Ordered : salesOrderSet.Status, returnUrl, cancelUrl, notificationUrl, returnPostBack, null);
         }
 
+        /// <summary>
+        /// Places a register sale: complete when paid in full, else invoiced (its rights and points wait for the payment).
+        /// </summary>
         public bool ProcessRegisterPayment(SalesOrderSet salesOrderSet)
         {
-            return ProcessPayments(salesOrderSet, salesOrderSet.SalesOrder.SalesPayments.Where(p => p.SalesPaymentID == 0).ToList(), salesOrderSet.PortalID, Global.SalesOrderStatusType.Completed, null, null, null, false, null);
+            bool placed = ProcessPayments(salesOrderSet, salesOrderSet.SalesOrder.SalesPayments.Where(p => p.SalesPaymentID == 0).ToList(), salesOrderSet.PortalID, Global.SalesOrderStatusType.Completed, null, null, null, false, null);
+            if (placed && salesOrderSet.SalesPaymentStatus != Global.SalesPaymentStatusType.Received)
+                PlaceOrder(salesOrderSet, Global.SalesOrderStatusType.Invoice, salesOrderSet.SalesPaymentStatus, salesOrderSet.PortalID);
+            return placed;
         }
 
         public bool ProcessPurchaseOrder(SalesOrder salesOrder, int portalID, HttpContext context = null)

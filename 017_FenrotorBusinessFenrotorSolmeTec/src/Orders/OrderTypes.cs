@@ -291,10 +291,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
     public enum SalesOrderPaymentStatusType
     {
-        Approved = 1,
-        Review = 2,
-        Verifying = 3,
-        Failed = 4
+        Approved = Global.SalesPaymentStatusType.Approved,
+        Review = Global.SalesPaymentStatusType.Pending,
+        Verifying = Global.SalesPaymentStatusType.Pending,
+        Failed = Global.SalesPaymentStatusType.Failed
     }
 
     public enum SalesMethodType
