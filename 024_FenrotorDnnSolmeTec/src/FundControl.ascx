@@ -14,8 +14,8 @@
     <asp:BoundField DataField="Status" HeaderText="Status" SortExpression="Status" />
   </Columns>
       </asp:GridView>
-      <asp:ObjectDataSource ID="FundObjectDataSource" runat="server" OnSelecting="FundObjectDataSource_Selecting" TypeName="Fenrotor.Business.Fenrotor.SolmeTec.FundController" SelectMethod="GetAll" SortParameterName="sortExpression">
-  <SelectParameters><asp:Parameter Name="maximumRows" Type="Int32" DefaultValue="0" /><asp:Parameter Name="startRowIndex" Type="Int32" DefaultValue="0" /><asp:Parameter Name="deleted" Type="Boolean" DefaultValue="false" /><asp:Parameter Name="portalID" Type="Int32" /><asp:Parameter Name="query" Type="String" /></SelectParameters>
+      <asp:ObjectDataSource ID="FundObjectDataSource" runat="server" OnSelecting="FundObjectDataSource_Selecting" TypeName="Fenrotor.Business.Fenrotor.SolmeTec.FundController" SelectMethod="GetActiveFundsByPortalUser">
+  <SelectParameters><asp:Parameter Name="portalID" Type="Int32" /><asp:Parameter Name="userID" Type="Int32" /></SelectParameters>
       </asp:ObjectDataSource>
     </asp:View>
     <asp:View ID="DetailsView" runat="server">

@@ -248,11 +248,12 @@ namespace Fenrotor.Dnn.SolmeTec
         }
 
         /// <summary>
-        /// The fund list is the funds of this module's portal.
+        /// The fund list is the user's funds in this module's portal.
         /// </summary>
         protected void FundObjectDataSource_Selecting(object sender, ObjectDataSourceSelectingEventArgs e)
         {
             e.InputParameters["portalID"] = PortalId;
+            e.InputParameters["userID"] = UserID;
         }
 
         /// <summary>

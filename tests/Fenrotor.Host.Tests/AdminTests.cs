@@ -69,8 +69,9 @@ namespace Fenrotor.Host.Tests
 
         /// <summary>
         /// S-47/S-48: the fund list's Add link opens a new fund for the user; saved, it shows its
-        /// history row, as does the history screen. Unlicensed (no licence file) the code lets funds be
-        /// saved: it refuses only when the licence file holds licences and none is valid here.
+        /// history row, as does the history screen; then a second customer's list offers Add for its own.
+        /// Unlicensed (no licence file) the code lets funds be saved: it refuses only when the licence
+        /// file holds licences and none is valid here.
         /// </summary>
         [Fact]
         public void FundAddedForAUserShowsItsHistory()
@@ -83,6 +84,13 @@ namespace Fenrotor.Host.Tests
                 Assert.Equal("40", host.Scalar("SELECT CAST(AmountAdjustment AS INTEGER) FROM SolmeTec_FundHistory WHERE FundID = " + fund));
                 Assert.Contains("$40.00", page.Substring(page.IndexOf("FundHistoryGridView")));
                 Assert.Contains("$40.00", host.Get(AdminScreen + "FundHistoryControl&FundID=" + fund));
+
+                // The second customer, made at the sales register.
+                host.Get(AccountPage);
+                string customer = Regex.Match(CallService("POST", "SalesRegister/User", 25, 14, "{\"Username\":\"fundee\",\"Email\":\"fundee@example.com\"}").Body, "\"UserID\":(\\d+)").Groups[1].Value;
+                add = Link(host.Get(AdminScreen + "FundControl&UserID=" + customer), "Add");
+                Click(add, host.Get(add), "SaveLinkButton", f => { Set(f, "$AmountTextBox", "15"); Set(f, "$AdminNotesTextBox", "Goodwill"); });
+                Assert.Equal("15", host.Scalar("SELECT CAST(Amount AS INTEGER) FROM SolmeTec_Fund WHERE UserID = " + customer));
             }
             finally
             {
