@@ -95,12 +95,17 @@ namespace Fenrotor.Host.Tests
         [Fact]
         public void WikiTopicLinksAreFriendly()
         {
-            AddTopic("Friendly Topic");
+            // No URL names typed: the links carry the names' slugs.
+            AddTopic("Harbour Office", urlName: false);
+            AddTopic("Harbour", urlName: false);
 
-            string link = Regex.Match(host.Get("SiteMap.aspx"), "<loc>([^<]*friendly-topic[^<]*)</loc>").Groups[1].Value;
+            string link = Regex.Match(host.Get("SiteMap.aspx"), "<loc>([^<]*harbour-office[^<]*)</loc>").Groups[1].Value;
 
-            Assert.Equal(HostFixture.BaseUrl + "Wiki/WikiTopic/friendly-topic", link);
-            Assert.Contains("<p>About Friendly Topic</p>", host.Get(link));
+            Assert.Equal(HostFixture.BaseUrl + "Wiki/WikiTopic/harbour-office", link);
+            // After a restart each link opens its own topic, the one whose name is a prefix of the other's too.
+            host.Restart();
+            Assert.Contains("<p>About Harbour Office</p>", host.Get(link));
+            Assert.Contains("<p>About Harbour</p>", host.Get("Wiki/WikiTopic/harbour"));
         }
 
         [Fact]

@@ -248,14 +248,14 @@ namespace Fenrotor.Host.Tests
 
         private const string AddTopicPage = "Default.aspx?tabid=7&ctl=AddTopic&mid=6";
 
-        /// <summary>Saves the wiki's topic form (under the parent topic when given).</summary>
-        private string AddTopic(string name, int? parent = null)
+        /// <summary>Saves the wiki's topic form (under the parent topic when given; its URL name left empty when not urlName).</summary>
+        private string AddTopic(string name, int? parent = null, bool urlName = true)
         {
             string page = AddTopicPage + (parent.HasValue ? "&ptid=" + parent : "");
             return Submit(page, host.Get(page), f =>
             {
                 f["TopicControl$NameTextBox"] = name;
-                f["TopicControl$UrlNameTextBox"] = name.ToLowerInvariant().Replace(' ', '-');
+                f["TopicControl$UrlNameTextBox"] = urlName ? name.ToLowerInvariant().Replace(' ', '-') : "";
                 f["TopicControl$TopicContentTextEditor$Editor"] = "<p>About " + name + "</p>";
                 if (parent.HasValue) f["TopicControl$ParentTopicIDDropDownList$TopicDropDownList"] = parent.ToString();
                 f["__EVENTTARGET"] = "TopicControl$SaveLinkButton";

@@ -37,9 +37,9 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
         }
 
         /// <summary>
-        /// Maps each active topic's localized URL name, or its localized name when that is empty,
-        /// to its id. Only the first topics module on the tab is read; with none the lookup is
-        /// empty. A later topic with the same name overwrites the earlier id.
+        /// Maps the slug (the form the links carry) of each active topic's localized URL name, or of
+        /// its localized name when that is empty, to its id. Only the first topics module on the tab
+        /// is read; with none the lookup is empty. A later topic with the same slug overwrites the earlier id.
         /// </summary>
         private Dictionary<string,int> GetTopicUrlLookup(int tabID, int portalID, string cultureCode)
         {
@@ -52,8 +52,8 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
                 var topics = new TopicController().GetActiveTopicsByModule(module.ModuleID);
                 foreach (var topic in topics) {
                     if (!String.IsNullOrEmpty(ContentLocale.GetValue(topic.UrlName, cultureCode)))
-                        lookup[ContentLocale.GetValue(topic.UrlName, cultureCode)] = topic.TopicID;
-                    else lookup[ContentLocale.GetValue(topic.Name, cultureCode)] = topic.TopicID;
+                        lookup[Util.SanitizeKeywords(ContentLocale.GetValue(topic.UrlName, cultureCode))] = topic.TopicID;
+                    else lookup[Util.SanitizeKeywords(ContentLocale.GetValue(topic.Name, cultureCode))] = topic.TopicID;
                 }
             }
             return lookup;
