@@ -13,7 +13,7 @@
         <asp:TemplateField HeaderText="Move"><ItemTemplate><asp:Button ID="MoveTopicToggleButton" runat="server" Text='<%# Eval("MoveTopic") %>' CommandName="MoveTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
         <asp:TemplateField HeaderText="Delete"><ItemTemplate><asp:Button ID="DeleteTopicToggleButton" runat="server" Text='<%# Eval("DeleteTopic") %>' CommandName="DeleteTopicToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
         <asp:TemplateField HeaderText="Permissions"><ItemTemplate><asp:Button ID="EditPermissionToggleButton" runat="server" Text='<%# Eval("EditPermission") %>' CommandName="EditPermissionToggle" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
-        <asp:TemplateField><ItemTemplate><asp:Button ID="DeleteButton" runat="server" Text="Remove" CommandName="Delete" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
+        <asp:TemplateField><ItemTemplate><asp:Button ID="DeleteButton" runat="server" Text="Remove" CommandName="Remove" CommandArgument='<%# Eval("TopicPermissionID") %>' /></ItemTemplate></asp:TemplateField>
       </Columns>
     </asp:GridView>
     <asp:Panel ID="AddRolePanel" runat="server">

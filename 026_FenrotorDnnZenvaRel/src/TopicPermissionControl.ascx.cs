@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.ZenvaRel {
             if (topicPermission == null || topicPermission.ModuleID != ModuleId || topicPermission.TopicID != TopicID) {
                 throw new ArgumentException("Invalid topic permission.");
             }
-            if (e.CommandName == "Delete") {
+            if (e.CommandName == "Remove") {
                 topicPermissionController.Delete(topicPermission);
                 BindPermissions();
                 return;

@@ -140,6 +140,12 @@ namespace Fenrotor.Host.Tests
                 form = host.Post(page, fields);
                 Assert.Equal(press == 0 ? "False" : "", host.Scalar("SELECT ViewTopic FROM ZenvaRel_TopicPermission WHERE TopicPermissionID = " + id));
             }
+
+            // The row's Remove button removes it.
+            var remove = HostFixture.Form(form);
+            remove[Regex.Match(form, "name=\"([^\"]*\\$DeleteButton)\"").Groups[1].Value] = "Remove";
+            host.Post(page, remove);
+            Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM ZenvaRel_TopicPermission WHERE TopicPermissionID = " + id));
         }
 
         [Fact]
