@@ -119,6 +119,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             c.ProductListSummaryShow = true;
             c.ProductListSubCategoryShow = true;
             c.ProductListResultsMax = 1000;
+            // Product list Standard9's view and sort choices (its page's query string compares the view in lower case)
+            c.ProductListPageViewModeDefault = c.ProductListPageViewModeVertical = "vertical";
+            c.ProductListPageViewModeHorizontal = "horizontal";
+            c.ProductListPageViewDisplayOrderDisplayOrderASC = "DisplayOrder";
+            c.ProductListPageViewDisplayOrderDINameASC = "NameAsc";
+            c.ProductListPageViewDisplayOrderDINameDESC = "NameDesc";
+            c.ProductListPageViewDisplayOrderDateASC = "DateAsc";
+            c.ProductListPageViewDisplayOrderDateDESC = "DateDesc";
+            c.ProductListPageViewDisplayOrderPriceASC = "PriceAsc";
+            c.ProductListPageViewDisplayOrderPriceDESC = "PriceDesc";
             c.ProductSearchActive = true;
             c.ProductSearchResultsMax = 100;
             c.ProductComparisonMaxProducts = 4;

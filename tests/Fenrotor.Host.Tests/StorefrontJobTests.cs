@@ -72,5 +72,31 @@ namespace Fenrotor.Host.Tests
                 host.Execute("DELETE FROM ModuleSettings WHERE ModuleID = 18");
             }
         }
+
+        /// <summary>Showcase Standard4's Add to cart (its script opens the link with the quantity box's value): the product's page puts that quantity into the cart.</summary>
+        [Fact]
+        public void TheShowcaseAddsItsProductToTheCart()
+        {
+            StockStore();
+            UseTemplate(13, "ProductDetail", "Standard10");
+            host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 1 WHERE SKU = 'TEA-GREEN'; DELETE FROM ModuleSettings WHERE ModuleID = 18; INSERT INTO ModuleSettings (ModuleID, SettingName, SettingValue) VALUES (18, 'ProductShowcaseDisplayTemplate', 'Standard4'), "
+                + "(18, 'ProductShowcaseShowcaseMode', '5'), (18, 'ProductShowcaseCustomProductIDList', '" + host.Scalar("SELECT ProductID FROM SolmeTec_ProductVariant WHERE SKU = 'TEA-GREEN'") + "')");
+            host.Restart();
+            try
+            {
+                string page = host.Get("Default.aspx?tabid=9");
+                Assert.DoesNotContain("Out of stock", page);
+                string click = System.Web.HttpUtility.HtmlDecode(Regex.Match(page, "onclick=\"javascript:__doPostBackReturnValue\\(([^\"]*)\"[^>]*>Add to cart<").Groups[1].Value);
+                string link = Regex.Replace(Regex.Match(click, "^'(?:http://[^/]*/)?(.*)',''\\)").Groups[1].Value, "'\\+\\$find\\([^)]*\\)\\.get_textBoxValue\\(\\)\\+'", "2");
+                Assert.NotEmpty(link);
+                host.Get(link);
+                Assert.Equal("TEA-GREEN|2", host.Scalar("SELECT v.SKU || '|' || d.Quantity FROM SolmeTec_SalesOrderDetail d JOIN SolmeTec_SalesOrder o ON o.SalesOrderID = d.SalesOrderID JOIN SolmeTec_ProductVariant v ON v.ProductVariantID = d.ProductVariantID WHERE o.Status = 3"));
+            }
+            finally
+            {
+                host.Execute("UPDATE SolmeTec_ProductVariant SET InventoryUnitType = 0 WHERE SKU = 'TEA-GREEN'; UPDATE SolmeTec_SalesOrder SET Status = 9 WHERE Status = 3; DELETE FROM ModuleSettings WHERE ModuleID IN (13, 18)");
+                host.Restart();
+            }
+        }
     }
 }

@@ -127,12 +127,12 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         None = 0, Unset = None, Default = None, Tokenless = None, NewNonSerialized = None,
         // An empty code takes its parent's: a variant without a form of its own uses its product's.
         Inherit = None, Inherited = Inherit, InheritFromParent = Inherit, Inherit_From_Parent = Inherit,
-        // The product lists test for a product without a form under these names.
-        Integer = Inherit, Choice = Inherit, ProductForm = Inherit,
+        // The product lists and the showcase test for a product without a form under these names.
+        Integer = Inherit, Choice = Inherit, ProductForm = Inherit, Xsl = Inherit, Parse = Inherit,
         Html = 2, HTML = Html, HTMLText = Html, HtmlString = Html, RawHtml = Html, XHtml = Html, HtmlEditor = Html, HtmlTable = Html, Table = Html, HtmlVelocity = Html, Liquid = Html,
         UserControl = 3, Control = UserControl, Ascx = UserControl, File = UserControl, ServerControl = UserControl, FormControl = UserControl, ASPNET = UserControl, Aspx = UserControl, Server = UserControl,
         DynamicForm = 4, Dynamic = DynamicForm, Form = DynamicForm, DynamicControlsCode = DynamicForm, Declarative = DynamicForm,
-        Xml = 5, Xsl = 6, Parse = Xsl,
+        Xml = 5,
         JavaScript = 7, Javascript = JavaScript, Script = JavaScript, JAVA_SCRIPT = JavaScript, Client = JavaScript,
         Internal = 8, Code = Internal, Programmatic = Internal, Local = Internal, Manual = Internal,
         Hidden = 9,

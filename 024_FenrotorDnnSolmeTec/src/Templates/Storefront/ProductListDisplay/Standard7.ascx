@@ -60,7 +60,7 @@
         <asp:HyperLink runat="server" NavigateUrl='<%# Eval("compareUrl") %>' Text='<%# "True".Equals(System.Convert.ToString(Eval("compareCheckBoxChecked"))) ? "In comparison" : "Compare" %>' />
       </asp:Panel>
       <asp:Label runat="server" CssClass="PromotionPrice" Visible='<%# "True".Equals(System.Convert.ToString(Eval("priceListPromotionalVisible"))) %>' Text='<%# Eval("PriceListPromotional") + " " + Eval("priceListPromotionalUomText") %>' />
-      <asp:Panel runat="server" CssClass="Price" Visible='<%# "True".Equals(System.Convert.ToString(Eval("priceListVisible"))) %>'>
+      <asp:Panel runat="server" CssClass="Price">
         <dnn:LabelControl ID="ProductListPriceLabel" runat="server" Text="Price" />
         <asp:Label runat="server" CssClass='<%# "True".Equals(System.Convert.ToString(Eval("priceListPromotionalVisible"))) ? "OldPrice" : "ListPrice" %>' Text='<%# Eval("PriceList") + " " + Eval("priceListUomText") %>' />
       </asp:Panel>

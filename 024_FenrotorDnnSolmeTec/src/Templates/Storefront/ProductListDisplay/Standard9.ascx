@@ -2,19 +2,19 @@
 <%@ Register TagPrefix="dnn" Namespace="DotNetNuke.UI.UserControls" Assembly="DotNetNuke" %>
 <%@ Register TagPrefix="dnnweb" Namespace="DotNetNuke.Web.UI.WebControls" Assembly="DotNetNuke" %>
 <script runat="server">
-  // The view modes and sort orders are store settings, so those two lists get their items here, before the code reads them.
+  // The view modes and sort orders are store settings, so those two lists get their items (value, text) here, before the code reads them.
   protected override void OnInit(EventArgs e)
   {
-    foreach (string value in new[] { Configuration.ProductListPageViewModeDefault, Configuration.ProductListPageViewModeVertical, Configuration.ProductListPageViewModeHorizontal })
-      AddListItem(PageViewModeDropDownList, value);
-    foreach (string value in new[] { Configuration.ProductListPageViewDisplayOrderDisplayOrderASC, Configuration.ProductListPageViewDisplayOrderDINameASC, Configuration.ProductListPageViewDisplayOrderDINameDESC, Configuration.ProductListPageViewDisplayOrderDateASC, Configuration.ProductListPageViewDisplayOrderDateDESC, Configuration.ProductListPageViewDisplayOrderPriceASC, Configuration.ProductListPageViewDisplayOrderPriceDESC })
-      AddListItem(PageViewDisplayOrderDropDownList, value);
+    AddListItems(PageViewModeDropDownList, Configuration.ProductListPageViewModeDefault, "Grid", Configuration.ProductListPageViewModeVertical, "Grid", Configuration.ProductListPageViewModeHorizontal, "List");
+    AddListItems(PageViewDisplayOrderDropDownList, Configuration.ProductListPageViewDisplayOrderDisplayOrderASC, "Default", Configuration.ProductListPageViewDisplayOrderDINameASC, "Name (A-Z)", Configuration.ProductListPageViewDisplayOrderDINameDESC, "Name (Z-A)",
+      Configuration.ProductListPageViewDisplayOrderDateASC, "Oldest first", Configuration.ProductListPageViewDisplayOrderDateDESC, "Newest first", Configuration.ProductListPageViewDisplayOrderPriceASC, "Price (low to high)", Configuration.ProductListPageViewDisplayOrderPriceDESC, "Price (high to low)");
     base.OnInit(e);
   }
 
-  private static void AddListItem(ListControl list, string value)
+  private static void AddListItems(ListControl list, params string[] valuesAndTexts)
   {
-    if (!string.IsNullOrEmpty(value) && list.Items.FindByValue(value) == null) list.Items.Add(new ListItem(value, value));
+    for (int i = 0; i < valuesAndTexts.Length; i += 2)
+      if (!string.IsNullOrEmpty(valuesAndTexts[i]) && list.Items.FindByValue(valuesAndTexts[i]) == null) list.Items.Add(new ListItem(valuesAndTexts[i + 1], valuesAndTexts[i]));
   }
 </script>
 <script type="text/javascript">

@@ -734,7 +734,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
 
                         // When a promotion applies, the promotional price drives the sort price
                         // and the regular list price is also shown. Otherwise only the sort price
-                        // is set and the list price label is hidden.
+                        // is set here (PriceList, set below, is the price shown).
                         if (defaultVariant.CombinedPromotionPrice.HasValue)
                         {
                             productDataRow["PriceListPromotional"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value);

@@ -1738,7 +1738,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 
 				if (e.CommandName == "ProductVariantBuyNow")
 				{
-					message.Add(Global.QueryStringKeys.PageAction + "=Buy");
+					message.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.BuyNow);
 
 					// Buy now carries a return URL back to this list only when
 					// add-to-cart-in-place is configured.
@@ -1749,7 +1749,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard9
 				}
 				else
 				{
-					message.Add(Global.QueryStringKeys.PageAction + "=Add");
+					message.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToCart);
 				}
 
 				// The quantity text is passed on exactly as entered.

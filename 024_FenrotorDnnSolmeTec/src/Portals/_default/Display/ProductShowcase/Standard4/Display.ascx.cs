@@ -461,7 +461,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 								// A copy is taken so the extra page action and return URL do not
 								// leak into the list used for the other link.
 								List<string> configureQueryList = queryList.ToList();
-								configureQueryList.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.Configure);
+								configureQueryList.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToCart);
 								if (Configuration.ProductShowcaseAddToCartInPlace)
 								{
 									configureQueryList.Add(Global.QueryStringKeys.ReturnUrl + "=" + Server.UrlEncode(Request.RawUrl));
