@@ -27,12 +27,16 @@ namespace Fenrotor.Host
         protected Literal TabName;
         protected PlaceHolder ContentPane;
 
-        /// <summary>The request runs in the portal's culture, as DNN's pages set it: the "language" asked for when the site has that locale enabled.</summary>
+        /// <summary>The request runs in the portal's culture, as DNN's pages set it: the "language" asked for when the site has that locale enabled, kept in a cookie for the pages after it.</summary>
         protected override void InitializeCulture()
         {
             var settings = PortalSettings.Current;
-            string language = Request.QueryString["language"];
-            if (!string.IsNullOrEmpty(language) && DotNetNuke.Services.Localization.LocaleController.Instance.GetLocale(settings.PortalId, language) != null) settings.CultureCode = language;
+            string language = Request.QueryString["language"] ?? (Request.Cookies["language"] == null ? null : Request.Cookies["language"].Value);
+            if (!string.IsNullOrEmpty(language) && DotNetNuke.Services.Localization.LocaleController.Instance.GetLocale(settings.PortalId, language) != null)
+            {
+                settings.CultureCode = language;
+                Response.Cookies.Set(new HttpCookie("language", language));
+            }
             var culture = new CultureInfo(settings.CultureCode ?? "en-US");
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
@@ -59,7 +63,8 @@ namespace Fenrotor.Host
             lock (SiteStore.SyncRoot)
                 foreach (var tab in SiteStore.Tabs)
                     menu.AppendFormat("<a href=\"{0}\">{1}</a> | ", HttpUtility.HtmlAttributeEncode(Globals.NavigateURL(tab.TabID)), HttpUtility.HtmlEncode(tab.TabName));
-            menu.Append(user.UserID < 0 ? "<a href=\"Login.aspx\">Sign in</a>" : HttpUtility.HtmlEncode(user.DisplayName) + " <a href=\"Login.aspx?logout=true\">Sign out</a>");
+            string login = ResolveUrl("~/Login.aspx");
+            menu.Append(user.UserID < 0 ? "<a href=\"" + login + "\">Sign in</a>" : HttpUtility.HtmlEncode(user.DisplayName) + " <a href=\"" + login + "?logout=true\">Sign out</a>");
             Menu.Text = menu.ToString();
             TabName.Text = HttpUtility.HtmlEncode(settings.ActiveTab.TabName);
 
@@ -126,13 +131,15 @@ namespace Fenrotor.Host
             var actionable = control as IActionable;
             if (actionable != null && user.IsInRole(settings.AdministratorRoleName))
             {
-                var actionMenu = new Literal();
+                // An action that uses the action event posts back to the menu, which raises the handlers the module added.
+                var actionMenu = new ActionMenu { ID = "actions" + module.Info.ModuleID, Raise = index => moduleControl.ModuleContext.OnAction(actionable.ModuleActions[int.Parse(index)]) };
                 container.Controls.AddAt(0, actionMenu);
                 PreRender += (sender, args) =>
                 {
                     var links = new StringBuilder();
-                    foreach (ModuleAction action in actionable.ModuleActions)
-                        if (action.Visible) links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(action.Url), HttpUtility.HtmlEncode(action.Title));
+                    var actions = actionable.ModuleActions;
+                    for (int i = 0; i < actions.Count; i++)
+                        if (actions[i].Visible) links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(actions[i].UseActionEvent ? "javascript:" + ClientScript.GetPostBackEventReference(actionMenu, i.ToString()) : actions[i].Url), HttpUtility.HtmlEncode(actions[i].Title));
                     // DNN adds Export Content and Import Content for a module whose business controller is IPortable.
                     foreach (var portable in PortableModule.ControlKeys.Where(module.Controls.ContainsKey))
                         links.AppendFormat("<a class=\"ModuleAction\" href=\"{0}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(Globals.NavigateURL(settings.ActiveTab.TabID, portable, "mid=" + module.Info.ModuleID)), portable == "ExportModule" ? "Export Content" : "Import Content");
@@ -140,6 +147,16 @@ namespace Fenrotor.Host
                     // DNN's pop-up (dnnModal.show) that the actions' URLs call: here it opens the URL in the window.
                     ClientScript.RegisterClientScriptBlock(typeof(DefaultPage), "dnnModal", "var dnnModal = { show: function (url) { location.href = url; } };", true);
                 };
+            }
+        }
+
+        private sealed class ActionMenu : Literal, IPostBackEventHandler
+        {
+            public Action<string> Raise;
+
+            public void RaisePostBackEvent(string eventArgument)
+            {
+                Raise(eventArgument);
             }
         }
     }

@@ -489,7 +489,7 @@ namespace Telerik.Web.UI
         }
     }
 
-    /// <summary>A star rating: Value is the posted number of stars (0..ItemCount).</summary>
+    /// <summary>A star rating: Value is the posted number of stars (0..ItemCount), typed in a text field (a partial post back sends no number field).</summary>
     public class RadRating : TextBox
     {
         public int ItemCount { get; set; } = 5;
@@ -503,9 +503,7 @@ namespace Telerik.Web.UI
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
-            writer.AddAttribute(HtmlTextWriterAttribute.Type, "number");
-            writer.AddAttribute("min", "0");
-            writer.AddAttribute("max", ItemCount.ToString(CultureInfo.InvariantCulture));
+            writer.AddAttribute("inputmode", "numeric");
             if (ReadOnly) writer.AddAttribute(HtmlTextWriterAttribute.ReadOnly, "readonly");
             base.AddAttributesToRender(writer);
         }

@@ -31,7 +31,11 @@ namespace Fenrotor.Host.Tests
             File.Delete(Path.Combine(HostDir, "App_Data", "site.db"));
             if (Directory.Exists(Path.Combine(HostDir, "Data"))) Directory.Delete(Path.Combine(HostDir, "Data"), true);
             Assert.Equal(0, Run("start.sh"));
+            SignIn();
+        }
 
+        public void SignIn()
+        {
             var login = Get("Login.aspx");
             var fields = Form(login);
             fields["Username"] = "admin";
@@ -102,7 +106,8 @@ namespace Fenrotor.Host.Tests
                 if (name == null || type == "submit" || ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked"))) continue;
                 fields[name] = Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : "");
             }
-            foreach (Match area in Regex.Matches(html, "<textarea [^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            // A browser drops the line break that follows the tag.
+            foreach (Match area in Regex.Matches(html, "<textarea [^>]*>(?:\r?\n)?(.*?)</textarea>", RegexOptions.Singleline))
                 if (Attribute(area.Value, "name") != null) fields[Attribute(area.Value, "name")] = HttpUtility.HtmlDecode(area.Groups[1].Value);
             foreach (Match select in Regex.Matches(html, "<select [^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
@@ -277,6 +282,35 @@ namespace Fenrotor.Host.Tests
             string page = host.Get("Wiki/release-notes");
 
             Assert.Contains("<p>About Release Notes</p>", page);
+            // Sign out, followed from the friendly page as a browser resolves its link, signs the user out.
+            string signOut = new Uri(new Uri(HostFixture.BaseUrl + "Wiki/release-notes"), HttpUtility.HtmlDecode(Regex.Match(page, "href=\"([^\"]*)\">Sign out<").Groups[1].Value)).ToString();
+            Assert.Contains(">Sign in</a>", host.Get(signOut));
+            host.SignIn();
+        }
+
+        [Fact]
+        public void WikiTopicSavedTwiceUnchangedKeepsItsContent()
+        {
+            AddTopic("Tide Tables");
+            string id = host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic"), content = "SELECT TopicContent FROM ZenvaRel_Topic WHERE TopicID = " + id;
+            string before = host.Scalar(content), edit = "Default.aspx?tabid=7&ctl=EditTopic&mid=6&WikiTopic=" + id;
+            for (int i = 0; i < 2; i++) Submit(edit, host.Get(edit), f => f["__EVENTTARGET"] = "TopicControl$SaveLinkButton");
+
+            Assert.Equal(before, host.Scalar(content));
+        }
+
+        [Fact]
+        public void DeleteTopicFromTheActionMenuDeletesTheTopic()
+        {
+            AddTopic("Old News");
+            string id = host.Scalar("SELECT MAX(TopicID) FROM ZenvaRel_Topic"), view = "Default.aspx?tabid=7&WikiTopic=" + id;
+            string page = host.Get(view);
+            var action = Regex.Match(page, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;(\\d+)&#39;\\)\">Delete Topic<");
+            Assert.True(action.Success, "no Delete Topic action");
+
+            Submit(view, page, f => { f["__EVENTTARGET"] = action.Groups[1].Value; f["__EVENTARGUMENT"] = action.Groups[2].Value; });
+
+            Assert.Equal("1", host.Scalar("SELECT CAST(Deleted AS INTEGER) FROM ZenvaRel_Topic WHERE TopicID = " + id));
         }
 
         [Fact]

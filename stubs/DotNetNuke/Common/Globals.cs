@@ -156,14 +156,15 @@ namespace DotNetNuke.Common
             return url.ToString();
         }
 
-        /// <summary>A link given as a tab id becomes that tab's URL; other links are returned resolved.</summary>
+        /// <summary>A link given as a tab id becomes that tab's URL; a plain path is a file of the portal's home folder; other links are returned resolved.</summary>
         public static string LinkClick(string Link, int TabID, int ModuleID)
         {
             if (string.IsNullOrEmpty(Link)) return string.Empty;
             int linkTab;
             if (int.TryParse(Link, out linkTab)) return NavigateURL(linkTab);
             if (Link.StartsWith("~/")) return ApplicationPath + Link.Substring(1);
-            return Link;
+            if (Link.Contains("://") || Link.StartsWith("/") || Link.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase)) return Link;
+            return PortalSettings.Current.HomeDirectory + Link;
         }
 
         public static string LoginURL(string returnURL, bool @override)
