@@ -86,6 +86,36 @@ namespace Fenrotor.Host.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, CallService("GET", "ManageOrder/ViewModel", 22, 14).Status);
         }
 
+        /// <summary>An order placed on a purchase order (the configuration's order method) leaves its total due; Manage Order takes a card
+        /// for it and pays the balance, answering the confirmation's address.</summary>
+        [Fact]
+        public void AnOrdersBalanceIsPaidFromTheOrderHistory()
+        {
+            StockStore();
+            host.Execute("UPDATE SolmeTec_Configuration SET SalesOrderMethodsPurchaseOrderActive = 1");
+            host.Restart();
+            try
+            {
+                AddToCart(1);
+                string page = ReviewOrder("Note");
+                page = Submit("Default.aspx?tabid=12", page, f => { Set(f, "$SalesOrderMethodsRadioButtonList", "1"); f["__EVENTTARGET"] = f.Keys.First(k => k.EndsWith("$SalesOrderMethodsRadioButtonList")); });
+                Assert.Contains("Order Confirmation", Submit("Default.aspx?tabid=12", page, f => { Set(f, "$PurchaseOrderNumberTextBox", "PO-7"); f[Regex.Match(page, "name=\"([^\"]*PlaceOrderDnnRadButton)\"").Groups[1].Value] = "Place order"; }));
+                string guid = host.Scalar("SELECT SalesOrderGUID FROM SolmeTec_SalesOrder WHERE PurchaseOrderNumber = 'PO-7'");
+
+                host.Get(AccountPage);
+                Assert.Equal(HttpStatusCode.OK, CallService("POST", "ManageOrder/SalesPayment", 21, 14, "{\"SalesOrderGUID\":\"" + guid + "\",\"PaymentMethod\":3,\"CreditCardNumber\":\"4111111111111111\",\"CreditCardCvv\":\"123\",\"CreditCardExpiryMonth\":12,\"CreditCardExpiryYear\":" + (DateTime.Now.Year + 2) + "}").Status);
+                var paid = CallService("PUT", "ManageOrder/SalesOrderSet", 21, 14, "{\"SalesOrderGUID\":\"" + guid + "\",\"Operation\":\"Submit\"}");
+                Assert.True(paid.Status == HttpStatusCode.OK, paid.Body);
+                Assert.Matches("(?i)\"ConfirmationUrl\":\"[^\"]*Confirmation[^\"]*" + guid, paid.Body);
+                Assert.Equal("0", host.Scalar("SELECT TotalAmount - TotalPaymentReceived FROM SolmeTec_SalesOrder WHERE PurchaseOrderNumber = 'PO-7'"));
+            }
+            finally
+            {
+                host.Execute("UPDATE SolmeTec_Configuration SET SalesOrderMethodsPurchaseOrderActive = 0");
+                host.Restart();
+            }
+        }
+
         [Fact]
         public void AFavoriteIsAddedListedAndRemoved()
         {

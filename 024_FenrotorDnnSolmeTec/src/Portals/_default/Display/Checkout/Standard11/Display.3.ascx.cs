@@ -171,7 +171,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 CartController.Instance.CalculateAll(salesOrder, salesPayments, user, Request.UserHostAddress, PortalId);
                 salesOrderController.Update(salesOrder);
 
-				SalesPayment processingPayment = salesPayments.Where(p => p.CreditCardNumber != null && p.CreditCardNumber.Trim() == "7777777777777777").FirstOrDefault();
+				SalesPayment processingPayment = salesPayments.Where(p => p.PaymentGateway != null && p.PaymentGateway != "").FirstOrDefault();
 
                 string transactionTokenSessionKey = Global.SessionKeys.TransactionToken + Global.DefaultDictionaryKeys.Unspecified + PortalId;
                 SessionStore.SetValue(transactionTokenSessionKey, Guid.NewGuid().ToString());
@@ -196,7 +196,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 					string continueUrl =
 						processingPayment == null
 						? null
-						: new Uri(Request.Url, Page.ResolveUrl(Global.FilePaths.ModuleFolder + "/RedirectToPaymentGateway.aspx?" + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(processingPayment.PaymentGateway))).ToString();
+						: new Uri(Request.Url, Page.ResolveUrl(Global.PaymentWebHandlerFilePath + "?" + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(processingPayment.PaymentGateway))).ToString();
 
 					paymentSuccessful = CartController.Instance.ProcessCheckoutPayment(
 						salesOrder

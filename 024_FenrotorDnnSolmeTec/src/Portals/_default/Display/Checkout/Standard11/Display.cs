@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 subdivisions = subdivisions.OrderBy(s => s.RevisionName).ToList();
 
                 BillingSubdivisionDropDownList.Items.Clear();
-                subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.RevisionName, subdivision.Code)));
+                subdivisions.ForEach(subdivision => BillingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.RevisionName, subdivision.IsoCode)));
 
                 BillingSubdivisionDropDownList.SelectedValue = string.IsNullOrEmpty(salesOrder.BillingSubdivisionCode) ? null : salesOrder.BillingSubdivisionCode;
 
@@ -179,7 +179,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                     subdivisions = subdivisions.OrderBy(s => s.RevisionName).ToList();
 
                     ShippingSubdivisionDropDownList.Items.Clear();
-                    subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.RevisionName, subdivision.Code)));
+                    subdivisions.ForEach(subdivision => ShippingSubdivisionDropDownList.Items.Add(new ListItem(subdivision.RevisionName, subdivision.IsoCode)));
 
                     ShippingSubdivisionDropDownList.SelectedValue = string.IsNullOrEmpty(salesOrder.ShippingSubdivisionCode) ? null : salesOrder.ShippingSubdivisionCode;
 

@@ -203,7 +203,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard23
 
                     string cancelUrl = new Uri(Request.Url, DotNetNuke.Common.Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, cancelParameters)).ToString();
 
-                    string notifyUrl = primaryPayment == null ? null : new Uri(Request.Url, Page.ResolveUrl(Global.PaymentWebHandlerFilePath + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(primaryPayment.PaymentGateway))).ToString();
+                    string notifyUrl = primaryPayment == null ? null : new Uri(Request.Url, Page.ResolveUrl(Global.PaymentWebHandlerFilePath + "?" + Global.QueryStringKeys.PortalID + "=" + PortalId + "&" + Global.QueryStringKeys.PaymentGateway + "=" + HttpUtility.UrlEncode(primaryPayment.PaymentGateway))).ToString();
 
                     processed = CartController.Instance.ProcessCheckoutPayment(salesOrderSet, salesPayments, user, PortalId, returnUrl, cancelUrl, notifyUrl, isCallback);
                 }
