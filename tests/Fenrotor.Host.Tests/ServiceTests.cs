@@ -186,11 +186,12 @@ namespace Fenrotor.Host.Tests
         public void TheSalesRegisterSellsForCash()
         {
             StockStorefront();
-            host.Get(AccountPage);
             string now = "'" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             host.Execute("INSERT INTO SolmeTec_RightDefinition (PortalID, Name, CreateDate, UpdateDate) VALUES (0, '<locale en-US=\"Tea club\" />', " + now + ", " + now + ")");
             host.Execute("UPDATE SolmeTec_ProductVariant SET RightDefinitionID = (SELECT MAX(RightDefinitionID) FROM SolmeTec_RightDefinition) WHERE SKU = 'TEA-BLACK'");
             host.Execute("INSERT INTO SolmeTec_Right (PortalID, RightDefinitionID, ProductVariantID, Code, CreateDate, UpdateDate) SELECT 0, RightDefinitionID, ProductVariantID, 'TEA-' || c.n, " + now + ", " + now + " FROM SolmeTec_ProductVariant, (SELECT 1 AS n UNION SELECT 2) c WHERE SKU = 'TEA-BLACK'");
+            host.Restart(); // the register reads the variant (its right definition) from the store's cache
+            host.Get(AccountPage);
             // The cashier's new customer, then the sale for that customer.
             string customer = Regex.Match(CallService("POST", "SalesRegister/User", 25, 14, "{\"Username\":\"walkin\",\"FirstName\":\"Walk\",\"LastName\":\"In\",\"Email\":\"walkin@example.com\"}").Body, "\"UserID\":(\\d+)").Groups[1].Value;
             Assert.NotEmpty(customer);
