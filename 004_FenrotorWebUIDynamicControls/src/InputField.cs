@@ -56,6 +56,7 @@ namespace Fenrotor.Web.UI.DynamicControls
 				new XElement("inputControlHeight", this.InputControlHeight),
 				new XElement("inputControlWidth", this.InputControlWidth),
 				new XElement("label", this.Label),
+				new XElement("required", this.Required),
 				new XElement("validatorText", this.ValidatorText)
 				);
 
