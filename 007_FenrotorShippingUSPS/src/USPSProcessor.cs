@@ -434,11 +434,11 @@ namespace Fenrotor.Shipping.USPS
                                         response.ShippingOptions.Add(shippingOption);
                                     }
 
-                                    // Postage is parsed with the current culture's decimal.Parse,
-                                    // so a format the culture does not accept throws and sends the
+                                    // Postage is parsed with the invariant culture's decimal.Parse,
+                                    // so a format that culture does not accept throws and sends the
                                     // whole call to the ProcessorError branch, leaving options
                                     // added so far in the response.
-                                    shippingOption.TotalAmount += decimal.Parse(serviceElement.Element("Postage").Value);
+                                    shippingOption.TotalAmount += decimal.Parse(serviceElement.Element("Postage").Value, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -480,7 +480,7 @@ namespace Fenrotor.Shipping.USPS
                                         response.ShippingOptions.Add(shippingOption);
                                     }
 
-                                    shippingOption.TotalAmount += decimal.Parse(serviceElement.Element("Postage").Value);
+                                    shippingOption.TotalAmount += decimal.Parse(serviceElement.Element("Postage").Value, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
                         }
