@@ -94,9 +94,9 @@ namespace Fenrotor.Math.Units
         /// </summary>
         public static Unit Reaumur
         {
-            // Multiply is 5.0 / 9, and the decimal literal forces floating-point division. Integer
-            // division 5 / 9 would give 0.
-            get { return new Unit(UnitCategory.Temperature) { name = "Reaumur", Symbols = { "R" }, Multiply = 5.0 / 9 }; }
+            // Multiply is 1.25 and Add is 273.15, so 0 Reaumur becomes 273.15 K and each degree
+            // spans 1.25 K.
+            get { return new Unit(UnitCategory.Temperature) { name = "Reaumur", Symbols = { "R" }, Multiply = 1.25, Add = 273.15 }; }
         }
     }
     #endregion
