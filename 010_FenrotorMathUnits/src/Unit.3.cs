@@ -52,8 +52,8 @@ namespace Fenrotor.Math.Units
         /// </summary>
         public static Unit Therm
         {
-            // This factor is 1e8 times the Btu factor.
-            get { return new Unit(UnitCategory.Energy) { name = "Therm", Symbols = { "therm" }, Multiply = 1.05505585E+11 }; }
+            // This factor is 1e5 times the Btu factor.
+            get { return new Unit(UnitCategory.Energy) { name = "Therm", Symbols = { "therm" }, Multiply = 1.05505585E+08 }; }
         }
         /// <summary>
         /// Millijoule
