@@ -29,7 +29,7 @@ namespace Fenrotor.Math.Units
         /// </summary>
         public static Unit PoundForce
         {
-            get { return new Unit(UnitCategory.Force) { name = "PoundForce", Symbols = { "lbf" }, Multiply = 0.004448221615 }; }
+            get { return new Unit(UnitCategory.Force) { name = "PoundForce", Symbols = { "lbf" }, Multiply = 4.448221615 }; }
         }
         /// <summary>
         /// Ton force
