@@ -135,8 +135,8 @@ namespace Fenrotor.Math.Units
         {
             get
             {
-                // The factor is 1 / 35, computed each time the getter runs.
-                return new Unit(UnitCategory.Mass) { name = "Ounce", Symbols = { "oz" }, Multiply = System.Math.Pow(35, -1) };
+                // The factor is 0.028349523125 kg, one sixteenth of the avoirdupois pound.
+                return new Unit(UnitCategory.Mass) { name = "Ounce", Symbols = { "oz" }, Multiply = 0.028349523125 };
             }
         }
         #endregion
