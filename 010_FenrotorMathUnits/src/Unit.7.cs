@@ -25,9 +25,9 @@ namespace Fenrotor.Math.Units
         {
             get
             {
-                // With Multiply = 1, converting between this unit and kg.m/s returns the input
-                // value unchanged.
-                return new Unit(UnitCategory.Momentum) { name = "PoundFeetPerHour", Symbols = { "lb.ft/hr" }, Multiply = 1};
+                // Multiply converts a value in this unit to kg.m/s
+                // (1 lb = 0.45359237 kg, 1 ft = 0.3048 m, 1 hr = 3600 s).
+                return new Unit(UnitCategory.Momentum) { name = "PoundFeetPerHour", Symbols = { "lb.ft/hr" }, Multiply = 0.45359237 * 0.3048 / 3600};
             }
         }
         #endregion
