@@ -61,8 +61,8 @@ namespace Fenrotor.Shipping
 	}
 
 	/// <summary>
-	/// The values are not powers of two from 1, so CreateShipment is 0. HasFlag(CreateShipment) is
-	/// therefore always true, and a value of 0 cannot be told apart from having no flags set.
+	/// Each value is a distinct power of two, so HasFlag tests each capability separately and a
+	/// value of 0 means that no capability is supported.
 	/// </summary>
 	[Flags]
 	public enum SupportedMethodFlag
@@ -70,7 +70,7 @@ namespace Fenrotor.Shipping
 		/// <summary>
 		/// The processor can create shipments
 		/// </summary>
-		CreateShipment = 0,
+		CreateShipment = 4,
 		/// <summary>
 		/// The processor can provide a list of available shipping methods
 		/// </summary>
