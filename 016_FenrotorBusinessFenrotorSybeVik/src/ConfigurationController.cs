@@ -71,12 +71,11 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
         }
 
         /// <summary>
-        /// Counts only the page produced by the given skip and row limit, not every record for the
-        /// portal.
+        /// Counts every record for the portal, ignoring the given skip and row limit.
         /// </summary>
         public int GetCount(string sortExpression, int maximumRows, int startRowIndex, int portalID)
         {
-            return GetAll(sortExpression, maximumRows, startRowIndex, portalID).Count();
+            return GetAll().Where(co => co.PortalID == portalID).Count();
         }
 
         /// <summary>
