@@ -59,12 +59,16 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
                     else if (viewStateStorageType == (int)Global.EnumViewStateStorageType.Cache)
                     {
                         //from cache
-                        customViewState = new ViewState();
-                        customViewState.ViewStateGUID = new Guid(viewStateGUID);
-                        customViewState.PortalID = portalSettings.PortalId;
-                        customViewState.CreateDate = DateTime.UtcNow;
-                        customViewState.UpdateDate = DateTime.UtcNow;
-                        customViewState.Data = (string)this.Page.Cache[Global.CacheKeys.ViewState + "-" + viewStateGUID];
+                        var cachedData = (string)this.Page.Cache[Global.CacheKeys.ViewState + "-" + viewStateGUID];
+                        if (cachedData != null)
+                        {
+                            customViewState = new ViewState();
+                            customViewState.ViewStateGUID = new Guid(viewStateGUID);
+                            customViewState.PortalID = portalSettings.PortalId;
+                            customViewState.CreateDate = DateTime.UtcNow;
+                            customViewState.UpdateDate = DateTime.UtcNow;
+                            customViewState.Data = cachedData;
+                        }
                     }
                     else if (viewStateStorageType == (int)Global.EnumViewStateStorageType.File)
                     {
@@ -284,8 +288,12 @@ if ('console' in window) console.log(
                     else if (cfg.ViewStateStorageType == (int)Global.EnumViewStateStorageType.Cache)
                     {
                         //to cache
-                        this.Page.Cache[Global.CacheKeys.ViewState
-                            + "-" + this.customViewState.ViewStateGUID.ToString("N")] = this.customViewState.Data;
+                        this.Page.Cache.Insert(Global.CacheKeys.ViewState
+                            + "-" + this.customViewState.ViewStateGUID.ToString("N")
+                            , this.customViewState.Data, null
+                            , System.Web.Caching.Cache.NoAbsoluteExpiration
+                            , TimeSpan.FromMinutes(cfg.ViewStateStorageDuration)
+                        );
                     }
                     else if (cfg.ViewStateStorageType == (int)Global.EnumViewStateStorageType.File)
                     {
