@@ -21,8 +21,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				return new XElement("salesOrderDetail"
 					, new XElement("amount", sod.Amount)
 					, new XElement("amountWithTax", sod.AmountWithTax)
-					, new XElement("bookingStartDate", sod.BookingStartDate == null ? null : TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("DefaultTimeZoneId", ayj.portalID, TimeZoneInfo.Local.StandardName))).ToString("F"))
-					, new XElement("bookingStopDate", sod.BookingStopDate == null ? null : TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("DefaultTimeZoneId", ayj.portalID, TimeZoneInfo.Local.StandardName))).ToString("F"))
+					, new XElement("bookingStartDate", sod.BookingStartDate == null ? null : TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("DefaultTimeZoneId", ayj.portalID, TimeZoneInfo.Local.Id))).ToString("F"))
+					, new XElement("bookingStopDate", sod.BookingStopDate == null ? null : TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("DefaultTimeZoneId", ayj.portalID, TimeZoneInfo.Local.Id))).ToString("F"))
 					, new XElement("combinedAmount", sod.CombinedAmount)
 					, new XElement("combinedAmountWithTax", sod.CombinedAmountWithTax)
 					, new XElement("combinedPrice", sod.CombinedPrice)
