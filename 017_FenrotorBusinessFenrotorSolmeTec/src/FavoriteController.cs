@@ -419,12 +419,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             // ClearCache removes it, that decides whether a reload happens.
             if (!DataCache.GetCache<bool?>("FavoriteLoaded" + portalID.ToString()).HasValue)
             {
-                if (!syncLocks.ContainsKey(portalID))
-                    syncLocks[portalID] = new object();
+                object syncLock;
+                lock (syncLocks)
+                {
+                    if (!syncLocks.TryGetValue(portalID, out syncLock))
+                        syncLocks[portalID] = syncLock = new object();
+                }
 
                 // If the lock is not taken within Global.LockTimeout, this call skips loading and
                 // callers read only what is already cached.
-                if (Monitor.TryEnter(syncLocks[portalID], Global.LockTimeout))
+                if (Monitor.TryEnter(syncLock, Global.LockTimeout))
                 {
                     try
                     {
@@ -446,6 +450,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                 // cached until "FavoriteLoaded" is set.
                                 System.Threading.Tasks.Task.Run(() =>
                                 {
+                                    try
+                                    {
                                     using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
                                     {
                                         using (System.Data.Linq.DataContext dataContext = new DataContextManager().GetDataContext(false))
@@ -486,6 +492,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                                 System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
                                         }
                                     }
+                                    }
+                                    catch (Exception)
+                                    {
+                                        DataCache.RemoveCache("FavoriteLoading" + portalID.ToString());
+                                    }
                                 });
                             }
                             else
@@ -512,7 +523,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                     }
                     finally
                     {
-                        Monitor.Exit(syncLocks[portalID]);
+                        Monitor.Exit(syncLock);
                     }
                 }
             }
