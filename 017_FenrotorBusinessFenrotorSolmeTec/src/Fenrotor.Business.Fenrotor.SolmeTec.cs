@@ -170,7 +170,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                                         // Item variant
                                         new XElement("productVariant",
-                                            new XElement("cartQuantity", productVariant.InventoryUnitType),
+                                            new XElement("cartQuantity", quantity),
                                             new XElement("productId", productVariant.ProductID),
                                             new XElement("productVariantId", productVariant.ProductVariantID),
                                             new XElement("promotionPrice", productVariant.PromotionPrice),
@@ -192,8 +192,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                                     new XElement("cart",
                                         new XElement("cartItem",
-                                            new XElement("bookingStartDate", bookingStartDate == null ? null : bookingStartDate.Value.ToString(@"M/d/yyyy")),
-                                            new XElement("bookingStopDate", bookingStopDate == null ? null : bookingStopDate.Value.ToString(@"M/d/yyyy")),
+                                            new XElement("bookingStartDate", bookingStartDate == null ? null : bookingStartDate.Value.ToString(@"M/d/yyyy", CultureInfo.InvariantCulture)),
+                                            new XElement("bookingStopDate", bookingStopDate == null ? null : bookingStopDate.Value.ToString(@"M/d/yyyy", CultureInfo.InvariantCulture)),
                                             new XElement("quantity", quantity),
                                             new XElement("extension", extension))));
 
