@@ -113,7 +113,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public int GetCount(string sortExpression, int maximumRows, int startRowIndex, bool deleted, int portalID, string query)
         {
-            return GetAll(sortExpression, maximumRows, startRowIndex, deleted, portalID, query).Count();
+            return GetAll(sortExpression, int.MaxValue, 0, deleted, portalID, query).Count();
         }
 
         #region Methods
