@@ -62,7 +62,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
         public int GetCount(string sortExpression, int maximumRows, int startRowIndex, int fundID)
         {
-            return GetAll(sortExpression, maximumRows, startRowIndex, fundID).Count();
+            return GetFundHistories(fundID).Count();
         }
     }
 }
