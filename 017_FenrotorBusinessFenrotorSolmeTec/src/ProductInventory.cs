@@ -59,7 +59,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 do {
                     newHandler = (PropertyChangingEventHandler)System.Delegate.Combine(existingHandler, value);
                 }
-                while (existingHandler != Interlocked.CompareExchange(ref this.PropertyChangingEvent, newHandler, existingHandler));
+                while (existingHandler != (existingHandler = Interlocked.CompareExchange(ref this.PropertyChangingEvent, newHandler, existingHandler)));
             }
             remove
             {
@@ -68,7 +68,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 do {
                     newHandler = (PropertyChangingEventHandler)System.Delegate.Remove(existingHandler, value);
                 }
-                while (existingHandler != Interlocked.CompareExchange(ref this.PropertyChangingEvent, newHandler, existingHandler));
+                while (existingHandler != (existingHandler = Interlocked.CompareExchange(ref this.PropertyChangingEvent, newHandler, existingHandler)));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 do {
                     newHandler = (PropertyChangedEventHandler)System.Delegate.Combine(existingHandler, value);
                 }
-                while (existingHandler != Interlocked.CompareExchange(ref this.PropertyChangedEvent, newHandler, existingHandler));
+                while (existingHandler != (existingHandler = Interlocked.CompareExchange(ref this.PropertyChangedEvent, newHandler, existingHandler)));
             }
             remove
             {
@@ -90,7 +90,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 do {
                     newHandler = (PropertyChangedEventHandler)System.Delegate.Remove(existingHandler, value);
                 }
-                while (existingHandler != Interlocked.CompareExchange(ref this.PropertyChangedEvent, newHandler, existingHandler));
+                while (existingHandler != (existingHandler = Interlocked.CompareExchange(ref this.PropertyChangedEvent, newHandler, existingHandler)));
             }
         }
 
