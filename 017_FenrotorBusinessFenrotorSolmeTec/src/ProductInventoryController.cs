@@ -607,15 +607,20 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
 			if (cacheLoaded == null)
 			{
-				// The check and the insert into the shared static dictionary are separate steps,
-				// so two threads can race here for a new portal.
-				if (!syncLocks.ContainsKey(portalID))
-					syncLocks[portalID] = new object();
+				// The check and the insert into the shared static dictionary are done under one
+				// lock, so all threads get the same lock object for a portal.
+				object syncLock;
+				lock (syncLocks)
+				{
+					if (!syncLocks.ContainsKey(portalID))
+						syncLocks[portalID] = new object();
+					syncLock = syncLocks[portalID];
+				}
 
 				// TryEnter waits at most Global.LockTimeout; if another thread still holds the
 				// lock when it expires, this call returns without loading, and callers fall back
 				// to whatever individual entries are already in the cache.
-				if (System.Threading.Monitor.TryEnter(syncLocks[portalID], Global.LockTimeout))
+				if (System.Threading.Monitor.TryEnter(syncLock, Global.LockTimeout))
 				{
 					try
 					{ 
@@ -662,7 +667,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					}
 					finally
 					{
-						System.Threading.Monitor.Exit(syncLocks[portalID]);
+						System.Threading.Monitor.Exit(syncLock);
 					}
 				}
 			}
