@@ -82,9 +82,10 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 			string sql = "SELECT *";
 			sql += " FROM {databaseOwner}{objectQualifier}ZenvaRel_Configuration";
 			sql += " WHERE 1 = 1";
+			sql += " AND ModuleID = @0";
 			// The sort expression is inserted as raw SQL after sanitizing; empty input falls back
 			// to ConfigurationID ascending. OFFSET/FETCH require an ORDER BY clause before them.
-			sql += " " + DataUtil.SanitizeSqlPartialExpression(sortExpression) + "\r\n";
+			sql += " ORDER BY " + DataUtil.SanitizeSqlPartialExpression(sortExpression) + "\r\n";
 			sql += "OFFSET " + startRowIndex.ToString() + " ROWS" + "\r\n";
 			// A maximumRows of zero or less returns every row from startRowIndex on.
 			sql +=  (maximumRows > 0 ? "FETCH NEXT " + maximumRows.ToString() + " ROWS ONLY" : "");
@@ -97,8 +98,8 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 		
 		public int GetCount(string sortExpression, int maximumRows, int startRowIndex, int moduleID)
 		{
-		    // Counts by loading the page itself, so paging arguments limit the count.
-		    return GetAll(sortExpression, maximumRows, startRowIndex, moduleID).Count();
+		    // Counts by loading every row of the module, so paging arguments do not limit the count.
+		    return GetAll(sortExpression, 0, 0, moduleID).Count();
 		}
 		
 		/// <summary>
