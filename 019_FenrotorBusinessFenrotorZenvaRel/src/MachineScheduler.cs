@@ -132,9 +132,9 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
                                                 // HTML stripped.
                                                 List<float> embeddings = machineController.Embed(module.ModuleID, HtmlUtils.ConvertToText(ContentLocale.GetValue(topic.TopicContent)));
 
-                                                // OpenWrite does not truncate, so a shorter payload
-                                                // leaves trailing bytes from an older, longer file.
-                                                using (Stream stream = File.OpenWrite(fileName))
+                                                // Create truncates an existing file, so no bytes
+                                                // from an older, longer file remain.
+                                                using (Stream stream = File.Create(fileName))
                                                 {
                                                     BinaryFormatter formatter = new BinaryFormatter();
                                                     formatter.Serialize(stream, embeddings);
