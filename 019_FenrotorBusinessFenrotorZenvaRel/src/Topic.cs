@@ -332,9 +332,8 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
                     if (oTopic != null && oTopic.ModuleID == this.ModuleID)
                     {
                         propertyNotFound = false;
-                        // The name is returned without HTML encoding. Only the namelink branch
-                        // encodes it.
-                        return PropertyAccess.FormatString(ContentLocale.GetValue(oTopic.Name), strFormat);
+                        // The name is HTML-encoded, as in the namelink branch.
+                        return PropertyAccess.FormatString(HttpUtility.HtmlEncode(ContentLocale.GetValue(oTopic.Name)), strFormat);
                     }
                 }
             }
