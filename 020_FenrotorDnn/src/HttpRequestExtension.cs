@@ -33,7 +33,7 @@ namespace Fenrotor.Dnn
 
                     if(ips.Length > 0)
                     {
-                        if(ips[0].Contains(":"))
+                        if(ips[0].Contains(":") && ips[0].IndexOf(':') == ips[0].LastIndexOf(':'))
                         {
                             return ips[0].Split(new char[] { ':' })[0].Trim();
                         }
@@ -60,7 +60,7 @@ namespace Fenrotor.Dnn
 
                     if(ips.Length > 0)
                     {
-                        if(ips[0].Contains(":"))
+                        if(ips[0].Contains(":") && ips[0].IndexOf(':') == ips[0].LastIndexOf(':'))
                         {
                             return ips[0].Split(new char[] { ':' })[0].Trim();
                         }
@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn
 
                     if(ips.Length > 0)
                     {
-                        if(ips[0].Contains(":"))
+                        if(ips[0].Contains(":") && ips[0].IndexOf(':') == ips[0].LastIndexOf(':'))
                         {
                             return ips[0].Split(new char[] { ':' })[0].Trim();
                         }
