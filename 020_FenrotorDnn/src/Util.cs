@@ -520,7 +520,7 @@ namespace Fenrotor.Dnn
             string val = ParseOptimizedQueryValue(optimizedValue);
             // The name is whatever comes before the parsed value. For "red-shoes-12" that is
             // "red-shoes-", and the trailing dash is then trimmed.
-            string name = optimizedValue.Substring(0, optimizedValue.Length - val.Length);
+            string name = optimizedValue.Substring(0, optimizedValue.Length - val.Replace("-", "--").Length);
 
             if( name != "" )
                 name = name.TrimEnd(new char[] { '-' });
