@@ -99,6 +99,10 @@ namespace Fenrotor.Dnn.DrameLor
 
             var block = new XElement("block", new XAttribute("version", "1.0"));
             var blockRow = new ContentController().GetContentByModule(ModuleID);
+            if (blockRow == null)
+            {
+                return string.Empty;
+            }
             block.Add(new XElement("content",
                 new XElement("html", blockRow.Html),
                 new XElement("published", blockRow.Published.ToString())));
