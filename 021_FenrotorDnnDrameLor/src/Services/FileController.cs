@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Http;
 using DotNetNuke.ComponentModel;
 using DotNetNuke.Security;
+using DotNetNuke.Security.Permissions;
 using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Services.FileSystem;
 using DotNetNuke.Web.Api;
@@ -25,7 +26,16 @@ namespace Fenrotor.Dnn.DrameLor.Services
             IFolderInfo folder = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(PortalSettings.PortalId, folderPath);
             if (folder == null)
             {
+                IFolderInfo parentFolder = GetNearestExistingFolder(folderPath);
+                if (parentFolder == null || !FolderPermissionController.HasFolderPermission(parentFolder.FolderPermissions, "WRITE"))
+                {
+                    return Unauthorized();
+                }
                 folder = ComponentBase<IFolderManager, FolderManager>.Instance.AddFolder(PortalSettings.PortalId, folderPath);
+            }
+            else if (!FolderPermissionController.HasFolderPermission(folder.FolderPermissions, "WRITE"))
+            {
+                return Unauthorized();
             }
             if (HttpContext.Current.Request.Files.Count > 0)
             {
@@ -115,6 +125,10 @@ namespace Fenrotor.Dnn.DrameLor.Services
             var folderInfo = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(PortalSettings.PortalId, mediaFileData.Folder ?? "");
             if (folderInfo != null)
             { 
+                if (!FolderPermissionController.HasFolderPermission(folderInfo.FolderPermissions, "WRITE"))
+                {
+                    return Unauthorized();
+                }
                 var fileInfo = ComponentBase<IFileManager, FileManager>.Instance.GetFile(folderInfo, mediaFileData.Name);
                 if (fileInfo != null)
                 { 
@@ -122,6 +136,19 @@ namespace Fenrotor.Dnn.DrameLor.Services
                 }
             }
             return Ok();
+        }
+
+        private IFolderInfo GetNearestExistingFolder(string folderPath)
+        {
+            string path = folderPath.TrimEnd('/');
+            IFolderInfo parent = null;
+            while (parent == null && path.Length > 0)
+            {
+                int index = path.LastIndexOf('/');
+                path = index >= 0 ? path.Substring(0, index) : "";
+                parent = ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(PortalSettings.PortalId, path.Length > 0 ? path + "/" : "");
+            }
+            return parent ?? ComponentBase<IFolderManager, FolderManager>.Instance.GetFolder(PortalSettings.PortalId, "");
         }
 
         #endregion

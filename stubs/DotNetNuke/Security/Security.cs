@@ -256,4 +256,19 @@ namespace DotNetNuke.Security.Permissions
             }
         }
     }
+
+    /// <summary>A folder's permission rows; the stand-in stores none for folders.</summary>
+    public class FolderPermissionCollection : ModulePermissionCollection
+    {
+    }
+
+    public class FolderPermissionController
+    {
+        /// <summary>Whether the current user holds any of the comma-separated keys on the folder: admins and hosts pass (as DNN's default
+        /// folder rights give the Administrators every key), otherwise the folder's rows decide as for modules.</summary>
+        public static bool HasFolderPermission(FolderPermissionCollection folderPermissions, string permissionKey)
+        {
+            return ModulePermissionController.HasModulePermission(folderPermissions, permissionKey);
+        }
+    }
 }

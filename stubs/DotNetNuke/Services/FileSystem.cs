@@ -7,6 +7,7 @@ using System.Web;
 using DotNetNuke.ComponentModel;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Permissions;
 
 namespace DotNetNuke.Services.FileSystem
 {
@@ -18,6 +19,8 @@ namespace DotNetNuke.Services.FileSystem
         string FolderPath { get; }
         string PhysicalPath { get; }
         bool IsStorageSecure { get; }
+        /// <summary>The folder's rights; the stand-in stores none, so DNN's defaults (Administrators hold every key) apply.</summary>
+        FolderPermissionCollection FolderPermissions { get; }
     }
 
     public interface IFileInfo
@@ -40,6 +43,11 @@ namespace DotNetNuke.Services.FileSystem
         public string FolderPath { get; set; }
         public string PhysicalPath { get; set; }
         public bool IsStorageSecure { get; set; }
+
+        public FolderPermissionCollection FolderPermissions
+        {
+            get { return new FolderPermissionCollection(); }
+        }
 
         public string FolderName
         {
