@@ -67,7 +67,7 @@ namespace Fenrotor.Dnn.AlviDex
                         "DataType", "Text");
                 foreach (ProfilePropertyDefinition property in ProfileController.GetPropertyDefinitionsByPortal(PortalId, false, false))
                 {
-                    if (textBoxesDataType != null && property.DataType != textBoxesDataType.EntryID)
+                    if (textBoxesDataType != null && property.DataType == textBoxesDataType.EntryID)
                     {
                         SearchTypeDropDownList.Items.Add(new ListItem(
                                                               property.PropertyName,
