@@ -96,6 +96,12 @@ namespace Fenrotor.Dnn.SybeVik
                 configuration.ViewStateCompressionActive = ViewStateCompressionActiveCheckBox.Checked;
                 configuration.ViewStateMinSize = !string.IsNullOrEmpty(ViewStateMinSizeTextBox.Text) ? int.Parse(ViewStateMinSizeTextBox.Text) : (int?)null;
                 configuration.ViewStateMaxSize = !string.IsNullOrEmpty(ViewStateMaxSizeTextBox.Text) ? int.Parse(ViewStateMaxSizeTextBox.Text) : (int?)null;
+                DateTime parsedTime;
+                if ((!string.IsNullOrEmpty(ViewStateStartTimeTextBox.Text) && !DateTime.TryParse(ViewStateStartTimeTextBox.Text, out parsedTime))
+                    || (!string.IsNullOrEmpty(ViewStateStopTimeTextBox.Text) && !DateTime.TryParse(ViewStateStopTimeTextBox.Text, out parsedTime)))
+                {
+                    return;
+                }
                 // An HH:mm entry parses to that time on today's date; only the time part is shown
                 // again on reload.
                 configuration.ViewStateStartTime = !string.IsNullOrEmpty(ViewStateStartTimeTextBox.Text) ? DateTime.Parse(ViewStateStartTimeTextBox.Text) : (DateTime?)null;
