@@ -55,6 +55,10 @@ namespace Fenrotor.Dnn.SolmeTec
 									// the whole import.
 									throw new ArgumentException("Product can not be found, Please enter a valid Product ID to update.");
 								}
+								if (r.PortalID != PortalId || (Seller != null && r.SellerID != Seller.SellerID))
+								{
+									throw new SecurityException("Product does not belong to this portal or seller.");
+								}
 
 							}
 							else if (tempValue == "delete")
@@ -65,6 +69,10 @@ namespace Fenrotor.Dnn.SolmeTec
 									// A missing product on delete is ignored, so deleting the same
 									// ID twice does not fail.
 									continue;
+								}
+								if (r.PortalID != PortalId || (Seller != null && r.SellerID != Seller.SellerID))
+								{
+									throw new SecurityException("Product does not belong to this portal or seller.");
 								}
 								pc.DeleteProduct(r);
 								continue;
