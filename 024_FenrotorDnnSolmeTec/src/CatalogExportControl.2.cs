@@ -280,7 +280,11 @@ namespace Fenrotor.Dnn.SolmeTec
                     // on the warehouse being active as well as on the ID being set.
                     if (productVariant.WarehouseID != null)
                     {
-                        row["warehouse_key"] = warehouseLookup[productVariant.WarehouseID.Value].FirstOrDefault().WarehouseKey;
+                        Warehouse warehouse = warehouseLookup[productVariant.WarehouseID.Value].FirstOrDefault();
+                        if (warehouse != null)
+                        {
+                            row["warehouse_key"] = warehouse.WarehouseKey;
+                        }
                     }
 
                     row["weight"] = productVariant.Weight;
