@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -79,10 +80,10 @@ namespace Fenrotor.Dnn.SolmeTec
 					}
 					dataRow["CategoryKey"] = lookup[current.CategoryID.Value].FirstOrDefault<Category>().CategoryKey;
 				}
-				// The "hh ... tt" format gives a 12-hour clock with the current culture's AM/PM
+				// The "hh ... tt" format gives a 12-hour clock with the invariant culture's AM/PM
 				// mark. For example, 14:05:09 local time is written as "02:05:09 PM".
 				// ConvertTimeFromUtc throws if the value's Kind is Local.
-				dataRow["CreateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.CreateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt");
+				dataRow["CreateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.CreateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt", CultureInfo.InvariantCulture);
 				dataRow["DisplayOrder"] = current.DisplayOrder;
 				dataRow["Format"] = current.Format;
 				dataRow["ProductID"] = current.ProductID;
@@ -107,7 +108,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					dataRow["ProductVariantKey"] = lookup3[current.ProductVariantID.Value].FirstOrDefault<ProductVariant>().ProductVariantKey;
 				}
 				dataRow["MediaFile"] = text + current.MediaFile.GetValue();
-				dataRow["UpdateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.UpdateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt");
+				dataRow["UpdateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.UpdateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt", CultureInfo.InvariantCulture);
 				dataTable.Rows.Add(dataRow);
 				// The row is exported even when the source file is absent. An existing copy is
 				// overwritten.
@@ -152,7 +153,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				dataRow["WarehouseKey"] = current.WarehouseKey;
 				dataRow["City"] = current.City;
 				dataRow["CountryCode"] = current.CountryCode;
-				dataRow["CreateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.CreateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt");
+				dataRow["CreateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.CreateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt", CultureInfo.InvariantCulture);
 				dataRow["Description"] = current.Description.GetValue();
 				dataRow["Email"] = current.Email;
 				dataRow["Name"] = current.Name.GetValue();
@@ -161,7 +162,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				dataRow["SellerID"] = current.SellerID;
 				dataRow["Street"] = current.Street;
 				dataRow["SubdivisionCode"] = current.SubdivisionCode;
-				dataRow["UpdateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.UpdateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt");
+				dataRow["UpdateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.UpdateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt", CultureInfo.InvariantCulture);
 				dataTable.Rows.Add(dataRow);
 			}
 			return dataTable;
