@@ -213,7 +213,7 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417992))
 							{
-								continue;
+								productAttribute = productAttributeController.GetProductAttribute(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418004)].ToString()));
 							}
 							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417998))
 							{
