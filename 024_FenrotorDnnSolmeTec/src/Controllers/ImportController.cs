@@ -160,11 +160,11 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 						}
 						else if (ActionType == "insert")
 						{
-							if (ActionType == "ProductVariantID" && !string.IsNullOrEmpty(map.Default("WarehouseID")))
+							if (!string.IsNullOrEmpty(map.Default("WarehouseID")))
 							{
 								entity.WarehouseID = int.Parse(map.Default("WarehouseID"));
 							}
-							else if (ActionType == "ProductVariantID" && !string.IsNullOrEmpty(map.Default("WarehouseKey")))
+							else if (!string.IsNullOrEmpty(map.Default("WarehouseKey")))
 							{
 								if(whLkup.Contains(map.Default("WarehouseKey")))
 								{
