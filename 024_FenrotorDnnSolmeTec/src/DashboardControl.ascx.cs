@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
@@ -631,7 +632,7 @@ namespace Fenrotor.Dnn.SolmeTec {
 
             // Each row holds the item's date (formatted with the date token), the number of orders
             // and the revenue, in that order.
-            generateLineChartScript += Global.Tokens.ChartDataTableNewRowPrefixDelimitier[47174] + salesPerformanceByDateReportItem.Date.ToString(Global.Tokens.ChartDataTable_newRow_DateStringFormat[47182]) + Global.Tokens.ChartDataTable_newRow_NumberDelimitier[47196] + salesPerformanceByDateReportItem.NumberOfOrders + Global.Tokens.ChartDataTable_newRow_NumberDelimitier[47206] + salesPerformanceByDateReportItem.Revenue + Global.Tokens.ChartDataTable_newRow_NumberSuffix[47214];
+            generateLineChartScript += Global.Tokens.ChartDataTableNewRowPrefixDelimitier[47174] + salesPerformanceByDateReportItem.Date.ToString(Global.Tokens.ChartDataTable_newRow_DateStringFormat[47182]) + Global.Tokens.ChartDataTable_newRow_NumberDelimitier[47196] + salesPerformanceByDateReportItem.NumberOfOrders + Global.Tokens.ChartDataTable_newRow_NumberDelimitier[47206] + System.Convert.ToString(salesPerformanceByDateReportItem.Revenue, CultureInfo.InvariantCulture) + Global.Tokens.ChartDataTable_newRow_NumberSuffix[47214];
 
             js++;
           }
