@@ -65,12 +65,15 @@ namespace Fenrotor.Dnn.SolmeTec
 
 			var configuration = new ConfigurationController().GetConfigurationByPortal(PortalId);
 
-			this.MachineProvidersOpenAIAPIKeyTextBox.Text = configuration.MachineProvidersOpenAIAPIKey;
+			if (this.ModuleSecurity.CanEditControl)
+			{
+				this.MachineProvidersOpenAIAPIKeyTextBox.Text = configuration.MachineProvidersOpenAIAPIKey;
+			}
 		}
 
 		protected void Page_PreRender(object sender, System.EventArgs e)
 		{
-			// Users without edit rights still see the stored key but get no save button.
+			// Users without edit rights do not see the stored key and get no save button.
 			if (!this.ModuleSecurity.CanEditControl)
 			{
 				this.SaveLinkButton.Visible = false;
@@ -79,7 +82,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
 		protected void SaveLinkButton_Click(object sender, System.EventArgs e)
 		{
-			if (Page.IsValid)
+			if (Page.IsValid && this.ModuleSecurity.CanEditControl)
 			{
 				try
 				{
