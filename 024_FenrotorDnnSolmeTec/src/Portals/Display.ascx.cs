@@ -412,8 +412,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                 var productVariant = new ProductVariantController().GetProductVariant(salesOrderDetail.ProductVariantID);
                                 if (productVariant.RightDefinitionID.HasValue)
                                 {
-                                    rights = rightController.GetUnassignedRights(productVariant.RightDefinitionID.Value).OrderBy(r => r.CreateDate).Take(salesOrderDetail.Quantity).ToList();
-                                    if (rights.Count < salesOrderDetail.Quantity)
+                                    var detailRights = rightController.GetUnassignedRights(productVariant.RightDefinitionID.Value).OrderBy(r => r.CreateDate).Take(salesOrderDetail.Quantity).ToList();
+                                    if (detailRights.Count < salesOrderDetail.Quantity)
                                     {
                                         DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, new InvalidOperationException("Not enough rights available."), false);
                                     }
@@ -421,12 +421,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                     {
                                         for (var i = 0; i < salesOrderDetail.Quantity; i++)
                                         {
-                                            rights[i].AssignedUserID = salesOrderSet.UserID.Value;
-                                            rights[i].IssueDate = DateTime.UtcNow;
-                                            rights[i].UpdateDate = DateTime.UtcNow;
-                                            rights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
-                                            rightController.Update(rights[i]);
+                                            detailRights[i].AssignedUserID = salesOrderSet.UserID.Value;
+                                            detailRights[i].IssueDate = DateTime.UtcNow;
+                                            detailRights[i].UpdateDate = DateTime.UtcNow;
+                                            detailRights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
+                                            rightController.Update(detailRights[i]);
                                         }
+                                        rights.AddRange(detailRights);
                                     }
                                 }
                             }
@@ -682,12 +683,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                     formPost = formPost.Replace(@"\""", @"""");
                                     script += formPost;
                                     script += "</script>";
-                                    ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), "Modal", script, true);
+                                    ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), "Modal", script, false);
                                 }
                                 else
                                 {
                                     var script = "<script type='text/javascript'>$('body').append(" + @"'" + salesPaymentCredit.PaymentGatewayPaymentFormPost.Replace(@"%27", @"'").Replace(@"\r\n", @"").Replace(@"\""", @"""") + "').find('.dnnClear').submit();</script>";
-                                    Page.ClientScript.RegisterStartupScript(GetType(), "Form Post", script, true);
+                                    Page.ClientScript.RegisterStartupScript(GetType(), "Form Post", script, false);
                                 }
                                 return;
                             }
