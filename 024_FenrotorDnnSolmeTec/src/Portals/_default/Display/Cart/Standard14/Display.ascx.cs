@@ -137,7 +137,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard14
             dataTable.Columns.Add("ProductImageVisible");
             dataTable.Columns.Add("ProductFullName");
             dataTable.Columns.Add("ProductBookingStartDate");
-            dataTable.Columns.Add("ProductBookingStopDate", typeof(double));
+            dataTable.Columns.Add("ProductBookingStopDate");
             dataTable.Columns.Add("IsProductBookable", typeof(bool));
             dataTable.Columns.Add("ProductDynamicFormResult");
             dataTable.Columns.Add("LockedOut", typeof(bool));
