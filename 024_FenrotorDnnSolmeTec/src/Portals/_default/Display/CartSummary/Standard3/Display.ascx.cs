@@ -40,7 +40,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.CartSummary.Standard3
             if (currentSalesOrder == null || currentSalesOrder.SalesOrderDetails.Count == 0)
             {
                 SalesOrderDetailCountLabel.Text = 
-                    "NoItems.Text";
+                    DotNetNuke.Services.Localization.Localization.GetString("NoItems.Text", this.LocalResourceFile);
                 SubTotalLabel.Text = 
                     Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, 0);
             }
