@@ -279,7 +279,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 						salesPayment.InstitutionNumber = this.InstitutionNumberDropDownList.SelectedValue;
 					}
 
-					SalesPayment existingSalesPayment = salesPayments.Where(sp => sp.PaymentMethod == (int)PaymentMethodType.None).FirstOrDefault();
+					SalesPayment existingSalesPayment = salesPayments.Where(sp => sp.PaymentMethod != (int)PaymentMethodType.Voucher).FirstOrDefault();
 
 					if (existingSalesPayment != null)
 					{
