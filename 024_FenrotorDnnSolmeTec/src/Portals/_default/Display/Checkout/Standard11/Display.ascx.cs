@@ -312,10 +312,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                 }
                 else if (this.Request.QueryString[Global.QueryStringKeys.PaymentReturnAction] == Global.QueryStringActionValues.Return)
                 {
-                    // On a non-empty cart the returned token is compared with the session value
-                    // without an empty check, so both must match exactly, including when both are
-                    // null, for the order to be placed from this return.
-                    if (this.Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "_" + this.PortalId))
+                    // On a non-empty cart the returned token must be present and match the session
+                    // value exactly for the order to be placed from this return.
+                    if (!string.IsNullOrEmpty(this.Request.QueryString[Global.QueryStringKeys.TransactionToken])
+                        && this.Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "_" + this.PortalId))
                     {
                         // The value is cleared under a key built from the query string key name,
                         // which differs from the session key name used for the comparison above
