@@ -278,8 +278,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                             // treatment according to what are using the payment
                             if (payment.PaymentMethod == (int)PaymentMethod.CreditCard && !string.IsNullOrEmpty(payment.CreditCardNumber))
                             {
-                                CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(payment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(payment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                CreditCardNumberTextBox.Text = string.Empty;
+                                CreditCardVerificationNumberTextBox.Text = string.Empty;
                                 ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(payment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                                 ExpirationYearTextBox.Text = SymmetricStringCrypt.Decrypt(payment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
 
