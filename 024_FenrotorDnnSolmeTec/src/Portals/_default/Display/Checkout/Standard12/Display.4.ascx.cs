@@ -302,20 +302,21 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                             ProductVariant productVariant = new ProductVariantController().GetProductVariant(salesOrderDetail.ProductVariantID);
                             if (productVariant.RightDefinitionID != null)
                             {
-                                rights = rightController.GetUnassignedRights((int)productVariant.RightDefinitionID).OrderBy(r => r.CreateDate).Take(salesOrderDetail.Quantity).ToList();
-                                if (rights.Count < salesOrderDetail.Quantity)
+                                List<Right> detailRights = rightController.GetUnassignedRights((int)productVariant.RightDefinitionID).OrderBy(r => r.CreateDate).Take(salesOrderDetail.Quantity).ToList();
+                                if (detailRights.Count < salesOrderDetail.Quantity)
                                 {
                                     Exceptions.ProcessModuleLoadException(this, new InvalidOperationException("Rights Unavailable"), false);
                                     continue;
                                 }
                                 for (int i = 0; i < salesOrderDetail.Quantity; i++)
                                 {
-                                    rights[i].AssignedUserID = salesOrder.UserID.Value;
-                                    rights[i].IssueDate = DateTime.UtcNow;
-                                    rights[i].UpdateDate = DateTime.UtcNow;
-                                    rights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
-                                    rightController.Update(rights[i]);
+                                    detailRights[i].AssignedUserID = salesOrder.UserID.Value;
+                                    detailRights[i].IssueDate = DateTime.UtcNow;
+                                    detailRights[i].UpdateDate = DateTime.UtcNow;
+                                    detailRights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
+                                    rightController.Update(detailRights[i]);
                                 }
+                                rights.AddRange(detailRights);
                             }
                         }
 
