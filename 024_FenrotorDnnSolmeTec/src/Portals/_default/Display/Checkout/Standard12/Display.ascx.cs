@@ -306,9 +306,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                 }
                 else if (Request.QueryString[Global.QueryStringKeys.PaymentReturnAction] == PaymentReturnActionNames.Success)
                 {
-                    if (Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + PortalId))
+                    if (!string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.TransactionToken]) && Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + PortalId))
                     {
-                        SessionStore.SetValue(Global.QueryStringKeys.TransactionToken + PortalId, null);
+                        SessionStore.SetValue(Global.SessionKeys.TransactionToken + PortalId, null);
 
                         OrderSummaryPanelDataBind();
                         ReviewOrderSectionPanelDataBind(true);
