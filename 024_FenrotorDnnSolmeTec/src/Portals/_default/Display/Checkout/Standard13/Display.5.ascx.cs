@@ -142,7 +142,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 				CreditCardPanel.Visible = (int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)PaymentMethodType.CreditCard);
 				MolliePanel.Visible = (int.Parse(PaymentMethodRadioButtonList.SelectedValue) == (int)PaymentMethodType.Mollie);
 
-				ExpirationYearTextBox.Text = DateTime.UtcNow.Year.ToString();
+				if(string.IsNullOrEmpty(ExpirationYearTextBox.Text)) ExpirationYearTextBox.Text = DateTime.UtcNow.Year.ToString();
 			}
 			else
 			{
