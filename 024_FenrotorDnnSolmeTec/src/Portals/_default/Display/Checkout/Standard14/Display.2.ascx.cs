@@ -331,12 +331,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
                             if (salesPayment.PaymentMethod == (int) PaymentMethod.CreditCard &&
                                 !String.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
-                                CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber,
-                                                                                            Configuration.
-                                                                                                DecryptedSecurityEncryptionKey);
-                                CreditCardVerificationNumberTextBox.Text =
-                                    SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv,
-                                                                 Configuration.DecryptedSecurityEncryptionKey);
+                                CreditCardNumberTextBox.Text = String.Empty;
+                                CreditCardVerificationNumberTextBox.Text = String.Empty;
                                 ExpirationMonthDropDownList.SelectedValue =
                                     SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth,
                                                                  Configuration.DecryptedSecurityEncryptionKey);
