@@ -338,6 +338,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 					if (salesOrder.Status == (int)SalesOrderStatusType.Completed || salesOrder.SalesPaymentStatus == (int)SalesPaymentStatusType.Completed)
 					{
 						List<Right> rights = new List<Right>();
+						List<Right> assignedRights = new List<Right>();
 
 						RightController rightController = new RightController();
 
@@ -368,6 +369,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
 										rightController.Update(rights[i]);
 									}
+
+									assignedRights.AddRange(rights);
 								}
 							}
 						}
@@ -376,11 +379,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
 						try
 						{
-							if (rights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
+							if (assignedRights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
 							{
 								foreach (SalesOrder singleSalesOrder in salesOrder.SalesOrders)
 								{
-									List<Right> groupedRights = rights.Where(r => r.AssignedUser == singleSalesOrder.User).ToList();
+									List<Right> groupedRights = assignedRights.Where(r => r.AssignedUser == singleSalesOrder.User).ToList();
 
 									if (groupedRights.Count > 0)
 									{
