@@ -441,10 +441,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                             {
                                 var rights0 = rightController.GetUnassignedRights(
                                     productVariant.RightDefinitionID.Value);
-                                rights =
+                                var detailRights =
                                     rights0.OrderBy(x => x.CreateDate).Take(
                                     salesOrderDetail.Quantity).ToList();
-                                if (rights.Count < salesOrderDetail.Quantity)
+                                if (detailRights.Count < salesOrderDetail.Quantity)
                                 {
                                     Exceptions.ProcessModuleLoadException(this,
                                         new InvalidOperationException(
@@ -456,13 +456,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                                     // Set as assigned
                                     for (int i = 0; i < salesOrderDetail.Quantity; i++)
                                     {
-                                        rights[i].AssignedUserID = salesOrder.UserID.Value;
-                                        rights[i].IssueDate = DateTime.UtcNow;
-                                        rights[i].UpdateDate = DateTime.UtcNow;
-                                        rights[i].SalesOrderDetailID =
+                                        detailRights[i].AssignedUserID = salesOrder.UserID.Value;
+                                        detailRights[i].IssueDate = DateTime.UtcNow;
+                                        detailRights[i].UpdateDate = DateTime.UtcNow;
+                                        detailRights[i].SalesOrderDetailID =
                                             salesOrderDetail.SalesOrderDetailID;
-                                        rightController.Update(rights[i]);
+                                        rightController.Update(detailRights[i]);
                                     }
+                                    rights.AddRange(detailRights);
                                 }
                             }
                         }
@@ -764,7 +765,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                                 script += "</script>\n";
                                 ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(),
                                     "ModalFileName:" + tempSalesPayment.PaymentGatewayPaymentFormPostUrl,
-                                    script, true);
+                                    script, false);
                             }
                             else
                             {
@@ -775,13 +776,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
                                         tempSalesPayment.PaymentGatewayPaymentFormPostTarget + "]")
                                         .Replace(
                                         "document.frm.submit", "document.forms[" +
-                                        tempSalesPayment.PaymentGatewayPaymentFormPostTarget + "]"
+                                        tempSalesPayment.PaymentGatewayPaymentFormPostTarget + "].submit")
                                         .Replace(
                                         "document.theForm", "document.forms[" +
                                         tempSalesPayment.PaymentGatewayPaymentFormPostTarget +
-                                        "]")) + "</script>";
+                                        "]") + "</script>";
                                 Page.ClientScript.RegisterStartupScript(GetType(), "DnnAntiCheekSubmit",
-                                    html, true);
+                                    html, false);
                             }
                         }
                     }
