@@ -413,10 +413,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
             {
                 Country country = Country.GetCountryByIsoAlpha2Code(profileCountryCode);
 
-                if (country != null)
+                if (country != null && supportedCountryList.Exists(sc => sc.IsoAlpha2Code == country.IsoAlpha2Code))
                 {
-                    // The profile country is not checked against the supported list. If it is
-                    // missing from the list, this throws.
+                    // The profile country is preselected only if it is in the supported list.
+                    // Otherwise the list keeps its first entry.
                     BillingCountryDropDownList.SelectedValue = country.IsoAlpha2Code;
                     BillingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
                     ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
