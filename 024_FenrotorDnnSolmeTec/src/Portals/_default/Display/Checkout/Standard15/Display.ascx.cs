@@ -275,6 +275,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 						{
 							formHtmlContent += @"<span class='Rx_answer'>" + HttpUtility.HtmlEncode(value) + @"</span>";
 						}
+
+						formHtmlContent += @"</span></div>";
 					}
 
 					this.CheckoutDynamicFormResultLiteral.Text = formHtmlContent;
