@@ -212,6 +212,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
         protected void Page_Init(object sender, EventArgs e)
         {
+            this.salesOrderController = new SolmeTec.SalesOrderController();
             this.salesOrder = SolmeTec.CartController.Instance.GetSalesOrderFromCart(this.PortalId);
             this.user = SolmeTec.CartController.Instance.GetUserFromCart(this.PortalId);
             this.salesPayments = SolmeTec.CartController.Instance.GetSalesPaymentsFromSession(this.PortalId);
