@@ -64,7 +64,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
 
-                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "P")
+                    if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
                     {
                         // get payment
                         SalesPayment salesPayment = new SalesPayment();
@@ -133,7 +133,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                         }
 
                         // unset first if applicable
-                        SalesPayment currentSalesPayment = salesPayments.Where(x => x.PaymentMethod == (int)PaymentMethodType.Internal).FirstOrDefault();
+                        SalesPayment currentSalesPayment = salesPayments.Where(x => x.Origin == (int)SalesPaymentOrigin.Primary).FirstOrDefault();
                         if (currentSalesPayment != null)
                         {
                             salesPayments.Remove(currentSalesPayment);
@@ -151,7 +151,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                     }
                     else
                     {
-                        // For non-"P" methods the profile is still stored, marked with no payment
+                        // For non-"1" methods the profile is still stored, marked with no payment
                         // method. This lets the post-settlement code find a session value without
                         // a payment.
                         userPayment.PaymentMethod = (int)PaymentMethodType.None;
@@ -217,12 +217,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                 bool paymentSuccess = false;
 
                 // Quoted products take precedence over the chosen method. An order with any quoted
-                // product never goes through payment processing, even when "C" is selected.
+                // product never goes through payment processing, even when "1" is selected.
                 if (salesOrder.HasQuotedProduct == true)
                 {
                     paymentSuccess = CartController.Instance.ProcessQuotedOrder(salesOrder, PortalId, Context);
                 }
-                else if (SalesOrderMethodsRadioButtonList.SelectedValue == "C")
+                else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
                 {
                     string[] paymentReturnUrlParameters = {
                         Global.QueryStringKeys.PaymentReturnAction + "=" + Global.ParameterValues.DisplayReceipt,
@@ -418,11 +418,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                 // The oldest unassigned rights are taken first, up to the line
                                 // quantity. For a quantity of 2 with 5 free rights, the two
                                 // earliest created are assigned.
-                                rights = rightController.GetUnassignedRights(productVariant.RightDefinitionID.Value).OrderBy(x => x.CreateDate).Take(salesOrderDetail.Quantity).ToList();
+                                List<Right> lineRights = rightController.GetUnassignedRights(productVariant.RightDefinitionID.Value).OrderBy(x => x.CreateDate).Take(salesOrderDetail.Quantity).ToList();
 
                                 // When there are too few rights, the shortage is logged and the
                                 // line is skipped entirely. No partial assignment happens.
-                                if (rights.Count < salesOrderDetail.Quantity)
+                                if (lineRights.Count < salesOrderDetail.Quantity)
                                 {
                                     Exceptions.ProcessModuleLoadException(this, new InvalidOperationException("ProcessPost.NotEnoughRights"), false);
 
@@ -431,21 +431,22 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
                                 for (int i = 0; i < salesOrderDetail.Quantity; i++)
                                 {
-                                    rights[i].AssignedUserID = salesOrder.UserID.Value;
-                                    rights[i].IssueDate = DateTime.UtcNow;
-                                    rights[i].UpdateDate = DateTime.UtcNow;
-                                    rights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
-                                    rightController.Update(rights[i]);
+                                    lineRights[i].AssignedUserID = salesOrder.UserID.Value;
+                                    lineRights[i].IssueDate = DateTime.UtcNow;
+                                    lineRights[i].UpdateDate = DateTime.UtcNow;
+                                    lineRights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
+                                    rightController.Update(lineRights[i]);
                                 }
+
+                                rights.AddRange(lineRights);
                             }
                         }
 
                         // send email
                         try
                         {
-                            // rights is reassigned on each line, so after the loop it holds only
-                            // the last right-bearing line. A line skipped for shortage still
-                            // leaves its short list here.
+                            // rights collects the assigned rights of every right-bearing line. A
+                            // line skipped for shortage adds nothing here.
                             if (rights.Count > 0)
                             {
                                 if (Configuration.CommunicationRightReceiptEmailActive)
@@ -586,7 +587,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                     // send email
                     try
                     {
-                        // Quotes get the quote email, "P" orders get the receipt, and everything
+                        // Quotes get the quote email, "1" orders get the receipt, and everything
                         // else gets the invoice. Any error in this block is silently dropped.
                         if (salesOrder.Status == (int)SalesOrderStatus.Quote)
                         {
@@ -611,7 +612,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                 }
                             }
                         }
-                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == "P")
+                        else if (SalesOrderMethodsRadioButtonList.SelectedValue == "1")
                         {
                             if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                             {
@@ -704,7 +705,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                     {
                         // In transaction mode the page is a popup. It hands the URL to its opener
                         // when the opener exposes the function, and otherwise just closes.
-                        Page.ClientScript.RegisterStartupScript(GetType(), "DisplayInvoice", "<script type=\"text/javascript\">if (SetInvoiceToOpener != undefined) { SetInvoiceToOpener(\"" + confirmationUrl + "\"); } else { self.close(); }</script>", true);
+                        Page.ClientScript.RegisterStartupScript(GetType(), "DisplayInvoice", "if (SetInvoiceToOpener != undefined) { SetInvoiceToOpener(\"" + confirmationUrl + "\"); } else { self.close(); }", true);
                     }
                     else
                     {
@@ -749,7 +750,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                     pendingPayment.PaymentGatewayPaymentFormPost.Replace("<form", "<form style=\"display: none;\"") + 
                                     "</script>";
 
-                                Page.ClientScript.RegisterStartupScript(GetType(), "PostForm", paymentFormPost, true);
+                                Page.ClientScript.RegisterStartupScript(GetType(), "PostForm", paymentFormPost, false);
                                 return;
                             }
                         }
