@@ -285,7 +285,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
                     else if (Request.QueryString[Global.QueryStringKeys.PaymentReturnAction] == "Pending")
                     {
-                        if (Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "_p" + PortalId))
+                        if (Request.QueryString[Global.QueryStringKeys.TransactionToken] != null && Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "_p" + PortalId))
                         {
                             SessionStore.SetValue(Global.QueryStringKeys.TransactionToken + "_p" + PortalId, null);
 
