@@ -324,8 +324,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
 
 							if (salesPayment.PaymentMethod == 3 && !String.IsNullOrEmpty(salesPayment.CreditCardNumber))
 							{
-								CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-								CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+								CreditCardNumberTextBox.Text = String.Empty;
+								CreditCardVerificationNumberTextBox.Text = String.Empty;
 								ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
 								ExpirationYearDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
 							}
