@@ -91,7 +91,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                         }
                         else if (Request.QueryString[Global.QueryStringKeys.PaymentReturnAction] == Global.ReturnActions.Accept)   //  Was paypal accepted?
                         {
-                            if (Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + this.PortalId))
+                            if (!string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.TransactionToken]) && Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + this.PortalId))
                             {
                                 SessionStore.SetValue(Global.SessionKeys.TransactionToken + PortalId, null);
                                 ConfigureOrderSummarySection();
