@@ -53,6 +53,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 				dataRow[SalesOrderDetailIDColumnName] = salesOrderDetail.SalesOrderDetailID;
 
 				var product = new ProductController().GetProduct(productVariant.ProductID);
+				dataRow[ProductLinkableColumnName] = product.Published;
 				// Unpublished products get no link URL.
 				if (product.Published)
 				{
