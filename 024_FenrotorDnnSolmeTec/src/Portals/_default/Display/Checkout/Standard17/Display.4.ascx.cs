@@ -154,7 +154,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                 CartController.Instance.CalculateAll(salesOrder, salesPayments, user, Request.UserHostAddress, PortalId);
                 salesOrderController.Update(salesOrder);
 
-                SalesPayment salesPaymentCC = salesPayments.Where(o => o.PaymentMethod == (int)PaymentMethodType.CreditCard).FirstOrDefault();
+                SalesPayment salesPaymentCC = salesPayments.Where(o => o.Origin == 1).FirstOrDefault();
                 SessionStore.SetValue(Global.SessionKeys.TransactionToken + "_" + PortalId, Guid.NewGuid().ToString());
                 
                 bool succeeded = false;
@@ -600,7 +600,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                             else
                             {
                                 string formPost = "<div align='center'><br /><br />Please wait... One moment, your transaction is processing...<br />Do NOT hit the Refresh or Back button.</div><form action=\"" + salesPaymentCC.PaymentGatewayPaymentFormPost.Replace("<form action=\"", "").Replace("\" method=\"POST\">", "").Replace("<input type=\"submit\" value=\"Send\" />", "").Replace("</form>", "") + "\" method=\"post\" id=\"PaypalCheckout\" name=\"PaypalCheckout\">";
-                                Page.ClientScript.RegisterStartupScript(GetType(), "PostForm", formPost, true);
+                                Page.ClientScript.RegisterStartupScript(GetType(), "PostForm", formPost, false);
                                 return;
                             }
                         }
