@@ -88,11 +88,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                         salesPayment.InstitutionNumber = InstitutionNumberDropDownList.SelectedValue;
                     }
 
-                    // At most one PayLater entry is kept in the session list: an earlier one is
+                    // Earlier PayLater entries and earlier entries of the selected method are
                     // dropped before the new one is added, so repeated posts replace rather than
                     // accumulate.
-                    var prePayment = salesPayments.Where(p => p.PaymentMethod == (int)PaymentMethodType.PayLater).FirstOrDefault();
-                    if (prePayment != null)
+                    var prePayments = salesPayments.Where(p => p.PaymentMethod == (int)PaymentMethodType.PayLater || p.PaymentMethod == salesPayment.PaymentMethod).ToList();
+                    foreach (var prePayment in prePayments)
                     {
                         salesPayments.Remove(prePayment);
                     }
