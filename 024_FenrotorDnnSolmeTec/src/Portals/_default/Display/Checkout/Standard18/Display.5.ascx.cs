@@ -198,7 +198,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
                 var country = Country.GetCountryByIsoAlpha2Code(wishList.ShippingCountryCode);
                 ShippingPostalCodeTextBox.Text = wishList.ShippingPostalCode;
-                ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
+                if (country != null)
+                {
+                    ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
+                }
 
                 ShippingCountryDropDownList.SelectedValue = wishList.ShippingCountryCode;
                 ShippingPhoneTextBox.Text = wishList.ShippingPhone;
