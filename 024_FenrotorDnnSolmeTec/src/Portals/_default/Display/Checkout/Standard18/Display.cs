@@ -342,6 +342,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                         if (salesOrder.Status == (int)SalesOrderStatusType.Closed || salesOrder.SalesPaymentStatus == (int)SalesPaymentStatusType.Paid)
                         {
                             List<Right> rights = new List<Right>();
+                            List<Right> assignedRights = new List<Right>();
                             RightController rightController = new RightController();
 
                             foreach (SalesOrderDetail salesOrderDetail in salesOrder.SalesOrderDetails)
@@ -365,17 +366,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
                                             rightController.Update(rights[i]);
                                         }
+
+                                        assignedRights.AddRange(rights);
                                     }
                                 }
                             }
 
                             try
                             {
-                                if (rights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
+                                if (assignedRights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
                                 {
                                     foreach (SalesOrder so in salesOrder.SalesOrders)
                                     {
-                                        List<Right> soRights = rights.Where(_ => _.SalesOrderDetail == null || _.SalesOrderDetail.SalesOrderID == so.SalesOrderID).ToList();
+                                        List<Right> soRights = assignedRights.Where(_ => _.SalesOrderDetail == null || _.SalesOrderDetail.SalesOrderID == so.SalesOrderID).ToList();
                                         if (soRights.Count > 0)
                                         {
                                             string fromRightReceiptEmail = "";
@@ -624,7 +627,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     script += salesPayment.PaymentGatewayPaymentFormPost.Replace(Environment.NewLine, @"\r\n").Replace(Environment.CommandLine, @"\r\n");
                                     script += "</div>";
 
-                                    Page.ClientScript.RegisterStartupScript(GetType(), "PaymentForm", script, true);
+                                    Page.ClientScript.RegisterStartupScript(GetType(), "PaymentForm", script, false);
 
                                     return;
                                 }
