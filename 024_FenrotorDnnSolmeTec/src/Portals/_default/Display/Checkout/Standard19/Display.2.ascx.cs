@@ -196,14 +196,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
             // Setting SelectedValue to a value missing from a non-empty list throws in ASP.NET.
             List<Subdivision> regions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
-            regions.ForEach(region =>
+            regions = regions.Select(region =>
             {
                 // The display name comes from the localized list entry, falling back to the
                 // subdivision's own name.
-                Fenrotor.Globalization.Subdivision subdivision = new Fenrotor.Globalization.Subdivision() { Code = region.Code, Name = region.Name, OptionName = (Fenrotor.Data.Dnn.ContentLocale.GetValue(regionList.SingleOrDefault(x => x.Value == region.Code).Text) ?? region.Name) };
+                var entry = regionList.SingleOrDefault(x => x.Value == region.Code);
+                Fenrotor.Globalization.Subdivision subdivision = new Fenrotor.Globalization.Subdivision() { Code = region.Code, Name = region.Name, OptionName = ((entry == null ? null : Fenrotor.Data.Dnn.ContentLocale.GetValue(entry.Text)) ?? region.Name) };
                 subdivision.AssignCountry();
-                region = subdivision;
-            });
+                return subdivision;
+            }).ToList();
             // Sorted by display name so the dropdown order follows the current language.
             regions = regions.OrderBy(x => x.OptionName).ToList();
             ShippingSubdivisionDropDownList.Items.Clear();
@@ -229,12 +230,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
             BillingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
             List<Subdivision> regions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
             var regionList = listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
-            regions.ForEach(region =>
+            regions = regions.Select(region =>
             {
-                Fenrotor.Globalization.Subdivision subdivision = new Fenrotor.Globalization.Subdivision() { Code = region.Code, Name = region.Name, OptionName = Fenrotor.Data.Dnn.ContentLocale.GetValue(regionList.SingleOrDefault(x => x.Value == region.Code).Text) ?? region.Name };
+                var entry = regionList.SingleOrDefault(x => x.Value == region.Code);
+                Fenrotor.Globalization.Subdivision subdivision = new Fenrotor.Globalization.Subdivision() { Code = region.Code, Name = region.Name, OptionName = (entry == null ? null : Fenrotor.Data.Dnn.ContentLocale.GetValue(entry.Text)) ?? region.Name };
                 subdivision.AssignCountry();
-                region = subdivision;
-            });
+                return subdivision;
+            }).ToList();
             regions = regions.OrderBy(x => x.OptionName).ToList();
             BillingSubdivisionDropDownList.Items.Clear();
             if (!Configuration.GeneralProfileSubdivisionRequired)
