@@ -269,6 +269,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                 Business.Fenrotor.SolmeTec.VoucherController voucherController = new Business.Fenrotor.SolmeTec.VoucherController();
                                 Business.Fenrotor.SolmeTec.VoucherHistoryController voucherHistoryController = new Business.Fenrotor.SolmeTec.VoucherHistoryController();
                                 List<Business.Fenrotor.SolmeTec.Right> rights = new List<Business.Fenrotor.SolmeTec.Right>();
+                                List<Business.Fenrotor.SolmeTec.Right> assignedRights = new List<Business.Fenrotor.SolmeTec.Right>();
                                 Business.Fenrotor.SolmeTec.RightController rightController = new Business.Fenrotor.SolmeTec.RightController();
                                 foreach (Business.Fenrotor.SolmeTec.SalesOrderDetail rightDetail in this.salesOrder.SalesOrderDetails)
                                 {
@@ -289,20 +290,21 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                                 rights[j].UpdateDate = DateTime.UtcNow;
                                                 rights[j].SalesOrderDetailID = new int?(rightDetail.SalesOrderDetailID);
                                                 rightController.Update(rights[j]);
+                                                assignedRights.Add(rights[j]);
                                             }
                                         }
                                     }
                                 }
                                 try
                                 {
-                                    if ((rights.Count > 0) && Configuration.CommunicationRightReceiptEmailActive)
+                                    if ((assignedRights.Count > 0) && Configuration.CommunicationRightReceiptEmailActive)
                                     {
                                         using (IEnumerator<Business.Fenrotor.SolmeTec.SalesOrder> orderEnumerator = this.salesOrder.SalesOrders.GetEnumerator())
                                         {
                                             while (orderEnumerator.MoveNext())
                                             {
                                                 Business.Fenrotor.SolmeTec.SalesOrder so = orderEnumerator.Current;
-                                                orderRights = rights.Where<Business.Fenrotor.SolmeTec.Right>(e => e.SalesOrderDetailID == so.SalesOrderDetails.Where<Business.Fenrotor.SolmeTec.SalesOrderDetail>(s => s.ProductVariantID == e.ProductVariantID).FirstOrDefault<Business.Fenrotor.SolmeTec.SalesOrderDetail>().SalesOrderDetailID).ToList<Business.Fenrotor.SolmeTec.Right>();
+                                                orderRights = assignedRights.Where<Business.Fenrotor.SolmeTec.Right>(e => e.SalesOrderDetailID == so.SalesOrderDetails.Where<Business.Fenrotor.SolmeTec.SalesOrderDetail>(s => s.ProductVariantID == e.ProductVariantID).Select<Business.Fenrotor.SolmeTec.SalesOrderDetail, int?>(s => s.SalesOrderDetailID).FirstOrDefault<int?>()).ToList<Business.Fenrotor.SolmeTec.Right>();
                                                 if (orderRights.Count > 0)
                                                 {
                                                     string from = "";
