@@ -233,7 +233,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                 this.ShippingPostalCodeTextBox.Text = wishList.ShippingPostalCode;
                 // The shipping postal code requirement follows the wish-list country's postal code
                 // system.
-                this.ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
+                if (country != null)
+                {
+                    this.ShippingPostalCodeRequiredFieldValidator.Enabled = country.HasPostalCodeSystem;
+                }
 
                 this.ShippingCountryDropDownList.SelectedValue = wishList.ShippingCountryCode;
                 this.ShippingPhoneTextBox.Text = wishList.ShippingPhone;
