@@ -270,7 +270,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         CopyBillingToShipping();
 
                     //Validate addresses
-                    AddressesValidated();
+                    if (!AddressesValidated())
+                        return;
 
                     //Configure the sales order
                     ConfigureSalesOrder();
