@@ -455,7 +455,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     }
                     // Validation comes before account creation because it may rewrite the address
                     // fields that CreateGuestUser reads.
-                    ValidateAddress();
+                    if (!ValidateAddress())
+                    {
+                        return;
+                    }
                     CreateGuestUser();
                     ShowOrderReview();
                 }
