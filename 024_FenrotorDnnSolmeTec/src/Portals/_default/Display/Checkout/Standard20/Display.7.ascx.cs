@@ -280,6 +280,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                     //// Insert
                     new UserPaymentController().Insert(userPayment);
+
+                    // Bind the payment profile list
+                    BindPaymentProfile();
                 }
             }
             catch (Exception exc)
