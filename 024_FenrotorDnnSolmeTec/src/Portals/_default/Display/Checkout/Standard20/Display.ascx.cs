@@ -116,7 +116,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     if (Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + Configuration.InstanceOrdinal + PortalId))
                     {
                         //remove transaction token session
-                        SessionStore.SetValue(Global.QueryStringKeys.TransactionToken + Configuration.InstanceOrdinal + PortalId, null);
+                        SessionStore.SetValue(Global.SessionKeys.TransactionToken + Configuration.InstanceOrdinal + PortalId, null);
                         if (Configuration.CheckoutPageViewMode == Fenrotor.Business.Fenrotor.SolmeTec.Global.CheckoutMode.MultiPage) //payment screen is second panel
                             SetActiveStep(1, 2);
                         else //payment methods section is last part in one page checkout
