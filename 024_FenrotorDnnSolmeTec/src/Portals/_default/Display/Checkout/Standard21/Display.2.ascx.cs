@@ -76,7 +76,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                         }
                         else
                         {
-                            SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken + this.PortalId, null);
+                            SessionStore.SetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + this.PortalId, null);
                             if (Configuration.CheckoutPageViewMode == (Int32)PageViewMode.Accordion) { this.ShowAccordionView(); }
                             this.ShowTabView();
                             this.SelectPaymentMethod(true);
