@@ -574,16 +574,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                         string receiptBcc = "";
 
                                         new CommunicationController().CreateRightReceiptEmail(salesOrder, rights, user, PortalId, ref receiptToEmail, ref receiptFromEmail, ref receiptCc, ref receiptSubject, ref receiptBody, ref receiptBcc);
-                                        // When a BCC value is returned, that value is passed in
-                                        // the body position with "Bcc" as the body format.
-                                        // Otherwise the normal body is sent.
+                                        // The last value returned is the HTML body: when there
+                                        // is one it is sent as HTML, otherwise the text body.
                                         if (String.IsNullOrEmpty(receiptBcc.Trim()))
                                         {
                                             DotNetNuke.Services.Mail.Mail.SendMail(receiptToEmail, receiptFromEmail, receiptCc, receiptSubject, receiptBody, "", "", "", "", "", "");
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(receiptToEmail, receiptFromEmail, receiptCc, receiptSubject, receiptBcc, "", "Bcc", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(receiptToEmail, receiptFromEmail, receiptCc, receiptSubject, receiptBcc, "", "HTML", "", "", "", "");
                                         }
                                     }
                                 }
@@ -688,7 +687,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(receiptToEmail, receiptFromEmail, receiptCc, receiptSubject, receiptBcc, "", "Bcc", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(receiptToEmail, receiptFromEmail, receiptCc, receiptSubject, receiptBcc, "", "HTML", "", "", "", "");
                                         }
                                     }
                                 }
@@ -744,7 +743,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "Bcc", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "HTML", "", "", "", "");
                                     }
                                 }
                             }
@@ -770,7 +769,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "Bcc", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "HTML", "", "", "", "");
                                     }
                                 }
                             }
@@ -797,7 +796,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "Bcc", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "HTML", "", "", "", "");
                                     }
                                 }
                             }
@@ -831,7 +830,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "Bcc", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(emailToEmail, emailFromEmail, emailCc, emailSubject, emailBcc, "", "HTML", "", "", "", "");
                                 }
                             }
                         }
@@ -905,8 +904,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
 
                             // Submit the form 
                             script = script + "jQuery('body').find('form').submit();" + Environment.NewLine;
-                            // Only SubmitForm is defined here. Nothing in this script calls it.
-                            script = script + "};";
+                            // SubmitForm is defined and then called at the end of this script.
+                            script = script + "};" + Environment.NewLine + "SubmitForm();";
 
                             // Register the onload function to self execute and register
                             Page.ClientScript.RegisterStartupScript(GetType(), "dynamicform", script, true);
