@@ -520,11 +520,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                 // The expiry year list is cleared before filling so repeated refreshes do not add
                 // the years again. It offers the current UTC year and the nine years after it. In
                 // 2030 that would be 2030 to 2039.
+                var selectedExpirationYear = ExpirationYearDropDownList.SelectedValue;
                 ExpirationYearDropDownList.Items.Clear();
                 for (var i = 0; i < 10; i++)
                 {
                     var year = (DateTime.UtcNow.Year + i);
                     ExpirationYearDropDownList.Items.Add(new ListItem(year.ToString(), year.ToString()));
+                }
+                if (ExpirationYearDropDownList.Items.FindByValue(selectedExpirationYear) != null)
+                {
+                    ExpirationYearDropDownList.SelectedValue = selectedExpirationYear;
                 }
             }
             else
