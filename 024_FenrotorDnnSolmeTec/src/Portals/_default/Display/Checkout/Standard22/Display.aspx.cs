@@ -183,7 +183,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         CartController.Instance.CalculateAll(salesOrderSet, salesPayments, user, Request.UserHostAddress, PortalId);
                         salesOrderController.Update(salesOrderSet.SalesOrder);
 
-                        SalesPayment salesPayment = salesPayments.Where(t => t.PaymentMethod == (Int32)PaymentMethodType.TokenExpress || t.PaymentMethod == (Int32)PaymentMethodType.CreditCard || t.PaymentMethod == (Int32)PaymentMethodType.AppleStore || t.PaymentMethod == (Int32)PaymentMethodType.POLIPayments || t.PaymentMethod == (Int32)PaymentMethodType.POLITransactions || t.PaymentMethod == (Int32)PaymentMethodType.POLIRefunds).FirstOrDefault();
+                        SalesPayment salesPayment = salesPayments.Where(t => t.PaymentMethod == (Int32)PaymentMethodType.TokenExpress || t.PaymentMethod == (Int32)PaymentMethodType.CreditCard || t.PaymentMethod == (Int32)PaymentMethodType.AppleStore || t.PaymentMethod == (Int32)PaymentMethodType.POLIPayments || t.PaymentMethod == (Int32)PaymentMethodType.POLITransactions || t.PaymentMethod == (Int32)PaymentMethodType.POLIRefunds || t.PaymentMethod == (Int32)PaymentMethodType.PayPal || t.PaymentMethod == (Int32)PaymentMethodType.TokenPayment).FirstOrDefault();
                         string tokenGUID = Global.SessionKeys.TransactionToken + "-TokenGUID-PortalID" + PortalId;
                         SessionStore.SetValue(tokenGUID, Guid.NewGuid().ToString());
 
@@ -345,6 +345,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                             if (salesOrderSet.Status == (Int32)SalesOrderStatusType.Shipped || salesOrderSet.SalesPaymentStatus == (Int32)SalesPaymentStatusType.Paid)
                             {
                                 List<Right> rights = new List<Right>();
+                                List<Right> assignedRights = new List<Right>();
                                 RightController rightController = new RightController();
                                 foreach (SalesOrderDetail salesOrderDetail in salesOrderSet.SalesOrderDetails)
                                 {
@@ -366,11 +367,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                                 rights[i].SalesOrderDetailID = salesOrderDetail.SalesOrderDetailID;
                                                 rightController.Update(rights[i]);
                                             }
+
+                                            assignedRights.AddRange(rights);
                                         }
                                     }
                                 }
 
-                                if (rights.Count > 0)
+                                if (assignedRights.Count > 0)
                                 {
                                     // Notification - Right Issued
                                     try
@@ -379,7 +382,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                         {
                                             foreach (SalesOrder salesOrder in salesOrderSet.SalesOrders)
                                             {
-                                                var tempRights = rights.Where(r => r.SalesOrderDetail.SalesOrderID == salesOrder.SalesOrderID).ToList();
+                                                var tempRights = assignedRights.Where(r => r.SalesOrderDetail.SalesOrderID == salesOrder.SalesOrderID).ToList();
 
                                                 if (tempRights.Count > 0)
                                                 {
@@ -598,7 +601,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
 
                             if (isPayPal)
                             {
-                                Page.ClientScript.RegisterStartupScript(GetType(), "pprt2", "<script language=\"JavaScript\">window.parent.location.href = '" + returnUrl + "';</script>", true);
+                                Page.ClientScript.RegisterStartupScript(GetType(), "pprt2", "<script language=\"JavaScript\">window.parent.location.href = '" + returnUrl + "';</script>", false);
                             }
                             else
                             {
@@ -629,7 +632,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                                     else
                                     {
                                         string script = "<script language=\"JavaScript\" type=\"text/javascript\">window.onload = function() {document.forms[0].action='" + salesPayment.PaymentGatewayPaymentFormPost.Replace("\"", "\\\"").Replace("<", "").Replace(">", "") + "';document.forms[0].target = '_top';document.forms[0].submit();};</script>";
-                                        Page.ClientScript.RegisterStartupScript(GetType(), "V2", script, true);
+                                        Page.ClientScript.RegisterStartupScript(GetType(), "V2", script, false);
                                     }
                                     return;
                                 }
