@@ -531,10 +531,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard22
                         salesPaymentNew.InstitutionNumber = InstitutionNumberDropDownList.SelectedValue;
                     }
 
-                    // Only the first payment that is not reward points is replaced, so a reward
-                    // points payment already in the list survives and is combined with the newly
-                    // chosen method.
-                    var salesPayment = salesPayments.Where(m => m.PaymentMethod != (int)PaymentMethodType.RewardsPoint).FirstOrDefault();
+                    // Only the first payment that is neither reward points nor a voucher is
+                    // replaced, so a reward points or voucher payment already in the list survives
+                    // and is combined with the newly chosen method.
+                    var salesPayment = salesPayments.Where(m => m.PaymentMethod != (int)PaymentMethodType.RewardsPoint && m.PaymentMethod != (int)PaymentMethodType.Voucher).FirstOrDefault();
 
                     if (salesPayment != null)
                     {
