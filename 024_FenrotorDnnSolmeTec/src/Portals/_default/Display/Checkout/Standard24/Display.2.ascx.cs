@@ -390,7 +390,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                     else if (salesPayment.PaymentMethod == (int)PaymentMethodType.Cc && !string.IsNullOrEmpty(salesPayment.CreditCardNumber))
                     {
                         CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                        CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                        // The verification code is never refilled; the customer enters it again.
+                        CreditCardVerificationNumberTextBox.Text = string.Empty;
                         ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                         ExpirationYearDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
                     }
