@@ -465,7 +465,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
             {
                 // With no enabled payment method, the error is shown and both order buttons are
                 // hidden, but only when the selected order option matches this value.
-                if (this.SalesOrderMethodsRadioButtonList.SelectedValue == this.Message_PaymentMethodsUndefined)
+                if (this.SalesOrderMethodsRadioButtonList.SelectedValue == this.Message_MoneyOut)
                 {
                     this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(LocalizedStrings.Message_PaymentMethodsUndefined, FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.RedError));
                     this.PlaceOrderLinkButton.Visible = false;
