@@ -94,8 +94,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                                 throw new ArgumentException("The credit card number is invalid.");
                             }
 
-                            salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("3333333333333333", ""), Configuration.DecryptedSecurityEncryptionKey);
-                            salesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace("3333333333333333", "").Remove(0, CreditCardNumberTextBox.Text.Length - 4);
+                            salesPayment.CreditCardNumber = SymmetricStringCrypt.Encrypt(CreditCardNumberTextBox.Text.Replace("-", ""), Configuration.DecryptedSecurityEncryptionKey);
+                            salesPayment.CreditCardHint = CreditCardNumberTextBox.Text.Replace("-", "").Remove(0, CreditCardNumberTextBox.Text.Replace("-", "").Length - 4);
                             salesPayment.CreditCardCvv = SymmetricStringCrypt.Encrypt(CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
                             salesPayment.CreditCardExpiryMonth = SymmetricStringCrypt.Encrypt(ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
                             salesPayment.CreditCardExpiryYear = SymmetricStringCrypt.Encrypt(ExpirationYearDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
@@ -645,7 +645,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
 
                     if (localCheckout)
                     {
-                        Page.ClientScript.RegisterStartupScript(GetType(), "redirect", @"<script>window.top.location.href = '" + navigateConfirmation + @"';</script>", true);
+                        Page.ClientScript.RegisterStartupScript(GetType(), "redirect", @"<script>window.top.location.href = '" + navigateConfirmation + @"';</script>", false);
                     }
                     else
                     {
@@ -666,9 +666,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                             if (firstSalesPayment.PaymentGatewayPaymentTarget == "Self")
                             {
                                 // Redirect via AJAX
-                                string script = "window.location.href = '~/';";
+                                string script = string.Empty;
                                 string formPost = firstSalesPayment.PaymentGatewayPaymentFormPost.Replace("\"", "~").Replace("name=~post~", "").Replace("target=~_blank~", "");
-                                script = script + "<script type=\"text/javascript\">$('body').append('<form method=\"post\" action=\"" + formPost + "\"></form>');document.forms[document.forms.length-1].submit();</script>";
+                                script = script + "$('body').append('<form method=\"post\" action=\"" + formPost + "\"></form>');document.forms[document.forms.length-1].submit();";
 
                                 ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), "jQueryManualSubmit", script, true);
                             }
@@ -677,7 +677,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                                 // Redirect via post (to _blank)
                                 string script = @"<script type=""text/javascript"">" + firstSalesPayment.PaymentGatewayPaymentFormPost.Replace("\"", "~").Replace("<div style=~display: none;~>", "") + @"</script>";
 
-                                Page.ClientScript.RegisterStartupScript(GetType(), "jQueryManualSubmit", script, true);
+                                Page.ClientScript.RegisterStartupScript(GetType(), "jQueryManualSubmit", script, false);
                             }
 
                             return;
