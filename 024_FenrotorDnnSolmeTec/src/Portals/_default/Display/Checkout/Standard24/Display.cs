@@ -4,6 +4,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
     using System.Linq;
     using System.Web;
     using System.Web.UI;
+    using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
     using DotNetNuke.Common;
     using DotNetNuke.Entities.Users;
@@ -31,9 +32,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
         protected void Page_Load(object sender, System.EventArgs e)
         {
             this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), DnnUiProviderName, this.ResolveUrl(@"~/DesktopModules/SolmeTec/UI/WebControls/Dnn/DnnUiProvider.js"));
-            this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "NotificationCloseIcon", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Scripts/jquery.growl/close.gif"));
+            this.Page.ClientScript.RegisterClientScriptBlock(this.Page.GetType(), "NotificationCloseIcon", "new Image().src = '" + this.ResolveUrl(@"~/DesktopModules/SolmeTec/Scripts/jquery.growl/close.gif") + "';", true);
             this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "JqueryGrowl", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Scripts/jquery.growl/jquery.growl.js"));
-            this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "JqueryGrowlStyle", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Scripts/jquery.growl/jquery.growl.css"));
+            var growlStyle = new HtmlLink { Href = this.ResolveUrl(@"~/DesktopModules/SolmeTec/Scripts/jquery.growl/jquery.growl.css") };
+            growlStyle.Attributes["rel"] = "stylesheet";
+            growlStyle.Attributes["type"] = "text/css";
+            this.Page.Header.Controls.Add(growlStyle);
             this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "FaUiObservableDictionary", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Portals/_default/Display/Checkout/Standard24/fa.ui.observabledictionary.js"));
             this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "FaUiAutogrid", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Portals/_default/Display/Checkout/Standard24/fa.ui.autogrid.js"));
             this.Page.ClientScript.RegisterClientScriptInclude(this.Page.GetType(), "Checkout.js", this.ResolveUrl(@"~/DesktopModules/SolmeTec/Portals/_default/Display/Checkout/Standard24/Checkout.js"));
