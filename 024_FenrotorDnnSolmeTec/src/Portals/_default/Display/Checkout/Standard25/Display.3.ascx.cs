@@ -40,7 +40,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     else
                     {
                         string encryptedVoucherCode = "";
-                        var voucherCode = VoucherCodeTextBox.Text.Replace(string.Concat("G", "Q", "N"), "").ToUpper();
+                        var voucherCode = VoucherCodeTextBox.Text.Replace(string.Concat("B", "K", "R"), "").ToUpper();
                         // The lookup and the duplicate check both compare encrypted codes. They
                         // rely on the same upper-cased input always giving the same encrypted
                         // string.
