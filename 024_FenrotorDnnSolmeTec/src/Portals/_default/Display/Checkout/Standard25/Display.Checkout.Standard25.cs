@@ -422,7 +422,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard25
                     else if (salesOrderPayment.PaymentMethod == (int)PaymentMethodType.CreditCard && !string.IsNullOrEmpty(salesOrderPayment.CreditCardNumber))
                     {
                         CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesOrderPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                        CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesOrderPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                        CreditCardVerificationNumberTextBox.Text = string.Empty;
                         ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesOrderPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                         ExpirationYearDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesOrderPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
                     }
