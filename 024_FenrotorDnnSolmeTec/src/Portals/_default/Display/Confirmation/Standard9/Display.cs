@@ -84,7 +84,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Confirmation.Standard9
 
             if (Configuration.ConfirmationSingleTransaction)
             {
-                if (Request.QueryString[Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken] != (string)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + "Confirmation" + PortalId))
+                if (string.IsNullOrEmpty(Request.QueryString[Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken]) || Request.QueryString[Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken] != (string)SessionStore.GetValue(Fenrotor.Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + "Confirmation" + PortalId))
                 {
                     SummaryLabel.Text = DotNetNuke.Services.Localization.Localization.GetString(
                         Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_TransactionInvalid,
