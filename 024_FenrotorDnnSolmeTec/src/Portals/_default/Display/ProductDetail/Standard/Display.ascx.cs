@@ -352,7 +352,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard
                     productComparisonProductVariantIDs.RemoveAt(0);
                 }
             }
-            else
+            else if (!include)
             {
                 productComparisonProductVariantIDs.Remove(productVariantID);
             }
