@@ -117,6 +117,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var manufacturerController = new ManufacturerController();
                     manufacturer = manufacturerController.GetManufacturer(Int32.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
 
+                    if (manufacturer == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
+
                     var objTab = new TabInfo();
                     objTab.TabID = 1000000;
                     objTab.TabName = ContentLocale.GetValue(manufacturer.Name);
@@ -135,6 +142,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var distributorController = new DistributorController();
                     distributor = distributorController.GetDistributor(Int32.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.DistributorID])));
 
+                    if (distributor == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
+
                     var objTab = new TabInfo();
                     objTab.TabID = 1000000;
                     objTab.TabName = ContentLocale.GetValue(distributor.Name);
@@ -150,6 +164,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     var categoryController = new CategoryController();
                     parentCategory = categoryController.GetCategory(Int32.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.CategoryID])));
+
+                    if (parentCategory == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
 
                     List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> objCategoryParentArray = categoryController.GetAncestorCategories(parentCategory.CategoryID);
                     objCategoryParentArray.Insert(0, parentCategory);
