@@ -251,7 +251,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				while (productComparisonList.Count > Configuration.ProductComparisonMaxProducts)
 					productComparisonList.RemoveAt(0);
 			}
-			else
+			else if (!include)
 				productComparisonList.Remove(productVariantID);
 
 			// Write the list back to the session so the add or remove is kept, including when the
