@@ -275,7 +275,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 while (productComparisonList.Count > Configuration.ProductComparisonMaxProducts)
                     productComparisonList.RemoveAt(0);
             }
-			else
+			else if (!include)
 				productComparisonList.Remove(productVariantID);
             // Written back every time, so a list created here on first use gets stored.
             SessionStore.SetValue(Global.SessionKeys.ProductComparisonList + PortalId, productComparisonList);
