@@ -114,7 +114,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						var gal = detailedGalleries[i];
 
 						var row = detailedTable.NewRow();
-						var imgpath = ResolveUrl("~/DesktopModules/Fenrotor/Storefront/DisplayGalleryImage.aspx?PortalId=" + PortalId + "&MediaFile=" + ContentLocale.GetValue(gal.MediaFile));
+						var imgpath = ResolveUrl("~/DesktopModules/Fenrotor/Storefront/DetailedGalleryImage.aspx?PortalId=" + PortalId + "&MediaFile=" + ContentLocale.GetValue(gal.MediaFile));
 						row["ImageUrl"] = "~/DesktopModules/Fenrotor/Storefront/Default.aspx?" +
 										 Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&" +
 										 Global.QueryStringKeys.CacheLevel + "=" + 1 + "&" +
