@@ -244,7 +244,7 @@ using Fenrotor.Text;
                             var productVariantGroupOptionHyperLink = new ListItem(ContentLocale.GetValue(productVariantGroupOption.Name), productVariantOptionGroupOptionViewUrl);
                             if (selectedProductVariantOptionViews.Exists(pvov => pvov.ProductVariantGroupOptionID == productVariantGroupOption.ProductVariantGroupOptionID))
                                 productVariantGroupOptionHyperLink.Attributes["class"] = "currentlyViewing";
-                            productVariantGroupOptionHyperLink.Attributes["onMouseOver"] = "Tip('" + ContentLocale.GetValue(productVariantGroupOption.Name);
+                            productVariantGroupOptionHyperLink.Attributes["onMouseOver"] = "Tip('" + ContentLocale.GetValue(productVariantGroupOption.Name) + "')";
                             productVariantGroupOptionHyperLink.Attributes["onMouseOut"] = ContentLocale.GetValue(productVariantGroupOption.Name);
                             // Clicking the option already being viewed does nothing. Any other
                             // option navigates to its variant URL.
