@@ -14,7 +14,7 @@
         <asp:HyperLink ID="DisplayGalleryHyperLink" runat="server" Target="_blank" />
         <asp:ListView ID="DisplayTileGalleryListView" runat="server">
             <LayoutTemplate><ul class="GalleryTiles"><asp:PlaceHolder ID="itemPlaceholder" runat="server" /></ul></LayoutTemplate>
-            <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# Eval("DisplayGalleryHyperLinkNavigateUrl") %>' Text='<%# Eval("DisplayGalleryImageUrl") %>' /></li></ItemTemplate>
+            <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# Eval("DisplayGalleryHyperLinkNavigateUrl") %>' Text='<%# Eval("DisplayGalleryImageAlternateText") %>' /></li></ItemTemplate>
         </asp:ListView>
         <dnnweb:DnnWindow ID="DetailedGalleryDnnWindow" runat="server" />
         <asp:Panel ID="DetailedGalleryPanel" runat="server">
@@ -22,7 +22,7 @@
             <asp:Image ID="DetailedGalleryImage" runat="server" />
             <asp:ListView ID="DetailedTileGalleryListView" runat="server">
                 <LayoutTemplate><ul class="GalleryTiles"><asp:PlaceHolder ID="itemPlaceholder" runat="server" /></ul></LayoutTemplate>
-                <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# Eval("DisplayGalleryHyperLinkNavigateUrl") %>' Text='<%# Eval("DisplayGalleryImageUrl") %>' /></li></ItemTemplate>
+                <ItemTemplate><li><asp:HyperLink runat="server" NavigateUrl='<%# Eval("DisplayGalleryHyperLinkNavigateUrl") %>' Text='<%# Eval("DisplayGalleryImageAlternateText") %>' /></li></ItemTemplate>
             </asp:ListView>
         </asp:Panel>
     </div>

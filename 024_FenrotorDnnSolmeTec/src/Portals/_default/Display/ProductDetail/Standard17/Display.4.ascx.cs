@@ -58,6 +58,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     dt.Columns.Add("DisplayGalleryImageUrl");
                     dt.Columns.Add("DisplayGalleryHyperLinkNavigateUrl");
                     dt.Columns.Add("DetailedGalleryImageUrl");
+                    dt.Columns.Add("DisplayGalleryImageAlternateText");
                     for (int i = 0; i < displayGalleries.Count; i++)
                     {
                         Fenrotor.Business.Fenrotor.SolmeTec.Gallery displayGallery = displayGalleries[i];
@@ -78,7 +79,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         {
                             dr["DetailedGalleryImageUrl"] = dr["DetailedGalleryImageUrl"] + "|" + ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile)) + "|" + DetailedGalleryImage.ClientID;
                         }
-                        dr["DisplayGalleryImageUrl"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.AlternateText);
+                        dr["DisplayGalleryImageAlternateText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.AlternateText);
 
                         dt.Rows.Add(dr);
                     }
@@ -98,6 +99,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     dt.Columns.Add("DisplayGalleryImageUrl");
                     dt.Columns.Add("DisplayGalleryHyperLinkNavigateUrl");
                     dt.Columns.Add("DetailedGalleryImageUrl");
+                    dt.Columns.Add("DisplayGalleryImageAlternateText");
                     for (int i = 0; i < detailedGalleries.Count; i++)
                     {
                         Fenrotor.Business.Fenrotor.SolmeTec.Gallery detailedGallery = detailedGalleries[i];
@@ -107,7 +109,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
                         dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DetailedGalleryImage.ClientID + "' ,'" + fileDetailedImageName + "' ,'" + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText) + "')";
              
-                        dr["DisplayGalleryImageUrl"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText);
+                        dr["DisplayGalleryImageAlternateText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText);
 
                         dt.Rows.Add(dr);
                     }
@@ -138,6 +140,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     DisplayGalleryHyperLink.Style["padding-bottom"] = "45px";
                 }
 
+                DetailedGalleryImage.ImageUrl = PortalsDefault + base.PortalId + ImagesPath + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGalleries[0].MediaFile);
                 DetailedGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGalleries[0].AlternateText);
                 DetailedGalleryImage.ToolTip = DetailedGalleryImage.AlternateText;
                 // The click is cancelled so that the detailed image does not trigger navigation or
@@ -500,7 +503,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             //some conditions below
 
             //1 - no inventory, sell normally, even item is existed in cart
-            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == (int)ProductInventoryEmptyBehavior.DisallowSale)
+            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior != (int)ProductInventoryEmptyBehavior.DisallowSale)
             {
                 if (productVariant.SalesType == (int)ProductSalesType.SalesOrder)
                 {
