@@ -268,7 +268,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // show the names they entered.
                     if (productReview.UserID != null)
                     {
-                        newDataRow["Submitter"] = UserController.GetUserById(PortalId, productReview.UserID.Value).DisplayName;
+                        UserInfo reviewUser = UserController.GetUserById(PortalId, productReview.UserID.Value);
+                        newDataRow["Submitter"] = reviewUser != null ? reviewUser.DisplayName : productReview.FirstName + " " + productReview.LastName;
                     }
                     else
                     {
