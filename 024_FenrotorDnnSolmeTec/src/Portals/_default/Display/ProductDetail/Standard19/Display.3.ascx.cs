@@ -161,11 +161,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     }
                     if (productVariant == null)
                     {
-                        // With no exact match, fall back to the variant behind the first available
-                        // option of this group, and then to the first variant. First() has at
-                        // least one element here, because the option being listed came from this
-                        // group's views.
-                        int targetProductVariantID = availableProductVariantOptionViews.Where(apvov => apvov.ProductVariantGroupOption.ProductVariantGroupID == productVariantGroupID).Select(apvov => apvov.ProductVariantOption.ProductVariantID).First();
+                        // With no exact match, fall back to the first available variant carrying
+                        // the option being listed, and then to the first variant. First() has at
+                        // least one element here, because the option being listed came from these
+                        // views.
+                        int targetProductVariantID = availableProductVariantOptionViews.Where(apvov => apvov.ProductVariantGroupOption.ProductVariantGroupOptionID == pvgo.ProductVariantGroupOptionID).Select(apvov => apvov.ProductVariantOption.ProductVariantID).First();
                         productVariant = variants.Where(_productVariant => _productVariant.ProductVariantID == targetProductVariantID).FirstOrDefault();
                         if (productVariant == null)
                         {
