@@ -486,9 +486,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			if (!String.IsNullOrEmpty(productVariant.PriceText.GetValue()))
 			{
 				PriceValueLabel.Text = productVariant.PriceText.GetValue();
-				// The class is removed before it is added, so the panel ends up with exactly one
-				// strikethrough class.
-				PricePanel.CssClass = PricePanel.CssClass.Replace(" StrikethroughHTMLDivElement", "") + " StrikethroughHTMLDivElement";
+				// The strikethrough class is removed, because no sale price is shown beside the
+				// price text.
+				PricePanel.CssClass = PricePanel.CssClass.Replace(" StrikethroughHTMLDivElement", "");
 				SalePricePanel.Visible = false;
 				SavingsPanel.Visible = false;
 				RecurringLabel.Text = "";
