@@ -186,8 +186,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     BookingStartDateDnnDateTimePicker.TimePopupButton.Visible = true;
                     BookingStopDateDnnDateTimePicker.TimePopupButton.Visible = true;
-                    BookingStartDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd hh:mm";
-                    BookingStopDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd hh:mm";
+                    BookingStartDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd HH:mm";
+                    BookingStopDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd HH:mm";
                     BookingStartDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:mm";
                     BookingStopDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:mm";
                 }
@@ -195,8 +195,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     BookingStartDateDnnDateTimePicker.TimePopupButton.Visible = false;
                     BookingStopDateDnnDateTimePicker.TimePopupButton.Visible = false;
-                    BookingStartDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd hh:00";
-                    BookingStopDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd hh:00";
+                    BookingStartDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd HH:00";
+                    BookingStopDateDnnDateTimePicker.DateInput.DateFormat = "yyyy-MM-dd HH:00";
                     BookingStartDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:00";
                     BookingStopDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:00";
                 }
