@@ -159,13 +159,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							}
 
 							// With a promotion, Price holds the promotion amount and the strikeout
-							// fields show it formatted. PriceFormatted below still shows the
-							// regular price.
+							// fields show the regular price formatted. PriceFormatted below shows
+							// the promotion price.
 							if (productView.PromotionPrice != null)
 							{
 								productViewRow[Global.DataFieldNames.StrikeoutPriceFormatted] = Configuration.GeneralPriceDisplayMode == 2 ?
-									CurrencyController.Instance.FormatCurrency(PortalId, productView.PromotionPrice.Value, productView.PromotionPriceWithTax.Value) :
-									CurrencyController.Instance.FormatCurrency(PortalId, productView.PromotionPrice.Value);
+									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price, (decimal)productView.PriceWithTax) :
+									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price);
 
 								productViewRow[Global.DataFieldNames.StrikeoutPriceGreaterThanZero] = true;
 								productViewRow[Global.DataFieldNames.StrikeoutPricePlus] = Global.LocalizedStrings.Currency + "strike";
@@ -185,8 +185,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 							productViewRow[Global.DataFieldNames.PriceFormatted] =
 								(Configuration.GeneralPriceDisplayMode == 2 ?
-									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price, (decimal)productView.PriceWithTax) :
-									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price));
+									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)(productView.PromotionPrice ?? productView.Price), (decimal)(productView.PromotionPriceWithTax ?? productView.PriceWithTax)) :
+									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)(productView.PromotionPrice ?? productView.Price)));
 
 							if (productView.RecurringInterval == 0)
 							{
@@ -285,7 +285,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					// first and last name they entered.
 					if (productReview.UserID != null)
 					{
-						productReviewRow[Global.DataFieldNames.ProductReviewByWhom] = DotNetNuke.Entities.Users.UserController.GetUserById(PortalId, productReview.UserID.Value).DisplayName;
+						DotNetNuke.Entities.Users.UserInfo reviewUser = DotNetNuke.Entities.Users.UserController.GetUserById(PortalId, productReview.UserID.Value);
+						productReviewRow[Global.DataFieldNames.ProductReviewByWhom] = reviewUser != null ? reviewUser.DisplayName : productReview.FirstName + " " + productReview.LastName;
 					}
 					else
 					{
