@@ -337,8 +337,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
         protected void BookingStartDateCustomValidator_ServerValidate(object source, ServerValidateEventArgs args)
         {
-            // Value.Value throws when the quantity box is empty. The cast to int drops any
+            // An empty quantity box fails validation. The cast to int drops any
             // fraction.
+            if (QuantityDnnNumericTextBox.Value == null)
+            {
+                args.IsValid = false;
+                return;
+            }
             var quantity = (int)QuantityDnnNumericTextBox.Value.Value;
 
             // The pickers hold portal-local times, which are converted to UTC before the
