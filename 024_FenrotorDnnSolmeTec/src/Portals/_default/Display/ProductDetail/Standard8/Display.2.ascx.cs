@@ -78,6 +78,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
             // none.
             if (variantDisplayGalleries.Count > 0)
             {
+                ForwardDisplayGalleryImageButton.Visible = false;
+                BackDisplayGalleryImageButton.Visible = false;
                 DisplayGalleryImage.Visible = true;
                 DisplayGalleryImage.ImageUrl = Util.GetImageProductVariantPath(PortalId, Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].MediaFile));
                 DisplayGalleryImage.AlternateText = Fenrotor.Data.Dnn.ContentLocale.GetValue(variantDisplayGalleries[0].AlternateText);
