@@ -77,10 +77,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 								var queryString = new List<string>();
 								foreach (var queryStringKey in Request.QueryString.AllKeys.Where(x => x != null))
 								{
-									// The module id, the earlier form answers and the old variant
-									// id are dropped, so each option URL carries exactly one
-									// variant id and no stale answers.
-									if (queryStringKey.ToLower() != Global.QueryStringKeys.ModuleID.ToLower() && queryStringKey.ToLower() != Global.QueryStringKeys.DynamicFormResult.ToLower() && queryStringKey != Global.QueryStringKeys.ProductVariantID)
+									// The module id, the earlier form answers, the page action, the
+									// cart reset flag and the old variant id are dropped, so each
+									// option URL carries exactly one variant id and no stale answers.
+									if (queryStringKey.ToLower() != Global.QueryStringKeys.ModuleID.ToLower() && queryStringKey.ToLower() != Global.QueryStringKeys.DynamicFormResult.ToLower() && queryStringKey != Global.QueryStringKeys.ProductVariantID
+										&& queryStringKey.ToLower() != Global.QueryStringKeys.PageAction.ToLower() && queryStringKey.ToLower() != Global.QueryStringKeys.ResetCart.ToLower())
 									{
 										queryString.Add(HttpUtility.UrlEncode(queryStringKey) + "=" + HttpUtility.UrlEncode(Request.QueryString[queryStringKey]));
 									}
