@@ -95,7 +95,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 						this.variant = this.variants.Find(delegate(ProductVariant productVariant)
 						{
 							return productVariant.ProductVariantID == int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ProductVariantID]));
-						});
+						}) ?? this.variant;
 					}
 				}
 
@@ -203,7 +203,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
 				// The variant's page title wins over the product's. If both are empty, the product
 				// name is used.
-				string pageTitle = string.IsNullOrEmpty(ContentLocale.GetValue(this.variant.PageTitle)) ? ContentLocale.GetValue(this.product.PageTitle) : ContentLocale.GetValue(this.variant.PageTitle);
+				string pageTitle = (this.variant == null || string.IsNullOrEmpty(ContentLocale.GetValue(this.variant.PageTitle))) ? ContentLocale.GetValue(this.product.PageTitle) : ContentLocale.GetValue(this.variant.PageTitle);
 				if (!string.IsNullOrEmpty(pageTitle))
 				{
 					tab2.TabName = pageTitle;
@@ -235,7 +235,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
 				// Process dynamic form.
 
-				this.dynamicFormCode = new Code(this.variant.DynamicFormCode);
+				this.dynamicFormCode = new Code(this.variant == null ? this.product.DynamicFormCode : this.variant.DynamicFormCode);
 
 				// A variant whose form code is of the Default type inherits the product's dynamic
 				// form.
