@@ -39,7 +39,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                 dataTable.Columns.Add("GalleryImageUrl");
                 dataTable.Columns.Add("HasGallery");
                 dataTable.Columns.Add("ProductDetailUrl");
-                dataTable.Columns.Add("ShortDescription", typeof(decimal));
+                dataTable.Columns.Add("ShortDescription");
                 dataTable.Columns.Add("FormattedPrice");
                 dataTable.Columns.Add("PromotionPriceExists");
                 dataTable.Columns.Add("DisplayPromotionPrice");
@@ -103,7 +103,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                     if (availableProductVariantLookup.TryGetValue(relatedProduct.ProductID, out productVariant))
                     {
                         DataRow drNew = dataTable.NewRow();
-                        drNew["ModuleID"] = ContentLocale.GetValue(relatedProduct.Name);
+                        drNew["ModuleID"] = ModuleId;
                         drNew["DisplayOrder"] = relatedProduct.DisplayOrder;
                         drNew["Name"] = ContentLocale.GetValue(relatedProduct.Name);
 
@@ -132,7 +132,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                         // int.Parse, which throws FormatException on non-numeric text. An empty
                         // one uses the module's own detail tab.
                         drNew["ProductDetailUrl"] = Globals.NavigateURL(string.IsNullOrEmpty(relatedProduct.ProductDetailUrl) ? productDetailTabID : Util.GetLocalizedTabID(int.Parse(relatedProduct.ProductDetailUrl), PortalId), null, args.ToArray());
-                        drNew["ShortDescription"] = drNew["ShortDescription"];
+                        drNew["ShortDescription"] = ContentLocale.GetValue(relatedProduct.Summary);
 
                         int quantity = productVariant.DefaultQuantity; // start with the default quantity
 
