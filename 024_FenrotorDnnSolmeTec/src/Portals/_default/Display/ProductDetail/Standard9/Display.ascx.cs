@@ -458,7 +458,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                     productComparisonList.RemoveAt(0);
                 }
             }
-            else
+            else if (!include)
             {
                 productComparisonList.Remove(productVariantID);
             }
