@@ -436,8 +436,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
                         {
                             // The chosen range comes from the query string. Taking the min and max
                             // makes the order of the two values irrelevant.
-                            startVal = item.Values.Select(v => decimal.Parse(v)).Min();
-                            endVal = item.Values.Select(v => decimal.Parse(v)).Max();
+                            startVal = item.Values.Select(v => decimal.Parse(v, CultureInfo.InvariantCulture)).Min();
+                            endVal = item.Values.Select(v => decimal.Parse(v, CultureInfo.InvariantCulture)).Max();
                         }
 
                         // Invariant culture keeps '.' as the decimal separator in the data
@@ -598,8 +598,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard3
 
                             if (ci.ProductAttributeDefinition.ProductAttributeType == (int)ProductAttributeType.Decimal)
                             {
-                                decimal minValue = ci.Values.Select(c => decimal.Parse(c)).ToList().Min();
-                                decimal maxValue = ci.Values.Select(c => decimal.Parse(c)).ToList().Max();
+                                decimal minValue = ci.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).ToList().Min();
+                                decimal maxValue = ci.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).ToList().Max();
 
                                 // DecimalValue is nullable, and a null never satisfies the lifted
                                 // comparison, so attributes without a value never match.
