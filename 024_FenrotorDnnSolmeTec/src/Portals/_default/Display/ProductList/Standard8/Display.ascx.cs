@@ -519,6 +519,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             dataTable.Columns.Add("ProductPricing");
             dataTable.Columns.Add("Summary");
             dataTable.Columns.Add("ProductDiscount");
+            dataTable.Columns.Add("ProductDiscountValue", typeof(decimal));
             dataTable.Columns.Add("ProductDiscountRow", typeof(bool));
             dataTable.Columns.Add("ProductPricingMSRPRow", typeof(bool));
             dataTable.Columns.Add("ProductPricingMSRP");
@@ -814,6 +815,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                         else
                             detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavings) + " (" + System.Math.Ceiling(v.CombinedPercentSavings * 100) + "%)";
 
+                        detailDataRow["ProductDiscountValue"] = Configuration.GeneralPriceDisplayMode == 2 ? (decimal)v.CombinedSavingsWithTax : (decimal)v.CombinedSavings;
                         detailDataRow["ProductDiscountRow"] = true;
                     }
                     else
@@ -985,8 +987,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
             else if (pageViewDisplayOrder == "Rating") dataTable.DefaultView.Sort = "Rating Desc";
             else if (pageViewDisplayOrder == "LowestToHighestCost") dataTable.DefaultView.Sort = "Price Asc";
             else if (pageViewDisplayOrder == "HighestToLowestCost") dataTable.DefaultView.Sort = "Price Desc";
-            else if (pageViewDisplayOrder == "LowestToHighestDiscount") dataTable.DefaultView.Sort = "ProductDiscount Asc";
-            else if (pageViewDisplayOrder == "HighestToLowestDiscount") dataTable.DefaultView.Sort = "ProductDiscount Desc";
+            else if (pageViewDisplayOrder == "LowestToHighestDiscount") dataTable.DefaultView.Sort = "ProductDiscountValue Asc";
+            else if (pageViewDisplayOrder == "HighestToLowestDiscount") dataTable.DefaultView.Sort = "ProductDiscountValue Desc";
 
             // Convert to table for sort
 
