@@ -39,9 +39,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductSearch.Standard2
             foreach (var key in Request.QueryString.AllKeys)
             {
                 // AllKeys holds null for a value given without a key, so that entry is skipped.
-                // Paging, category, the old search term, portalid and dnnprintmode are dropped;
-                // only portalid and dnnprintmode match case-insensitively.
-                if (key != null && key.ToLower() != "portalid" && key.ToLower() != "dnnprintmode" && key != Global.QueryStringKeys.PageViewNumber && key != Global.QueryStringKeys.SearchQuery && key != Global.QueryStringKeys.CategoryID)
+                // Paging, category, the old search term, tabid, portalid and dnnprintmode are dropped;
+                // only tabid, portalid and dnnprintmode match case-insensitively.
+                if (key != null && key.ToLower() != "tabid" && key.ToLower() != "portalid" && key.ToLower() != "dnnprintmode" && key != Global.QueryStringKeys.PageViewNumber && key != Global.QueryStringKeys.SearchQuery && key != Global.QueryStringKeys.CategoryID)
                 {
                     query.Add(HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(Request.QueryString[key]));
                 }
