@@ -628,7 +628,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                     productItemRow[ProductShowcaseItem.Choice.AddToCart_Required_Visible] = false;
                                     productItemRow[ProductShowcaseItem.Choice.Quantity_Enabled] = true;
                                     productItemRow[ProductShowcaseItem.Choice.Quantity_Required_Visible] = true;
-                                    productItemRow[ProductShowcaseItem.Choice.Quantity_Text] = inventory.Value.ToString();
+                                    productItemRow[ProductShowcaseItem.Choice.MaxQuantity] = Math.Min(inventory.Value, variant.MaxOrderQuantity ?? inventory.Value).ToString();
                                 }
 
                                 else
