@@ -71,7 +71,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
         {
             // The script is registered on every request, postbacks included, because the page
             // rebuilds its script list each time.
-            DotNetNuke.Web.Client.ClientResourceManagement.ClientResourceManager.RegisterScript(Page, ResolveUrl("_default/Display/ProductShowcase/ProductShowcase.min.js"));
+            DotNetNuke.Web.Client.ClientResourceManagement.ClientResourceManager.RegisterScript(Page, ResolveUrl("../ProductShowcase.min.js"));
 
             if (!IsPostBack)
             {
@@ -492,7 +492,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             {
                                 row["ProductAddToCartButtonHasValue"] = true;
                                 row["ProductBuyNowButtonHasValue"] = true;
-                                row["ProductQuantityTextBoxMaxValue"] = availableProductQuantityInventory.ToString();
+                                if (variant.MaxOrderQuantity == null || availableProductQuantityInventory < variant.MaxOrderQuantity) { row["ProductQuantityTextBoxMaxValue"] = availableProductQuantityInventory.ToString(); }
                             }
                             else
                             {
