@@ -318,8 +318,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
                     QuantitySearchDnnNumericTextBox.Text = _ProductVariant.MinOrderQuantity.Value.ToString();
                 }
             }
-            QuantitySearchRangeValidator.MaximumValue = "1000";
-            if (_ProductVariant.MaxOrderQuantity.HasValue) {
+            if (QuantitySearchRangeValidator.MaximumValue == "") {
+                QuantitySearchRangeValidator.MaximumValue = "1000";
+            }
+            if (_ProductVariant.MaxOrderQuantity.HasValue && (!_ProductVariant.Inventory.HasValue || _ProductVariant.MaxOrderQuantity < _ProductVariant.Inventory)) {
                 QuantitySearchRangeValidator.MaximumValue = _ProductVariant.MaxOrderQuantity.Value.ToString();
             }
             // When the minimum equals the maximum, only one quantity is allowed, so the box is
@@ -663,6 +665,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard1 {
                 }
 
             }
+            CheckoutLinkButton.Visible = true;
             return true;
         }
 
