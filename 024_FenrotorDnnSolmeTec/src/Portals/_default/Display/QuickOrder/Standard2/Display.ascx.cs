@@ -318,9 +318,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard2
             }
 
 
-            QuantitySearchRangeValidator.MaximumValue = Global.NumberRange.Integer32Max;
+            if (QuantitySearchRangeValidator.MaximumValue == "")
+            {
+                QuantitySearchRangeValidator.MaximumValue = Global.NumberRange.Integer32Max;
+            }
 
-            if (productVariant.MaxOrderQuantity != null)
+            if (productVariant.MaxOrderQuantity != null && (productVariant.Inventory == null || productVariant.MaxOrderQuantity < productVariant.Inventory))
             {
                 QuantitySearchRangeValidator.MaximumValue = productVariant.MaxOrderQuantity.Value.ToString();
             }
