@@ -256,9 +256,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard3
                 if (QuantitySearchDnnNumericTextBox.Value < productVariant.MinOrderQuantity)
                     QuantitySearchDnnNumericTextBox.Text = productVariant.MinOrderQuantity.Value.ToString ();
             }
-            // When MaxOrderQuantity is null, this fixed value is the upper bound of the range.
-            QuantitySearchRangeValidator.MaximumValue = "214748363";
-            if (productVariant.MaxOrderQuantity != null)
+            // When neither stock nor MaxOrderQuantity limits it, this fixed value is the upper bound of the range.
+            if (QuantitySearchRangeValidator.MaximumValue == "")
+                QuantitySearchRangeValidator.MaximumValue = "214748363";
+            if (productVariant.MaxOrderQuantity != null && (productVariant.Inventory == null || productVariant.MaxOrderQuantity < productVariant.Inventory))
                 QuantitySearchRangeValidator.MaximumValue = productVariant.MaxOrderQuantity.Value.ToString ();
 
             // Equal minimum and maximum mean a fixed quantity, so the box is locked. For example,
