@@ -361,9 +361,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard4
 					QuantitySearchDnnNumericTextBox.Text = productVariant.MinOrderQuantity.Value.ToString();
 				}
 			}
-			// This is Int32.MaxValue, so a variant without a maximum has no practical upper bound.
-			QuantitySearchRangeValidator.MaximumValue = "2147483647";
-			if (productVariant.MaxOrderQuantity != null)
+			// When stock sets no maximum, this is Int32.MaxValue, so a variant without a maximum has no practical upper bound.
+			if (QuantitySearchRangeValidator.MaximumValue == "")
+			{
+				QuantitySearchRangeValidator.MaximumValue = "2147483647";
+			}
+			if (productVariant.MaxOrderQuantity != null && productVariant.MaxOrderQuantity.Value < Int32.Parse(QuantitySearchRangeValidator.MaximumValue))
 			{
 				QuantitySearchRangeValidator.MaximumValue = productVariant.MaxOrderQuantity.Value.ToString();
 			}
