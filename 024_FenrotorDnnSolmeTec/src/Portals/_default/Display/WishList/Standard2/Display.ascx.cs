@@ -181,7 +181,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard2
                 EventLocationLabel.Text += ", " + Server.HtmlEncode(wishList.EventCity);
             }
 
-            PersonalMessageLabel.Text = wishList.PersonalMessage.GetValue();
+            PersonalMessageLabel.Text = Server.HtmlEncode(wishList.PersonalMessage.GetValue());
 
             foreach (WishListDetailView wishListDetailView in wishListDetailViews)
             {
