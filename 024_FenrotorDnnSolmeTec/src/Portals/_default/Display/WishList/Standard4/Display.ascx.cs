@@ -379,7 +379,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard4
                     {
                         dr[Global.DataColumns.ProductVariantIsOnSale] = true;
                         dr[Global.DataColumns.ProductVariantPrice] = (Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value));
-                        dr[Global.DataColumns.ProductVariantRetailPrice] = "<strike>" + dr[Global.DataColumns.ProductVariantPrice] + "</strike>";
+                        dr[Global.DataColumns.ProductVariantRetailPrice] = "<strike>" + (Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice)) + "</strike>";
                     }
                     else
                     {
