@@ -184,12 +184,12 @@ namespace Fenrotor.Dnn.SolmeTec
                 });
 
                 if (dataItem.UserID != null)
-                    e.Row.Cells[3].Text = new UserController().GetUser(base.PortalId, (int)dataItem.UserID).DisplayName;
+                    e.Row.Cells[3].Text = HttpUtility.HtmlEncode(new UserController().GetUser(base.PortalId, (int)dataItem.UserID).DisplayName);
                 else
                     e.Row.Cells[3].Text = String.Empty;
 
-                ((Label)e.Row.FindControl(Constants.ControlNames.TitleLabel)).Text = ContentLocale.GetValue(dataItem.Title);
-                ((Label)e.Row.FindControl(Constants.ControlNames.CommentLabel)).Text = ContentLocale.GetValue(dataItem.Comment);
+                ((Label)e.Row.FindControl(Constants.ControlNames.TitleLabel)).Text = HttpUtility.HtmlEncode(ContentLocale.GetValue(dataItem.Title));
+                ((Label)e.Row.FindControl(Constants.ControlNames.CommentLabel)).Text = HttpUtility.HtmlEncode(ContentLocale.GetValue(dataItem.Comment));
 
                 if (!ModuleSecurity.CanEditControl)
                 {
