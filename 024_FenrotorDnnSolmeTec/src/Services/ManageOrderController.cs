@@ -136,7 +136,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                         }
                         else
                         {
-                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, attachmentFilename, "",
+                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, body, attachmentFilename,
                             "Pdf", "", "", "", "");
                         }
                     }
@@ -155,7 +155,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                         }
                         else
                         {
-                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, attachmentFilename, "",
+                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, body, attachmentFilename,
                             "Pdf", "", "", "", "");
                         }
                     }
@@ -171,7 +171,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                         }
                         else
                         {
-                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, attachmentFilename, "",
+                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, "", subject, body, attachmentFilename,
                             "Pdf", "", "", "", "");
                         }
                     }
@@ -283,6 +283,12 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                 if (salesPaymentData.UserPaymentGUID != null)
                 {
                     userPayment = UserPaymentController.Instance.GetUserPayment(salesPaymentData.UserPaymentGUID.Value);
+
+                    if (userPayment == null || userPayment.PortalID != PortalSettings.PortalId || userPayment.UserID != UserInfo.UserID)
+                    {
+                        ModelState.AddModelError("InvalidUser.ErrorMessage.Key", Localization.GetString("InvalidUser.ErrorMessage.Value", ControlUtilies.GetPortalTemplatesSpecificResourceFile(this, "ViewOrder.ascx")));
+                        return BadRequest(ModelState);
+                    }
 
                     salesPayment = new SalesPayment();
                     salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -677,7 +683,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                     string[] transactionUrlParameters2 = { "XmlTransactionStatus=Failure", "salesOrderGUID=" + salesOrderSet.SalesOrder.SalesOrderGUID.ToString() };
                     string cancelUrl = new Uri(this.Request.RequestUri, Globals.NavigateURL(this.PortalSettings.ActiveTab.TabID, "", transactionUrlParameters2)).ToString();
 
-                    string tabUrl = salesPayment != null ? new Uri(this.Request.RequestUri, System.Web.VirtualPathUtility.ToAbsolute("~/DesktopModules/FenrotorDnnSolmeTec/Payment.aspx?portalID=" + this.PortalSettings.PortalId + "&salesPaymentGUID=" + System.Web.HttpUtility.UrlEncode(salesPayment.PaymentGateway))).ToString() : null;
+                    string tabUrl = salesPayment != null ? new Uri(this.Request.RequestUri, System.Web.VirtualPathUtility.ToAbsolute("~/DesktopModules/FenrotorDnnSolmeTec/Payment.aspx?portalID=" + this.PortalSettings.PortalId + "&salesPaymentGUID=" + System.Web.HttpUtility.UrlEncode(salesPayment.SalesPaymentGUID.ToString()))).ToString() : null;
 
                     if (CartController.Instance.ProcessManageOrderPayment(salesOrderSet, salesPayments, user, this.PortalSettings.PortalId, returnUrl, cancelUrl, tabUrl, salesOrderSetData.PaymentReturnAction == "Continue"))
                     {
@@ -812,7 +818,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(from, to, cc, subject, attachmentFilename, "",
+                                        DotNetNuke.Services.Mail.Mail.SendMail(from, to, cc, subject, body, attachmentFilename,
                                         "Pdf", "", "", "", "");
                                     }
                                 }
