@@ -405,7 +405,10 @@ namespace Fenrotor.Dnn.SolmeTec
 
         if (operationMode == OperationMode.Online && this.Seller == null)
         {
-          controls.Add("Integration/Left/Api/Detail.ascx");
+          if (this.UserInfo.IsSuperUser || this.UserInfo.IsInRole(this.PortalSettings.AdministratorRoleName))
+          {
+            controls.Add("Integration/Left/Api/Detail.ascx");
+          }
           siteMenu.Items.Add(new DnnMenuItem("Payments") { Value = "Site/Left/Payment/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Site/Left/Payment/Index.ascx") });
           siteMenu.Items.Add(new DnnMenuItem("Price Lists") { Value = "Site/Left/PriceList/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Site/Left/PriceList/Index.ascx") });
 
