@@ -40,9 +40,9 @@ namespace Fenrotor.Dnn.SolmeTec
                     // The variant name is appended only when its localized value is non-empty,
                     // e.g. "Book - PDF" or just "Book".
                     row["Name"] = ContentLocale.GetValue(product.Name) + (string.IsNullOrEmpty(ContentLocale.GetValue(productVariant.Name)) ? string.Empty : " - " + ContentLocale.GetValue(productVariant.Name));
-                    // A value starting with "fileid=" (any case) is used as is; any other value is
-                    // wrapped by Globals.LinkClick for the active tab, with module id -1.
-                    row["Download"] = productVariant.DownloadFile.ToLower().IndexOf("fileid=") == 0 ? productVariant.DownloadFile : Globals.LinkClick(productVariant.DownloadFile, PortalSettings.ActiveTab.TabID, -1);
+                    // The stored value, a "fileid=" reference or a file name, is resolved by
+                    // Globals.LinkClick for the active tab, with module id -1.
+                    row["Download"] = Globals.LinkClick(productVariant.DownloadFile, PortalSettings.ActiveTab.TabID, -1);
                     productDownloadTable.Rows.Add(row);
                 }
 
