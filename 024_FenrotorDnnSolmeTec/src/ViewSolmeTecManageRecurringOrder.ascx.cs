@@ -626,7 +626,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
                 recurringSalesOrderController.Update(recurringSalesOrder);
 
-                if (((LinkButton)sender).CommandArgument == "Done" && !string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.ReturnUrl]))
+                if (((LinkButton)sender).CommandArgument == "Done" && !string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.ReturnUrl]) && IsLocalUrl(Request.QueryString[Global.QueryStringKeys.ReturnUrl]))
                 {
                     Response.Redirect(Request.QueryString[Global.QueryStringKeys.ReturnUrl], false);
                 }
@@ -642,6 +642,20 @@ namespace Fenrotor.Dnn.SolmeTec
                 Exceptions.ProcessModuleLoadException(ex.Message, this, ex, false);
                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, ex.Message, DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
             }
+        }
+
+        private bool IsLocalUrl(string url)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri))
+            {
+                return false;
+            }
+            if (!uri.IsAbsoluteUri)
+            {
+                return !url.StartsWith("//") && !url.StartsWith("/\\") && !url.StartsWith("\\");
+            }
+            return (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && string.Equals(uri.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         protected void ShippingCountryDropDownList_SelectedIndexChanged(object sender, EventArgs e)
