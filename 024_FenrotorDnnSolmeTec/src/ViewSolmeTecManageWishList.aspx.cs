@@ -750,7 +750,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                         dataRow["AddToCartRadioVisible"] = true;
                                         dataRow["AddToCartVisible"] = true;
                                     }
-                                    dataRow["OrderQuantityDefaultValue"] = variantInventory.Value.ToString();
+                                    dataRow["OrderQuantityDefaultValue"] = variantDefaultQuantity.ToString();
                                 }
                                 else
                                 {
@@ -831,6 +831,12 @@ namespace Fenrotor.Dnn.SolmeTec
                     ReloadDetailGrid();
                 }
 
+                private bool IsLocalUrl(string url)
+                {
+                    Uri uri;
+                    return Uri.TryCreate(Request.Url, url, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && String.Equals(uri.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase);
+                }
+
                 protected void SaveLinkButton_Click(object sender, EventArgs e)
                 {
                     if (Page.IsValid)
@@ -869,7 +875,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                         WishListDetail wishListDetail = wishListDetails.Where(w => w.WishListDetailID == wishListDetailID).FirstOrDefault();
                                         if (wishListDetail != null)
                                         {
-                                            if (wishListDetail.DesiredQuantity != desiredQuantityTextBox.Value || desiredQuantityTextBox.Value == null)
+                                            if (desiredQuantityTextBox.Value != null && wishListDetail.DesiredQuantity != desiredQuantityTextBox.Value)
                                             {
                                                 wishListDetail.DesiredQuantity = (int)desiredQuantityTextBox.Value;
                                                 wishListDetailController.Update(wishListDetail);
@@ -879,7 +885,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                 }
                             }
 
-                            if (((LinkButton)sender).CommandArgument == Global.PageActions.Edit && !String.IsNullOrEmpty(this.Request.QueryString[Global.QueryStringKeys.ReturnUrl])) Response.Redirect(this.Request.QueryString[Global.QueryStringKeys.ReturnUrl], false);
+                            if (((LinkButton)sender).CommandArgument == Global.PageActions.Edit && !String.IsNullOrEmpty(this.Request.QueryString[Global.QueryStringKeys.ReturnUrl]) && IsLocalUrl(this.Request.QueryString[Global.QueryStringKeys.ReturnUrl])) Response.Redirect(this.Request.QueryString[Global.QueryStringKeys.ReturnUrl], false);
                             else
                             {
                                 Response.SetCookie(new HttpCookie(Global.CookieKeys.MessageSuccess, Localization.GetString(Global.LocalizedStrings.Message_SavedSuccess, Global.FilePaths.LocalSharedResourceFile)));
