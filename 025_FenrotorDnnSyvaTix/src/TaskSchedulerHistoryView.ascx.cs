@@ -78,14 +78,19 @@ namespace Fenrotor.Dnn.SyvaTix
         {
             if (!this.moduleSecurity.CanEditTask)
             {
-                // Hiding the button only affects rendering; the click handler itself checks no
-                // permission.
+                // Hiding the button only affects rendering; the click handler checks the
+                // permission itself.
                 this.DeleteAllLinkButton.Visible = false;
             }
         }
 
         protected void DeleteAllLinkButton_Click(object sender, EventArgs e)
         {
+            if (!this.moduleSecurity.CanEditTask)
+            {
+                return;
+            }
+
             try
             {
                 // This purges history for all schedules, not just the one in the query string, so
