@@ -133,8 +133,12 @@ namespace Fenrotor.Dnn.ZenvaRel {
         }
 
         protected void CancelLinkButton_Click(object sender, EventArgs e) {
-            if (!string.IsNullOrEmpty(Request.QueryString["referer"])) {
-                Response.Redirect(Request.QueryString["referer"], false);
+            string referer = Request.QueryString["referer"];
+            Uri refererUri;
+            if (!string.IsNullOrEmpty(referer) && Uri.TryCreate(Request.Url, referer, out refererUri)
+                && (refererUri.Scheme == Uri.UriSchemeHttp || refererUri.Scheme == Uri.UriSchemeHttps)
+                && string.Equals(refererUri.Host, Request.Url.Host, StringComparison.OrdinalIgnoreCase)) {
+                Response.Redirect(refererUri.AbsoluteUri, false);
             }
             else {
                 Response.Redirect(DotNetNuke.Common.Globals.NavigateURL(), false);
