@@ -49,9 +49,10 @@ namespace Fenrotor.Dnn.ZenvaRel
             {
                 int? currentTopicID = null;
                 // The topic ID comes in its optimized query form and is parsed back to an int; a
-                // value that parses to a non-number makes int.Parse throw.
-                if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[WikiParameters.TopicIdQueryStringParameterName])))
-                    currentTopicID = int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[WikiParameters.TopicIdQueryStringParameterName]));
+                // value that parses to a non-number is ignored.
+                int parsedTopicID;
+                if (int.TryParse(Util.ParseOptimizedQueryValue(Request.QueryString[WikiParameters.TopicIdQueryStringParameterName]), out parsedTopicID))
+                    currentTopicID = parsedTopicID;
 
                 // The cached list is already sorted, so each level of the tree keeps the stored
                 // display order without sorting here.
