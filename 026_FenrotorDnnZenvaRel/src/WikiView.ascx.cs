@@ -224,7 +224,7 @@ namespace Fenrotor.Dnn.ZenvaRel
 
                             WikiTokenReplace topicTokenReplace = new WikiTokenReplace();
 
-                            if (Global.HasViewTopicAccess(this.ModuleId, this.TopicID, this.UserInfo))
+                            if (Global.HasViewTopicAccess(this.ModuleId, this.topic.TopicID, this.UserInfo))
                             {
                                 topicTokenReplace.AccessingUser = UserController.Instance.GetCurrentUserInfo();
                                 topicTokenReplace.DebugMessages = this.PortalSettings.UserMode != DotNetNuke.Entities.Portals.PortalSettings.Mode.View;
@@ -693,7 +693,7 @@ namespace Fenrotor.Dnn.ZenvaRel
                         ModuleAction deleteAction = new ModuleAction(this.GetNextActionID());
                         deleteAction.Title = "Delete Topic";
                         deleteAction.CommandName = "DELETE";
-                        deleteAction.CommandArgument = this.TopicID.ToString();
+                        deleteAction.CommandArgument = this.topic.TopicID.ToString();
                         deleteAction.Icon = "edit_delete.gif";
                         deleteAction.UseActionEvent = true;
                         deleteAction.Secure = SecurityAccessLevel.Edit;
