@@ -98,7 +98,7 @@ namespace Fenrotor.Gateway.Klarna
                         unit_price = Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity,
                         total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100)
                     })
-                    .Union(new[] {
+                    .Concat(new[] {
                         new {
                             // Handling is always sent as one extra line, even when its amount is
                             // zero.
@@ -107,7 +107,7 @@ namespace Fenrotor.Gateway.Klarna
                             unit_price = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
                             total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100)
                         }
-                    }).Union(new[]{
+                    }).Concat(new[]{
                         new {
                             // Shipping is always sent as one extra line, even when its amount is
                             // zero.
@@ -182,7 +182,8 @@ namespace Fenrotor.Gateway.Klarna
                     var objError = JsonConvert.DeserializeAnonymousType(message, def);
                     // The first entry of error_messages is preferred. If that list is absent or
                     // empty, error_code is used instead.
-                    response.Message = objError.error_messages != null && objError.error_messages.Length > 0 ? objError.error_messages[0] : objError.error_code;
+                    if (objError != null)
+                        response.Message = objError.error_messages != null && objError.error_messages.Length > 0 ? objError.error_messages[0] : objError.error_code;
 
                     // The provider's error body is kept the same way as a successful reply.
                     var detailedResponse = new XElement("object", message);
@@ -250,14 +251,14 @@ namespace Fenrotor.Gateway.Klarna
                         unit_price = Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity,
                         total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100)
                     })
-                    .Union(new[] {
+                    .Concat(new[] {
                         new {
                             name = "Pakningskostnad",
                             quantity = 1,
                             unit_price = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
                             total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100)
                         }
-                    }).Union(new[]{
+                    }).Concat(new[]{
                         new {
                             name = "Forsendelse",
                             quantity = 1,
@@ -299,7 +300,8 @@ namespace Fenrotor.Gateway.Klarna
                     response.ResponseCode = ResponseCodeType.Declined;
                     var def = new { error_code = "", error_message = "", error_messages = new[] { "" } };
                     var objError = JsonConvert.DeserializeAnonymousType(message, def);
-                    response.Message = objError.error_messages != null && objError.error_messages.Length > 0 ? objError.error_messages[0] : objError.error_code;
+                    if (objError != null)
+                        response.Message = objError.error_messages != null && objError.error_messages.Length > 0 ? objError.error_messages[0] : objError.error_code;
 
                     var detailedResponse = new XElement("object", message);
                     response.DetailedResponse = detailedResponse.ToString();
