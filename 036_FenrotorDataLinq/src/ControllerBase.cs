@@ -251,6 +251,11 @@ namespace Fenrotor.Data.Linq
                 sql += @" WHERE PageSort.RowNumber >= 1 + " + startRowIndex.ToString();
             }
 
+            if (subSortExpression != "")
+            {
+                sql += @" ORDER BY PageSort.RowNumber";
+            }
+
             return currentDataContext.ExecuteQuery<T>(sql, parameters);
         }
 
