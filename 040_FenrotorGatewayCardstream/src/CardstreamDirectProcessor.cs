@@ -124,18 +124,16 @@ namespace Fenrotor.Gateway.Cardstream
             var addressMatch = nvc["addressCheck"];
             var postcodeMatch = nvc["postcodeCheck"];
 
-            // The branches are tested in order and the first match wins. Because "NOT CHECKED" on
-            // either field is caught by the two branches above, the NoMatch branch cannot be
-            // reached.
+            // The branches are tested in order and the first match wins.
             if (addressMatch == "ALL MATCH" && postcodeMatch == "ALL MATCH")
             {
                 pResponse.AvsResponseCode = AvsResponseCodeType.Match;
             }
-            else if (addressMatch == "NOT CHECKED")
+            else if (addressMatch == "ALL MATCH")
             {
                 pResponse.AvsResponseCode = AvsResponseCodeType.StreetMatch;
             }
-            else if (postcodeMatch == "NOT CHECKED")
+            else if (postcodeMatch == "ALL MATCH")
             {
                 pResponse.AvsResponseCode = AvsResponseCodeType.PostalCodeMatch;
             }
