@@ -34,7 +34,7 @@ namespace Fenrotor.Gateway.CustomHosted
             this.requestMethod = requestMethod;
             base.Timeout = timeout;
 
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         public override NotificationResponse Notification(NotificationRequest request)
@@ -174,7 +174,7 @@ namespace Fenrotor.Gateway.CustomHosted
                 {
                     var values = HttpUtility.ParseQueryString(result);
 
-                    if (values["result"] == "Success")
+                    if (values["status"] == "Success")
                     {
                         response.ResponseCode = ResponseCodeType.Approved;
                         response.PaymentRedirectUrl = values["redirect_url"];
