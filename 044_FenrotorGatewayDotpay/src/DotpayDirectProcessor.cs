@@ -33,8 +33,7 @@ namespace Fenrotor.Gateway.Dotpay
             this.accountID = accountID;
             this.pin = pin;
             base.Timeout = timeout;
-            System.Net.ServicePointManager.SecurityProtocol = (System.Net.SecurityProtocolType.Ssl3
-                                                               | System.Net.SecurityProtocolType.Tls
+            System.Net.ServicePointManager.SecurityProtocol = (System.Net.SecurityProtocolType.Tls
                                                                | System.Net.SecurityProtocolType.Tls11
                                                                | System.Net.SecurityProtocolType.Tls12);
         }
@@ -47,7 +46,7 @@ namespace Fenrotor.Gateway.Dotpay
                 throw new System.InvalidOperationException("Received notification with invalid checksum.");
             }
             string value = request.SourceHttpContext.Request.Form["t_status"];
-            if (value == "2" || value == "3")
+            if (value == "2")
             {
                 notificationResponse.ResponseCode = ResponseCodeType.Approved;
             }
@@ -97,7 +96,7 @@ namespace Fenrotor.Gateway.Dotpay
             text3 = text3 + "<input type=\"hidden\" name=\"id\" value=\"" + System.Web.HttpUtility.HtmlEncode(this.accountID) + "\"/>";
             text3 = text3 + "<input type=\"hidden\" name=\"amount\" value=\"" + text + "\"/>";
             text3 = text3 + "<input type=\"hidden\" name=\"currency\" value=\"" + iSOCurrencySymbol + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"lang\" value=\"" + request.UICultureCode.Substring(0, request.UICultureCode.IndexOf("-")) + "\"/>";
+            text3 = text3 + "<input type=\"hidden\" name=\"lang\" value=\"" + (request.UICultureCode.IndexOf("-") < 0 ? request.UICultureCode : request.UICultureCode.Substring(0, request.UICultureCode.IndexOf("-"))) + "\"/>";
             if (!string.IsNullOrEmpty(request.Description))
             {
                 string s = request.Description.Replace("<", "").Replace(">", "");
