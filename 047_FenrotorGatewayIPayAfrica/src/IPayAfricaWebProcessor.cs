@@ -106,7 +106,7 @@ namespace Fenrotor.Gateway.IPayAfrica
                 string amount = request.SourceHttpContext.Request.QueryString["amt"];
                 string currency = request.SourceHttpContext.Request.QueryString["currency"];
                 string hsh = request.SourceHttpContext.Request.QueryString["hsh"];
-                string ipay_txn_code = NetUtil.HttpWebGet("https://www.ipayafrica.com/api/transact/v3?vendor=" + this.vendorID + "&status=" + status + "&id=" + orderid + "&ivm=" + invoice_id + "&mc=" + mc_gross + "&amt=" + amount + "&currency=" + currency + "&hsh=" + hsh, this.Timeout);
+                string ipay_txn_code = NetUtil.HttpWebGet("https://www.ipayafrica.com/api/transact/v3?vendor=" + HttpUtility.UrlEncode(this.vendorID) + "&status=" + HttpUtility.UrlEncode(status) + "&id=" + HttpUtility.UrlEncode(orderid) + "&ivm=" + HttpUtility.UrlEncode(invoice_id) + "&mc=" + HttpUtility.UrlEncode(mc_gross) + "&amt=" + HttpUtility.UrlEncode(amount) + "&currency=" + HttpUtility.UrlEncode(currency) + "&hsh=" + HttpUtility.UrlEncode(hsh), this.Timeout);
                 if (ipay_txn_code == "aei7p7y")
                     response.ResponseCode = ResponseCodeType.Approved;
                 else
