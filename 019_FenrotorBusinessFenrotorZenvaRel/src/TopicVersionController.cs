@@ -63,12 +63,11 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
         }
 
         /// <summary>
-        /// Counts the rows of the requested page, not the topic's total; e.g. 25 versions with
-        /// startRowIndex 20 and maximumRows 10 gives 5.
+        /// Counts every version of the topic; the paging arguments do not limit the count.
         /// </summary>
         public int GetCount(string sortExpression, int maximumRows, int startRowIndex, int topicID)
         {
-            return this.GetAll(sortExpression, maximumRows, startRowIndex, topicID).Count();
+            return this.GetAll(sortExpression, 0, 0, topicID).Count();
         }
 
         /// <summary>
