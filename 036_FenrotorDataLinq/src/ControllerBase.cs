@@ -63,7 +63,7 @@ namespace Fenrotor.Data.Linq
 
         public int GetCount(string sortExpression, int maximumRows, int startRowIndex)
         {
-            return GetAll(sortExpression, maximumRows, startRowIndex).Count();
+            return GetAll().Count();
         }
 
         public IQueryable<T> GetAll()
