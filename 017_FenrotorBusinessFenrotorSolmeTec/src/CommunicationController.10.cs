@@ -25,8 +25,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 c.azz = this;
                 c.sod = sod;
                 // Booking dates are taken as UTC whatever Kind they were loaded with, then shown
-                // in the portal's time zone from a portal setting, or the server's local standard
-                // zone name if the setting is absent. FindSystemTimeZoneById throws when the
+                // in the portal's time zone from a portal setting, or the server's local
+                // zone id if the setting is absent. FindSystemTimeZoneById throws when the
                 // stored id is not a zone known to the machine, so a bad setting fails the whole
                 // line, not just the date. Example: a stored 14:00 with a zone two hours ahead of
                 // UTC is written as 16:00 in the shown format string. A missing date gives null
@@ -37,8 +37,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
             (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518672), (object) c.sod.Amount),
             (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518688), (object) c.sod.AmountWithTax),
-            (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518718), (object) (c.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518754), this.azt.portalID, TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518774)) : (string) null)),
-            (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518780), (object) (c.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518814), this.azt.portalID, TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518834)) : (string) null)),
+            (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518718), (object) (c.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518754), this.azt.portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518774)) : (string) null)),
+            (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518780), (object) (c.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518814), this.azt.portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518834)) : (string) null)),
             (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518840), (object) c.sod.CombinedAmount),
             (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518872), (object) c.sod.CombinedAmountWithTax),
             (object) new XElement((XName) eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(518918), (object) c.sod.CombinedPrice),
