@@ -30,7 +30,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				// Booking start and stop dates are first marked as UTC with SpecifyKind. Without
 				// this, ConvertTime would read an Unspecified value as server local time and shift
 				// it twice. They are then converted to the time zone id held in the portal
-				// setting, falling back to the server's local standard zone name.
+				// setting, falling back to the server's local zone id.
 				// FindSystemTimeZoneById throws when the id is not a known system zone, so a bad
 				// setting fails the whole element, not just the date.
 				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526048),
@@ -39,13 +39,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526130),
 						sod.BookingStartDate.HasValue
 							? TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc),
-								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526166), bam.portalID, TimeZoneInfo.Local.StandardName)))
+								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526166), bam.portalID, TimeZoneInfo.Local.Id)))
 								.ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526186))
 							: null),
 					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526192),
 						sod.BookingStopDate.HasValue
 							? TimeZoneInfo.ConvertTime((DateTimeOffset)DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc),
-								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526226), bam.portalID, TimeZoneInfo.Local.StandardName)))
+								TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526226), bam.portalID, TimeZoneInfo.Local.Id)))
 								.ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526246))
 							: null),
 					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(526252), sod.CombinedAmount),
