@@ -183,8 +183,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             internal XElement bau(SalesPayment sp)
             {
                 // PaymentDate is treated as UTC whatever its stored Kind, then shifted into the
-                // portal's time zone setting, falling back to the server's local standard zone
-                // name when the portal has none. If the setting holds an id unknown to the
+                // portal's time zone setting, falling back to the server's local zone
+                // id when the portal has none. If the setting holds an id unknown to the
                 // machine, FindSystemTimeZoneById throws and no element is produced.
                 return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529098), new object[]
                 {
@@ -192,7 +192,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529142), sp.CreditCardHint),
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529174), CurrencyController.Instance.FormatCurrency(salesOrder.CurrencyCultureCode, salesOrder.ExchangeRate, portalID, sp.Amount)),
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529208), sp.PaymentGateway),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529240), TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sp.PaymentDate, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529266), portalID, TimeZoneInfo.Local.StandardName))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529286))),
+                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529240), TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sp.PaymentDate, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529266), portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529286))),
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529292), sp.PaymentHint),
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529318), sp.PaymentGatewayResponseCode),
                     new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529346), sp.PaymentMethod),
