@@ -239,16 +239,18 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 
 			if (portalLoaded == null)
 			{
-				if (!syncLocks.ContainsKey(moduleID))
+				object syncLock;
+				lock (syncLocks)
 				{
-					syncLocks[moduleID] = new object();
+					if (!syncLocks.TryGetValue(moduleID, out syncLock))
+						syncLocks[moduleID] = syncLock = new object();
 				}
 
 #pragma warning disable 0618
 				// Waits at most Global.LockTimeout. On timeout nothing is loaded and the flag
 				// stays unset, so GetCachedTopics falls back to whatever single-topic entries
 				// already exist.
-				if (Monitor.TryEnter(syncLocks[moduleID], Global.LockTimeout))
+				if (Monitor.TryEnter(syncLock, Global.LockTimeout))
 #pragma warning restore 0618
 				{
 					try
@@ -274,7 +276,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 					}
 					finally
 					{
-						Monitor.Exit(syncLocks[moduleID]);
+						Monitor.Exit(syncLock);
 					}
 				}
 			}
