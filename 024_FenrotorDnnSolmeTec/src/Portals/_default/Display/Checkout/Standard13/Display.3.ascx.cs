@@ -306,8 +306,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 
                             if (salesPayment.PaymentMethod == 3 && !string.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
-                                CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                CreditCardNumberTextBox.Text = string.Empty;
+                                CreditCardVerificationNumberTextBox.Text = string.Empty;
 
                                 ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                                 ExpirationYearTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
