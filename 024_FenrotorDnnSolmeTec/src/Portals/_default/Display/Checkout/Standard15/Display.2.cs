@@ -291,8 +291,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard15
 
                             if (salesPayment.PaymentMethod == (int)PaymentMethod.CreditCard && !String.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
-                                this.CreditCardNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                this.CreditCardVerificationNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                this.CreditCardNumberTextBox.Text = String.Empty;
+                                this.CreditCardVerificationNumberTextBox.Text = String.Empty;
                                 this.ExpirationMonthDropDownList.SelectedValue = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                                 this.ExpirationYearTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
                             }
