@@ -307,7 +307,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
                     else if (Request.QueryString[Global.QueryStringKeys.PaymentReturnAction] == "success")
                     {
                         // Check if transaction token is valid, otherwise this is a duplicate transaction
-                        if (Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "-place-" + PortalId))
+                        if (!string.IsNullOrEmpty(Request.QueryString[Global.QueryStringKeys.TransactionToken]) && Request.QueryString[Global.QueryStringKeys.TransactionToken] == (string)SessionStore.GetValue(Global.SessionKeys.TransactionToken + "-place-" + PortalId))
                         {
                             // Invalidate token
                             SessionStore.SetValue(Global.SessionKeys.TransactionToken + "-place-" + PortalId, null);
