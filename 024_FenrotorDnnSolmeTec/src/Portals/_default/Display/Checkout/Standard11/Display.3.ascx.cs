@@ -350,6 +350,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 					{
 
 						List<Right> rights = new List<Right>();
+						List<Right> assignedRights = new List<Right>();
 						RightController rightController = new RightController();
 
 						foreach (SalesOrderDetail salesOrderDetail in salesOrder.SalesOrderDetails)
@@ -379,17 +380,18 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
 										rightController.Update(rights[k]);
 
 									}
+									assignedRights.AddRange(rights);
 								}
 							}
 						}
 
 						try
 						{
-							if (rights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
+							if (assignedRights.Count > 0 && Configuration.CommunicationRightReceiptEmailActive)
 							{
 								foreach (SalesOrder so in salesOrder.SalesOrders)
 								{
-									List<Right> rightReceiptRights = rights.Where(p => so.SalesOrderDetails.Any(d => d.SalesOrderDetailID == p.SalesOrderDetailID)).ToList();
+									List<Right> rightReceiptRights = assignedRights.Where(p => so.SalesOrderDetails.Any(d => d.SalesOrderDetailID == p.SalesOrderDetailID)).ToList();
 									if (rightReceiptRights.Count > 0)
 									{
 
