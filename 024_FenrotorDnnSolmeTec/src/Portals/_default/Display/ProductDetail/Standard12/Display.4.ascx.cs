@@ -312,7 +312,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     productVariantIDs.RemoveAt(0);
                 }
             }
-            else
+            else if (!include)
             {
                 productVariantIDs.Remove(productVariantID);
             }

@@ -267,7 +267,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     productComparisonList.RemoveAt(0);
                 }
             }
-            else
+            else if (!include)
             {
                 productComparisonList.Remove(productVariantID);
             }
