@@ -395,10 +395,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
 
             int quantity = productVariant.DefaultQuantity;
-            // An untracked stock level, or a DoNotSellAfterReachingInventoryMinimum setting, keeps
-            // ordering open at any quantity. No upper bound is set on the quantity validator in
-            // this branch.
-            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == InventoryEmptyBehavior.DoNotSellAfterReachingInventoryMinimum)
+            // An untracked stock level, or any setting but DoNotSellAfterReachingInventoryMinimum,
+            // keeps ordering open at any quantity. No upper bound is set on the quantity validator
+            // in this branch.
+            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior != InventoryEmptyBehavior.DoNotSellAfterReachingInventoryMinimum)
             {
                 // Physical products get the cart and buy-now buttons. Any other sales type gets
                 // the quote buttons instead.
