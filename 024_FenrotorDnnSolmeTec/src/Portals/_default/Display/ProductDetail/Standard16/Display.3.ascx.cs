@@ -71,7 +71,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						// browser, without a postback.
 						row["OnClick"] = "javascript:$('#" + DisplayGalleryHyperLink.ClientID + "').attr('href', '" + dnUrl + "');" +
 												"$('#" + DisplayGalleryHyperLink.ClientID + " img').attr('src', '" + dnUrl + "');" +
-												"$('#" + DisplayGalleryHyperLink.ClientID + " img').attr('alt', '" + ContentLocale.GetValue(gal.AlternateText) + "');" +
+												"$('#" + DisplayGalleryHyperLink.ClientID + " img').attr('alt', '" + HttpUtility.JavaScriptStringEncode(ContentLocale.GetValue(gal.AlternateText)) + "');" +
 												"$('#" + DisplayGalleryHyperLink.ClientID + "').unbind('click');";
 
 						// try to find a matching, corresponding, detailed gallery
@@ -120,7 +120,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 										 Global.QueryStringKeys.CacheLevel + "=" + 1 + "&" +
 										 Global.QueryStringKeys.PortalID + "=" + PortalId + "&" +
 										 Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(ContentLocale.GetValue(gal.MediaFile));
-						row["OnClick"] = "javascript:$('#" + DetailedGalleryImage.ClientID + "').attr('src', '" + imgpath + "');$('#" + DetailedGalleryImage.ClientID + "').attr('alt', '" + ContentLocale.GetValue(gal.AlternateText) + "');$('#" + DetailedGalleryImage.ClientID + "').attr('title', '" + ContentLocale.GetValue(gal.AlternateText) + "');";
+						row["OnClick"] = "javascript:$('#" + DetailedGalleryImage.ClientID + "').attr('src', '" + imgpath + "');$('#" + DetailedGalleryImage.ClientID + "').attr('alt', '" + HttpUtility.JavaScriptStringEncode(ContentLocale.GetValue(gal.AlternateText)) + "');$('#" + DetailedGalleryImage.ClientID + "').attr('title', '" + HttpUtility.JavaScriptStringEncode(ContentLocale.GetValue(gal.AlternateText)) + "');";
 						row["AlternateText"] = ContentLocale.GetValue(gal.AlternateText);
 
 						detailedTable.Rows.Add(row);

@@ -72,7 +72,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // Clicking a tile calls a client function with the main link's client ID,
                         // the thumbnail URL and the alternate text. The function receives these
                         // values in that order.
-                        dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DisplayGalleryHyperLink.ClientID + "' ,'" + fileDisplayImageName + "' ,'" + Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.AlternateText) + "')";
+                        dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DisplayGalleryHyperLink.ClientID + "' ,'" + fileDisplayImageName + "' ,'" + HttpUtility.JavaScriptStringEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(displayGallery.AlternateText)) + "')";
 
                         Fenrotor.Business.Fenrotor.SolmeTec.Gallery detailedGallery = detailedGalleries.Where(x => x.Featured).FirstOrDefault();
                         if (detailedGallery != null)
@@ -107,7 +107,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         DataRow dr = dt.NewRow();
                         string fileDetailedImageName = ResolveUrl(PortalsDefault + base.PortalId + ImagesPath + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
                         dr["DisplayGalleryImageUrl"] = ResolveUrl(PortalsDefault + base.PortalId + DisplayHandlerPath) + "?" + Global.QueryStringKeys.Width + "=" + Configuration.GalleryProductsTileWidth + "&amp;" + Global.QueryStringKeys.CacheLevel + "=" + ((int)CacheLevel.Menu) + "&amp;" + Global.QueryStringKeys.PortalID + "=" + base.PortalId + "&amp;" + Global.QueryStringKeys.MediaFile + "=" + HttpUtility.UrlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.MediaFile));
-                        dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DetailedGalleryImage.ClientID + "' ,'" + fileDetailedImageName + "' ,'" + Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText) + "')";
+                        dr["DisplayGalleryHyperLinkNavigateUrl"] = "javascript:mpuacse8mj2yiefdhs8c('" + DetailedGalleryImage.ClientID + "' ,'" + fileDetailedImageName + "' ,'" + HttpUtility.JavaScriptStringEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText)) + "')";
              
                         dr["DisplayGalleryImageAlternateText"] = Fenrotor.Data.Dnn.ContentLocale.GetValue(detailedGallery.AlternateText);
 
