@@ -78,12 +78,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             if (!String.IsNullOrEmpty(manufacturerID))
             {
                 var manufacturer = new ManufacturerController().GetManufacturer(int.Parse(manufacturerID));
-                AddBreadCrumb(1000000, productListTabID, Global.QueryStringKeys.ManufacturerID, manufacturer.ManufacturerID, manufacturer.Name, manufacturer.PageTitle, manufacturer.UrlName);
+                if (manufacturer != null)
+                    AddBreadCrumb(1000000, productListTabID, Global.QueryStringKeys.ManufacturerID, manufacturer.ManufacturerID, manufacturer.Name, manufacturer.PageTitle, manufacturer.UrlName);
             }
             else if (!String.IsNullOrEmpty(distributorID))
             {
                 var distributor = new DistributorController().GetDistributor(int.Parse(distributorID));
-                AddBreadCrumb(1000000, productListTabID, Global.QueryStringKeys.DistributorID, distributor.DistributorID, distributor.Name, distributor.PageTitle, distributor.UrlName);
+                if (distributor != null)
+                    AddBreadCrumb(1000000, productListTabID, Global.QueryStringKeys.DistributorID, distributor.DistributorID, distributor.Name, distributor.PageTitle, distributor.UrlName);
             }
             else
             {

@@ -140,10 +140,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 if (!String.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
                 {
                     ManufacturerController manufacturerController = new ManufacturerController();
-                    // The returned manufacturer is dereferenced without a check. An ID that
-                    // resolves to no manufacturer fails on the next lines rather than skipping the
-                    // crumb.
                     manufacturer = manufacturerController.GetManufacturer(Int32.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
+                    if (manufacturer == null)
+                    {
+                        SummaryLabel.Text = Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile);
+                        SummaryLabel.Visible = true;
+                        ProductDetailPanel.Visible = false;
+                        return;
+                    }
 
                     TabInfo breadCrumb = new TabInfo();
                     breadCrumb.TabID = 1000000;
@@ -156,6 +160,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     DistributorController distributorController = new DistributorController();
                     distributor = distributorController.GetDistributor(Int32.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])));
+                    if (distributor == null)
+                    {
+                        SummaryLabel.Text = Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile);
+                        SummaryLabel.Visible = true;
+                        ProductDetailPanel.Visible = false;
+                        return;
+                    }
 
                     TabInfo breadCrumb = new TabInfo();
                     breadCrumb.TabID = 1000000;
@@ -168,6 +179,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     CategoryController categoryController = new CategoryController();
                     category = categoryController.GetCategory(Int32.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
+                    if (category == null)
+                    {
+                        SummaryLabel.Text = Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile);
+                        SummaryLabel.Visible = true;
+                        ProductDetailPanel.Visible = false;
+                        return;
+                    }
 
                     List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
                     // Puts the category itself at index 0 so the reverse loop adds the outermost

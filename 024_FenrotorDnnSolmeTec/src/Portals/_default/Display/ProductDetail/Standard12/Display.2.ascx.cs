@@ -141,6 +141,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         var manufacturerController = new ManufacturerController();
                         manufacturer = manufacturerController.GetManufacturer(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])));
+                        if (manufacturer == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(
+                                Skin.GetModuleMessageControl(
+                                    null,
+                                    Localization.GetString(key: Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, resourceFileRoot: Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile),
+                                    ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         var tab = new TabInfo();
                         // A synthetic tab ID for a breadcrumb entry that is not a real page. Its
@@ -157,6 +167,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         var distributorController = new DistributorController();
                         distributor = distributorController.GetDistributor(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])));
+                        if (distributor == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(
+                                Skin.GetModuleMessageControl(
+                                    null,
+                                    Localization.GetString(key: Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, resourceFileRoot: Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile),
+                                    ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         var tab = new TabInfo();
                         tab.TabID = 1000000;
@@ -170,6 +190,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         var categoryController = new CategoryController();
                         category = categoryController.GetCategory(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])));
+                        if (category == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(
+                                Skin.GetModuleMessageControl(
+                                    null,
+                                    Localization.GetString(key: Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, resourceFileRoot: Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile),
+                                    ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         // Index 0 becomes the category itself, followed by its ancestors as
                         // returned. Walking from the end adds the last-returned entry first, so

@@ -92,9 +92,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				if (!string.IsNullOrEmpty(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])))
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.ManufacturerController manufacturerController = new global::Fenrotor.Business.Fenrotor.SolmeTec.ManufacturerController();
-					// The lookup result is dereferenced without a null check, so an ID that
-					// matches no manufacturer throws here.
 					manufacturer = manufacturerController.GetManufacturer(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ManufacturerID])));
+					if (manufacturer == null)
+					{
+						this.MessagePlaceHolder.Controls.Add(global::DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, global::DotNetNuke.Services.Localization.Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), global::DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));
+						this.ProductDetailPanel.Visible = false;
+						return;
+					}
 					tabInfo = new global::DotNetNuke.Entities.Tabs.TabInfo();
 					// This branch adds a single crumb. The manufacturer branch takes priority over
 					// the distributor and category branches, so only one source builds the trail.
@@ -113,6 +117,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.DistributorController distributorController = new global::Fenrotor.Business.Fenrotor.SolmeTec.DistributorController();
 					distributor = distributorController.GetDistributor(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.DistributorID])));
+					if (distributor == null)
+					{
+						this.MessagePlaceHolder.Controls.Add(global::DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, global::DotNetNuke.Services.Localization.Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), global::DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));
+						this.ProductDetailPanel.Visible = false;
+						return;
+					}
 					tabInfo = new global::DotNetNuke.Entities.Tabs.TabInfo();
 					tabInfo.TabID = 1000000;
 					tabInfo.TabName = global::Fenrotor.Data.Dnn.ContentLocale.GetValue(distributor.Name);
@@ -129,6 +139,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController categoryController = new global::Fenrotor.Business.Fenrotor.SolmeTec.CategoryController();
 					category = categoryController.GetCategory(int.Parse(global::Fenrotor.Dnn.Util.ParseOptimizedQueryValue(this.Request.QueryString[global::Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.CategoryID])));
+					if (category == null)
+					{
+						this.MessagePlaceHolder.Controls.Add(global::DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, global::DotNetNuke.Services.Localization.Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_ProductNotAvailable, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile), global::DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));
+						this.ProductDetailPanel.Visible = false;
+						return;
+					}
 					global::System.Collections.Generic.List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
 					// The category is put at index 0, ahead of its ancestors, so the reverse loop
 					// below adds it last.

@@ -126,6 +126,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     ManufacturerController mc = new ManufacturerController();
                     manufacturer = mc.GetManufacturer(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
+                    if (manufacturer == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null,
+                            Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile),
+                            ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
                     TabInfo tab = new TabInfo();
                     // These breadcrumb entries are built in memory only and are never saved as
                     // tabs. Only one of manufacturer, distributor or category is used, in that
@@ -144,6 +152,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     DistributorController dc = new DistributorController();
                     distributor = dc.GetDistributor(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])));
+                    if (distributor == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null,
+                            Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile),
+                            ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
                     TabInfo tab = new TabInfo();
                     tab.TabID = 1000000;
                     tab.TabName = distributor.Name.GetValue();
@@ -157,6 +173,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     CategoryController cc = new CategoryController();
                     category = cc.GetCategory(Int32.Parse(Fenrotor.Dnn.Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
+                    if (category == null)
+                    {
+                        this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null,
+                            Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile),
+                            ModuleMessage.ModuleMessageType.YellowWarning));
+                        this.ProductDetailPanel.Visible = false;
+                        return;
+                    }
                     List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> categories = cc.GetAncestorCategories(category.CategoryID);
                     // Putting the current category at index 0 and walking the list backwards makes
                     // it the last crumb, which the sitemap relies on. For example, ancestors

@@ -122,9 +122,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     // category.
                     if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
                     {
-                        // A manufacturer ID with no matching manufacturer would throw when its
-                        // name is read below.
                         manufacturer = new ManufacturerController().GetManufacturer(int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
+                        if (manufacturer == null)
+                        {
+                            MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         TabInfo manufacturerBreadCrumb = new TabInfo();
                         // Synthetic crumbs use IDs at or above 1000000 so they do not look like
@@ -144,6 +148,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     else if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])))
                     {
                         distributor = new DistributorController().GetDistributor(int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.DistributorID])));
+                        if (distributor == null)
+                        {
+                            MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         TabInfo distributorBreadCrumb = new TabInfo();
                         distributorBreadCrumb.TabID = 1000000;
@@ -160,6 +170,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         CategoryController categoryController = new CategoryController();
 
                         category = categoryController.GetCategory(int.Parse(Util.ParseOptimizedQueryValue(Request.QueryString[Global.QueryStringKeys.CategoryID])));
+                        if (category == null)
+                        {
+                            MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> ancestorCategories = categoryController.GetAncestorCategories(category.CategoryID);
 

@@ -101,6 +101,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.ManufacturerID])))
                     {
                         manufacturer = new ManufacturerController().GetManufacturer(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.ManufacturerID])));
+                        if (manufacturer == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
                         TabInfo breadcrumbTabInfo = new TabInfo();
                         // A placeholder tab ID for a crumb that has no real tab. The category
                         // crumbs use this value plus their hierarchy index, and the product crumb
@@ -118,6 +124,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     else if (!string.IsNullOrEmpty(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.DistributorID])))
                     {
                         distributor = new DistributorController().GetDistributor(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.DistributorID])));
+                        if (distributor == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
                         TabInfo breadcrumbTabInfo = new TabInfo();
                         breadcrumbTabInfo.TabID = 1000000;
                         breadcrumbTabInfo.TabName = ContentLocale.GetValue(distributor.Name);
@@ -130,6 +142,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         CategoryController categoryController = new CategoryController();
                         category = categoryController.GetCategory(int.Parse(Util.ParseOptimizedQueryValue(this.Request.QueryString[Global.QueryStringKeys.CategoryID])));
+                        if (category == null)
+                        {
+                            this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_ProductNotAvailable, Global.FilePaths.LocalSharedResourceFile), ModuleMessage.ModuleMessageType.YellowWarning));
+                            this.ProductDetailPanel.Visible = false;
+                            return;
+                        }
 
                         List<global::Fenrotor.Business.Fenrotor.SolmeTec.Category> hierarchy = categoryController.GetAncestorCategories(category.CategoryID);
                         // The hierarchy list gets the current category added at index 0. The loop
