@@ -342,6 +342,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// </summary>
         protected void BookingStartDateCustomValidator_ServerValidate(object source, ServerValidateEventArgs args)
         {
+            if (QuantityDnnNumericTextBox.Value == null)
+            {
+                args.IsValid = false;
+                return;
+            }
             int orderedQuantity = (int)QuantityDnnNumericTextBox.Value.Value;
             DateTime? startDateUtc = BookingStartDateDnnDateTimePicker.SelectedDate == null ? (DateTime?)null : TimeZoneInfo.ConvertTimeToUtc(BookingStartDateDnnDateTimePicker.SelectedDate.Value, this.PortalSettings.TimeZone);
             DateTime? stopDateUtc = BookingStopDateDnnDateTimePicker.SelectedDate == null ? (DateTime?)null : TimeZoneInfo.ConvertTimeToUtc(BookingStopDateDnnDateTimePicker.SelectedDate.Value, this.PortalSettings.TimeZone);
