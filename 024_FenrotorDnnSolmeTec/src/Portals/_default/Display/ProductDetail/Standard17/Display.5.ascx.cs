@@ -38,7 +38,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                         if (productReview.UserID != null)
                         {
-                            approvedDataRow[Localization.GetString("liCh_2006.Text", Global.FilePaths.ModuleFolder)] = DotNetNuke.Entities.Users.UserController.GetUserById(PortalId, productReview.UserID.Value).DisplayName;
+                            DotNetNuke.Entities.Users.UserInfo reviewUser = DotNetNuke.Entities.Users.UserController.GetUserById(PortalId, productReview.UserID.Value);
+                            approvedDataRow[Localization.GetString("liCh_2006.Text", Global.FilePaths.ModuleFolder)] = reviewUser != null ? reviewUser.DisplayName : productReview.FirstName + Localization.GetString("Litu_1085.Text", Global.FilePaths.ModuleFolder) + productReview.LastName;
                         }
                         else
                         {
