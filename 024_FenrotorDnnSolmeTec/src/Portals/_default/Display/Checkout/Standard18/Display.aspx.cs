@@ -462,7 +462,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 								// decrypted here only to refill the form.
 								this.CreditCardNumberTextBox.Text = Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
 
-								this.CreditCardVerificationNumberTextBox.Text = Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+								this.CreditCardVerificationNumberTextBox.Text = string.Empty;
 
 								this.ExpirationMonthDropDownList.SelectedValue = Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
 
