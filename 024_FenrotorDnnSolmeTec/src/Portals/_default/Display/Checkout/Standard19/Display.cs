@@ -307,7 +307,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             if (salesPayment.PaymentMethod == (int)PaymentMethodType.CreditCard && !string.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
                                 this.CreditCardNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                this.CreditCardVerificationNumberTextBox.Text = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                this.CreditCardVerificationNumberTextBox.Text = string.Empty;
                                 this.ExpirationMonthDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
                                 this.ExpirationYearDropDownList.SelectedValue = SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryYear, Configuration.DecryptedSecurityEncryptionKey);
                             }
