@@ -355,7 +355,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                             if (salesPayment.PaymentMethod == 3 && !string.IsNullOrEmpty(salesPayment.CreditCardNumber))
                             {
                                 this.CreditCardNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardNumber, Configuration.DecryptedSecurityEncryptionKey);
-                                this.CreditCardVerificationNumberTextBox.Text = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardCvv, Configuration.DecryptedSecurityEncryptionKey);
+                                this.CreditCardVerificationNumberTextBox.Text = string.Empty;
                                 // Month and year are set through SelectedValue, so the decrypted
                                 // text has to match an existing list item exactly.
                                 this.ExpirationMonthDropDownList.SelectedValue = Fenrotor.Security.Cryptography.SymmetricStringCrypt.Decrypt(salesPayment.CreditCardExpiryMonth, Configuration.DecryptedSecurityEncryptionKey);
