@@ -579,7 +579,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 
                     // Registering on the UpdatePanel makes the script run after the partial
                     // postback.
-                    ScriptManager.RegisterStartupScript(this.UpdatePanel1, this.UpdatePanel1.GetType(), "CreatePaymentLinkButton", javaScript, true);
+                    ScriptManager.RegisterStartupScript(this.UpdatePanel1, this.UpdatePanel1.GetType(), "CreatePaymentLinkButton", javaScript, false);
                 }
                 else
                 {
