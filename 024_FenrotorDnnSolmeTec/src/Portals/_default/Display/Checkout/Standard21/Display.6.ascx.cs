@@ -136,7 +136,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                     Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Delimiter + userAddress.CountryCode);
                 var subdivisionList = Fenrotor.Globalization.Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
 
-                subdivisionList.ForEach(x => x.Name = regionList.FirstOrDefault(y => y.Value == x.Code).Text);
+                subdivisionList.ForEach(x => x.Name = regionList.FirstOrDefault(y => y.Value == x.Code)?.Text ?? x.Name);
 				
 				subdivisionList = subdivisionList.OrderBy(x => x.Name).ToList();				
 
@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard21
                     Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Delimiter + userAddress.CountryCode);
                 var subdivisionList = Fenrotor.Globalization.Subdivision.GetSubdivisionsByCountryCode(userAddress.CountryCode);
 
-                subdivisionList.ForEach(x => x.Name = regionList.FirstOrDefault(y => y.Value == x.Code).Text);
+                subdivisionList.ForEach(x => x.Name = regionList.FirstOrDefault(y => y.Value == x.Code)?.Text ?? x.Name);
 				
 				subdivisionList = subdivisionList.OrderBy(x => x.Name).ToList();					
 
