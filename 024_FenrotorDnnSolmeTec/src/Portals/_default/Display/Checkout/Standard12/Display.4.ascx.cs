@@ -342,7 +342,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                                         }
                                     }
                                 }
@@ -413,7 +413,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                                 }
                             }
                         }
@@ -446,7 +446,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                                 }
                             }
                         }
@@ -467,7 +467,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                                 }
                             }
                         }
@@ -488,7 +488,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                                 }
                             }
                         }
@@ -517,7 +517,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                             }
                             else
                             {
-                                DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "bcc", "", "", "", "");
+                                DotNetNuke.Services.Mail.Mail.SendMail(from, to, replyTo, subject, bcc, "", "HTML", "", "", "", "");
                             }
                         }
                     }
