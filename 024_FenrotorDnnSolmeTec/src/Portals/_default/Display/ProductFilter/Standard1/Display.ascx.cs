@@ -204,8 +204,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
                         {
                             // Min and Max are taken so the order of the two stored values does not
                             // matter. Example: "9|3" yields 3 to 9.
-                            minRange = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Min();
-                            maxRange = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Max();
+                            minRange = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Min();
+                            maxRange = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Max();
                         }
 
                         // The hidden input holds "min,max" and the text input shows "min - max".
@@ -334,8 +334,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard1
 
                             if (productAttributeDefinition.ProductAttributeType == Global.ProductAttributeType.Decimal)
                             {
-                                var minValue = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Min();
-                                var maxValue = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Max();
+                                var minValue = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Min();
+                                var maxValue = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Max();
 
                                 // A null decimal fails both comparisons, so views without a value
                                 // never match.

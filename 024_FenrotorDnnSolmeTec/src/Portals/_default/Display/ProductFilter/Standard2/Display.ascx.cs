@@ -341,8 +341,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                         ClientProductFilterItem clientProductFilterItem = clientProductFilter.Items.Where(f => f.ProductAttributeDefinitionID == pad.ProductAttributeDefinitionID).FirstOrDefault();
                         if (clientProductFilterItem != null)
                         {
-                            dMinimum = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Min();
-                            dMaximum = clientProductFilterItem.Values.Select(c => decimal.Parse(c)).Max();
+                            dMinimum = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Min();
+                            dMaximum = clientProductFilterItem.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).Max();
                         }
 
                         // Element IDs carry the definition ID, so several sliders can live on one
@@ -467,8 +467,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductFilter.Standard2
                                 // The range is inclusive at both ends and uses the lowest and
                                 // highest of the client's values, so "50|10" and "10|50" mean the
                                 // same range. The values are parsed with the server culture.
-                                decimal minValue = cpfi.Values.Select(c => decimal.Parse(c)).ToList().Min();
-                                decimal maxValue = cpfi.Values.Select(c => decimal.Parse(c)).ToList().Max();
+                                decimal minValue = cpfi.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).ToList().Min();
+                                decimal maxValue = cpfi.Values.Select(c => decimal.Parse(c, CultureInfo.InvariantCulture)).ToList().Max();
 
                                 if (productAttributeViewsForProduct.Where(pav => pav.ProductAttribute.DecimalValue.HasValue && pav.ProductAttribute.DecimalValue.Value >= minValue && pav.ProductAttribute.DecimalValue.Value <= maxValue).Count() == 0)
                                 {
