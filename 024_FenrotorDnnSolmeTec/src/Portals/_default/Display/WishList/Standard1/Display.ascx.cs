@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard1
                 EventLocationLabel.Text = EventLocationLabel.Text + "--" + wishList.EventCity;
             }
 
-            PersonalMessageLabel.Text = Fenrotor.Data.Dnn.ContentLocale.GetValue(wishList.PersonalMessage);
+            PersonalMessageLabel.Text = Server.HtmlEncode(Fenrotor.Data.Dnn.ContentLocale.GetValue(wishList.PersonalMessage));
 
             foreach (WishListDetailView wishListDetail in wishListDetails)
             {
