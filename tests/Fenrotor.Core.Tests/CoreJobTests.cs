@@ -31,6 +31,16 @@ namespace Fenrotor.Core.Tests
             Assert.Throws<ArgumentException>(() => Unit.Kelvin.Convert(1, Unit.MetersPerSecond));
         }
 
+        [Fact]
+        public void Unit_Factors_Match_Physics()
+        {
+            Assert.Equal(105505585, Unit.Therm.Convert(1, Unit.Joule), 3);
+            Assert.Equal(4.448221615, Unit.PoundForce.Convert(1, Unit.Newton), 9);
+            Assert.Equal(0.028349523125, Unit.Ounce.Convert(1, Unit.Kilogram), 12);
+            Assert.Equal(0.45359237 * 0.3048 / 3600, Unit.PoundFeetPerHour.Convert(1, Unit.KilogramMetersPerSecond), 12);
+            Assert.Equal(373.15, Unit.Reaumur.Convert(80, Unit.Kelvin), 9);
+        }
+
         // L010-2
         [Fact]
         public void Unit_Lookup_By_Name_And_Category()
