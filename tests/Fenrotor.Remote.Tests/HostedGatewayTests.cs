@@ -54,6 +54,21 @@ namespace Fenrotor.Remote.Tests
             public override bool IsEntireEntityBodyIsPreloaded() => true;
         }
 
+        [Fact]
+        public void DotpayNotificationApprovesOnlyACompletedPayment()
+        {
+            var processor = new Fenrotor.Gateway.Dotpay.DotpayDirectProcessor(true, "1234", "pin", 30);
+            Func<string, NotificationResponse> notify = status =>
+            {
+                string md5 = processor.GenerateChecksum("pin;1234;c1;t1;10.00;;;;;;" + status);
+                string form = "id=1234&control=c1&t_id=t1&amount=10.00&t_status=" + status + "&md5=" + md5;
+                return processor.Notification(new NotificationRequest { SourceHttpContext = Context(Site + "notify", form) });
+            };
+
+            Assert.Equal(ResponseCodeType.Approved, notify("2").ResponseCode);
+            Assert.NotEqual(ResponseCodeType.Approved, notify("3").ResponseCode);
+        }
+
         /// <summary>The buyer posts the form on the gateway's page; returns where the gateway sends the buyer back.</summary>
         static string Pay(string url, string form)
         {
