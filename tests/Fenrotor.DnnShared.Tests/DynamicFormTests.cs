@@ -39,6 +39,13 @@ namespace Fenrotor.DnnShared.Tests
         }
 
         [Fact]
+        public void ARequiredFieldStaysRequiredAfterSavingAndReloading()
+        {
+            var field = (TextBoxField)Form().Fields[0];
+            Assert.True(new TextBoxField(field.ToXElement()).Required);
+        }
+
+        [Fact]
         public void InitialResultHoldsTheDefaultsAndTodayForARequiredDate()
         {
             var result = Form().InitialDynamicFormResult();
