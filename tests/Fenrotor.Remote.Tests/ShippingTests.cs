@@ -38,6 +38,25 @@ namespace Fenrotor.Remote.Tests
         public void USPS() => Priced(new Fenrotor.Shipping.USPS.USPSProcessor(true, "user", "pass"), "US", "95113", "CA", "M5V 2T6");
 
         [Fact]
+        public void USPSPostageIsTheSameInACommaDecimalCulture()
+        {
+            var processor = new Fenrotor.Shipping.USPS.USPSProcessor(true, "user", "pass");
+            decimal invariant = processor.GetShippingOptions(Request<ShippingRequest>("US", "95113", "CA", "M5V 2T6"), null).ShippingOptions.First().TotalAmount;
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                ShippingResponse german = processor.GetShippingOptions(Request<ShippingRequest>("US", "95113", "CA", "M5V 2T6"), null);
+                Assert.True(german.Approved, german.Message);
+                Assert.Equal(invariant, german.ShippingOptions.First().TotalAmount);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void TForce()
         {
             Priced(new Fenrotor.Shipping.TForce.TForceFreightProcessor("client", "secret"), "US", "95113", "US", "10001");
