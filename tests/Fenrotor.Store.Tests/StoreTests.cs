@@ -159,6 +159,22 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void TheFundPagersCountEveryRowNotOnlyThePageShown()
+        {
+            var user = Customer(6);
+            var controller = new FundController();
+            for (int i = 0; i < 3; i++)
+                controller.Insert(new Fund { PortalID = PortalID, UserID = user.UserID, Amount = 30m, Status = (int)FundStatusType.Active, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+            var fund = controller.GetAll().First(f => f.PortalID == PortalID);
+            Assert.True(controller.Redeem(fund, 5m, new SalesOrder { SalesOrderID = 21, UserHostAddress = "127.0.0.1" }, user, PortalID));
+            Assert.True(controller.Redeem(fund, 5m, new SalesOrder { SalesOrderID = 22, UserHostAddress = "127.0.0.1" }, user, PortalID));
+
+            // The second page of two rows shows one fund, and the second page of one row one movement.
+            Assert.Equal(3, new FundController().GetCount("", 2, 2, false, PortalID, null));
+            Assert.Equal(2, new FundHistoryController().GetCount("", 1, 1, fund.FundID));
+        }
+
+        [Fact]
         public void AVoucherIsRedeemedOnceAndRefusedTheSecondTime()
         {
             var configuration = new ConfigurationController().GetCachedConfigurationByPortal(PortalID);
