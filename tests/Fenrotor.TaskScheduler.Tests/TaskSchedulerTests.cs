@@ -123,6 +123,29 @@ namespace Fenrotor.TaskScheduler.Tests
         }
 
         [Fact]
+        public void HistoryIsNotPurgedForAUserWithoutEditTaskPermission()
+        {
+            int scheduleID = SchedulingController.AddSchedule("Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.GeneralScheduler, Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler",
+                1, "d", -1, "d", -1, "", false, true, "", "", "SyvaTix - task", DateTime.Now);
+            var task = NewTask(CommandType.Assembly, "", "Write");
+            task.ScheduleID = scheduleID;
+            controller.Update(task);
+            SchedulingProvider.Instance().RunScheduleItemNow(SchedulingController.GetSchedule(scheduleID));
+
+            var view = new TaskSchedulerHistoryView();
+            var security = (ModuleSecurity)FormatterServices.GetUninitializedObject(typeof(ModuleSecurity));
+            security.CanViewTask = true;
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            typeof(TaskSchedulerHistoryView).GetField("moduleSecurity", flags).SetValue(view, security);
+            typeof(TaskSchedulerHistoryView).GetField("TaskHistoryGridView", flags).SetValue(view, new GridView());
+            typeof(TaskSchedulerHistoryView).GetField("MessagePlaceHolder", flags).SetValue(view, new PlaceHolder());
+            typeof(TaskSchedulerHistoryView).GetMethod("DeleteAllLinkButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { view, EventArgs.Empty });
+
+            Assert.Single(SchedulingController.GetScheduleHistory(scheduleID).Cast<ScheduleHistoryItem>());
+            SchedulingController.DeleteSchedule(scheduleID);
+        }
+
+        [Fact]
         public void WithoutLicenceTheAddLinkIsHiddenOnceTwoTasksAreListed()
         {
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
