@@ -185,6 +185,39 @@ namespace Fenrotor.ContentBlocks.Tests
         }
 
         [Fact]
+        public void AFileIsDeletedByAHostButNotByAnEditorWithoutWriteOnItsFolder()
+        {
+            foreach (var name in new[] { "editor", "host" })
+            {
+                if (UserController.GetUserByName(0, name) != null) continue;
+                var user = new UserInfo { PortalID = 0, Username = name, DisplayName = name, Email = name + "@example.com", IsSuperUser = name == "host" };
+                user.Membership.Password = "Secret-1234";
+                UserController.CreateUser(ref user);
+            }
+            string folderName = "blocks-" + Guid.NewGuid().ToString("N");
+            var folderInfo = DotNetNuke.Services.FileSystem.FolderManager.Instance.AddFolder(0, folderName);
+            string file = Path.Combine(folderInfo.PhysicalPath, "a.png");
+            File.WriteAllText(file, "");
+            try
+            {
+                foreach (var name in new[] { "editor", "host" })
+                {
+                    var context = SignedInRequest();
+                    context.User = new GenericPrincipal(new GenericIdentity(name, "Forms"), new string[0]);
+                    HttpContext.Current = context;
+                    new Fenrotor.Dnn.DrameLor.Services.FileController().DeleteFile(new Fenrotor.Dnn.DrameLor.Data.MediaFileData { Folder = folderName + "/", Name = "a.png" });
+                    HttpContext.Current = null;
+                    Assert.Equal(name == "editor", File.Exists(file));
+                }
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                Directory.Delete(folderInfo.PhysicalPath, true);
+            }
+        }
+
+        [Fact]
         public void UpgradeModuleReportsTheVersion()
         {
             Assert.Equal("Upgraded to version 01.00.00.<br/>", new DrameLorController().UpgradeModule("01.00.00"));
