@@ -315,5 +315,28 @@ namespace Fenrotor.Store.Tests
             Assert.Equal(3, imported.DisplayOrder);
             Assert.True(imported.AllowInternetOrder && imported.Published);
         }
+
+        [Fact]
+        public void AnInventorySheetWithoutAWarehouseColumnPutsItsStockInTheDefaultWarehouse()
+        {
+            var warehouse = new Warehouse { PortalID = PortalID, WarehouseKey = "EAST", Name = ContentLocale.SetValue("East"), CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new WarehouseController().Insert(warehouse);
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA-1", 8m, v => { v.ProductVariantKey = "TEA-1"; v.InventoryUnitType = InventoryUnitType.Physical; });
+
+            NewRequest();
+            var sheet = new System.Data.DataTable();
+            sheet.Columns.Add("ProductVariantKey");
+            sheet.Columns.Add("Inventory");
+            sheet.Rows.Add("TEA-1", "12");
+            var map = new Fenrotor.Dnn.SolmeTec.Controllers.ImportMap();
+            map.SetDefault("ActionType", "insert");
+            map.SetDefault("WarehouseKey", "EAST");
+            new Fenrotor.Dnn.SolmeTec.Controllers.ImportController().ImportProductInventory(sheet, map);
+
+            NewRequest();
+            var stock = Assert.Single(new ProductInventoryController().GetProductInventoriesByProductVariant(variant.ProductVariantID).ToList());
+            Assert.Equal(warehouse.WarehouseID, stock.WarehouseID);
+            Assert.Equal(12, stock.Inventory);
+        }
     }
 }
