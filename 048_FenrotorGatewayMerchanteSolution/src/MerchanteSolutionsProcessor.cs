@@ -92,7 +92,7 @@ namespace Fenrotor.Gateway.MerchanteSolutions
 				postData["xZip"] = ((InvoiceRequest)request).BillingPostalCode;
 
 				// Post it.
-				string result = NetUtil.HttpWebGet(gatewayUrl + "/authonly.php?" + CollectionToUrlEncoded(postData), Timeout);
+				string result = NetUtil.HttpWebPost(gatewayUrl + "/authonly.php", CollectionToUrlEncoded(postData), Timeout);
 
 				// Parse it.
 				return Response(HttpUtility.ParseQueryString(result));
@@ -125,7 +125,7 @@ namespace Fenrotor.Gateway.MerchanteSolutions
 				postData["xZip"] = ((InvoiceRequest)request).BillingPostalCode;
 
 				// Post it.
-				string result = NetUtil.HttpWebGet(gatewayUrl + "/sale.php?" + CollectionToUrlEncoded(postData), Timeout);
+				string result = NetUtil.HttpWebPost(gatewayUrl + "/sale.php", CollectionToUrlEncoded(postData), Timeout);
 				
 				// Parse it.
 				return NewResponse(HttpUtility.ParseQueryString(result));
