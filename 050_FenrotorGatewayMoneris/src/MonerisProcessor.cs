@@ -147,10 +147,10 @@ namespace Fenrotor.Gateway.Moneris
                 }
 
                 string avsResponse = n.GetAvsResultCode();
-                // AVS letters are grouped as follows: Y and N are Match, A, B and X are Partial, Z
-                // and W are ResponseOk, and R and S are No. Any other value falls through to
+                // AVS letters are grouped as follows: Y is Match, A, B and X are Partial, Z
+                // and W are ResponseOk, and N, R and S are No. Any other value falls through to
                 // ResponseBusinessError.
-                if ("Y" == avsResponse || "N" == avsResponse)
+                if ("Y" == avsResponse)
                 {
                     ret.AvsResponseCode = AvsResponseCodeType.Match;
                 }
@@ -162,7 +162,7 @@ namespace Fenrotor.Gateway.Moneris
                 {
                     ret.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
                 }
-                else if ("R" == avsResponse || "S" == avsResponse)
+                else if ("N" == avsResponse || "R" == avsResponse || "S" == avsResponse)
                 {
                     ret.AvsResponseCode = AvsResponseCodeType.No;
                 }
