@@ -53,6 +53,12 @@ namespace Fenrotor.Gateway.PayU
       System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
     }
 
+    private static string FormatConfirmationValue(string value)
+    {
+      decimal amount = decimal.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+      return amount.ToString(amount * 100 % 10 == 0 ? "0.0" : "0.00", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     public override NotificationResponse Notification(NotificationRequest request)
     {
       NotificationResponse response = new NotificationResponse();
@@ -60,10 +66,10 @@ namespace Fenrotor.Gateway.PayU
       {
         bool isValidSignature = false;
         // Confirmation signature is MD5 over apiKey~merchantId~reference~value~currency~state. The
-        // value is re-rendered with one decimal, e.g. "150.00" becomes "150.0", so it must match
-        // the gateway's formatting exactly.
+        // value keeps one decimal when its second decimal is zero, e.g. "150.00" becomes "150.0",
+        // and two otherwise, so it must match the gateway's formatting exactly.
         string checkSignature = this.apiKey + "~" + this.merchantID + "~" + request.SourceHttpContext.Request.Form["reference_sale"] + "~" +
-                                decimal.Parse(request.SourceHttpContext.Request.Form["value"], System.Globalization.CultureInfo.InvariantCulture).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + "~" + request.SourceHttpContext.Request.Form["currency"] + "~" +
+                                FormatConfirmationValue(request.SourceHttpContext.Request.Form["value"]) + "~" + request.SourceHttpContext.Request.Form["currency"] + "~" +
                                 request.SourceHttpContext.Request.Form["state_pol"];
         string sign = new MD5Sum().ComputeSum(checkSignature);
         if (sign == request.SourceHttpContext.Request.Form["sign"])
@@ -176,7 +182,7 @@ namespace Fenrotor.Gateway.PayU
         {
           bool isValidSignature = false;
           string checkSignature = this.apiKey + "~" + this.merchantID + "~" + request.SourceHttpContext.Request.Form["reference_sale"] + "~" +
-                                  decimal.Parse(request.SourceHttpContext.Request.Form["value"], System.Globalization.CultureInfo.InvariantCulture).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + "~" + request.SourceHttpContext.Request.Form["currency"] + "~" +
+                                  FormatConfirmationValue(request.SourceHttpContext.Request.Form["value"]) + "~" + request.SourceHttpContext.Request.Form["currency"] + "~" +
                                   request.SourceHttpContext.Request.Form["state_pol"];
 
           string sign = new MD5Sum().ComputeSum(checkSignature);
