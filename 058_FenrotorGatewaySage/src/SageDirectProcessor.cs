@@ -188,9 +188,13 @@ namespace Fenrotor.Gateway.Sage
 				Stream responseStream = httpResponse.GetResponseStream();
 				string responseString = new StreamReader(responseStream).ReadToEnd();
 
-				// Every top-level value must deserialize as a string, and each key read below must
-				// be present. Otherwise the exception lands in the general catch.
-				Dictionary<string, string> respond = jsonHandler.Deserialize<Dictionary<string, string>>(responseString);
+				// Every top-level value is read as text, and each key read below must be present.
+				// Otherwise the exception lands in the general catch.
+				Dictionary<string, string> respond = new Dictionary<string, string>();
+				foreach (KeyValuePair<string, object> entry in jsonHandler.Deserialize<Dictionary<string, object>>(responseString))
+				{
+					respond[entry.Key] = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
+				}
 
 				// Only the exact text "PASSED" counts as success. Any other status gives Failed
 				// and leaves the CVV and AVS codes unset.
@@ -361,7 +365,11 @@ namespace Fenrotor.Gateway.Sage
 				Stream responseStream = httpResponse.GetResponseStream();
 				string responseString = new StreamReader(responseStream).ReadToEnd();
 
-				Dictionary<string, string> respond = jsonHandler.Deserialize<Dictionary<string, string>>(responseString);
+				Dictionary<string, string> respond = new Dictionary<string, string>();
+				foreach (KeyValuePair<string, object> entry in jsonHandler.Deserialize<Dictionary<string, object>>(responseString))
+				{
+					respond[entry.Key] = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
+				}
 
 				if (respond["status"] == "PASSED")
 				{
@@ -530,7 +538,7 @@ namespace Fenrotor.Gateway.Sage
 		}
 
 		/// <summary>
-		/// Posts to capture/ followed by the request's AuthorizationCode, with the amount rounded
+		/// Posts to capture/ followed by the request's ReferenceID, with the amount rounded
 		/// to two places.
 		/// </summary>
 		public override CaptureResponse Capture(CaptureRequest request)
@@ -551,7 +559,7 @@ namespace Fenrotor.Gateway.Sage
 				TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
 				string timeStamp = t.TotalSeconds.ToString();
 				string nonce = timeStamp;
-				string resourceAbsoluteUri = gatewayUrl + "capture/" + request.AuthorizationCode;
+				string resourceAbsoluteUri = gatewayUrl + "capture/" + request.ReferenceID;
 				string contentType = "application/json";
 
 				string clearHash = "POST" + resourceAbsoluteUri + jsonContent + merchantID + nonce + timeStamp;
