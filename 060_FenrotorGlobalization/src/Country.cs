@@ -346,10 +346,10 @@ GetCountryByIsoAlpha2Code(string isoAlpha2Code)
 			}
 
 			Country country = null;
-			// ToUpper uses the current culture; under a culture with special casing rules, such as
-			// Turkish where "i" becomes a dotted capital I, a lowercase code like "id" may not
-			// match "ID". A miss leaves country null through TryGetValue.
-			countryDictionary.TryGetValue(isoAlpha2Code.ToUpper(), out country);
+			// ToUpperInvariant ignores the current culture, so even under a culture with special
+			// casing rules, such as Turkish, a lowercase code like "id" matches "ID". A miss
+			// leaves country null through TryGetValue.
+			countryDictionary.TryGetValue(isoAlpha2Code.ToUpperInvariant(), out country);
 			return country;
 		}
 
