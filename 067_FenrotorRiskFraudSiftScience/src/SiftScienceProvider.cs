@@ -63,7 +63,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 			this.javascriptSnippetKey = javascriptSnippetKey;
 
 			this.Timeout = timeout;
-			System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+			System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 		}
 
 		#endregion
