@@ -22,7 +22,7 @@ namespace Fenrotor.Security.Cryptography
         public String ComputeSum(string data)
         {
             MD5 md5 = new MD5CryptoServiceProvider();
-            var md5HashValue = md5.ComputeHash(Encoding.ASCII.GetBytes(data));
+            var md5HashValue = md5.ComputeHash(Encoding.UTF8.GetBytes(data));
 
             // Convert byte array to hex string
             return BitConverter.ToString(md5HashValue).Replace("-", "").ToLower();
