@@ -47,7 +47,7 @@ namespace Fenrotor.Shipping.ABF
                 List<ShippingOption> shippingOptions = new List<ShippingOption>();
                 
                 string request = gatewayUrl;
-                request += "&service=" + HttpUtility.UrlEncode(secureID);
+                request += HttpUtility.UrlEncode(secureID);
                 request += "&commercialdelivery=Commercial";
                 request += "&originsuburb=" + HttpUtility.UrlEncode(shippingRequest.OriginCity);
                
@@ -130,10 +130,13 @@ namespace Fenrotor.Shipping.ABF
                     // The only method this processor offers is the single entry set up in the
                     // constructor, so every quote is reported against it.
                     shippingOption.ShippingMethod = SupportedShippingMethods[0];
-                    // TransitDays is parsed as a date with the invariant culture, so the carrier
-                    // value has to be in a date format that parses; a plain day count would fail
-                    // here and be reported as a ProcessException.
-                    shippingOption.DeliveryDate = DateTime.Parse(XEl.Element("TransitDays").Value, CultureInfo.InvariantCulture);
+                    // TransitDays is read as a day count added to today's date; a value that is
+                    // not a number is still parsed as a date with the invariant culture.
+                    double transitDays;
+                    if (double.TryParse(XEl.Element("TransitDays").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out transitDays))
+                        shippingOption.DeliveryDate = DateTime.UtcNow.AddDays(transitDays);
+                    else
+                        shippingOption.DeliveryDate = DateTime.Parse(XEl.Element("TransitDays").Value, CultureInfo.InvariantCulture);
                     shippingOption.TotalAmount = decimal.Parse(XEl.Element("TotalCost").Value, CultureInfo.InvariantCulture);
                     // The quoted total is taken to be in Australian dollars for every route.
                     shippingOption.CurrencyCultureCode = "en-AU";
