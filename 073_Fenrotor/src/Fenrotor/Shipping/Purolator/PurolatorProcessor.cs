@@ -266,7 +266,7 @@ namespace Fenrotor.Shipping.Purolator
                             shippingOption.DeliveryDate = DateTime.Parse(fullEstimateResponse.ShipmentEstimates[0].ExpectedDeliveryDate);
                         }
                         // Not provided in Purolator response
-                        shippingOption.CurrencyCultureCode = "en-US";
+                        shippingOption.CurrencyCultureCode = "en-CA";
                         shippingOption.TotalAmount = fullEstimateResponse.ShipmentEstimates[0].TotalPrice;
                         shippingResponse.ShippingOptions.Add(shippingOption);
                     }
