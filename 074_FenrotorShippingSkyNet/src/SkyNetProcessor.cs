@@ -237,7 +237,7 @@ namespace Fenrotor.Shipping.SkyNet
                 {
                     SecurityToken = securityToken,
                     AccountNo = accountNumber,
-                    OrderNo = createShipmentRequest.StoreName,
+                    OrderNo = createShipmentRequest.OrderID,
                     UniqueKey = uniqueCustomerReference,
                     ServiceCode = createShipmentRequest.ServiceName,
                     SendingDate = DateTime.UtcNow.ToString(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4164)),
