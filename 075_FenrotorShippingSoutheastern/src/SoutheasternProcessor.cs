@@ -73,9 +73,9 @@ namespace Fenrotor.Shipping.Southeastern
 				formData["mb-ship-from-addr1"] = shippingRequest.StoreStreetSingleLine;
 				formData["mb-ship-from-city"] = shippingRequest.StoreCity;
 				// Subdivision codes are taken as a three-letter country prefix plus a dot, so
-				// Substring(3) keeps ".OH" from "USA.OH"; a non-empty code shorter than three
+				// Substring(4) keeps "OH" from "USA.OH"; a non-empty code shorter than four
 				// characters throws and ends as UnknownError.
-				formData["mb-ship-from-state"] = String.IsNullOrEmpty(shippingRequest.StoreSubdivisionCode) ? "" : shippingRequest.StoreSubdivisionCode.Substring(3);
+				formData["mb-ship-from-state"] = String.IsNullOrEmpty(shippingRequest.StoreSubdivisionCode) ? "" : shippingRequest.StoreSubdivisionCode.Substring(4);
 				formData["mb-ship-from-zip"] = shippingRequest.StorePostalCode;
 				formData["mb-ship-from-cntry"] = "USA";
 
@@ -89,7 +89,7 @@ namespace Fenrotor.Shipping.Southeastern
 				formData["mb-ship-from-phone"] = "1234567891";
 				formData["mb-ship-from-email"] = shippingRequest.StoreEmail;
 				formData["mb-ship-to-city"] = shippingRequest.OriginCity;
-				formData["mb-ship-to-state"] = String.IsNullOrEmpty(shippingRequest.OriginSubdivisionCode) ? "" : shippingRequest.OriginSubdivisionCode.Substring(3);
+				formData["mb-ship-to-state"] = String.IsNullOrEmpty(shippingRequest.OriginSubdivisionCode) ? "" : shippingRequest.OriginSubdivisionCode.Substring(4);
 				formData["mb-ship-to-zip"] = shippingRequest.OriginPostalCode;
 
 				if (shippingRequest.OriginCountryCode == "USA")
@@ -112,7 +112,7 @@ namespace Fenrotor.Shipping.Southeastern
 				}
 
 				formData["mb-deliver-to-city"] = shippingRequest.DestinationCity;
-				formData["mb-deliver-to-state"] = String.IsNullOrEmpty(shippingRequest.DestinationSubdivisionCode) ? "" : shippingRequest.DestinationSubdivisionCode.Substring(3);
+				formData["mb-deliver-to-state"] = String.IsNullOrEmpty(shippingRequest.DestinationSubdivisionCode) ? "" : shippingRequest.DestinationSubdivisionCode.Substring(4);
 				formData["mb-deliver-to-zip"] = shippingRequest.DestinationPostalCode;
 
 				if (shippingRequest.DestinationCountryCode == "USA")
