@@ -74,13 +74,13 @@ namespace Fenrotor.Tax.TaxJar
             request.OriginCountryCode = "US";
             request.OriginPostalCode = "23238";
             request.OriginStreet = "8214 Three Chopt Rd";
-            request.OriginSubdivisionCode = "VA";
+            request.OriginSubdivisionCode = "US-VA";
 
             request.DestinationCity = "Richmond";
             request.DestinationCountryCode = "US";
             request.DestinationPostalCode = "23233";
             request.DestinationStreet = "10638 Patterson Ave";
-            request.DestinationSubdivisionCode = "VA";
+            request.DestinationSubdivisionCode = "US-VA";
 
             request.UserID = "";
             // TestConnection goes through GetTaxRates, so the destination address check and the
