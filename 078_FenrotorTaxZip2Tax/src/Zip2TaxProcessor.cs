@@ -48,14 +48,14 @@ namespace Fenrotor.Tax.Zip2Tax
 			taxRateRequest.OriginDistrict = "";
 			taxRateRequest.OriginPostalCode = "98203";
 			taxRateRequest.OriginStreet = "100 Example Street";
-			taxRateRequest.OriginSubdivisionCode = "USWA";
+			taxRateRequest.OriginSubdivisionCode = "US-WA";
 			taxRateRequest.OriginUnit = "";
 			taxRateRequest.DestinationCity = "Everett";
 			taxRateRequest.DestinationCountryCode = "US";
 			taxRateRequest.DestinationDistrict = "";
 			taxRateRequest.DestinationPostalCode = "98203";
 			taxRateRequest.DestinationStreet = "100 Example Street";
-			taxRateRequest.DestinationSubdivisionCode = "USWA";
+			taxRateRequest.DestinationSubdivisionCode = "US-WA";
 			taxRateRequest.DestinationUnit = "";
 			taxRateRequest.UserID = "";
 			// The test passes for any code except Errors, so InvalidRequestOrError still counts as
