@@ -62,7 +62,7 @@ namespace Fenrotor.Web.Mvc.Dnn.Helpers
         {
             // This only works when the current handler is a WebForms Page. It returns null so it
             // can be called inline in Razor without writing any output.
-            ScriptManager.RegisterClientScriptBlock((Page)HttpContext.Current.Handler, HttpContext.Current.Handler.GetType(), key, script, addScriptTags);
+            ScriptManager.RegisterStartupScript((Page)HttpContext.Current.Handler, HttpContext.Current.Handler.GetType(), key, script, addScriptTags);
             return null;
         }
 
