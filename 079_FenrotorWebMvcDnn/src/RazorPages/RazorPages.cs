@@ -167,7 +167,7 @@ namespace Fenrotor.Web.Mvc.Dnn.RazorPages
         }
 
         /// <summary>
-        /// Property-level attributes are not checked here because validateAllProperties is false.
+        /// Property-level attributes are checked here because validateAllProperties is true.
         /// Nested objects are visited only through reference-type properties that carry a
         /// ValidationAttribute. The visited list stops cycles from recursing forever.
         /// </summary>
@@ -181,7 +181,7 @@ namespace Fenrotor.Web.Mvc.Dnn.RazorPages
             validatedObjects.Add(obj);
 
             var context = new ValidationContext(obj, serviceProvider: null, items: null);
-            Validator.TryValidateObject(obj, context, results, validateAllProperties: false);
+            Validator.TryValidateObject(obj, context, results, validateAllProperties: true);
 
             foreach (var property in obj.GetType().GetProperties().Where(prop => prop.CanRead && prop.GetIndexParameters().Length == 0))
             {
