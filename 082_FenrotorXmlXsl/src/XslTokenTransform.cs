@@ -112,9 +112,9 @@ namespace Fenrotor.Xml.Xsl
             //return the result, retrieving string literals that were extracted earlier.
             if (!xOutput.Root.IsEmpty)
             {
-                // Only the first child of the output root is kept, so a result with several
-                // top-level nodes keeps just the first one.
-                normalisedFormula = xOutput.Root.FirstNode.ToString();
+                // Every child of the output root is kept, so a result with several
+                // top-level nodes keeps all of them in order.
+                normalisedFormula = String.Concat(xOutput.Root.Nodes().Select(n => n.ToString()));
             }
             else
             {
