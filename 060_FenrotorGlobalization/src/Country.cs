@@ -365,7 +365,7 @@ GetCountryByIsoAlpha2Code(string isoAlpha2Code)
 			// argument is uppercased for each element compared, and the comparison is ordinal
 			// against the stored uppercase code, so "usa" finds "USA". Returns null when nothing
 			// matches.
-			return countryDictionary.Values.Where(c => c.IsoAlpha3Code == isoAlpha3Code.ToUpper()).FirstOrDefault();
+			return countryDictionary.Values.Where(c => c.IsoAlpha3Code == isoAlpha3Code.ToUpperInvariant()).FirstOrDefault();
 		}
 
 		public static Country GetCountryByName(string name)

@@ -46,7 +46,7 @@ namespace Fenrotor.Globalization
             Subdivision subdivision = null;
             // A missing key leaves subdivision null, so an unknown code returns null rather than
             // throwing.
-            subdivisionDictionary.TryGetValue(isoCode.ToUpper(), out subdivision);
+            subdivisionDictionary.TryGetValue(isoCode.ToUpperInvariant(), out subdivision);
 
             return subdivision;
         }

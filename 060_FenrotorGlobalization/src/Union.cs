@@ -58,7 +58,7 @@ namespace Fenrotor.Globalization
 
             // The input is upper-cased before comparison, so "de" matches "DE"; stored codes are
             // compared exactly as Country holds them.
-            return europeanCountries.Exists(scountry => scountry.IsoAlpha2Code == countryCode.ToUpper());
+            return europeanCountries.Exists(scountry => scountry.IsoAlpha2Code == countryCode.ToUpperInvariant());
         }
 
         public static List<Country> GetEuropeanCountries()
