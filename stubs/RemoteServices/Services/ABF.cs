@@ -1,7 +1,7 @@
 // Stands in for the ABF express rate enquiry (GET /FreightPOCServices/clientservices.svc/
-// GetExpressRateEnquiry?secureid=..&service=..&originpostcode=..&weight1=..): prices each piece
+// GetExpressRateEnquiry?secureid=..&originpostcode=..&weight1=..): prices each piece
 // (weight<n> in lb, no size) from origin to destination postcode by the Freight formula and answers
-// XML with ItemCount 0, TotalCost and the delivery date (TransitDays); a request without a secure
+// XML with ItemCount 0, TotalCost and the days in transit (TransitDays); a request without a secure
 // id or without pieces answers ItemCount 1 with the Message. Called by 071 ABFProcessor.
 namespace RemoteServices.Services
 {
@@ -16,7 +16,7 @@ namespace RemoteServices.Services
         {
             if (!request.Path.EndsWith("/clientservices.svc/GetExpressRateEnquiry")) return null;
             var q = request.Query;
-            if (string.IsNullOrEmpty(q["secureid"]) && string.IsNullOrEmpty(q["service"])) return Failure("Invalid secure id.");
+            if (string.IsNullOrEmpty(q["secureid"])) return Failure("Invalid secure id.");
             int zone = Freight.Zone(q["origincountry"], q["originpostcode"], q["destinationcountry"], q["destinationpostcode"]);
             decimal total = 0m;
             int pieces = 0;
@@ -28,7 +28,7 @@ namespace RemoteServices.Services
             return Response.Xml(new XElement("ExpressRateEnquiryResponse",
                 new XElement("ItemCount", 0),
                 new XElement("TotalCost", total.ToString("0.00", CultureInfo.InvariantCulture)),
-                new XElement("TransitDays", System.DateTime.UtcNow.Date.AddDays(Freight.Days(zone)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)),
+                new XElement("TransitDays", Freight.Days(zone)),
                 new XElement("Messages")).ToString());
         }
 
