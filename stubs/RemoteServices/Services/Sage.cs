@@ -1,7 +1,8 @@
 // Stands in for the Sage Payment Solutions REST API (https://api.ppe.sagepm.uk/rest/v1/transactions/):
 // JSON in, flat JSON out ({"status":"PASSED"|"FAILED","statusCode":<approval code>,
-// "statusMessage","paymentNumber":<transaction>,...}); errors answer 400 with errorName and
-// errorMessage. POST transactions/ authorizes, capture/{code}, refund/{paymentNumber} and
+// "statusMessage","paymentNumber":<transaction>,...}, with the card's last four digits as a nested
+// paymentMethod object when includePaymentMethod=true); errors answer 400 with errorName and
+// errorMessage. POST transactions/ authorizes, capture/{paymentNumber}, refund/{paymentNumber} and
 // cancel/{code} follow up. The card vault: POST payment_methods/card stores a card (vaultResponse
 // status PASSED, data = its payment number), PUT payment_methods/card/{number} replaces it
 // (UPDATED), DELETE removes it (DELETED); a charge with vault {paymentNumber, operation Read}
@@ -38,7 +39,9 @@ namespace RemoteServices.Services
                     var vault = body.TryGetValue("vault", out object v) ? v as Dictionary<string, object> : null;
                     string number = card != null ? (string)card["number"] : Book.Stored(vault?["paymentNumber"] as string);
                     Transaction t = number == null ? null : Book.Charge(number, Book.Amount(amounts["amount"].ToString()), false);
-                    return Json(json, t == null ? "FAILED" : "PASSED", t?.AuthCode ?? "D", t == null ? "DECLINED" : "APPROVED", t?.Id ?? Book.NewId());
+                    var reply = Fields(t == null ? "FAILED" : "PASSED", t?.AuthCode ?? "D", t == null ? "DECLINED" : "APPROVED", t?.Id ?? Book.NewId());
+                    if (request.Query["includePaymentMethod"] == "true" && number != null) reply["paymentMethod"] = new Dictionary<string, object> { { "lastFour", number.Substring(number.Length - 4) } };
+                    return Response.Json(json.Serialize(reply));
                 case "capture":
                     error = Book.Capture(parts[1], Book.Amount(transaction.TryGetValue("amount", out object a) ? a.ToString() : "0"));
                     break;
@@ -53,7 +56,7 @@ namespace RemoteServices.Services
             }
             Transaction found = Book.Find(parts[1]);
             return error == null
-                ? Json(json, "PASSED", found.AuthCode, "APPROVED", found.Id)
+                ? Response.Json(json.Serialize(Fields("PASSED", found.AuthCode, "APPROVED", found.Id)))
                 : Response.Json(json.Serialize(new { errorName = "InvalidRequest", errorMessage = error }), 400);
         }
 
@@ -79,13 +82,13 @@ namespace RemoteServices.Services
                 : Response.Json(json.Serialize(new { vaultResponse = new { status, data = number } }));
         }
 
-        static Response Json(JavaScriptSerializer json, string status, string code, string message, string number)
+        static Dictionary<string, object> Fields(string status, string code, string message, string number)
         {
-            return Response.Json(json.Serialize(new Dictionary<string, string>
+            return new Dictionary<string, object>
             {
                 { "status", status }, { "statusCode", code }, { "statusMessage", message }, { "paymentNumber", number },
                 { "reference", number }, { "cvvResult", status == "PASSED" ? "Y" : "N" }, { "avsResult", status == "PASSED" ? "Y" : "N" },
-            }));
+            };
         }
     }
 }
