@@ -69,6 +69,15 @@ namespace Fenrotor.Remote.Tests
             Assert.NotEqual(ResponseCodeType.Approved, notify("3").ResponseCode);
         }
 
+        [Fact]
+        public void PayUConfirmationApprovesAPaymentWithCentsSignedOverItsTwoDecimals()
+        {
+            var processor = new Fenrotor.Gateway.PayU.PayULatamWebCheckoutProcessor(true, "508029", "512321", "apikey");
+            string sign = new Fenrotor.Security.Cryptography.MD5Sum().ComputeSum("apikey~508029~r1~150.25~COP~4");
+            string form = "reference_sale=r1&value=150.25&currency=COP&state_pol=4&sign=" + sign;
+            Assert.Equal(ResponseCodeType.Success, processor.Notification(new NotificationRequest { SourceHttpContext = Context(Site + "notify", form) }).ResponseCode);
+        }
+
         /// <summary>The buyer posts the form on the gateway's page; returns where the gateway sends the buyer back.</summary>
         static string Pay(string url, string form)
         {
