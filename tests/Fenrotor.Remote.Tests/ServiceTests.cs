@@ -29,10 +29,12 @@ namespace Fenrotor.Remote.Tests
         [Fact]
         public void TaxJarRate()
         {
-            TaxRateResponse response = new Fenrotor.Tax.TaxJar.TaxJarProcessor("token", true).GetTaxRates(TaxRequest());
+            var processor = new Fenrotor.Tax.TaxJar.TaxJarProcessor("token", true);
+            TaxRateResponse response = processor.GetTaxRates(TaxRequest());
             Assert.True(response.Approved, response.Message);
             Assert.Equal(4.30m, response.ResponseDetails[0].TaxAmount2);
             Assert.Equal(1.00m, response.ResponseDetails[0].TaxAmount3);
+            Assert.True(processor.TestConnection());
         }
 
         [Fact]
