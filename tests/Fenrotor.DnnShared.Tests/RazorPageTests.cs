@@ -24,7 +24,7 @@ namespace Fenrotor.DnnShared.Tests
             public string Called;
 
             [BindProperty, Required] public string Name { get; set; }
-            [BindProperty] public int Quantity { get; set; }
+            [BindProperty, Range(1, 99)] public int Quantity { get; set; }
             [BindProperty] public Address Shipping { get; set; }
             public string Secret { get; set; }
 
@@ -87,6 +87,7 @@ namespace Fenrotor.DnnShared.Tests
             Assert.Null(model.Secret);
             Assert.False(model.ModelState.IsValid);
             Assert.Single(model.ModelState.Values);
+            Assert.False(Run(r => r.PostedForm.Add(new NameValueCollection { { "Name", "Ann" }, { "Quantity", "0" } })).ModelState.IsValid);
         }
 
         [Fact]
