@@ -9,6 +9,7 @@ public class XmlXslTests
     {
         var product = new XElement("product", new XElement("name", "Pen"));
         Assert.Equal("Name: Pen", XslTokenTransform.Transform(product, "Name: {xsl:value-of select='/product/name'/}", false));
+        Assert.Equal("<b>Pen</b>, Pen", XslTokenTransform.Transform(product, "{xsl:element name='b'}{xsl:value-of select='/product/name'/}{/xsl:element}, {xsl:value-of select='/product/name'/}", false));
     }
 
     [Fact]
