@@ -59,6 +59,17 @@ namespace Fenrotor.TaskScheduler.Tests
             return task;
         }
 
+        /// <summary>A task that writes the job's file, run by a new schedule of the general scheduler.</summary>
+        private Task NewScheduledTask()
+        {
+            int scheduleID = SchedulingController.AddSchedule("Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.GeneralScheduler, Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler",
+                1, "d", -1, "d", -1, "", false, true, "", "", "SyvaTix - task", DateTime.Now);
+            var task = NewTask(CommandType.Assembly, "", "Write");
+            task.ScheduleID = scheduleID;
+            controller.Update(task);
+            return task;
+        }
+
         [Fact]
         public void TaskIsSavedListedAndDeleted()
         {
@@ -103,11 +114,8 @@ namespace Fenrotor.TaskScheduler.Tests
         [Fact]
         public void SchedulerRunsTheTaskOfItsScheduleAndRecordsHistory()
         {
-            int scheduleID = SchedulingController.AddSchedule("Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.GeneralScheduler, Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler",
-                1, "d", -1, "d", -1, "", false, true, "", "", "SyvaTix - task", DateTime.Now);
-            var task = NewTask(CommandType.Assembly, "", "Write");
-            task.ScheduleID = scheduleID;
-            controller.Update(task);
+            var task = NewScheduledTask();
+            int scheduleID = task.ScheduleID.Value;
 
             var schedule = SchedulingController.GetSchedule(scheduleID);
             SchedulingProvider.Instance().RunScheduleItemNow(schedule);
@@ -125,11 +133,7 @@ namespace Fenrotor.TaskScheduler.Tests
         [Fact]
         public void HistoryIsNotPurgedForAUserWithoutEditTaskPermission()
         {
-            int scheduleID = SchedulingController.AddSchedule("Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler.GeneralScheduler, Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler",
-                1, "d", -1, "d", -1, "", false, true, "", "", "SyvaTix - task", DateTime.Now);
-            var task = NewTask(CommandType.Assembly, "", "Write");
-            task.ScheduleID = scheduleID;
-            controller.Update(task);
+            int scheduleID = NewScheduledTask().ScheduleID.Value;
             SchedulingProvider.Instance().RunScheduleItemNow(SchedulingController.GetSchedule(scheduleID));
 
             var view = new TaskSchedulerHistoryView();
