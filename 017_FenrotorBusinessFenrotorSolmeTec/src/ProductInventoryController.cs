@@ -612,9 +612,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				object syncLock;
 				lock (syncLocks)
 				{
-					if (!syncLocks.ContainsKey(portalID))
-						syncLocks[portalID] = new object();
-					syncLock = syncLocks[portalID];
+					if (!syncLocks.TryGetValue(portalID, out syncLock))
+						syncLocks[portalID] = syncLock = new object();
 				}
 
 				// TryEnter waits at most Global.LockTimeout; if another thread still holds the
