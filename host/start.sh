@@ -71,7 +71,7 @@ done
 
 # The shared user controls (080) go where the modules' views register them: ~/controls/.
 mkdir -p "$HOST/controls"
-cp -n "$ROOT"/080_FenrotorWebUIWebUserControlsDnn/src/*.ascx "$HOST/controls/"
+cp -n "$ROOT"/Fenrotor.Web.UI.WebUserControls.Dnn/src/*.ascx "$HOST/controls/"
 
 # DNN's shared scripts (jQuery and jQuery UI on every page, json2), from Debian's packages.
 mkdir -p "$HOST/Resources/Shared/Scripts/jquery"
