@@ -35,16 +35,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// </summary>
             internal XElement bao(Gallery gallery)
             {
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527504), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(527504), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527522), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527552), gallery.DisplayOrder),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527580), gallery.Family),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527596), gallery.Format),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527612), gallery.Height),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527628), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527650), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527670), gallery.Width)
+                    new XElement(HiddenStrings.StringTable.GetString(527522), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527552), gallery.DisplayOrder),
+                    new XElement(HiddenStrings.StringTable.GetString(527580), gallery.Family),
+                    new XElement(HiddenStrings.StringTable.GetString(527596), gallery.Format),
+                    new XElement(HiddenStrings.StringTable.GetString(527612), gallery.Height),
+                    new XElement(HiddenStrings.StringTable.GetString(527628), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527650), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527670), gallery.Width)
                 });
             }
 
@@ -53,16 +53,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// </summary>
             internal XElement bap(Gallery gallery)
             {
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527684), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(527684), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527728), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527758), gallery.DisplayOrder),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527786), gallery.Family),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527802), gallery.Format),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527818), gallery.Height),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527834), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527856), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527876), gallery.Width)
+                    new XElement(HiddenStrings.StringTable.GetString(527728), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527758), gallery.DisplayOrder),
+                    new XElement(HiddenStrings.StringTable.GetString(527786), gallery.Family),
+                    new XElement(HiddenStrings.StringTable.GetString(527802), gallery.Format),
+                    new XElement(HiddenStrings.StringTable.GetString(527818), gallery.Height),
+                    new XElement(HiddenStrings.StringTable.GetString(527834), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527856), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527876), gallery.Width)
                 });
             }
 
@@ -72,16 +72,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// </summary>
             internal XElement baq(Gallery gallery)
             {
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527890), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(527890), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527934), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527964), gallery.DisplayOrder),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(527992), gallery.Family),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528008), gallery.Format),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528024), gallery.Height),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528040), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528062), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528082), gallery.Width)
+                    new XElement(HiddenStrings.StringTable.GetString(527934), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527964), gallery.DisplayOrder),
+                    new XElement(HiddenStrings.StringTable.GetString(527992), gallery.Family),
+                    new XElement(HiddenStrings.StringTable.GetString(528008), gallery.Format),
+                    new XElement(HiddenStrings.StringTable.GetString(528024), gallery.Height),
+                    new XElement(HiddenStrings.StringTable.GetString(528040), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528062), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528082), gallery.Width)
                 });
             }
 
@@ -91,16 +91,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// </summary>
             internal XElement bar(Gallery gallery)
             {
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528096), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(528096), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528114), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528144), gallery.DisplayOrder),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528172), gallery.Family),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528188), gallery.Format),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528204), gallery.Height),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528220), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528242), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528262), gallery.Width)
+                    new XElement(HiddenStrings.StringTable.GetString(528114), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528144), gallery.DisplayOrder),
+                    new XElement(HiddenStrings.StringTable.GetString(528172), gallery.Family),
+                    new XElement(HiddenStrings.StringTable.GetString(528188), gallery.Format),
+                    new XElement(HiddenStrings.StringTable.GetString(528204), gallery.Height),
+                    new XElement(HiddenStrings.StringTable.GetString(528220), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528242), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528262), gallery.Width)
                 });
             }
 
@@ -115,40 +115,40 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // both the net and the with-tax values; any other mode formats the net value
                 // alone. The raw Amount, AmountWithTax, TotalAmount and TotalAmountWithTax
                 // elements are written regardless of mode.
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528276), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(528276), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528312), csod.Amount),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528328), csod.AmountWithTax),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528358), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528392), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.DiscountAmount)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528442), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Price) + bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528474), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528518), csod.SKU),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528528), csod.ParentSalesOrderDetailID),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528606), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductVariantName, bam.salesOrder.CultureCode)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528646), new object[]
+                    new XElement(HiddenStrings.StringTable.GetString(528312), csod.Amount),
+                    new XElement(HiddenStrings.StringTable.GetString(528328), csod.AmountWithTax),
+                    new XElement(HiddenStrings.StringTable.GetString(528358), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528392), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.DiscountAmount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528442), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Price) + bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
+                    new XElement(HiddenStrings.StringTable.GetString(528474), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528518), csod.SKU),
+                    new XElement(HiddenStrings.StringTable.GetString(528528), csod.ParentSalesOrderDetailID),
+                    new XElement(HiddenStrings.StringTable.GetString(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528606), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductVariantName, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528646), new object[]
                     {
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528678), csod.CachedProductVariant.BasePrice),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528700), csod.CachedProductVariant.InventoryUnitType),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528738), csod.CachedProductVariant.MSRP),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Name, bam.salesOrder.CultureCode)),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528762), new object[]
+                        new XElement(HiddenStrings.StringTable.GetString(528678), csod.CachedProductVariant.BasePrice),
+                        new XElement(HiddenStrings.StringTable.GetString(528700), csod.CachedProductVariant.InventoryUnitType),
+                        new XElement(HiddenStrings.StringTable.GetString(528738), csod.CachedProductVariant.MSRP),
+                        new XElement(HiddenStrings.StringTable.GetString(528750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Name, bam.salesOrder.CultureCode)),
+                        new XElement(HiddenStrings.StringTable.GetString(528762), new object[]
                         {
-                            new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528780), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bam.salesOrder.CultureCode)),
-                            new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528792), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bam.salesOrder.CultureCode))
+                            new XElement(HiddenStrings.StringTable.GetString(528780), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bam.salesOrder.CultureCode)),
+                            new XElement(HiddenStrings.StringTable.GetString(528792), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bam.salesOrder.CultureCode))
                         }),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528810), csod.CachedProductVariant.SKU),
-                        new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528820), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Summary, bam.salesOrder.CultureCode))
+                        new XElement(HiddenStrings.StringTable.GetString(528810), csod.CachedProductVariant.SKU),
+                        new XElement(HiddenStrings.StringTable.GetString(528820), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Summary, bam.salesOrder.CultureCode))
                     }),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528838), csod.Price),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528852), csod.Quantity),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528872), csod.DiscountAmount),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528904), csod.ProductVariantExtension),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528954), csod.DynamicFormResult),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(528992), csod.SalesOrderDetailID),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529032), csod.TotalAmount),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529058), csod.TotalAmountWithTax)
+                    new XElement(HiddenStrings.StringTable.GetString(528838), csod.Price),
+                    new XElement(HiddenStrings.StringTable.GetString(528852), csod.Quantity),
+                    new XElement(HiddenStrings.StringTable.GetString(528872), csod.DiscountAmount),
+                    new XElement(HiddenStrings.StringTable.GetString(528904), csod.ProductVariantExtension),
+                    new XElement(HiddenStrings.StringTable.GetString(528954), csod.DynamicFormResult),
+                    new XElement(HiddenStrings.StringTable.GetString(528992), csod.SalesOrderDetailID),
+                    new XElement(HiddenStrings.StringTable.GetString(529032), csod.TotalAmount),
+                    new XElement(HiddenStrings.StringTable.GetString(529058), csod.TotalAmountWithTax)
                 });
             }
         }
@@ -186,19 +186,19 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // portal's time zone setting, falling back to the server's local zone
                 // id when the portal has none. If the setting holds an id unknown to the
                 // machine, FindSystemTimeZoneById throws and no element is produced.
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529098), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(529098), new object[]
                 {
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529126), sp.Amount),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529142), sp.CreditCardHint),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529174), CurrencyController.Instance.FormatCurrency(salesOrder.CurrencyCultureCode, salesOrder.ExchangeRate, portalID, sp.Amount)),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529208), sp.PaymentGateway),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529240), TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sp.PaymentDate, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529266), portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529286))),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529292), sp.PaymentHint),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529318), sp.PaymentGatewayResponseCode),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529346), sp.PaymentMethod),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529376), Localization.GetString(sp.PaymentMethod.ToString(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529414))),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529598), sp.TransactionType),
-                    new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(529632), sp.VoucherHint)
+                    new XElement(HiddenStrings.StringTable.GetString(529126), sp.Amount),
+                    new XElement(HiddenStrings.StringTable.GetString(529142), sp.CreditCardHint),
+                    new XElement(HiddenStrings.StringTable.GetString(529174), CurrencyController.Instance.FormatCurrency(salesOrder.CurrencyCultureCode, salesOrder.ExchangeRate, portalID, sp.Amount)),
+                    new XElement(HiddenStrings.StringTable.GetString(529208), sp.PaymentGateway),
+                    new XElement(HiddenStrings.StringTable.GetString(529240), TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sp.PaymentDate, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(529266), portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(529286))),
+                    new XElement(HiddenStrings.StringTable.GetString(529292), sp.PaymentHint),
+                    new XElement(HiddenStrings.StringTable.GetString(529318), sp.PaymentGatewayResponseCode),
+                    new XElement(HiddenStrings.StringTable.GetString(529346), sp.PaymentMethod),
+                    new XElement(HiddenStrings.StringTable.GetString(529376), Localization.GetString(sp.PaymentMethod.ToString(), HiddenStrings.StringTable.GetString(529414))),
+                    new XElement(HiddenStrings.StringTable.GetString(529598), sp.TransactionType),
+                    new XElement(HiddenStrings.StringTable.GetString(529632), sp.VoucherHint)
                 });
             }
         }

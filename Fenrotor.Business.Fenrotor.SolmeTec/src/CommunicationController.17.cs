@@ -28,16 +28,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				// No separator is added, so galleryPath must end with one. For example, "/media/"
 				// with "a.jpg" gives "/media/a.jpg". A null galleryPath concatenates as an empty
 				// string and leaves the name relative.
-				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534868), new object[]
+				return new XElement(HiddenStrings.StringTable.GetString(534868), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534886), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534916), gallery.DisplayOrder),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534944), gallery.Family),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534960), gallery.Format),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534976), gallery.Height),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(534992), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535014), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535034), gallery.Width)
+					new XElement(HiddenStrings.StringTable.GetString(534886), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(534916), gallery.DisplayOrder),
+					new XElement(HiddenStrings.StringTable.GetString(534944), gallery.Family),
+					new XElement(HiddenStrings.StringTable.GetString(534960), gallery.Format),
+					new XElement(HiddenStrings.StringTable.GetString(534976), gallery.Height),
+					new XElement(HiddenStrings.StringTable.GetString(534992), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535014), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535034), gallery.Width)
 				});
 			}
 
@@ -47,16 +47,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			/// </summary>
 			internal XElement bbh(Gallery gallery)
 			{
-				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535048), new object[]
+				return new XElement(HiddenStrings.StringTable.GetString(535048), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535092), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535122), gallery.DisplayOrder),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535150), gallery.Family),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535166), gallery.Format),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535182), gallery.Height),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535198), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535220), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535240), gallery.Width)
+					new XElement(HiddenStrings.StringTable.GetString(535092), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535122), gallery.DisplayOrder),
+					new XElement(HiddenStrings.StringTable.GetString(535150), gallery.Family),
+					new XElement(HiddenStrings.StringTable.GetString(535166), gallery.Format),
+					new XElement(HiddenStrings.StringTable.GetString(535182), gallery.Height),
+					new XElement(HiddenStrings.StringTable.GetString(535198), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535220), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535240), gallery.Width)
 				});
 			}
 
@@ -66,16 +66,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			/// </summary>
 			internal XElement bbi(Gallery gallery)
 			{
-				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535254), new object[]
+				return new XElement(HiddenStrings.StringTable.GetString(535254), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535298), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535328), gallery.DisplayOrder),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535356), gallery.Family),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535372), gallery.Format),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535388), gallery.Height),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535404), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535426), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535446), gallery.Width)
+					new XElement(HiddenStrings.StringTable.GetString(535298), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535328), gallery.DisplayOrder),
+					new XElement(HiddenStrings.StringTable.GetString(535356), gallery.Family),
+					new XElement(HiddenStrings.StringTable.GetString(535372), gallery.Format),
+					new XElement(HiddenStrings.StringTable.GetString(535388), gallery.Height),
+					new XElement(HiddenStrings.StringTable.GetString(535404), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535426), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535446), gallery.Width)
 				});
 			}
 
@@ -85,16 +85,16 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 			/// </summary>
 			internal XElement bbj(Gallery gallery)
 			{
-				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535460), new object[]
+				return new XElement(HiddenStrings.StringTable.GetString(535460), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535478), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535508), gallery.DisplayOrder),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535536), gallery.Family),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535552), gallery.Format),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535568), gallery.Height),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535584), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535606), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535626), gallery.Width)
+					new XElement(HiddenStrings.StringTable.GetString(535478), ContentLocale.GetValue(gallery.AlternateText, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535508), gallery.DisplayOrder),
+					new XElement(HiddenStrings.StringTable.GetString(535536), gallery.Family),
+					new XElement(HiddenStrings.StringTable.GetString(535552), gallery.Format),
+					new XElement(HiddenStrings.StringTable.GetString(535568), gallery.Height),
+					new XElement(HiddenStrings.StringTable.GetString(535584), ContentLocale.GetValue(gallery.MediaType, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535606), galleryPath + ContentLocale.GetValue(gallery.MediaFile, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535626), gallery.Width)
 				});
 			}
 
@@ -109,42 +109,42 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				// Any child whose value is null, such as ParentSalesOrderDetailID when there is no
 				// parent line, is written by LINQ to XML as an empty element rather than being
 				// left out, so the shape of the output stays fixed.
-				return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535640), new object[]
+				return new XElement(HiddenStrings.StringTable.GetString(535640), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535676), csod.Amount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535692), csod.AmountWithTax),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535722), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount), new decimal?(csod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount))),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535756), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.DiscountAmount))),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535806), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Price)) + bbe.bbc.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535838), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount), new decimal?(csod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount))),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535882), csod.SKU),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535892), csod.ParentSalesOrderDetailID),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535944), ContentLocale.GetValue(csod.ProductName, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(535970), ContentLocale.GetValue(csod.ProductVariantName, bbe.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536010), new object[]
+					new XElement(HiddenStrings.StringTable.GetString(535676), csod.Amount),
+					new XElement(HiddenStrings.StringTable.GetString(535692), csod.AmountWithTax),
+					new XElement(HiddenStrings.StringTable.GetString(535722), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount), new decimal?(csod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Amount))),
+					new XElement(HiddenStrings.StringTable.GetString(535756), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.DiscountAmount))),
+					new XElement(HiddenStrings.StringTable.GetString(535806), CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.Price)) + bbe.bbc.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
+					new XElement(HiddenStrings.StringTable.GetString(535838), cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount), new decimal?(csod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(bbe.salesOrder.CurrencyCultureCode, bbe.salesOrder.ExchangeRate, bbe.portalID, new decimal?(csod.TotalAmount))),
+					new XElement(HiddenStrings.StringTable.GetString(535882), csod.SKU),
+					new XElement(HiddenStrings.StringTable.GetString(535892), csod.ParentSalesOrderDetailID),
+					new XElement(HiddenStrings.StringTable.GetString(535944), ContentLocale.GetValue(csod.ProductName, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(535970), ContentLocale.GetValue(csod.ProductVariantName, bbe.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(536010), new object[]
 					{
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536042), csod.CachedProductVariant.BasePrice),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536064), csod.CachedProductVariant.InventoryUnitType),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536102), csod.CachedProductVariant.MSRP),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536114), ContentLocale.GetValue(csod.CachedProductVariant.Name, bbe.salesOrder.CultureCode)),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536126), new object[]
+						new XElement(HiddenStrings.StringTable.GetString(536042), csod.CachedProductVariant.BasePrice),
+						new XElement(HiddenStrings.StringTable.GetString(536064), csod.CachedProductVariant.InventoryUnitType),
+						new XElement(HiddenStrings.StringTable.GetString(536102), csod.CachedProductVariant.MSRP),
+						new XElement(HiddenStrings.StringTable.GetString(536114), ContentLocale.GetValue(csod.CachedProductVariant.Name, bbe.salesOrder.CultureCode)),
+						new XElement(HiddenStrings.StringTable.GetString(536126), new object[]
 						{
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536144), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bbe.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536156), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bbe.salesOrder.CultureCode))
+							new XElement(HiddenStrings.StringTable.GetString(536144), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bbe.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(536156), ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bbe.salesOrder.CultureCode))
 						}),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536174), csod.CachedProductVariant.SKU),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536184), ContentLocale.GetValue(csod.CachedProductVariant.Summary, bbe.salesOrder.CultureCode))
+						new XElement(HiddenStrings.StringTable.GetString(536174), csod.CachedProductVariant.SKU),
+						new XElement(HiddenStrings.StringTable.GetString(536184), ContentLocale.GetValue(csod.CachedProductVariant.Summary, bbe.salesOrder.CultureCode))
 					}),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536202), csod.Price),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536216), csod.Quantity),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536236), csod.DiscountAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536268), csod.ProductVariantExtension),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536318), csod.DynamicFormResult),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536356), csod.SalesOrderDetailID),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536396), csod.ShippingStatus),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536428), csod.Status),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536444), csod.TotalAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(536470), csod.TotalAmountWithTax)
+					new XElement(HiddenStrings.StringTable.GetString(536202), csod.Price),
+					new XElement(HiddenStrings.StringTable.GetString(536216), csod.Quantity),
+					new XElement(HiddenStrings.StringTable.GetString(536236), csod.DiscountAmount),
+					new XElement(HiddenStrings.StringTable.GetString(536268), csod.ProductVariantExtension),
+					new XElement(HiddenStrings.StringTable.GetString(536318), csod.DynamicFormResult),
+					new XElement(HiddenStrings.StringTable.GetString(536356), csod.SalesOrderDetailID),
+					new XElement(HiddenStrings.StringTable.GetString(536396), csod.ShippingStatus),
+					new XElement(HiddenStrings.StringTable.GetString(536428), csod.Status),
+					new XElement(HiddenStrings.StringTable.GetString(536444), csod.TotalAmount),
+					new XElement(HiddenStrings.StringTable.GetString(536470), csod.TotalAmountWithTax)
 				});
 			}
 		}

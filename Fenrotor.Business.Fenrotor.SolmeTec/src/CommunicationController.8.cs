@@ -31,106 +31,106 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // 14:00 read as UTC and shown in a zone at UTC+2 becomes 16:00 with offset +02:00
                 // before it is formatted. A missing date passes null, which leaves the element
                 // empty rather than dropping it.
-                return new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507836), new object[]
+                return new XElement(HiddenStrings.StringTable.GetString(507836), new object[]
 				{
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507872), sod.Amount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507888), sod.AmountWithTax),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507918), sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507954), ayt.portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507974)) : null),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(507980), sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508014), ayt.portalID, TimeZoneInfo.Local.Id))).ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508034)) : null),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508040), sod.CombinedAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508072), sod.CombinedAmountWithTax),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508118), sod.CombinedPrice),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508148), sod.CombinedTotalAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508190), sod.CombinedTotalAmountWithTax),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508246), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Amount, new decimal?(sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Amount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508280), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedAmount, new decimal?(sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedAmount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508330), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedDiscountAmount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508396), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedPrice) + ayt.ayr.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508444), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedTotalAmount, new decimal?(sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedTotalAmount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508504), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.DiscountAmount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508554), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Price) + ayt.ayr.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508586), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.TotalAmount, new decimal?(sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.TotalAmount)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508630), sod.SKU),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508640), sod.ParentSalesOrderDetailID),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508692), ContentLocale.GetValue(sod.ProductName, ayt.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508718), ContentLocale.GetValue(sod.ProductVariantName, ayt.salesOrder.CultureCode)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508758), new object[]
+					new XElement(HiddenStrings.StringTable.GetString(507872), sod.Amount),
+					new XElement(HiddenStrings.StringTable.GetString(507888), sod.AmountWithTax),
+					new XElement(HiddenStrings.StringTable.GetString(507918), sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(507954), ayt.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(507974)) : null),
+					new XElement(HiddenStrings.StringTable.GetString(507980), sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(508014), ayt.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(508034)) : null),
+					new XElement(HiddenStrings.StringTable.GetString(508040), sod.CombinedAmount),
+					new XElement(HiddenStrings.StringTable.GetString(508072), sod.CombinedAmountWithTax),
+					new XElement(HiddenStrings.StringTable.GetString(508118), sod.CombinedPrice),
+					new XElement(HiddenStrings.StringTable.GetString(508148), sod.CombinedTotalAmount),
+					new XElement(HiddenStrings.StringTable.GetString(508190), sod.CombinedTotalAmountWithTax),
+					new XElement(HiddenStrings.StringTable.GetString(508246), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Amount, new decimal?(sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Amount)),
+					new XElement(HiddenStrings.StringTable.GetString(508280), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedAmount, new decimal?(sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedAmount)),
+					new XElement(HiddenStrings.StringTable.GetString(508330), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedDiscountAmount)),
+					new XElement(HiddenStrings.StringTable.GetString(508396), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedPrice) + ayt.ayr.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+					new XElement(HiddenStrings.StringTable.GetString(508444), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedTotalAmount, new decimal?(sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.CombinedTotalAmount)),
+					new XElement(HiddenStrings.StringTable.GetString(508504), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.DiscountAmount)),
+					new XElement(HiddenStrings.StringTable.GetString(508554), CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.Price) + ayt.ayr.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
+					new XElement(HiddenStrings.StringTable.GetString(508586), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.TotalAmount, new decimal?(sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(ayt.salesOrder.CurrencyCultureCode, ayt.salesOrder.ExchangeRate, ayt.portalID, sod.TotalAmount)),
+					new XElement(HiddenStrings.StringTable.GetString(508630), sod.SKU),
+					new XElement(HiddenStrings.StringTable.GetString(508640), sod.ParentSalesOrderDetailID),
+					new XElement(HiddenStrings.StringTable.GetString(508692), ContentLocale.GetValue(sod.ProductName, ayt.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(508718), ContentLocale.GetValue(sod.ProductVariantName, ayt.salesOrder.CultureCode)),
+					new XElement(HiddenStrings.StringTable.GetString(508758), new object[]
 					{
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508790), sod.CachedProductVariant.BasePrice),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508812), from gallery in galleryController.GetCachedGalleriesByProductVariant(ayt.portalID, sod.ProductVariantID)
-						select new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509340), new object[]
+						new XElement(HiddenStrings.StringTable.GetString(508790), sod.CachedProductVariant.BasePrice),
+						new XElement(HiddenStrings.StringTable.GetString(508812), from gallery in galleryController.GetCachedGalleriesByProductVariant(ayt.portalID, sod.ProductVariantID)
+						select new XElement(HiddenStrings.StringTable.GetString(509340), new object[]
 						{
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509358), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509388), gallery.DisplayOrder),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509416), gallery.Family),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509432), gallery.Format),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509448), gallery.Height),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509464), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509486), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509506), gallery.Width)
+							new XElement(HiddenStrings.StringTable.GetString(509358), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509388), gallery.DisplayOrder),
+							new XElement(HiddenStrings.StringTable.GetString(509416), gallery.Family),
+							new XElement(HiddenStrings.StringTable.GetString(509432), gallery.Format),
+							new XElement(HiddenStrings.StringTable.GetString(509448), gallery.Height),
+							new XElement(HiddenStrings.StringTable.GetString(509464), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509486), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509506), gallery.Width)
 						})),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508834), sod.CachedProductVariant.InventoryUnitType),
+						new XElement(HiddenStrings.StringTable.GetString(508834), sod.CachedProductVariant.InventoryUnitType),
 						(galleryController.GetCachedGalleriesByProductVariant(ayt.portalID, sod.ProductVariantID).Count > 0) ? from gallery in (from g in galleryController.GetCachedGalleriesByProductVariant(ayt.portalID, sod.ProductVariantID)
 						where g.Format == 3
 						select g).Take(1)
-						select new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509520), new object[]
+						select new XElement(HiddenStrings.StringTable.GetString(509520), new object[]
 						{
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509564), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509594), gallery.DisplayOrder),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509622), gallery.Family),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509638), gallery.Format),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509654), gallery.Height),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509670), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509692), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509712), gallery.Width)
+							new XElement(HiddenStrings.StringTable.GetString(509564), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509594), gallery.DisplayOrder),
+							new XElement(HiddenStrings.StringTable.GetString(509622), gallery.Family),
+							new XElement(HiddenStrings.StringTable.GetString(509638), gallery.Format),
+							new XElement(HiddenStrings.StringTable.GetString(509654), gallery.Height),
+							new XElement(HiddenStrings.StringTable.GetString(509670), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509692), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509712), gallery.Width)
 						}) : from gallery in (from g in galleryController.GetCachedGalleriesByProduct(ayt.portalID, sod.CachedProductVariant.ProductID)
 						where g.Format == 3
 						select g).Take(1)
-						select new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509726), new object[]
+						select new XElement(HiddenStrings.StringTable.GetString(509726), new object[]
 						{
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509770), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509800), gallery.DisplayOrder),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509828), gallery.Family),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509844), gallery.Format),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509860), gallery.Height),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509876), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509898), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509918), gallery.Width)
+							new XElement(HiddenStrings.StringTable.GetString(509770), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509800), gallery.DisplayOrder),
+							new XElement(HiddenStrings.StringTable.GetString(509828), gallery.Family),
+							new XElement(HiddenStrings.StringTable.GetString(509844), gallery.Format),
+							new XElement(HiddenStrings.StringTable.GetString(509860), gallery.Height),
+							new XElement(HiddenStrings.StringTable.GetString(509876), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509898), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(509918), gallery.Width)
 						}),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508872), sod.CachedProductVariant.MSRP),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508884), ContentLocale.GetValue(sod.CachedProductVariant.Name, ayt.salesOrder.CultureCode)),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508896), new object[]
+						new XElement(HiddenStrings.StringTable.GetString(508872), sod.CachedProductVariant.MSRP),
+						new XElement(HiddenStrings.StringTable.GetString(508884), ContentLocale.GetValue(sod.CachedProductVariant.Name, ayt.salesOrder.CultureCode)),
+						new XElement(HiddenStrings.StringTable.GetString(508896), new object[]
 						{
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508914), from gallery in galleryController.GetCachedGalleriesByProduct(ayt.portalID, sod.CachedProductVariant.ProductID)
-							select new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509932), new object[]
+							new XElement(HiddenStrings.StringTable.GetString(508914), from gallery in galleryController.GetCachedGalleriesByProduct(ayt.portalID, sod.CachedProductVariant.ProductID)
+							select new XElement(HiddenStrings.StringTable.GetString(509932), new object[]
 							{
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509950), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509980), gallery.DisplayOrder),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510008), gallery.Family),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510024), gallery.Format),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510040), gallery.Height),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510056), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510078), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
-								new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(510098), gallery.Width)
+								new XElement(HiddenStrings.StringTable.GetString(509950), ContentLocale.GetValue(gallery.AlternateText, ayt.salesOrder.CultureCode)),
+								new XElement(HiddenStrings.StringTable.GetString(509980), gallery.DisplayOrder),
+								new XElement(HiddenStrings.StringTable.GetString(510008), gallery.Family),
+								new XElement(HiddenStrings.StringTable.GetString(510024), gallery.Format),
+								new XElement(HiddenStrings.StringTable.GetString(510040), gallery.Height),
+								new XElement(HiddenStrings.StringTable.GetString(510056), ContentLocale.GetValue(gallery.MediaType, ayt.salesOrder.CultureCode)),
+								new XElement(HiddenStrings.StringTable.GetString(510078), galleryPath + ContentLocale.GetValue(gallery.MediaFile, ayt.salesOrder.CultureCode)),
+								new XElement(HiddenStrings.StringTable.GetString(510098), gallery.Width)
 							})),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508936), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, ayt.salesOrder.CultureCode)),
-							new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508948), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, ayt.salesOrder.CultureCode))
+							new XElement(HiddenStrings.StringTable.GetString(508936), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, ayt.salesOrder.CultureCode)),
+							new XElement(HiddenStrings.StringTable.GetString(508948), ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, ayt.salesOrder.CultureCode))
 						}),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508966), sod.CachedProductVariant.SKU),
-						new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508976), ContentLocale.GetValue(sod.CachedProductVariant.Summary, ayt.salesOrder.CultureCode))
+						new XElement(HiddenStrings.StringTable.GetString(508966), sod.CachedProductVariant.SKU),
+						new XElement(HiddenStrings.StringTable.GetString(508976), ContentLocale.GetValue(sod.CachedProductVariant.Summary, ayt.salesOrder.CultureCode))
 					}),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(508994), sod.Price),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509008), sod.Quantity),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509028), sod.DiscountAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509060), sod.ProductVariantExtension),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509110), sod.DynamicFormResult),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509148), sod.SalesOrderDetailID),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509188), from sod2 in sod.ChildSalesOrderDetails
+					new XElement(HiddenStrings.StringTable.GetString(508994), sod.Price),
+					new XElement(HiddenStrings.StringTable.GetString(509008), sod.Quantity),
+					new XElement(HiddenStrings.StringTable.GetString(509028), sod.DiscountAmount),
+					new XElement(HiddenStrings.StringTable.GetString(509060), sod.ProductVariantExtension),
+					new XElement(HiddenStrings.StringTable.GetString(509110), sod.DynamicFormResult),
+					new XElement(HiddenStrings.StringTable.GetString(509148), sod.SalesOrderDetailID),
+					new XElement(HiddenStrings.StringTable.GetString(509188), from sod2 in sod.ChildSalesOrderDetails
 					select this.ayz(sod2)),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509226), sod.ShippingStatus),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509258), sod.Status),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509274), sod.TotalAmount),
-					new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(509300), sod.TotalAmountWithTax)
+					new XElement(HiddenStrings.StringTable.GetString(509226), sod.ShippingStatus),
+					new XElement(HiddenStrings.StringTable.GetString(509258), sod.Status),
+					new XElement(HiddenStrings.StringTable.GetString(509274), sod.TotalAmount),
+					new XElement(HiddenStrings.StringTable.GetString(509300), sod.TotalAmountWithTax)
                 });
             }
         }

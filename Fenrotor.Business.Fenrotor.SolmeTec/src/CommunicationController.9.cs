@@ -23,30 +23,30 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             internal System.Xml.Linq.XElement azd(SalesOrderDetail sod)
             {
                 return new System.Xml.Linq.XElement(
-                    eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511542),
+                    HiddenStrings.StringTable.GetString(511542),
                     new object[]
                     {
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511578), sod.Amount),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511594), sod.AmountWithTax),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511624),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511578), sod.Amount),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511594), sod.AmountWithTax),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511624),
 
                             sod.BookingStartDate == null ? null :
-                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511660), azc.portalID, TimeZoneInfo.Local.Id)))
-                                    .ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511680))),
+                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(511660), azc.portalID, TimeZoneInfo.Local.Id)))
+                                    .ToString(HiddenStrings.StringTable.GetString(511680))),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511686),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511686),
 
                             sod.BookingStopDate == null ? null :
-                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511720), azc.portalID, TimeZoneInfo.Local.Id)))
-                                    .ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511740))),
+                                TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(511720), azc.portalID, TimeZoneInfo.Local.Id)))
+                                    .ToString(HiddenStrings.StringTable.GetString(511740))),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511746), sod.CombinedAmount),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511778), sod.CombinedAmountWithTax),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511824), sod.CombinedPrice),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511854), sod.CombinedTotalAmount),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511896), sod.CombinedTotalAmountWithTax),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511746), sod.CombinedAmount),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511778), sod.CombinedAmountWithTax),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511824), sod.CombinedPrice),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511854), sod.CombinedTotalAmount),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511896), sod.CombinedTotalAmountWithTax),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511952),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511952),
 
                             cfg.GeneralPriceDisplayMode == 2 ?
                                 CurrencyController.Instance.FormatCurrency(
@@ -61,7 +61,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                     azc.portalID,
                                     sod.Amount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(511986),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511986),
 
                             cfg.GeneralPriceDisplayMode == 2 ?
                                 CurrencyController.Instance.FormatCurrency(
@@ -76,19 +76,19 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                     azc.portalID,
                                     sod.CombinedAmount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512036), CurrencyController.Instance.FormatCurrency(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512036), CurrencyController.Instance.FormatCurrency(
                             azc.salesOrder.CurrencyCultureCode,
                             azc.salesOrder.ExchangeRate,
                             azc.portalID,
                             sod.CombinedDiscountAmount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512102), CurrencyController.Instance.FormatCurrency(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512102), CurrencyController.Instance.FormatCurrency(
                             azc.salesOrder.CurrencyCultureCode,
                             azc.salesOrder.ExchangeRate,
                             azc.portalID,
                             sod.CombinedPrice) + azc.aza.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512150),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512150),
 
                             cfg.GeneralPriceDisplayMode == 2 ?
                                 CurrencyController.Instance.FormatCurrency(
@@ -103,19 +103,19 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                     azc.portalID,
                                     sod.CombinedTotalAmount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512210), CurrencyController.Instance.FormatCurrency(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512210), CurrencyController.Instance.FormatCurrency(
                             azc.salesOrder.CurrencyCultureCode,
                             azc.salesOrder.ExchangeRate,
                             azc.portalID,
                             sod.DiscountAmount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512260), CurrencyController.Instance.FormatCurrency(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512260), CurrencyController.Instance.FormatCurrency(
                             azc.salesOrder.CurrencyCultureCode,
                             azc.salesOrder.ExchangeRate,
                             azc.portalID,
                             sod.Price) + azc.aza.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512292),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512292),
 
                             cfg.GeneralPriceDisplayMode == 2 ?
                                 CurrencyController.Instance.FormatCurrency(
@@ -130,44 +130,44 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                     azc.portalID,
                                     sod.TotalAmount)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512336), sod.SKU),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512346), sod.ParentSalesOrderDetailID),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512336), sod.SKU),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512346), sod.ParentSalesOrderDetailID),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512398), ContentLocale.GetValue(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512398), ContentLocale.GetValue(
                             sod.ProductName,
                             azc.salesOrder.CultureCode)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512424), ContentLocale.GetValue(
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512424), ContentLocale.GetValue(
                             sod.ProductVariantName,
                             azc.salesOrder.CultureCode)),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512464),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512464),
                             new object[]
                             {
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512496), sod.CachedProductVariant.BasePrice),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512496), sod.CachedProductVariant.BasePrice),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512518),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512518),
                                     galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID)
-                                        .Select(gallery => new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513046),
+                                        .Select(gallery => new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513046),
                                             new object[]
                                             {
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513064), ContentLocale.GetValue(
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513064), ContentLocale.GetValue(
                                                     gallery.AlternateText,
                                                     azc.salesOrder.CultureCode)),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513094), gallery.DisplayOrder),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513122), gallery.Family),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513138), gallery.Format),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513154), gallery.Height),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513170), ContentLocale.GetValue(
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513094), gallery.DisplayOrder),
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513122), gallery.Family),
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513138), gallery.Format),
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513154), gallery.Height),
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513170), ContentLocale.GetValue(
                                                     gallery.MediaType,
                                                     azc.salesOrder.CultureCode)),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513192), galleryPath + ContentLocale.GetValue(
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513192), galleryPath + ContentLocale.GetValue(
                                                     gallery.MediaFile,
                                                     azc.salesOrder.CultureCode)),
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513212), gallery.Width)
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513212), gallery.Width)
                                             }))),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512540), sod.CachedProductVariant.InventoryUnitType),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512540), sod.CachedProductVariant.InventoryUnitType),
 
                                 (galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID).Count > 0 ?
                                     galleryController.GetCachedGalleriesByProductVariant(azc.portalID, sod.ProductVariantID)
@@ -178,23 +178,23 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                         .Take(1)
                                         .Select(
                                             gallery =>
-                                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513226),
+                                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513226),
                                                     new object[]
                                                     {
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513270), ContentLocale.GetValue(
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513270), ContentLocale.GetValue(
                                                             gallery.AlternateText,
                                                             azc.salesOrder.CultureCode)),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513300), gallery.DisplayOrder),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513328), gallery.Family),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513344), gallery.Format),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513360), gallery.Height),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513376), ContentLocale.GetValue(
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513300), gallery.DisplayOrder),
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513328), gallery.Family),
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513344), gallery.Format),
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513360), gallery.Height),
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513376), ContentLocale.GetValue(
                                                             gallery.MediaType,
                                                             azc.salesOrder.CultureCode)),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513398), galleryPath + ContentLocale.GetValue(
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513398), galleryPath + ContentLocale.GetValue(
                                                             gallery.MediaFile,
                                                             azc.salesOrder.CultureCode)),
-                                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513418), gallery.Width)
+                                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513418), gallery.Width)
                                                     }))
                                         :
                                         galleryController.GetCachedGalleriesByProduct(azc.portalID, sod.CachedProductVariant.ProductID)
@@ -205,84 +205,84 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                             .Take(1)
                                             .Select(
                                                 gallery =>
-                                                    new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513432),
+                                                    new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513432),
                                                         new object[]
                                                         {
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513476), ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513476), ContentLocale.GetValue(
                                                                 gallery.AlternateText,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513506), gallery.DisplayOrder),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513534), gallery.Family),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513550), gallery.Format),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513566), gallery.Height),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513582), ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513506), gallery.DisplayOrder),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513534), gallery.Family),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513550), gallery.Format),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513566), gallery.Height),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513582), ContentLocale.GetValue(
                                                                 gallery.MediaType,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513604), galleryPath + ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513604), galleryPath + ContentLocale.GetValue(
                                                                 gallery.MediaFile,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513624), gallery.Width)
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513624), gallery.Width)
                                                         }))),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512578), sod.CachedProductVariant.MSRP),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512578), sod.CachedProductVariant.MSRP),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512590), ContentLocale.GetValue(
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512590), ContentLocale.GetValue(
                                     sod.CachedProductVariant.Name,
                                     azc.salesOrder.CultureCode)),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512602),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512602),
                                     new object[]
                                     {
-                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512620),
+                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512620),
                                             galleryController.GetCachedGalleriesByProduct(azc.portalID, sod.CachedProductVariant.ProductID)
                                                 .Select(gallery =>
-                                                    new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513638),
+                                                    new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513638),
                                                         new object[]
                                                         {
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513656), ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513656), ContentLocale.GetValue(
                                                                 gallery.AlternateText,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513686), gallery.DisplayOrder),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513714), gallery.Family),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513730), gallery.Format),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513746), gallery.Height),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513762), ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513686), gallery.DisplayOrder),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513714), gallery.Family),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513730), gallery.Format),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513746), gallery.Height),
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513762), ContentLocale.GetValue(
                                                                 gallery.MediaType,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513784), galleryPath + ContentLocale.GetValue(
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513784), galleryPath + ContentLocale.GetValue(
                                                                 gallery.MediaFile,
                                                                 azc.salesOrder.CultureCode)),
-                                                            new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513804), gallery.Width)
+                                                            new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513804), gallery.Width)
                                                         }))),
 
-                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512642), ContentLocale.GetValue(
+                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512642), ContentLocale.GetValue(
                                             sod.CachedProductVariant.CachedProduct.Name,
                                             azc.salesOrder.CultureCode)),
 
-                                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512654), ContentLocale.GetValue(
+                                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512654), ContentLocale.GetValue(
                                             sod.CachedProductVariant.CachedProduct.Summary,
                                             azc.salesOrder.CultureCode))
                                     }),
 
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512672), sod.CachedProductVariant.SKU),
-                                new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512682), ContentLocale.GetValue(
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512672), sod.CachedProductVariant.SKU),
+                                new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512682), ContentLocale.GetValue(
                                     sod.CachedProductVariant.Summary,
                                     azc.salesOrder.CultureCode))
                             }),
 
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512700), sod.Price),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512714), sod.Quantity),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512734), sod.DiscountAmount),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512766), sod.ProductVariantExtension),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512816), sod.DynamicFormResult),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512854), sod.SalesOrderDetailID),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512894),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512700), sod.Price),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512714), sod.Quantity),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512734), sod.DiscountAmount),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512766), sod.ProductVariantExtension),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512816), sod.DynamicFormResult),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512854), sod.SalesOrderDetailID),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512894),
                             sod.ChildSalesOrderDetails
                                 .Select(azi)),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512932), sod.ShippingStatus),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512964), sod.Status),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(512980), sod.TotalAmount),
-                        new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(513006), sod.TotalAmountWithTax)
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512932), sod.ShippingStatus),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512964), sod.Status),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512980), sod.TotalAmount),
+                        new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(513006), sod.TotalAmountWithTax)
                     });
             }
         }

@@ -1,11 +1,11 @@
 // The lookup of the store's hidden string table (the obfuscated strings of CommunicationController
 // and some screens). The table itself was not among the project's files: the lookup exists only so
 // its callers compile, and it returns null for every number.
-namespace eIOTCwgtN7fvJXNYMS
+namespace HiddenStrings
 {
-    public static class emYpxP33xAq8jO8oJ1
+    public static class StringTable
     {
-        public static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int n)
+        public static string GetString(int n)
         {
             return null;
         }

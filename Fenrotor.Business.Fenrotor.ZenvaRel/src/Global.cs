@@ -93,11 +93,11 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
             var user_roles = RoleController.Instance.GetUserRoles(user, true).Select(r => r.RoleID).ToList();
             // Every user is also given one fixed extra role ID, so permission rows granted to that
             // role match anyone, including anonymous users.
-            user_roles.Add(int.Parse(ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5592)));
+            user_roles.Add(int.Parse(ResourceText.StringLookup.GetString(5592)));
             // A second fixed role ID is added only when the user belongs to the named role, so
             // rows for that role stay limited to its members.
-            if (user.IsInRole(ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5600)))
-                user_roles.Add(int.Parse(ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5646)));
+            if (user.IsInRole(ResourceText.StringLookup.GetString(5600)))
+                user_roles.Add(int.Parse(ResourceText.StringLookup.GetString(5646)));
 
             // First, find all the permissions that could be relevant to this user at least partially.
             var availableTopics = new TopicController().GetCachedSortedActiveTopics(moduleID);
@@ -260,13 +260,13 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 
             if (cc.GetCachedConfigurationByModule(module.ModuleID).TopicNotificationActive)
             {
-                string subject = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5654) +
+                string subject = ResourceText.StringLookup.GetString(5654) +
                     ContentLocale.GetValue(topic.Name) +
-                    ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5720) + topic.TopicID.ToString() + ")";
+                    ResourceText.StringLookup.GetString(5720) + topic.TopicID.ToString() + ")";
                 // The topic name is HTML-encoded in the body because the mail is sent as HTML; the
                 // subject uses the raw name.
-                string body = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5736) + topic.UpdateDate.ToString("D") +
-                    " " + HttpUtility.HtmlEncode(ContentLocale.GetValue(topic.Name)) + ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(5932) +
+                string body = ResourceText.StringLookup.GetString(5736) + topic.UpdateDate.ToString("D") +
+                    " " + HttpUtility.HtmlEncode(ContentLocale.GetValue(topic.Name)) + ResourceText.StringLookup.GetString(5932) +
                     topic.TopicID.ToString() + ")";
 
                 var emails = new List<String>();
@@ -325,14 +325,14 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
                 // The empty first argument to NavigateURL builds the URL for the current page, so
                 // the link depends on the request this runs in.
                 string topicUrl = Globals.NavigateURL("", parameters.ToArray());
-                string subject = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6030) +
+                string subject = ResourceText.StringLookup.GetString(6030) +
                     ContentLocale.GetValue(topic.Name) +
-                    ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6092) + topic.TopicID.ToString() + ")";
+                    ResourceText.StringLookup.GetString(6092) + topic.TopicID.ToString() + ")";
                 // The URL is attribute-encoded for the href and the name is HTML-encoded for the
                 // link text, because the body is HTML.
-                string body = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6108) + topic.UpdateDate.ToString("D") +
+                string body = ResourceText.StringLookup.GetString(6108) + topic.UpdateDate.ToString("D") +
                     " <a href=\"" + HttpUtility.HtmlAttributeEncode(topicUrl) + "\">" + HttpUtility.HtmlEncode(ContentLocale.GetValue(topic.Name)) +
-                    ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6328) +
+                    ResourceText.StringLookup.GetString(6328) +
                     topic.TopicID.ToString() + ")</a>";
 
                 var emails = new List<String>();
@@ -379,12 +379,12 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
                 parameters.Add("topicName=" + HttpUtility.UrlEncode(Util.OptimizeQueryValue(topic.TopicID.ToString(), string.IsNullOrEmpty(ContentLocale.GetValue(topic.UrlName)) ? ContentLocale.GetValue(topic.Name) : ContentLocale.GetValue(topic.UrlName))));
 
                 string topicUrl = Globals.NavigateURL("", parameters.ToArray());
-                string subject = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6434) +
+                string subject = ResourceText.StringLookup.GetString(6434) +
                     ContentLocale.GetValue(topic.Name) +
-                    ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6500) + topic.TopicID.ToString() + ")";
-                string body = ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6516) + topic.UpdateDate.ToString("D") +
+                    ResourceText.StringLookup.GetString(6500) + topic.TopicID.ToString() + ")";
+                string body = ResourceText.StringLookup.GetString(6516) + topic.UpdateDate.ToString("D") +
                     " <a href=\"" + HttpUtility.HtmlAttributeEncode(topicUrl) + "\">" + HttpUtility.HtmlEncode(ContentLocale.GetValue(topic.Name)) +
-                    ResourceText.StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(6740) +
+                    ResourceText.StringLookup.GetString(6740) +
                     topic.TopicID.ToString() + ")</a>";
 
                 var emails = new List<String>();

@@ -63,28 +63,28 @@ namespace Fenrotor.Dnn.SolmeTec
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOption option = null;
 							// ToLower uses the current culture before the action is compared.
-							string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419310)].ToString().ToLower();
-							if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419320))
+							string action = row[HiddenStrings.StringTable.GetString(419310)].ToString().ToLower();
+							if (action == HiddenStrings.StringTable.GetString(419320))
 							{
 								option = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOption();
 								option.CreateDate = System.DateTime.UtcNow;
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419326))
+							else if (action == HiddenStrings.StringTable.GetString(419326))
 							{
 								// Attempt to read ID if specified
-								option = optionController.GetProductVariantOption(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419332)].ToString()));
+								option = optionController.GetProductVariantOption(int.Parse(row[HiddenStrings.StringTable.GetString(419332)].ToString()));
 								// An update needs an existing record. An ID that is blank or not a
 								// number fails in int.Parse before this check, with a
 								// FormatException that also aborts the whole import.
 								if (option == null)
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419380));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(419380));
 								}
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419518))
+							else if (action == HiddenStrings.StringTable.GetString(419518))
 							{
 								// Attempt to read ID if specified
-								option = optionController.GetProductVariantOption(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419524)].ToString()));
+								option = optionController.GetProductVariantOption(int.Parse(row[HiddenStrings.StringTable.GetString(419524)].ToString()));
 								// Deleting an ID that does not exist is ignored, so repeating a
 								// delete row does not fail.
 								if (option != null)
@@ -100,42 +100,42 @@ namespace Fenrotor.Dnn.SolmeTec
 								continue;
 							}
 							// Attempt to read ID of variant if specified
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419572)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(419572)].ToString()))
 							{
 								// An ID column that is filled wins over the key column. If both
 								// are blank, an update keeps its current link and a new record
 								// keeps its default.
-								option.ProductVariantID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419608)].ToString());
+								option.ProductVariantID = int.Parse(row[HiddenStrings.StringTable.GetString(419608)].ToString());
 							}
 							// Else, attempt to look up variant by key if specified
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419644)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(419644)].ToString()))
 							{
-								if (variantsByKey.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419682)].ToString()))
+								if (variantsByKey.Contains(row[HiddenStrings.StringTable.GetString(419682)].ToString()))
 								{
 									// Contains was checked just above, so FirstOrDefault cannot
 									// return null here.
-									option.ProductVariantID = variantsByKey[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419720)].ToString()].FirstOrDefault().ProductVariantID;
+									option.ProductVariantID = variantsByKey[row[HiddenStrings.StringTable.GetString(419720)].ToString()].FirstOrDefault().ProductVariantID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419758));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(419758));
 								}
 							}
 							// Attempt to read ID of option if specified
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419826)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(419826)].ToString()))
 							{
-								option.ProductVariantGroupOptionID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419884)].ToString());
+								option.ProductVariantGroupOptionID = int.Parse(row[HiddenStrings.StringTable.GetString(419884)].ToString());
 							}
 							// Else, attempt to look up option by key if specified
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419942)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(419942)].ToString()))
 							{
-								if (groupOptionsByKey.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420002)].ToString()))
+								if (groupOptionsByKey.Contains(row[HiddenStrings.StringTable.GetString(420002)].ToString()))
 								{
-									option.ProductVariantGroupOptionID = groupOptionsByKey[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420062)].ToString()].FirstOrDefault().ProductVariantGroupOptionID;
+									option.ProductVariantGroupOptionID = groupOptionsByKey[row[HiddenStrings.StringTable.GetString(420062)].ToString()].FirstOrDefault().ProductVariantGroupOptionID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420122));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420122));
 								}
 							}
 							// The update date is set before validation, so a rejected row still
@@ -145,7 +145,7 @@ namespace Fenrotor.Dnn.SolmeTec
 							Fenrotor.Business.Fenrotor.SolmeTec.ValidationResult validationResult = optionController.ValidateEntity(option, base.PortalId);
 							if (validationResult != null)
 							{
-								throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420212) + validationResult.LocalMessage);
+								throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420212) + validationResult.LocalMessage);
 							}
 							// A record created by an insert row has ID 0 until it is stored, and a
 							// fetched record has its stored ID.
@@ -166,7 +166,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				{
 					// Wraps any failure, including a parse error, with the row number. The
 					// original exception is kept as the inner exception.
-					throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420252) + rowNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420396) + ex.Message, ex);
+					throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420252) + rowNumber + HiddenStrings.StringTable.GetString(420396) + ex.Message, ex);
 				}
 			}
 			// Skipped rows and rows with an unknown action are included in this count.
@@ -200,25 +200,25 @@ namespace Fenrotor.Dnn.SolmeTec
 						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup group = null;
-							string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420404)].ToString().ToLower();
-							if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420414))
+							string action = row[HiddenStrings.StringTable.GetString(420404)].ToString().ToLower();
+							if (action == HiddenStrings.StringTable.GetString(420414))
 							{
 								group = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup();
 								group.CreateDate = System.DateTime.UtcNow;
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420420))
+							else if (action == HiddenStrings.StringTable.GetString(420420))
 							{
 								// Attempt to read ID if specified
-								group = groupController.GetProductVariantGroup(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420426)].ToString()));
+								group = groupController.GetProductVariantGroup(int.Parse(row[HiddenStrings.StringTable.GetString(420426)].ToString()));
 								if (group == null)
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420472));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420472));
 								}
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420608))
+							else if (action == HiddenStrings.StringTable.GetString(420608))
 							{
 								// Attempt to read ID if specified
-								group = groupController.GetProductVariantGroup(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420614)].ToString()));
+								group = groupController.GetProductVariantGroup(int.Parse(row[HiddenStrings.StringTable.GetString(420614)].ToString()));
 								if (group != null)
 								{
 									groupController.Delete(group);
@@ -232,40 +232,40 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 							// DisplayOrder and FieldType must be whole numbers. A blank cell
 							// throws and rolls back the whole import.
-							group.DisplayOrder = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420660)].ToString());
+							group.DisplayOrder = int.Parse(row[HiddenStrings.StringTable.GetString(420660)].ToString());
 							// Enum.ToObject does not check that the number is a defined member,
 							// and the result is cast straight back to int, so any integer gets
 							// past this line. Only ValidateEntity can reject it.
-							group.FieldType = (int)System.Enum.ToObject(typeof(Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupFieldType), int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420688)].ToString()));
+							group.FieldType = (int)System.Enum.ToObject(typeof(Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupFieldType), int.Parse(row[HiddenStrings.StringTable.GetString(420688)].ToString()));
 							// The current stored value is passed in together with the cell text,
 							// and the result replaces the field.
-							group.HelpText = Fenrotor.Data.Dnn.ContentLocale.SetValue(group.HelpText, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420710)].ToString());
-							group.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(group.Name, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420730)].ToString());
+							group.HelpText = Fenrotor.Data.Dnn.ContentLocale.SetValue(group.HelpText, row[HiddenStrings.StringTable.GetString(420710)].ToString());
+							group.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(group.Name, row[HiddenStrings.StringTable.GetString(420730)].ToString());
 							// Attempt to read ID of product if specified
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420742)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(420742)].ToString()))
 							{
-								group.ProductID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420764)].ToString());
+								group.ProductID = int.Parse(row[HiddenStrings.StringTable.GetString(420764)].ToString());
 							}
 							// Else, attempt to look up product by key if specified
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420786)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(420786)].ToString()))
 							{
-								if (productsByKey.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420810)].ToString()))
+								if (productsByKey.Contains(row[HiddenStrings.StringTable.GetString(420810)].ToString()))
 								{
-									group.ProductID = productsByKey[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420834)].ToString()].FirstOrDefault().ProductID;
+									group.ProductID = productsByKey[row[HiddenStrings.StringTable.GetString(420834)].ToString()].FirstOrDefault().ProductID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420858));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420858));
 								}
 							}
 							// The key is always overwritten from the row, even when the cell is
 							// blank.
-							group.ProductVariantGroupKey = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420912)].ToString();
+							group.ProductVariantGroupKey = row[HiddenStrings.StringTable.GetString(420912)].ToString();
 							group.UpdateDate = System.DateTime.UtcNow;
 							Fenrotor.Business.Fenrotor.SolmeTec.ValidationResult validationResult = groupController.ValidateEntity(group, base.PortalId);
 							if (validationResult != null)
 							{
-								throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(420960) + validationResult.LocalMessage);
+								throw new System.ArgumentException(HiddenStrings.StringTable.GetString(420960) + validationResult.LocalMessage);
 							}
 							if (group.ProductVariantGroupID == 0)
 							{
@@ -281,7 +281,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				}
 				catch (System.Exception ex)
 				{
-					throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421000) + rowNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421144) + ex.Message, ex);
+					throw new System.ArgumentException(HiddenStrings.StringTable.GetString(421000) + rowNumber + HiddenStrings.StringTable.GetString(421144) + ex.Message, ex);
 				}
 			}
 			return rowNumber - 1;
@@ -313,25 +313,25 @@ namespace Fenrotor.Dnn.SolmeTec
 						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption groupOption = null;
-							string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421152)].ToString().ToLower();
-							if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421162))
+							string action = row[HiddenStrings.StringTable.GetString(421152)].ToString().ToLower();
+							if (action == HiddenStrings.StringTable.GetString(421162))
 							{
 								groupOption = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption();
 								groupOption.CreateDate = System.DateTime.UtcNow;
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421168))
+							else if (action == HiddenStrings.StringTable.GetString(421168))
 							{
 								// Attempt to read ID if specified
-								groupOption = groupOptionController.GetProductVariantGroupOption(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421174)].ToString()));
+								groupOption = groupOptionController.GetProductVariantGroupOption(int.Parse(row[HiddenStrings.StringTable.GetString(421174)].ToString()));
 								if (groupOption == null)
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421232));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(421232));
 								}
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421380))
+							else if (action == HiddenStrings.StringTable.GetString(421380))
 							{
 								// Attempt to read ID if specified
-								groupOption = groupOptionController.GetProductVariantGroupOption(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421386)].ToString()));
+								groupOption = groupOptionController.GetProductVariantGroupOption(int.Parse(row[HiddenStrings.StringTable.GetString(421386)].ToString()));
 								if (groupOption != null)
 								{
 									// Group options are removed through their own delete method,
@@ -346,33 +346,33 @@ namespace Fenrotor.Dnn.SolmeTec
 								continue;
 							}
 							// A blank or non-numeric DisplayOrder throws and rolls back every row.
-							groupOption.DisplayOrder = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421444)].ToString());
-							groupOption.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(groupOption.Name, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421472)].ToString());
+							groupOption.DisplayOrder = int.Parse(row[HiddenStrings.StringTable.GetString(421444)].ToString());
+							groupOption.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(groupOption.Name, row[HiddenStrings.StringTable.GetString(421472)].ToString());
 							// Attempt to read ID of variant group if specified
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421484)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(421484)].ToString()))
 							{
-								groupOption.ProductVariantGroupID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421530)].ToString());
+								groupOption.ProductVariantGroupID = int.Parse(row[HiddenStrings.StringTable.GetString(421530)].ToString());
 							}
 							// Else, attempt to look up variant group by key if specified
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421576)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(421576)].ToString()))
 							{
-								if (groupsByKey.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421624)].ToString()))
+								if (groupsByKey.Contains(row[HiddenStrings.StringTable.GetString(421624)].ToString()))
 								{
-									groupOption.ProductVariantGroupID = groupsByKey[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421672)].ToString()].FirstOrDefault().ProductVariantGroupID;
+									groupOption.ProductVariantGroupID = groupsByKey[row[HiddenStrings.StringTable.GetString(421672)].ToString()].FirstOrDefault().ProductVariantGroupID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421720));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(421720));
 								}
 							}
 							// The key is always taken from the row, even when the cell is blank,
 							// and it replaces any stored key on update.
-							groupOption.ProductVariantGroupOptionKey = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421798)].ToString();
+							groupOption.ProductVariantGroupOptionKey = row[HiddenStrings.StringTable.GetString(421798)].ToString();
 							groupOption.UpdateDate = System.DateTime.UtcNow;
 							Fenrotor.Business.Fenrotor.SolmeTec.ValidationResult validationResult = groupOptionController.ValidateEntity(groupOption, base.PortalId);
 							if (validationResult != null)
 							{
-								throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421858) + validationResult.LocalMessage);
+								throw new System.ArgumentException(HiddenStrings.StringTable.GetString(421858) + validationResult.LocalMessage);
 							}
 							if (groupOption.ProductVariantGroupOptionID == 0)
 							{
@@ -389,7 +389,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				}
 				catch (System.Exception ex)
 				{
-					throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(421898) + rowNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422042) + ex.Message, ex);
+					throw new System.ArgumentException(HiddenStrings.StringTable.GetString(421898) + rowNumber + HiddenStrings.StringTable.GetString(422042) + ex.Message, ex);
 				}
 			}
 			return rowNumber - 1;

@@ -47,27 +47,27 @@ namespace Fenrotor.Dnn.SolmeTec
                         ProductReview review = null;
                         // The action is compared in lower case, so action text in any letter case
                         // is accepted.
-                        string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422050)].ToString().ToLower();
-                        if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422060))
+                        string action = row[HiddenStrings.StringTable.GetString(422050)].ToString().ToLower();
+                        if (action == HiddenStrings.StringTable.GetString(422060))
                         {
                             review = new ProductReview();
                             review.CreateDate = DateTime.UtcNow;
                         }
-                        else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422066))
+                        else if (action == HiddenStrings.StringTable.GetString(422066))
                         {
                             // Updating a review that does not exist is an error. Deleting one that
                             // does not exist is skipped silently.
-                            review = reviewController.GetProductReview(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422072)].ToString()));
+                            review = reviewController.GetProductReview(int.Parse(row[HiddenStrings.StringTable.GetString(422072)].ToString()));
                             if (review == null)
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422106));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(422106));
                         }
                         else
                         {
                             // Rows with any other action are ignored rather than rejected.
-                            if (action != eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422230))
+                            if (action != HiddenStrings.StringTable.GetString(422230))
                                 continue;
 
-                            review = reviewController.GetProductReview(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422236)].ToString()));
+                            review = reviewController.GetProductReview(int.Parse(row[HiddenStrings.StringTable.GetString(422236)].ToString()));
                             if (review == null)
                                 continue;
 
@@ -77,43 +77,43 @@ namespace Fenrotor.Dnn.SolmeTec
 
                         // The current value is passed in so the localized text is set on the
                         // review's existing content.
-                        review.Comment = ContentLocale.SetValue(review.Comment, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422270)].ToString());
-                        review.OverallRating = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422288)].ToString());
+                        review.Comment = ContentLocale.SetValue(review.Comment, row[HiddenStrings.StringTable.GetString(422270)].ToString());
+                        review.OverallRating = int.Parse(row[HiddenStrings.StringTable.GetString(422288)].ToString());
                         // A numeric product ID takes precedence over the lookup key. If both cells
                         // are empty, the product ID is left as it was, which for a new review is
                         // the default value.
-                        if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422318)].ToString()))
+                        if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(422318)].ToString()))
                         {
-                            review.ProductID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422340)].ToString());
+                            review.ProductID = int.Parse(row[HiddenStrings.StringTable.GetString(422340)].ToString());
                         }
-                        else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422362)].ToString()))
+                        else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(422362)].ToString()))
                         {
                             // Contains is checked first so that FirstOrDefault below never returns
                             // null.
-                            if (productLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422386)].ToString()))
-                                review.ProductID = productLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422410)].ToString()].FirstOrDefault().ProductID;
+                            if (productLookup.Contains(row[HiddenStrings.StringTable.GetString(422386)].ToString()))
+                                review.ProductID = productLookup[row[HiddenStrings.StringTable.GetString(422410)].ToString()].FirstOrDefault().ProductID;
                             else
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422434));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(422434));
                         }
                         // int.Parse and bool.Parse throw on empty or malformed cells. The catch
                         // below rewraps that error with the row number.
-                        review.Approved = bool.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422488)].ToString());
-                        review.Email = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422508)].ToString();
-                        review.FirstName = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422522)].ToString();
-                        review.LastName = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422544)].ToString();
-                        review.Title = ContentLocale.SetValue(review.Title, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422564)].ToString());
+                        review.Approved = bool.Parse(row[HiddenStrings.StringTable.GetString(422488)].ToString());
+                        review.Email = row[HiddenStrings.StringTable.GetString(422508)].ToString();
+                        review.FirstName = row[HiddenStrings.StringTable.GetString(422522)].ToString();
+                        review.LastName = row[HiddenStrings.StringTable.GetString(422544)].ToString();
+                        review.Title = ContentLocale.SetValue(review.Title, row[HiddenStrings.StringTable.GetString(422564)].ToString());
                         review.UpdateDate = DateTime.UtcNow;
                         // An empty cell stores a null user rather than 0.
-                        review.UserID = !string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422578)].ToString())
-                            ? int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422594)].ToString())
+                        review.UserID = !string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(422578)].ToString())
+                            ? int.Parse(row[HiddenStrings.StringTable.GetString(422594)].ToString())
                             : (int?)null;
-                        review.UserHostAddress = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422610)].ToString();
+                        review.UserHostAddress = row[HiddenStrings.StringTable.GetString(422610)].ToString();
 
                         // A null result means the entity passed validation. Anything else aborts
                         // the whole import.
                         ValidationResult validation = reviewController.ValidateEntity(review, base.PortalId);
                         if (validation != null)
-                            throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422644) + validation.LocalMessage);
+                            throw new ArgumentException(HiddenStrings.StringTable.GetString(422644) + validation.LocalMessage);
 
                         // An ID of 0 means the review has not been stored yet, which is true only
                         // for reviews created above.
@@ -129,7 +129,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     // Wrapping the error discards the original exception type but keeps it as the
                     // inner exception. The scope is disposed without Complete, so nothing is
                     // committed.
-                    throw new ArgumentException(string.Concat(new object[] { eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422684), rowNumber, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422828), ex.Message }), ex);
+                    throw new ArgumentException(string.Concat(new object[] { HiddenStrings.StringTable.GetString(422684), rowNumber, HiddenStrings.StringTable.GetString(422828), ex.Message }), ex);
                 }
             }
             // Includes rows that were skipped or deleted, not only rows that were written.
@@ -162,8 +162,8 @@ namespace Fenrotor.Dnn.SolmeTec
                             continue;
 
                         RelatedProduct relatedProduct = null;
-                        string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422836)].ToString().ToLower();
-                        if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422846))
+                        string action = row[HiddenStrings.StringTable.GetString(422836)].ToString().ToLower();
+                        if (action == HiddenStrings.StringTable.GetString(422846))
                         {
                             relatedProduct = new RelatedProduct();
                             relatedProduct.CreateDate = DateTime.UtcNow;
@@ -172,12 +172,12 @@ namespace Fenrotor.Dnn.SolmeTec
                         {
                             // Only the action compared second reaches the delete below. Every
                             // other action that is not a create is skipped.
-                            if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422852)
-                                || action != eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422858))
+                            if (action == HiddenStrings.StringTable.GetString(422852)
+                                || action != HiddenStrings.StringTable.GetString(422858))
                                 continue;
 
                             // A missing record is skipped rather than reported.
-                            relatedProduct = relatedProductController.GetRelatedProduct(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422864)].ToString()));
+                            relatedProduct = relatedProductController.GetRelatedProduct(int.Parse(row[HiddenStrings.StringTable.GetString(422864)].ToString()));
                             if (relatedProduct == null)
                                 continue;
 
@@ -188,35 +188,35 @@ namespace Fenrotor.Dnn.SolmeTec
                         // Both ends of the relation are resolved the same way: a numeric ID wins,
                         // otherwise the product key is looked up, and an unknown key fails the
                         // row.
-                        if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422900)].ToString()))
+                        if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(422900)].ToString()))
                         {
-                            relatedProduct.ProductID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422922)].ToString());
+                            relatedProduct.ProductID = int.Parse(row[HiddenStrings.StringTable.GetString(422922)].ToString());
                         }
-                        else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422944)].ToString()))
+                        else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(422944)].ToString()))
                         {
-                            if (productLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422968)].ToString()))
-                                relatedProduct.ProductID = productLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(422992)].ToString()].FirstOrDefault().ProductID;
+                            if (productLookup.Contains(row[HiddenStrings.StringTable.GetString(422968)].ToString()))
+                                relatedProduct.ProductID = productLookup[row[HiddenStrings.StringTable.GetString(422992)].ToString()].FirstOrDefault().ProductID;
                             else
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423016));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(423016));
                         }
 
                         // Both ends resolve against the same lookup of active products, so a
                         // relation can be created from a product to itself.
-                        if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423070)].ToString()))
+                        if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(423070)].ToString()))
                         {
-                            relatedProduct.RelationProductID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423108)].ToString());
+                            relatedProduct.RelationProductID = int.Parse(row[HiddenStrings.StringTable.GetString(423108)].ToString());
                         }
-                        else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423146)].ToString()))
+                        else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(423146)].ToString()))
                         {
-                            if (productLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423186)].ToString()))
-                                relatedProduct.RelationProductID = productLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423226)].ToString()].FirstOrDefault().ProductID;
+                            if (productLookup.Contains(row[HiddenStrings.StringTable.GetString(423186)].ToString()))
+                                relatedProduct.RelationProductID = productLookup[row[HiddenStrings.StringTable.GetString(423226)].ToString()].FirstOrDefault().ProductID;
                             else
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423266));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(423266));
                         }
 
                         ValidationResult validation = relatedProductController.ValidateEntity(relatedProduct, base.PortalId);
                         if (validation != null)
-                            throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423336) + validation.LocalMessage);
+                            throw new ArgumentException(HiddenStrings.StringTable.GetString(423336) + validation.LocalMessage);
 
                         // Only rows created above reach this point, so their ID is still 0 here.
                         if (relatedProduct.RelatedProductID == 0)
@@ -228,7 +228,7 @@ namespace Fenrotor.Dnn.SolmeTec
                 }
                 catch (Exception ex)
                 {
-                    throw new ArgumentException(string.Concat(new object[] { eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423376), rowNumber, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423520), ex.Message }), ex);
+                    throw new ArgumentException(string.Concat(new object[] { HiddenStrings.StringTable.GetString(423376), rowNumber, HiddenStrings.StringTable.GetString(423520), ex.Message }), ex);
                 }
             }
             return rowNumber - 1;
@@ -262,8 +262,8 @@ namespace Fenrotor.Dnn.SolmeTec
                             continue;
 
                         ProductComponent component = null;
-                        string action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423528)].ToString().ToLower();
-                        if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423538))
+                        string action = row[HiddenStrings.StringTable.GetString(423528)].ToString().ToLower();
+                        if (action == HiddenStrings.StringTable.GetString(423538))
                         {
                             component = new ProductComponent();
                             component.CreateDate = DateTime.UtcNow;
@@ -275,13 +275,13 @@ namespace Fenrotor.Dnn.SolmeTec
                         {
                             // As with related products, only the action compared second deletes a
                             // component. Other actions that are not creates are skipped.
-                            if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423544)
-                                || action != eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423550))
+                            if (action == HiddenStrings.StringTable.GetString(423544)
+                                || action != HiddenStrings.StringTable.GetString(423550))
                                 continue;
 
                             // Only active components are fetched, so a row naming an already
                             // deleted component is skipped.
-                            component = componentController.GetActiveProductComponent(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423556)].ToString()));
+                            component = componentController.GetActiveProductComponent(int.Parse(row[HiddenStrings.StringTable.GetString(423556)].ToString()));
                             if (component == null)
                                 continue;
 
@@ -289,35 +289,35 @@ namespace Fenrotor.Dnn.SolmeTec
                             continue;
                         }
 
-                        component.DisplayOrder = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423596)].ToString());
+                        component.DisplayOrder = int.Parse(row[HiddenStrings.StringTable.GetString(423596)].ToString());
                         // The number is not checked against the ProductComponentType values. Any
                         // integer in the cell is stored unchanged.
-                        component.ComponentType = (int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423624)].ToString()));
-                        component.Name = ContentLocale.SetValue(component.Name, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423654)].ToString());
+                        component.ComponentType = (int.Parse(row[HiddenStrings.StringTable.GetString(423624)].ToString()));
+                        component.Name = ContentLocale.SetValue(component.Name, row[HiddenStrings.StringTable.GetString(423654)].ToString());
                         // An empty key cell gets a new GUID, so every component gets a non-empty
                         // key. Repeated imports of the same keyless row therefore produce
                         // different keys.
-                        component.ProductComponentKey = string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423666)].ToString())
+                        component.ProductComponentKey = string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(423666)].ToString())
                             ? Guid.NewGuid().ToString()
-                            : row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423708)].ToString();
+                            : row[HiddenStrings.StringTable.GetString(423708)].ToString();
                         // A numeric variant ID takes precedence. Otherwise the variant key must
                         // exist in the lookup, or the row fails.
-                        if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423750)].ToString()))
+                        if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(423750)].ToString()))
                         {
-                            component.ProductVariantID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423786)].ToString());
+                            component.ProductVariantID = int.Parse(row[HiddenStrings.StringTable.GetString(423786)].ToString());
                         }
-                        else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423822)].ToString()))
+                        else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(423822)].ToString()))
                         {
-                            if (variantLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423860)].ToString()))
-                                component.ProductVariantID = variantLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423898)].ToString()].FirstOrDefault().ProductVariantID;
+                            if (variantLookup.Contains(row[HiddenStrings.StringTable.GetString(423860)].ToString()))
+                                component.ProductVariantID = variantLookup[row[HiddenStrings.StringTable.GetString(423898)].ToString()].FirstOrDefault().ProductVariantID;
                             else
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(423936));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(423936));
                         }
                         component.UpdateDate = DateTime.UtcNow;
 
                         ValidationResult validation = componentController.ValidateEntity(component, base.PortalId);
                         if (validation != null)
-                            throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(424004) + validation.LocalMessage);
+                            throw new ArgumentException(HiddenStrings.StringTable.GetString(424004) + validation.LocalMessage);
 
                         if (component.ProductComponentID == 0)
                             componentController.Insert(component);
@@ -328,7 +328,7 @@ namespace Fenrotor.Dnn.SolmeTec
                 }
                 catch (Exception ex)
                 {
-                    throw new ArgumentException(string.Concat(new object[] { eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(424044), rowNumber, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(424188), ex.Message }), ex);
+                    throw new ArgumentException(string.Concat(new object[] { HiddenStrings.StringTable.GetString(424044), rowNumber, HiddenStrings.StringTable.GetString(424188), ex.Message }), ex);
                 }
             }
             // The component cache is cleared only after the transaction has committed. A failed

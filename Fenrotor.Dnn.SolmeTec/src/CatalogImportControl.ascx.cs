@@ -47,26 +47,26 @@ namespace Fenrotor.Dnn.SolmeTec
 							// The action is lower-cased, so its match is case-insensitive.
 							// Unrecognised actions fall through to the final else and the row is
 							// skipped silently.
-							action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416830)].ToString().ToLower();
-							if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416840))
+							action = row[HiddenStrings.StringTable.GetString(416830)].ToString().ToLower();
+							if (action == HiddenStrings.StringTable.GetString(416840))
 							{
 								category = new Fenrotor.Business.Fenrotor.SolmeTec.Category();
 								category.CreateDate = System.DateTime.UtcNow;
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416846))
+							else if (action == HiddenStrings.StringTable.GetString(416846))
 							{
 								// An update needs the numeric ID in the row. int.Parse throws on
 								// an empty or non-numeric cell, and that error is reported with
 								// this row number.
-								category = categoryController.GetCategory(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416852)].ToString()));
+								category = categoryController.GetCategory(int.Parse(row[HiddenStrings.StringTable.GetString(416852)].ToString()));
 								if (category == null)
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416876));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(416876));
 								}
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416990))
+							else if (action == HiddenStrings.StringTable.GetString(416990))
 							{
-								category = categoryController.GetCategory(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(416996)].ToString()));
+								category = categoryController.GetCategory(int.Parse(row[HiddenStrings.StringTable.GetString(416996)].ToString()));
 								// Deleting a missing ID is not an error; the row is simply
 								// ignored.
 								if (category != null)
@@ -82,38 +82,38 @@ namespace Fenrotor.Dnn.SolmeTec
 								continue;
 							}
 							else { continue; }
-							category.AvailabilityRule = string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417020)].ToString()) ? null : System.Xml.Linq.XElement.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417056)].ToString());
+							category.AvailabilityRule = string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417020)].ToString()) ? null : System.Xml.Linq.XElement.Parse(row[HiddenStrings.StringTable.GetString(417056)].ToString());
 							// Kept so the hash entry can be moved if this update changes the key.
 							oldCategoryKey = category.CategoryKey;
 							// An empty key is replaced by a new GUID. That generated key is not
 							// added to the hash, because the hash is only written when the row's
 							// key cell is non-empty.
-							category.CategoryKey = string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417092)].ToString()) ? System.Guid.NewGuid().ToString() : row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417118)].ToString();
-							category.Description = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417144)].ToString());
-							category.DisplayOrder = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417170)].ToString());
-							category.DisplayTemplate = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417198)].ToString();
-							category.Extension = string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417232)].ToString()) ? null : System.Xml.Linq.XElement.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417254)].ToString());
-							category.MetaDescription = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417276)].ToString());
-							category.MetaKeywords = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417310)].ToString());
-							category.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417338)].ToString());
-							category.PageTitle = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417350)].ToString());
+							category.CategoryKey = string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417092)].ToString()) ? System.Guid.NewGuid().ToString() : row[HiddenStrings.StringTable.GetString(417118)].ToString();
+							category.Description = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417144)].ToString());
+							category.DisplayOrder = int.Parse(row[HiddenStrings.StringTable.GetString(417170)].ToString());
+							category.DisplayTemplate = row[HiddenStrings.StringTable.GetString(417198)].ToString();
+							category.Extension = string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417232)].ToString()) ? null : System.Xml.Linq.XElement.Parse(row[HiddenStrings.StringTable.GetString(417254)].ToString());
+							category.MetaDescription = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417276)].ToString());
+							category.MetaKeywords = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417310)].ToString());
+							category.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417338)].ToString());
+							category.PageTitle = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417350)].ToString());
 							// An explicit parent ID takes precedence over a parent key. Only when
 							// both are empty does the category become top level.
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417372)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417372)].ToString()))
 							{
-								category.ParentCategoryID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417408)].ToString());
+								category.ParentCategoryID = int.Parse(row[HiddenStrings.StringTable.GetString(417408)].ToString());
 							}
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417444)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417444)].ToString()))
 							{
 								// The key must be known either before the import or from an
 								// earlier row in this sheet.
-								if (CategoryKeyHash.ContainsKey(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417482)].ToString()))
+								if (CategoryKeyHash.ContainsKey(row[HiddenStrings.StringTable.GetString(417482)].ToString()))
 								{
-									category.ParentCategoryID = CategoryKeyHash[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417520)].ToString()];
+									category.ParentCategoryID = CategoryKeyHash[row[HiddenStrings.StringTable.GetString(417520)].ToString()];
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417558));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(417558));
 								}
 							}
 							else
@@ -121,33 +121,33 @@ namespace Fenrotor.Dnn.SolmeTec
 								category.ParentCategoryID = null;
 							}
 							category.PortalID = this.PortalId;
-							category.Published = bool.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417614)].ToString());
+							category.Published = bool.Parse(row[HiddenStrings.StringTable.GetString(417614)].ToString());
 							category.UpdateDate = System.DateTime.UtcNow;
-							category.UrlName = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417636)].ToString());
+							category.UrlName = Fenrotor.Data.Dnn.ContentLocale.SetValue(row[HiddenStrings.StringTable.GetString(417636)].ToString());
 							// Validation runs before any write, so an invalid row throws and the
 							// whole import rolls back.
 							validationResult = categoryController.ValidateEntity(category, this.PortalId);
 							if (validationResult != null)
 							{
-								throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417654) + validationResult.LocalMessage);
+								throw new System.ArgumentException(HiddenStrings.StringTable.GetString(417654) + validationResult.LocalMessage);
 							}
 							// An ID of 0 means the entity was created in this run and has not been
 							// saved yet.
 							if (category.CategoryID == 0)
 							{
 								categoryController.Insert(category);
-								if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417694)].ToString()))
+								if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417694)].ToString()))
 								{
 									// Insert is expected to fill CategoryID; the key is recorded
 									// only after that, so later rows get the real ID.
-									CategoryKeyHash[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417720)].ToString()] = category.CategoryID;
+									CategoryKeyHash[row[HiddenStrings.StringTable.GetString(417720)].ToString()] = category.CategoryID;
 								}
 							}
 							else
 							{
 								categoryController.Update(category);
 								// The hash is touched only when the key actually changed.
-								if (oldCategoryKey != row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417746)].ToString())
+								if (oldCategoryKey != row[HiddenStrings.StringTable.GetString(417746)].ToString())
 								{
 									if (oldCategoryKey != null)
 									{
@@ -156,9 +156,9 @@ namespace Fenrotor.Dnn.SolmeTec
 											CategoryKeyHash.Remove(oldCategoryKey);
 										}
 									}
-									if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417772)].ToString()))
+									if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(417772)].ToString()))
 									{
-										CategoryKeyHash[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417798)].ToString()] = category.CategoryID;
+										CategoryKeyHash[row[HiddenStrings.StringTable.GetString(417798)].ToString()] = category.CategoryID;
 									}
 								}
 							}
@@ -170,7 +170,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				{
 					// The exception leaves the scope without Complete, so every earlier row is
 					// rolled back too. The original exception is kept as the inner exception.
-					throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417824) + rowNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417968) + ex.Message, ex);
+					throw new System.ArgumentException(HiddenStrings.StringTable.GetString(417824) + rowNumber + HiddenStrings.StringTable.GetString(417968) + ex.Message, ex);
 				}
 			}
 			// Reached only when the import succeeded, because any failure rethrows above.
@@ -205,20 +205,20 @@ namespace Fenrotor.Dnn.SolmeTec
 						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
 						{
 							productAttribute = null;
-							action = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417976)].ToString().ToLower();
-							if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417986))
+							action = row[HiddenStrings.StringTable.GetString(417976)].ToString().ToLower();
+							if (action == HiddenStrings.StringTable.GetString(417986))
 							{
 								productAttribute = new Fenrotor.Business.Fenrotor.SolmeTec.ProductAttribute();
 								productAttribute.CreateDate = System.DateTime.UtcNow;
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417992))
+							else if (action == HiddenStrings.StringTable.GetString(417992))
 							{
-								productAttribute = productAttributeController.GetProductAttribute(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418004)].ToString()));
+								productAttribute = productAttributeController.GetProductAttribute(int.Parse(row[HiddenStrings.StringTable.GetString(418004)].ToString()));
 							}
-							else if (action == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(417998))
+							else if (action == HiddenStrings.StringTable.GetString(417998))
 							{
 								// Deleting a missing ID is not an error; the row is ignored.
-								productAttribute = productAttributeController.GetProductAttribute(int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418004)].ToString()));
+								productAttribute = productAttributeController.GetProductAttribute(int.Parse(row[HiddenStrings.StringTable.GetString(418004)].ToString()));
 								if (productAttribute != null)
 								{
 									productAttributeController.Delete(productAttribute);
@@ -228,76 +228,76 @@ namespace Fenrotor.Dnn.SolmeTec
 							else { continue; }
 							// Each typed value is set only when its cell is non-empty, so blank
 							// cells leave the property at its default.
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418044)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418044)].ToString()))
 							{
-								productAttribute.BooleanValue = bool.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418072)].ToString());
+								productAttribute.BooleanValue = bool.Parse(row[HiddenStrings.StringTable.GetString(418072)].ToString());
 							}
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418100)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418100)].ToString()))
 							{
 								// Invariant culture means the decimal separator is always '.'. For
 								// example, "1.5" parses to 1.5 on any server culture.
-								productAttribute.DecimalValue = decimal.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418128)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+								productAttribute.DecimalValue = decimal.Parse(row[HiddenStrings.StringTable.GetString(418128)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 							}
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418156)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418156)].ToString()))
 							{
-								productAttribute.IntegerValue = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418184)].ToString());
+								productAttribute.IntegerValue = int.Parse(row[HiddenStrings.StringTable.GetString(418184)].ToString());
 							}
 							// An explicit definition ID takes precedence over the definition name.
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418212)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418212)].ToString()))
 							{
-								productAttribute.ProductAttributeDefinitionID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418272)].ToString());
+								productAttribute.ProductAttributeDefinitionID = int.Parse(row[HiddenStrings.StringTable.GetString(418272)].ToString());
 							}
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418332)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418332)].ToString()))
 							{ //look up attribute definition id from hash
 								// Contains is checked first, so FirstOrDefault below never returns
 								// null here.
-								if (attributeDefinitionLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418394)].ToString()))
+								if (attributeDefinitionLookup.Contains(row[HiddenStrings.StringTable.GetString(418394)].ToString()))
 								{
-									productAttribute.ProductAttributeDefinitionID = attributeDefinitionLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418456)].ToString()].FirstOrDefault().ProductAttributeDefinitionID;
+									productAttribute.ProductAttributeDefinitionID = attributeDefinitionLookup[row[HiddenStrings.StringTable.GetString(418456)].ToString()].FirstOrDefault().ProductAttributeDefinitionID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418518));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(418518));
 								}
 							}
 							// An explicit product ID takes precedence over the SKU.
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418610)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418610)].ToString()))
 							{
-								productAttribute.ProductID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418632)].ToString());
+								productAttribute.ProductID = int.Parse(row[HiddenStrings.StringTable.GetString(418632)].ToString());
 							}
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418654)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418654)].ToString()))
 							{ //look up product id from hash
-								if (productLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418678)].ToString()))
+								if (productLookup.Contains(row[HiddenStrings.StringTable.GetString(418678)].ToString()))
 								{
-									productAttribute.ProductID = productLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418702)].ToString()].FirstOrDefault().ProductID;
+									productAttribute.ProductID = productLookup[row[HiddenStrings.StringTable.GetString(418702)].ToString()].FirstOrDefault().ProductID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418726));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(418726));
 								}
 							}
 							// An explicit variant ID takes precedence over the variant SKU.
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418780)].ToString()))
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418780)].ToString()))
 							{
-								productAttribute.ProductVariantID = int.Parse(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418816)].ToString());
+								productAttribute.ProductVariantID = int.Parse(row[HiddenStrings.StringTable.GetString(418816)].ToString());
 							}
-							else if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418852)].ToString()))
+							else if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(418852)].ToString()))
 							{ //look up product variant id from hash
-								if (productVariantLookup.Contains(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418890)].ToString()))
+								if (productVariantLookup.Contains(row[HiddenStrings.StringTable.GetString(418890)].ToString()))
 								{
-									productAttribute.ProductVariantID = productVariantLookup[row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418928)].ToString()].FirstOrDefault().ProductVariantID;
+									productAttribute.ProductVariantID = productVariantLookup[row[HiddenStrings.StringTable.GetString(418928)].ToString()].FirstOrDefault().ProductVariantID;
 								}
 								else
 								{
-									throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(418966));
+									throw new System.ArgumentException(HiddenStrings.StringTable.GetString(418966));
 								}
 							}
-							productAttribute.SelectionValue = row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419034)].ToString();
-							if (!string.IsNullOrEmpty(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419066)].ToString()))
+							productAttribute.SelectionValue = row[HiddenStrings.StringTable.GetString(419034)].ToString();
+							if (!string.IsNullOrEmpty(row[HiddenStrings.StringTable.GetString(419066)].ToString()))
 							{
 								// The existing StringValue is passed in together with the cell
 								// text rather than replaced outright.
-								productAttribute.StringValue = Fenrotor.Data.Dnn.ContentLocale.SetValue(productAttribute.StringValue, row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419092)].ToString());
+								productAttribute.StringValue = Fenrotor.Data.Dnn.ContentLocale.SetValue(productAttribute.StringValue, row[HiddenStrings.StringTable.GetString(419092)].ToString());
 							}
 							productAttribute.UpdateDate = System.DateTime.UtcNow;
 							// Validation happens before the write, so a failing row aborts the
@@ -305,7 +305,7 @@ namespace Fenrotor.Dnn.SolmeTec
 							validationResult = productAttributeController.ValidateEntity(productAttribute, this.PortalId);
 							if (validationResult != null)
 							{
-								throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419118) + validationResult.LocalMessage);
+								throw new System.ArgumentException(HiddenStrings.StringTable.GetString(419118) + validationResult.LocalMessage);
 							}
 							if (productAttribute.ProductAttributeID == 0)
 							{
@@ -323,7 +323,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				{
 					// The exception leaves the scope without Complete, which rolls back all
 					// earlier rows.
-					throw new System.ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419158) + rowNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(419302) + ex.Message, ex);
+					throw new System.ArgumentException(HiddenStrings.StringTable.GetString(419158) + rowNumber + HiddenStrings.StringTable.GetString(419302) + ex.Message, ex);
 				}
 			}
 			// Reached only after a successful commit.

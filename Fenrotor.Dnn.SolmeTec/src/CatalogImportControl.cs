@@ -51,30 +51,30 @@ namespace Fenrotor.Dnn.SolmeTec
                             // Compared in lower case, so the status column is matched without
                             // regard to letter case. A value that matches none of the three
                             // branches skips the row without error.
-                            var StatusText = dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408196)].ToString().ToLower();
-                            if (StatusText == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408206))
+                            var StatusText = dr[HiddenStrings.StringTable.GetString(408196)].ToString().ToLower();
+                            if (StatusText == HiddenStrings.StringTable.GetString(408206))
                             {
                                 // Only a new variant gets CreateDate. An updated variant keeps the
                                 // one it has. ProductVariantID stays 0 here, which later routes
                                 // the save to Insert.
                                 productVariant = new ProductVariant { CreateDate = DateTime.UtcNow };
                             }
-                            else if (StatusText == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408212))
+                            else if (StatusText == HiddenStrings.StringTable.GetString(408212))
                             {
                                 // An update must refer to an active variant by ID. A missing one
                                 // fails the whole import rather than turning into an insert.
-                                productVariant = productVariantController.GetActiveProductVariant(int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408218)].ToString()));
+                                productVariant = productVariantController.GetActiveProductVariant(int.Parse(dr[HiddenStrings.StringTable.GetString(408218)].ToString()));
                                 if (productVariant == null)
                                 {
-                                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408254));
+                                    throw new ArgumentException(HiddenStrings.StringTable.GetString(408254));
                                 }
                             }
-                            else if (StatusText == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408380))
+                            else if (StatusText == HiddenStrings.StringTable.GetString(408380))
                             {
                                 // A delete of an ID that finds no active variant is silently
                                 // ignored. A present one is deleted inside the transaction, so a
                                 // later failing row undoes it.
-                                productVariant = productVariantController.GetActiveProductVariant(int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408386)].ToString()));
+                                productVariant = productVariantController.GetActiveProductVariant(int.Parse(dr[HiddenStrings.StringTable.GetString(408386)].ToString()));
                                 if (productVariant != null)
                                 {
                                     productVariantController.DeleteProductVariant(productVariant);
@@ -90,194 +90,194 @@ namespace Fenrotor.Dnn.SolmeTec
                             // From here on, every listed column is read for both new and updated
                             // variants. A required column left blank fails the parse and aborts
                             // the import.
-                            productVariant.AllowProductComparison = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408422)].ToString());
-                            productVariant.AllowRecurringGroupOrders = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408470)].ToString());
-                            productVariant.AllowRewardsPoint = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408524)].ToString());
+                            productVariant.AllowProductComparison = bool.Parse(dr[HiddenStrings.StringTable.GetString(408422)].ToString());
+                            productVariant.AllowRecurringGroupOrders = bool.Parse(dr[HiddenStrings.StringTable.GetString(408470)].ToString());
+                            productVariant.AllowRewardsPoint = bool.Parse(dr[HiddenStrings.StringTable.GetString(408524)].ToString());
                             // An empty XML cell clears the rule to null. A non-empty one must be
                             // well-formed XML, or XElement.Parse throws.
-                            productVariant.AvailabilityRule = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408562)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408598)].ToString());
+                            productVariant.AvailabilityRule = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(408562)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(408598)].ToString());
                             // Money and size columns are parsed with the invariant culture, so
                             // "12.50" reads the same whatever culture the server runs in.
-                            productVariant.BasePrice = decimal.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408634)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                            productVariant.BookingRule = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408656)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408682)].ToString());
+                            productVariant.BasePrice = decimal.Parse(dr[HiddenStrings.StringTable.GetString(408634)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.BookingRule = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(408656)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(408682)].ToString());
                             // Localized text is set through ContentLocale, which receives the
                             // variant's current value along with the cell text.
-                            productVariant.BuyingGuide = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.BuyingGuide, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408708)].ToString());
-                            productVariant.BuyingGuideName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.BuyingGuideName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408734)].ToString());
-                            productVariant.Depth = double.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408768)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                            productVariant.DisplayOrder = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408782)].ToString());
+                            productVariant.BuyingGuide = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.BuyingGuide, dr[HiddenStrings.StringTable.GetString(408708)].ToString());
+                            productVariant.BuyingGuideName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.BuyingGuideName, dr[HiddenStrings.StringTable.GetString(408734)].ToString());
+                            productVariant.Depth = double.Parse(dr[HiddenStrings.StringTable.GetString(408768)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.DisplayOrder = int.Parse(dr[HiddenStrings.StringTable.GetString(408782)].ToString());
                             // The ID column takes precedence over the name column. If both are
                             // empty, the distributor is cleared. If a name is given but not found,
                             // the row fails.
-                            if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408810)].ToString()))
+                            if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(408810)].ToString()))
                             {
-                                productVariant.DistributorID = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408840)].ToString());
+                                productVariant.DistributorID = int.Parse(dr[HiddenStrings.StringTable.GetString(408840)].ToString());
                             }
-                            else if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408870)].ToString()))
+                            else if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(408870)].ToString()))
                             {
-                                if (distributorLookup.Contains(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408902)].ToString()))
+                                if (distributorLookup.Contains(dr[HiddenStrings.StringTable.GetString(408902)].ToString()))
                                 {
                                     // FirstOrDefault cannot return null here because Contains was
                                     // checked first.
-                                    productVariant.DistributorID = distributorLookup[dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408934)].ToString()].FirstOrDefault().DistributorID;
+                                    productVariant.DistributorID = distributorLookup[dr[HiddenStrings.StringTable.GetString(408934)].ToString()].FirstOrDefault().DistributorID;
                                 }
                                 else
                                 {
-                                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(408966));
+                                    throw new ArgumentException(HiddenStrings.StringTable.GetString(408966));
                                 }
                             }
                             else
                             {
                                 productVariant.DistributorID = null;
                             }
-                            productVariant.DistributorSKU = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409028)].ToString()) ? null : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409060)].ToString();
-                            productVariant.DownloadFile = dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409092)].ToString();
-                            productVariant.DynamicFormCode = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409120)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409154)].ToString());
-                            productVariant.Extension = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409188)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409210)].ToString());
-                            productVariant.FAQ = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.FAQ, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409232)].ToString());
-                            productVariant.FAQName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.FAQName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409242)].ToString());
-                            productVariant.HandlingPrice = decimal.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409260)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                            productVariant.Height = double.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409290)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.DistributorSKU = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409028)].ToString()) ? null : dr[HiddenStrings.StringTable.GetString(409060)].ToString();
+                            productVariant.DownloadFile = dr[HiddenStrings.StringTable.GetString(409092)].ToString();
+                            productVariant.DynamicFormCode = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409120)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(409154)].ToString());
+                            productVariant.Extension = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409188)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(409210)].ToString());
+                            productVariant.FAQ = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.FAQ, dr[HiddenStrings.StringTable.GetString(409232)].ToString());
+                            productVariant.FAQName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.FAQName, dr[HiddenStrings.StringTable.GetString(409242)].ToString());
+                            productVariant.HandlingPrice = decimal.Parse(dr[HiddenStrings.StringTable.GetString(409260)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.Height = double.Parse(dr[HiddenStrings.StringTable.GetString(409290)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
                             // An empty cell stores null. A non-empty one must be a whole number.
-                            productVariant.Inventory = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409306)].ToString()) ? (int?) int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409328)].ToString()) : null;
+                            productVariant.Inventory = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409306)].ToString()) ? (int?) int.Parse(dr[HiddenStrings.StringTable.GetString(409328)].ToString()) : null;
                             // Enum.ToObject does not check that the number is a defined member, so
                             // any integer passes this line.
-                            productVariant.InventoryEmptyBehavior = (int) Enum.ToObject(typeof(ProductInventoryEmptyBehaviorType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409350)].ToString()));
-                            productVariant.InventoryUnitType = (int) Enum.ToObject(typeof(InventoryUnitType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409398)].ToString()));
+                            productVariant.InventoryEmptyBehavior = (int) Enum.ToObject(typeof(ProductInventoryEmptyBehaviorType), int.Parse(dr[HiddenStrings.StringTable.GetString(409350)].ToString()));
+                            productVariant.InventoryUnitType = (int) Enum.ToObject(typeof(InventoryUnitType), int.Parse(dr[HiddenStrings.StringTable.GetString(409398)].ToString()));
                             // Same ID-then-name rule as for the distributor.
-                            if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409436)].ToString()))
+                            if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409436)].ToString()))
                             {
-                                productVariant.ManufacturerID = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409468)].ToString());
+                                productVariant.ManufacturerID = int.Parse(dr[HiddenStrings.StringTable.GetString(409468)].ToString());
                             }
-                            else if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409500)].ToString()))
+                            else if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409500)].ToString()))
                             {
-                                if (manufacturerLookup.Contains(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409534)].ToString()))
+                                if (manufacturerLookup.Contains(dr[HiddenStrings.StringTable.GetString(409534)].ToString()))
                                 {
-                                    productVariant.ManufacturerID = manufacturerLookup[dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409568)].ToString()].FirstOrDefault().ManufacturerID;
+                                    productVariant.ManufacturerID = manufacturerLookup[dr[HiddenStrings.StringTable.GetString(409568)].ToString()].FirstOrDefault().ManufacturerID;
                                 }
                                 else
                                 {
-                                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409602));
+                                    throw new ArgumentException(HiddenStrings.StringTable.GetString(409602));
                                 }
                             }
                             else
                             {
                                 productVariant.ManufacturerID = null;
                             }
-                            productVariant.ManufacturerSKU = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409666)].ToString()) ? null : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409700)].ToString();
+                            productVariant.ManufacturerSKU = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409666)].ToString()) ? null : dr[HiddenStrings.StringTable.GetString(409700)].ToString();
                             // Dates are read as local time in the portal's time zone and stored in
                             // UTC. For example, 10:00 in a UTC+2 portal is stored as 08:00.
-                            productVariant.MaxBookingDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409734)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409766)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.MaxBookingTime = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409798)].ToString()) ? (TimeSpan?)TimeSpan.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409830)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
-                            productVariant.MaxInventory = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409862)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409890)].ToString()) : null;
-                            productVariant.MaxOrderQuantity = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409918)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409954)].ToString()) : null;
-                            productVariant.MaxOrderUnit = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(409990)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410018)].ToString()) : null;
-                            productVariant.MetaDescription = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.MetaDescription, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410046)].ToString());
-                            productVariant.MetaKeywords = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.MetaKeywords, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410080)].ToString());
-                            productVariant.MinBookingDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410108)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410140)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.MinBookingTime = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410172)].ToString()) ? (TimeSpan?)TimeSpan.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410204)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
-                            productVariant.MinInventory = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410236)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410264)].ToString()) : null;
-                            productVariant.MinOrderQuantity = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410292)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410328)].ToString()) : null;
-                            productVariant.MinOrderUnit = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410364)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410392)].ToString()) : null;
-                            productVariant.ModifierRule = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410420)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410448)].ToString());
-                            productVariant.MSRP = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410476)].ToString()) ? (decimal?)decimal.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410488)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
-                            productVariant.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Name, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410500)].ToString());
-                            productVariant.Overview = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Overview, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410512)].ToString());
-                            productVariant.OverviewName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.OverviewName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410532)].ToString());
-                            productVariant.PackageType = (int) Enum.ToObject(typeof(PackageType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410560)].ToString()));
-                            productVariant.PageTitle = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.PageTitle, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410586)].ToString());
-                            productVariant.PlaceOrderActionRule = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410608)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410652)].ToString());
+                            productVariant.MaxBookingDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409734)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(409766)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.MaxBookingTime = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409798)].ToString()) ? (TimeSpan?)TimeSpan.Parse(dr[HiddenStrings.StringTable.GetString(409830)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
+                            productVariant.MaxInventory = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409862)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(409890)].ToString()) : null;
+                            productVariant.MaxOrderQuantity = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409918)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(409954)].ToString()) : null;
+                            productVariant.MaxOrderUnit = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(409990)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(410018)].ToString()) : null;
+                            productVariant.MetaDescription = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.MetaDescription, dr[HiddenStrings.StringTable.GetString(410046)].ToString());
+                            productVariant.MetaKeywords = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.MetaKeywords, dr[HiddenStrings.StringTable.GetString(410080)].ToString());
+                            productVariant.MinBookingDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410108)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(410140)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.MinBookingTime = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410172)].ToString()) ? (TimeSpan?)TimeSpan.Parse(dr[HiddenStrings.StringTable.GetString(410204)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
+                            productVariant.MinInventory = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410236)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(410264)].ToString()) : null;
+                            productVariant.MinOrderQuantity = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410292)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(410328)].ToString()) : null;
+                            productVariant.MinOrderUnit = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410364)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(410392)].ToString()) : null;
+                            productVariant.ModifierRule = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410420)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(410448)].ToString());
+                            productVariant.MSRP = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410476)].ToString()) ? (decimal?)decimal.Parse(dr[HiddenStrings.StringTable.GetString(410488)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
+                            productVariant.Name = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Name, dr[HiddenStrings.StringTable.GetString(410500)].ToString());
+                            productVariant.Overview = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Overview, dr[HiddenStrings.StringTable.GetString(410512)].ToString());
+                            productVariant.OverviewName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.OverviewName, dr[HiddenStrings.StringTable.GetString(410532)].ToString());
+                            productVariant.PackageType = (int) Enum.ToObject(typeof(PackageType), int.Parse(dr[HiddenStrings.StringTable.GetString(410560)].ToString()));
+                            productVariant.PageTitle = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.PageTitle, dr[HiddenStrings.StringTable.GetString(410586)].ToString());
+                            productVariant.PlaceOrderActionRule = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410608)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(410652)].ToString());
                             // Always set to the current portal, so rows cannot target another
                             // portal.
                             productVariant.PortalID = PortalId;
-                            productVariant.PreorderInterval = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410696)].ToString());
-                            productVariant.PriceText = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.PriceText, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410732)].ToString());
-                            productVariant.ProductCost  = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410754)].ToString()) ? (decimal?)decimal.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410780)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
+                            productVariant.PreorderInterval = int.Parse(dr[HiddenStrings.StringTable.GetString(410696)].ToString());
+                            productVariant.PriceText = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.PriceText, dr[HiddenStrings.StringTable.GetString(410732)].ToString());
+                            productVariant.ProductCost  = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410754)].ToString()) ? (decimal?)decimal.Parse(dr[HiddenStrings.StringTable.GetString(410780)].ToString(), System.Globalization.CultureInfo.InvariantCulture) : null;
                             // A product is required. Unlike the other references, leaving both the
                             // ID and the name empty throws rather than storing null.
-                            if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410806)].ToString()))
+                            if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410806)].ToString()))
                             {
-                                productVariant.ProductID = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410828)].ToString());
+                                productVariant.ProductID = int.Parse(dr[HiddenStrings.StringTable.GetString(410828)].ToString());
                             }
-                            else if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410850)].ToString()))
+                            else if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(410850)].ToString()))
                             {
-                                if (productLookup.Contains(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410874)].ToString()))
+                                if (productLookup.Contains(dr[HiddenStrings.StringTable.GetString(410874)].ToString()))
                                 {
-                                    productVariant.ProductID = productLookup[dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410898)].ToString()].FirstOrDefault().ProductID;
+                                    productVariant.ProductID = productLookup[dr[HiddenStrings.StringTable.GetString(410898)].ToString()].FirstOrDefault().ProductID;
                                 }
                                 else
                                 {
-                                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410922));
+                                    throw new ArgumentException(HiddenStrings.StringTable.GetString(410922));
                                 }
                             }
                             else
                             {
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(410976));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(410976));
                             }
                             // A blank key gets a fresh GUID. On an update, this replaces the
                             // variant's existing key.
-                            productVariant.ProductVariantKey = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411068)].ToString()) ? Guid.NewGuid().ToString() : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411106)].ToString();
-                            productVariant.PromotionRule = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411144)].ToString()) ? null : XElement.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411174)].ToString());
-                            productVariant.PromotionStartDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411204)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411244)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.PromotionStopDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411284)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411322)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.Published = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411360)].ToString());
-                            productVariant.RecurringInterval = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411382)].ToString());
-                            productVariant.RecurringIntervalType = (int) Enum.ToObject(typeof(RecurringIntervalType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411420)].ToString()));
-                            productVariant.RecurringMaxRepeat = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411466)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411506)].ToString()) : null;
-                            productVariant.RecurringMinRepeat = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411546)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411586)].ToString()) : null;
-                            productVariant.RequireHandling = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411626)].ToString());
-                            productVariant.RequireShipping = bool.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411660)].ToString());
-                            productVariant.RewardPoints = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411694)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411722)].ToString()) : null;
-                            productVariant.SalesType = (int) Enum.ToObject(typeof(SalesType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411750)].ToString()));
-                            productVariant.ShippingCode = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411772)].ToString()) ? null : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411800)].ToString();
-                            productVariant.ShippingPrice = decimal.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411828)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                            productVariant.SKU = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411858)].ToString()) ? null : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411868)].ToString();
-                            productVariant.Specifications = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Specifications, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411878)].ToString());
-                            productVariant.SpecificationsName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.SpecificationsName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411910)].ToString());
-                            productVariant.StartDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411950)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411972)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.StartRecurringDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(411994)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412034)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.StartRecurringInterval = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412074)].ToString());
-                            productVariant.StartRecurringIntervalType = (int) Enum.ToObject(typeof(RecurringIntervalType), int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412122)].ToString()));
-                            productVariant.StopDate = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412178)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412198)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
-                            productVariant.Summary = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Summary, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412218)].ToString());
-                            productVariant.TaxClassID = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412236)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412260)].ToString()) : null;
-                            productVariant.Terms = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Terms, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412284)].ToString());
-                            productVariant.TermsName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.TermsName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412298)].ToString());
-                            productVariant.UniversalProductCode = string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412320)].ToString()) ? null : dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412364)].ToString();
+                            productVariant.ProductVariantKey = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411068)].ToString()) ? Guid.NewGuid().ToString() : dr[HiddenStrings.StringTable.GetString(411106)].ToString();
+                            productVariant.PromotionRule = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411144)].ToString()) ? null : XElement.Parse(dr[HiddenStrings.StringTable.GetString(411174)].ToString());
+                            productVariant.PromotionStartDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411204)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(411244)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.PromotionStopDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411284)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(411322)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.Published = bool.Parse(dr[HiddenStrings.StringTable.GetString(411360)].ToString());
+                            productVariant.RecurringInterval = int.Parse(dr[HiddenStrings.StringTable.GetString(411382)].ToString());
+                            productVariant.RecurringIntervalType = (int) Enum.ToObject(typeof(RecurringIntervalType), int.Parse(dr[HiddenStrings.StringTable.GetString(411420)].ToString()));
+                            productVariant.RecurringMaxRepeat = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411466)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(411506)].ToString()) : null;
+                            productVariant.RecurringMinRepeat = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411546)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(411586)].ToString()) : null;
+                            productVariant.RequireHandling = bool.Parse(dr[HiddenStrings.StringTable.GetString(411626)].ToString());
+                            productVariant.RequireShipping = bool.Parse(dr[HiddenStrings.StringTable.GetString(411660)].ToString());
+                            productVariant.RewardPoints = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411694)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(411722)].ToString()) : null;
+                            productVariant.SalesType = (int) Enum.ToObject(typeof(SalesType), int.Parse(dr[HiddenStrings.StringTable.GetString(411750)].ToString()));
+                            productVariant.ShippingCode = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411772)].ToString()) ? null : dr[HiddenStrings.StringTable.GetString(411800)].ToString();
+                            productVariant.ShippingPrice = decimal.Parse(dr[HiddenStrings.StringTable.GetString(411828)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.SKU = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411858)].ToString()) ? null : dr[HiddenStrings.StringTable.GetString(411868)].ToString();
+                            productVariant.Specifications = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Specifications, dr[HiddenStrings.StringTable.GetString(411878)].ToString());
+                            productVariant.SpecificationsName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.SpecificationsName, dr[HiddenStrings.StringTable.GetString(411910)].ToString());
+                            productVariant.StartDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411950)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(411972)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.StartRecurringDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(411994)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(412034)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.StartRecurringInterval = int.Parse(dr[HiddenStrings.StringTable.GetString(412074)].ToString());
+                            productVariant.StartRecurringIntervalType = (int) Enum.ToObject(typeof(RecurringIntervalType), int.Parse(dr[HiddenStrings.StringTable.GetString(412122)].ToString()));
+                            productVariant.StopDate = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412178)].ToString()) ? (DateTime?)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr[HiddenStrings.StringTable.GetString(412198)].ToString(), System.Globalization.CultureInfo.InvariantCulture), PortalSettings.TimeZone) : null;
+                            productVariant.Summary = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Summary, dr[HiddenStrings.StringTable.GetString(412218)].ToString());
+                            productVariant.TaxClassID = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412236)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(412260)].ToString()) : null;
+                            productVariant.Terms = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.Terms, dr[HiddenStrings.StringTable.GetString(412284)].ToString());
+                            productVariant.TermsName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.TermsName, dr[HiddenStrings.StringTable.GetString(412298)].ToString());
+                            productVariant.UniversalProductCode = string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412320)].ToString()) ? null : dr[HiddenStrings.StringTable.GetString(412364)].ToString();
                             // Stamped on every save, inserts included.
                             productVariant.UpdateDate = DateTime.UtcNow;
-                            productVariant.UrlName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.UrlName, dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412408)].ToString());
-                            productVariant.VoucherDefinitionID  = !string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412426)].ToString()) ? (int?)int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412468)].ToString()) : null;
+                            productVariant.UrlName = Fenrotor.Data.Dnn.ContentLocale.SetValue(productVariant.UrlName, dr[HiddenStrings.StringTable.GetString(412408)].ToString());
+                            productVariant.VoucherDefinitionID  = !string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412426)].ToString()) ? (int?)int.Parse(dr[HiddenStrings.StringTable.GetString(412468)].ToString()) : null;
                             // Same ID-then-name rule as for the distributor, applied against
                             // active warehouses.
-                            if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412510)].ToString()))
+                            if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412510)].ToString()))
                             {
-                                productVariant.WarehouseID = int.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412536)].ToString());
+                                productVariant.WarehouseID = int.Parse(dr[HiddenStrings.StringTable.GetString(412536)].ToString());
                             }
-                            else if (!string.IsNullOrEmpty(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412562)].ToString()))
+                            else if (!string.IsNullOrEmpty(dr[HiddenStrings.StringTable.GetString(412562)].ToString()))
                             {
-                                if (warehouseLookup.Contains(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412590)].ToString()))
+                                if (warehouseLookup.Contains(dr[HiddenStrings.StringTable.GetString(412590)].ToString()))
                                 {
-                                    productVariant.WarehouseID = warehouseLookup[dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412618)].ToString()].FirstOrDefault().WarehouseID;
+                                    productVariant.WarehouseID = warehouseLookup[dr[HiddenStrings.StringTable.GetString(412618)].ToString()].FirstOrDefault().WarehouseID;
                                 }
                                 else
                                 {
-                                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412646));
+                                    throw new ArgumentException(HiddenStrings.StringTable.GetString(412646));
                                 }
                             }
                             else
                             {
                                 productVariant.WarehouseID = null;
                             }
-                            productVariant.Weight = double.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412704)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                            productVariant.Width = double.Parse(dr[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412720)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.Weight = double.Parse(dr[HiddenStrings.StringTable.GetString(412704)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                            productVariant.Width = double.Parse(dr[HiddenStrings.StringTable.GetString(412720)].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                             // Validation runs after all fields are set and before the save. A
                             // non-null result aborts the import with its message.
                             ValidationResult result = productVariantController.ValidateEntity(productVariant, PortalId);
                             if (result != null)
                             {
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412734) + result.LocalMessage);
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(412734) + result.LocalMessage);
                             }
                             // ID 0 marks a variant created on this row. Variants loaded for update
                             // already carry their ID.
@@ -301,7 +301,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     // Wraps any failure with the current line number and keeps the original
                     // exception as the inner one. Throwing here also skips the cache clearing
                     // below.
-                    throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412774) + lineNumber + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(412918) + ex.Message, ex);
+                    throw new ArgumentException(HiddenStrings.StringTable.GetString(412774) + lineNumber + HiddenStrings.StringTable.GetString(412918) + ex.Message, ex);
                 }
             }
 

@@ -16,9 +16,9 @@ namespace Fenrotor.Globalization.Currency.FareBookings {
 		public override CurrencyResponse GetExchangeRate(CurrencyRequest request) {
 			var response = new CurrencyResponse();
 			try {
-				var lookupUrl = StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(0) + request.SourceISOCurrencySymbol + 
-				                StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(98) + request.TargetISOCurrencySymbol +
-				                StringLookup.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(104);
+				var lookupUrl = StringLookup.GetString(0) + request.SourceISOCurrencySymbol + 
+				                StringLookup.GetString(98) + request.TargetISOCurrencySymbol +
+				                StringLookup.GetString(104);
 				var html = NetUtil.HttpWebGet(lookupUrl, Timeout);
 				// The pattern requires the literal FBCurrency=GBP attribute, so a page rendered
 				// with any other value fails to match and is reported as a message error. The

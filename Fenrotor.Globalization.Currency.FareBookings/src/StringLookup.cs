@@ -4,7 +4,7 @@
 /// </summary>
 internal static class StringLookup
 {
-    internal static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int index)
+    internal static string GetString(int index)
     {
         return null;
     }

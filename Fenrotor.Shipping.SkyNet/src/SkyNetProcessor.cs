@@ -57,22 +57,22 @@ namespace Fenrotor.Shipping.SkyNet
             // Default reference format, kept only when the caller passes a null or empty
             // customerReferenceFormat. It is later passed to String.Format with the shipment ID as
             // argument {0}.
-            this.customerReferenceFormat = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3000);
+            this.customerReferenceFormat = _.GetString(3000);
 
             this.SupportedMethods = SupportedMethodFlag.Prioritized;
             this.SupportedShippingMethods = new List<ShippingMethod>()
             {
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3010), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3026), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3036)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3110), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3126), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3136)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3210), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3226), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3236)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3300), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3316), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3326)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3398), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3414), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3424)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3506), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3522), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3532)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3610), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3626), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3636)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3714), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3730), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3738)),
-                new ShippingMethod(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3784), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3800), _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3810))
+                new ShippingMethod(_.GetString(3010), _.GetString(3026), _.GetString(3036)),
+                new ShippingMethod(_.GetString(3110), _.GetString(3126), _.GetString(3136)),
+                new ShippingMethod(_.GetString(3210), _.GetString(3226), _.GetString(3236)),
+                new ShippingMethod(_.GetString(3300), _.GetString(3316), _.GetString(3326)),
+                new ShippingMethod(_.GetString(3398), _.GetString(3414), _.GetString(3424)),
+                new ShippingMethod(_.GetString(3506), _.GetString(3522), _.GetString(3532)),
+                new ShippingMethod(_.GetString(3610), _.GetString(3626), _.GetString(3636)),
+                new ShippingMethod(_.GetString(3714), _.GetString(3730), _.GetString(3738)),
+                new ShippingMethod(_.GetString(3784), _.GetString(3800), _.GetString(3810))
             };
-            this.gatewayUrl = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3844);
+            this.gatewayUrl = _.GetString(3844);
 
             this.username = username;
             this.password = password;
@@ -98,7 +98,7 @@ namespace Fenrotor.Shipping.SkyNet
         /// </summary>
         private string GetToken()
         {
-            string url = gatewayUrl + _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3914);
+            string url = gatewayUrl + _.GetString(3914);
             var requestParams = new
             {
                 Username = username,
@@ -107,7 +107,7 @@ namespace Fenrotor.Shipping.SkyNet
             };
 
             string responseJson = NetUtil.HttpWebPost("", "", "", url, JsonConvert.SerializeObject(requestParams),
-                                                      base.Timeout, _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(3970));
+                                                      base.Timeout, _.GetString(3970));
             var ex = new { SecurityToken = "" };
             // Only SecurityToken is read. If the response lacks it the token comes back null, and
             // the failure shows up later as a rejected rate or shipment call, not here.
@@ -131,7 +131,7 @@ namespace Fenrotor.Shipping.SkyNet
                 // A fresh token is fetched on every call and shared by all service requests in
                 // this loop, so one sign-in serves every priced method.
                 string securityToken = GetToken();
-                string url = gatewayUrl + _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4006);
+                string url = gatewayUrl + _.GetString(4006);
                 
                 foreach (var shippingMethod in this.SupportedShippingMethods)
                 {
@@ -150,8 +150,8 @@ namespace Fenrotor.Shipping.SkyNet
                             OriginCityCode = shippingRequest.OriginDistrict,
                             DistrictCode = shippingRequest.DestinationDistrict,
                             ServiceCode = shippingMethod.ServiceName,
-                            IsDocumentCOD = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4048),
-                            InsurancePaid = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4054),
+                            IsDocumentCOD = _.GetString(4048),
+                            InsurancePaid = _.GetString(4054),
                             POSCode = shippingRequest.DestinationPostalCode,
                             Parcels = shippingRequest.Packages.Select(package => new
                             {
@@ -173,16 +173,16 @@ namespace Fenrotor.Shipping.SkyNet
                         };
 
                         string responseJson = NetUtil.HttpWebPost("", "", "", url, JsonConvert.SerializeObject(requestParams),
-                                                                  base.Timeout, _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4060));
+                                                                  base.Timeout, _.GetString(4060));
                         var ex1 = new { errorCode = "", errorDescription = "", charges = "", CheckWeightMsg = "" };
                         var data = JsonConvert.DeserializeAnonymousType(responseJson, ex1);
                         
                         // Methods the courier rejects are skipped without an error, so a rejection
                         // only shows as a missing option.
-                        if (data.errorCode == _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4096))
+                        if (data.errorCode == _.GetString(4096))
                         {
                             ShippingOption shippingOption = new ShippingOption();
-                            shippingOption.CurrencyCultureCode = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4102);
+                            shippingOption.CurrencyCultureCode = _.GetString(4102);
                             shippingOption.DeliveryDate = null;
                             shippingOption.ShippingMethod = shippingMethod;
                             // Charges are parsed with the invariant culture so the decimal point
@@ -224,7 +224,7 @@ namespace Fenrotor.Shipping.SkyNet
             try
             {
                 string securityToken = GetToken();
-                string url = gatewayUrl + _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4116);
+                string url = gatewayUrl + _.GetString(4116);
                 // Same single-pass numbering as in GetShippingOptions. ParcelCode and PackageCode
                 // read the counter after the same increment, so parcel 2 gets ParcelCode "2" and a
                 // PackageCode ending in 2.
@@ -240,7 +240,7 @@ namespace Fenrotor.Shipping.SkyNet
                     OrderNo = createShipmentRequest.OrderID,
                     UniqueKey = uniqueCustomerReference,
                     ServiceCode = createShipmentRequest.ServiceName,
-                    SendingDate = DateTime.UtcNow.ToString(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4164)),
+                    SendingDate = DateTime.UtcNow.ToString(_.GetString(4164)),
                     SpecialServiceType = "",
                     SpecialServiceNote = "",
                     SenderName = createShipmentRequest.StoreName,
@@ -253,7 +253,7 @@ namespace Fenrotor.Shipping.SkyNet
                     SenderPostalCode = createShipmentRequest.OriginPostalCode,
                     SenderPhoneNumber = createShipmentRequest.StorePhone,
                     SenderItentifiCate = "",
-                    ReceiverName = createShipmentRequest.DestinationFirstName + _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4188) + createShipmentRequest.DestinationLastName,
+                    ReceiverName = createShipmentRequest.DestinationFirstName + _.GetString(4188) + createShipmentRequest.DestinationLastName,
                     ReceiverAddressStreet = createShipmentRequest.DestinationStreet,
                     ReceiverAddressNumber = createShipmentRequest.DestinationUnit,
                     ReceiverAddressWard = "",
@@ -267,7 +267,7 @@ namespace Fenrotor.Shipping.SkyNet
                     ReceiverNote = "",
                     DangerGoods = "",
                     Volumn = "",
-                    Type_Request = _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4194),
+                    Type_Request = _.GetString(4194),
                     Parcels = createShipmentRequest.Packages.Select(package => new
                     {
                         ParcelCode = (++parcelCount).ToString(),
@@ -275,7 +275,7 @@ namespace Fenrotor.Shipping.SkyNet
                         Width = package.Width,
                         Height = package.Height,
                         Weight = package.Weight / 1000,
-                        PackageCode = uniqueCustomerReference + _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4262) + parcelCount.ToString(),
+                        PackageCode = uniqueCustomerReference + _.GetString(4262) + parcelCount.ToString(),
                         Value = package.Name
                     }).ToArray()
                 };
@@ -283,13 +283,13 @@ namespace Fenrotor.Shipping.SkyNet
                 // The whole request body, including the token and full addresses, goes out in one
                 // POST with the configured timeout.
                 string responseJson = NetUtil.HttpWebPost("", "", "", url, JsonConvert.SerializeObject(requestParams),
-                                                          base.Timeout, _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4200));
+                                                          base.Timeout, _.GetString(4200));
                 var ex1 = new { errorCode = "", waybillNumber = "", errorDescription = "" };
                 var data = JsonConvert.DeserializeAnonymousType(responseJson, ex1);
                 
                 // Any errorCode other than the success code, including a missing one, is reported
                 // as a web service error using the courier's own description.
-                if (data.errorCode == _.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4236))
+                if (data.errorCode == _.GetString(4236))
                 {
                     createShipmentResponse.ResponseCode = ResponseCodeType.Success;
                     createShipmentResponse.WaybillNumber = data.waybillNumber;
@@ -306,7 +306,7 @@ namespace Fenrotor.Shipping.SkyNet
                 // The raw JSON is stored as the text content of one XML element, so XElement
                 // escapes characters like < and & rather than parsing them. This runs for both
                 // success and failure responses.
-                createShipmentResponse.DetailedResponse = new XElement(_.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(4242), responseJson).ToString();
+                createShipmentResponse.DetailedResponse = new XElement(_.GetString(4242), responseJson).ToString();
             }
             catch (Exception ex)
             {

@@ -6,7 +6,7 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel.ResourceText
     /// </summary>
     public static class StringLookup
     {
-        public static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int id)
+        public static string GetString(int id)
         {
             return null;
         }

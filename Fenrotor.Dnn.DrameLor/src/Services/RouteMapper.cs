@@ -17,7 +17,7 @@ namespace Fenrotor.Dnn.DrameLor.Services
         {
             // MapHttpRoute can return several routes for one registration, so each returned route
             // must be patched below.
-            var routes = mapRouteManager.MapHttpRoute(StringTable.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(7992), StringTable.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(8048), StringTable.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(8066), new[] { StringTable.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(8112) });
+            var routes = mapRouteManager.MapHttpRoute(StringTable.GetString(7992), StringTable.GetString(8048), StringTable.GetString(8066), new[] { StringTable.GetString(8112) });
             foreach (var route in routes)
             {
                 // Web API handlers get no session by default, so each route's handler is replaced

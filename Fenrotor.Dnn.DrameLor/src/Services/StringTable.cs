@@ -6,7 +6,7 @@ namespace Localization
     /// </summary>
     public static class StringTable
     {
-        public static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int index)
+        public static string GetString(int index)
         {
             return null;
         }

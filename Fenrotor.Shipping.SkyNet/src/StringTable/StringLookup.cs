@@ -6,7 +6,7 @@ namespace StringTable
     /// </summary>
     internal static class StringLookup
     {
-        internal static string ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(int index)
+        internal static string GetString(int index)
         {
             return null;
         }

@@ -96,7 +96,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
         protected void SalesOrderMethodsRadioButtonList_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Show or hide the purchase order control on the basis of currently selected SalesOrderMethod
-            if (SalesOrderMethodsRadioButtonList.SelectedValue == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789824))
+            if (SalesOrderMethodsRadioButtonList.SelectedValue == HiddenStrings.StringTable.GetString(789824))
             {
                 ShowPaymentMethods();
             }
@@ -160,9 +160,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             // has rendered a table.
             if (e.Item.ItemType == ListViewItemType.DataItem && dynamicFormCode != null && dynamicFormCode.Type == biz.CodeType.DynamicForm && dynamicFormControl != null && dynamicFormControl.Controls.Count > 0)
             {
-                var titlePlaceHolder = (PlaceHolder)e.Item.FindControl(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789860));
-                var captionPlaceHolder = (PlaceHolder)e.Item.FindControl(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789918));
-                var inputPlaceHolder = (PlaceHolder)e.Item.FindControl(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789984));
+                var titlePlaceHolder = (PlaceHolder)e.Item.FindControl(HiddenStrings.StringTable.GetString(789860));
+                var captionPlaceHolder = (PlaceHolder)e.Item.FindControl(HiddenStrings.StringTable.GetString(789918));
+                var inputPlaceHolder = (PlaceHolder)e.Item.FindControl(HiddenStrings.StringTable.GetString(789984));
                 var titleControlCollection = new List<System.Web.UI.Control>();
                 var captionControlCollection = new List<System.Web.UI.Control>();
                 var inputControlCollection = new List<System.Web.UI.Control>();
@@ -258,7 +258,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                     // service returns none.
                     foreach (glo.Validation.Address validationResponseAddress in validationResponse.Addresses)
                     {
-                        messageSubcollection = messageSubcollection + validationResponseAddress.AddressSingleLine + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789674);
+                        messageSubcollection = messageSubcollection + validationResponseAddress.AddressSingleLine + HiddenStrings.StringTable.GetString(789674);
                     }
 
                     // Check the validation service error severity
@@ -305,7 +305,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                     var messageSubcollection = "";
                     foreach (glo.Validation.Address validationResponseAddress in validationResponse.Addresses)
                     {
-                        messageSubcollection = messageSubcollection + validationResponseAddress.AddressSingleLine + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789682);
+                        messageSubcollection = messageSubcollection + validationResponseAddress.AddressSingleLine + HiddenStrings.StringTable.GetString(789682);
                     }
 
                     // Check the validation service error severity
@@ -325,7 +325,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             // Show collected validation warning messages
             foreach (string validationWarning in validationWarningCollection.Distinct())
             {
-                SummaryLabel.Text += validationWarning + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789690);
+                SummaryLabel.Text += validationWarning + HiddenStrings.StringTable.GetString(789690);
             }
         }
 
@@ -365,7 +365,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
                     user = Util.CreateGuestUser(BillingFirstNameTextBox.Text, BillingLastNameTextBox.Text, BillingStreetTextBox.Text, BillingCityTextBox.Text, BillingCountryDropDownList.SelectedValue, BillingSubdivisionDropDownList.SelectedValue, BillingPostalCodeTextBox.Text, BillingEmailTextBox.Text, BillingPhoneTextBox.Text, System.Threading.Thread.CurrentThread.CurrentCulture.Name, affiliateUserId, PortalSettings, Configuration.CheckoutAnonymousAccountReuse);
                     if (user == null)
                     {
-                        throw new Exception(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789696));
+                        throw new Exception(HiddenStrings.StringTable.GetString(789696));
                     }
                 }
             }
@@ -398,8 +398,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
             salesOrder.HandlingMethodID = handlingMethod != null ? (int?)handlingMethod.HandlingMethodID : null;
 
             // Process a dynamic form controls values
-            var dynamicFormResultElement = new System.Xml.Linq.XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789750));
-            var mappingFileName = Request.MapPath(biz.Global.FilePaths.ModuleFolder) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789766) + PortalId + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(789786);
+            var dynamicFormResultElement = new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(789750));
+            var mappingFileName = Request.MapPath(biz.Global.FilePaths.ModuleFolder) + HiddenStrings.StringTable.GetString(789766) + PortalId + HiddenStrings.StringTable.GetString(789786);
             // Answers are collected from both the list view and the placeholder into one element,
             // using the same per-portal mapping file, so fields in either layout end up in
             // DynamicFormResult.

@@ -131,19 +131,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
 						CartController.Instance.SetSalesPaymentSession(this.PortalId, salesPayments);
 
-						SessionStore.SetValue(SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796766) + this.PortalId, userPayment);
+						SessionStore.SetValue(SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(796766) + this.PortalId, userPayment);
 					}
 					else
 					{
 						userPayment.PaymentMethod = (int)PaymentMethodType.Pop;
 
-						SessionStore.SetValue(SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796772) + this.PortalId, userPayment);
+						SessionStore.SetValue(SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(796772) + this.PortalId, userPayment);
 
 						salesPayments.Clear();
 
 						CartController.Instance.SetSalesPaymentSession(this.PortalId, salesPayments);
 
-						SessionStore.SetValue(SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796778) + this.PortalId, userPayment);
+						SessionStore.SetValue(SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(796778) + this.PortalId, userPayment);
 					}
 				}
 
@@ -166,7 +166,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 				{
 					// Display Messages
 
-					SummaryLabel.Text = string.Join(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796784), validationResults.Select(vr => vr.Text).ToArray());
+					SummaryLabel.Text = string.Join(HiddenStrings.StringTable.GetString(796784), validationResults.Select(vr => vr.Text).ToArray());
 
 					return;
 				}
@@ -180,7 +180,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 				// Process Sales Order
 
 				SalesPayment gatewaySalesPayment = salesPayments.Where(sp => sp.Primary == true).FirstOrDefault();
-				string transactionToken = SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796790) + this.PortalId;
+				string transactionToken = SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(796790) + this.PortalId;
 
 				SessionStore.SetValue(transactionToken, Guid.NewGuid().ToString());
 
@@ -192,13 +192,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 				}
 				else if (SalesOrderMethodsRadioButtonList.SelectedValue == Global.SalesOrderMethod.Payment)
 				{
-					string[] parameters = new string[] { Global.QueryStringKeys.PaymentReturnAction + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796832), Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796852) + salesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796858) + SessionStore.GetValue(SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796864) + this.PortalId) };
+					string[] parameters = new string[] { Global.QueryStringKeys.PaymentReturnAction + HiddenStrings.StringTable.GetString(796832), Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(796852) + salesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + HiddenStrings.StringTable.GetString(796858) + SessionStore.GetValue(SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(796864) + this.PortalId) };
 					string notifyUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, parameters)).ToString();
 
-					string[] cancelParameters = new string[] { Global.QueryStringKeys.PaymentReturnAction + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796870), Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796888) + salesOrder.SalesOrderGUID };
+					string[] cancelParameters = new string[] { Global.QueryStringKeys.PaymentReturnAction + HiddenStrings.StringTable.GetString(796870), Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(796888) + salesOrder.SalesOrderGUID };
 					string cancelReturnUrl = new Uri(Request.Url, Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, cancelParameters)).ToString();
 
-					string returnUrl = gatewaySalesPayment != null ? new Uri(Request.Url, Page.ResolveUrl(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(796894) + Global.QueryStringKeys.PortalID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797060) + this.PortalId + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797066) + Global.QueryStringKeys.PaymentGateway + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797072) + HttpUtility.UrlEncode(gatewaySalesPayment.PaymentGateway))).ToString() : null;
+					string returnUrl = gatewaySalesPayment != null ? new Uri(Request.Url, Page.ResolveUrl(HiddenStrings.StringTable.GetString(796894) + Global.QueryStringKeys.PortalID + HiddenStrings.StringTable.GetString(797060) + this.PortalId + HiddenStrings.StringTable.GetString(797066) + Global.QueryStringKeys.PaymentGateway + HiddenStrings.StringTable.GetString(797072) + HttpUtility.UrlEncode(gatewaySalesPayment.PaymentGateway))).ToString() : null;
 
 					success = CartController.Instance.ProcessCheckoutPayment(salesOrder, salesPayments, user, this.PortalId, notifyUrl, cancelReturnUrl, returnUrl, isPage, this.Context);
 				}
@@ -228,7 +228,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 					{
 						UserPaymentController userPaymentController = new UserPaymentController();
 
-						UserPayment tempUserPayment = (UserPayment)SessionStore.GetValue(SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797086) + this.PortalId);
+						UserPayment tempUserPayment = (UserPayment)SessionStore.GetValue(SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(797086) + this.PortalId);
 
 						if (gatewaySalesPayment != null)
 						{
@@ -282,7 +282,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 						recurringSalesOrderController.CreateRecurringSalesOrder(salesOrder, tempUserPayment, this.PortalId);
 					}
 
-					string targetPath = Request.MapPath(Global.FilePaths.ModuleFolder) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797092) + this.PortalId + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797112);
+					string targetPath = Request.MapPath(Global.FilePaths.ModuleFolder) + HiddenStrings.StringTable.GetString(797092) + this.PortalId + HiddenStrings.StringTable.GetString(797112);
 
 					// Save Files
 
@@ -295,7 +295,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
 					try
 					{
-						if (Configuration.RiskMethodsFraudActive && SessionStore.GetValue<string>(SessionKeys.UserContext) != eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797142))
+						if (Configuration.RiskMethodsFraudActive && SessionStore.GetValue<string>(SessionKeys.UserContext) != HiddenStrings.StringTable.GetString(797142))
 						{
 							RiskMethodController riskMethodController = new RiskMethodController();
 
@@ -356,7 +356,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								{
 									// Insufficient rights exception
 
-									Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797168)), false);
+									Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(HiddenStrings.StringTable.GetString(797168)), false);
 								}
 								else
 								{
@@ -397,7 +397,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 										}
 										else
 										{
-											Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797420), string.Empty, string.Empty, string.Empty, string.Empty);
+											Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797420), string.Empty, string.Empty, string.Empty, string.Empty);
 										}
 									}
 								}
@@ -478,7 +478,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								}
 								else
 								{
-									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797432), string.Empty, string.Empty, string.Empty, string.Empty);
+									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797432), string.Empty, string.Empty, string.Empty, string.Empty);
 								}
 							}
 						}
@@ -498,7 +498,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 
 					// Reset wish list
 
-					SessionStore.SetValue(SessionKeys.WishListID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797444) + this.PortalId, null);
+					SessionStore.SetValue(SessionKeys.WishListID + HiddenStrings.StringTable.GetString(797444) + this.PortalId, null);
 
 					// Email Sales Order
 
@@ -518,7 +518,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								}
 								else
 								{
-									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797450), string.Empty, string.Empty, string.Empty, string.Empty);
+									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797450), string.Empty, string.Empty, string.Empty, string.Empty);
 								}
 							}
 						}
@@ -536,7 +536,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								}
 								else
 								{
-									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797498), string.Empty, string.Empty, string.Empty, string.Empty);
+									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797498), string.Empty, string.Empty, string.Empty, string.Empty);
 								}
 							}
 						}
@@ -554,7 +554,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 								}
 								else
 								{
-									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797510), string.Empty, string.Empty, string.Empty, string.Empty);
+									Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797510), string.Empty, string.Empty, string.Empty, string.Empty);
 								}
 							}
 						}
@@ -579,7 +579,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 							}
 							else
 							{
-								Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797522), string.Empty, string.Empty, string.Empty, string.Empty);
+								Mail.SendMail(mailFrom, to, cc, subject, bcc, string.Empty, HiddenStrings.StringTable.GetString(797522), string.Empty, string.Empty, string.Empty, string.Empty);
 							}
 						}
 					}
@@ -588,12 +588,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 						Exceptions.ProcessModuleLoadException(this, ex, false);
 					}
 
-					string[] parameters = new string[] { Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797534) + salesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797540) + SessionStore.GetValue(SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797546) + this.PortalId) };
+					string[] parameters = new string[] { Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(797534) + salesOrder.SalesOrderGUID, Global.QueryStringKeys.TransactionToken + HiddenStrings.StringTable.GetString(797540) + SessionStore.GetValue(SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(797546) + this.PortalId) };
 					string confirmationPageUrl = Globals.NavigateURL(Util.GetLocalizedTabID(new ModuleController().GetModuleByDefinition(this.PortalId, ModuleDefinitionNames.Confirmation).TabID, this.PortalId), null, parameters);
 
 					if (isPage)
 					{
-						Page.ClientScript.RegisterStartupScript(this.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797552), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797596) + confirmationPageUrl + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797642), true);
+						Page.ClientScript.RegisterStartupScript(this.GetType(), HiddenStrings.StringTable.GetString(797552), HiddenStrings.StringTable.GetString(797596) + confirmationPageUrl + HiddenStrings.StringTable.GetString(797642), true);
 					}
 					else
 					{
@@ -614,26 +614,26 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 						}
 						else if (!string.IsNullOrEmpty(gatewaySalesPayment.PaymentGatewayPaymentFormPost))
 						{
-							if (gatewaySalesPayment.PaymentGatewayPaymentTarget == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797650))
+							if (gatewaySalesPayment.PaymentGatewayPaymentTarget == HiddenStrings.StringTable.GetString(797650))
 							{
-								string script = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797668);
+								string script = HiddenStrings.StringTable.GetString(797668);
 
 								string paymentFormPostHTML = gatewaySalesPayment.PaymentGatewayPaymentFormPost
-									.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797898), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797912))
-									.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797958), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797964))
-									.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797972), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797978));
+									.Replace(HiddenStrings.StringTable.GetString(797898), HiddenStrings.StringTable.GetString(797912))
+									.Replace(HiddenStrings.StringTable.GetString(797958), HiddenStrings.StringTable.GetString(797964))
+									.Replace(HiddenStrings.StringTable.GetString(797972), HiddenStrings.StringTable.GetString(797978));
 
-								script += eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(797986) + paymentFormPostHTML + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798054);
+								script += HiddenStrings.StringTable.GetString(797986) + paymentFormPostHTML + HiddenStrings.StringTable.GetString(798054);
 
-								ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798152), script, true);
+								ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), HiddenStrings.StringTable.GetString(798152), script, true);
 							}
 							else
 							{
-								string script = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798202) + gatewaySalesPayment.PaymentGatewayPaymentFormPost.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798330), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798336))
-									.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798344), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798350))
-									+ eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798358);
+								string script = HiddenStrings.StringTable.GetString(798202) + gatewaySalesPayment.PaymentGatewayPaymentFormPost.Replace(HiddenStrings.StringTable.GetString(798330), HiddenStrings.StringTable.GetString(798336))
+									.Replace(HiddenStrings.StringTable.GetString(798344), HiddenStrings.StringTable.GetString(798350))
+									+ HiddenStrings.StringTable.GetString(798358);
 
-								Page.ClientScript.RegisterStartupScript(this.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798430), script, true);
+								Page.ClientScript.RegisterStartupScript(this.GetType(), HiddenStrings.StringTable.GetString(798430), script, true);
 
 								return;
 							}
@@ -644,7 +644,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
 					{
 						// Payment declined
 
-						SummaryLabel.Text = Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(798480) + gatewaySalesPayment.PaymentGatewayResponseMessage;
+						SummaryLabel.Text = Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile) + HiddenStrings.StringTable.GetString(798480) + gatewaySalesPayment.PaymentGatewayResponseMessage;
 					}
 					else if (gatewaySalesPayment.PaymentGatewayResponseCode.Value == 200 || gatewaySalesPayment.PaymentGatewayResponseCode.Value == 300)
 					{

@@ -33,7 +33,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                     userPayment.BusinessTaxNumber = this.salesOrder.BusinessTaxNumber;
                     userPayment.UpdateDate = DateTime.UtcNow;
                     userPayment.CreateDate = DateTime.UtcNow;
-                    if (this.SalesOrderMethodsRadioButtonList.SelectedValue == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823642))
+                    if (this.SalesOrderMethodsRadioButtonList.SelectedValue == HiddenStrings.StringTable.GetString(823642))
                     {
                         Business.Fenrotor.SolmeTec.SalesPayment salesPayment = new Business.Fenrotor.SolmeTec.SalesPayment();
                         salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -57,12 +57,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         salesPayment.PaymentGateway = Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.GetPaymentGatewayByPaymentMethod((Business.Fenrotor.SolmeTec.PaymentMethodType) Enum.ToObject(typeof(Business.Fenrotor.SolmeTec.PaymentMethodType), salesPayment.PaymentMethod), base.PortalId);
                         if (salesPayment.PaymentMethod == 3)
                         {
-                            if (!Gateway.Processor.ValidateCreditCardNumber(this.CreditCardNumberTextBox.Text.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823678), "")))
+                            if (!Gateway.Processor.ValidateCreditCardNumber(this.CreditCardNumberTextBox.Text.Replace(HiddenStrings.StringTable.GetString(823678), "")))
                             {
-                                throw new ArgumentException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823684));
+                                throw new ArgumentException(HiddenStrings.StringTable.GetString(823684));
                             }
-                            salesPayment.CreditCardNumber = Security.Cryptography.SymmetricStringCrypt.Encrypt(this.CreditCardNumberTextBox.Text.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823742), ""), Configuration.DecryptedSecurityEncryptionKey);
-                            string strippedCardNumber = this.CreditCardNumberTextBox.Text.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823748), "");
+                            salesPayment.CreditCardNumber = Security.Cryptography.SymmetricStringCrypt.Encrypt(this.CreditCardNumberTextBox.Text.Replace(HiddenStrings.StringTable.GetString(823742), ""), Configuration.DecryptedSecurityEncryptionKey);
+                            string strippedCardNumber = this.CreditCardNumberTextBox.Text.Replace(HiddenStrings.StringTable.GetString(823748), "");
                             salesPayment.CreditCardHint = strippedCardNumber.Remove(0, strippedCardNumber.Length - 4);
                             salesPayment.CreditCardCvv = Security.Cryptography.SymmetricStringCrypt.Encrypt(this.CreditCardVerificationNumberTextBox.Text, Configuration.DecryptedSecurityEncryptionKey);
                             salesPayment.CreditCardExpiryMonth = Security.Cryptography.SymmetricStringCrypt.Encrypt(this.ExpirationMonthDropDownList.SelectedValue, Configuration.DecryptedSecurityEncryptionKey);
@@ -108,15 +108,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                         }
                         this.salesPayments.Add(salesPayment);
                         Business.Fenrotor.SolmeTec.CartController.Instance.SetSalesPaymentSession(base.PortalId, this.salesPayments);
-                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823754) + base.PortalId, userPayment);
+                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(823754) + base.PortalId, userPayment);
                     }
                     else
                     {
                         userPayment.PaymentMethod = 7;
-                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823760) + base.PortalId, userPayment);
+                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(823760) + base.PortalId, userPayment);
                         this.salesPayments.Clear();
                         Business.Fenrotor.SolmeTec.CartController.Instance.SetSalesPaymentSession(base.PortalId, this.salesPayments);
-                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823766) + base.PortalId, userPayment);
+                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(823766) + base.PortalId, userPayment);
                     }
                 }
                 System.Xml.Linq.XElement availabilityMessage = null;
@@ -133,26 +133,26 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                     List<Business.Fenrotor.SolmeTec.ValidationResult> validationResults = this.salesOrderController.Validate(this.salesOrder, this.user, base.Request.UserHostAddress, base.PortalId);
                     if (validationResults.Count<Business.Fenrotor.SolmeTec.ValidationResult>() > 0)
                     {
-                        this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, string.Join(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823772), validationResults.Select<Business.Fenrotor.SolmeTec.ValidationResult, string>(e => e.LocalisedResultMessage).ToArray<string>()), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
+                        this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, string.Join(HiddenStrings.StringTable.GetString(823772), validationResults.Select<Business.Fenrotor.SolmeTec.ValidationResult, string>(e => e.LocalisedResultMessage).ToArray<string>()), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
                     }
                     else
                     {
                         Business.Fenrotor.SolmeTec.CartController.Instance.CalculateAll(this.salesOrder, this.salesPayments, this.user, base.Request.UserHostAddress, base.PortalId);
                         this.salesOrderController.Update(this.salesOrder);
                         Business.Fenrotor.SolmeTec.SalesPayment gatewayPayment = this.salesPayments.Where<Business.Fenrotor.SolmeTec.SalesPayment>(e => e.PaymentGatewayResponseCode != null).FirstOrDefault<Business.Fenrotor.SolmeTec.SalesPayment>();
-                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823778) + base.PortalId, Guid.NewGuid().ToString());
+                        this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(823778) + base.PortalId, Guid.NewGuid().ToString());
                         bool processed = false;
                         if (this.salesOrder.HasQuotedProduct)
                         {
                             processed = Business.Fenrotor.SolmeTec.CartController.Instance.ProcessQuotedOrder(this.salesOrder, base.PortalId, this.Context);
                         }
-                        else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823784))
+                        else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == HiddenStrings.StringTable.GetString(823784))
                         {
-                            string[] parameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentReturnAction + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823820), Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823840) + this.salesOrder.SalesOrderGUID, Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823846) + this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823852) + base.PortalId) };
+                            string[] parameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentReturnAction + HiddenStrings.StringTable.GetString(823820), Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(823840) + this.salesOrder.SalesOrderGUID, Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken + HiddenStrings.StringTable.GetString(823846) + this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(823852) + base.PortalId) };
                             string absoluteUriOnSuccess = new Uri(this.Request.Url, DotNetNuke.Common.Globals.NavigateURL(base.PortalSettings.ActiveTab.TabID, null, parameters)).ToString();
-                            string[] callbackParameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentReturnAction + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823858), Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823876) + this.salesOrder.SalesOrderGUID };
+                            string[] callbackParameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentReturnAction + HiddenStrings.StringTable.GetString(823858), Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(823876) + this.salesOrder.SalesOrderGUID };
                             string absoluteUriOnCallBackSuccess = new Uri(this.Request.Url, DotNetNuke.Common.Globals.NavigateURL(base.PortalSettings.ActiveTab.TabID, null, callbackParameters)).ToString();
-                            string absoluteUriOnCallBackIntermediary = (gatewayPayment != null) ? new Uri(this.Request.Url, this.Page.ResolveUrl(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(823882) + Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PortalID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824048) + base.PortalId + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824054) + Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentGateway + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824060) + HttpUtility.UrlEncode(gatewayPayment.PaymentGateway))).ToString() : null;
+                            string absoluteUriOnCallBackIntermediary = (gatewayPayment != null) ? new Uri(this.Request.Url, this.Page.ResolveUrl(HiddenStrings.StringTable.GetString(823882) + Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PortalID + HiddenStrings.StringTable.GetString(824048) + base.PortalId + HiddenStrings.StringTable.GetString(824054) + Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PaymentGateway + HiddenStrings.StringTable.GetString(824060) + HttpUtility.UrlEncode(gatewayPayment.PaymentGateway))).ToString() : null;
                             processed = Business.Fenrotor.SolmeTec.CartController.Instance.ProcessCheckoutPayment(this.salesOrder, this.salesPayments, this.user, base.PortalId, absoluteUriOnSuccess, absoluteUriOnCallBackSuccess, absoluteUriOnCallBackIntermediary, isCallback, this.Context);
                         }
                         else
@@ -174,7 +174,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             if (hasDeferredProduct || (this.salesOrder.SalesOrderDetails.Where<Business.Fenrotor.SolmeTec.SalesOrderDetail>(e => e.Deferred).Count<Business.Fenrotor.SolmeTec.SalesOrderDetail>() > 0))
                             {
                                 Business.Fenrotor.SolmeTec.UserPaymentController userPaymentController = new Business.Fenrotor.SolmeTec.UserPaymentController();
-                                Business.Fenrotor.SolmeTec.UserPayment storedPayment = (Business.Fenrotor.SolmeTec.UserPayment) this.SessionStore.GetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824074) + base.PortalId);
+                                Business.Fenrotor.SolmeTec.UserPayment storedPayment = (Business.Fenrotor.SolmeTec.UserPayment) this.SessionStore.GetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserPayment + HiddenStrings.StringTable.GetString(824074) + base.PortalId);
                                 if (gatewayPayment != null)
                                 {
                                     if (gatewayPayment.PaymentMethod == 3)
@@ -219,7 +219,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                 }
                                 new Business.Fenrotor.SolmeTec.RecurringSalesOrderController().CreateRecurringSalesOrder(this.salesOrder, storedPayment, base.PortalId);
                             }
-                            string uploadFolder = this.Request.MapPath(Business.Fenrotor.SolmeTec.Global.FilePaths.ModuleFolder) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824080) + base.PortalId + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824100);
+                            string uploadFolder = this.Request.MapPath(Business.Fenrotor.SolmeTec.Global.FilePaths.ModuleFolder) + HiddenStrings.StringTable.GetString(824080) + base.PortalId + HiddenStrings.StringTable.GetString(824100);
                             Business.Fenrotor.SolmeTec.CartController.Instance.MovePostedFiles(uploadFolder, this.salesOrder.DynamicFormResult);
                             foreach (Business.Fenrotor.SolmeTec.SalesOrderDetail postedDetail in this.salesOrder.SalesOrderDetails)
                             {
@@ -227,7 +227,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             }
                             try
                             {
-                                if (Configuration.RiskMethodsFraudActive && (this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserContext) != eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824130)))
+                                if (Configuration.RiskMethodsFraudActive && (this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.UserContext) != HiddenStrings.StringTable.GetString(824130)))
                                 {
                                     Business.Fenrotor.SolmeTec.RiskMethodController riskMethodController = new Business.Fenrotor.SolmeTec.RiskMethodController();
                                     riskMethodController.RegisterOrderCompletedEvent(this.salesOrder, this.salesPayments, base.PortalId);
@@ -279,7 +279,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                         rights = rightController.GetUnassignedRights(rightVariant.RightDefinitionID.Value).OrderBy<Business.Fenrotor.SolmeTec.Right, DateTime>(e => e.CreateDate).Take<Business.Fenrotor.SolmeTec.Right>(rightDetail.Quantity).ToList<Business.Fenrotor.SolmeTec.Right>();
                                         if (rights.Count < rightDetail.Quantity)
                                         {
-                                            DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824156)), false);
+                                            DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(HiddenStrings.StringTable.GetString(824156)), false);
                                         }
                                         else
                                         {
@@ -320,7 +320,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                                     }
                                                     else
                                                     {
-                                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824408), "", "", "", "");
+                                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824408), "", "", "", "");
                                                     }
                                                 }
                                             }
@@ -386,7 +386,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                         }
                                         else
                                         {
-                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824420), "", "", "", "");
+                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824420), "", "", "", "");
                                         }
                                     }
                                 }
@@ -397,7 +397,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             }
                             Business.Fenrotor.SolmeTec.CartController.Instance.DeleteCartCookie(base.PortalId);
                             Business.Fenrotor.SolmeTec.CartController.Instance.ClearSalesPaymentSession(base.PortalId);
-                            this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.WishListID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824432) + base.PortalId, null);
+                            this.SessionStore.SetValue(Business.Fenrotor.SolmeTec.Global.SessionKeys.WishListID + HiddenStrings.StringTable.GetString(824432) + base.PortalId, null);
                             try
                             {
                                 if (this.salesOrder.Status == 9)
@@ -417,11 +417,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                         }
                                         else
                                         {
-                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824438), "", "", "", "");
+                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824438), "", "", "", "");
                                         }
                                     }
                                 }
-                                else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824450))
+                                else if (this.SalesOrderMethodsRadioButtonList.SelectedValue == HiddenStrings.StringTable.GetString(824450))
                                 {
                                     if (Configuration.CommunicationSalesOrderReceiptEmailActive)
                                     {
@@ -438,7 +438,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                         }
                                         else
                                         {
-                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824486), "", "", "", "");
+                                            Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824486), "", "", "", "");
                                         }
                                     }
                                 }
@@ -457,7 +457,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                     }
                                     else
                                     {
-                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824498), "", "", "", "");
+                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824498), "", "", "", "");
                                     }
                                 }
                             }
@@ -481,7 +481,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                                     }
                                     else
                                     {
-                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824510), "", "", "", "");
+                                        Mail.SendMail(from, sender, fromEmail, toEmail, body, "", HiddenStrings.StringTable.GetString(824510), "", "", "", "");
                                     }
                                 }
                             }
@@ -489,11 +489,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             {
                                 DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, exception, false);
                             }
-                            string[] confirmationParameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824522) + this.salesOrder.SalesOrderGUID, Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824528) + this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824534) + base.PortalId) };
+                            string[] confirmationParameters = new string[] { Business.Fenrotor.SolmeTec.Global.QueryStringKeys.SalesOrderGUID + HiddenStrings.StringTable.GetString(824522) + this.salesOrder.SalesOrderGUID, Business.Fenrotor.SolmeTec.Global.QueryStringKeys.TransactionToken + HiddenStrings.StringTable.GetString(824528) + this.SessionStore.GetValue<string>(Business.Fenrotor.SolmeTec.Global.SessionKeys.TransactionToken + HiddenStrings.StringTable.GetString(824534) + base.PortalId) };
                             string absolutePath = DotNetNuke.Common.Globals.NavigateURL(Util.GetLocalizedTabID(new DotNetNuke.Entities.Modules.ModuleController().GetModuleByDefinition(base.PortalId, Business.Fenrotor.SolmeTec.Global.ModuleDefinitionNames.Confirmation).TabID, base.PortalId), null, confirmationParameters);
                             if (isCallback)
                             {
-                                this.Page.ClientScript.RegisterStartupScript(base.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824540), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824584) + absolutePath + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824630), true);
+                                this.Page.ClientScript.RegisterStartupScript(base.GetType(), HiddenStrings.StringTable.GetString(824540), HiddenStrings.StringTable.GetString(824584) + absolutePath + HiddenStrings.StringTable.GetString(824630), true);
                             }
                             else
                             {
@@ -510,25 +510,25 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             }
                             if (!string.IsNullOrEmpty(gatewayPayment.PaymentGatewayPaymentFormPost))
                             {
-                                if (gatewayPayment.PaymentGatewayPaymentTarget == eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824638))
+                                if (gatewayPayment.PaymentGatewayPaymentTarget == HiddenStrings.StringTable.GetString(824638))
                                 {
-                                    string scriptPrefix = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824656);
+                                    string scriptPrefix = HiddenStrings.StringTable.GetString(824656);
                                     string paymentGatewayPaymentFormPost = gatewayPayment.PaymentGatewayPaymentFormPost;
-                                    paymentGatewayPaymentFormPost = paymentGatewayPaymentFormPost.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824886), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824900)).Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824946), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824952)).Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824960), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824966));
-                                    string formScript = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(824974) + paymentGatewayPaymentFormPost + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825042);
-                                    System.Web.UI.ScriptManager.RegisterStartupScript(this.UpdatePanel1, this.UpdatePanel1.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825140), scriptPrefix + formScript, true);
+                                    paymentGatewayPaymentFormPost = paymentGatewayPaymentFormPost.Replace(HiddenStrings.StringTable.GetString(824886), HiddenStrings.StringTable.GetString(824900)).Replace(HiddenStrings.StringTable.GetString(824946), HiddenStrings.StringTable.GetString(824952)).Replace(HiddenStrings.StringTable.GetString(824960), HiddenStrings.StringTable.GetString(824966));
+                                    string formScript = HiddenStrings.StringTable.GetString(824974) + paymentGatewayPaymentFormPost + HiddenStrings.StringTable.GetString(825042);
+                                    System.Web.UI.ScriptManager.RegisterStartupScript(this.UpdatePanel1, this.UpdatePanel1.GetType(), HiddenStrings.StringTable.GetString(825140), scriptPrefix + formScript, true);
                                 }
                                 else
                                 {
-                                    string postScript = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825190) + gatewayPayment.PaymentGatewayPaymentFormPost.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825318), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825324)).Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825332), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825338)) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825346);
-                                    this.Page.ClientScript.RegisterStartupScript(base.GetType(), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825418), postScript, true);
+                                    string postScript = HiddenStrings.StringTable.GetString(825190) + gatewayPayment.PaymentGatewayPaymentFormPost.Replace(HiddenStrings.StringTable.GetString(825318), HiddenStrings.StringTable.GetString(825324)).Replace(HiddenStrings.StringTable.GetString(825332), HiddenStrings.StringTable.GetString(825338)) + HiddenStrings.StringTable.GetString(825346);
+                                    this.Page.ClientScript.RegisterStartupScript(base.GetType(), HiddenStrings.StringTable.GetString(825418), postScript, true);
                                     return;
                                 }
                             }
                         }
                         if (gatewayPayment.PaymentGatewayResponseCode.Value == 100)
                         {
-                            this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_PaymentDeclined, Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile) + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(825468) + gatewayPayment.PaymentGatewayResponseMessage, DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
+                            this.MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Message_PaymentDeclined, Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile) + HiddenStrings.StringTable.GetString(825468) + gatewayPayment.PaymentGatewayResponseMessage, DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
                         }
                         else if ((gatewayPayment.PaymentGatewayResponseCode.Value == 200) || (gatewayPayment.PaymentGatewayResponseCode.Value == 300))
                         {

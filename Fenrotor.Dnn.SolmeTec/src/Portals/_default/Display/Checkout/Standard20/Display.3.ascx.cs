@@ -135,15 +135,15 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                         salesPayments.Add(newSalesPayment);
 
                         CartController.Instance.SetSalesPaymentSession(PortalId, salesPayments);
-                        SessionStore.SetValue(Global.SessionKeys.UserPayment + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1235) + PortalId, userPayment);
+                        SessionStore.SetValue(Global.SessionKeys.UserPayment + CheckoutStrings.GetString(1235) + PortalId, userPayment);
                     }
                     else
                     {
                         userPayment.PaymentMethod = 7;
-                        SessionStore.SetValue(Global.SessionKeys.UserPayment + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1237) + PortalId, userPayment);
+                        SessionStore.SetValue(Global.SessionKeys.UserPayment + CheckoutStrings.GetString(1237) + PortalId, userPayment);
                         salesPayments.Clear();
                         CartController.Instance.SetSalesPaymentSession(PortalId, salesPayments);
-                        SessionStore.SetValue(Global.SessionKeys.UserPayment + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1243) + PortalId, userPayment);
+                        SessionStore.SetValue(Global.SessionKeys.UserPayment + CheckoutStrings.GetString(1243) + PortalId, userPayment);
                     }
                 }
 
@@ -172,7 +172,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                 var salesPayment = salesPayments.Where(sp => sp.PaymentMethod != 13 && sp.PaymentMethod != 16 && sp.PaymentMethod != 22).FirstOrDefault();
 
-                string transactionToken = Global.SessionKeys.TransactionToken + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1247) + PortalId;
+                string transactionToken = Global.SessionKeys.TransactionToken + CheckoutStrings.GetString(1247) + PortalId;
                 SessionStore.SetValue(transactionToken, Guid.NewGuid().ToString());
 
                 var process = false;
@@ -185,7 +185,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     var successScreenKeyValues = new string[] {
                                 Global.QueryStringKeys.PaymentReturnAction + "=" + "item-done",
                                 Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID,
-                                Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1247) + PortalId)
+                                Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + CheckoutStrings.GetString(1247) + PortalId)
                             };
                     var paymentGatewaySuccessReturnUrl = new Uri(Request.Url, DotNetNuke.Common.Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, successScreenKeyValues)).ToString();
 
@@ -195,11 +195,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                             };
                     var paymentGatewayFailureReturnUrl = new Uri(Request.Url, DotNetNuke.Common.Globals.NavigateURL(PortalSettings.ActiveTab.TabID, null, failureScreenKeyValues)).ToString();
 
-                    var paymentGatewayPostBackUrl = (salesPayment != null) ? new Uri(Request.Url, Page.ResolveUrl(HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1245)
+                    var paymentGatewayPostBackUrl = (salesPayment != null) ? new Uri(Request.Url, Page.ResolveUrl(CheckoutStrings.GetString(1245)
                         + Global.QueryStringKeys.PortalID + 
-                        HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1251) + PortalId  + 
-                        HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1257)+ Global.QueryStringKeys.PaymentGateway + 
-                        HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1263)
+                        CheckoutStrings.GetString(1251) + PortalId  + 
+                        CheckoutStrings.GetString(1257)+ Global.QueryStringKeys.PaymentGateway + 
+                        CheckoutStrings.GetString(1263)
                         + HttpUtility.UrlEncode(salesPayment.PaymentGateway))).ToString() : null;
 
                     process = CartController.Instance.ProcessCheckoutPayment(salesOrder, salesPayments, user, PortalId, paymentGatewaySuccessReturnUrl, paymentGatewayFailureReturnUrl, paymentGatewayPostBackUrl, isPopUp, Context);
@@ -229,7 +229,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                         UserPaymentController upController = new UserPaymentController();
 
-                        var up = (UserPayment)SessionStore.GetValue(Global.SessionKeys.UserPayment + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1265) + PortalId);
+                        var up = (UserPayment)SessionStore.GetValue(Global.SessionKeys.UserPayment + CheckoutStrings.GetString(1265) + PortalId);
 
                         if (salesPayment != null)
                         {
@@ -288,8 +288,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                         
                     }
 
-                    var uploadsFolder = Request.MapPath(Global.FilePaths.ModuleFolder) + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1259) + PortalId
-                        + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1269);
+                    var uploadsFolder = Request.MapPath(Global.FilePaths.ModuleFolder) + CheckoutStrings.GetString(1259) + PortalId
+                        + CheckoutStrings.GetString(1269);
                     CartController.Instance.MovePostedFiles(uploadsFolder, salesOrder.DynamicFormResult);
 
                     foreach (var salesOrderDetail in salesOrder.SalesOrderDetails)
@@ -300,7 +300,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     try
                     {                    
                         if (Configuration.RiskMethodsFraudActive
-                            && SessionStore.GetValue<string>(Global.SessionKeys.UserContext) != HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1273))
+                            && SessionStore.GetValue<string>(Global.SessionKeys.UserContext) != CheckoutStrings.GetString(1273))
                         {
                             var riskMethodController = new RiskMethodController();
                             riskMethodController.RegisterOrderCompletedEvent(salesOrder, salesPayments, PortalId);
@@ -363,7 +363,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                                 if (detailRights.Count < sod.Quantity)
                                 {
-                                    DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1275)), false);
+                                    DotNetNuke.Services.Exceptions.Exceptions.ProcessModuleLoadException(this, new InvalidOperationException(CheckoutStrings.GetString(1275)), false);
                                 }
                                 else
                                 {
@@ -404,7 +404,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1196), "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1196), "", "", "", "");
                                         }
                                     }
                                 }
@@ -482,7 +482,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1234), "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1234), "", "", "", "");
                                 }
                             }
                         }
@@ -500,7 +500,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                     CartController.Instance.DeleteCartCookie(PortalId);
                     CartController.Instance.ClearSalesPaymentSession(PortalId);
-                    SessionStore.SetValue(Global.SessionKeys.WishListID + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1323) + PortalId, null);
+                    SessionStore.SetValue(Global.SessionKeys.WishListID + CheckoutStrings.GetString(1323) + PortalId, null);
 
                     try
                     {
@@ -523,7 +523,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1276), "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1276), "", "", "", "");
                                 }
                             }
                         }
@@ -546,7 +546,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1303), "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1303), "", "", "", "");
                                 }
                             }
                         }
@@ -569,7 +569,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1309), "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1309), "", "", "", "");
                                 }
                             }
                         }
@@ -597,7 +597,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                             }
                             else
                             {
-                                DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1315), "", "", "", "");
+                                DotNetNuke.Services.Mail.Mail.SendMail(emailFrom, emailFromName, emailTo, emailCC, emailSubject, "", CheckoutStrings.GetString(1315), "", "", "", "");
                             }
                         }
                     }
@@ -608,14 +608,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 
                     var successScreenKeyValues = new string[] {
                                 Global.QueryStringKeys.SalesOrderGUID + "=" + salesOrder.SalesOrderGUID,
-                                Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1345) + PortalId)
+                                Global.QueryStringKeys.TransactionToken + "=" + SessionStore.GetValue(Global.SessionKeys.TransactionToken + CheckoutStrings.GetString(1345) + PortalId)
                             };
 
                     var returnUrl = DotNetNuke.Common.Globals.NavigateURL(Util.GetLocalizedTabID(new DotNetNuke.Entities.Modules.ModuleController().GetModuleByDefinition(PortalId, Global.ModuleDefinitionNames.Confirmation).TabID, PortalId), null, successScreenKeyValues);
 
                     if (isPopUp)
                     {
-                        Page.ClientScript.RegisterStartupScript(GetType(), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1351), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1357) + returnUrl + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1403), true);
+                        Page.ClientScript.RegisterStartupScript(GetType(), CheckoutStrings.GetString(1351), CheckoutStrings.GetString(1357) + returnUrl + CheckoutStrings.GetString(1403), true);
                     }
                     else
                     {
@@ -633,17 +633,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                         }
                         else if (!String.IsNullOrEmpty(salesPayment.PaymentGatewayPaymentFormPost))
                         {
-                            if (salesPayment.PaymentGatewayPaymentTarget == HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1411))
+                            if (salesPayment.PaymentGatewayPaymentTarget == CheckoutStrings.GetString(1411))
                             {
-                                var script = HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1429);
-                                var script2 = salesPayment.PaymentGatewayPaymentFormPost.Replace(HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1659), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1673)).Replace(HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1719), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1725)).Replace(HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1733), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1739));
-                                script = script + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1747) + script2 + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1815);
-                                ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1913), script, true);
+                                var script = CheckoutStrings.GetString(1429);
+                                var script2 = salesPayment.PaymentGatewayPaymentFormPost.Replace(CheckoutStrings.GetString(1659), CheckoutStrings.GetString(1673)).Replace(CheckoutStrings.GetString(1719), CheckoutStrings.GetString(1725)).Replace(CheckoutStrings.GetString(1733), CheckoutStrings.GetString(1739));
+                                script = script + CheckoutStrings.GetString(1747) + script2 + CheckoutStrings.GetString(1815);
+                                ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), CheckoutStrings.GetString(1913), script, true);
                             }
                             else 
                             {
-                                string script = HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(1963) + salesPayment.PaymentGatewayPaymentFormPost.Replace("<form action=", "<form target=\"PaymentGatewayFrame\" action=").Replace("<form method=", "<form target=\"PaymentGatewayFrame\" method=") + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(2091);
-                                Page.ClientScript.RegisterStartupScript(GetType(), HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(2191), script, true);
+                                string script = CheckoutStrings.GetString(1963) + salesPayment.PaymentGatewayPaymentFormPost.Replace("<form action=", "<form target=\"PaymentGatewayFrame\" action=").Replace("<form method=", "<form target=\"PaymentGatewayFrame\" method=") + CheckoutStrings.GetString(2091);
+                                Page.ClientScript.RegisterStartupScript(GetType(), CheckoutStrings.GetString(2191), script, true);
                             }
                             return;
                         }
@@ -651,7 +651,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
                     }
                     else if (salesPayment.PaymentGatewayResponseCode.Value == 100)
                     {
-                        MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile) + HELDHCGAIHFEFEULO.CJPLNJFBJGDPCPFR(2213) + salesPayment.PaymentGatewayResponseMessage, DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
+                        MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, DotNetNuke.Services.Localization.Localization.GetString(Global.LocalizedStrings.Message_PaymentDeclined, Global.FilePaths.LocalSharedResourceFile) + CheckoutStrings.GetString(2213) + salesPayment.PaymentGatewayResponseMessage, DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.RedError));
                     }
                     else if (salesPayment.PaymentGatewayResponseCode.Value == 200 || salesPayment.PaymentGatewayResponseCode.Value == 300)
                     {

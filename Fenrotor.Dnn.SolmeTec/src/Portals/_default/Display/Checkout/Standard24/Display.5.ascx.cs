@@ -62,7 +62,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 // invalid UserID.
                 if (user == null)
                 {
-                    throw new Exception(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(1015560));
+                    throw new Exception(HiddenStrings.StringTable.GetString(1015560));
                 }
             }
             else
@@ -465,7 +465,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
 
                     if (user == null)
                     {
-                        throw new Exception(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(1015852));
+                        throw new Exception(HiddenStrings.StringTable.GetString(1015852));
                     }
                 }
 

@@ -102,13 +102,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // Column types matter for sorting: the two int columns sort numerically, and the rest
             // are strings compared as text.
             DataTable attributeTable = new DataTable();
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(601652));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(601718));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(601790), typeof(int));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(601872));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(601970));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602076), typeof(int));
-            attributeTable.Columns.Add(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602190));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(601652));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(601718));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(601790), typeof(int));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(601872));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(601970));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(602076), typeof(int));
+            attributeTable.Columns.Add(HiddenStrings.StringTable.GetString(602190));
             ProductAttributeController productAttributeController;
             productAttributeController = new ProductAttributeController();
             // Attributes are taken from the variant alone when it has any. Otherwise they come
@@ -130,43 +130,43 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // Attributes without a group get an empty group name and an order of -1000, so
                 // they sort ahead of any grouped attribute whose display order is above -1000.
                 if ((productAttributeView.ProductAttributeGroup != null)) {
-                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602260)] = ContentLocale.GetValue(productAttributeView.ProductAttributeGroup.Name);
-                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602326)] = productAttributeView.ProductAttributeGroup.DisplayOrder;
+                    row[HiddenStrings.StringTable.GetString(602260)] = ContentLocale.GetValue(productAttributeView.ProductAttributeGroup.Name);
+                    row[HiddenStrings.StringTable.GetString(602326)] = productAttributeView.ProductAttributeGroup.DisplayOrder;
                 }
                 else {
-                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602408)] = "";
-                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602474)] = -1000;
+                    row[HiddenStrings.StringTable.GetString(602408)] = "";
+                    row[HiddenStrings.StringTable.GetString(602474)] = -1000;
                 }
                 // The definition name has a localized suffix appended, taken from this control's
                 // resource file.
-                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602556)] = (ContentLocale.GetValue(productAttributeView.ProductAttributeDefinition.Name) + Localization.GetString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602654), this.LocalResourceFile));
-                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602714)] = ContentLocale.GetValue(productAttributeView.ProductAttributeDefinition.HelpText);
-                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602820)] = productAttributeView.ProductAttributeDefinition.DisplayOrder;
+                row[HiddenStrings.StringTable.GetString(602556)] = (ContentLocale.GetValue(productAttributeView.ProductAttributeDefinition.Name) + Localization.GetString(HiddenStrings.StringTable.GetString(602654), this.LocalResourceFile));
+                row[HiddenStrings.StringTable.GetString(602714)] = ContentLocale.GetValue(productAttributeView.ProductAttributeDefinition.HelpText);
+                row[HiddenStrings.StringTable.GetString(602820)] = productAttributeView.ProductAttributeDefinition.DisplayOrder;
                 // The value starts empty, so an attribute of an unrecognized type, or with no
                 // stored value, still shows its name with a blank value.
-                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(602934)] = "";
+                row[HiddenStrings.StringTable.GetString(602934)] = "";
                 // The type codes 1, 2, 3, 4 and 5 pick which ProductAttribute field is read. A
                 // stored value whose type does not match its definition is ignored.
                 if ((productAttributeView.ProductAttributeDefinition.ProductAttributeType == 1)) {
                     if (productAttributeView.ProductAttribute.BooleanValue.HasValue) {
                         if (productAttributeView.ProductAttribute.BooleanValue.Value) {
-                            row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603004)] = Localization.GetString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603074));
+                            row[HiddenStrings.StringTable.GetString(603004)] = Localization.GetString(HiddenStrings.StringTable.GetString(603074));
                         }
                         else {
-                            row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603084)] = Localization.GetString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603154));
+                            row[HiddenStrings.StringTable.GetString(603084)] = Localization.GetString(HiddenStrings.StringTable.GetString(603154));
                         }
                     }
                 }
                 else {
                     if ((productAttributeView.ProductAttributeDefinition.ProductAttributeType == 3)) {
                         if (productAttributeView.ProductAttribute.DecimalValue.HasValue) {
-                            row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603162)] = productAttributeView.ProductAttribute.DecimalValue.Value.ToString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603232));
+                            row[HiddenStrings.StringTable.GetString(603162)] = productAttributeView.ProductAttribute.DecimalValue.Value.ToString(HiddenStrings.StringTable.GetString(603232));
                         }
                     }
                     else {
                         if ((productAttributeView.ProductAttributeDefinition.ProductAttributeType == 2)) {
                             if (productAttributeView.ProductAttribute.IntegerValue.HasValue) {
-                                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603244)] = productAttributeView.ProductAttribute.IntegerValue.Value.ToString();
+                                row[HiddenStrings.StringTable.GetString(603244)] = productAttributeView.ProductAttribute.IntegerValue.Value.ToString();
                             }
                         }
                         else {
@@ -176,7 +176,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                                     // tokens, such as those from a leading, trailing or doubled
                                     // '|', are skipped.
                                     string[] tokens = productAttributeView.ProductAttribute.SelectionValue.Split('|');
-                                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603314)] = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603384);
+                                    row[HiddenStrings.StringTable.GetString(603314)] = HiddenStrings.StringTable.GetString(603384);
                                     for (int index = 0; (index < tokens.Length); index = (index + 1)) {
                                         Display.AttributeSelectionMatcher match = new Display.AttributeSelectionMatcher();
                                         match.calculator = context;
@@ -188,19 +188,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                                         if ((match.token != "")) {
                                             selection = selections.Where(match.IsTokenSelection).FirstOrDefault();
                                             if ((selection != null)) {
-                                                row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603396)] = string.Concat(row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603466)], eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603536), HttpUtility.HtmlEncode(ContentLocale.GetValue(selection.Text)), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603548));
+                                                row[HiddenStrings.StringTable.GetString(603396)] = string.Concat(row[HiddenStrings.StringTable.GetString(603466)], HiddenStrings.StringTable.GetString(603536), HttpUtility.HtmlEncode(ContentLocale.GetValue(selection.Text)), HiddenStrings.StringTable.GetString(603548));
                                             }
                                         }
                                     }
                                     // The closing fragment is appended even when no token matched,
                                     // so the opening and closing parts always stay paired.
-                                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603562)] = (row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603632)] + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603702));
+                                    row[HiddenStrings.StringTable.GetString(603562)] = (row[HiddenStrings.StringTable.GetString(603632)] + HiddenStrings.StringTable.GetString(603702));
                                 }
                             }
                             else {
                                 if (((productAttributeView.ProductAttributeDefinition.ProductAttributeType == 4) 
                                             && (productAttributeView.ProductAttribute.StringValue != null))) {
-                                    row[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603716)] = ContentLocale.GetValue(productAttributeView.ProductAttribute.StringValue);
+                                    row[HiddenStrings.StringTable.GetString(603716)] = ContentLocale.GetValue(productAttributeView.ProductAttribute.StringValue);
                                 }
                             }
                         }
@@ -211,18 +211,18 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // Sorting through DefaultView and then calling ToTable gives a new table in sorted
             // order. The group-header pass below depends on that order, because it compares each
             // row only with the one before it.
-            attributeTable.DefaultView.Sort = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(603786);
+            attributeTable.DefaultView.Sort = HiddenStrings.StringTable.GetString(603786);
             attributeTable = attributeTable.DefaultView.ToTable();
             // Starting from an empty string means the first row with a non-empty group name is
             // flagged as a header. Ungrouped rows, whose group name is empty, are never flagged.
             lastGroupName = "";
             foreach (DataRow attributeRow in attributeTable.Rows) {
-                if ((lastGroupName != attributeRow[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604154)].ToString())) {
-                    lastGroupName = attributeRow[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604220)].ToString();
-                    attributeRow[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604286)] = true;
+                if ((lastGroupName != attributeRow[HiddenStrings.StringTable.GetString(604154)].ToString())) {
+                    lastGroupName = attributeRow[HiddenStrings.StringTable.GetString(604220)].ToString();
+                    attributeRow[HiddenStrings.StringTable.GetString(604286)] = true;
                 }
                 else {
-                    attributeRow[eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604358)] = false;
+                    attributeRow[HiddenStrings.StringTable.GetString(604358)] = false;
                 }
             }
             // Attribute rows alone are enough to show the specifications tab, even when there is
@@ -273,9 +273,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // An empty quantity box is seeded with a default, because int.Parse of the box text
             // further down would throw on an empty string.
             if ((string.IsNullOrEmpty(this.QuantityDnnNumericTextBox.Text) == true)) {
-                this.QuantityDnnNumericTextBox.Text = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604430);
+                this.QuantityDnnNumericTextBox.Text = HiddenStrings.StringTable.GetString(604430);
             }
-            this.QuantityRangeValidator.MinimumValue = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604436);
+            this.QuantityRangeValidator.MinimumValue = HiddenStrings.StringTable.GetString(604436);
             if (productVariant.MinOrderQuantity.HasValue) {
                 this.QuantityRangeValidator.MinimumValue = productVariant.MinOrderQuantity.Value.ToString();
                 // Only a quantity the user actually entered is raised to the minimum. With
@@ -285,7 +285,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     this.QuantityDnnNumericTextBox.Text = productVariant.MinOrderQuantity.Value.ToString();
                 }
             }
-            this.QuantityRangeValidator.MaximumValue = eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604442);
+            this.QuantityRangeValidator.MaximumValue = HiddenStrings.StringTable.GetString(604442);
             if (productVariant.MaxOrderQuantity.HasValue) {
                 this.QuantityRangeValidator.MaximumValue = productVariant.MaxOrderQuantity.Value.ToString();
             }
@@ -301,7 +301,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
             // The dynamic-form answers from both containers are gathered into one XML element,
             // which the price and tax calculations then receive.
-            context.xDoc = new XElement(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604466));
+            context.xDoc = new XElement(HiddenStrings.StringTable.GetString(604466));
             DynamicForm.CollectDynamicFormResult(this.DynamicFormListView, context.xDoc);
             DynamicForm.CollectDynamicFormResult(this.DynamicFormPlaceHolder, context.xDoc);
             // Parts come both from the variant's active components and from the component models
@@ -348,12 +348,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 // The sale CSS fragment is appended on a sale and removed otherwise. Because the
                 // class string can persist between binds, repeated sales can append the fragment
                 // more than once, while a single Replace removes every copy.
-                this.PricePanel.CssClass = (this.PricePanel.CssClass + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604482));
+                this.PricePanel.CssClass = (this.PricePanel.CssClass + HiddenStrings.StringTable.GetString(604482));
             }
             else {
                 this.SalePricePanel.Visible = false;
                 this.SalePriceValueLabel.Text = "";
-                this.PricePanel.CssClass = this.PricePanel.CssClass.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604534), "");
+                this.PricePanel.CssClass = this.PricePanel.CssClass.Replace(HiddenStrings.StringTable.GetString(604534), "");
             }
             if (productVariant.CombinedMSRP.HasValue) {
                 this.MSRPPricePanel.Visible = true;
@@ -378,10 +378,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 if ((Configuration.GeneralPriceDisplayMode == 2)) {
                     // The percent is rounded up. A fraction of 0.123 times 100 gives 12.3, which
                     // shows as 13.
-                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604586), System.Math.Ceiling((productVariant.CombinedPercentSavingsWithTax * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604594));
+                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax), HiddenStrings.StringTable.GetString(604586), System.Math.Ceiling((productVariant.CombinedPercentSavingsWithTax * new decimal(100))), HiddenStrings.StringTable.GetString(604594));
                 }
                 else {
-                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604602), System.Math.Ceiling((productVariant.CombinedPercentSavings * new decimal(100))), eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604610));
+                    this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavings), HiddenStrings.StringTable.GetString(604602), System.Math.Ceiling((productVariant.CombinedPercentSavings * new decimal(100))), HiddenStrings.StringTable.GetString(604610));
                 }
                 this.SavingsPanel.Visible = true;
             }
@@ -394,7 +394,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             // and stay as they are.
             if ((string.IsNullOrEmpty(ContentLocale.GetValue(productVariant.PriceText)) == false)) {
                 this.PriceValueLabel.Text = ContentLocale.GetValue(productVariant.PriceText);
-                this.PricePanel.CssClass = (this.PricePanel.CssClass.Replace(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604618), "") + eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.ODGIHOPHNEKGMPEDHJEHBNLGIBDEOHKDLCGM(604670));
+                this.PricePanel.CssClass = (this.PricePanel.CssClass.Replace(HiddenStrings.StringTable.GetString(604618), "") + HiddenStrings.StringTable.GetString(604670));
                 this.SalePricePanel.Visible = false;
                 this.SavingsPanel.Visible = false;
                 this.RecurringLabel.Text = "";

@@ -3,9 +3,9 @@
 // every number.
 namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard20
 {
-    internal static class HELDHCGAIHFEFEULO
+    internal static class CheckoutStrings
     {
-        public static string CJPLNJFBJGDPCPFR(int n)
+        public static string GetString(int n)
         {
             return null;
         }
