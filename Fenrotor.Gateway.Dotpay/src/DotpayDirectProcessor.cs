@@ -80,53 +80,53 @@ namespace Fenrotor.Gateway.Dotpay
 
         public override InvoiceResponse Invoice(InvoiceRequest request)
         {
-            string text = request.Amount.ToString("0.00", CultureInfo.InvariantCulture);
-            string iSOCurrencySymbol = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
-            string text2 = request.NotificationUrl;
-            if (!string.IsNullOrEmpty(text2))
+            string amount = request.Amount.ToString("0.00", CultureInfo.InvariantCulture);
+            string isoCurrencySymbol = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
+            string notificationUrl = request.NotificationUrl;
+            if (!string.IsNullOrEmpty(notificationUrl))
             {
-                if (text2.IndexOf("?") < 0)
+                if (notificationUrl.IndexOf("?") < 0)
                 {
-                    text2 += "?";
+                    notificationUrl += "?";
                 }
-                text2 = text2 + "session_id=" + System.Web.HttpUtility.UrlEncode(request.SourceHttpContext.Session.SessionID);
-                text2 = text2 + "&ref_id=" + System.Web.HttpUtility.UrlEncode(request.PaymentGuID.ToString());
+                notificationUrl = notificationUrl + "session_id=" + System.Web.HttpUtility.UrlEncode(request.SourceHttpContext.Session.SessionID);
+                notificationUrl = notificationUrl + "&ref_id=" + System.Web.HttpUtility.UrlEncode(request.PaymentGuID.ToString());
             }
-            string text3 = "<form action=\"" + this.gatewayUrl + "\" method=\"post\">";
-            text3 = text3 + "<input type=\"hidden\" name=\"id\" value=\"" + System.Web.HttpUtility.HtmlEncode(this.accountID) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"amount\" value=\"" + text + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"currency\" value=\"" + iSOCurrencySymbol + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"lang\" value=\"" + (request.UICultureCode.IndexOf("-") < 0 ? request.UICultureCode : request.UICultureCode.Substring(0, request.UICultureCode.IndexOf("-"))) + "\"/>";
+            string formPost = "<form action=\"" + this.gatewayUrl + "\" method=\"post\">";
+            formPost = formPost + "<input type=\"hidden\" name=\"id\" value=\"" + System.Web.HttpUtility.HtmlEncode(this.accountID) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"amount\" value=\"" + amount + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"currency\" value=\"" + isoCurrencySymbol + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"lang\" value=\"" + (request.UICultureCode.IndexOf("-") < 0 ? request.UICultureCode : request.UICultureCode.Substring(0, request.UICultureCode.IndexOf("-"))) + "\"/>";
             if (!string.IsNullOrEmpty(request.Description))
             {
                 string s = request.Description.Replace("<", "").Replace(">", "");
-                text3 = text3 + "<input type=\"hidden\" name=\"description\" value=\"" + System.Web.HttpUtility.HtmlEncode(s) + "\"/>";
+                formPost = formPost + "<input type=\"hidden\" name=\"description\" value=\"" + System.Web.HttpUtility.HtmlEncode(s) + "\"/>";
             }
-            text3 = text3 + "<input type=\"hidden\" name=\"URL\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.SuccessReturnUrl) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"URLC\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.FailureReturnUrl) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"URLC\" value=\"" + System.Web.HttpUtility.HtmlEncode(text2) + "\"/>";
-            text3 += "<input type=\"hidden\" name=\"type\" value=\"0\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"control\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.OrderID) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"firstname\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingFirstName) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"lastname\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingLastName) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"email\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingEmail) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"street\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingStreet) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"city\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingCity) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"URL\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.SuccessReturnUrl) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"URLC\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.FailureReturnUrl) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"URLC\" value=\"" + System.Web.HttpUtility.HtmlEncode(notificationUrl) + "\"/>";
+            formPost += "<input type=\"hidden\" name=\"type\" value=\"0\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"control\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.OrderID) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"firstname\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingFirstName) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"lastname\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingLastName) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"email\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingEmail) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"street\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingStreet) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"city\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingCity) + "\"/>";
             if (request.BillingCountryCode == "US")
             {
-                text3 = text3 + "<input type=\"hidden\" name=\"state\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingSubdivisionCode) + "\"/>";
+                formPost = formPost + "<input type=\"hidden\" name=\"state\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingSubdivisionCode) + "\"/>";
             }
             else if (!string.IsNullOrEmpty(request.BillingSubdivisionCode))
             {
-                text3 = text3 + "<input type=\"hidden\" name=\"state\" value=\"" + System.Web.HttpUtility.HtmlEncode(Subdivision.GetSubdivisionByIsoCode(request.BillingSubdivisionCode).Name) + "\"/>";
+                formPost = formPost + "<input type=\"hidden\" name=\"state\" value=\"" + System.Web.HttpUtility.HtmlEncode(Subdivision.GetSubdivisionByIsoCode(request.BillingSubdivisionCode).Name) + "\"/>";
             }
-            text3 = text3 + "<input type=\"hidden\" name=\"country\" value=\"" + System.Web.HttpUtility.HtmlEncode(Country.GetCountryByIsoAlpha2Code(request.BillingCountryCode).IsoAlpha3Code) + "\"/>";
-            text3 = text3 + "<input type=\"hidden\" name=\"postcode\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingPostalCode) + "\"/>";
-            text3 += "</form>";
+            formPost = formPost + "<input type=\"hidden\" name=\"country\" value=\"" + System.Web.HttpUtility.HtmlEncode(Country.GetCountryByIsoAlpha2Code(request.BillingCountryCode).IsoAlpha3Code) + "\"/>";
+            formPost = formPost + "<input type=\"hidden\" name=\"postcode\" value=\"" + System.Web.HttpUtility.HtmlEncode(request.BillingPostalCode) + "\"/>";
+            formPost += "</form>";
             return new InvoiceResponse
             {
                 ResponseCode = ResponseCodeType.Approved,
-                PaymentFormPost = text3
+                PaymentFormPost = formPost
             };
         }
 

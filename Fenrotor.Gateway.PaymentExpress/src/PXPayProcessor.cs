@@ -135,18 +135,18 @@ namespace Fenrotor.Gateway.PaymentExpress
                 // gateway URL chosen in the constructor.
                 string responseString = NetUtil.HttpWebPost(this.gatewayUrl, xml.ToString(),this.Timeout);
 
-                XElement aa = XElement.Parse(responseString);
+                XElement reply = XElement.Parse(responseString);
 
                 // Attribute("valid") is null when the reply lacks it, and reading Value then
                 // throws a NullReferenceException that the catch reports as UnhandledException.
-                if (aa.Attribute("valid").Value == "1")
+                if (reply.Attribute("valid").Value == "1")
                 {
                     // A reply that carries both Reco and ResponseText is treated as a rejection
                     // even when valid is "1".
-                    if (aa.Element("Reco") != null && aa.Element("ResponseText") != null)
+                    if (reply.Element("Reco") != null && reply.Element("ResponseText") != null)
                     {
                         response.ResponseCode = ResponseCodeType.Failed;
-                        response.Message = aa.Element("ResponseText").Value;
+                        response.Message = reply.Element("ResponseText").Value;
                     }
                     else
                     {
@@ -157,7 +157,7 @@ namespace Fenrotor.Gateway.PaymentExpress
                     {
                         // Only an approved request reads URI; an approved reply without that
                         // element throws and is reported as UnhandledException.
-                        response.PaymentRedirectUrl = aa.Element("URI").Value;
+                        response.PaymentRedirectUrl = reply.Element("URI").Value;
                     }
 
                 }
@@ -167,7 +167,7 @@ namespace Fenrotor.Gateway.PaymentExpress
                 }
                 // The whole parsed reply, credentials echo included if present, is wrapped and
                 // stored for diagnostics.
-                XElement responseX = new XElement("PXPayResponse", aa);
+                XElement responseX = new XElement("PXPayResponse", reply);
                 response.DetailedResponse = responseX.ToString();
             }
             catch (Exception ex)
@@ -199,28 +199,28 @@ namespace Fenrotor.Gateway.PaymentExpress
 
                 string responseString = NetUtil.HttpWebPost(this.gatewayUrl, xml.ToString(),this.Timeout);
 
-                XElement yy = XElement.Parse(responseString);
+                XElement reply = XElement.Parse(responseString);
 
-                if (yy.Attribute("valid").Value == "1")
+                if (reply.Attribute("valid").Value == "1")
                 {
-                    if (yy.Element("Reco") != null && yy.Element("ResponseText") != null)
+                    if (reply.Element("Reco") != null && reply.Element("ResponseText") != null)
                     {
                         response.ResponseCode = ResponseCodeType.Failed;
-                        response.Message = yy.Element("ResponseText").Value;
+                        response.Message = reply.Element("ResponseText").Value;
                     }
-                    else if (yy.Element("Success") != null && yy.Element("Success").Value == "1")
+                    else if (reply.Element("Success") != null && reply.Element("Success").Value == "1")
                     {
                         response.ResponseCode = ResponseCodeType.Approved;
                         // DpsTxnRef must be present on success or the call falls into the catch
                         // block.
-                        response.PaymentNumber = yy.Element("DpsTxnRef").Value;
+                        response.PaymentNumber = reply.Element("DpsTxnRef").Value;
                     }
                     else
                     {
                         response.ResponseCode = ResponseCodeType.Failed;
                         // This branch needs ResponseText present, otherwise it throws and becomes
                         // UnhandledException.
-                        response.Message = yy.Element("ResponseText").Value;
+                        response.Message = reply.Element("ResponseText").Value;
                     }
                 }
                 else
@@ -228,7 +228,7 @@ namespace Fenrotor.Gateway.PaymentExpress
                     response.ResponseCode = ResponseCodeType.Failed;
                 }
 
-                XElement responseX = new XElement("PXPayResponse", yy);
+                XElement responseX = new XElement("PXPayResponse", reply);
                 response.DetailedResponse = responseX.ToString();
 
                 return response;
@@ -261,38 +261,38 @@ namespace Fenrotor.Gateway.PaymentExpress
 
                 string responseString = NetUtil.HttpWebPost(this.gatewayUrl, xml.ToString(),this.Timeout);
 
-                XElement yy = XElement.Parse(responseString);
+                XElement reply = XElement.Parse(responseString);
 
-                if (yy.Attribute("valid").Value == "1")
+                if (reply.Attribute("valid").Value == "1")
                 {
-                    if (yy.Element("Reco") != null && yy.Element("ResponseText") != null)
+                    if (reply.Element("Reco") != null && reply.Element("ResponseText") != null)
                     {
                         response.ResponseCode = ResponseCodeType.Failed;
-                        response.Message = yy.Element("ResponseText").Value;
+                        response.Message = reply.Element("ResponseText").Value;
                     }
-                    else if (yy.Element("Success") != null && yy.Element("Success").Value == "1")
+                    else if (reply.Element("Success") != null && reply.Element("Success").Value == "1")
                     {
                         response.ResponseCode = ResponseCodeType.Approved;
-                        response.PaymentNumber = yy.Element("DpsTxnRef").Value;
+                        response.PaymentNumber = reply.Element("DpsTxnRef").Value;
                     }
                     else
                     {
                         response.ResponseCode = ResponseCodeType.Failed;
-                        response.Message = yy.Element("ResponseText").Value;
+                        response.Message = reply.Element("ResponseText").Value;
                     }
 
                     // Both TxnData1 and TxnId are read for every valid reply, approved or not, so
                     // they let the caller match the callback to the session and the PaymentGuID
                     // sent in Invoice.
-                    response.SessionID = yy.Element("TxnData1").Value;
-                    response.ReferenceID = yy.Element("TxnId").Value;
+                    response.SessionID = reply.Element("TxnData1").Value;
+                    response.ReferenceID = reply.Element("TxnId").Value;
                 }
                 else
                 {
                     response.ResponseCode = ResponseCodeType.Failed;
                 }
 
-                XElement responseX = new XElement("PXPayResponse", yy);
+                XElement responseX = new XElement("PXPayResponse", reply);
                 response.DetailedResponse = responseX.ToString();
 
                 return response;

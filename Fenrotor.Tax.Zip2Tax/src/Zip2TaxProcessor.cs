@@ -67,27 +67,27 @@ namespace Fenrotor.Tax.Zip2Tax
 			TaxRateResponse taxRateResponse = new TaxRateResponse(request);
 			try
 			{
-				string text = this.gatewayUrl;
+				string url = this.gatewayUrl;
 				// Credentials travel in the query string, so each value is URL-encoded.
-				text = text + "name=" + HttpUtility.UrlEncode(this.username);
-				text = text + "&pass=" + HttpUtility.UrlEncode(this.password);
-				text = text + "&zip=" + HttpUtility.UrlEncode(request.DestinationPostalCode);
+				url = url + "name=" + HttpUtility.UrlEncode(this.username);
+				url = url + "&pass=" + HttpUtility.UrlEncode(this.password);
+				url = url + "&zip=" + HttpUtility.UrlEncode(request.DestinationPostalCode);
 				if (!string.IsNullOrEmpty(request.DestinationSubdivisionCode))
 				{
 					// Substring(3) throws when the subdivision code is shorter than three
 					// characters; the catch below then reports IOError instead of sending the
 					// request.
-					text = text + "&state=" + HttpUtility.UrlEncode(request.DestinationSubdivisionCode.Substring(3));
+					url = url + "&state=" + HttpUtility.UrlEncode(request.DestinationSubdivisionCode.Substring(3));
 				}
 				if (!string.IsNullOrEmpty(request.DestinationCity))
 				{
-					text = text + "&city=" + HttpUtility.UrlEncode(request.DestinationCity);
+					url = url + "&city=" + HttpUtility.UrlEncode(request.DestinationCity);
 				}
 				if (!string.IsNullOrEmpty(request.DestinationStreet))
 				{
-					text = text + "&address=" + HttpUtility.UrlEncode(request.DestinationStreet);
+					url = url + "&address=" + HttpUtility.UrlEncode(request.DestinationStreet);
 				}
-				XElement xElement = XElement.Parse(NetUtil.HttpWebGet(text, base.Timeout));
+				XElement xElement = XElement.Parse(NetUtil.HttpWebGet(url, base.Timeout));
 				string value = xElement.Element("Response").Element("Code").Value;
 				switch (value)
 				{
@@ -134,69 +134,69 @@ namespace Fenrotor.Tax.Zip2Tax
 				{
 					// A missing element throws NullReferenceException, and the catch turns it into
 					// IOError.
-					XElement xElement2 = xElement.Element("Rates").Descendants("Rates").FirstOrDefault<XElement>().Element("Rate").Element("BreakDowns");
-					decimal num2 = 0m;
-					decimal num3 = 0m;
-					decimal num4 = 0m;
-					decimal num5 = 0m;
-					decimal num6 = 0m;
-					foreach (XElement current in xElement2.Elements("BreakDown"))
+					XElement breakDowns = xElement.Element("Rates").Descendants("Rates").FirstOrDefault<XElement>().Element("Rate").Element("BreakDowns");
+					decimal unusedRate = 0m;
+					decimal stateRate = 0m;
+					decimal countyRate = 0m;
+					decimal cityRate = 0m;
+					decimal specialDistrictRate = 0m;
+					foreach (XElement breakDown in breakDowns.Elements("BreakDown"))
 					{
-						if (current.Element("Title").Value == "State Tax")
+						if (breakDown.Element("Title").Value == "State Tax")
 						{
 							// Amount is a percentage and becomes a fraction. For example, 6.5
 							// becomes 0.065, and on a 1.00 line that gives 0.065 tax. Repeated
 							// titles add together, and titles not listed here are ignored.
-							num3 += decimal.Parse(current.Element("Amount").Value) / 100m;
+							stateRate += decimal.Parse(breakDown.Element("Amount").Value) / 100m;
 						}
-						else if (current.Element("Title").Value == "County Tax")
+						else if (breakDown.Element("Title").Value == "County Tax")
 						{
-							num4 += decimal.Parse(current.Element("Amount").Value) / 100m;
+							countyRate += decimal.Parse(breakDown.Element("Amount").Value) / 100m;
 						}
-						else if (current.Element("Title").Value == "City Tax")
+						else if (breakDown.Element("Title").Value == "City Tax")
 						{
-							num5 += decimal.Parse(current.Element("Amount").Value) / 100m;
+							cityRate += decimal.Parse(breakDown.Element("Amount").Value) / 100m;
 						}
-						else if (current.Element("Title").Value == "Special District Tax")
+						else if (breakDown.Element("Title").Value == "Special District Tax")
 						{
-							num6 += decimal.Parse(current.Element("Amount").Value) / 100m;
+							specialDistrictRate += decimal.Parse(breakDown.Element("Amount").Value) / 100m;
 						}
 					}
-					foreach (TaxRateResponseDetail current2 in taxRateResponse.ResponseDetails)
+					foreach (TaxRateResponseDetail responseDetail in taxRateResponse.ResponseDetails)
 					{
-						// num2 is never added to, so TaxAmount1 is always zero here.
-						current2.TaxAmount1 = num2 * current2.RequestDetail.Amount;
-						current2.TaxAmount2 = num3 * current2.RequestDetail.Amount;
-						current2.TaxAmount3 = num4 * current2.RequestDetail.Amount;
-						current2.TaxAmount4 = num5 * current2.RequestDetail.Amount;
-						current2.TaxAmount5 = num6 * current2.RequestDetail.Amount;
-						if (current2.RequestDetail.TaxType == TaxType.Sales)
+						// unusedRate is never added to, so TaxAmount1 is always zero here.
+						responseDetail.TaxAmount1 = unusedRate * responseDetail.RequestDetail.Amount;
+						responseDetail.TaxAmount2 = stateRate * responseDetail.RequestDetail.Amount;
+						responseDetail.TaxAmount3 = countyRate * responseDetail.RequestDetail.Amount;
+						responseDetail.TaxAmount4 = cityRate * responseDetail.RequestDetail.Amount;
+						responseDetail.TaxAmount5 = specialDistrictRate * responseDetail.RequestDetail.Amount;
+						if (responseDetail.RequestDetail.TaxType == TaxType.Sales)
 						{
-							bool flag = true;
+							bool taxable = true;
 							// Only the first rate whose EffectiveZone is "State" decides. If its
 							// TaxID starts with "46", the line is treated as exempt. If no State
 							// rate is present, the line keeps its amounts.
-							foreach (XElement current3 in xElement.Element("Rates").Descendants("Rates").FirstOrDefault<XElement>().Elements("Rate"))
+							foreach (XElement rate in xElement.Element("Rates").Descendants("Rates").FirstOrDefault<XElement>().Elements("Rate"))
 							{
-								if (current3.Element("EffectiveZone").Value == "State")
+								if (rate.Element("EffectiveZone").Value == "State")
 								{
-									if (!current3.Element("TaxID").Value.StartsWith("46"))
+									if (!rate.Element("TaxID").Value.StartsWith("46"))
 									{
 										break;
 									}
-									flag = false;
+									taxable = false;
 									break;
 								}
 							}
-							if (!flag)
+							if (!taxable)
 							{
 								// The exemption zeroes all five amounts, not just the state share,
 								// and only for lines whose TaxType is Sales.
-								current2.TaxAmount1 = decimal.Zero;
-								current2.TaxAmount2 = decimal.Zero;
-								current2.TaxAmount3 = decimal.Zero;
-								current2.TaxAmount4 = decimal.Zero;
-								current2.TaxAmount5 = decimal.Zero;
+								responseDetail.TaxAmount1 = decimal.Zero;
+								responseDetail.TaxAmount2 = decimal.Zero;
+								responseDetail.TaxAmount3 = decimal.Zero;
+								responseDetail.TaxAmount4 = decimal.Zero;
+								responseDetail.TaxAmount5 = decimal.Zero;
 							}
 						}
 					}
