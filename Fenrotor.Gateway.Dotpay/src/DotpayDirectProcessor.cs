@@ -133,13 +133,13 @@ namespace Fenrotor.Gateway.Dotpay
         public override PurchaseResponse PostPurchase(PurchaseRequest request)
         {
             PurchaseResponse purchaseResponse = new PurchaseResponse();
-            if (((InvoiceRequest)request).SourceHttpContext.Request.Params["status"] == "OK")
+            if (request.SourceHttpContext.Request.Params["status"] == "OK")
             {
-                ((InvoiceResponse)purchaseResponse).ResponseCode = ResponseCodeType.Approved;
+                purchaseResponse.ResponseCode = ResponseCodeType.Approved;
             }
             else
             {
-                ((InvoiceResponse)purchaseResponse).ResponseCode = ResponseCodeType.Failure;
+                purchaseResponse.ResponseCode = ResponseCodeType.Failure;
             }
             return purchaseResponse;
         }

@@ -83,13 +83,13 @@ namespace Fenrotor.Gateway.MerchanteSolutions
 				postData["xRname"] = profileID;
 				postData["xRkey"] = profileKey;
 				postData["xTtype"] = "4";
-				postData["xDollars"] = ((InvoiceRequest)request).Amount.ToString(CultureInfo.InvariantCulture);
-				postData["xCard"] = ((InvoiceRequest)request).CreditCardNumber.Replace(" ", "");
-				postData["xCVV"] = ((InvoiceRequest)request).Cvv;
-				postData["xExpire"] = ((InvoiceRequest)request).ExpiryMonth.Value.ToString("00") + ((InvoiceRequest)request).ExpiryYear.Value.ToString().Substring(2);
-				postData["reference"] = ((InvoiceRequest)request).OrderID;
-				postData["xAddr"] = ((InvoiceRequest)request).BillingStreetSingleLine;
-				postData["xZip"] = ((InvoiceRequest)request).BillingPostalCode;
+				postData["xDollars"] = request.Amount.ToString(CultureInfo.InvariantCulture);
+				postData["xCard"] = request.CreditCardNumber.Replace(" ", "");
+				postData["xCVV"] = request.Cvv;
+				postData["xExpire"] = request.ExpiryMonth.Value.ToString("00") + request.ExpiryYear.Value.ToString().Substring(2);
+				postData["reference"] = request.OrderID;
+				postData["xAddr"] = request.BillingStreetSingleLine;
+				postData["xZip"] = request.BillingPostalCode;
 
 				// Post it.
 				string result = NetUtil.HttpWebPost(gatewayUrl + "/authonly.php", CollectionToUrlEncoded(postData), Timeout);
@@ -116,13 +116,13 @@ namespace Fenrotor.Gateway.MerchanteSolutions
 				postData["xRname"] = profileID;
 				postData["xRkey"] = profileKey;
 				postData["xTtype"] = "1";
-				postData["xDollars"] = ((InvoiceRequest)request).Amount.ToString(CultureInfo.InvariantCulture);
-				postData["xCard"] = ((InvoiceRequest)request).CreditCardNumber.Replace(" ", "");
-				postData["xCVV"] = ((InvoiceRequest)request).Cvv;
-				postData["xExpire"] = ((InvoiceRequest)request).ExpiryMonth.Value.ToString("00") + ((InvoiceRequest)request).ExpiryYear.Value.ToString().Substring(2);
-				postData["reference"] = ((InvoiceRequest)request).OrderID;
-				postData["xAddr"] = ((InvoiceRequest)request).BillingStreetSingleLine;
-				postData["xZip"] = ((InvoiceRequest)request).BillingPostalCode;
+				postData["xDollars"] = request.Amount.ToString(CultureInfo.InvariantCulture);
+				postData["xCard"] = request.CreditCardNumber.Replace(" ", "");
+				postData["xCVV"] = request.Cvv;
+				postData["xExpire"] = request.ExpiryMonth.Value.ToString("00") + request.ExpiryYear.Value.ToString().Substring(2);
+				postData["reference"] = request.OrderID;
+				postData["xAddr"] = request.BillingStreetSingleLine;
+				postData["xZip"] = request.BillingPostalCode;
 
 				// Post it.
 				string result = NetUtil.HttpWebPost(gatewayUrl + "/sale.php", CollectionToUrlEncoded(postData), Timeout);
@@ -258,7 +258,7 @@ namespace Fenrotor.Gateway.MerchanteSolutions
 		private AuthorizationResponse Response(NameValueCollection arguments)
 		{
 			AuthorizationResponse authorizationResponse = new AuthorizationResponse(NewResponse(arguments));
-			authorizationResponse.AuthorizationCode = ((InvoiceResponse)authorizationResponse).TransactionID;
+			authorizationResponse.AuthorizationCode = authorizationResponse.TransactionID;
 			return authorizationResponse;
 		}
 

@@ -145,7 +145,7 @@ namespace Fenrotor.Gateway.Paystation
         {
             PurchaseResponse response = new PurchaseResponse();
 
-            var querystring = HttpUtility.ParseQueryString(((InvoiceRequest)request).SourceHttpContext.Request.Url.Query);
+            var querystring = HttpUtility.ParseQueryString(request.SourceHttpContext.Request.Url.Query);
             if (querystring["ec"] == "0")
             {
                 response.ResponseCode = ResponseCodeType.Success;

@@ -94,36 +94,36 @@ namespace Fenrotor.Gateway.Sage
 				{
 					transaction = new
 					{
-						orderNumber = ((InvoiceRequest)request).OrderID,
+						orderNumber = request.OrderID,
 
 						amounts = new
 						{
-							amount = Math.Round(((InvoiceRequest)request).Amount, 2).ToString(CultureInfo.InvariantCulture)
+							amount = Math.Round(request.Amount, 2).ToString(CultureInfo.InvariantCulture)
 						},
 
 						billingDetails = new
 						{
-							name = ((InvoiceRequest)request).BillingFirstName + " " + ((InvoiceRequest)request).BillingLastName,
-							address1 = ((InvoiceRequest)request).BillingStreetSingleLine,
-							city = ((InvoiceRequest)request).BillingCity,
-							region = string.IsNullOrEmpty(((InvoiceRequest)request).BillingSubdivisionCode) ? "" : ((InvoiceRequest)request).BillingSubdivisionCode.Substring(3),
-							postalCode = ((InvoiceRequest)request).BillingPostalCode,
-							country = ((InvoiceRequest)request).BillingCountryCode
+							name = request.BillingFirstName + " " + request.BillingLastName,
+							address1 = request.BillingStreetSingleLine,
+							city = request.BillingCity,
+							region = string.IsNullOrEmpty(request.BillingSubdivisionCode) ? "" : request.BillingSubdivisionCode.Substring(3),
+							postalCode = request.BillingPostalCode,
+							country = request.BillingCountryCode
 						},
 
-						card = string.IsNullOrEmpty(((InvoiceRequest)request).PaymentNumber) ? new
+						card = string.IsNullOrEmpty(request.PaymentNumber) ? new
 						{
-							number = ((InvoiceRequest)request).CreditCardNumber,
-							expiryDate = ((InvoiceRequest)request).ExpiryMonth.Value.ToString("00") + ((InvoiceRequest)request).ExpiryYear.Value.ToString().Substring(2),
-							cvv = ((InvoiceRequest)request).Cvv
+							number = request.CreditCardNumber,
+							expiryDate = request.ExpiryMonth.Value.ToString("00") + request.ExpiryYear.Value.ToString().Substring(2),
+							cvv = request.Cvv
 						} :
 						null
 					},
 
-					vault = string.IsNullOrEmpty(((InvoiceRequest)request).PaymentNumber) ? null :
+					vault = string.IsNullOrEmpty(request.PaymentNumber) ? null :
 					new
 					{
-						paymentNumber = ((InvoiceRequest)request).PaymentNumber,
+						paymentNumber = request.PaymentNumber,
 						operation = "Read"
 					}
 				});
@@ -293,35 +293,35 @@ namespace Fenrotor.Gateway.Sage
 				{
 					transaction = new
 					{
-						orderNumber = ((InvoiceRequest)request).OrderID,
+						orderNumber = request.OrderID,
 
 						amounts = new
 						{
-							amount = Math.Round(((InvoiceRequest)request).Amount, 2).ToString(CultureInfo.InvariantCulture)
+							amount = Math.Round(request.Amount, 2).ToString(CultureInfo.InvariantCulture)
 						},
 
 						billingDetails = new
 						{
-							name = ((InvoiceRequest)request).BillingFirstName + " " + ((InvoiceRequest)request).BillingLastName,
-							address1 = ((InvoiceRequest)request).BillingStreetSingleLine,
-							city = ((InvoiceRequest)request).BillingCity,
-							region = string.IsNullOrEmpty(((InvoiceRequest)request).BillingSubdivisionCode) ? "" : ((InvoiceRequest)request).BillingSubdivisionCode.Substring(3),
-							postalCode = ((InvoiceRequest)request).BillingPostalCode,
-							country = ((InvoiceRequest)request).BillingCountryCode
+							name = request.BillingFirstName + " " + request.BillingLastName,
+							address1 = request.BillingStreetSingleLine,
+							city = request.BillingCity,
+							region = string.IsNullOrEmpty(request.BillingSubdivisionCode) ? "" : request.BillingSubdivisionCode.Substring(3),
+							postalCode = request.BillingPostalCode,
+							country = request.BillingCountryCode
 						},
 
-						card = string.IsNullOrEmpty(((InvoiceRequest)request).PaymentNumber) ? new
+						card = string.IsNullOrEmpty(request.PaymentNumber) ? new
 						{
-							number = ((InvoiceRequest)request).CreditCardNumber,
-							expiryDate = ((InvoiceRequest)request).ExpiryMonth.Value.ToString("00") + ((InvoiceRequest)request).ExpiryYear.Value.ToString().Substring(2),
-							cvv = ((InvoiceRequest)request).Cvv
+							number = request.CreditCardNumber,
+							expiryDate = request.ExpiryMonth.Value.ToString("00") + request.ExpiryYear.Value.ToString().Substring(2),
+							cvv = request.Cvv
 						} :
 						null
 					},
 
-					vault = string.IsNullOrEmpty(((InvoiceRequest)request).PaymentNumber) ? null : new
+					vault = string.IsNullOrEmpty(request.PaymentNumber) ? null : new
 					{
-						paymentNumber = ((InvoiceRequest)request).PaymentNumber,
+						paymentNumber = request.PaymentNumber,
 						operation = "Read"
 					}
 				});

@@ -198,40 +198,40 @@ namespace Fenrotor.Gateway.USAePay {
       // The month is padded to two digits and the year is appended unchanged. For example, month 3
       // and year 27 give "0327".
       rfData["UMexpir"] =
-        ((InvoiceRequest)request).ExpiryMonth.Value.ToString("00") +
-        ((InvoiceRequest)request).ExpiryYear.Value.ToString();
-      rfData["UMcvv2"] = ((InvoiceRequest)request).Cvv;
-      rfData["UMinvoice"] = ((InvoiceRequest)request).OrderID;
-      rfData["UMcustid"] = ((InvoiceRequest)request).CustomerID;
+        request.ExpiryMonth.Value.ToString("00") +
+        request.ExpiryYear.Value.ToString();
+      rfData["UMcvv2"] = request.Cvv;
+      rfData["UMinvoice"] = request.OrderID;
+      rfData["UMcustid"] = request.CustomerID;
       // The amount is rounded to two places and formatted with the invariant culture, so the
       // decimal mark is always ".". For example, 10 becomes "10.00" and 7.5 becomes "7.50".
-      rfData["UMamount"] = Math.Round(((InvoiceRequest)request).Amount, 2).ToString("0.00", CultureInfo.InvariantCulture);
-      rfData["UMdescription"] = ((InvoiceRequest)request).Description;
+      rfData["UMamount"] = Math.Round(request.Amount, 2).ToString("0.00", CultureInfo.InvariantCulture);
+      rfData["UMdescription"] = request.Description;
 
-      rfData["UMcompany"] = ((InvoiceRequest)request).BillingCompany;
-      rfData["UMfirstname"] = ((InvoiceRequest)request).BillingFirstName;
-      rfData["UMlastname"] = ((InvoiceRequest)request).BillingLastName;
-      rfData["UMstreet"] = ((InvoiceRequest)request).BillingStreetSingleLine;
-      rfData["UMcity"] = ((InvoiceRequest)request).BillingCity;
+      rfData["UMcompany"] = request.BillingCompany;
+      rfData["UMfirstname"] = request.BillingFirstName;
+      rfData["UMlastname"] = request.BillingLastName;
+      rfData["UMstreet"] = request.BillingStreetSingleLine;
+      rfData["UMcity"] = request.BillingCity;
       // The gateway receives the subdivision's name, not its ISO code. An empty or null code sends
       // an empty string without a lookup.
-      rfData["UMstate"] = string.IsNullOrEmpty(((InvoiceRequest)request).BillingSubdivisionCode) ? "" : Subdivision.GetSubdivisionByIsoCode(((InvoiceRequest)request).BillingSubdivisionCode).Name;
-      rfData["UMzip"] = ((InvoiceRequest)request).BillingPostalCode;
+      rfData["UMstate"] = string.IsNullOrEmpty(request.BillingSubdivisionCode) ? "" : Subdivision.GetSubdivisionByIsoCode(request.BillingSubdivisionCode).Name;
+      rfData["UMzip"] = request.BillingPostalCode;
       // The billing country goes through a lookup by alpha-2 code, and its alpha-2 code is sent
       // back. Unlike the shipping country, there is no empty check here.
-      rfData["UMcountry"] = Country.GetCountryByIsoAlpha2Code(((InvoiceRequest)request).BillingCountryCode).IsoAlpha2Code;
-      rfData["UMemail"] = ((InvoiceRequest)request).BillingEmail;
-      rfData["UMip"] = ((InvoiceRequest)request).CustomerIPAddress;
+      rfData["UMcountry"] = Country.GetCountryByIsoAlpha2Code(request.BillingCountryCode).IsoAlpha2Code;
+      rfData["UMemail"] = request.BillingEmail;
+      rfData["UMip"] = request.CustomerIPAddress;
 
-      rfData["UMshipcompany"] = ((InvoiceRequest)request).ShippingCompany;
-      rfData["UMshipfname"] = ((InvoiceRequest)request).ShippingFirstName;
-      rfData["UMshiplname"] = ((InvoiceRequest)request).ShippingLastName;
-      rfData["UMshipstreet"] = ((InvoiceRequest)request).ShippingStreetSingleLine;
-      rfData["UMshipcity"] = ((InvoiceRequest)request).ShippingCity;
-      rfData["UMshipstate"] = string.IsNullOrEmpty(((InvoiceRequest)request).ShippingSubdivisionCode) ? "" : Subdivision.GetSubdivisionByIsoCode(((InvoiceRequest)request).ShippingSubdivisionCode).Name;
-      rfData["UMshipzip"] = ((InvoiceRequest)request).ShippingPostalCode;
+      rfData["UMshipcompany"] = request.ShippingCompany;
+      rfData["UMshipfname"] = request.ShippingFirstName;
+      rfData["UMshiplname"] = request.ShippingLastName;
+      rfData["UMshipstreet"] = request.ShippingStreetSingleLine;
+      rfData["UMshipcity"] = request.ShippingCity;
+      rfData["UMshipstate"] = string.IsNullOrEmpty(request.ShippingSubdivisionCode) ? "" : Subdivision.GetSubdivisionByIsoCode(request.ShippingSubdivisionCode).Name;
+      rfData["UMshipzip"] = request.ShippingPostalCode;
       // An empty shipping country sends an empty string and skips the lookup.
-      rfData["UMshipcountry"] = string.IsNullOrEmpty(((InvoiceRequest)request).ShippingCountryCode) ? "" : Country.GetCountryByIsoAlpha2Code(((InvoiceRequest)request).ShippingCountryCode).IsoAlpha2Code;
+      rfData["UMshipcountry"] = string.IsNullOrEmpty(request.ShippingCountryCode) ? "" : Country.GetCountryByIsoAlpha2Code(request.ShippingCountryCode).IsoAlpha2Code;
       return rfData;
     }
 
