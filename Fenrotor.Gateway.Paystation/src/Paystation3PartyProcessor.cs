@@ -120,7 +120,7 @@ namespace Fenrotor.Gateway.Paystation
                 }
                 else
                 {
-                    response.ResponseCode = (ResponseCodeType)100;
+                    response.ResponseCode = ResponseCodeType.Declined;
                     if (formResponse.Name == "PaystationErrorCode")
                     {
                         // Response error
@@ -134,7 +134,7 @@ namespace Fenrotor.Gateway.Paystation
             }
             catch
             {
-                response.ResponseCode = (ResponseCodeType)200;
+                response.ResponseCode = ResponseCodeType.GatewayError;
             }
 
 
@@ -152,11 +152,11 @@ namespace Fenrotor.Gateway.Paystation
             }
             else if (querystring["ec"] == "11" || querystring["ec"] == "12" || querystring["ec"] == "13" || querystring["ec"] == "14" || querystring["ec"] == "29" || querystring["ec"] == "30" || querystring["ec"] == "31" || querystring["ec"] == "32" || querystring["ec"] == "34" || querystring["ec"] == "35" || querystring["ec"] == "58" || querystring["ec"] == "61" || querystring["ec"] == "86" || querystring["ec"] == "87")
             {
-                response.ResponseCode = (ResponseCodeType)100;
+                response.ResponseCode = ResponseCodeType.Declined;
             }
             else
             {
-                response.ResponseCode = (ResponseCodeType)200;
+                response.ResponseCode = ResponseCodeType.GatewayError;
             }
 
             response.Message = querystring["em"];
