@@ -210,7 +210,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 				foreach (var detail in request.OrderDetails)
 				{
 					SiftScienceItem item = new SiftScienceItem();
-					item.Price = (long)Math.Round(detail.Amount / (decimal)detail.Quantity * 100 * 10000);
+					item.Price = (long)Math.Round(detail.Amount / detail.Quantity * 100 * 10000);
 					item.ProductTitle = detail.Product;
 					item.Quantity = detail.Quantity;
 					item.SKU = detail.SKU;
