@@ -117,7 +117,7 @@ namespace Fenrotor.Gateway.IPayAfrica
 
 
 
-                XElement pa = new XElement("iPayAfricaDetailPostResponse",
+                XElement detailXml = new XElement("iPayAfricaDetailPostResponse",
                     new XElement("status", status),
                     new XElement("orderid", orderid),
                     new XElement("invoice_id", invoice_id),
@@ -128,7 +128,7 @@ namespace Fenrotor.Gateway.IPayAfrica
                     new XElement("ipay_txn_code", ipay_txn_code)
                     );
 
-                response.DetailedResponse = pa.ToString();
+                response.DetailedResponse = detailXml.ToString();
             }
             catch (Exception ex)
             {

@@ -114,14 +114,14 @@ namespace Fenrotor.Shipping.ABF
                 // sending and receiving process
                 // create a new instance of XElement
 
-                XElement XEl = XElement.Parse(NetUtil.HttpWebGet(request, Timeout));
-                response.DetailedResponse = finishedXMLresponse(XEl);
+                XElement reply = XElement.Parse(NetUtil.HttpWebGet(request, Timeout));
+                response.DetailedResponse = finishedXMLresponse(reply);
                 // A positive ItemCount is treated as a list of carrier errors, and only the first
                 // Message is reported; zero means the rate fields are present.
-                if (int.Parse(XEl.Element("ItemCount").Value) > 0)
+                if (int.Parse(reply.Element("ItemCount").Value) > 0)
                 {
                     response.ResponseCode = ResponseCodeType.Error;
-                    response.Message = XEl.Descendants("Message").FirstOrDefault().Value;
+                    response.Message = reply.Descendants("Message").FirstOrDefault().Value;
                 }
                 else
                 {
@@ -133,11 +133,11 @@ namespace Fenrotor.Shipping.ABF
                     // TransitDays is read as a day count added to today's date; a value that is
                     // not a number is still parsed as a date with the invariant culture.
                     double transitDays;
-                    if (double.TryParse(XEl.Element("TransitDays").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out transitDays))
+                    if (double.TryParse(reply.Element("TransitDays").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out transitDays))
                         shippingOption.DeliveryDate = DateTime.UtcNow.AddDays(transitDays);
                     else
-                        shippingOption.DeliveryDate = DateTime.Parse(XEl.Element("TransitDays").Value, CultureInfo.InvariantCulture);
-                    shippingOption.TotalAmount = decimal.Parse(XEl.Element("TotalCost").Value, CultureInfo.InvariantCulture);
+                        shippingOption.DeliveryDate = DateTime.Parse(reply.Element("TransitDays").Value, CultureInfo.InvariantCulture);
+                    shippingOption.TotalAmount = decimal.Parse(reply.Element("TotalCost").Value, CultureInfo.InvariantCulture);
                     // The quoted total is taken to be in Australian dollars for every route.
                     shippingOption.CurrencyCultureCode = "en-AU";
                     response.ShippingOptions.Add(shippingOption);
