@@ -7,7 +7,7 @@ using Xunit;
 namespace Fenrotor.Checkout.Tests
 {
     /// <summary>
-    /// Issue 19: the remote services the cart and checkout reach through 017's controllers, each
+    /// The remote services the cart and checkout reach through the SolmeTec business controllers, each
     /// processor made by ProcessorFactory from its configured method.
     /// </summary>
     public class CartServiceTests : CheckoutTest

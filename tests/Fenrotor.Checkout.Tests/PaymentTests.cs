@@ -7,7 +7,7 @@ using Xunit;
 namespace Fenrotor.Checkout.Tests
 {
     /// <summary>
-    /// Issue 14: the checkout places the cart and pays it by card through the credit card payment
+    /// The checkout places the cart and pays it by card through the credit card payment
     /// method's gateway (Elavon, made by ProcessorFactory from the method's settings).
     /// </summary>
     public class PaymentTests : CheckoutTest

@@ -5,7 +5,7 @@ using Xunit;
 namespace Fenrotor.Checkout.Tests
 {
     /// <summary>
-    /// Issue 25: a stored card updated through a gateway that replaces the stored method (Braintree,
+    /// A stored card updated through a gateway that replaces the stored method (Braintree,
     /// answered by the remote services stand-in) keeps the new method's number.
     /// </summary>
     public class StoredPaymentTests : CheckoutTest

@@ -22,7 +22,7 @@ namespace Fenrotor.Core.Tests
 {
     public class CoreJobTests
     {
-        // L010-1
+        // Fenrotor.Math.Units
         [Fact]
         public void Unit_Converts_Within_Category_And_Refuses_Across()
         {
@@ -41,7 +41,6 @@ namespace Fenrotor.Core.Tests
             Assert.Equal(373.15, Unit.Reaumur.Convert(80, Unit.Kelvin), 9);
         }
 
-        // L010-2
         [Fact]
         public void Unit_Lookup_By_Name_And_Category()
         {
@@ -51,7 +50,7 @@ namespace Fenrotor.Core.Tests
             Assert.Null(Unit.GetUnit("NoSuchUnit"));
         }
 
-        // L070-1
+        // Fenrotor.Security.Cryptography
         [Fact]
         public void Asymmetric_RoundTrip()
         {
@@ -61,7 +60,6 @@ namespace Fenrotor.Core.Tests
             Assert.Equal("secret text", AsymmetricStringCrypt.Decrypt(cipher, priv));
         }
 
-        // L070-2
         [Fact]
         public void Symmetric_Aes_RoundTrip_And_Wrong_Passphrase()
         {
@@ -73,7 +71,6 @@ namespace Fenrotor.Core.Tests
             Assert.NotEqual("card 4111", wrong);
         }
 
-        // L070-3
         [Fact]
         public void TripleDes_RoundTrip()
         {
@@ -81,14 +78,12 @@ namespace Fenrotor.Core.Tests
             Assert.Equal("voucher code", StringCrypt.Decrypt(cipher, "key").TrimEnd('\0'));
         }
 
-        // L070-4
         [Fact]
         public void Md5Sum_Matches_Known_Digest()
         {
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", new MD5Sum().ComputeSum("abc"));
         }
 
-        // L070-5
         [Fact]
         public void Random_Password_Has_Requested_Length()
         {
@@ -97,7 +92,6 @@ namespace Fenrotor.Core.Tests
             Assert.NotEqual(a, b);
         }
 
-        // L070-6
         [Fact]
         public void XmlSignature_Verifies_And_Refuses_Tampered_Or_Other_Key()
         {
@@ -111,7 +105,7 @@ namespace Fenrotor.Core.Tests
             Assert.False(XmlDigitalSignature.Validate("<order><total>10.00</total></order>", pub));
         }
 
-        // Licences (D002-1, D080-4): a key that does not verify against the module's key is refused.
+        // Licences: a key that does not verify against the module's key is refused.
         [Fact]
         public void License_Key_Not_Verifying_Is_Refused()
         {
@@ -127,7 +121,7 @@ namespace Fenrotor.Core.Tests
             Assert.Empty(LicenseSet.LoadFromFile(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lic"), modulePublicKey).ApplicationLicenses);
         }
 
-        // L060-1
+        // Fenrotor.Globalization
         [Fact]
         public void Country_And_Subdivision_Lookups()
         {
@@ -142,7 +136,6 @@ namespace Fenrotor.Core.Tests
             Assert.Empty(Subdivision.GetSubdivisionsByCountryCode("ZZ"));
         }
 
-        // L060-2
         [Fact]
         public void European_Union_Membership()
         {
@@ -151,7 +144,7 @@ namespace Fenrotor.Core.Tests
             Assert.Contains(Union.GetEuropeanCountries(), c => c.IsoAlpha2Code == "DE");
         }
 
-        // L081-1
+        // Fenrotor.Xml.Linq
         [Fact]
         public void XUtil_Helpers()
         {
@@ -163,7 +156,7 @@ namespace Fenrotor.Core.Tests
             Assert.Equal("my_name", XUtil.SanitizeName("my name"));
         }
 
-        // L030-1..3
+        // Fenrotor.IO
         [Fact]
         public void Directory_Copy_And_Recursive_Listing()
         {
@@ -181,7 +174,7 @@ namespace Fenrotor.Core.Tests
             finally { Directory.Delete(root, true); }
         }
 
-        // L034-1
+        // Fenrotor.Data
         [Fact]
         public void DataLocale_Set_And_Get_With_Fallback()
         {
@@ -192,7 +185,6 @@ namespace Fenrotor.Core.Tests
             Assert.Equal(2, DataLocale.GetAllLocales(x).Count);
         }
 
-        // L034-2
         [Fact]
         public void DataUtil_Reader_To_DataSet()
         {
@@ -204,7 +196,7 @@ namespace Fenrotor.Core.Tests
             Assert.Equal(new[] { "x", "y" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
         }
 
-        // L008-1
+        // Fenrotor.Drawing
         [Fact]
         public void Captcha_Image_Has_Requested_Size()
         {
@@ -214,7 +206,6 @@ namespace Fenrotor.Core.Tests
             }
         }
 
-        // L008-2
         [Fact]
         public void Image_Resize_And_Save_As_Jpeg()
         {
@@ -236,7 +227,7 @@ namespace Fenrotor.Core.Tests
         [Serializable]
         public class Node { public string Name; public List<Node> Children = new List<Node>(); }
 
-        // L014-1
+        // Fenrotor
         [Fact]
         public void Prototype_Deep_Clones()
         {
