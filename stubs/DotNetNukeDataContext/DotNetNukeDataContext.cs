@@ -55,8 +55,8 @@ namespace System.Data.Linq.ModelAdapter.Dnn
         {
             get
             {
-                var q = ConfigurationManager.AppSettings["objectQualifier"] ?? "";
-                return q.Length > 0 && !q.EndsWith("_") ? q + "_" : q;
+                var qualifier = ConfigurationManager.AppSettings["objectQualifier"] ?? "";
+                return qualifier.Length > 0 && !qualifier.EndsWith("_") ? qualifier + "_" : qualifier;
             }
         }
 
@@ -64,9 +64,9 @@ namespace System.Data.Linq.ModelAdapter.Dnn
         {
             get
             {
-                var o = ConfigurationManager.AppSettings["databaseOwner"];
-                if (string.IsNullOrEmpty(o)) return "dbo.";
-                return o.EndsWith(".") ? o : o + ".";
+                var owner = ConfigurationManager.AppSettings["databaseOwner"];
+                if (string.IsNullOrEmpty(owner)) return "dbo.";
+                return owner.EndsWith(".") ? owner : owner + ".";
             }
         }
 

@@ -175,10 +175,10 @@ namespace SqlServer.StandIn
         {
             public override object Invoke(object[] args)
             {
-                var a = ToDate(args[1]);
-                var b = ToDate(args[2]);
-                if (a == null || b == null) return null;
-                DateTime x = a.Value, y = b.Value;
+                var start = ToDate(args[1]);
+                var end = ToDate(args[2]);
+                if (start == null || end == null) return null;
+                DateTime x = start.Value, y = end.Value;
                 switch (Part(args[0]))
                 {
                     case "year": return (long)(y.Year - x.Year);

@@ -151,11 +151,11 @@ namespace DotNetNuke.StandIn
 
         private static object[] UserValues(UserInfo user)
         {
-            var m = user.Membership;
+            var membership = user.Membership;
             return new object[]
             {
                 user.Username, user.FirstName ?? user.Profile.FirstName, user.LastName ?? user.Profile.LastName, user.Email, user.DisplayName, user.IsSuperUser,
-                user.AffiliateID, user.IsDeleted, m.UpdatePassword, m.PasswordHash, m.PasswordSalt, m.Approved, m.LockedOut, Date(m.CreatedDate)
+                user.AffiliateID, user.IsDeleted, membership.UpdatePassword, membership.PasswordHash, membership.PasswordSalt, membership.Approved, membership.LockedOut, Date(membership.CreatedDate)
             };
         }
 

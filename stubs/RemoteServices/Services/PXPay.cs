@@ -29,39 +29,39 @@ namespace RemoteServices.Services
         {
             if (request.Path == "/pxaccess/pxpay/pay")
             {
-                XElement g;
+                XElement generateRequest;
                 lock (requests)
                 {
-                    if (!requests.TryGetValue(request.Query["request"] ?? string.Empty, out g)) return Response.Text(404, "unknown request");
+                    if (!requests.TryGetValue(request.Query["request"] ?? string.Empty, out generateRequest)) return Response.Text(404, "unknown request");
                     requests.Remove(request.Query["request"]);
                 }
-                string F(string name) => (string)g.Element(name);
+                string F(string name) => (string)generateRequest.Element(name);
                 Transaction t = Book.Charge(request.Form["card"] ?? request.Query["card"], Book.Amount(F("AmountInput")), F("TxnType") != "Auth");
-                XElement r = new XElement("Response", new XAttribute("valid", "1"),
+                XElement result = new XElement("Response", new XAttribute("valid", "1"),
                     new XElement("Success", t == null ? "0" : "1"), new XElement("TxnType", F("TxnType")),
                     new XElement("AmountSettlement", F("AmountInput")), new XElement("CurrencySettlement", F("CurrencyInput")),
                     new XElement("AuthCode", t?.AuthCode ?? string.Empty), new XElement("DpsTxnRef", t?.Id ?? Book.NewId()),
                     new XElement("MerchantReference", F("MerchantReference")), new XElement("TxnData1", F("TxnData1")),
                     new XElement("TxnId", F("TxnId")), new XElement("ResponseText", t == null ? "DECLINED" : "APPROVED"));
                 string token = Guid.NewGuid().ToString("N");
-                lock (results) results[token] = r;
+                lock (results) results[token] = result;
                 string url = t == null ? F("UrlFail") : F("UrlSuccess");
                 return Response.Redirect(url + (url.EndsWith("?") ? string.Empty : url.Contains("?") ? "&" : "?") + "result=" + token + "&userid=" + HttpUtility.UrlEncode(F("PxPayUserId")));
             }
             if (request.Path != "/pxaccess/pxpay.aspx") return null;
-            XElement x = XElement.Parse(request.Body);
-            if (string.IsNullOrEmpty((string)x.Element("PxPayUserId")) || string.IsNullOrEmpty((string)x.Element("PxPayKey")))
-                return Invalid(x.Name.LocalName == "GenerateRequest" ? "Request" : "Response", "Invalid Key");
-            if (x.Name.LocalName == "GenerateRequest")
+            XElement message = XElement.Parse(request.Body);
+            if (string.IsNullOrEmpty((string)message.Element("PxPayUserId")) || string.IsNullOrEmpty((string)message.Element("PxPayKey")))
+                return Invalid(message.Name.LocalName == "GenerateRequest" ? "Request" : "Response", "Invalid Key");
+            if (message.Name.LocalName == "GenerateRequest")
             {
-                if (Book.Amount((string)x.Element("AmountInput")) <= 0) return Invalid("Request", "Invalid Amount");
+                if (Book.Amount((string)message.Element("AmountInput")) <= 0) return Invalid("Request", "Invalid Amount");
                 string id = Guid.NewGuid().ToString("N");
-                lock (requests) requests[id] = x;
+                lock (requests) requests[id] = message;
                 return Response.Xml(new XElement("Request", new XAttribute("valid", "1"),
-                    new XElement("URI", "https://" + request.Url.Host + "/pxaccess/pxpay/pay?userid=" + HttpUtility.UrlEncode((string)x.Element("PxPayUserId")) + "&request=" + id)).ToString());
+                    new XElement("URI", "https://" + request.Url.Host + "/pxaccess/pxpay/pay?userid=" + HttpUtility.UrlEncode((string)message.Element("PxPayUserId")) + "&request=" + id)).ToString());
             }
             XElement found;
-            lock (results) results.TryGetValue((string)x.Element("Response") ?? string.Empty, out found);
+            lock (results) results.TryGetValue((string)message.Element("Response") ?? string.Empty, out found);
             return found == null ? Invalid("Response", "Invalid Response") : Response.Xml(found.ToString());
         }
 

@@ -54,18 +54,18 @@ namespace RemoteServices.Services
                 double width = Freight.Number((string)package.Element("Width")) * Freight.CmPerInch;
                 double girth = Freight.Number((string)package.Element("Girth")) * Freight.CmPerInch;
                 double height = girth > 2 * width ? girth / 2 - width : width;
-                int z = zone > 0 ? zone : Freight.Zone(null, (string)package.Element("ZipOrigination"), null, (string)package.Element("ZipDestination"));
-                XElement p = new XElement("Package", new XAttribute("ID", (string)package.Attribute("ID") ?? "0"));
+                int packageZone = zone > 0 ? zone : Freight.Zone(null, (string)package.Element("ZipOrigination"), null, (string)package.Element("ZipDestination"));
+                XElement packageReply = new XElement("Package", new XAttribute("ID", (string)package.Attribute("ID") ?? "0"));
                 int id = 0;
                 foreach (var service in services)
                 {
                     if (service.Value < 1m && kg > 2) continue; // first-class: up to 2 kg
-                    string postage = Freight.Price(kg, length, width, height, z, service.Value).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    p.Add(zone > 0
-                        ? new XElement("Service", new XAttribute("ID", id++), new XElement("Postage", postage), new XElement("SvcCommitments", Freight.Days(z, service.Value) + " business days"), new XElement("SvcDescription", service.Key))
+                    string postage = Freight.Price(kg, length, width, height, packageZone, service.Value).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    packageReply.Add(zone > 0
+                        ? new XElement("Service", new XAttribute("ID", id++), new XElement("Postage", postage), new XElement("SvcCommitments", Freight.Days(packageZone, service.Value) + " business days"), new XElement("SvcDescription", service.Key))
                         : new XElement("Postage", new XAttribute("CLASSID", id++), new XElement("MailService", service.Key), new XElement("Rate", postage)));
                 }
-                reply.Add(p);
+                reply.Add(packageReply);
             }
             return Response.Xml(reply.ToString());
         }

@@ -16,10 +16,10 @@ namespace RemoteServices
             {
                 return 5;
             }
-            string a = (fromPostal ?? string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
-            string b = (toPostal ?? string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
-            if (a.Length >= 3 && b.Length >= 3 && a.Substring(0, 3) == b.Substring(0, 3)) return 1;
-            if (a.Length >= 1 && b.Length >= 1 && a[0] == b[0]) return 2;
+            string origin = (fromPostal ?? string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
+            string destination = (toPostal ?? string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
+            if (origin.Length >= 3 && destination.Length >= 3 && origin.Substring(0, 3) == destination.Substring(0, 3)) return 1;
+            if (origin.Length >= 1 && destination.Length >= 1 && origin[0] == destination[0]) return 2;
             return 3;
         }
 
