@@ -69,7 +69,7 @@ grep -o '<module [^>]*' "$HOST/site.xml" | while read -r line; do
   done
 done
 
-# The shared user controls (080) go where the modules' views register them: ~/controls/.
+# The shared user controls (Fenrotor.Web.UI.WebUserControls.Dnn) go where the modules' views register them: ~/controls/.
 mkdir -p "$HOST/controls"
 cp -n "$ROOT"/Fenrotor.Web.UI.WebUserControls.Dnn/src/*.ascx "$HOST/controls/"
 

@@ -1,5 +1,5 @@
 // Stand-in for the Moneris eSELECTplus .NET API (namespace Moneris), which is not served here.
-// Only the members MonerisProcessor (050) calls: transactions are written as the gateway's request
+// Only the members MonerisProcessor calls: transactions are written as the gateway's request
 // XML and posted to https://<host>/gateway2/servlet/MpgRequest through Fenrotor.Net.NetUtil, the
 // same HTTP path as the other gateways; the reply's <receipt> is read into a Receipt.
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stands in for PowerShell 5's hosting API (System.Management.Automation, not served for net48):
 // RunspaceFactory.CreateRunspace(), Runspace.Open/Close, SessionStateProxy.SetVariable,
-// CreatePipeline(), Pipeline.Commands.AddScript and Invoke, as the task runner (018) calls them.
+// CreatePipeline(), Pipeline.Commands.AddScript and Invoke, as the task scheduler's TaskRunner calls them.
 // A pipeline's scripts run through `pwsh` when it is on the PATH; otherwise Invoke reports that
 // PowerShell is not available.
 using System;

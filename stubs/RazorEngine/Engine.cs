@@ -1,5 +1,5 @@
 // Stands in for RazorEngine 3.x (not served): Engine.Razor with IsTemplateCached, Run and
-// RunCompile by template name, as the task runner (018) calls them. A template is parsed with
+// RunCompile by template name, as the task scheduler's TaskRunner calls them. A template is parsed with
 // System.Web.Razor (Microsoft.AspNet.Razor), compiled with CSharpCodeProvider into a class deriving
 // from TemplateBase, cached under its name, and run with the model as `Model` (dynamic).
 using System;

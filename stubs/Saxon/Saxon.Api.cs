@@ -1,5 +1,5 @@
 // Stand-in for the Saxon-HE .NET API (Saxon.Api), which no package registry here serves.
-// A small working replacement with only the members 082 Fenrotor.Xml.Xsl calls, handing the
+// A small working replacement with only the members Fenrotor.Xml.Xsl calls, handing the
 // work on to System.Xml.Xsl.XslCompiledTransform (XSLT 1.0).
 namespace Saxon.Api
 {

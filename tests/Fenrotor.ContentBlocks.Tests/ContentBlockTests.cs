@@ -20,7 +20,7 @@ using Xunit;
 namespace Fenrotor.ContentBlocks.Tests
 {
     /// <summary>
-    /// The block module (021) on the DNN stand-in as the host places it (portal 0, the module 4 on
+    /// The block module (Fenrotor.Dnn.DrameLor) on the DNN stand-in as the host places it (portal 0, the module 4 on
     /// tab 5), its table made by its own script in a fresh SQLite file. No licence file exists.
     /// </summary>
     public class ContentBlockTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 namespace Fenrotor.Data.Tests
 {
     /// <summary>
-    /// The page optimizer's tables (016) on the SQL Server stand-in, in a fresh SQLite file in the
+    /// The page optimizer's tables (Fenrotor.Business.Fenrotor.SybeVik) on the SQL Server stand-in, in a fresh SQLite file in the
     /// test's temp folder, created by the module's own script.
     /// </summary>
     public class SybeVikDataTests : IDisposable

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Fenrotor.DnnShared.Tests
 {
-    /// <summary>The DNN helpers (020) and the content locale (035) on the DNN stand-in.</summary>
+    /// <summary>The DNN helpers (Fenrotor.Dnn) and the content locale (Fenrotor.Data.Dnn) on the DNN stand-in.</summary>
     public class DnnHelperTests : IDisposable
     {
         public DnnHelperTests()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Fenrotor.DnnShared.Tests
 {
-    /// <summary>The dynamic form library (004).</summary>
+    /// <summary>The dynamic form library (Fenrotor.Web.UI.DynamicControls).</summary>
     public class DynamicFormTests
     {
         private const string Definition = @"<fields>

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Fenrotor.DnnShared.Tests
 {
-    /// <summary>Licences (002 provider, 080 licence screen). There is no licence key here: every check reports unlicensed.</summary>
+    /// <summary>Licences (the provider of Fenrotor.ComponentModel.Dnn, the licence screen of Fenrotor.Web.UI.WebUserControls.Dnn). There is no licence key here: every check reports unlicensed.</summary>
     public class LicensingTests : IDisposable
     {
         private static readonly string PublicKey = new RSACryptoServiceProvider(1024).ToXmlString(false);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Fenrotor.DnnShared.Tests
 {
-    /// <summary>Razor pages on DNN (079): handler dispatch, binding, validation and URLs. (Temp data writes a cookie, which Mono makes
+    /// <summary>Razor pages on DNN (Fenrotor.Web.Mvc.Dnn): handler dispatch, binding, validation and URLs. (Temp data writes a cookie, which Mono makes
     /// only inside a hosted application.)</summary>
     public class RazorPageTests
     {

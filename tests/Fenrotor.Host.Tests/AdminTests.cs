@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fenrotor.Host.Tests
 {
-    /// <summary>The store's admin and management screens (024), control keys of the store module (page 8, module 9).</summary>
+    /// <summary>The store's admin and management screens (Fenrotor.Dnn.SolmeTec), control keys of the store module (page 8, module 9).</summary>
     public partial class HostTests
     {
         private const string AdminScreen = "Default.aspx?tabid=8&mid=9&ctl=";

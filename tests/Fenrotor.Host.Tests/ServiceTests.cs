@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fenrotor.Host.Tests
 {
-    /// <summary>The store's Web API services (024 Services/) at DesktopModules/SolmeTec/API/..., called as the
+    /// <summary>The store's Web API services (Fenrotor.Dnn.SolmeTec Services/) at DesktopModules/SolmeTec/API/..., called as the
     /// modules' pages do: the module and tab in headers, the page's anti-forgery token on writes. Page 14 of
     /// host/site.xml (Account) holds the account modules.</summary>
     public partial class HostTests

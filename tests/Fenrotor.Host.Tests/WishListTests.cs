@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Fenrotor.Host.Tests
 {
-    /// <summary>The wish list page (page 17, module 35) and its display templates (024 Templates/Storefront/WishListDisplay).</summary>
+    /// <summary>The wish list page (page 17, module 35) and its display templates (Fenrotor.Dnn.SolmeTec Templates/Storefront/WishListDisplay).</summary>
     public partial class HostTests
     {
         private const string WishListPage = "Default.aspx?tabid=17";

@@ -13,7 +13,7 @@ using Xunit;
 namespace Fenrotor.Store.Tests
 {
     /// <summary>
-    /// The store's business layer (017) through its own controllers, as the screens call them, on the
+    /// The store's business layer (Fenrotor.Business.Fenrotor.SolmeTec) through its own controllers, as the screens call them, on the
     /// SQL Server stand-in: a fresh SQLite file per test, made by DNN's script and the store's scripts.
     /// </summary>
     public class StoreTests : IDisposable

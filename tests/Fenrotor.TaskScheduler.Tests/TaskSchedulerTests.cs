@@ -25,7 +25,7 @@ namespace Fenrotor.TaskScheduler.Tests
     }
 
     /// <summary>
-    /// The task scheduler (018, 025) on the SQL Server stand-in, in a fresh SQLite file in the
+    /// The task scheduler (Fenrotor.Business.Fenrotor.Fenrotor.TaskScheduler, Fenrotor.Dnn.SyvaTix) on the SQL Server stand-in, in a fresh SQLite file in the
     /// test's temp folder, created by the module's own script.
     /// </summary>
     public class TaskSchedulerTests : IDisposable

@@ -25,7 +25,7 @@ using Xunit;
 namespace Fenrotor.Wiki.Tests
 {
     /// <summary>
-    /// The wiki (019, 026) on the DNN stand-in's site store and the SQL Server stand-in, in a fresh SQLite
+    /// The wiki (Fenrotor.Business.Fenrotor.ZenvaRel, Fenrotor.Dnn.ZenvaRel) on the DNN stand-in's site store and the SQL Server stand-in, in a fresh SQLite
     /// file created by the module's script. Each test puts its own wiki module on its own page; the
     /// signed-in user is a superuser. No licence file exists, so every run is unlicensed.
     /// </summary>

@@ -2,7 +2,7 @@
 // GetExpressRateEnquiry?secureid=..&originpostcode=..&weight1=..): prices each piece
 // (weight<n> in lb, no size) from origin to destination postcode by the Freight formula and answers
 // XML with ItemCount 0, TotalCost and the days in transit (TransitDays); a request without a secure
-// id or without pieces answers ItemCount 1 with the Message. Called by 071 ABFProcessor.
+// id or without pieces answers ItemCount 1 with the Message. Called by ABFProcessor.
 namespace RemoteServices.Services
 {
     using System.Globalization;

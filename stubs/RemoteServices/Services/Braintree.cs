@@ -5,7 +5,7 @@
 // deletePaymentMethodFromSingleUseToken. A payment method id is a vaulted id, or a nonce: the
 // sandbox's fixed nonces "fake-valid-nonce" (card 4111111111111111) and
 // "fake-processor-declined-visa-nonce" (card 4000000000000002), or "fake-nonce-<card number>".
-// Called by 027 BraintreeProcessor.
+// Called by BraintreeProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

@@ -1,7 +1,7 @@
 // Stands in for the Cardstream direct gateway (https://gateway.cardstream.com/direct/): form
 // fields in (action, amount in minor units, cardNumber, xref, signature), query string out
 // (responseCode 0 = approved, 5 = declined; xref names the transaction). Called by
-// 040 CardstreamDirectProcessor. Stored cards: action 76 keeps the card and answers its payID.
+// CardstreamDirectProcessor. Stored cards: action 76 keeps the card and answers its payID.
 namespace RemoteServices.Services
 {
     using System.Collections.Specialized;

@@ -2,7 +2,7 @@
 // form fields in (transaction_method sale/refund, accountnumber, amount,
 // cashflows_payment_number), one pipe-delimited line out: status (0 = approved, 1 = declined,
 // U = unavailable) | payment number | CVV/address/postcode checks | invoice id | reference.
-// Called by 041 CashFlowsRemoteAPIProcessor.
+// Called by CashFlowsRemoteAPIProcessor.
 namespace RemoteServices.Services
 {
     public sealed class CashFlows : Service

@@ -1,4 +1,4 @@
-// Stands in for a hosted payment page gateway of the kind 043 CustomHostedProcessor is set up for
+// Stands in for a hosted payment page gateway of the kind CustomHostedProcessor is set up for
 // (its gateway URL is a setting; the stand-in answers it at https://hosted-gateway.example/payment):
 // the invoke request (GET query or POST form: payport_username, payport_password, payment_amount,
 // bank_purchase_number, response_url_success, response_url_fail, ...) answers a query string

@@ -1,5 +1,5 @@
 // Stands in for the Elavon Virtual Merchant gateway (process.do, demo and live): XML <txn> in,
-// XML <txn> out (ssl_result 0 = approved). Called by 001 ElavonVirtualMerchantProcessor.
+// XML <txn> out (ssl_result 0 = approved). Called by ElavonVirtualMerchantProcessor.
 namespace RemoteServices.Services
 {
     using System.Xml.Linq;

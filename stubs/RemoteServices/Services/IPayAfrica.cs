@@ -4,7 +4,7 @@
 // charges by the decline rule and sends the buyer to cbk with status (aei7p7y paid, fe2707etr5s4wq
 // failed), id, ivm, mc, amt, currency and hsh (the stand-in's check code of the payment); the
 // check answers the payment's status code when vendor, order, amount and check code match, else
-// fe2707etr5s4wq. Called by 047 IPayAfricaWebProcessor.
+// fe2707etr5s4wq. Called by IPayAfricaWebProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

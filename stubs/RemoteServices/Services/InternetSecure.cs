@@ -1,6 +1,6 @@
 // Stands in for the InternetSecure gateway (/api/transact.php and /void_response/index.php, test
 // and live hosts): form fields in (transaction = XML <transaction>, request_id, token), XML
-// <response> out (result 1 = approved, 2 = declined). Called by 005 InternetSecureProcessor.
+// <response> out (result 1 = approved, 2 = declined). Called by InternetSecureProcessor.
 // A follow-up names its transaction by transaction_id; an unknown id or an amount that is no number is refused.
 namespace RemoteServices.Services
 {

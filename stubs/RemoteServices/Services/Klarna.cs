@@ -3,7 +3,7 @@
 // /payments/v1/authorizations/{authorization_token}/order places the order. The authorization token
 // comes from Klarna's widget in the browser, which has no stand-in: the client token the session
 // handed out is accepted in its place. An order is declined by the decline rule on the amount
-// (order_amount in minor units), answering 400 with error_messages. Called by 028
+// (order_amount in minor units), answering 400 with error_messages. Called by
 // KlarnaPaymentsProcessor.
 namespace RemoteServices.Services
 {

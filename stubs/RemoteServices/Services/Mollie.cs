@@ -6,7 +6,7 @@
 // marks the payment "paid" (with a mandate for a first recurring payment) or "failed", posts
 // id=<payment id> to its webhookUrl (when it has one, as Mollie does on a status change) and sends
 // the buyer to its redirectUrl. Amounts are plain numbers, as the processor reads them. Called by
-// 049 MollieProcessor.
+// MollieProcessor.
 namespace RemoteServices.Services
 {
     using System;

@@ -1,7 +1,7 @@
 // Stands in for the Moneris eSELECTplus gateway (POST /gateway2/servlet/MpgRequest, XML
 // <request><store_id/><api_token/><preauth|purchase|completion|purchasecorrection|refund>...
 // </request> in, <response><receipt>...</receipt></response> out). ResponseCode below 50 is
-// approved, 476 a decline, 481 a refused follow-up. Called by 050 MonerisProcessor through the
+// approved, 476 a decline, 481 a refused follow-up. Called by MonerisProcessor through the
 // stubs/Moneris API stand-in.
 namespace RemoteServices.Services
 {

@@ -1,6 +1,6 @@
 // Stands in for the Network Merchants (NMI) direct post API (/api/transact.php): form fields in
 // (type sale/auth/capture/refund/void, add_customer/update_customer/delete_customer), query
-// string out (response 1 = approved, 2 = declined, 3 = error). Called by 051 NMIProcessor.
+// string out (response 1 = approved, 2 = declined, 3 = error). Called by NMIProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Specialized;

@@ -6,7 +6,7 @@
 // hashed bag of words: 256 dimensions, each lower-cased word of two letters or more that is no
 // stop word adds 1 to the dimension of its hash, scaled to length 1; texts sharing their words
 // have a cosine near 1, texts with no word in common near 0. A request without a key answers 401,
-// an input over 8191 words 400 context_length_exceeded. Called by 031 OpenAILearner.
+// an input over 8191 words 400 context_length_exceeded. Called by OpenAILearner.
 namespace RemoteServices.Services
 {
     using System;

@@ -5,7 +5,7 @@
 // sends the buyer to UrlSuccess or UrlFail with result (the stand-in's result token);
 // <ProcessResponse> with that token answers <Response valid="1"> with Success, ResponseText,
 // DpsTxnRef, TxnData1, TxnId, MerchantReference. An unknown user or token answers valid="0".
-// Called by 052 PXPayProcessor (its card purchases go through PXPost, PaymentExpress.cs).
+// Called by PXPayProcessor (its card purchases go through PXPost, PaymentExpress.cs).
 namespace RemoteServices.Services
 {
     using System;

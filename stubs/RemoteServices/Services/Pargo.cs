@@ -1,7 +1,7 @@
 // Stands in for the Pargo API (JSON): POST /auth with username and password hands out a bearer
 // token; POST /orders with a token books a W2P (to a Pargo point, pargoPointCode) or W2D (to the
 // door, deliveryAddress) order and answers its tracking code and label URL; GET
-// /labels/<tracking>.pdf serves the label of a booked order. Called by 072 PargoProcessor.
+// /labels/<tracking>.pdf serves the label of a booked order. Called by PargoProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

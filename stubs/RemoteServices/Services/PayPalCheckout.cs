@@ -6,7 +6,7 @@
 // sends the buyer to return_url (or cancel_url when declined) with token and PayerID;
 // POST /v2/checkout/orders/{id}/capture completes an approved order and names its authorization;
 // POST /v2/payments/authorizations/{id}/capture captures it. Errors answer 401/422 with name and
-// message. Called by 053 PayPalCheckoutProcessor.
+// message. Called by PayPalCheckoutProcessor.
 namespace RemoteServices.Services
 {
     using System;

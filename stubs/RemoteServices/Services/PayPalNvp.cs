@@ -1,7 +1,7 @@
 // Stands in for the PayPal NVP API (POST /nvp, METHOD=DoDirectPayment|DoCapture|DoVoid|
 // RefundTransaction with USER/PWD/SIGNATURE, name=value pairs out: ACK=Success|Failure,
 // TRANSACTIONID, AVSCODE, CVV2MATCH, L_ERRORCODE0, L_LONGMESSAGE0). A declined card answers
-// error 15005 (processor decline). Called by 053 DirectPaymentProcessor.
+// error 15005 (processor decline). Called by DirectPaymentProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Specialized;

@@ -1,7 +1,7 @@
 // Stands in for PayPal Payflow Pro (https://pilot-payflowpro.paypal.com and
 // https://payflowpro.paypal.com): name-value pairs in (TRXTYPE A/S/D/C/V, ACCT, AMT, ORIGID),
 // name-value pairs out (RESULT 0 = approved, 12 = declined, PNREF names the transaction,
-// RESPMSG, AUTHCODE, AVSADDR, AVSZIP, CVV2MATCH). Called by 053 PayflowProPaymentProcessor.
+// RESPMSG, AUTHCODE, AVSADDR, AVSZIP, CVV2MATCH). Called by PayflowProPaymentProcessor.
 namespace RemoteServices.Services
 {
     using System.Web;

@@ -1,7 +1,7 @@
 // Stands in for Payment Express PXPost (/pxpost.aspx on uat. and sec.paymentexpress.com): XML
 // <Txn> in (TxnType Auth, Purchase, Complete, Refund, Validate; DpsTxnRef names the
 // transaction), XML <Txn><Transaction success="1|0" responseText=...> out. Called by
-// 052 PXPostProcessor.
+// PXPostProcessor.
 namespace RemoteServices.Services
 {
     using System.Xml.Linq;

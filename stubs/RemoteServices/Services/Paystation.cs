@@ -4,7 +4,7 @@
 // <Code/><E/></PaystationErrorCode> for a missing account or amount. The hosted page
 // (/hosted/?ti=..., field card) charges by the decline rule and sends the buyer to the return URL
 // of the stand-in's accounts (the host/ site, http://127.0.0.1:8080/) with pstn_du's pairs and ti,
-// ec (0 approved, 5 declined), em, ms, am, merchant_ref. Called by 054 Paystation3PartyProcessor.
+// ec (0 approved, 5 declined), em, ms, am, merchant_ref. Called by Paystation3PartyProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

@@ -3,7 +3,7 @@
 // </result><description>..</description><resultDetails>..</resultDetails></processing>
 // </transaction></response>). Payment codes: CC.PA authorizes, CC.DB debits, CC.CP captures,
 // CC.RF refunds and CC.RV reverses the transaction named by reference/retrievalReferenceNumber;
-// paymentType RG registers a card (paymentToken) or deletes/updates the one named. Called by 056
+// paymentType RG registers a card (paymentToken) or deletes/updates the one named. Called by
 // PeachXmlIntegratorProcessor.
 namespace RemoteServices.Services
 {

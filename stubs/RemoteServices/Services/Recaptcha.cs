@@ -4,7 +4,7 @@
 // error-codes. Tokens come from Google's widget in the browser, which has no stand-in here: the
 // stand-in issues them itself at POST /recaptcha/api/token (form sitekey and action, answer
 // {"token": ...}), the endpoint a test or the start script calls in the widget's place. Called by
-// 069 GoogleProvider.
+// GoogleProvider.
 namespace RemoteServices.Services
 {
     using System;

@@ -6,7 +6,7 @@
 // cancel/{code} follow up. The card vault: POST payment_methods/card stores a card (vaultResponse
 // status PASSED, data = its payment number), PUT payment_methods/card/{number} replaces it
 // (UPDATED), DELETE removes it (DELETED); a charge with vault {paymentNumber, operation Read}
-// takes the stored card. Called by 058 SageDirectProcessor.
+// takes the stored card. Called by SageDirectProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

@@ -4,7 +4,7 @@
 // score between 0 and 1 by the stand-in's rule: a user labelled bad scores 0.95 and one labelled
 // good 0.05; else 0.10, plus 0.30 when an order's billing and shipping countries differ, plus 0.20
 // when an order's amount ($amount, in micros) is over 1000, plus 0.10 per order beyond the first
-// three, at most 0.90. A request without api key answers status 51 with 401. Called by 067
+// three, at most 0.90. A request without api key answers status 51 with 401. Called by
 // SiftScienceProcessor and SiftScienceProvider.
 namespace RemoteServices.Services
 {

@@ -2,7 +2,7 @@
 // form fields mb-*; mb-action rateOnly): prices each line (mb-wt-<n> in lb, mb-vol-<n> in cubic
 // feet when given) from the ship-to ZIP to the deliver-to ZIP by the Freight formula, the freight
 // class mb-cls-<n> (50-500) scaling it by class/100, and answers XML with totalCharge and an empty
-// errorMsg; missing credentials or lines answer the errorMsg. Called by 075 SoutheasternProcessor.
+// errorMsg; missing credentials or lines answer the errorMsg. Called by SoutheasternProcessor.
 namespace RemoteServices.Services
 {
     using System.Globalization;

@@ -3,7 +3,7 @@
 // dimensions in inches) from origin to destination by the Freight formula, the service named by
 // customerContext.shipmentTracingRef setting the factor (guaranteed by 5 PM 1.6, by 12 PM 2.0,
 // end of day 1.0, other 0.9). A token request with empty credentials, or a quote without a token
-// issued here, answers 401. Called by 032 TForceFreightProcessor.
+// issued here, answers 401. Called by TForceFreightProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections;

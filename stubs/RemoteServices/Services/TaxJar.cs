@@ -3,7 +3,7 @@
 // the state of to_zip) from the stand-in's own rate table (Places.Rates: state, county, city and
 // special district rates; shipping taxed where freight is taxable here: NY, TX, GA, WA);
 // POST /v2/transactions/orders records an order and DELETE /v2/transactions/orders/{id} removes it
-// (404 when unknown). Called by 077 TaxJarProcessor.
+// (404 when unknown). Called by TaxJarProcessor.
 namespace RemoteServices.Services
 {
     using System;

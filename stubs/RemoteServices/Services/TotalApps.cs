@@ -1,6 +1,6 @@
 // Stands in for the Total Processing API (https://api.totalprocessing.com): form fields in
 // (path, paymentType PA/DB/CP/RV/RF, id, card.*), query string out (result 000.000.000 =
-// approved). Called by 059 TotalAppsDirectPostProcessor; path /v1/registrations keeps cards.
+// approved). Called by TotalAppsDirectPostProcessor; path /v1/registrations keeps cards.
 namespace RemoteServices.Services
 {
     using System.Collections.Specialized;

@@ -1,5 +1,5 @@
 // Stands in for the USAePay gateway (/gate, sandbox and live): form fields in (UMcommand, UMcard,
-// UMamount, UMrefTrans), one pipe-delimited line out in the field order 003 USAePayProcessor
+// UMamount, UMrefTrans), one pipe-delimited line out in the field order USAePayProcessor
 // reads: [0] A/D/E, [2] result code (0000 = approved), [3] text, [4] auth code, [5] AVS,
 // [6] reference number, [38] CVV code.
 namespace RemoteServices.Services

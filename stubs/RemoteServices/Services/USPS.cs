@@ -4,7 +4,7 @@
 // mail service; Verify checks an address against the stand-in's own ZIP table (Places): an
 // address whose ZIP code (or, without one, city and state) is unknown, or whose city or state do
 // not match the ZIP code, is refused with an <Error> document; else it comes back normalized in
-// capitals with the street suffixes abbreviated and a ZIP+4. Called by 007 and 065 USPSProcessor.
+// capitals with the street suffixes abbreviated and a ZIP+4. Called by the USPSProcessor of Fenrotor.Shipping.USPS and of Fenrotor.Globalization.Validation.USPS.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

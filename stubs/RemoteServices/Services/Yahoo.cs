@@ -1,7 +1,7 @@
 // Stands in for the Yahoo Finance quotes download (GET /d/quotes.csv?s=<FROM><TO>=X&f=l1): answers
 // the last trade price (field l1) of the currency pair as one CSV line, computed from the
 // stand-in's own table of units per US dollar; an unknown currency answers N/A, as the service did.
-// Called by 062 YahooProcessor.
+// Called by YahooProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;

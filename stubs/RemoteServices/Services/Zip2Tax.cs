@@ -3,7 +3,7 @@
 // ZIP table) from the stand-in's own rate table (Places.Rates), as XML with
 // Response/Code 1.1.1.1 and one Rate per zone (State, County, City, Special District) whose
 // BreakDowns give the percentages; an unknown ZIP code answers code 1.4.1.1, missing credentials
-// 1.3.1.1. Called by 078 Zip2TaxProcessor.
+// 1.3.1.1. Called by Zip2TaxProcessor.
 namespace RemoteServices.Services
 {
     using System.Globalization;

@@ -1,6 +1,6 @@
 // Stands in for the eWAY XML gateway (https://nz.ewaygateway.com/Request and /RefundRequest):
 // XML <ewaygateway> in, XML <ewayResponse> out (ewayTrxnStatus True = approved). Called by
-// 045 eWayDirectPaymentProcessor. /Request with a card number is a payment (charged at once);
+// eWayDirectPaymentProcessor. /Request with a card number is a payment (charged at once);
 // with an approval code it completes (no amount) or voids (with an amount) that payment.
 namespace RemoteServices.Services
 {
