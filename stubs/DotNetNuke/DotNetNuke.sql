@@ -1,6 +1,6 @@
 /* Stands in for the DNN platform (a plain stand-in): DNN's own tables, named as DNN names them, with the
    columns the stand-in keeps its site in (StandIn/SiteDatabase.cs). The host runs it first on the empty
-   database. Users carries the columns the store maps (017 Customers/User.cs: UserID, Username, FirstName,
+   database. Users carries the columns the store maps (Fenrotor.Business.Fenrotor.SolmeTec Customers/User.cs: UserID, Username, FirstName,
    LastName, Email) and, in place of DNN's membership tables, the password hash and the sign-in flags. */
 CREATE TABLE {databaseOwner}[{objectQualifier}Users] (
     [UserID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
