@@ -46,8 +46,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 		/// <summary>
 		/// Processes the place order.
 		/// </summary>
-		/// <param name="c">if set to <c>true</c> [c].</param>
-		private void ProcessPlaceOrder(bool c)
+		/// <param name="alreadyPaid">if set to <c>true</c> [already paid].</param>
+		private void ProcessPlaceOrder(bool alreadyPaid)
 		{
 			try
 			{
@@ -55,7 +55,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 				// Store Payment Information
 				//
 
-				if (!c)
+				if (!alreadyPaid)
 				{
 					// purchase order
 					this.salesOrder.PurchaseOrderNumber = this.PurchaseOrderNumberTextBox.Text;
@@ -222,7 +222,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 
 					string notifyUrl = (checkoutSalesPayment != null) ? new Uri(this.Request.Url, this.Page.ResolveUrl(GetLocalResourceObject("NotifyUrl1").ToString() + Global.QueryStringKeys.PortalID + GetLocalResourceObject("NotifyUrl2").ToString() + this.PortalId + GetLocalResourceObject("NotifyUrl3").ToString() + Global.QueryStringKeys.PaymentGateway + GetLocalResourceObject("NotifyUrl4").ToString() + HttpUtility.UrlEncode(checkoutSalesPayment.PaymentGateway))).ToString() : null;
 
-					success = CartController.Instance.ProcessCheckoutPayment(this.salesOrder, this.salesPayments, this.user, this.PortalId, returnUrl, voidUrl, notifyUrl, c, this.Context);
+					success = CartController.Instance.ProcessCheckoutPayment(this.salesOrder, this.salesPayments, this.user, this.PortalId, returnUrl, voidUrl, notifyUrl, alreadyPaid, this.Context);
 				}
 				else
 				{
@@ -601,7 +601,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 					var tabId = Util.GetLocalizedTabID(moduleController.GetModuleByDefinition(this.PortalId, Global.ModuleDefinitionNames.Confirmation).TabID, this.PortalId);
 					var redirectUrl = Globals.NavigateURL(tabId, string.Empty, values);
 
-					if (c)
+					if (alreadyPaid)
 					{
 						this.Page.ClientScript.RegisterStartupScript(GetType(), GetLocalResourceObject("RedirectScriptRegistrationKey.Text").ToString(), GetLocalResourceObject("RedirectScript1.Text").ToString() + redirectUrl + GetLocalResourceObject("RedirectScript2.Text").ToString(), true);
 					}

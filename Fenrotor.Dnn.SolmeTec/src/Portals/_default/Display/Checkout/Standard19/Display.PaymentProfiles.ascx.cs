@@ -53,13 +53,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                     if (!string.IsNullOrEmpty(up.PaymentGatewayPaymentFormPost))
                     {
                         //Assemble the final script
-                        string str = @"$('<div id=""PaymentGatewayPaymentFormPostPopupDiv""></div>').appendTo(document.body);
+                        string script = @"$('<div id=""PaymentGatewayPaymentFormPostPopupDiv""></div>').appendTo(document.body);
 $('#PaymentGatewayPaymentFormPostPopupDiv').append('<p>You will be redirected to a secure payment page. Please close this popup to cancel the redirect.</p>');
 $('#PaymentGatewayPaymentFormPostPopupDiv').dialog({ close: function() { __doPostBack('" + this.UpdatePaymentLinkButton.UniqueID + @"', ''); } });";
                         string redirectPayments = up.PaymentGatewayPaymentFormPost.Replace("'", "\'").Replace("&", "&amp;").Replace(@"""", @"\""");
-                        str += redirectPayments;
-                        str += @"$('#PaymentGatewayPaymentFormPostPopupForm').trigger( ""submit"");";
-                        ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), "ConfirmRedirectDialogScript", str, true);
+                        script += redirectPayments;
+                        script += @"$('#PaymentGatewayPaymentFormPostPopupForm').trigger( ""submit"");";
+                        ScriptManager.RegisterStartupScript(UpdatePanel1, UpdatePanel1.GetType(), "ConfirmRedirectDialogScript", script, true);
                     }
                 }
             }

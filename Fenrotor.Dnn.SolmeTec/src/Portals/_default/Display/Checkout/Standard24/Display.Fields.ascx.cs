@@ -31,20 +31,20 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
           this.UpdateSalesOrderSet();
           // Only the shared prefix is stripped for validation. The voucher prefix stays, so
           // Validate receives the code as typed, minus the shared prefix and in upper case.
-          string str1 = this.VoucherCodeTextBox.Text.Replace(ResourceKeys.Shared_ObjectPrefix, "").ToUpper();
-          List<ValidationResult> list = new VoucherController().Validate(str1, this.salesOrderSet, this.user, this.Request.UserHostAddress, this.PortalId);
-          if (list.Count > 0)
+          string validatedCode = this.VoucherCodeTextBox.Text.Replace(ResourceKeys.Shared_ObjectPrefix, "").ToUpper();
+          List<ValidationResult> validationResults = new VoucherController().Validate(validatedCode, this.salesOrderSet, this.user, this.Request.UserHostAddress, this.PortalId);
+          if (validationResults.Count > 0)
           {
-            this.MessagePlaceHolder.Controls.Add((Control) Skin.GetModuleMessageControl((string) null, string.Join(ResourceKeys.Shared_ObjectDelimiter, ((IEnumerable<string>) ((IEnumerable<ValidationResult>) list).Select<ValidationResult, string>((Func<ValidationResult, string>) (vr => vr.Message))).ToArray<string>()), ModuleMessage.ModuleMessageType.RedError));
+            this.MessagePlaceHolder.Controls.Add((Control) Skin.GetModuleMessageControl((string) null, string.Join(ResourceKeys.Shared_ObjectDelimiter, ((IEnumerable<string>) ((IEnumerable<ValidationResult>) validationResults).Select<ValidationResult, string>((Func<ValidationResult, string>) (vr => vr.Message))).ToArray<string>()), ModuleMessage.ModuleMessageType.RedError));
           }
           else
           {
             // This strips the shared prefix and the voucher prefix together. The result is what
             // gets encrypted and what the hint is cut from, so it can differ from the string that
             // was validated.
-            string str2 = this.VoucherCodeTextBox.Text.Replace(ResourceKeys.Shared_ObjectPrefix + ResourceKeys.Storefront_Voucher_CodePrefix, "").ToUpper();
+            string voucherCode = this.VoucherCodeTextBox.Text.Replace(ResourceKeys.Shared_ObjectPrefix + ResourceKeys.Storefront_Voucher_CodePrefix, "").ToUpper();
             string encryptedVoucherCode;
-            encryptedVoucherCode = StringCrypt.Encrypt(str2, Configuration.DecryptedSecurityEncryptionKey);
+            encryptedVoucherCode = StringCrypt.Encrypt(voucherCode, Configuration.DecryptedSecurityEncryptionKey);
             VoucherController voucherController = new VoucherController();
             Voucher voucherByEncryptedCode = voucherController.GetVoucherByEncryptedCode(encryptedVoucherCode);
             // This must run before the amount is chosen, because it can set PromotionAmount, which
@@ -54,17 +54,17 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
             // payments is skipped without a message, so it can never be applied twice.
             if (!this.salesPayments.Exists((Predicate<SalesPayment>) (p => p.VoucherCode == encryptedVoucherCode)))
             {
-              decimal val1;
+              decimal remainingBalance;
               // The remaining balance is the amount not yet covered by earlier payments. Limit
               // type 2 measures it against the subtotal, and any other type measures it against
               // the total. For example, a total of 100 with 30 already paid leaves 70.
               if (voucherByEncryptedCode.VoucherDefinition.PaymentLimitType == 2)
-                val1 = this.salesOrderSet.SubTotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
+                remainingBalance = this.salesOrderSet.SubTotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
               else
-                val1 = this.salesOrderSet.TotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
+                remainingBalance = this.salesOrderSet.TotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
               // A fully covered order adds no payment. The code stays in the box and no message is
               // shown.
-              if (val1 > 0M)
+              if (remainingBalance > 0M)
               {
                 SalesPayment salesPayment = new SalesPayment();
                 salesPayment.SalesPaymentGUID = Guid.NewGuid();
@@ -75,7 +75,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 // PromotionAmount is used when it has a value, otherwise Amount, and either one is
                 // capped at the remaining balance. For example, a voucher of 80 against 70
                 // remaining yields a payment of 70.
-                salesPayment.Amount = !voucherByEncryptedCode.PromotionAmount.HasValue ? (voucherByEncryptedCode.Amount > val1 ? val1 : voucherByEncryptedCode.Amount) : (voucherByEncryptedCode.PromotionAmount.Value > val1 ? val1 : voucherByEncryptedCode.PromotionAmount.Value);
+                salesPayment.Amount = !voucherByEncryptedCode.PromotionAmount.HasValue ? (voucherByEncryptedCode.Amount > remainingBalance ? remainingBalance : voucherByEncryptedCode.Amount) : (voucherByEncryptedCode.PromotionAmount.Value > remainingBalance ? remainingBalance : voucherByEncryptedCode.PromotionAmount.Value);
                 salesPayment.FirstName = this.salesOrderSet.BillingFirstName;
                 salesPayment.LastName = this.salesOrderSet.BillingLastName;
                 salesPayment.Company = this.salesOrderSet.BillingCompany;
@@ -92,7 +92,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 salesPayment.VoucherCode = encryptedVoucherCode;
                 // Only the last 4 characters are kept as a hint. A code of 4 or fewer characters
                 // is kept whole.
-                salesPayment.VoucherHint = str2.Length > 4 ? str2.Substring(str2.Length - 4) : str2;
+                salesPayment.VoucherHint = voucherCode.Length > 4 ? voucherCode.Substring(voucherCode.Length - 4) : voucherCode;
                 this.salesPayments.Add(salesPayment);
                 this.VoucherCodeTextBox.Text = "";
                 this.DisplayPayments();
@@ -136,19 +136,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       this.BillingCityTextBox.Text = this.user.Profile.City;
       this.BillingPostalCodeTextBox.Text = this.user.Profile.PostalCode;
       // Countries without a phone code are left out of both country lists.
-      List<Country> list1 = Country.GetActiveCountries().Where<Country>((Func<Country, bool>) (c => !string.IsNullOrEmpty(c.PhoneCode))).ToList<Country>();
-      list1.ForEach((Action<Country>) (c => c.PhoneCode = c.PhoneCode.Replace(ResourceKeys.Shared_ObjectPrefix, "")));
-      List<Country> list2 = list1.OrderBy<Country, string>((Func<Country, string>) (c => c.Name)).ToList<Country>();
+      List<Country> countries = Country.GetActiveCountries().Where<Country>((Func<Country, bool>) (c => !string.IsNullOrEmpty(c.PhoneCode))).ToList<Country>();
+      countries.ForEach((Action<Country>) (c => c.PhoneCode = c.PhoneCode.Replace(ResourceKeys.Shared_ObjectPrefix, "")));
+      List<Country> sortedCountries = countries.OrderBy<Country, string>((Func<Country, string>) (c => c.Name)).ToList<Country>();
       this.BillingCountryDropDownList.Items.Clear();
-      list2.ForEach((Action<Country>) (c => this.BillingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
+      sortedCountries.ForEach((Action<Country>) (c => this.BillingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
       this.ShippingCountryDropDownList.Items.Clear();
-      list2.ForEach((Action<Country>) (c => this.ShippingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
+      sortedCountries.ForEach((Action<Country>) (c => this.ShippingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
       // With no profile country, the portal default is chosen only if it is in the list. Otherwise
       // no country is explicitly selected and the postal code validators keep their current state.
       if (string.IsNullOrEmpty(this.user.Profile.GetCountryCode()))
       {
         Country defaultCountry = Global.GetDefaultCountry(this.PortalId);
-        if (defaultCountry != null && list2.Exists((Predicate<Country>) (c => c.IsoAlpha2Code == defaultCountry.IsoAlpha2Code)) && this.BillingCountryDropDownList.Items.FindByValue(defaultCountry.IsoAlpha2Code) != null)
+        if (defaultCountry != null && sortedCountries.Exists((Predicate<Country>) (c => c.IsoAlpha2Code == defaultCountry.IsoAlpha2Code)) && this.BillingCountryDropDownList.Items.FindByValue(defaultCountry.IsoAlpha2Code) != null)
         {
           this.BillingCountryDropDownList.SelectedValue = defaultCountry.IsoAlpha2Code;
           this.BillingPostalCodeRequiredFieldValidator.Enabled = defaultCountry.HasPostalCodeSystem;
@@ -167,16 +167,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       }
       // With no explicit selection, a DropDownList's SelectedValue is the first item's value, so
       // subdivisions load for the first country by name.
-      List<Subdivision> list3 = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue).ToList<Subdivision>();
+      List<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue).ToList<Subdivision>();
       var regionList = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.BillingCountryDropDownList.SelectedValue);
-      list3.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList)));
-      List<Subdivision> list4 = list3.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
+      subdivisions.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList)));
+      List<Subdivision> sortedSubdivisions = subdivisions.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
       this.BillingSubdivisionDropDownList.Items.Clear();
       // The "not applicable" entry with an empty value is offered only when the configuration does
       // not require a subdivision.
       if (!Configuration.GeneralProfileSubdivisionRequired)
         this.BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
-      list4.ForEach((Action<Subdivision>) (s => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
+      sortedSubdivisions.ForEach((Action<Subdivision>) (s => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
       if (!string.IsNullOrEmpty(this.user.Profile.GetRegionCode()))
       {
         Subdivision subdivisionByIsoCode = Subdivision.GetSubdivisionByIsoCode(this.user.Profile.GetRegionCode());
@@ -197,14 +197,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
         this.ShippingCityTextBox.Text = wishList.ShippingCity;
         if (this.ShippingCountryDropDownList.Items.FindByValue(wishList.ShippingCountryCode) != null)
           this.ShippingCountryDropDownList.SelectedValue = wishList.ShippingCountryCode;
-        List<Subdivision> list5 = Subdivision.GetActiveSubdivisionsByCountryCode(this.ShippingCountryDropDownList.SelectedValue).ToList<Subdivision>();
+        List<Subdivision> shippingSubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(this.ShippingCountryDropDownList.SelectedValue).ToList<Subdivision>();
         var regionList2 = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.ShippingCountryDropDownList.SelectedValue);
-        list5.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList2)));
-        List<Subdivision> list6 = list5.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
+        shippingSubdivisions.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList2)));
+        List<Subdivision> sortedShippingSubdivisions = shippingSubdivisions.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
         this.ShippingSubdivisionDropDownList.Items.Clear();
         if (!Configuration.GeneralProfileSubdivisionRequired)
           this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
-        list6.ForEach((Action<Subdivision>) (s => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
+        sortedShippingSubdivisions.ForEach((Action<Subdivision>) (s => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
         // The registry subdivision is selected only if it exists for the selected shipping
         // country.
         if (wishList.ShippingSubdivisionCode != null && this.ShippingSubdivisionDropDownList.Items.FindByValue(wishList.ShippingSubdivisionCode) != null)
