@@ -262,7 +262,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard12
 
                     try
                     {
-                        if (Configuration.RiskMethodsFraudActive && ((string)(SessionStore.GetValue<string>(Global.SessionKeys.UserContext))) != "Admin")
+                        if (Configuration.RiskMethodsFraudActive && SessionStore.GetValue<string>(Global.SessionKeys.UserContext) != "Admin")
                         {
                             RiskMethodController riskMethodController = new RiskMethodController();
                             riskMethodController.RegisterOrderCompletedEvent(salesOrder, salesPayments, PortalId);

@@ -153,7 +153,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 				BillingCompanyTextBox.Text = salesOrder.BillingCompany;
 				BillingStreetTextBox.Text = salesOrder.BillingStreet;
 				BillingCityTextBox.Text = salesOrder.BillingCity;
-				BillingCountryDropDownList.SelectedValue = (string)salesOrder.BillingCountryCode;
+				BillingCountryDropDownList.SelectedValue = salesOrder.BillingCountryCode;
 				List<Subdivision> billingsubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(BillingCountryDropDownList.SelectedValue);
                 var regionList = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + BillingCountryDropDownList.SelectedValue);
                 billingsubdivisions.ForEach(s => s.Name = regionList.Where(d => d.Value == BillingCountryDropDownList.SelectedValue + "-" + s.Code).FirstOrDefault()==null?s.Name: regionList.Where(d => d.Value == BillingCountryDropDownList.SelectedValue + "-" + s.Code).FirstOrDefault().Text);
@@ -199,8 +199,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 					ShippingCompanyTextBox.Text = salesOrder.ShippingCompany;
 					ShippingStreetTextBox.Text = salesOrder.ShippingStreet;
 					ShippingCityTextBox.Text = salesOrder.ShippingCity;
-					ShippingCountryDropDownList.SelectedValue = (string)salesOrder.ShippingCountryCode;
-					ShippingCountryDropDownList.SelectedValue = (string)salesOrder.ShippingCountryCode;
+					ShippingCountryDropDownList.SelectedValue = salesOrder.ShippingCountryCode;
+					ShippingCountryDropDownList.SelectedValue = salesOrder.ShippingCountryCode;
 					List<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(ShippingCountryDropDownList.SelectedValue);
 
                     var regLst = listController.GetListEntryInfoItems(Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Region, Fenrotor.Business.Fenrotor.SolmeTec.Global.ListNames.Country + "." + ShippingCountryDropDownList.SelectedValue);

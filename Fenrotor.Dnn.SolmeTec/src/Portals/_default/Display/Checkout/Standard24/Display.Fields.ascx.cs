@@ -35,7 +35,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
           List<ValidationResult> validationResults = new VoucherController().Validate(validatedCode, this.salesOrderSet, this.user, this.Request.UserHostAddress, this.PortalId);
           if (validationResults.Count > 0)
           {
-            this.MessagePlaceHolder.Controls.Add((Control) Skin.GetModuleMessageControl((string) null, string.Join(ResourceKeys.Shared_ObjectDelimiter, ((IEnumerable<string>) ((IEnumerable<ValidationResult>) validationResults).Select<ValidationResult, string>((Func<ValidationResult, string>) (vr => vr.Message))).ToArray<string>()), ModuleMessage.ModuleMessageType.RedError));
+            this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, string.Join(ResourceKeys.Shared_ObjectDelimiter, validationResults.Select<ValidationResult, string>(vr => vr.Message).ToArray<string>()), ModuleMessage.ModuleMessageType.RedError));
           }
           else
           {
@@ -52,16 +52,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
             voucherController.CalculateVoucherPromotion(voucherByEncryptedCode, this.PortalId, this.user, this.Request.UserHostAddress);
             // The encrypted code doubles as the payment's identity. A voucher already among the
             // payments is skipped without a message, so it can never be applied twice.
-            if (!this.salesPayments.Exists((Predicate<SalesPayment>) (p => p.VoucherCode == encryptedVoucherCode)))
+            if (!this.salesPayments.Exists(p => p.VoucherCode == encryptedVoucherCode))
             {
               decimal remainingBalance;
               // The remaining balance is the amount not yet covered by earlier payments. Limit
               // type 2 measures it against the subtotal, and any other type measures it against
               // the total. For example, a total of 100 with 30 already paid leaves 70.
               if (voucherByEncryptedCode.VoucherDefinition.PaymentLimitType == 2)
-                remainingBalance = this.salesOrderSet.SubTotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
+                remainingBalance = this.salesOrderSet.SubTotalAmount - this.salesPayments.Sum<SalesPayment>(p => p.Amount);
               else
-                remainingBalance = this.salesOrderSet.TotalAmount - this.salesPayments.Sum<SalesPayment>((Func<SalesPayment, Decimal>) (p => p.Amount));
+                remainingBalance = this.salesOrderSet.TotalAmount - this.salesPayments.Sum<SalesPayment>(p => p.Amount);
               // A fully covered order adds no payment. The code stays in the box and no message is
               // shown.
               if (remainingBalance > 0M)
@@ -87,7 +87,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
                 salesPayment.Phone = this.salesOrderSet.BillingPhone;
                 salesPayment.Email = this.salesOrderSet.BillingEmail;
                 salesPayment.PaymentMethod = 10;
-                salesPayment.PaymentGateway = (string) null;
+                salesPayment.PaymentGateway = null;
                 salesPayment.UserHostAddress = this.Request.UserHostAddress;
                 salesPayment.VoucherCode = encryptedVoucherCode;
                 // Only the last 4 characters are kept as a hint. A code of 4 or fewer characters
@@ -115,8 +115,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       {
         // The error text is shown to the user and the exception is also passed to the DotNetNuke
         // handler.
-        this.MessagePlaceHolder.Controls.Add((Control) Skin.GetModuleMessageControl((string) null, ex.Message, ModuleMessage.ModuleMessageType.RedError));
-        Exceptions.ProcessModuleLoadException((PortalModuleBase) this, ex, false);
+        this.MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, ex.Message, ModuleMessage.ModuleMessageType.RedError));
+        Exceptions.ProcessModuleLoadException(this, ex, false);
       }
     }
 
@@ -136,19 +136,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       this.BillingCityTextBox.Text = this.user.Profile.City;
       this.BillingPostalCodeTextBox.Text = this.user.Profile.PostalCode;
       // Countries without a phone code are left out of both country lists.
-      List<Country> countries = Country.GetActiveCountries().Where<Country>((Func<Country, bool>) (c => !string.IsNullOrEmpty(c.PhoneCode))).ToList<Country>();
-      countries.ForEach((Action<Country>) (c => c.PhoneCode = c.PhoneCode.Replace(ResourceKeys.Shared_ObjectPrefix, "")));
-      List<Country> sortedCountries = countries.OrderBy<Country, string>((Func<Country, string>) (c => c.Name)).ToList<Country>();
+      List<Country> countries = Country.GetActiveCountries().Where<Country>(c => !string.IsNullOrEmpty(c.PhoneCode)).ToList<Country>();
+      countries.ForEach(c => c.PhoneCode = c.PhoneCode.Replace(ResourceKeys.Shared_ObjectPrefix, ""));
+      List<Country> sortedCountries = countries.OrderBy<Country, string>(c => c.Name).ToList<Country>();
       this.BillingCountryDropDownList.Items.Clear();
-      sortedCountries.ForEach((Action<Country>) (c => this.BillingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
+      sortedCountries.ForEach(c => this.BillingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code)));
       this.ShippingCountryDropDownList.Items.Clear();
-      sortedCountries.ForEach((Action<Country>) (c => this.ShippingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code))));
+      sortedCountries.ForEach(c => this.ShippingCountryDropDownList.Items.Add(new ListItem(c.Name, c.IsoAlpha2Code)));
       // With no profile country, the portal default is chosen only if it is in the list. Otherwise
       // no country is explicitly selected and the postal code validators keep their current state.
       if (string.IsNullOrEmpty(this.user.Profile.GetCountryCode()))
       {
         Country defaultCountry = Global.GetDefaultCountry(this.PortalId);
-        if (defaultCountry != null && sortedCountries.Exists((Predicate<Country>) (c => c.IsoAlpha2Code == defaultCountry.IsoAlpha2Code)) && this.BillingCountryDropDownList.Items.FindByValue(defaultCountry.IsoAlpha2Code) != null)
+        if (defaultCountry != null && sortedCountries.Exists(c => c.IsoAlpha2Code == defaultCountry.IsoAlpha2Code) && this.BillingCountryDropDownList.Items.FindByValue(defaultCountry.IsoAlpha2Code) != null)
         {
           this.BillingCountryDropDownList.SelectedValue = defaultCountry.IsoAlpha2Code;
           this.BillingPostalCodeRequiredFieldValidator.Enabled = defaultCountry.HasPostalCodeSystem;
@@ -169,14 +169,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       // subdivisions load for the first country by name.
       List<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(this.BillingCountryDropDownList.SelectedValue).ToList<Subdivision>();
       var regionList = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.BillingCountryDropDownList.SelectedValue);
-      subdivisions.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList)));
-      List<Subdivision> sortedSubdivisions = subdivisions.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
+      subdivisions.ForEach(s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList));
+      List<Subdivision> sortedSubdivisions = subdivisions.OrderBy<Subdivision, string>(s => s.Name).ToList<Subdivision>();
       this.BillingSubdivisionDropDownList.Items.Clear();
       // The "not applicable" entry with an empty value is offered only when the configuration does
       // not require a subdivision.
       if (!Configuration.GeneralProfileSubdivisionRequired)
         this.BillingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
-      sortedSubdivisions.ForEach((Action<Subdivision>) (s => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
+      sortedSubdivisions.ForEach(s => this.BillingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode)));
       if (!string.IsNullOrEmpty(this.user.Profile.GetRegionCode()))
       {
         Subdivision subdivisionByIsoCode = Subdivision.GetSubdivisionByIsoCode(this.user.Profile.GetRegionCode());
@@ -199,12 +199,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
           this.ShippingCountryDropDownList.SelectedValue = wishList.ShippingCountryCode;
         List<Subdivision> shippingSubdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(this.ShippingCountryDropDownList.SelectedValue).ToList<Subdivision>();
         var regionList2 = this.listController.GetListEntryInfoItems(Global.ListNames.Region, Global.ListNames.Country + ResourceKeys.Shared_ObjectPrefix + this.ShippingCountryDropDownList.SelectedValue);
-        shippingSubdivisions.ForEach((Action<Subdivision>) (s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList2)));
-        List<Subdivision> sortedShippingSubdivisions = shippingSubdivisions.OrderBy<Subdivision, string>((Func<Subdivision, string>) (s => s.Name)).ToList<Subdivision>();
+        shippingSubdivisions.ForEach(s => s.Name = GetResourcedSubdivisionName(s.IsoCode, s.Name, regionList2));
+        List<Subdivision> sortedShippingSubdivisions = shippingSubdivisions.OrderBy<Subdivision, string>(s => s.Name).ToList<Subdivision>();
         this.ShippingSubdivisionDropDownList.Items.Clear();
         if (!Configuration.GeneralProfileSubdivisionRequired)
           this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(Localization.GetString(Global.LocalizedStrings.Message_NotApplicable, Global.FilePaths.LocalSharedResourceFile), ""));
-        sortedShippingSubdivisions.ForEach((Action<Subdivision>) (s => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode))));
+        sortedShippingSubdivisions.ForEach(s => this.ShippingSubdivisionDropDownList.Items.Add(new ListItem(s.Name, s.IsoCode)));
         // The registry subdivision is selected only if it exists for the selected shipping
         // country.
         if (wishList.ShippingSubdivisionCode != null && this.ShippingSubdivisionDropDownList.Items.FindByValue(wishList.ShippingSubdivisionCode) != null)
@@ -232,10 +232,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
       foreach (string current in this.salesOrderSet.GetCouponCodeList())
       {
         DataRow row = dataTable.NewRow();
-        row[ResourceKeys.Storefront_Voucher] = (object) current;
+        row[ResourceKeys.Storefront_Voucher] = current;
         dataTable.Rows.Add(row);
       }
-      this.CouponDataList.DataSource = (object) dataTable;
+      this.CouponDataList.DataSource = dataTable;
       this.CouponDataList.DataBind();
     }
   }
