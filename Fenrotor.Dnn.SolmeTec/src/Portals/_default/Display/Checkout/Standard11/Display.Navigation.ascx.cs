@@ -300,7 +300,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
                         if (!salesPayments.Exists(sp => sp.VoucherCode == encryptedVoucherCode))
                         {
                             decimal amountToPay = 0;
-                            if (voucher.VoucherDefinition.PaymentLimitType == 2)
+                            if (voucher.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
                             {
                                 amountToPay = salesOrder.SubTotalAmount - salesPayments.Sum(sp => sp.Amount);
                             }

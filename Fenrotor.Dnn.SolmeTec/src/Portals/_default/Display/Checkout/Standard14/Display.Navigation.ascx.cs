@@ -326,7 +326,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard14
                             // A voucher whose cap is already used up adds no payment. When
                             // paymentRemaining is zero or negative, the click leaves the text box
                             // and the payment list as they were.
-                            if (voucher.VoucherDefinition.PaymentLimitType == 2)
+                            if (voucher.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
                             {
                                 paymentRemaining = salesOrder.SubTotalAmount - salesPayments.Sum(p => p.Amount);
                             }

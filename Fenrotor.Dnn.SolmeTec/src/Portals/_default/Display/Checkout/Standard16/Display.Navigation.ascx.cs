@@ -263,7 +263,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                             // it may cover the full total. In both cases existing payments are
                             // subtracted first. For example, with subtotal 80, total 95 and 30
                             // already paid, the balance is 50 under type 2 and 65 otherwise.
-                            if (voucher.VoucherDefinition.PaymentLimitType == 2)
+                            if (voucher.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
                             {
                                 amountBalance = salesOrder.SubTotalAmount - salesPayments.Sum(item => item.Amount);
                             }

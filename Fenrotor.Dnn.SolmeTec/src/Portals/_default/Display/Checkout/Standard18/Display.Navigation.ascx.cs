@@ -433,7 +433,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
               // When PaymentLimitType is 2, the voucher is capped against the subtotal rather than
               // the order total. With a subtotal of 80, a total of 95 and 30 already paid, the cap
               // is 50 instead of 65.
-              if (voucher.VoucherDefinition.PaymentLimitType == 2)
+              if (voucher.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
               {
                 remainingAmount = salesOrder.SubTotalAmount - salesPayments.Sum(sp => sp.Amount);
               }

@@ -399,7 +399,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard19
                             // Limit type 2 measures the remaining amount against the subtotal, and
                             // other types against the total. With subtotal 80, total 95 and 20
                             // already paid, that gives 60 versus 75.
-                            if (voucher.VoucherDefinition.PaymentLimitType == 2)
+                            if (voucher.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
                             {
                                 remainingPaymentAmount = salesOrder.SubTotalAmount - salesPayments.Sum(p => p.Amount);
                             }

@@ -58,7 +58,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard24
               // The remaining balance is the amount not yet covered by earlier payments. Limit
               // type 2 measures it against the subtotal, and any other type measures it against
               // the total. For example, a total of 100 with 30 already paid leaves 70.
-              if (voucherByEncryptedCode.VoucherDefinition.PaymentLimitType == 2)
+              if (voucherByEncryptedCode.VoucherDefinition.PaymentLimitType == (int)PaymentLimitType.SubTotal)
                 remainingBalance = this.salesOrderSet.SubTotalAmount - this.salesPayments.Sum<SalesPayment>(p => p.Amount);
               else
                 remainingBalance = this.salesOrderSet.TotalAmount - this.salesPayments.Sum<SalesPayment>(p => p.Amount);
