@@ -223,185 +223,185 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
 			// is removed from the list. A method switched on stays listed but is disabled when it
 			// is not available for this order. A method whose item is absent from the markup is
 			// skipped.
-			var item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None).ToString());
-			if (item1 != null)
+			var paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsNoneActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.None, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.AuthorizeNetSIM).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.AuthorizeNetSIM).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsAuthorizeNetSIMActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.AuthorizeNetSIM, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.AuthorizeNetSIM, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Cash).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Cash).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsCashActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Cash, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Cash, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Check).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Check).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsCheckActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Check, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Check, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsCreditCardActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.CreditCard, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MasterCardIGSHosted).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MasterCardIGSHosted).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsMasterCardIGSHostedActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MasterCardIGSHosted, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MasterCardIGSHosted, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsMollieActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Mollie, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MoneyOrder).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MoneyOrder).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsMoneyOrderActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MoneyOrder, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.MoneyOrder, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayFast).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayFast).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsPayFastActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayFast, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayFast, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayPal).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayPal).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsPayPalActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayPal, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.PayPal, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Paystation3Party).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Paystation3Party).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsPaystation3PartyActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Paystation3Party, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Paystation3Party, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.SuomenVerkkomaksut).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.SuomenVerkkomaksut).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsSuomenVerkkomaksutActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.SuomenVerkkomaksut, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.SuomenVerkkomaksut, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Towah).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Towah).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsTowahActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Towah, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.Towah, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
-			item1 = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.WireTransfer).ToString());
-			if (item1 != null)
+			paymentMethodItem = this.PaymentMethodRadioButtonList.Items.FindByValue(((int)Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.WireTransfer).ToString());
+			if (paymentMethodItem != null)
 			{
 				if (!Configuration.PaymentMethodsWireTransferActive)
 				{
-					this.PaymentMethodRadioButtonList.Items.Remove(item1);
+					this.PaymentMethodRadioButtonList.Items.Remove(paymentMethodItem);
 				}
 				else
 				{
-					item1.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.WireTransfer, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
+					paymentMethodItem.Enabled = Fenrotor.Business.Fenrotor.SolmeTec.SalesPaymentController.Instance.IsPaymentMethodAvailable(Fenrotor.Business.Fenrotor.SolmeTec.PaymentMethodType.WireTransfer, this.salesOrder, this.salesPayments, this.UserInfo, this.Request.UserHostAddress, this.PortalId);
 				}
 			}
 
