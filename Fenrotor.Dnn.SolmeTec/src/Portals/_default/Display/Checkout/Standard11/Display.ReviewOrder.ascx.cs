@@ -454,7 +454,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard11
             // Distinct stops the same warning from printing twice when the billing and shipping
             // checks produce identical text. The warnings are appended to any text already in the
             // summary.
-            foreach (string fact in ((IEnumerable<string>)facts).Distinct())
+            foreach (string fact in facts.Distinct())
             {
                 SummaryLabel.Text += fact + "<br />";
             }
