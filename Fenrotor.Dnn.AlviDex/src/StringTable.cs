@@ -1,5 +1,5 @@
 /// <summary>
-/// Hidden string table of this assembly (see gaps/other.md B): present only so its callers
+/// Hidden string table of this assembly: present only so its callers
 /// compile. It holds no strings and decodes nothing, so every lookup returns null.
 /// </summary>
 internal static class StringTable
