@@ -28,22 +28,22 @@ namespace Fenrotor.Xml.Xsl
         {
             if (XslPermission.HasAspNetHostingPermission)
             {
-                this.Compile2(formula);
+                this.CompileWithSaxon(formula);
             }
             else
             {
-                this.Compile1(formula);
+                this.CompileWithXslCompiledTransform(formula);
             }
         }
 
-        private void Compile1(string formula)
+        private void CompileWithXslCompiledTransform(string formula)
         {
             // Loading only checks that the stylesheet compiles; the result is not cached.
             XslCompiledTransform compiledTransform = new XslCompiledTransform(false);
             compiledTransform.Load(XmlReader.Create(new System.IO.StringReader(formula)));
         }
 
-        private void Compile2(string formula)
+        private void CompileWithSaxon(string formula)
         {
             // Compiles only to surface errors; the executable is discarded, and Transform compiles
             // again.
@@ -59,7 +59,7 @@ namespace Fenrotor.Xml.Xsl
             compiled.Load(); //ensure imports are compiled
         }
 
-        private XDocument Transform1(XElement input, string formula)
+        private XDocument TransformWithXslCompiledTransform(XElement input, string formula)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace Fenrotor.Xml.Xsl
             }
         }
 
-        private XDocument Transform2(XElement input, string formula)
+        private XDocument TransformWithSaxon(XElement input, string formula)
         {
             try
             {
@@ -156,11 +156,11 @@ namespace Fenrotor.Xml.Xsl
         {
             if (XslPermission.HasAspNetHostingPermission)
             {
-                return this.Transform2(input, formula);
+                return this.TransformWithSaxon(input, formula);
             }
             else
             {
-                return this.Transform1(input, formula);
+                return this.TransformWithXslCompiledTransform(input, formula);
             }
         }
 
