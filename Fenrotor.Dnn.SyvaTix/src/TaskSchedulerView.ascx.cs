@@ -246,7 +246,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				this.TimeLapseMeasurementDropDownList.SelectedIndex = 0;
 			}
 			this.CommandTypeDropDownList.SelectedValue = task.CommandType.ToString();
-			if (task.CommandType == 3)
+			if (task.CommandType == (int)CommandType.Program)
 			{
 				this.CommandTextBox.Text = task.Command;
 			}
@@ -262,7 +262,7 @@ namespace Fenrotor.Dnn.SyvaTix
 		private void FillTask(Task task)
 		{
 			task.CommandType = int.Parse(this.CommandTypeDropDownList.SelectedValue);
-			if (task.CommandType == 5)
+			if (task.CommandType == (int)CommandType.Assembly)
 			{
 				task.TypeFullName = this.TypeFullNameTextBox.Text;
 				task.MethodName = this.MethodNameTextBox.Text;
@@ -272,7 +272,7 @@ namespace Fenrotor.Dnn.SyvaTix
 			{
 				task.TypeFullName = "";
 				task.MethodName = "";
-				if (task.CommandType == 3)
+				if (task.CommandType == (int)CommandType.Program)
 				{
 					task.Command = this.CommandTextBox.Text;
 				}
@@ -369,15 +369,15 @@ namespace Fenrotor.Dnn.SyvaTix
 		private void RegisterCodeEditorScript()
 		{
 			string text = "50";
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 1)
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.PowerShell)
 			{
 				text = "200";
 			}
-			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 4)
+			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Razor)
 			{
 				text = "100";
 			}
-			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 2)
+			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.SQL)
 			{
 				text = "50";
 			}
@@ -483,14 +483,14 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		private void UpdateCommandPanels()
 		{
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 5)
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Assembly)
 			{
 				this.AssemblyPanel.Visible = true;
 				this.CommandPanel.Visible = false;
 				this.CodePanel.Visible = false;
 				return;
 			}
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 3)
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Program)
 			{
 				this.AssemblyPanel.Visible = false;
 				this.CommandPanel.Visible = true;
