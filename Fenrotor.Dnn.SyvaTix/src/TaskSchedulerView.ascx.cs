@@ -368,21 +368,21 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		private void RegisterCodeEditorScript()
 		{
-			string text = "50";
+			string editorHeight = "50";
 			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.PowerShell)
 			{
-				text = "200";
+				editorHeight = "200";
 			}
 			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Razor)
 			{
-				text = "100";
+				editorHeight = "100";
 			}
 			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.SQL)
 			{
-				text = "50";
+				editorHeight = "50";
 			}
-			string text2 = "window.tab$Index = 0;KindEditor.ready(function (a) { window.tab$Index = window.tab$Index + 1; create$index = window.tab$Index; window.NOPE_KINDEDIT = window.NOPE_KINDEDIT = undefined ? create$index : create$index;  window['kindedit$' + window.NOPE_KINDEDIT] = a.create('#" + this.CodeTextBox.ClientID + "', {urlType:'absolute',uploadJson:'/DesktopModules/html/Provider/ImageUploader/UploadHandler.ashx',fileManagerJson:'/DesktopModules/html/Provider/ImageUploader/FileManagerHandler.ashx',allowFileManager:true,cssPath:'/DesktopModules/html/styles/kindeditor.css',cssData:'body {font-size: 12px;line-height:20px;font-family: \"Segoe UI\", helvetica, arial, sans-serif;}',themesPath:'/DesktopModules/html/plugins/themes/', langPath: '/Providers/HtmlEditorProviders/KindEditorProvider/plugins/lang/', resizeType:2, langType:'en-US', id:'" + this.CodeTextBox.ClientID + "', height:'" + text + "px' }); });";
-			base.Page.ClientScript.RegisterStartupScript(base.GetType(), "CodeTextBoxInitializationScript", text2, true);
+			string editorScript = "window.tab$Index = 0;KindEditor.ready(function (a) { window.tab$Index = window.tab$Index + 1; create$index = window.tab$Index; window.NOPE_KINDEDIT = window.NOPE_KINDEDIT = undefined ? create$index : create$index;  window['kindedit$' + window.NOPE_KINDEDIT] = a.create('#" + this.CodeTextBox.ClientID + "', {urlType:'absolute',uploadJson:'/DesktopModules/html/Provider/ImageUploader/UploadHandler.ashx',fileManagerJson:'/DesktopModules/html/Provider/ImageUploader/FileManagerHandler.ashx',allowFileManager:true,cssPath:'/DesktopModules/html/styles/kindeditor.css',cssData:'body {font-size: 12px;line-height:20px;font-family: \"Segoe UI\", helvetica, arial, sans-serif;}',themesPath:'/DesktopModules/html/plugins/themes/', langPath: '/Providers/HtmlEditorProviders/KindEditorProvider/plugins/lang/', resizeType:2, langType:'en-US', id:'" + this.CodeTextBox.ClientID + "', height:'" + editorHeight + "px' }); });";
+			base.Page.ClientScript.RegisterStartupScript(base.GetType(), "CodeTextBoxInitializationScript", editorScript, true);
 		}
 
 		protected void RunNowLinkButton_Click(object sender, EventArgs e)
@@ -439,22 +439,22 @@ namespace Fenrotor.Dnn.SyvaTix
 				}
 				else
 				{
-					Task task2 = this.taskController.GetTask(int.Parse(this.TaskIDLabel.Text));
-					this.FillTask(task2);
-					if (!task2.ScheduleID.HasValue)
+					Task task = this.taskController.GetTask(int.Parse(this.TaskIDLabel.Text));
+					this.FillTask(task);
+					if (!task.ScheduleID.HasValue)
 					{
-						ScheduleItem scheduleItem2 = new ScheduleItem();
-						this.FillSchedule(scheduleItem2);
-						scheduleItem2.ScheduleID = SchedulingController.AddSchedule(scheduleItem2.TypeFullName, scheduleItem2.TimeLapse, scheduleItem2.TimeLapseMeasurement, scheduleItem2.RetryTimeLapse, scheduleItem2.RetryTimeLapseMeasurement, scheduleItem2.RetainHistoryNum, scheduleItem2.AttachToEvent, scheduleItem2.CatchUpEnabled, scheduleItem2.Enabled, scheduleItem2.ObjectDependencies, scheduleItem2.Servers, scheduleItem2.FriendlyName, scheduleItem2.ScheduleStartDate);
-						task2.ScheduleID = new int?(scheduleItem2.ScheduleID);
+						ScheduleItem scheduleItem = new ScheduleItem();
+						this.FillSchedule(scheduleItem);
+						scheduleItem.ScheduleID = SchedulingController.AddSchedule(scheduleItem.TypeFullName, scheduleItem.TimeLapse, scheduleItem.TimeLapseMeasurement, scheduleItem.RetryTimeLapse, scheduleItem.RetryTimeLapseMeasurement, scheduleItem.RetainHistoryNum, scheduleItem.AttachToEvent, scheduleItem.CatchUpEnabled, scheduleItem.Enabled, scheduleItem.ObjectDependencies, scheduleItem.Servers, scheduleItem.FriendlyName, scheduleItem.ScheduleStartDate);
+						task.ScheduleID = new int?(scheduleItem.ScheduleID);
 					}
 					else
 					{
-						ScheduleItem schedule = SchedulingController.GetSchedule(task2.ScheduleID.Value);
+						ScheduleItem schedule = SchedulingController.GetSchedule(task.ScheduleID.Value);
 						this.FillSchedule(schedule);
 						SchedulingController.UpdateSchedule(schedule);
 					}
-					this.taskController.Update(task2);
+					this.taskController.Update(task);
 				}
 				base.Response.Redirect(Globals.NavigateURL(), false);
 			}
