@@ -340,7 +340,7 @@ namespace Fenrotor.Dnn.ZenvaRel
 							topicVersion.ChangeNotes = this.ChangeNotesTextBox.Text;
 							topicVersion.CreateDate = DateTime.UtcNow;
 							topicVersion.CreateUserID = (UserId > 0) ? UserId : (int?)null;
-							topicVersion.Operation = 2;
+							topicVersion.Operation = (int)OperationType.Edit;
 							topicVersion.UpdateDate = DateTime.UtcNow;
 							topicVersionController.Insert(topicVersion);
 							if (config.TopicVersionMaxItems != null)
