@@ -193,27 +193,27 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
 		{
 			add
 			{
-				PropertyChangingEventHandler h = this.propertyChangingHandler;
-				PropertyChangingEventHandler p = null;
+				PropertyChangingEventHandler current = this.propertyChangingHandler;
+				PropertyChangingEventHandler expected = null;
 				do
 				{
-					p = h;
-					PropertyChangingEventHandler r = ((PropertyChangingEventHandler)(System.Delegate.Combine(p, value)));
-					h = System.Threading.Interlocked.CompareExchange(ref this.propertyChangingHandler, r, p);
+					expected = current;
+					PropertyChangingEventHandler updated = ((PropertyChangingEventHandler)(System.Delegate.Combine(expected, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangingHandler, updated, expected);
 				}
-				while ((h != p));
+				while ((current != expected));
 			}
 			remove
 			{
-				PropertyChangingEventHandler h = this.propertyChangingHandler;
-				PropertyChangingEventHandler p = null;
+				PropertyChangingEventHandler current = this.propertyChangingHandler;
+				PropertyChangingEventHandler expected = null;
 				do
 				{
-					p = h;
-					PropertyChangingEventHandler r = ((PropertyChangingEventHandler)(System.Delegate.Remove(p, value)));
-					h = System.Threading.Interlocked.CompareExchange(ref this.propertyChangingHandler, r, p);
+					expected = current;
+					PropertyChangingEventHandler updated = ((PropertyChangingEventHandler)(System.Delegate.Remove(expected, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangingHandler, updated, expected);
 				}
-				while ((h != p));
+				while ((current != expected));
 			}
 		}
 		
@@ -221,27 +221,27 @@ namespace Fenrotor.Business.Fenrotor.SybeVik
 		{
 			add
 			{
-				PropertyChangedEventHandler h = this.propertyChangedHandler;
-				PropertyChangedEventHandler p = null;
+				PropertyChangedEventHandler current = this.propertyChangedHandler;
+				PropertyChangedEventHandler expected = null;
 				do
 				{
-					p = h;
-					PropertyChangedEventHandler r = ((PropertyChangedEventHandler)(System.Delegate.Combine(p, value)));
-					h = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, r, p);
+					expected = current;
+					PropertyChangedEventHandler updated = ((PropertyChangedEventHandler)(System.Delegate.Combine(expected, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, updated, expected);
 				}
-				while ((h != p));
+				while ((current != expected));
 			}
 			remove
 			{
-				PropertyChangedEventHandler h = this.propertyChangedHandler;
-				PropertyChangedEventHandler p = null;
+				PropertyChangedEventHandler current = this.propertyChangedHandler;
+				PropertyChangedEventHandler expected = null;
 				do
 				{
-					p = h;
-					PropertyChangedEventHandler r = ((PropertyChangedEventHandler)(System.Delegate.Remove(p, value)));
-					h = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, r, p);
+					expected = current;
+					PropertyChangedEventHandler updated = ((PropertyChangedEventHandler)(System.Delegate.Remove(expected, value)));
+					current = System.Threading.Interlocked.CompareExchange(ref this.propertyChangedHandler, updated, expected);
 				}
-				while ((h != p));
+				while ((current != expected));
 			}
 		}
 		
