@@ -113,14 +113,12 @@ namespace Fenrotor.Dnn.SyvaTix
 				if (this.TaskID.HasValue)
 				{
 					this.ContentMultiView.SetActiveView(this.DetailsView);
-					int? taskID = this.TaskID;
-					if (taskID.GetValueOrDefault() == 0 && taskID.HasValue)
+					if (this.TaskID == 0)
 					{
 						this.ClearDetails();
 						return;
 					}
-					taskID = this.TaskID;
-					this.LoadTask(taskID.Value);
+					this.LoadTask(this.TaskID.Value);
 					return;
 				}
 				this.ContentMultiView.SetActiveView(this.ListView);
@@ -144,8 +142,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				});
 				return;
 			}
-			int? nullable = this.TaskID;
-			if (nullable.HasValue)
+			if (this.TaskID.HasValue)
 			{
 				this.UpdateCommandPanels();
 			}
