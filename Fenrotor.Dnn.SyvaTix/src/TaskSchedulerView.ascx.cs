@@ -156,7 +156,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				{
 					return null;
 				}
-				return new int?(int.Parse(base.Request.QueryString[Global.QueryStringKeys.TaskID]));
+				return int.Parse(base.Request.QueryString[Global.QueryStringKeys.TaskID]);
 			}
 		}
 
@@ -429,7 +429,7 @@ namespace Fenrotor.Dnn.SyvaTix
 					scheduleItem.ScheduleID = SchedulingController.AddSchedule(scheduleItem.TypeFullName,scheduleItem.TimeLapse,scheduleItem.TimeLapseMeasurement,scheduleItem.RetryTimeLapse,scheduleItem.RetryTimeLapseMeasurement,scheduleItem.RetainHistoryNum,scheduleItem.AttachToEvent,scheduleItem.CatchUpEnabled,scheduleItem.Enabled,scheduleItem.ObjectDependencies,scheduleItem.Servers,scheduleItem.FriendlyName,scheduleItem.ScheduleStartDate);
 					Task task = new Task();
 					this.FillTask(task);
-					task.ScheduleID = new int?(scheduleItem.ScheduleID);
+					task.ScheduleID = scheduleItem.ScheduleID;
 					task.CreateDate = DateTime.UtcNow;
 					this.taskController.Insert(task);
 					this.TaskIDLabel.Text = task.TaskID.ToString();
@@ -443,7 +443,7 @@ namespace Fenrotor.Dnn.SyvaTix
 						ScheduleItem scheduleItem = new ScheduleItem();
 						this.FillSchedule(scheduleItem);
 						scheduleItem.ScheduleID = SchedulingController.AddSchedule(scheduleItem.TypeFullName, scheduleItem.TimeLapse, scheduleItem.TimeLapseMeasurement, scheduleItem.RetryTimeLapse, scheduleItem.RetryTimeLapseMeasurement, scheduleItem.RetainHistoryNum, scheduleItem.AttachToEvent, scheduleItem.CatchUpEnabled, scheduleItem.Enabled, scheduleItem.ObjectDependencies, scheduleItem.Servers, scheduleItem.FriendlyName, scheduleItem.ScheduleStartDate);
-						task.ScheduleID = new int?(scheduleItem.ScheduleID);
+						task.ScheduleID = scheduleItem.ScheduleID;
 					}
 					else
 					{
