@@ -404,7 +404,7 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		public List<TaskModel> GetTaskModels(string sortExpression, int maximumRows, int startRowIndex)
 		{
-			List<TaskModel> list = new List<TaskModel>();
+			List<TaskModel> taskModels = new List<TaskModel>();
 			foreach (Task task in this.taskController.GetTasks(sortExpression, maximumRows, startRowIndex))
 			{
 				TaskModel taskModel = new TaskModel().MapTaskModel(task);
@@ -413,9 +413,9 @@ namespace Fenrotor.Dnn.SyvaTix
 					ScheduleItem schedule = SchedulingController.GetSchedule(task.ScheduleID.Value);
 					taskModel.MapTaskModel(schedule);
 				}
-				list.Add(taskModel);
+				taskModels.Add(taskModel);
 			}
-			return list;
+			return taskModels;
 		}
 
 		protected void SaveLinkButton_Click(object sender, EventArgs e)
