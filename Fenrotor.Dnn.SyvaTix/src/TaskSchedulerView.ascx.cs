@@ -113,14 +113,12 @@ namespace Fenrotor.Dnn.SyvaTix
 				if (this.TaskID.HasValue)
 				{
 					this.ContentMultiView.SetActiveView(this.DetailsView);
-					int? taskID = this.TaskID;
-					if (taskID.GetValueOrDefault() == 0 && taskID.HasValue)
+					if (this.TaskID == 0)
 					{
 						this.ClearDetails();
 						return;
 					}
-					taskID = this.TaskID;
-					this.LoadTask(taskID.Value);
+					this.LoadTask(this.TaskID.Value);
 					return;
 				}
 				this.ContentMultiView.SetActiveView(this.ListView);
@@ -144,8 +142,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				});
 				return;
 			}
-			int? nullable = this.TaskID;
-			if (nullable.HasValue)
+			if (this.TaskID.HasValue)
 			{
 				this.UpdateCommandPanels();
 			}
@@ -159,7 +156,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				{
 					return null;
 				}
-				return new int?(int.Parse(base.Request.QueryString[Global.QueryStringKeys.TaskID]));
+				return int.Parse(base.Request.QueryString[Global.QueryStringKeys.TaskID]);
 			}
 		}
 
@@ -246,7 +243,7 @@ namespace Fenrotor.Dnn.SyvaTix
 				this.TimeLapseMeasurementDropDownList.SelectedIndex = 0;
 			}
 			this.CommandTypeDropDownList.SelectedValue = task.CommandType.ToString();
-			if (task.CommandType == 3)
+			if (task.CommandType == (int)CommandType.Program)
 			{
 				this.CommandTextBox.Text = task.Command;
 			}
@@ -262,7 +259,7 @@ namespace Fenrotor.Dnn.SyvaTix
 		private void FillTask(Task task)
 		{
 			task.CommandType = int.Parse(this.CommandTypeDropDownList.SelectedValue);
-			if (task.CommandType == 5)
+			if (task.CommandType == (int)CommandType.Assembly)
 			{
 				task.TypeFullName = this.TypeFullNameTextBox.Text;
 				task.MethodName = this.MethodNameTextBox.Text;
@@ -272,7 +269,7 @@ namespace Fenrotor.Dnn.SyvaTix
 			{
 				task.TypeFullName = "";
 				task.MethodName = "";
-				if (task.CommandType == 3)
+				if (task.CommandType == (int)CommandType.Program)
 				{
 					task.Command = this.CommandTextBox.Text;
 				}
@@ -368,21 +365,21 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		private void RegisterCodeEditorScript()
 		{
-			string text = "50";
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 1)
+			string editorHeight = "50";
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.PowerShell)
 			{
-				text = "200";
+				editorHeight = "200";
 			}
-			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 4)
+			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Razor)
 			{
-				text = "100";
+				editorHeight = "100";
 			}
-			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 2)
+			else if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.SQL)
 			{
-				text = "50";
+				editorHeight = "50";
 			}
-			string text2 = "window.tab$Index = 0;KindEditor.ready(function (a) { window.tab$Index = window.tab$Index + 1; create$index = window.tab$Index; window.NOPE_KINDEDIT = window.NOPE_KINDEDIT = undefined ? create$index : create$index;  window['kindedit$' + window.NOPE_KINDEDIT] = a.create('#" + this.CodeTextBox.ClientID + "', {urlType:'absolute',uploadJson:'/DesktopModules/html/Provider/ImageUploader/UploadHandler.ashx',fileManagerJson:'/DesktopModules/html/Provider/ImageUploader/FileManagerHandler.ashx',allowFileManager:true,cssPath:'/DesktopModules/html/styles/kindeditor.css',cssData:'body {font-size: 12px;line-height:20px;font-family: \"Segoe UI\", helvetica, arial, sans-serif;}',themesPath:'/DesktopModules/html/plugins/themes/', langPath: '/Providers/HtmlEditorProviders/KindEditorProvider/plugins/lang/', resizeType:2, langType:'en-US', id:'" + this.CodeTextBox.ClientID + "', height:'" + text + "px' }); });";
-			base.Page.ClientScript.RegisterStartupScript(base.GetType(), "CodeTextBoxInitializationScript", text2, true);
+			string editorScript = "window.tab$Index = 0;KindEditor.ready(function (a) { window.tab$Index = window.tab$Index + 1; create$index = window.tab$Index; window.NOPE_KINDEDIT = window.NOPE_KINDEDIT = undefined ? create$index : create$index;  window['kindedit$' + window.NOPE_KINDEDIT] = a.create('#" + this.CodeTextBox.ClientID + "', {urlType:'absolute',uploadJson:'/DesktopModules/html/Provider/ImageUploader/UploadHandler.ashx',fileManagerJson:'/DesktopModules/html/Provider/ImageUploader/FileManagerHandler.ashx',allowFileManager:true,cssPath:'/DesktopModules/html/styles/kindeditor.css',cssData:'body {font-size: 12px;line-height:20px;font-family: \"Segoe UI\", helvetica, arial, sans-serif;}',themesPath:'/DesktopModules/html/plugins/themes/', langPath: '/Providers/HtmlEditorProviders/KindEditorProvider/plugins/lang/', resizeType:2, langType:'en-US', id:'" + this.CodeTextBox.ClientID + "', height:'" + editorHeight + "px' }); });";
+			base.Page.ClientScript.RegisterStartupScript(base.GetType(), "CodeTextBoxInitializationScript", editorScript, true);
 		}
 
 		protected void RunNowLinkButton_Click(object sender, EventArgs e)
@@ -407,7 +404,7 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		public List<TaskModel> GetTaskModels(string sortExpression, int maximumRows, int startRowIndex)
 		{
-			List<TaskModel> list = new List<TaskModel>();
+			List<TaskModel> taskModels = new List<TaskModel>();
 			foreach (Task task in this.taskController.GetTasks(sortExpression, maximumRows, startRowIndex))
 			{
 				TaskModel taskModel = new TaskModel().MapTaskModel(task);
@@ -416,9 +413,9 @@ namespace Fenrotor.Dnn.SyvaTix
 					ScheduleItem schedule = SchedulingController.GetSchedule(task.ScheduleID.Value);
 					taskModel.MapTaskModel(schedule);
 				}
-				list.Add(taskModel);
+				taskModels.Add(taskModel);
 			}
-			return list;
+			return taskModels;
 		}
 
 		protected void SaveLinkButton_Click(object sender, EventArgs e)
@@ -432,29 +429,29 @@ namespace Fenrotor.Dnn.SyvaTix
 					scheduleItem.ScheduleID = SchedulingController.AddSchedule(scheduleItem.TypeFullName,scheduleItem.TimeLapse,scheduleItem.TimeLapseMeasurement,scheduleItem.RetryTimeLapse,scheduleItem.RetryTimeLapseMeasurement,scheduleItem.RetainHistoryNum,scheduleItem.AttachToEvent,scheduleItem.CatchUpEnabled,scheduleItem.Enabled,scheduleItem.ObjectDependencies,scheduleItem.Servers,scheduleItem.FriendlyName,scheduleItem.ScheduleStartDate);
 					Task task = new Task();
 					this.FillTask(task);
-					task.ScheduleID = new int?(scheduleItem.ScheduleID);
+					task.ScheduleID = scheduleItem.ScheduleID;
 					task.CreateDate = DateTime.UtcNow;
 					this.taskController.Insert(task);
 					this.TaskIDLabel.Text = task.TaskID.ToString();
 				}
 				else
 				{
-					Task task2 = this.taskController.GetTask(int.Parse(this.TaskIDLabel.Text));
-					this.FillTask(task2);
-					if (!task2.ScheduleID.HasValue)
+					Task task = this.taskController.GetTask(int.Parse(this.TaskIDLabel.Text));
+					this.FillTask(task);
+					if (!task.ScheduleID.HasValue)
 					{
-						ScheduleItem scheduleItem2 = new ScheduleItem();
-						this.FillSchedule(scheduleItem2);
-						scheduleItem2.ScheduleID = SchedulingController.AddSchedule(scheduleItem2.TypeFullName, scheduleItem2.TimeLapse, scheduleItem2.TimeLapseMeasurement, scheduleItem2.RetryTimeLapse, scheduleItem2.RetryTimeLapseMeasurement, scheduleItem2.RetainHistoryNum, scheduleItem2.AttachToEvent, scheduleItem2.CatchUpEnabled, scheduleItem2.Enabled, scheduleItem2.ObjectDependencies, scheduleItem2.Servers, scheduleItem2.FriendlyName, scheduleItem2.ScheduleStartDate);
-						task2.ScheduleID = new int?(scheduleItem2.ScheduleID);
+						ScheduleItem scheduleItem = new ScheduleItem();
+						this.FillSchedule(scheduleItem);
+						scheduleItem.ScheduleID = SchedulingController.AddSchedule(scheduleItem.TypeFullName, scheduleItem.TimeLapse, scheduleItem.TimeLapseMeasurement, scheduleItem.RetryTimeLapse, scheduleItem.RetryTimeLapseMeasurement, scheduleItem.RetainHistoryNum, scheduleItem.AttachToEvent, scheduleItem.CatchUpEnabled, scheduleItem.Enabled, scheduleItem.ObjectDependencies, scheduleItem.Servers, scheduleItem.FriendlyName, scheduleItem.ScheduleStartDate);
+						task.ScheduleID = scheduleItem.ScheduleID;
 					}
 					else
 					{
-						ScheduleItem schedule = SchedulingController.GetSchedule(task2.ScheduleID.Value);
+						ScheduleItem schedule = SchedulingController.GetSchedule(task.ScheduleID.Value);
 						this.FillSchedule(schedule);
 						SchedulingController.UpdateSchedule(schedule);
 					}
-					this.taskController.Update(task2);
+					this.taskController.Update(task);
 				}
 				base.Response.Redirect(Globals.NavigateURL(), false);
 			}
@@ -483,14 +480,14 @@ namespace Fenrotor.Dnn.SyvaTix
 
 		private void UpdateCommandPanels()
 		{
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 5)
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Assembly)
 			{
 				this.AssemblyPanel.Visible = true;
 				this.CommandPanel.Visible = false;
 				this.CodePanel.Visible = false;
 				return;
 			}
-			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == 3)
+			if (int.Parse(this.CommandTypeDropDownList.SelectedValue) == (int)CommandType.Program)
 			{
 				this.AssemblyPanel.Visible = false;
 				this.CommandPanel.Visible = true;
