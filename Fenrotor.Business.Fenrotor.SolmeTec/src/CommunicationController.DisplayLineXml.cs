@@ -14,7 +14,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
 	public partial class CommunicationController
 	{
-		private sealed partial class dh
+		private sealed partial class DisplayLineScope
 		{
 			#region Private Methods
 
@@ -32,81 +32,81 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 				return new System.Xml.Linq.XElement("SalesOrderDetail",
 					new System.Xml.Linq.XElement("Amount", sod.Amount),
 					new System.Xml.Linq.XElement("AmountWithTax", sod.AmountWithTax),
-					new System.Xml.Linq.XElement("BookingStartDate", sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", axi.portalID, TimeZoneInfo.Local.Id))).ToString() : null),
-					new System.Xml.Linq.XElement("BookingStopDate", sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", axi.portalID, TimeZoneInfo.Local.Id))).ToString() : null),
+					new System.Xml.Linq.XElement("BookingStartDate", sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", state.portalID, TimeZoneInfo.Local.Id))).ToString() : null),
+					new System.Xml.Linq.XElement("BookingStopDate", sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", state.portalID, TimeZoneInfo.Local.Id))).ToString() : null),
 					new System.Xml.Linq.XElement("CombinedAmount", sod.CombinedAmount),
 					new System.Xml.Linq.XElement("CombinedAmountWithTax", sod.CombinedAmountWithTax),
 					new System.Xml.Linq.XElement("CombinedPrice", sod.CombinedPrice),
 					new System.Xml.Linq.XElement("CombinedTotalAmount", sod.CombinedTotalAmount),
 					new System.Xml.Linq.XElement("CombinedTotalAmountWithTax", sod.CombinedTotalAmountWithTax),
-					new System.Xml.Linq.XElement("CombinedSubTotalIamountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedAmount)),
-					new System.Xml.Linq.XElement("CombinedSubTotalIamountWithTaxDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedAmount)),
-					new System.Xml.Linq.XElement("CombinedDiscountAmountDisplay", CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedDiscountAmount)),
-					new System.Xml.Linq.XElement("CombinedPriceDisplay", CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedPrice) + (axi.orderController.GetRecurringText(sod.RecurringInterval, sod.RecurringIntervalType))),
-					new System.Xml.Linq.XElement("CombinedTotalAmountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.CombinedTotalAmount)),
-					new System.Xml.Linq.XElement("DiscountAmountDisplay", CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.DiscountAmount)),
-					new System.Xml.Linq.XElement("PriceDisplay", CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.Price) + (axi.orderController.GetRecurringText(sod.RecurringInterval, sod.RecurringIntervalType))),
-					new System.Xml.Linq.XElement("TotalAmountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.TotalAmount, sod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(axi.salesOrder.CurrencyCultureCode, axi.salesOrder.ExchangeRate, axi.portalID, sod.TotalAmount)),
+					new System.Xml.Linq.XElement("CombinedSubTotalIamountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount)),
+					new System.Xml.Linq.XElement("CombinedSubTotalIamountWithTaxDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount)),
+					new System.Xml.Linq.XElement("CombinedDiscountAmountDisplay", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedDiscountAmount)),
+					new System.Xml.Linq.XElement("CombinedPriceDisplay", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedPrice) + (state.orderController.GetRecurringText(sod.RecurringInterval, sod.RecurringIntervalType))),
+					new System.Xml.Linq.XElement("CombinedTotalAmountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount)),
+					new System.Xml.Linq.XElement("DiscountAmountDisplay", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.DiscountAmount)),
+					new System.Xml.Linq.XElement("PriceDisplay", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Price) + (state.orderController.GetRecurringText(sod.RecurringInterval, sod.RecurringIntervalType))),
+					new System.Xml.Linq.XElement("TotalAmountDisplay", cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount, sod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount)),
 					new System.Xml.Linq.XElement("SKU", sod.SKU),
 					new System.Xml.Linq.XElement("ParentSalesOrderDetailID", sod.ParentSalesOrderDetailID),
-					new System.Xml.Linq.XElement("ProductName", ContentLocale.GetValue(sod.ProductName, axi.salesOrder.CultureCode)),
-					new System.Xml.Linq.XElement("ProductVariantName", ContentLocale.GetValue(sod.ProductVariantName, axi.salesOrder.CultureCode)),
+					new System.Xml.Linq.XElement("ProductName", ContentLocale.GetValue(sod.ProductName, state.salesOrder.CultureCode)),
+					new System.Xml.Linq.XElement("ProductVariantName", ContentLocale.GetValue(sod.ProductVariantName, state.salesOrder.CultureCode)),
 					new System.Xml.Linq.XElement("ProductVariant",
 						new System.Xml.Linq.XElement("BasePrice", sod.CachedProductVariant.BasePrice),
-						new System.Xml.Linq.XElement("Gallery", this.galleryController.GetCachedGalleriesByProductVariant(axi.portalID, sod.ProductVariantID).Select(gallery =>
+						new System.Xml.Linq.XElement("Gallery", this.galleryController.GetCachedGalleriesByProductVariant(state.portalID, sod.ProductVariantID).Select(gallery =>
 							new System.Xml.Linq.XElement("Gallery",
-								new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, axi.salesOrder.CultureCode)),
+								new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
 								new System.Xml.Linq.XElement("DisplayOrder", gallery.DisplayOrder),
 								new System.Xml.Linq.XElement("Family", gallery.Family),
 								new System.Xml.Linq.XElement("Format", gallery.Format),
 								new System.Xml.Linq.XElement("Height", gallery.Height),
-								new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, axi.salesOrder.CultureCode)),
-								new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, axi.salesOrder.CultureCode)),
+								new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+								new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
 								new System.Xml.Linq.XElement("Width", gallery.Width)))),
 						new System.Xml.Linq.XElement("InventoryUnitType", sod.CachedProductVariant.InventoryUnitType),
-						this.galleryController.GetCachedGalleriesByProductVariant(axi.portalID, sod.ProductVariantID).Count > 0 ?
-							(from g in this.galleryController.GetCachedGalleriesByProductVariant(axi.portalID, sod.ProductVariantID)
+						this.galleryController.GetCachedGalleriesByProductVariant(state.portalID, sod.ProductVariantID).Count > 0 ?
+							(from g in this.galleryController.GetCachedGalleriesByProductVariant(state.portalID, sod.ProductVariantID)
 							 where g.Format == 3
 							 select g).Take(1).Select(gallery =>
 							 new System.Xml.Linq.XElement("ExpandedGallery",
-													 new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, axi.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
 													 new System.Xml.Linq.XElement("DisplayOrder", gallery.DisplayOrder),
 													 new System.Xml.Linq.XElement("Family", gallery.Family),
 													 new System.Xml.Linq.XElement("Format", gallery.Format),
 													 new System.Xml.Linq.XElement("Height", gallery.Height),
-													 new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, axi.salesOrder.CultureCode)),
-													 new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, axi.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
 													 new System.Xml.Linq.XElement("Width", gallery.Width)))
 								:
-								(from g in this.galleryController.GetCachedGalleriesByProduct(axi.portalID, sod.CachedProductVariant.ProductID)
+								(from g in this.galleryController.GetCachedGalleriesByProduct(state.portalID, sod.CachedProductVariant.ProductID)
 								 where g.Format == 3
 								 select g).Take(1).Select(gallery =>
 							 new System.Xml.Linq.XElement("ExpandedGallery",
-													 new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, axi.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
 													 new System.Xml.Linq.XElement("DisplayOrder", gallery.DisplayOrder),
 													 new System.Xml.Linq.XElement("Family", gallery.Family),
 													 new System.Xml.Linq.XElement("Format", gallery.Format),
 													 new System.Xml.Linq.XElement("Height", gallery.Height),
-													 new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, axi.salesOrder.CultureCode)),
-													 new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, axi.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+													 new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
 													 new System.Xml.Linq.XElement("Width", gallery.Width))),
 						new System.Xml.Linq.XElement("MSRP", sod.CachedProductVariant.MSRP),
-						new System.Xml.Linq.XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.Name, axi.salesOrder.CultureCode)),
+						new System.Xml.Linq.XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.Name, state.salesOrder.CultureCode)),
 						new System.Xml.Linq.XElement("Product",
-							new System.Xml.Linq.XElement("Gallery", this.galleryController.GetCachedGalleriesByProduct(axi.portalID, sod.CachedProductVariant.ProductID).Select(gallery =>
+							new System.Xml.Linq.XElement("Gallery", this.galleryController.GetCachedGalleriesByProduct(state.portalID, sod.CachedProductVariant.ProductID).Select(gallery =>
 								new System.Xml.Linq.XElement("Gallery",
-									new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, axi.salesOrder.CultureCode)),
+									new System.Xml.Linq.XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
 									new System.Xml.Linq.XElement("DisplayOrder", gallery.DisplayOrder),
 									new System.Xml.Linq.XElement("Family", gallery.Family),
 									new System.Xml.Linq.XElement("Format", gallery.Format),
 									new System.Xml.Linq.XElement("Height", gallery.Height),
-									new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, axi.salesOrder.CultureCode)),
-									new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, axi.salesOrder.CultureCode)),
+									new System.Xml.Linq.XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+									new System.Xml.Linq.XElement("MediaFile", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
 									new System.Xml.Linq.XElement("Width", gallery.Width)))),
-							new System.Xml.Linq.XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, axi.salesOrder.CultureCode)),
-							new System.Xml.Linq.XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, axi.salesOrder.CultureCode))),
+							new System.Xml.Linq.XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, state.salesOrder.CultureCode)),
+							new System.Xml.Linq.XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, state.salesOrder.CultureCode))),
 						new System.Xml.Linq.XElement("SKU", sod.CachedProductVariant.SKU),
-						new System.Xml.Linq.XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.Summary, axi.salesOrder.CultureCode))),
+						new System.Xml.Linq.XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.Summary, state.salesOrder.CultureCode))),
 					new System.Xml.Linq.XElement("Price", sod.Price),
 					new System.Xml.Linq.XElement("Quantity", sod.Quantity),
 					new System.Xml.Linq.XElement("DiscountAmount", sod.DiscountAmount),

@@ -8,7 +8,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
     public partial class CommunicationController
     {
-        private sealed partial class df
+        private sealed partial class FormattedLineScope
         {
             /// <summary>
             /// Builds the XML for one order line and its children; prices are formatted in the
@@ -16,7 +16,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// culture code. Requires sod.CachedProductVariant and its CachedProduct to be
             /// non-null, since their members are read without checks.
             /// </summary>
-            internal XElement axa(SalesOrderDetail sod)
+            internal XElement CreateSalesOrderDetailXml(SalesOrderDetail sod)
             {
                 // Booking dates are stored as UTC, so they are tagged Utc and converted to the
                 // portal's "TimeZoneId" setting, falling back to the server's local zone id.
@@ -26,25 +26,25 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // with-tax amount, otherwise only the net amount. Discount and unit price fields
                 // always get the net value only. Price and CombinedPrice have the recurring
                 // interval text appended after the currency string. Child lines are built through
-                // axf, so the element nesting depends on that method.
-                return new XElement("SalesOrderDetail", new XElement("Amount", sod.Amount), new XElement("AmountWithTax", sod.AmountWithTax), new XElement("BookingStartDate", sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", this.awz.portalID, TimeZoneInfo.Local.Id))).ToString("yyyy-MM-ddTHH:mm:ss.fff") : null), new XElement("BookingStopDate", sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", this.awz.portalID, TimeZoneInfo.Local.Id))).ToString("yyyy-MM-ddTHH:mm:ss.fff") : null), new XElement("CombinedAmount", sod.CombinedAmount), new XElement("CombinedAmountWithTax", sod.CombinedAmountWithTax), new XElement("CombinedPrice", sod.CombinedPrice), new XElement("CombinedTotalAmount", sod.CombinedTotalAmount), new XElement("CombinedTotalAmountWithTax", sod.CombinedTotalAmountWithTax), new XElement("AmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.Amount, sod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.Amount)), new XElement("CombinedAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedAmount)), new XElement("CombinedDiscountAmountFormatted", CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedDiscountAmount)), new XElement("CombinedPriceFormatted", CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedPrice) + this.awz.awx.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)), new XElement("CombinedTotalAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.CombinedTotalAmount)), new XElement("DiscountAmountFormatted", CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.DiscountAmount)), new XElement("PriceFormatted", CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.Price) + this.awz.awx.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(sod.RecurringInterval, sod.RecurringIntervalType)), new XElement("TotalAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.TotalAmount, sod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.awz.salesOrder.CurrencyCultureCode, this.awz.salesOrder.ExchangeRate, this.awz.portalID, sod.TotalAmount)), new XElement("SKU", sod.SKU), new XElement("ParentSalesOrderDetailID", sod.ParentSalesOrderDetailID), new XElement("ProductName", ContentLocale.GetValue(sod.ProductName, this.awz.salesOrder.CultureCode)), new XElement("ProductVariantName", ContentLocale.GetValue(sod.ProductVariantName, this.awz.salesOrder.CultureCode)), new XElement("ProductVariant", new object[]
+                // CreateChildXml, so the element nesting depends on that method.
+                return new XElement("SalesOrderDetail", new XElement("Amount", sod.Amount), new XElement("AmountWithTax", sod.AmountWithTax), new XElement("BookingStartDate", sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStartDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", this.state.portalID, TimeZoneInfo.Local.Id))).ToString("yyyy-MM-ddTHH:mm:ss.fff") : null), new XElement("BookingStopDate", sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(sod.BookingStopDate.Value, DateTimeKind.Utc)), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting("TimeZoneId", this.state.portalID, TimeZoneInfo.Local.Id))).ToString("yyyy-MM-ddTHH:mm:ss.fff") : null), new XElement("CombinedAmount", sod.CombinedAmount), new XElement("CombinedAmountWithTax", sod.CombinedAmountWithTax), new XElement("CombinedPrice", sod.CombinedPrice), new XElement("CombinedTotalAmount", sod.CombinedTotalAmount), new XElement("CombinedTotalAmountWithTax", sod.CombinedTotalAmountWithTax), new XElement("AmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.Amount, sod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.Amount)), new XElement("CombinedAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedAmount)), new XElement("CombinedDiscountAmountFormatted", CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedDiscountAmount)), new XElement("CombinedPriceFormatted", CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedPrice) + this.state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)), new XElement("CombinedTotalAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.CombinedTotalAmount)), new XElement("DiscountAmountFormatted", CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.DiscountAmount)), new XElement("PriceFormatted", CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.Price) + this.state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)), new XElement("TotalAmountFormatted", (this.cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.TotalAmount, sod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, sod.TotalAmount)), new XElement("SKU", sod.SKU), new XElement("ParentSalesOrderDetailID", sod.ParentSalesOrderDetailID), new XElement("ProductName", ContentLocale.GetValue(sod.ProductName, this.state.salesOrder.CultureCode)), new XElement("ProductVariantName", ContentLocale.GetValue(sod.ProductVariantName, this.state.salesOrder.CultureCode)), new XElement("ProductVariant", new object[]
                 {
                     new XElement("BasePrice", sod.CachedProductVariant.BasePrice),
-                    new XElement("Galleries", from gallery in this.galleryController.GetCachedGalleriesByProductVariant(this.awz.portalID, sod.ProductVariantID)
+                    new XElement("Galleries", from gallery in this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, sod.ProductVariantID)
                         select gallery into gallery
                         select new XElement("Gallery", new object[]
                         {
-                            new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.awz.salesOrder.CultureCode)),
+                            new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
                             new XElement("DisplayOrder", gallery.DisplayOrder),
                             new XElement("Family", gallery.Family),
                             new XElement("Format", gallery.Format),
                             new XElement("Height", gallery.Height),
-                            new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.awz.salesOrder.CultureCode)),
-                            new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.awz.salesOrder.CultureCode)),
+                            new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                            new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode)),
                             new XElement("Width", gallery.Width)
                         })),
                     new XElement("InventoryUnitType", sod.CachedProductVariant.InventoryUnitType),
-                    (this.galleryController.GetCachedGalleriesByProductVariant(this.awz.portalID, sod.ProductVariantID).Count > 0) ? ((from g in this.galleryController.GetCachedGalleriesByProductVariant(this.awz.portalID, sod.ProductVariantID)
+                    (this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, sod.ProductVariantID).Count > 0) ? ((from g in this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, sod.ProductVariantID)
                      where g.Format == 3
                      select g).Take(1).Select(delegate (Gallery gallery)
                         {
@@ -56,17 +56,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                             XElement result;
                             result = new XElement("Model3D", new object[]
                                     {
-                                        new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.awz.salesOrder.CultureCode)),
+                                        new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
                                         new XElement("DisplayOrder", gallery.DisplayOrder),
                                         new XElement("Family", gallery.Family),
                                         new XElement("Format", gallery.Format),
                                         new XElement("Height", gallery.Height),
-                                        new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.awz.salesOrder.CultureCode)),
-                                        new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.awz.salesOrder.CultureCode)),
+                                        new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                                        new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode)),
                                         new XElement("Width", gallery.Width)
                                     });
                             return result;
-                        })) : ((from g in this.galleryController.GetCachedGalleriesByProduct(this.awz.portalID, sod.CachedProductVariant.ProductID)
+                        })) : ((from g in this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, sod.CachedProductVariant.ProductID)
                                 where g.Format == 3
                                 select g).Take(1).Select(delegate (Gallery gallery)
                                 {
@@ -77,41 +77,41 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                     XElement result;
                                     result = new XElement("Model3D", new object[]
                                     {
-                                        new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.awz.salesOrder.CultureCode)),
+                                        new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
                                         new XElement("DisplayOrder", gallery.DisplayOrder),
                                         new XElement("Family", gallery.Family),
                                         new XElement("Format", gallery.Format),
                                         new XElement("Height", gallery.Height),
-                                        new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.awz.salesOrder.CultureCode)),
-                                        new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.awz.salesOrder.CultureCode)),
+                                        new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                                        new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode)),
                                         new XElement("Width", gallery.Width)
                                     });
                                     return result;
                                 })),
                     new XElement("MSRP", sod.CachedProductVariant.MSRP),
-                    new XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.Name, this.awz.salesOrder.CultureCode)),
+                    new XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.Name, this.state.salesOrder.CultureCode)),
                     new XElement("Product", new object[]
                     {
-                        new XElement("Galleries", from gallery in this.galleryController.GetCachedGalleriesByProduct(this.awz.portalID, sod.CachedProductVariant.ProductID)
+                        new XElement("Galleries", from gallery in this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, sod.CachedProductVariant.ProductID)
                             select gallery into gallery
                             select new XElement("Gallery", new object[]
                             {
-                                new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.awz.salesOrder.CultureCode)),
+                                new XElement("AlternateText", ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
                                 new XElement("DisplayOrder", gallery.DisplayOrder),
                                 new XElement("Family", gallery.Family),
                                 new XElement("Format", gallery.Format),
                                 new XElement("Height", gallery.Height),
-                                new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.awz.salesOrder.CultureCode)),
-                                new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.awz.salesOrder.CultureCode)),
+                                new XElement("MediaType", ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                                new XElement("Path", this.galleryPath + ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode)),
                                 new XElement("Width", gallery.Width)
                             })),
-                        new XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, this.awz.salesOrder.CultureCode)),
-                        new XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, this.awz.salesOrder.CultureCode))
+                        new XElement("Name", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Name, this.state.salesOrder.CultureCode)),
+                        new XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.CachedProduct.Summary, this.state.salesOrder.CultureCode))
                     }),
                     new XElement("SKU", sod.CachedProductVariant.SKU),
-                    new XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.Summary, this.awz.salesOrder.CultureCode))
+                    new XElement("Summary", ContentLocale.GetValue(sod.CachedProductVariant.Summary, this.state.salesOrder.CultureCode))
                 }), new XElement("Price", sod.Price), new XElement("Quantity", sod.Quantity), new XElement("DiscountAmount", sod.DiscountAmount), new XElement("ProductVariantExtension", sod.ProductVariantExtension), new XElement("DynamicFormResult", sod.DynamicFormResult), new XElement("SalesOrderDetailID", sod.SalesOrderDetailID), new XElement("ChildSalesOrderDetails", from s in sod.ChildSalesOrderDetails
-                            select this.axf(s)), new XElement("ShippingStatus", sod.ShippingStatus), new XElement("Status", sod.Status), new XElement("TotalAmount", sod.TotalAmount), new XElement("TotalAmountWithTax", sod.TotalAmountWithTax));
+                            select this.CreateChildXml(s)), new XElement("ShippingStatus", sod.ShippingStatus), new XElement("Status", sod.Status), new XElement("TotalAmount", sod.TotalAmount), new XElement("TotalAmountWithTax", sod.TotalAmountWithTax));
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
     public partial class CommunicationController
     {
-        private sealed partial class ee
+        private sealed partial class ImageLineScope
         {
             /// <summary>
             /// Builds one image element for the message XML. AlternateText, MediaType and MediaFile
@@ -33,17 +33,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// The four image builders differ only in element names, so a field change has to be
             /// made in all of them.
             /// </summary>
-            internal XElement bao(Gallery gallery)
+            internal XElement CreateFirstGalleryElement(Gallery gallery)
             {
                 return new XElement(HiddenStrings.StringTable.GetString(527504), new object[]
                 {
-                    new XElement(HiddenStrings.StringTable.GetString(527522), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527522), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(527552), gallery.DisplayOrder),
                     new XElement(HiddenStrings.StringTable.GetString(527580), gallery.Family),
                     new XElement(HiddenStrings.StringTable.GetString(527596), gallery.Format),
                     new XElement(HiddenStrings.StringTable.GetString(527612), gallery.Height),
-                    new XElement(HiddenStrings.StringTable.GetString(527628), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(HiddenStrings.StringTable.GetString(527650), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527628), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527650), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(527670), gallery.Width)
                 });
             }
@@ -51,17 +51,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// <summary>
             /// Same field set and localization as the builder above, under different element names.
             /// </summary>
-            internal XElement bap(Gallery gallery)
+            internal XElement CreateSecondGalleryElement(Gallery gallery)
             {
                 return new XElement(HiddenStrings.StringTable.GetString(527684), new object[]
                 {
-                    new XElement(HiddenStrings.StringTable.GetString(527728), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527728), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(527758), gallery.DisplayOrder),
                     new XElement(HiddenStrings.StringTable.GetString(527786), gallery.Family),
                     new XElement(HiddenStrings.StringTable.GetString(527802), gallery.Format),
                     new XElement(HiddenStrings.StringTable.GetString(527818), gallery.Height),
-                    new XElement(HiddenStrings.StringTable.GetString(527834), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(HiddenStrings.StringTable.GetString(527856), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527834), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527856), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(527876), gallery.Width)
                 });
             }
@@ -70,17 +70,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// Same field set and localization as the builders above, under different element
             /// names.
             /// </summary>
-            internal XElement baq(Gallery gallery)
+            internal XElement CreateThirdGalleryElement(Gallery gallery)
             {
                 return new XElement(HiddenStrings.StringTable.GetString(527890), new object[]
                 {
-                    new XElement(HiddenStrings.StringTable.GetString(527934), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(527934), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(527964), gallery.DisplayOrder),
                     new XElement(HiddenStrings.StringTable.GetString(527992), gallery.Family),
                     new XElement(HiddenStrings.StringTable.GetString(528008), gallery.Format),
                     new XElement(HiddenStrings.StringTable.GetString(528024), gallery.Height),
-                    new XElement(HiddenStrings.StringTable.GetString(528040), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(HiddenStrings.StringTable.GetString(528062), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528040), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528062), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(528082), gallery.Width)
                 });
             }
@@ -89,17 +89,17 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// Same field set and localization as the builders above, under different element
             /// names.
             /// </summary>
-            internal XElement bar(Gallery gallery)
+            internal XElement CreateFourthGalleryElement(Gallery gallery)
             {
                 return new XElement(HiddenStrings.StringTable.GetString(528096), new object[]
                 {
-                    new XElement(HiddenStrings.StringTable.GetString(528114), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528114), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(528144), gallery.DisplayOrder),
                     new XElement(HiddenStrings.StringTable.GetString(528172), gallery.Family),
                     new XElement(HiddenStrings.StringTable.GetString(528188), gallery.Format),
                     new XElement(HiddenStrings.StringTable.GetString(528204), gallery.Height),
-                    new XElement(HiddenStrings.StringTable.GetString(528220), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, bam.salesOrder.CultureCode)),
-                    new XElement(HiddenStrings.StringTable.GetString(528242), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528220), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, state.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528242), galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(528262), gallery.Width)
                 });
             }
@@ -109,7 +109,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// strings are emitted, so templates can choose either; the formatted ones use the
             /// order's currency culture and exchange rate, not the portal default.
             /// </summary>
-            internal XElement bas(SalesOrderDetail csod)
+            internal XElement CreateSalesOrderDetailElement(SalesOrderDetail csod)
             {
                 // When GeneralPriceDisplayMode is 2 the formatted amount and total are built from
                 // both the net and the with-tax values; any other mode formats the net value
@@ -119,27 +119,27 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     new XElement(HiddenStrings.StringTable.GetString(528312), csod.Amount),
                     new XElement(HiddenStrings.StringTable.GetString(528328), csod.AmountWithTax),
-                    new XElement(HiddenStrings.StringTable.GetString(528358), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Amount)),
-                    new XElement(HiddenStrings.StringTable.GetString(528392), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.DiscountAmount)),
-                    new XElement(HiddenStrings.StringTable.GetString(528442), CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.Price) + bam.bak.DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(csod.RecurringInterval, csod.RecurringIntervalType)),
-                    new XElement(HiddenStrings.StringTable.GetString(528474), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(bam.salesOrder.CurrencyCultureCode, bam.salesOrder.ExchangeRate, bam.portalID, csod.TotalAmount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528358), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528392), CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.DiscountAmount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528442), CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Price) + state.controller.GetRecurringDescription(csod.RecurringInterval, csod.RecurringIntervalType)),
+                    new XElement(HiddenStrings.StringTable.GetString(528474), (cfg.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount)),
                     new XElement(HiddenStrings.StringTable.GetString(528518), csod.SKU),
                     new XElement(HiddenStrings.StringTable.GetString(528528), csod.ParentSalesOrderDetailID),
-                    new XElement(HiddenStrings.StringTable.GetString(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, bam.salesOrder.CultureCode)),
-                    new XElement(HiddenStrings.StringTable.GetString(528606), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductVariantName, bam.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, state.salesOrder.CultureCode)),
+                    new XElement(HiddenStrings.StringTable.GetString(528606), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductVariantName, state.salesOrder.CultureCode)),
                     new XElement(HiddenStrings.StringTable.GetString(528646), new object[]
                     {
                         new XElement(HiddenStrings.StringTable.GetString(528678), csod.CachedProductVariant.BasePrice),
                         new XElement(HiddenStrings.StringTable.GetString(528700), csod.CachedProductVariant.InventoryUnitType),
                         new XElement(HiddenStrings.StringTable.GetString(528738), csod.CachedProductVariant.MSRP),
-                        new XElement(HiddenStrings.StringTable.GetString(528750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Name, bam.salesOrder.CultureCode)),
+                        new XElement(HiddenStrings.StringTable.GetString(528750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Name, state.salesOrder.CultureCode)),
                         new XElement(HiddenStrings.StringTable.GetString(528762), new object[]
                         {
-                            new XElement(HiddenStrings.StringTable.GetString(528780), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, bam.salesOrder.CultureCode)),
-                            new XElement(HiddenStrings.StringTable.GetString(528792), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, bam.salesOrder.CultureCode))
+                            new XElement(HiddenStrings.StringTable.GetString(528780), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Name, state.salesOrder.CultureCode)),
+                            new XElement(HiddenStrings.StringTable.GetString(528792), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.CachedProduct.Summary, state.salesOrder.CultureCode))
                         }),
                         new XElement(HiddenStrings.StringTable.GetString(528810), csod.CachedProductVariant.SKU),
-                        new XElement(HiddenStrings.StringTable.GetString(528820), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Summary, bam.salesOrder.CultureCode))
+                        new XElement(HiddenStrings.StringTable.GetString(528820), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.CachedProductVariant.Summary, state.salesOrder.CultureCode))
                     }),
                     new XElement(HiddenStrings.StringTable.GetString(528838), csod.Price),
                     new XElement(HiddenStrings.StringTable.GetString(528852), csod.Quantity),
@@ -154,23 +154,23 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         }
 
         /// <summary>
-        /// Holds the per-message state shared by the payment builder and, through bav, by the order
+        /// Holds the per-message state shared by the payment builder and, through paymentScope, by the order
         /// line and image builders: the portal whose currency and time zone settings apply and the
         /// order being described.
         /// </summary>
-        private sealed class ef
+        private sealed class SalesPaymentScope
         {
             public int portalID;
 
             public SalesOrder salesOrder;
 
-            public CommunicationController bat;
+            public CommunicationController controller;
 
             /// <summary>
             /// Initialization call runs before any field is set; fields are filled by the caller
             /// after construction.
             /// </summary>
-            public ef()
+            public SalesPaymentScope()
             {
                 eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
             }
@@ -180,7 +180,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// order's currency culture and exchange rate, so salesOrder and portalID must be set
             /// before any call.
             /// </summary>
-            internal XElement bau(SalesPayment sp)
+            internal XElement CreateSalesPaymentElement(SalesPayment sp)
             {
                 // PaymentDate is treated as UTC whatever its stored Kind, then shifted into the
                 // portal's time zone setting, falling back to the server's local zone
@@ -203,7 +203,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             }
         }
 
-        private sealed partial class eg
+        private sealed partial class SalesOrderGalleryScope
         {
             /// <summary>
             /// Display settings read by the line builder; GeneralPriceDisplayMode selects net or
@@ -219,13 +219,13 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// </summary>
             public string galleryPath;
 
-            public ef bav;
+            public SalesPaymentScope paymentScope;
 
             /// <summary>
             /// Initialization call runs before any field is set; fields are filled by the caller
             /// after construction.
             /// </summary>
-            public eg()
+            public SalesOrderGalleryScope()
             {
                 eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.PDCHGAPEKIEMBJHIMEILNJOAINHCBLOFGCII();
             }

@@ -5,18 +5,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     public partial class CommunicationController
     {
         /// <summary>
-        /// The state dz.azu keeps for one order line: the builder and the line. baa turns a child
+        /// The state HolderLineScope.CreateSalesOrderDetailXml keeps for one order line: the builder and the line. CreateChildXml turns a child
         /// line into its element through the same builder, so child lines nest to any depth.
         /// </summary>
-        private sealed class ea
+        private sealed class LineHolder
         {
-            public dz azz;
+            public HolderLineScope scope;
 
             public SalesOrderDetail sod;
 
-            internal XElement baa(SalesOrderDetail child)
+            internal XElement CreateChildXml(SalesOrderDetail child)
             {
-                return this.azz.azu(child);
+                return this.scope.CreateSalesOrderDetailXml(child);
             }
         }
     }

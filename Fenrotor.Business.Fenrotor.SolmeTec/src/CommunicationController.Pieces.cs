@@ -2,62 +2,63 @@ using System.Xml.Linq;
 
 namespace Fenrotor.Business.Fenrotor.SolmeTec
 {
-    // What the pieces of CommunicationController read and no piece declares. Each order-line
-    // builder (dz, ec, ee, df, dh, dj, dn, dr, dt, dl, ei and the clear-named item scope) is the
-    // same closure in another version: it holds the display settings (cfg), the gallery lookups
-    // (galleryController, galleryPath) and the state it shares with its creator - the portal, the
-    // order and this controller, under the name each version gives them - and nests child lines
-    // through its own builder.
+    // What the pieces of CommunicationController read and no piece declares. Each order-line builder
+    // (HolderLineScope, ItemLineScope, ImageLineScope, FormattedLineScope, DisplayLineScope,
+    // QualifiedLineScope, CamelCaseLineScope, QuerySyntaxLineScope, WrappedLineScope,
+    // SelfNestingLineScope, GalleryLineScope and the clear-named item scope) is the same closure in
+    // another version: it holds the display settings (cfg), the gallery lookups (galleryController,
+    // galleryPath) and the state it shares with its creator - the portal, the order and this
+    // controller, in its state field - and nests child lines through its own builder.
     public partial class CommunicationController
     {
         /// <summary>
         /// The resource file that localizes payment method names in the payment elements.
         /// </summary>
-        internal string bds = Global.FilePaths.LocalPaymentMethodTypeResourceFile;
+        internal string paymentMethodResourceFile = Global.FilePaths.LocalPaymentMethodTypeResourceFile;
 
         /// <summary>
         /// The text shown after a recurring price (e.g. " / 2 Month"); each version of the line
         /// builder calls it by its own name.
         /// </summary>
-        internal string DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(int? interval, int? intervalType) { return new BookingController().GetDurationDescription(interval, intervalType); }
-        internal string GetRecurringText(int? interval, int? intervalType) { return DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(interval, intervalType); }
-        internal string GetRecurringSuffix(int? interval, int? intervalType) { return DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(interval, intervalType); }
-        internal string GetBillingStatement(int? interval, int? intervalType) { return DCDLMHKLJKLNKHFNMGJNNHIDABDDAMFNIOJH(interval, intervalType); }
+        internal string GetRecurringDescription(int? interval, int? intervalType) { return new BookingController().GetDurationDescription(interval, intervalType); }
+        internal string GetRecurringText(int? interval, int? intervalType) { return GetRecurringDescription(interval, intervalType); }
+        internal string GetRecurringSuffix(int? interval, int? intervalType) { return GetRecurringDescription(interval, intervalType); }
+        internal string GetBillingStatement(int? interval, int? intervalType) { return GetRecurringDescription(interval, intervalType); }
 
-        private sealed partial class df { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dfState awz; internal XElement axf(SalesOrderDetail sod) { return axa(sod); } }
-        private sealed class dfState { public int portalID; public SalesOrder salesOrder; public CommunicationController awx; }
+        private sealed partial class FormattedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public FormattedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed class FormattedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dh { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dhState axi; }
-        private sealed class dhState { public int portalID; public SalesOrder salesOrder; public CommunicationController orderController; }
+        private sealed partial class DisplayLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public DisplayLineState state; }
+        private sealed class DisplayLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController orderController; }
 
-        private sealed partial class dj { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public djState axr; internal XElement axx(SalesOrderDetail sod) { return axs(sod); } }
-        private sealed class djState { public int portalID; public SalesOrder salesOrder; public CommunicationController axp; }
+        private sealed partial class QualifiedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public QualifiedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed class QualifiedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dl { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dlState aya; }
-        private sealed class dlState { public int portalID; public SalesOrder salesOrder; public CommunicationController axy; }
+        private sealed partial class SelfNestingLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public SelfNestingLineState state; }
+        private sealed class SelfNestingLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dn { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dnState ayj; }
-        private sealed class dnState { public int portalID; public SalesOrder salesOrder; public CommunicationController ayh; }
+        private sealed partial class CamelCaseLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public CamelCaseLineState state; }
+        private sealed class CamelCaseLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dr { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public drState ayt; internal XElement ayz(SalesOrderDetail sod) { return ayu(sod); } }
-        private sealed class drState { public int portalID; public SalesOrder salesOrder; public CommunicationController ayr; }
+        private sealed partial class QuerySyntaxLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public QuerySyntaxLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed class QuerySyntaxLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dt { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dtState azc; internal XElement azi(SalesOrderDetail sod) { return azd(sod); } }
-        private sealed class dtState { public int portalID; public SalesOrder salesOrder; public CommunicationController aza; }
+        private sealed partial class WrappedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public WrappedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed class WrappedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class dz { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public dzState azt; }
-        private sealed class dzState { public int portalID; public SalesOrder salesOrder; public CommunicationController azr; }
+        private sealed partial class HolderLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public HolderLineState state; }
+        private sealed class HolderLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class ec { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public ecState bad; internal XElement baj(SalesOrderDetail sod) { return bae(sod); } }
-        private sealed class ecState { public int portalID; public SalesOrder salesOrder; public CommunicationController bab; }
+        private sealed partial class ItemLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public ItemLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed class ItemLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class ee { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public eeState bam; }
-        private sealed class eeState { public int portalID; public SalesOrder salesOrder; public CommunicationController bak; }
+        private sealed partial class ImageLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public ImageLineState state; }
+        private sealed class ImageLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class ei { public Configuration cfg; public string galleryPath; public eiState bbe; }
-        private sealed class eiState { public int portalID; public SalesOrder salesOrder; public CommunicationController bbc; }
+        private sealed partial class GalleryLineScope { public Configuration cfg; public string galleryPath; public GalleryLineState state; }
+        private sealed class GalleryLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class OrderPurchasedItemScope { public Configuration cfg; public string galleryPath; public ef bav; }
+        private sealed partial class OrderPurchasedItemScope { public Configuration cfg; public string galleryPath; public SalesPaymentScope paymentScope; }
 
         /// <summary>
         /// The portal settings the order-line builder reads by name.
