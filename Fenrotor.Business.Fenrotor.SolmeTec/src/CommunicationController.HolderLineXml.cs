@@ -33,101 +33,101 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // content, which LINQ to XML writes as an empty element, so the element is always
                 // present. The zone setting is read again for the stop date, so both dates always
                 // use the same zone only if the setting does not change between the two reads.
-                return new XElement((XName)HiddenStrings.StringTable.GetString(518636), new object[33]
+                return new XElement(HiddenStrings.StringTable.GetString(518636), new object[33]
                 {
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518672), (object) c.sod.Amount),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518688), (object) c.sod.AmountWithTax),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518718), (object) (c.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518754), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518774)) : (string) null)),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518780), (object) (c.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518814), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518834)) : (string) null)),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518840), (object) c.sod.CombinedAmount),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518872), (object) c.sod.CombinedAmountWithTax),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518918), (object) c.sod.CombinedPrice),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518948), (object) c.sod.CombinedTotalAmount),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(518990), (object) c.sod.CombinedTotalAmountWithTax),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519046), (object) (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount), new Decimal?(c.sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount)))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519080), (object) (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount), new Decimal?(c.sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount)))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519130), (object) CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedDiscountAmount))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519196), (object) (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedPrice)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519244), (object) (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount), new Decimal?(c.sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount)))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519304), (object) CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.DiscountAmount))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519354), (object) (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Price)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519386), (object) (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount), new Decimal?(c.sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount)))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519430), (object) c.sod.SKU),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519440), (object) c.sod.ParentSalesOrderDetailID),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519492), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductName, this.state.salesOrder.CultureCode)),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519518), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductVariantName, this.state.salesOrder.CultureCode)),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519558), new object[9]
+            new XElement(HiddenStrings.StringTable.GetString(518672), c.sod.Amount),
+            new XElement(HiddenStrings.StringTable.GetString(518688), c.sod.AmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(518718), (c.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518754), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518774)) : (string) null)),
+            new XElement(HiddenStrings.StringTable.GetString(518780), (c.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518814), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518834)) : (string) null)),
+            new XElement(HiddenStrings.StringTable.GetString(518840), c.sod.CombinedAmount),
+            new XElement(HiddenStrings.StringTable.GetString(518872), c.sod.CombinedAmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(518918), c.sod.CombinedPrice),
+            new XElement(HiddenStrings.StringTable.GetString(518948), c.sod.CombinedTotalAmount),
+            new XElement(HiddenStrings.StringTable.GetString(518990), c.sod.CombinedTotalAmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(519046), (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount), new Decimal?(c.sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519080), (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount), new Decimal?(c.sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519130), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedDiscountAmount))),
+            new XElement(HiddenStrings.StringTable.GetString(519196), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedPrice)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
+            new XElement(HiddenStrings.StringTable.GetString(519244), (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount), new Decimal?(c.sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519304), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.DiscountAmount))),
+            new XElement(HiddenStrings.StringTable.GetString(519354), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Price)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
+            new XElement(HiddenStrings.StringTable.GetString(519386), (this.cfg.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount), new Decimal?(c.sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519430), c.sod.SKU),
+            new XElement(HiddenStrings.StringTable.GetString(519440), c.sod.ParentSalesOrderDetailID),
+            new XElement(HiddenStrings.StringTable.GetString(519492), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductName, this.state.salesOrder.CultureCode)),
+            new XElement(HiddenStrings.StringTable.GetString(519518), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductVariantName, this.state.salesOrder.CultureCode)),
+            new XElement(HiddenStrings.StringTable.GetString(519558), new object[9]
             {
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519590), (object) c.sod.CachedProductVariant.BasePrice),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519612), (object) this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Select<Gallery, XElement>((Func<Gallery, XElement>) (gallery => new XElement((XName) HiddenStrings.StringTable.GetString(520140), new object[8]
+              new XElement(HiddenStrings.StringTable.GetString(519590), c.sod.CachedProductVariant.BasePrice),
+              new XElement(HiddenStrings.StringTable.GetString(519612), this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Select<Gallery, XElement>((Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520140), new object[8]
               {
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520158), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520188), (object) gallery.DisplayOrder),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520216), (object) gallery.Family),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520232), (object) gallery.Format),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520248), (object) gallery.Height),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520264), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520286), (object) (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(520306), (object) gallery.Width)
+                new XElement(HiddenStrings.StringTable.GetString(520158), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
+                new XElement(HiddenStrings.StringTable.GetString(520188), gallery.DisplayOrder),
+                new XElement(HiddenStrings.StringTable.GetString(520216), gallery.Family),
+                new XElement(HiddenStrings.StringTable.GetString(520232), gallery.Format),
+                new XElement(HiddenStrings.StringTable.GetString(520248), gallery.Height),
+                new XElement(HiddenStrings.StringTable.GetString(520264), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                new XElement(HiddenStrings.StringTable.GetString(520286), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
+                new XElement(HiddenStrings.StringTable.GetString(520306), gallery.Width)
               })))),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519634), (object) c.sod.CachedProductVariant.InventoryUnitType),
-      this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Count > 0 ? (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement((XName) HiddenStrings.StringTable.GetString(520320), new object[8]
+              new XElement(HiddenStrings.StringTable.GetString(519634), c.sod.CachedProductVariant.InventoryUnitType),
+      this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Count > 0 ? (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520320), new object[8]
       {
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520364), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520394), (object) gallery.DisplayOrder),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520422), (object) gallery.Family),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520438), (object) gallery.Format),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520454), (object) gallery.Height),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520470), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520492), (object) (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520512), (object) gallery.Width)
-      }))) : (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement((XName) HiddenStrings.StringTable.GetString(520526), new object[8]
+        new XElement(HiddenStrings.StringTable.GetString(520364), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
+        new XElement(HiddenStrings.StringTable.GetString(520394), gallery.DisplayOrder),
+        new XElement(HiddenStrings.StringTable.GetString(520422), gallery.Family),
+        new XElement(HiddenStrings.StringTable.GetString(520438), gallery.Format),
+        new XElement(HiddenStrings.StringTable.GetString(520454), gallery.Height),
+        new XElement(HiddenStrings.StringTable.GetString(520470), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+        new XElement(HiddenStrings.StringTable.GetString(520492), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
+        new XElement(HiddenStrings.StringTable.GetString(520512), gallery.Width)
+      }))) : (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520526), new object[8]
       {
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520570), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520600), (object) gallery.DisplayOrder),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520628), (object) gallery.Family),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520644), (object) gallery.Format),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520660), (object) gallery.Height),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520676), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520698), (object) (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
-        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520718), (object) gallery.Width)
+        new XElement(HiddenStrings.StringTable.GetString(520570), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
+        new XElement(HiddenStrings.StringTable.GetString(520600), gallery.DisplayOrder),
+        new XElement(HiddenStrings.StringTable.GetString(520628), gallery.Family),
+        new XElement(HiddenStrings.StringTable.GetString(520644), gallery.Format),
+        new XElement(HiddenStrings.StringTable.GetString(520660), gallery.Height),
+        new XElement(HiddenStrings.StringTable.GetString(520676), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+        new XElement(HiddenStrings.StringTable.GetString(520698), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
+        new XElement(HiddenStrings.StringTable.GetString(520718), gallery.Width)
       }))),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519672), (object) c.sod.CachedProductVariant.MSRP),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519684), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Name, this.state.salesOrder.CultureCode)),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519696), new object[3]
+              new XElement(HiddenStrings.StringTable.GetString(519672), c.sod.CachedProductVariant.MSRP),
+              new XElement(HiddenStrings.StringTable.GetString(519684), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Name, this.state.salesOrder.CultureCode)),
+              new XElement(HiddenStrings.StringTable.GetString(519696), new object[3]
               {
-                (object) new XElement((XName) HiddenStrings.StringTable.GetString(519714), (object) this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID).Select(new Func<Gallery, XElement>((Gallery gallery) => {
+                new XElement(HiddenStrings.StringTable.GetString(519714), this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID).Select(new Func<Gallery, XElement>((Gallery gallery) => {
                     // Every product gallery is listed here in the controller's order, with no
                     // format filter, unlike the single image element above.
-                    return new XElement((XName)HiddenStrings.StringTable.GetString(520732), new object[8]
+                    return new XElement(HiddenStrings.StringTable.GetString(520732), new object[8]
                     {
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520750), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520780), (object) gallery.DisplayOrder),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520808), (object) gallery.Family),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520824), (object) gallery.Format),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520840), (object) gallery.Height),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520856), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520878), (object) (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
-                        (object) new XElement((XName) HiddenStrings.StringTable.GetString(520898), (object) gallery.Width)
+                        new XElement(HiddenStrings.StringTable.GetString(520750), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
+                        new XElement(HiddenStrings.StringTable.GetString(520780), gallery.DisplayOrder),
+                        new XElement(HiddenStrings.StringTable.GetString(520808), gallery.Family),
+                        new XElement(HiddenStrings.StringTable.GetString(520824), gallery.Format),
+                        new XElement(HiddenStrings.StringTable.GetString(520840), gallery.Height),
+                        new XElement(HiddenStrings.StringTable.GetString(520856), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
+                        new XElement(HiddenStrings.StringTable.GetString(520878), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
+                        new XElement(HiddenStrings.StringTable.GetString(520898), gallery.Width)
                     });
                 }))),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519736), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Name, this.state.salesOrder.CultureCode)),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519748), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Summary, this.state.salesOrder.CultureCode))
+              new XElement(HiddenStrings.StringTable.GetString(519736), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Name, this.state.salesOrder.CultureCode)),
+              new XElement(HiddenStrings.StringTable.GetString(519748), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Summary, this.state.salesOrder.CultureCode))
               }),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519766), (object) c.sod.CachedProductVariant.SKU),
-              (object) new XElement((XName) HiddenStrings.StringTable.GetString(519776), (object) global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Summary, this.state.salesOrder.CultureCode))
+              new XElement(HiddenStrings.StringTable.GetString(519766), c.sod.CachedProductVariant.SKU),
+              new XElement(HiddenStrings.StringTable.GetString(519776), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Summary, this.state.salesOrder.CultureCode))
             }),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519794), (object) c.sod.Price),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519808), (object) c.sod.Quantity),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519828), (object) c.sod.DiscountAmount),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519860), (object) c.sod.ProductVariantExtension),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519910), (object) c.sod.DynamicFormResult),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519948), (object) c.sod.SalesOrderDetailID),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(519988), (object) Enumerable.Select<SalesOrderDetail, XElement>((IEnumerable<SalesOrderDetail>) c.sod.ChildSalesOrderDetails, new Func<SalesOrderDetail, XElement>(c.CreateChildXml))),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(520026), (object) c.sod.ShippingStatus),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(520058), (object) c.sod.Status),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(520074), (object) c.sod.TotalAmount),
-            (object) new XElement((XName) HiddenStrings.StringTable.GetString(520100), (object) c.sod.TotalAmountWithTax)
+            new XElement(HiddenStrings.StringTable.GetString(519794), c.sod.Price),
+            new XElement(HiddenStrings.StringTable.GetString(519808), c.sod.Quantity),
+            new XElement(HiddenStrings.StringTable.GetString(519828), c.sod.DiscountAmount),
+            new XElement(HiddenStrings.StringTable.GetString(519860), c.sod.ProductVariantExtension),
+            new XElement(HiddenStrings.StringTable.GetString(519910), c.sod.DynamicFormResult),
+            new XElement(HiddenStrings.StringTable.GetString(519948), c.sod.SalesOrderDetailID),
+            new XElement(HiddenStrings.StringTable.GetString(519988), Enumerable.Select<SalesOrderDetail, XElement>((IEnumerable<SalesOrderDetail>) c.sod.ChildSalesOrderDetails, new Func<SalesOrderDetail, XElement>(c.CreateChildXml))),
+            new XElement(HiddenStrings.StringTable.GetString(520026), c.sod.ShippingStatus),
+            new XElement(HiddenStrings.StringTable.GetString(520058), c.sod.Status),
+            new XElement(HiddenStrings.StringTable.GetString(520074), c.sod.TotalAmount),
+            new XElement(HiddenStrings.StringTable.GetString(520100), c.sod.TotalAmountWithTax)
                 });
             }
         }
