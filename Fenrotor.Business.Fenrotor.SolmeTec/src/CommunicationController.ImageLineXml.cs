@@ -54,11 +54,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					new XElement(HiddenStrings.StringTable.GetString(526360), sod.CombinedTotalAmount),
 					new XElement(HiddenStrings.StringTable.GetString(526402), sod.CombinedTotalAmountWithTax),
 					new XElement(HiddenStrings.StringTable.GetString(526458),
-						cfg.GeneralPriceDisplayMode == 2
+						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount, sod.AmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount)),
 					new XElement(HiddenStrings.StringTable.GetString(526492),
-						cfg.GeneralPriceDisplayMode == 2
+						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526542),
@@ -67,7 +67,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedPrice)
 						+ state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)),
 					new XElement(HiddenStrings.StringTable.GetString(526656),
-						cfg.GeneralPriceDisplayMode == 2
+						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526716),
@@ -76,7 +76,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Price)
 						+ state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)),
 					new XElement(HiddenStrings.StringTable.GetString(526798),
-						cfg.GeneralPriceDisplayMode == 2
+						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount, sod.TotalAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526842), sod.SKU),

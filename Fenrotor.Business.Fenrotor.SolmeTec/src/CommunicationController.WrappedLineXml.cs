@@ -48,7 +48,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511952),
 
-                            cfg.GeneralPriceDisplayMode == 2 ?
+                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -63,7 +63,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511986),
 
-                            cfg.GeneralPriceDisplayMode == 2 ?
+                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -90,7 +90,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512150),
 
-                            cfg.GeneralPriceDisplayMode == 2 ?
+                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -117,7 +117,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512292),
 
-                            cfg.GeneralPriceDisplayMode == 2 ?
+                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
