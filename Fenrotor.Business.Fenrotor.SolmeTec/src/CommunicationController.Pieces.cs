@@ -67,7 +67,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     }
 }
 
-// The values FormatSalesOrderDetailXml (CommunicationController.FormatSalesOrderDetailXml.cs) names under 036's namespace:
+// The values FormatSalesOrderDetailXml (CommunicationController.FormatSalesOrderDetailXml.cs) names under Fenrotor.Data.Linq's namespace:
 // the price display mode that formats amounts with tax (2) and the gallery format of an original
 // image (3), as the other versions of the builder compare them. Internal, so they stay out of the
 // screens' sight.
