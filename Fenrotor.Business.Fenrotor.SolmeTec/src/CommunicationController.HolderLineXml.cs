@@ -19,11 +19,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             internal XElement CreateSalesOrderDetailXml(SalesOrderDetail sod)
             {
                 // The state holder carries this instance and the line into the delegates created
-                // below, such as c.CreateChildXml for the child lines, so they read the same values as the
+                // below, such as holder.CreateChildXml for the child lines, so they read the same values as the
                 // outer code.
-                CommunicationController.LineHolder c = new CommunicationController.LineHolder();
-                c.scope = this;
-                c.sod = sod;
+                CommunicationController.LineHolder holder = new CommunicationController.LineHolder();
+                holder.scope = this;
+                holder.sod = sod;
                 // Booking dates are taken as UTC whatever Kind they were loaded with, then shown
                 // in the portal's time zone from a portal setting, or the server's local
                 // zone id if the setting is absent. FindSystemTimeZoneById throws when the
@@ -35,31 +35,31 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 // use the same zone only if the setting does not change between the two reads.
                 return new XElement(HiddenStrings.StringTable.GetString(518636), new object[33]
                 {
-            new XElement(HiddenStrings.StringTable.GetString(518672), c.sod.Amount),
-            new XElement(HiddenStrings.StringTable.GetString(518688), c.sod.AmountWithTax),
-            new XElement(HiddenStrings.StringTable.GetString(518718), (c.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518754), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518774)) : (string) null)),
-            new XElement(HiddenStrings.StringTable.GetString(518780), (c.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(c.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518814), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518834)) : (string) null)),
-            new XElement(HiddenStrings.StringTable.GetString(518840), c.sod.CombinedAmount),
-            new XElement(HiddenStrings.StringTable.GetString(518872), c.sod.CombinedAmountWithTax),
-            new XElement(HiddenStrings.StringTable.GetString(518918), c.sod.CombinedPrice),
-            new XElement(HiddenStrings.StringTable.GetString(518948), c.sod.CombinedTotalAmount),
-            new XElement(HiddenStrings.StringTable.GetString(518990), c.sod.CombinedTotalAmountWithTax),
-            new XElement(HiddenStrings.StringTable.GetString(519046), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount), new Decimal?(c.sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Amount)))),
-            new XElement(HiddenStrings.StringTable.GetString(519080), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount), new Decimal?(c.sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedAmount)))),
-            new XElement(HiddenStrings.StringTable.GetString(519130), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedDiscountAmount))),
-            new XElement(HiddenStrings.StringTable.GetString(519196), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedPrice)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
-            new XElement(HiddenStrings.StringTable.GetString(519244), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount), new Decimal?(c.sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.CombinedTotalAmount)))),
-            new XElement(HiddenStrings.StringTable.GetString(519304), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.DiscountAmount))),
-            new XElement(HiddenStrings.StringTable.GetString(519354), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.Price)) + this.state.controller.GetRecurringDescription(c.sod.RecurringInterval, c.sod.RecurringIntervalType))),
-            new XElement(HiddenStrings.StringTable.GetString(519386), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount), new Decimal?(c.sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(c.sod.TotalAmount)))),
-            new XElement(HiddenStrings.StringTable.GetString(519430), c.sod.SKU),
-            new XElement(HiddenStrings.StringTable.GetString(519440), c.sod.ParentSalesOrderDetailID),
-            new XElement(HiddenStrings.StringTable.GetString(519492), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductName, this.state.salesOrder.CultureCode)),
-            new XElement(HiddenStrings.StringTable.GetString(519518), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.ProductVariantName, this.state.salesOrder.CultureCode)),
+            new XElement(HiddenStrings.StringTable.GetString(518672), holder.sod.Amount),
+            new XElement(HiddenStrings.StringTable.GetString(518688), holder.sod.AmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(518718), (holder.sod.BookingStartDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(holder.sod.BookingStartDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518754), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518774)) : (string) null)),
+            new XElement(HiddenStrings.StringTable.GetString(518780), (holder.sod.BookingStopDate.HasValue ? TimeZoneInfo.ConvertTime((DateTimeOffset) DateTime.SpecifyKind(holder.sod.BookingStopDate.Value, DateTimeKind.Utc), TimeZoneInfo.FindSystemTimeZoneById(PortalController.GetPortalSetting(HiddenStrings.StringTable.GetString(518814), this.state.portalID, TimeZoneInfo.Local.Id))).ToString(HiddenStrings.StringTable.GetString(518834)) : (string) null)),
+            new XElement(HiddenStrings.StringTable.GetString(518840), holder.sod.CombinedAmount),
+            new XElement(HiddenStrings.StringTable.GetString(518872), holder.sod.CombinedAmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(518918), holder.sod.CombinedPrice),
+            new XElement(HiddenStrings.StringTable.GetString(518948), holder.sod.CombinedTotalAmount),
+            new XElement(HiddenStrings.StringTable.GetString(518990), holder.sod.CombinedTotalAmountWithTax),
+            new XElement(HiddenStrings.StringTable.GetString(519046), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.Amount), new Decimal?(holder.sod.AmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.Amount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519080), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedAmount), new Decimal?(holder.sod.CombinedAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519130), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedDiscountAmount))),
+            new XElement(HiddenStrings.StringTable.GetString(519196), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedPrice)) + this.state.controller.GetRecurringDescription(holder.sod.RecurringInterval, holder.sod.RecurringIntervalType))),
+            new XElement(HiddenStrings.StringTable.GetString(519244), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedTotalAmount), new Decimal?(holder.sod.CombinedTotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.CombinedTotalAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519304), CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.DiscountAmount))),
+            new XElement(HiddenStrings.StringTable.GetString(519354), (CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.Price)) + this.state.controller.GetRecurringDescription(holder.sod.RecurringInterval, holder.sod.RecurringIntervalType))),
+            new XElement(HiddenStrings.StringTable.GetString(519386), (this.cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.TotalAmount), new Decimal?(holder.sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new Decimal?(holder.sod.TotalAmount)))),
+            new XElement(HiddenStrings.StringTable.GetString(519430), holder.sod.SKU),
+            new XElement(HiddenStrings.StringTable.GetString(519440), holder.sod.ParentSalesOrderDetailID),
+            new XElement(HiddenStrings.StringTable.GetString(519492), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.ProductName, this.state.salesOrder.CultureCode)),
+            new XElement(HiddenStrings.StringTable.GetString(519518), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.ProductVariantName, this.state.salesOrder.CultureCode)),
             new XElement(HiddenStrings.StringTable.GetString(519558), new object[9]
             {
-              new XElement(HiddenStrings.StringTable.GetString(519590), c.sod.CachedProductVariant.BasePrice),
-              new XElement(HiddenStrings.StringTable.GetString(519612), this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Select<Gallery, XElement>((Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520140), new object[8]
+              new XElement(HiddenStrings.StringTable.GetString(519590), holder.sod.CachedProductVariant.BasePrice),
+              new XElement(HiddenStrings.StringTable.GetString(519612), this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, holder.sod.ProductVariantID).Select<Gallery, XElement>((Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520140), new object[8]
               {
                 new XElement(HiddenStrings.StringTable.GetString(520158), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
                 new XElement(HiddenStrings.StringTable.GetString(520188), gallery.DisplayOrder),
@@ -70,8 +70,8 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 new XElement(HiddenStrings.StringTable.GetString(520286), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
                 new XElement(HiddenStrings.StringTable.GetString(520306), gallery.Width)
               })))),
-              new XElement(HiddenStrings.StringTable.GetString(519634), c.sod.CachedProductVariant.InventoryUnitType),
-      this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID).Count > 0 ? (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, c.sod.ProductVariantID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520320), new object[8]
+              new XElement(HiddenStrings.StringTable.GetString(519634), holder.sod.CachedProductVariant.InventoryUnitType),
+      this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, holder.sod.ProductVariantID).Count > 0 ? (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProductVariant(this.state.portalID, holder.sod.ProductVariantID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520320), new object[8]
       {
         new XElement(HiddenStrings.StringTable.GetString(520364), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
         new XElement(HiddenStrings.StringTable.GetString(520394), gallery.DisplayOrder),
@@ -81,7 +81,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         new XElement(HiddenStrings.StringTable.GetString(520470), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaType, this.state.salesOrder.CultureCode)),
         new XElement(HiddenStrings.StringTable.GetString(520492), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
         new XElement(HiddenStrings.StringTable.GetString(520512), gallery.Width)
-      }))) : (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520526), new object[8]
+      }))) : (object) Enumerable.Select<Gallery, XElement>(Enumerable.Take<Gallery>(Enumerable.Where<Gallery>((IEnumerable<Gallery>) this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, holder.sod.CachedProductVariant.ProductID), (Func<Gallery, bool>) (g => g.Format == 3)), 1), (Func<Gallery, XElement>) (gallery => new XElement(HiddenStrings.StringTable.GetString(520526), new object[8]
       {
         new XElement(HiddenStrings.StringTable.GetString(520570), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.AlternateText, this.state.salesOrder.CultureCode)),
         new XElement(HiddenStrings.StringTable.GetString(520600), gallery.DisplayOrder),
@@ -92,11 +92,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         new XElement(HiddenStrings.StringTable.GetString(520698), (this.galleryPath + global::Fenrotor.Data.Dnn.ContentLocale.GetValue(gallery.MediaFile, this.state.salesOrder.CultureCode))),
         new XElement(HiddenStrings.StringTable.GetString(520718), gallery.Width)
       }))),
-              new XElement(HiddenStrings.StringTable.GetString(519672), c.sod.CachedProductVariant.MSRP),
-              new XElement(HiddenStrings.StringTable.GetString(519684), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Name, this.state.salesOrder.CultureCode)),
+              new XElement(HiddenStrings.StringTable.GetString(519672), holder.sod.CachedProductVariant.MSRP),
+              new XElement(HiddenStrings.StringTable.GetString(519684), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.CachedProductVariant.Name, this.state.salesOrder.CultureCode)),
               new XElement(HiddenStrings.StringTable.GetString(519696), new object[3]
               {
-                new XElement(HiddenStrings.StringTable.GetString(519714), this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, c.sod.CachedProductVariant.ProductID).Select(new Func<Gallery, XElement>((Gallery gallery) => {
+                new XElement(HiddenStrings.StringTable.GetString(519714), this.galleryController.GetCachedGalleriesByProduct(this.state.portalID, holder.sod.CachedProductVariant.ProductID).Select(new Func<Gallery, XElement>((Gallery gallery) => {
                     // Every product gallery is listed here in the controller's order, with no
                     // format filter, unlike the single image element above.
                     return new XElement(HiddenStrings.StringTable.GetString(520732), new object[8]
@@ -111,23 +111,23 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                         new XElement(HiddenStrings.StringTable.GetString(520898), gallery.Width)
                     });
                 }))),
-              new XElement(HiddenStrings.StringTable.GetString(519736), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Name, this.state.salesOrder.CultureCode)),
-              new XElement(HiddenStrings.StringTable.GetString(519748), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.CachedProduct.Summary, this.state.salesOrder.CultureCode))
+              new XElement(HiddenStrings.StringTable.GetString(519736), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.CachedProductVariant.CachedProduct.Name, this.state.salesOrder.CultureCode)),
+              new XElement(HiddenStrings.StringTable.GetString(519748), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.CachedProductVariant.CachedProduct.Summary, this.state.salesOrder.CultureCode))
               }),
-              new XElement(HiddenStrings.StringTable.GetString(519766), c.sod.CachedProductVariant.SKU),
-              new XElement(HiddenStrings.StringTable.GetString(519776), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(c.sod.CachedProductVariant.Summary, this.state.salesOrder.CultureCode))
+              new XElement(HiddenStrings.StringTable.GetString(519766), holder.sod.CachedProductVariant.SKU),
+              new XElement(HiddenStrings.StringTable.GetString(519776), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(holder.sod.CachedProductVariant.Summary, this.state.salesOrder.CultureCode))
             }),
-            new XElement(HiddenStrings.StringTable.GetString(519794), c.sod.Price),
-            new XElement(HiddenStrings.StringTable.GetString(519808), c.sod.Quantity),
-            new XElement(HiddenStrings.StringTable.GetString(519828), c.sod.DiscountAmount),
-            new XElement(HiddenStrings.StringTable.GetString(519860), c.sod.ProductVariantExtension),
-            new XElement(HiddenStrings.StringTable.GetString(519910), c.sod.DynamicFormResult),
-            new XElement(HiddenStrings.StringTable.GetString(519948), c.sod.SalesOrderDetailID),
-            new XElement(HiddenStrings.StringTable.GetString(519988), Enumerable.Select<SalesOrderDetail, XElement>((IEnumerable<SalesOrderDetail>) c.sod.ChildSalesOrderDetails, new Func<SalesOrderDetail, XElement>(c.CreateChildXml))),
-            new XElement(HiddenStrings.StringTable.GetString(520026), c.sod.ShippingStatus),
-            new XElement(HiddenStrings.StringTable.GetString(520058), c.sod.Status),
-            new XElement(HiddenStrings.StringTable.GetString(520074), c.sod.TotalAmount),
-            new XElement(HiddenStrings.StringTable.GetString(520100), c.sod.TotalAmountWithTax)
+            new XElement(HiddenStrings.StringTable.GetString(519794), holder.sod.Price),
+            new XElement(HiddenStrings.StringTable.GetString(519808), holder.sod.Quantity),
+            new XElement(HiddenStrings.StringTable.GetString(519828), holder.sod.DiscountAmount),
+            new XElement(HiddenStrings.StringTable.GetString(519860), holder.sod.ProductVariantExtension),
+            new XElement(HiddenStrings.StringTable.GetString(519910), holder.sod.DynamicFormResult),
+            new XElement(HiddenStrings.StringTable.GetString(519948), holder.sod.SalesOrderDetailID),
+            new XElement(HiddenStrings.StringTable.GetString(519988), Enumerable.Select<SalesOrderDetail, XElement>((IEnumerable<SalesOrderDetail>) holder.sod.ChildSalesOrderDetails, new Func<SalesOrderDetail, XElement>(holder.CreateChildXml))),
+            new XElement(HiddenStrings.StringTable.GetString(520026), holder.sod.ShippingStatus),
+            new XElement(HiddenStrings.StringTable.GetString(520058), holder.sod.Status),
+            new XElement(HiddenStrings.StringTable.GetString(520074), holder.sod.TotalAmount),
+            new XElement(HiddenStrings.StringTable.GetString(520100), holder.sod.TotalAmountWithTax)
                 });
             }
         }
