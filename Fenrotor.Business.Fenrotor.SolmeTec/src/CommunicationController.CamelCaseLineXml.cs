@@ -28,20 +28,20 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					, new XElement("combinedPrice", sod.CombinedPrice)
 					, new XElement("combinedTotalAmount", sod.CombinedTotalAmount)
 					, new XElement("combinedTotalAmountWithTax", sod.CombinedTotalAmountWithTax)
-					, new XElement("combinedUnitTotalAmount", cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+					, new XElement("combinedUnitTotalAmount", configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount, sod.AmountWithTax) :
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount))
-					, new XElement("combinedUnitTotalAmountWithDiscount", cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+					, new XElement("combinedUnitTotalAmountWithDiscount", configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax) :
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount))
 					, new XElement("combinedDiscountAmount", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedDiscountAmount))
 					, new XElement("combinedUnitPrice", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedPrice) + state.controller.GetRecurringSuffix(sod.RecurringInterval, sod.RecurringIntervalType))
-					, new XElement("combinedTotalAmount", cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+					, new XElement("combinedTotalAmount", configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax) :
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount))
 					, new XElement("discountAmount", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.DiscountAmount))
 					, new XElement("unitPrice", CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Price) + state.controller.GetRecurringSuffix(sod.RecurringInterval, sod.RecurringIntervalType))
-					, new XElement("totalAmount", cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+					, new XElement("totalAmount", configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount, sod.TotalAmountWithTax) :
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount))
 					, new XElement("sku", sod.SKU)

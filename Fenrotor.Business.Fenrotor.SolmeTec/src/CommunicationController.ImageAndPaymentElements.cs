@@ -119,10 +119,10 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 {
                     new XElement(HiddenStrings.StringTable.GetString(528312), csod.Amount),
                     new XElement(HiddenStrings.StringTable.GetString(528328), csod.AmountWithTax),
-                    new XElement(HiddenStrings.StringTable.GetString(528358), (cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528358), (configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount, csod.AmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Amount)),
                     new XElement(HiddenStrings.StringTable.GetString(528392), CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.DiscountAmount)),
                     new XElement(HiddenStrings.StringTable.GetString(528442), CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.Price) + state.controller.GetRecurringDescription(csod.RecurringInterval, csod.RecurringIntervalType)),
-                    new XElement(HiddenStrings.StringTable.GetString(528474), (cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount)),
+                    new XElement(HiddenStrings.StringTable.GetString(528474), (configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount, csod.TotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, csod.TotalAmount)),
                     new XElement(HiddenStrings.StringTable.GetString(528518), csod.SKU),
                     new XElement(HiddenStrings.StringTable.GetString(528528), csod.ParentSalesOrderDetailID),
                     new XElement(HiddenStrings.StringTable.GetString(528580), global::Fenrotor.Data.Dnn.ContentLocale.GetValue(csod.ProductName, state.salesOrder.CultureCode)),
@@ -209,7 +209,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             /// Display settings read by the line builder; GeneralPriceDisplayMode selects net or
             /// with-tax formatting.
             /// </summary>
-            public Configuration cfg;
+            public Configuration configuration;
 
             public GalleryController galleryController;
 

@@ -17,7 +17,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 		{
 			/// <summary>
 			/// Builds the XML element for one order line, read from the line itself, the enclosing
-			/// sales order in state, and the settings in cfg. Every child element is created during
+			/// sales order in state, and the settings in configuration. Every child element is created during
 			/// this one call. XElement walks each Select projection as it is passed in, so gallery
 			/// queries and child-line conversion run now, not when the XML is later read. A null
 			/// nullable value, such as a missing booking date or parent line id, gives an empty
@@ -54,11 +54,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 					new XElement(HiddenStrings.StringTable.GetString(526360), sod.CombinedTotalAmount),
 					new XElement(HiddenStrings.StringTable.GetString(526402), sod.CombinedTotalAmountWithTax),
 					new XElement(HiddenStrings.StringTable.GetString(526458),
-						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
+						configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount, sod.AmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Amount)),
 					new XElement(HiddenStrings.StringTable.GetString(526492),
-						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
+						configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount, sod.CombinedAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526542),
@@ -67,7 +67,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedPrice)
 						+ state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)),
 					new XElement(HiddenStrings.StringTable.GetString(526656),
-						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
+						configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount, sod.CombinedTotalAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.CombinedTotalAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526716),
@@ -76,7 +76,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 						CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.Price)
 						+ state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)),
 					new XElement(HiddenStrings.StringTable.GetString(526798),
-						cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
+						configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax
 							? CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount, sod.TotalAmountWithTax)
 							: CurrencyController.Instance.FormatCurrency(state.salesOrder.CurrencyCultureCode, state.salesOrder.ExchangeRate, state.portalID, sod.TotalAmount)),
 					new XElement(HiddenStrings.StringTable.GetString(526842), sod.SKU),

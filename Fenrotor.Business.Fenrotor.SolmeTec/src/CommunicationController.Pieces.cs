@@ -6,7 +6,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     // (HolderLineScope, ItemLineScope, ImageLineScope, FormattedLineScope, DisplayLineScope,
     // QualifiedLineScope, CamelCaseLineScope, QuerySyntaxLineScope, WrappedLineScope,
     // SelfNestingLineScope, GalleryLineScope and the clear-named item scope) is the same closure in
-    // another version: it holds the display settings (cfg), the gallery lookups (galleryController,
+    // another version: it holds the display settings (configuration), the gallery lookups (galleryController,
     // galleryPath) and the state it shares with its creator - the portal, the order and this
     // controller, in its state field - and nests child lines through its own builder.
     public partial class CommunicationController
@@ -25,40 +25,40 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         internal string GetRecurringSuffix(int? interval, int? intervalType) { return GetRecurringDescription(interval, intervalType); }
         internal string GetBillingStatement(int? interval, int? intervalType) { return GetRecurringDescription(interval, intervalType); }
 
-        private sealed partial class FormattedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public FormattedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed partial class FormattedLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public FormattedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
         private sealed class FormattedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class DisplayLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public DisplayLineState state; }
+        private sealed partial class DisplayLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public DisplayLineState state; }
         private sealed class DisplayLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController orderController; }
 
-        private sealed partial class QualifiedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public QualifiedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed partial class QualifiedLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public QualifiedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
         private sealed class QualifiedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class SelfNestingLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public SelfNestingLineState state; }
+        private sealed partial class SelfNestingLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public SelfNestingLineState state; }
         private sealed class SelfNestingLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class CamelCaseLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public CamelCaseLineState state; }
+        private sealed partial class CamelCaseLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public CamelCaseLineState state; }
         private sealed class CamelCaseLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class QuerySyntaxLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public QuerySyntaxLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed partial class QuerySyntaxLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public QuerySyntaxLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
         private sealed class QuerySyntaxLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class WrappedLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public WrappedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed partial class WrappedLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public WrappedLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
         private sealed class WrappedLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class HolderLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public HolderLineState state; }
+        private sealed partial class HolderLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public HolderLineState state; }
         private sealed class HolderLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class ItemLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public ItemLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
+        private sealed partial class ItemLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public ItemLineState state; internal XElement CreateChildXml(SalesOrderDetail sod) { return CreateSalesOrderDetailXml(sod); } }
         private sealed class ItemLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class ImageLineScope { public Configuration cfg; public GalleryController galleryController; public string galleryPath; public ImageLineState state; }
+        private sealed partial class ImageLineScope { public Configuration configuration; public GalleryController galleryController; public string galleryPath; public ImageLineState state; }
         private sealed class ImageLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class GalleryLineScope { public Configuration cfg; public string galleryPath; public GalleryLineState state; }
+        private sealed partial class GalleryLineScope { public Configuration configuration; public string galleryPath; public GalleryLineState state; }
         private sealed class GalleryLineState { public int portalID; public SalesOrder salesOrder; public CommunicationController controller; }
 
-        private sealed partial class OrderPurchasedItemScope { public Configuration cfg; public string galleryPath; public SalesPaymentScope paymentScope; }
+        private sealed partial class OrderPurchasedItemScope { public Configuration configuration; public string galleryPath; public SalesPaymentScope paymentScope; }
 
         /// <summary>
         /// The portal settings the order-line builder reads by name.

@@ -11,7 +11,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
         {
             /// <summary>
             /// Builds the XML element for one sales order line, including its child lines, from the
-            /// line's own values, the order held in state and the display settings in cfg. Element
+            /// line's own values, the order held in state and the display settings in configuration. Element
             /// names come from the string table lookup, so every name shown in messages depends on
             /// that table and not on the member names here. The result mixes raw numeric values and
             /// currency-formatted text: each raw amount sits beside a formatted counterpart, so a
@@ -48,7 +48,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511952),
 
-                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+                            configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -63,7 +63,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(511986),
 
-                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+                            configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -90,7 +90,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512150),
 
-                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+                            configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
@@ -117,7 +117,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
 
                         new System.Xml.Linq.XElement(HiddenStrings.StringTable.GetString(512292),
 
-                            cfg.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
+                            configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 CurrencyController.Instance.FormatCurrency(
                                     state.salesOrder.CurrencyCultureCode,
                                     state.salesOrder.ExchangeRate,
