@@ -19,13 +19,13 @@ namespace Fenrotor.Dnn.SolmeTec
             ProductReviewController reviewController = new ProductReviewController();
             IQueryable<Product> products = new ProductController().GetActiveProducts(base.PortalId);
             // The key selector delegate is created on first use and reused on later calls.
-            if (adr == null)
+            if (reviewProductKeySelector == null)
             {
-                adr = new Func<Product, string>(LKOOKOPMDHNBIPPBJCCPOFFBIPFEGOJEKNII);
+                reviewProductKeySelector = new Func<Product, string>(GetReviewProductKey);
             }
             // Active products are read once, before the transaction starts. A lookup tolerates
             // duplicate keys, and later code takes the first product under a key.
-            ILookup<string, Product> productLookup = products.AsEnumerable().ToLookup(adr);
+            ILookup<string, Product> productLookup = products.AsEnumerable().ToLookup(reviewProductKeySelector);
             // Starts at 1 so that the first data row is reported as row 2. Example: a table of 3
             // rows leaves this at 4 and returns 3.
             int rowNumber = 1;
@@ -41,7 +41,7 @@ namespace Fenrotor.Dnn.SolmeTec
                         // Incremented before any skip, so the number in an error message always
                         // matches the row being processed.
                         rowNumber++;
-                        if (!NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+                        if (!IsNonBlankRow(row))
                             continue;
 
                         ProductReview review = null;
@@ -144,11 +144,11 @@ namespace Fenrotor.Dnn.SolmeTec
         {
             RelatedProductController relatedProductController = new RelatedProductController();
             IQueryable<Product> products = new ProductController().GetActiveProducts(base.PortalId);
-            if (ads == null)
+            if (relatedProductKeySelector == null)
             {
-                ads = new Func<Product, string>(KHDEHHBINLOKINPDMDJMDKCHIIAKOEKIDJGG);
+                relatedProductKeySelector = new Func<Product, string>(GetRelatedProductKey);
             }
-            ILookup<string, Product> productLookup = products.AsEnumerable().ToLookup(ads);
+            ILookup<string, Product> productLookup = products.AsEnumerable().ToLookup(relatedProductKeySelector);
             int rowNumber = 1;
 
             using (TransactionScope scope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted }))
@@ -158,7 +158,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     foreach (DataRow row in table.Rows)
                     {
                         rowNumber++;
-                        if (!NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+                        if (!IsNonBlankRow(row))
                             continue;
 
                         RelatedProduct relatedProduct = null;
@@ -242,13 +242,13 @@ namespace Fenrotor.Dnn.SolmeTec
         {
             ProductComponentController componentController = new ProductComponentController();
             System.Collections.Generic.List<ProductVariant> variants = new ProductVariantController().GetActiveProductVariantsByPortal(base.PortalId);
-            if (adt == null)
+            if (componentVariantKeySelector == null)
             {
-                adt = new Func<ProductVariant, string>(OOLKEBJCDPECHDGDNHIBNPGOMELPHOFOKCCF);
+                componentVariantKeySelector = new Func<ProductVariant, string>(GetComponentVariantKey);
             }
             // The variant list is already in memory, so no AsEnumerable call is needed before
             // building the lookup.
-            ILookup<string, ProductVariant> variantLookup = variants.ToLookup(adt);
+            ILookup<string, ProductVariant> variantLookup = variants.ToLookup(componentVariantKeySelector);
             int rowNumber = 1;
 
             using (TransactionScope scope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted }))
@@ -258,7 +258,7 @@ namespace Fenrotor.Dnn.SolmeTec
                     foreach (DataRow row in table.Rows)
                     {
                         rowNumber++;
-                        if (!NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+                        if (!IsNonBlankRow(row))
                             continue;
 
                         ProductComponent component = null;

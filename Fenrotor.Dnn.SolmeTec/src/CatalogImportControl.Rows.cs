@@ -21,7 +21,7 @@ namespace Fenrotor.Dnn.SolmeTec
             return RowHasValues(row);
         }
 
-        private static bool NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(DataRow row)
+        private static bool IsNonBlankRow(DataRow row)
         {
             return RowHasValues(row);
         }
@@ -38,45 +38,45 @@ namespace Fenrotor.Dnn.SolmeTec
 
         // Key selectors of the import lookups, created on first use by the import methods: a row
         // names a record by its key column.
-        private static Func<ProductVariant, string> adn;
-        private static Func<ProductVariantGroupOption, string> ado;
-        private static Func<Product, string> adp;
-        private static Func<ProductVariantGroup, string> adq;
-        private static Func<Product, string> adr;
-        private static Func<Product, string> ads;
-        private static Func<ProductVariant, string> adt;
+        private static Func<ProductVariant, string> variantKeySelector;
+        private static Func<ProductVariantGroupOption, string> groupOptionKeySelector;
+        private static Func<Product, string> groupProductKeySelector;
+        private static Func<ProductVariantGroup, string> groupKeySelector;
+        private static Func<Product, string> reviewProductKeySelector;
+        private static Func<Product, string> relatedProductKeySelector;
+        private static Func<ProductVariant, string> componentVariantKeySelector;
 
-        private static string LJHODOCBEKPKEPOHIOBDMGFDGMGICDIEKBLP(ProductVariant productVariant)
+        private static string GetVariantKey(ProductVariant productVariant)
         {
             return productVariant.ProductVariantKey;
         }
 
-        private static string EMCJJGJNNDOEKPODMLEMPLHKFNKPLCJMGEIA(ProductVariantGroupOption groupOption)
+        private static string GetGroupOptionKey(ProductVariantGroupOption groupOption)
         {
             return groupOption.ProductVariantGroupOptionKey;
         }
 
-        private static string APHPCBBMNOLLLGDKOLLENONBFIKLBOOBGJIB(Product product)
+        private static string GetGroupProductKey(Product product)
         {
             return product.ProductKey;
         }
 
-        private static string MACBJMIDCEOMIDGDOAAFMPLHFNMGPNNICGMP(ProductVariantGroup group)
+        private static string GetGroupKey(ProductVariantGroup group)
         {
             return group.ProductVariantGroupKey;
         }
 
-        private static string LKOOKOPMDHNBIPPBJCCPOFFBIPFEGOJEKNII(Product product)
+        private static string GetReviewProductKey(Product product)
         {
             return product.ProductKey;
         }
 
-        private static string KHDEHHBINLOKINPDMDJMDKCHIIAKOEKIDJGG(Product product)
+        private static string GetRelatedProductKey(Product product)
         {
             return product.ProductKey;
         }
 
-        private static string OOLKEBJCDPECHDGDNHIBNPGOMELPHOFOKCCF(ProductVariant productVariant)
+        private static string GetComponentVariantKey(ProductVariant productVariant)
         {
             return productVariant.ProductVariantKey;
         }

@@ -28,20 +28,20 @@ namespace Fenrotor.Dnn.SolmeTec
 			// inactive variant is reported as not found.
 			System.Collections.Generic.List<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variants = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController().GetActiveProductVariantsByPortal(base.PortalId);
 			// The key selector is assigned to its field on first use and reused on later calls.
-			if (adn == null)
+			if (variantKeySelector == null)
 			{
-				adn = LJHODOCBEKPKEPOHIOBDMGFDGMGICDIEKBLP;
+				variantKeySelector = GetVariantKey;
 			}
 			// The lookups are built once, before any row is applied, so a record inserted earlier
 			// in this same import cannot be found by its key. A lookup allows duplicate keys, and
 			// the later FirstOrDefault picks the first match.
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variantsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant, string>(variants, adn);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant> variantsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant, string>(variants, variantKeySelector);
 			System.Linq.IQueryable<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption> groupOptions = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOptionController().GetProductVariantGroupOptionsByPortal(base.PortalId);
-			if (ado == null)
+			if (groupOptionKeySelector == null)
 			{
-				ado = EMCJJGJNNDOEKPODMLEMPLHKFNKPLCJMGEIA;
+				groupOptionKeySelector = GetGroupOptionKey;
 			}
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption> groupOptionsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption, string>(groupOptions, ado);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption> groupOptionsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption, string>(groupOptions, groupOptionKeySelector);
 			// Starts at 1 and is increased before each row, so the first data row is reported as
 			// row 2 and the message names the row that failed.
 			int rowNumber = 1;
@@ -59,7 +59,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					foreach (System.Data.DataRow row in table.Rows)
 					{
 						rowNumber++;
-						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+						if (IsNonBlankRow(row))
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantOption option = null;
 							// ToLower uses the current culture before the action is compared.
@@ -181,11 +181,11 @@ namespace Fenrotor.Dnn.SolmeTec
 			Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupController groupController = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupController();
 			// Only active products can be matched by key.
 			System.Linq.IQueryable<Fenrotor.Business.Fenrotor.SolmeTec.Product> products = new Fenrotor.Business.Fenrotor.SolmeTec.ProductController().GetActiveProducts(base.PortalId);
-			if (adp == null)
+			if (groupProductKeySelector == null)
 			{
-				adp = APHPCBBMNOLLLGDKOLLENONBFIKLBOOBGJIB;
+				groupProductKeySelector = GetGroupProductKey;
 			}
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.Product> productsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.Product, string>(products, adp);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.Product> productsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.Product, string>(products, groupProductKeySelector);
 			int rowNumber = 1;
 			using (System.Transactions.TransactionScope scope = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, new System.Transactions.TransactionOptions()
 			{
@@ -197,7 +197,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					foreach (System.Data.DataRow row in table.Rows)
 					{
 						rowNumber++;
-						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+						if (IsNonBlankRow(row))
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup group = null;
 							string action = row[HiddenStrings.StringTable.GetString(420404)].ToString().ToLower();
@@ -294,11 +294,11 @@ namespace Fenrotor.Dnn.SolmeTec
 		{
 			Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOptionController groupOptionController = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOptionController();
 			System.Linq.IQueryable<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup> groups = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupController().GetProductVariantGroupsByPortal(base.PortalId);
-			if (adq == null)
+			if (groupKeySelector == null)
 			{
-				adq = MACBJMIDCEOMIDGDOAAFMPLHFNMGPNNICGMP;
+				groupKeySelector = GetGroupKey;
 			}
-			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup> groupsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup, string>(groups, adq);
+			System.Linq.ILookup<string, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup> groupsByKey = System.Linq.Enumerable.ToLookup<Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroup, string>(groups, groupKeySelector);
 			int rowNumber = 1;
 			using (System.Transactions.TransactionScope scope = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Required, new System.Transactions.TransactionOptions()
 			{
@@ -310,7 +310,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					foreach (System.Data.DataRow row in table.Rows)
 					{
 						rowNumber++;
-						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+						if (IsNonBlankRow(row))
 						{
 							Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantGroupOption groupOption = null;
 							string action = row[HiddenStrings.StringTable.GetString(421152)].ToString().ToLower();

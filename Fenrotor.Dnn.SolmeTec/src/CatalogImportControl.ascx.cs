@@ -41,7 +41,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					{
 						rowNumber++;
 						// Rows rejected by this check are skipped but still counted in rowNumber.
-						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+						if (IsNonBlankRow(row))
 						{
 							category = null;
 							// The action is lower-cased, so its match is case-insensitive.
@@ -202,7 +202,7 @@ namespace Fenrotor.Dnn.SolmeTec
 					foreach (System.Data.DataRow row in dt.Rows)
 					{
 						rowNumber++;
-						if (NAADGLDLIONDFGOMHGKPILGCCAKKJOONFHBH(row))
+						if (IsNonBlankRow(row))
 						{
 							productAttribute = null;
 							action = row[HiddenStrings.StringTable.GetString(417976)].ToString().ToLower();
