@@ -182,8 +182,8 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 					// For type 1 components, every part is always included and the posted
 					// selections do not change them. Only the other component types take in the
 					// posted Selected and Quantity values below.
-					productComponents.Where(pc => pc.ComponentType == 1).ToList().ForEach(pc => productParts.AddRange(productPartLookup[pc.ProductComponentID]));
-					foreach (var productComponent in productComponents.Where(pc => pc.ComponentType != 1))
+					productComponents.Where(pc => pc.ComponentType == Global.ProductComponentTypes.Cumulative).ToList().ForEach(pc => productParts.AddRange(productPartLookup[pc.ProductComponentID]));
+					foreach (var productComponent in productComponents.Where(pc => pc.ComponentType != Global.ProductComponentTypes.Cumulative))
 					{
 						foreach (var productPart in productPartLookup[productComponent.ProductComponentID])
 						{

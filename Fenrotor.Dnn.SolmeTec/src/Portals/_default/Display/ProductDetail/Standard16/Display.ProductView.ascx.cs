@@ -185,7 +185,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					// Components of type 1 are left out of the models sent to the page script.
 					// They still take part in the inventory calculation below.
-					if (pc.ComponentType == 1)
+					if (pc.ComponentType == Global.ProductComponentTypes.Cumulative)
 					{
 						continue;
 					}

@@ -779,7 +779,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 								// form code (the empty code) on both product and variant. It also needs an
 								// inventory unit type of 1; otherwise the shopper is sent to
 								// details.
-								if (p.AllowInternetOrder && new Fenrotor.Business.Fenrotor.SolmeTec.Code(p.DynamicFormCode).Type == CodeType.Integer && new Code(variant.DynamicFormCode).Type == CodeType.Integer && variant.InventoryUnitType == 1)
+								if (p.AllowInternetOrder && new Fenrotor.Business.Fenrotor.SolmeTec.Code(p.DynamicFormCode).Type == CodeType.Integer && new Code(variant.DynamicFormCode).Type == CodeType.Integer && variant.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
 								{
 									row["AllowInternetOrder"] = true;
 									row["EnableQuantity"] = true;

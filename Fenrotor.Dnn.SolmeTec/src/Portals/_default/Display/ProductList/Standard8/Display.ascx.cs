@@ -845,7 +845,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     // Quantity entry and the cart buttons appear only when internet ordering is
                     // allowed, neither the product nor the variant has a dynamic form code, and
                     // the inventory unit type is 1. Otherwise all three rows are off.
-                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(v.DynamicFormCode).Type == CodeType.None && v.InventoryUnitType == 1)
+                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(v.DynamicFormCode).Type == CodeType.None && v.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
                     {
                         detailDataRow["QuantityRow"] = true;
                         detailDataRow["AddToCartRow"] = true;

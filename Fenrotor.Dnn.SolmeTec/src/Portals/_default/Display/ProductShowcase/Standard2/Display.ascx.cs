@@ -414,7 +414,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     // Ordering controls show only for internet-orderable products whose product
                     // and variant dynamic form codes are of the ProductVariant type, and whose
                     // inventory unit type is 1. Everything else gets display-only rows.
-                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.ProductVariant && new Code(selectedVariant.DynamicFormCode).Type == CodeType.ProductVariant && selectedVariant.InventoryUnitType == 1)
+                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.ProductVariant && new Code(selectedVariant.DynamicFormCode).Type == CodeType.ProductVariant && selectedVariant.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
                     {
                         dtr["ShowDetails"] = true;
                         dtr["ShowViewOptions"] = true;

@@ -519,7 +519,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             productItemRow[ProductShowcaseItem.Choice.Quantity_CssText] = string.Empty;
 
                             // Add To Cart
-                            if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.Client && new Code(variant.DynamicFormCode).Type == CodeType.Client && variant.InventoryUnitType == 1)
+                            if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.Client && new Code(variant.DynamicFormCode).Type == CodeType.Client && variant.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
                             {
                                 productItemRow[ProductShowcaseItem.Choice.AddToCart_Visible] = true;
                                 productItemRow[ProductShowcaseItem.Choice.AddToCart_Enabled] = true;

@@ -395,7 +395,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                         // Direct ordering controls are offered only for products orderable online
                         // that have no dynamic form on the product or variant, and whose variant
                         // inventory unit type is 1. All others get every ordering flag false.
-                        if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == 1)
+                        if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
                         {
                             dr["IsLimitedQuantity"] = true;
                             dr["BasePrice"] = true;

@@ -267,7 +267,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.QuickOrder.Standard2
             // both the variant and product levels, the variant has no active components, and its
             // inventory unit type is 1. Otherwise the shopper is directed to the product detail
             // page.
-            if (dynamicFormCode.Type != CodeType.Inherited || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType != 1)
+            if (dynamicFormCode.Type != CodeType.Inherited || productVariant.ActiveProductComponents.Count() > 0 || productVariant.InventoryUnitType != Global.ProductInventoryUnitTypes.Regular)
             {
                 AddToCartLinkButton.Visible = false;
                 MessagePlaceHolder.Controls.Add(Skin.GetModuleMessageControl(null, Localization.GetString(Global.LocalizedStrings.Message_AddToCartFromProductDetailOnly, Global.FilePaths.LocalSharedResourceFile), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));

@@ -366,7 +366,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard2
                     // Quantity, stock and buy controls apply only when internet orders are
                     // allowed, neither product nor variant has a dynamic form code, and the
                     // inventory unit type is 1.
-                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == 1)
+                    if (p.AllowInternetOrder && new Code(p.DynamicFormCode).Type == CodeType.None && new Code(variant.DynamicFormCode).Type == CodeType.None && variant.InventoryUnitType == Global.ProductInventoryUnitTypes.Regular)
                     {
                         dr["IsSelectable"] = true;
                         dr["HasQuantity"] = true;
