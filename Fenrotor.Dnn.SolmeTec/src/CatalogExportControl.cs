@@ -35,18 +35,18 @@ namespace Fenrotor.Dnn.SolmeTec
 			{
 				orderedQueryable = new GalleryController().GetGalleries(base.PortalId).OrderBy((Gallery gallery) => gallery.GalleryID);
 			}
-			ILookup<int, Category> lookup = new CategoryController().GetAll(base.PortalId).ToLookup((Category category) => category.CategoryID);
-			ILookup<int, Product> lookup2 = new ProductController().GetActiveProducts(base.PortalId).ToLookup((Product product) => product.ProductID);
-			ILookup<int, ProductVariant> lookup3 = new ProductVariantController().GetActiveProductVariantsByPortal(base.PortalId).ToLookup((ProductVariant productVariant) => productVariant.ProductVariantID);
+			ILookup<int, Category> categoryLookup = new CategoryController().GetAll(base.PortalId).ToLookup((Category category) => category.CategoryID);
+			ILookup<int, Product> productLookup = new ProductController().GetActiveProducts(base.PortalId).ToLookup((Product product) => product.ProductID);
+			ILookup<int, ProductVariant> variantLookup = new ProductVariantController().GetActiveProductVariantsByPortal(base.PortalId).ToLookup((ProductVariant productVariant) => productVariant.ProductVariantID);
 			string path = base.Server.MapPath(base.ControlPath + "Files/" + base.PortalId + "/Content/");
 			// This prefix is also written into the MediaFile column. The exported path is then
 			// relative to the portal home folder that the files are copied into.
-			string text = "Media/";
-			string text2 = base.PortalSettings.HomeDirectoryMapPath + text;
+			string mediaFolder = "Media/";
+			string mediaFolderPath = base.PortalSettings.HomeDirectoryMapPath + mediaFolder;
 			// The folder must exist before File.Copy can write into it.
-			if (!Directory.Exists(text2))
+			if (!Directory.Exists(mediaFolderPath))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(mediaFolderPath);
 			}
 			DataTable dataTable = new DataTable();
 			dataTable.Columns.Add("ExportKey");
@@ -72,13 +72,13 @@ namespace Fenrotor.Dnn.SolmeTec
 				dataRow["CategoryID"] = current.CategoryID;
 				if (current.CategoryID.HasValue)
 				{
-					if (!lookup.Contains(current.CategoryID.Value))
+					if (!categoryLookup.Contains(current.CategoryID.Value))
 					{
 						// A gallery whose category is not in the portal is left out. The row is
 						// never added and its file is not copied.
 						continue;
 					}
-					dataRow["CategoryKey"] = lookup[current.CategoryID.Value].FirstOrDefault<Category>().CategoryKey;
+					dataRow["CategoryKey"] = categoryLookup[current.CategoryID.Value].FirstOrDefault<Category>().CategoryKey;
 				}
 				// The "hh ... tt" format gives a 12-hour clock with the invariant culture's AM/PM
 				// mark. For example, 14:05:09 local time is written as "02:05:09 PM".
@@ -89,32 +89,32 @@ namespace Fenrotor.Dnn.SolmeTec
 				dataRow["ProductID"] = current.ProductID;
 				if (current.ProductID.HasValue)
 				{
-					if (!lookup2.Contains(current.ProductID.Value))
+					if (!productLookup.Contains(current.ProductID.Value))
 					{
-						// Only active products are in the lookup, so galleries of inactive or
+						// Only active products are in the categoryLookup, so galleries of inactive or
 						// missing products are dropped here.
 						continue;
 					}
-					dataRow["ProductKey"] = lookup2[current.ProductID.Value].FirstOrDefault<Product>().ProductKey;
+					dataRow["ProductKey"] = productLookup[current.ProductID.Value].FirstOrDefault<Product>().ProductKey;
 				}
 				dataRow["ProductVariantID"] = current.ProductVariantID;
 				if (current.ProductVariantID.HasValue)
 				{
-					if (!lookup3.Contains(current.ProductVariantID.Value))
+					if (!variantLookup.Contains(current.ProductVariantID.Value))
 					{
 						// Galleries of inactive or missing variants are dropped the same way.
 						continue;
 					}
-					dataRow["ProductVariantKey"] = lookup3[current.ProductVariantID.Value].FirstOrDefault<ProductVariant>().ProductVariantKey;
+					dataRow["ProductVariantKey"] = variantLookup[current.ProductVariantID.Value].FirstOrDefault<ProductVariant>().ProductVariantKey;
 				}
-				dataRow["MediaFile"] = text + current.MediaFile.GetValue();
+				dataRow["MediaFile"] = mediaFolder + current.MediaFile.GetValue();
 				dataRow["UpdateDate"] = TimeZoneInfo.ConvertTimeFromUtc(current.UpdateDate, base.PortalSettings.TimeZone).ToString("yyyy-MM-dd hh:mm:ss tt", CultureInfo.InvariantCulture);
 				dataTable.Rows.Add(dataRow);
 				// The row is exported even when the source file is absent. An existing copy is
 				// overwritten.
 				if (File.Exists(path + current.MediaFile.GetValue()))
 				{
-					File.Copy(path + current.MediaFile.GetValue(), text2 + current.MediaFile.GetValue(), true);
+					File.Copy(path + current.MediaFile.GetValue(), mediaFolderPath + current.MediaFile.GetValue(), true);
 				}
 			}
 			return dataTable;

@@ -32,13 +32,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             if (product != null)
             {
-                string str;
+                string keywords;
                 // Variant keywords take precedence only when they are non-empty after localizing;
                 // otherwise the product keywords apply.
                 if (variant != null && !string.IsNullOrEmpty(ContentLocale.GetValue(variant.MetaKeywords)))
-                    str = ContentLocale.GetValue(variant.MetaKeywords);
-                else str = ContentLocale.GetValue(product.MetaKeywords);
-                if (!string.IsNullOrEmpty(str))
+                    keywords = ContentLocale.GetValue(variant.MetaKeywords);
+                else keywords = ContentLocale.GetValue(product.MetaKeywords);
+                if (!string.IsNullOrEmpty(keywords))
                 {
                     string format2 = Localization.GetString(global::Fenrotor.Business.Fenrotor.SolmeTec.Global.LocalizedStrings.Format_PageMetaKeywords, global::Fenrotor.Business.Fenrotor.SolmeTec.Global.FilePaths.LocalSharedResourceFile);
                     HtmlMeta htmlMeta = (HtmlMeta)Page.FindControl("metaKeywords");
@@ -54,7 +54,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     {
                         htmlMeta.Content += ",";
                     }
-                    htmlMeta.Content = string.Format(format2, htmlMeta.Content, str);
+                    htmlMeta.Content = string.Format(format2, htmlMeta.Content, keywords);
 
                     htmlMeta.Visible = true;
                 }

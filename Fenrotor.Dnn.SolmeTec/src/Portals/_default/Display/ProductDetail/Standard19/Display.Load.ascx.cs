@@ -47,7 +47,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                     var productVariantIDs = availableProductVariantOptionViews.Select(apvov => apvov.ProductVariantOption.ProductVariantID).Distinct().ToList();
 
-                    bool flag = true;
+                    bool everyVariantHasOptions = true;
 
                     // CHECK IF VARIANT HAS ENOUGH OPTIONS
                     foreach (var pv in variants)
@@ -57,13 +57,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         // so that every variant stays reachable.
                         if (!availableProductVariantOptionViews.Exists(apvov => apvov.ProductVariantOption.ProductVariantID == pv.ProductVariantID))
                         {
-                            flag = false;
+                            everyVariantHasOptions = false;
                             break;
                         }
                     }
 
                     // SHOW LIST VIEW VARIANT
-                    if (flag)
+                    if (everyVariantHasOptions)
                     {
                         var dt = new DataTable();
                         dt.Columns.Add("ProductVariantGroupName");
