@@ -197,7 +197,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
                 if (product != null && variant != null)
                 {
-                    ProductDetailTabController(product, variant);
+                    BindProductDetailTabs(product, variant);
                     // PageAction 1 adds to the cart and then opens the cart, 2 adds and then opens
                     // checkout, and 3 saves to a wish list. All three run only on the first GET,
                     // never on a postback.
@@ -328,7 +328,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             else if (product != null && variant != null)
             {
                 // Postbacks rebind the detail tabs so they are present when events are handled. On
-                // first load ProductDetailTabController sets them up instead.
+                // first load BindProductDetailTabs sets them up instead.
                 RebindProductDetailTabs(product, variant);
             }
         }

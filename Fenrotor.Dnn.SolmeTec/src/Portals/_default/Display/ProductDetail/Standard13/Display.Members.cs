@@ -9,7 +9,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// hidden with its header when both are empty; the specifications tab also lists the
         /// variant's attributes (else the product's).
         /// </summary>
-        private void ProductDetailTabController(Product product, ProductVariant variant)
+        private void BindProductDetailTabs(Product product, ProductVariant variant)
         {
             ProductDetailTemplate.ShowDetailTabs(this, product, variant,
                 new[] { OverviewDetailsViewPanel, SpecificationsDetailsViewPanel, TermsDetailsViewPanel, FAQDetailsViewPanel, BuyingGuideDetailsViewPanel },
@@ -22,7 +22,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// </summary>
         private void RebindProductDetailTabs(Product product, ProductVariant variant)
         {
-            ProductDetailTabController(product, variant);
+            BindProductDetailTabs(product, variant);
         }
 
         private void RedirectToShoppingCartPage() => ProductDetailTemplate.RedirectTo(this, Global.ModuleDefinitionNames.Cart);

@@ -19,16 +19,16 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// <summary>
         /// Fills the page for the product and variant on first view, the parts as the list shows them.
         /// </summary>
-        private void Search_OnSearchIndex(Product product, ProductVariant productVariant)
+        private void ShowProduct(Product product, ProductVariant productVariant)
         {
-            SaveProductPartSettings(product, productVariant, CollectProductParts(ProductComponentListView, productVariant));
+            ShowProductWithParts(product, productVariant, CollectProductParts(ProductComponentListView, productVariant));
         }
 
         /// <summary>
         /// Fills the page for the product and variant with the parts chosen in productComponentModels,
         /// so the choices stay on screen across postbacks.
         /// </summary>
-        private void SaveProductPartSettings(Product product, ProductVariant productVariant, List<ProductComponentModel> productComponentModels)
+        private void ShowProductWithParts(Product product, ProductVariant productVariant, List<ProductComponentModel> productComponentModels)
         {
             DisplayProduct(product, productVariant, productComponentModels);
             BindRelatedProductListView();

@@ -225,7 +225,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 				if (product != null && variant != null)
 				{
-					Search_OnSearchIndex(product, variant);
+					ShowProduct(product, variant);
 
 					if (Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToCart || Request.QueryString[Global.QueryStringKeys.PageAction] == PageActions.AddToWishList)
 					{
@@ -391,7 +391,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				{
 					// On postback, the current part selections are saved before the page's event
 					// handlers run.
-					SaveProductPartSettings(product, variant, CollectProductParts(ProductComponentListView, variant));
+					ShowProductWithParts(product, variant, CollectProductParts(ProductComponentListView, variant));
 				}
 			}
 		}

@@ -53,7 +53,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         {
             ProductDetailTemplate.AddRecentlyViewed(this, productVariant);
 
-            PopulateProductComponentInventory(product, productVariant);
+            BindProductDetail(product, productVariant);
             LoadRelatedProducts();
         }
 

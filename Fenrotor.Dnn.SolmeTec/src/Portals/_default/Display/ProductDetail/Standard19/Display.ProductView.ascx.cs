@@ -25,7 +25,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
     public partial class Display : StorefrontPortalModuleBase
     {
         #region Internal Mehtods
-        void PopulateProductComponentInventory(Product product, ProductVariant productVariant)
+        void BindProductDetail(Product product, ProductVariant productVariant)
         {
             // The main image link is shown only when at least one display gallery exists. Its
             // pop-up target is the first detailed gallery, if there is one.

@@ -48,7 +48,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
         /// actions and the display toggles. The steps run in order because later steps read the
         /// visibility that earlier steps set.
         /// </summary>
-        private void settingsUpdate(Product product, ProductVariant productVariant, List<Gallery> productDisplayGalleries, List<Gallery> productDetailedGalleries, List<Gallery> variantDisplayGalleries, List<Gallery> variantDetailedGalleries)
+        private void BindProductDetail(Product product, ProductVariant productVariant, List<Gallery> productDisplayGalleries, List<Gallery> productDetailedGalleries, List<Gallery> variantDisplayGalleries, List<Gallery> variantDetailedGalleries)
         {
             var productVariantController = new ProductVariantController();
 

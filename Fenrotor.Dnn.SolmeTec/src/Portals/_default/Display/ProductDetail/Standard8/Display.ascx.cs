@@ -116,7 +116,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 							SelectOptionLabelControl.Visible = false;
 						}
 
-						settingsUpdate(product, variant, productDisplayGalleries, productDetailedGalleries, productVariantDisplayGalleries, productVariantDetailedGalleries);
+						BindProductDetail(product, variant, productDisplayGalleries, productDetailedGalleries, productVariantDisplayGalleries, productVariantDetailedGalleries);
 
 						// Actions run only on the first GET and only when a variant exists. "1"
 						// and "2" add to the cart, "3" adds to a wish list, and any other value

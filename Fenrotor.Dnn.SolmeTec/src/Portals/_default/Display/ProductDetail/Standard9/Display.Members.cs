@@ -77,7 +77,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
             SKUPanel.Visible = !String.IsNullOrEmpty(variant.SKU);
             InventoryPanel.Visible = variant.Inventory.HasValue;
 
-            Display_Rendering(product, variant);
+            BindProductDetail(product, variant);
             BindRelatedProductList();
         }
 

@@ -14,7 +14,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
         /// and the closing block only narrows what earlier steps decided, so new visibility rules
         /// must come before it.
         /// </summary>
-        private void Display_Rendering(Fenrotor.Business.Fenrotor.SolmeTec.Product product, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant productVariant)
+        private void BindProductDetail(Fenrotor.Business.Fenrotor.SolmeTec.Product product, Fenrotor.Business.Fenrotor.SolmeTec.ProductVariant productVariant)
         {
             Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController productVariantController = new Fenrotor.Business.Fenrotor.SolmeTec.ProductVariantController();
             Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionController salesPromotionController = new Fenrotor.Business.Fenrotor.SolmeTec.SalesPromotionController();

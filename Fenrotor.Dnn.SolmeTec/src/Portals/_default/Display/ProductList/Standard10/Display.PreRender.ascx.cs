@@ -261,7 +261,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 
         protected void ProductListDataPager_PreRender(object sender, EventArgs e)
         {
-            this.ProessNextPrevious(((DataPager)sender).Controls);
+            this.ProcessNextPrevious(((DataPager)sender).Controls);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
         /// rebuilds every hyperlink URL; non-hyperlink controls are descended into, hyperlinks are
         /// not.
         /// </summary>
-        private void ProessNextPrevious(ControlCollection c)
+        private void ProcessNextPrevious(ControlCollection c)
         {
             if (c == null) return;
             foreach (Control ctrl in c)
@@ -319,7 +319,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
                 }
                 else
                 {
-                    this.ProessNextPrevious(ctrl.Controls);
+                    this.ProcessNextPrevious(ctrl.Controls);
                 }
             }
         }
