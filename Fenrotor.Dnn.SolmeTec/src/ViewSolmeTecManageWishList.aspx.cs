@@ -615,7 +615,7 @@ namespace Fenrotor.Dnn.SolmeTec
                             CartController.Instance.CalculateProduct(variant, null, variant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId);
                             productParts.ForEach(productPart => CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * variant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId));
 
-                            if (Configuration.GeneralPriceDisplayMode == 2)
+                            if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                             {
                                 taxClassController.EstimateProductTax(product, variant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Profile);
                                 variant.CombinedProductVariants.Distinct().ToList().ForEach(combinedVariant => taxClassController.EstimateProductTax(combinedVariant.Product, combinedVariant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Profile));
@@ -635,7 +635,7 @@ namespace Fenrotor.Dnn.SolmeTec
                             if (variant.CombinedPromotionPrice != null)
                             {
                                 dataRow["PriceTextVisible"] = true;
-                                dataRow["PriceText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice, variant.CombinedPromotionPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice);
+                                dataRow["PriceText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice, variant.CombinedPromotionPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice);
                                 dataRow["RegularPriceHtml"] = "<span ";
                             }
                             else
@@ -648,7 +648,7 @@ namespace Fenrotor.Dnn.SolmeTec
                             if (variant.CombinedMSRP != null)
                             {
                                 dataRow["MSRPVisible"] = true;
-                                dataRow["MSRPHtml"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP, variant.CombinedMSRPWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP);
+                                dataRow["MSRPHtml"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP, variant.CombinedMSRPWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP);
                             }
                             else
                             {
@@ -656,7 +656,7 @@ namespace Fenrotor.Dnn.SolmeTec
                                 dataRow["MSRPHtml"] = "";
                             }
 
-                            dataRow["PriceHtml"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
+                            dataRow["PriceHtml"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
                             if (variant.RecurringInterval == 0) dataRow["RecurringPaymentText"] = "";
                             else dataRow["RecurringPaymentText"] = String.Format(Localization.GetString(Global.LocalizedStrings.Format_RecurringInterval, Global.FilePaths.LocalSharedResourceFile), variant.RecurringInterval == 1 ? "" : variant.RecurringInterval.ToString(), Localization.GetString(variant.RecurringIntervalType.ToString(), Global.FilePaths.LocalRecurringIntervalTypeResourceFile));
                             dataRow["RegularPriceHtml"] += dataRow["RecurringPaymentText"] + ">";
@@ -664,7 +664,7 @@ namespace Fenrotor.Dnn.SolmeTec
 
                             if (variant.CombinedSavings > 0)
                             {
-                                dataRow["SavingsText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
+                                dataRow["SavingsText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
                                 dataRow["SavingsVisible"] = true;
                             }
                             else

@@ -233,7 +233,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 					productParts.ForEach(productPart => CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, (int)productPart.Quantity * variant.DefaultQuantity, null, null, null, user, userHostAddress, portal.PortalId));
 					// Tax is estimated only in price display mode 2, and the same rule is applied
 					// to parts and required products.
-					if (configuration.GeneralPriceDisplayMode == 2)
+					if (configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 					{
 						taxClassController.EstimateProductTax(product, variant, null, null, null, portal.PortalId, defaultCountryCode, user);
 						productParts.ForEach
@@ -386,7 +386,7 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
 						// Required add-ons are always priced at their own default quantity, with
 						// no booking dates or form data.
 						CartController.Instance.CalculateProduct(requiredProductVariant, null, requiredProductVariant.DefaultQuantity, null, null, null, user, userHostAddress, portal.PortalId);
-						if (configuration.GeneralPriceDisplayMode == 2)
+						if (configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 						{
 							taxClassController.EstimateProductTax(requiredProductVariant.Product, requiredProductVariant, null, null, null, portal.PortalId, defaultCountryCode, user);
 						}

@@ -70,7 +70,7 @@ namespace Fenrotor.Dnn.SolmeTec.Models
         public ProductVariantModel MapProductVariant(int portalID, Configuration configuration, ProductVariant productVariant)
         {
             MapProductVariant(productVariant);
-            if (configuration.GeneralPriceDisplayMode == 2)
+            if (configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
             {
                 CombinedSellingPrice = productVariant.CombinedPriceWithTax;
             }

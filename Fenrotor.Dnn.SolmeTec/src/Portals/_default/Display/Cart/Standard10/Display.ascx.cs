@@ -276,7 +276,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard10
                     dataRow["OrderLocked"] = salesOrder.OrderLocked || hasRequiresProduct;
                     // Display mode 2 formats the amount both without and with tax. Any other mode
                     // shows only the amount without tax.
-                    dataRow["FormattedCombinedPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
+                    dataRow["FormattedCombinedPrice"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
 
                     dataTable.Rows.Add(dataRow);
                 }
@@ -302,7 +302,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard10
 
                 // The subtotal follows the same display-mode rule as the line prices. Tax and
                 // total are always single amounts.
-                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
+                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
                 TaxesLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalTaxAmount);
                 TotalLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalAmount);
 

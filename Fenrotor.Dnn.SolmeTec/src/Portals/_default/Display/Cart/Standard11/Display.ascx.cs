@@ -261,7 +261,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard11
                     dr["RecurringProductVariant"] = cart.OrderLocked ? true : cartContainsRecurringPayment;
                     // Display mode 2 shows the line total both without and with tax. Any other
                     // mode shows only the amount without tax.
-                    dr["PriceBreaks"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
+                    dr["PriceBreaks"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
 
                     SalesOrderDetailDataTable.Rows.Add(dr);
                 }
@@ -290,7 +290,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard11
 
                 // The subtotal follows the same mode-2 rule as the line totals. Taxes and the
                 // grand total always show a single amount.
-                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, cart.SubTotalAmount, cart.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, cart.SubTotalAmount);
+                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, cart.SubTotalAmount, cart.SubTotalAmountWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, cart.SubTotalAmount);
                 TaxesLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, cart.TotalTaxAmount);
                 TotalLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, cart.TotalAmount);
 

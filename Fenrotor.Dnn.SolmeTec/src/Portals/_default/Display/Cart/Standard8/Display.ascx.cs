@@ -306,7 +306,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard8
                     dataRow["Quantity"] = salesOrderDetail.Quantity;
                     // Display mode 2 formats both the amount without tax and the amount with tax.
                     // Any other mode shows only the amount without tax.
-                    dataRow["PartTotalAmountFormatted"] = Configuration.GeneralPriceDisplayMode == 2
+                    dataRow["PartTotalAmountFormatted"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax
                                                             ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax)
                                                             : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
                     dataTable.Rows.Add(dataRow);
@@ -344,7 +344,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard8
 
                     // The subtotal follows the same display-mode rule as the line totals. Taxes
                     // and total are always shown as single amounts.
-                    SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == 2
+                    SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax
                                             ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax)
                                             : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
                     TaxesLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.TotalTaxAmount);

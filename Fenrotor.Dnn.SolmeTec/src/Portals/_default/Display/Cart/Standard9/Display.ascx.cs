@@ -223,7 +223,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard9
 
                     // Display mode 2 shows the line total both without and with tax. Any other
                     // mode shows only the amount without tax.
-                    dataRow["Total"] = Configuration.GeneralPriceDisplayMode == 2
+                    dataRow["Total"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax
                                            ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount, salesOrderDetail.CombinedTotalAmountWithTax)
                                            : CurrencyController.Instance.FormatCurrency(PortalId, salesOrderDetail.CombinedTotalAmount);
 
@@ -253,7 +253,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Cart.Standard9
                     CheckoutDynamicFormResultLiteral.Text = dynamicFormResult;
                 }
 
-                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == 2
+                SubTotalLabel.Text = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax
                                          ? CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount, salesOrder.SubTotalAmountWithTax)
                                          : CurrencyController.Instance.FormatCurrency(PortalId, salesOrder.SubTotalAmount);
 

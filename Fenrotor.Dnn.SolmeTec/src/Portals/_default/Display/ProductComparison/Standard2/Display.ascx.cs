@@ -302,7 +302,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 					// Display mode 2 shows prices with tax. The *WithTax values read below are
 					// estimated here for the variant and for each distinct combined variant, using
 					// the portal's default country.
-					if (Configuration.GeneralPriceDisplayMode == 2)
+					if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 					{
 						taxClassController.EstimateProductTax(product, productVariant, portalID: this.PortalId, destinationCountryCode: defaultCountryCode, userInfo: UserInfo);
 						productVariant.CombinedProductVariants.Distinct().ToList().ForEach(combinedVariant => taxClassController.EstimateProductTax(combinedVariant.Product, combinedVariant, portalID: this.PortalId, destinationCountryCode: defaultCountryCode, userInfo: UserInfo));
@@ -326,14 +326,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 						// The sale price row holds the promotion price wrapped in strike-through
 						// tags, built up in three writes to the same cell.
 						dataRow["Column" + columnCount + ""] = "<s>";
-						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + (Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value, productVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value)) + recurringText;
+						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value, productVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value)) + recurringText;
 						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + "</s>";
 					}
 
 					if (productVariant.CombinedMSRP.HasValue && product.ShowMSRP)
 					{
 						dataRow = productComparisonDataTable.Select("ProductAttributeDefinitionID = " + (int)InternalProductAttributeDefinitionID.MSRP).FirstOrDefault();
-						dataRow["Column" + columnCount + ""] = (Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value, productVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value)) + recurringText;
+						dataRow["Column" + columnCount + ""] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value, productVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value)) + recurringText;
 					}
 
 					if (product.ShowPrice)
@@ -342,7 +342,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 						// The final-price class is applied only when a promotion price exists, so
 						// the regular price can be styled next to the sale price.
 						dataRow["Column" + columnCount + ""] = "<span class=\"" + (productVariant.CombinedPromotionPrice.HasValue ? "Product_SalePrice_FinalPrice" : "") + "\">";
-						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + (Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice, productVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice)) + recurringText;
+						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice, productVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice)) + recurringText;
 						dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + "</span>";
 					}
 
@@ -354,7 +354,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductComparison.Stand
 						if (productVariant.CombinedSavings > 0)
 						{
 							dataRow["Column" + columnCount + ""] = "<span id=\"Product_TotalSavings\">";
-							if (Configuration.GeneralPriceDisplayMode == 2)
+							if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 							{
 								// The percentage is rounded up. For example, 0.123 becomes 13%.
 								dataRow["Column" + columnCount + ""] = dataRow["Column" + columnCount + ""] + CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(productVariant.CombinedPercentSavingsWithTax * 100) + "%)";

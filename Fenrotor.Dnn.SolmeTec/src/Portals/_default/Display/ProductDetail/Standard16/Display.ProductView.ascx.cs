@@ -198,7 +198,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						var productPartModel = new ProductPartModel(productPart);
 						// Price display mode 2 shows the price with and without tax. Every other
 						// mode shows only the price without tax.
-						productPartModel.SellingPriceLabel = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice, productPart.ProductVariant.SellingPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice);
+						productPartModel.SellingPriceLabel = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice, productPart.ProductVariant.SellingPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, productPart.ProductVariant.SellingPrice);
 						productPartModel.Selected = productPart.Selected;
 						// Each part model starts at the part's default quantity, whatever quantity
 						// it held before.
@@ -230,7 +230,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					CartController.Instance.CalculateProduct(requiredVariant, null, requiredVariant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId);
 					var requiredProduct = productController.GetProduct(requiredVariant.ProductID);
 
-					if (Configuration.GeneralPriceDisplayMode == 2)
+					if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 					{
 						// Tax estimates are only needed when prices are shown with tax, and they
 						// use the portal's default country.
@@ -245,11 +245,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 					// A promotion price, when set, replaces the regular price in the list.
 					if (requiredVariant.PromotionPrice.HasValue)
 					{
-						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value, requiredVariant.PromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value);
+						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value, requiredVariant.PromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.PromotionPrice.Value);
 					}
 					else
 					{
-						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == 2) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price, requiredVariant.PriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price);
+						row["SellingPrice"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price, requiredVariant.PriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(this.PortalId, requiredVariant.Price);
 					}
 
 					// Custom price text replaces any number above, promotional or not.

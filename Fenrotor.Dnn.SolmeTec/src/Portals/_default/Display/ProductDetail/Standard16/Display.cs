@@ -320,7 +320,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             parts.ForEach(context.CalculatePartPrice);
             // Price display mode 2 shows prices with tax, so the tax estimate runs only in that
             // mode, against the portal's default country.
-            if ((Configuration.GeneralPriceDisplayMode == 2)) {
+            if ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)) {
                 Display.PartTaxEstimator taxEstimate = new Display.PartTaxEstimator();
                 taxEstimate.calculator = context;
                 taxEstimate.taxClassController = new TaxClassController();
@@ -334,7 +334,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 foreach (ProductComponentModel componentModel in productComponentModels) {
                     foreach (ProductPartModel partModel in componentModel.ProductPartModels) {
                         if ((partModel.ProductPartID == part.ProductPartID)) {
-                            partModel.SellingPriceLabel = ((Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.PortalId, part.ProductVariant.SellingPrice, part.ProductVariant.SellingPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, part.ProductVariant.SellingPrice));
+                            partModel.SellingPriceLabel = ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(this.PortalId, part.ProductVariant.SellingPrice, part.ProductVariant.SellingPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, part.ProductVariant.SellingPrice));
                             break;
                         }
                     }
@@ -344,7 +344,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             this.ProductComponentListView.DataBind();
             if (productVariant.CombinedPromotionPrice.HasValue) {
                 this.SalePricePanel.Visible = true;
-                this.SalePriceValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value, productVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value));
+                this.SalePriceValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value, productVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPromotionPrice.Value));
                 // The sale CSS fragment is appended on a sale and removed otherwise. Because the
                 // class string can persist between binds, repeated sales can append the fragment
                 // more than once, while a single Replace removes every copy.
@@ -357,13 +357,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
             if (productVariant.CombinedMSRP.HasValue) {
                 this.MSRPPricePanel.Visible = true;
-                this.MSRPValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value, productVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value));
+                this.MSRPValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value, productVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedMSRP.Value));
             }
             else {
                 this.MSRPPricePanel.Visible = false;
                 this.MSRPValueLabel.Text = "";
             }
-            this.PriceValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice, productVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice));
+            this.PriceValueLabel.Text = ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice, productVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedPrice));
             if ((productVariant.RecurringInterval == 0)) {
                 this.RecurringLabel.Text = "";
             }
@@ -375,7 +375,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             this.SaleRecurringLabel.Text = this.RecurringLabel.Text;
             this.MSRPRecurringLabel.Text = this.RecurringLabel.Text;
             if ((productVariant.CombinedSavings > new decimal(0))) {
-                if ((Configuration.GeneralPriceDisplayMode == 2)) {
+                if ((Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)) {
                     // The percent is rounded up. A fraction of 0.123 times 100 gives 12.3, which
                     // shows as 13.
                     this.SavingsValueLabel.Text = string.Concat(CurrencyController.Instance.FormatCurrency(this.PortalId, productVariant.CombinedSavingsWithTax), HiddenStrings.StringTable.GetString(604586), System.Math.Ceiling((productVariant.CombinedPercentSavingsWithTax * new decimal(100))), HiddenStrings.StringTable.GetString(604594));

@@ -385,7 +385,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 			// Mode 2 shows prices with tax. The estimate fills the WithTax fields that the
 			// formatting below reads, so it has to run after CalculateProduct.
-			if (Configuration.GeneralPriceDisplayMode == 2)
+			if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 			{
 				TaxClassController taxClassController = new TaxClassController();
 				taxClassController.EstimateProductTax(product, productVariant, bookingStartDate, bookingStopDate, xDoc, PortalId, Global.GetDefaultCountry(PortalId).IsoAlpha2Code, Request.UserHostAddress, UserInfo, SalesOrderOriginType.DotNetNuke);
@@ -402,7 +402,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 						if (ppm.ProductPartID == pp.ProductPartID)
 						{
 							ppm.SellingPriceLabel =
-								(Configuration.GeneralPriceDisplayMode == 2)
+								(Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 									? CurrencyController.Instance.FormatCurrency(PortalId, pp.ProductVariant.SellingPrice, pp.ProductVariant.SellingPriceWithTax)
 									: CurrencyController.Instance.FormatCurrency(PortalId, pp.ProductVariant.SellingPrice);
 							// Only the first model with a matching ID in each component gets the
@@ -419,7 +419,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			if (productVariant.CombinedPromotionPrice != null)
 			{
 				SalePricePanel.Visible = true;
-				SalePriceValueLabel.Text = (Configuration.GeneralPriceDisplayMode == 2)
+				SalePriceValueLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 											   ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedPromotionPrice.Value, productVariant.CombinedPromotionPriceWithTax.Value)
 											   : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedPromotionPrice.Value);
 				PricePanel.CssClass += " StrikethroughHTMLDivElement";
@@ -436,7 +436,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			if (productVariant.CombinedMSRP != null)
 			{
 				MSRPPricePanel.Visible = true;
-				MSRPValueLabel.Text = (Configuration.GeneralPriceDisplayMode == 2)
+				MSRPValueLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 										  ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedMSRP.Value, productVariant.CombinedMSRPWithTax.Value)
 										  : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedMSRP.Value);
 			}
@@ -446,7 +446,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				MSRPValueLabel.Text = "";
 			}
 
-			PriceValueLabel.Text = (Configuration.GeneralPriceDisplayMode == 2)
+			PriceValueLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 									   ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedPrice, productVariant.CombinedPriceWithTax)
 									   : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedPrice);
 
@@ -469,7 +469,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			{
 				// The percentage is stored as a fraction. For example, 0.254 × 100 rounds to 25,
 				// shown as "25% off".
-				SavingsValueLabel.Text = (Configuration.GeneralPriceDisplayMode == 2)
+				SavingsValueLabel.Text = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 											 ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavingsWithTax) + " (" + System.Math.Round(productVariant.CombinedPercentSavingsWithTax * 100).ToString() + "% off)"
 											 : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.CombinedSavings) + " (" + System.Math.Round(productVariant.CombinedPercentSavings * 100).ToString() + "% off)";
 				SavingsPanel.Visible = true;

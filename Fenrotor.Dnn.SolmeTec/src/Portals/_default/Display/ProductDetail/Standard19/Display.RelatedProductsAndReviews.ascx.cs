@@ -138,7 +138,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
 							// In display mode 2 the WithTax prices are the ones read below, so the
 							// estimate comes first.
-							if (Configuration.GeneralPriceDisplayMode == 2)
+							if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 							{
 								new TaxClassController().EstimateProductTax(p, productView, null, null, null, PortalId,
 									Global.GetDefaultCountry(PortalId).IsoAlpha2Code,
@@ -163,7 +163,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 							// the promotion price.
 							if (productView.PromotionPrice != null)
 							{
-								productViewRow[Global.DataFieldNames.StrikeoutPriceFormatted] = Configuration.GeneralPriceDisplayMode == 2 ?
+								productViewRow[Global.DataFieldNames.StrikeoutPriceFormatted] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ?
 									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price, (decimal)productView.PriceWithTax) :
 									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)productView.Price);
 
@@ -171,7 +171,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 								productViewRow[Global.DataFieldNames.StrikeoutPricePlus] = Global.LocalizedStrings.Currency + "strike";
 
 								productViewRow[Global.DataFieldNames.Price] =
-									(Configuration.GeneralPriceDisplayMode == 2 ? (decimal)productView.PromotionPriceWithTax : (decimal)productView.PromotionPrice);
+									(Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? (decimal)productView.PromotionPriceWithTax : (decimal)productView.PromotionPrice);
 							}
 							else
 							{
@@ -180,11 +180,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 								productViewRow[Global.DataFieldNames.StrikeoutPricePlus] = "";
 
 								productViewRow[Global.DataFieldNames.Price] =
-									(Configuration.GeneralPriceDisplayMode == 2 ? (decimal)productView.PriceWithTax : (decimal)productView.Price);
+									(Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? (decimal)productView.PriceWithTax : (decimal)productView.Price);
 							}
 
 							productViewRow[Global.DataFieldNames.PriceFormatted] =
-								(Configuration.GeneralPriceDisplayMode == 2 ?
+								(Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ?
 									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)(productView.PromotionPrice ?? productView.Price), (decimal)(productView.PromotionPriceWithTax ?? productView.PriceWithTax)) :
 									CurrencyController.Instance.FormatCurrency(PortalId, (decimal)(productView.PromotionPrice ?? productView.Price)));
 

@@ -36,7 +36,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
         {
             int quantity = QuantityDnnNumericTextBox.Value.HasValue && QuantityDnnNumericTextBox.Value.Value > 0 ? (int)QuantityDnnNumericTextBox.Value.Value : variant.DefaultQuantity;
             CartController.Instance.CalculateProduct(variant, quantity, UserInfo, Request.UserHostAddress, PortalId);
-            bool withTax = Configuration.GeneralPriceDisplayMode == 2;
+            bool withTax = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax;
             PriceValueLabel.Text = CurrencyController.Instance.FormatCurrency(PortalId, withTax ? variant.CombinedPriceWithTax : variant.CombinedPrice);
             SalePriceValueLabel.Visible = variant.CombinedPromotionPrice.HasValue;
             if (variant.CombinedPromotionPrice.HasValue)

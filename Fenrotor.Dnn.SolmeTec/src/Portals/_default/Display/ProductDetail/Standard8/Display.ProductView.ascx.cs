@@ -223,7 +223,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
                     // Display mode 2 shows prices with tax. Tax is estimated for the portal's
                     // default country, because the buyer's address is not used here.
-                    if (Configuration.GeneralPriceDisplayMode == 2)
+                    if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                     {
                         new TaxClassController().EstimateProductTax(productRequired, variantRequired, null, null, null, PortalId, Global.GetDefaultCountry(PortalId).IsoAlpha2Code, UserInfo, SalesOrderOriginType.StaffOrder);
                     }
@@ -238,13 +238,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
                     // A promotion price, when set, is shown in place of the regular price.
                     if (variantRequired.PromotionPrice != null)
                     {
-                        row["PriceFormatted"] = Configuration.GeneralPriceDisplayMode == 2 ?
+                        row["PriceFormatted"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ?
                                 Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, (decimal)variantRequired.PromotionPrice, (decimal)variantRequired.PromotionPriceWithTax) :
                                 Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, (decimal)variantRequired.PromotionPrice);
                     }
                     else
                     {
-                        row["PriceFormatted"] = Configuration.GeneralPriceDisplayMode == 2 ?
+                        row["PriceFormatted"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ?
                             Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variantRequired.Price, variantRequired.PriceWithTax) :
                             Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variantRequired.Price);
                     }

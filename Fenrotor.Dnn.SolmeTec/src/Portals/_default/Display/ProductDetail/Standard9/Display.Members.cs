@@ -65,7 +65,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
         private void LoadProductInformation(Product product, ProductVariant variant)
         {
             CartController.Instance.CalculateProduct(variant, variant.DefaultQuantity, UserInfo, Request.UserHostAddress, PortalId);
-            bool withTax = Configuration.GeneralPriceDisplayMode == 2;
+            bool withTax = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax;
             MSRPLabelControl.Visible = MSRPValueLabel.Visible = variant.CombinedMSRP.HasValue;
             if (variant.CombinedMSRP.HasValue)
             {

@@ -394,7 +394,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				// In price display mode 2, tax is estimated for the default country. The combined
 				// variants are then initialized again so the *WithTax values used below are
 				// filled.
-				if (Configuration.GeneralPriceDisplayMode == 2)
+				if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 				{
 					taxClassController.EstimateProductTax(currentProduct, currentVariant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.ProductList );
 					currentVariant.CombinedProductVariants.Distinct().ToList().ForEach(x => taxClassController.EstimateProductTax(x.CachedProduct, x, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.ProductList));
@@ -479,7 +479,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				}
 
 				dataRow["ShowPrice"] = true;
-				dataRow["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedPrice, currentVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedPrice);
+				dataRow["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedPrice, currentVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedPrice);
 
 				if (currentVariant.RecurringInterval == 0)
 				{
@@ -502,7 +502,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				// figures are used.
 				if (currentVariant.CombinedSavings > 0.00M)
 				{
-					if (Configuration.GeneralPriceDisplayMode == 2)
+					if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 						dataRow["FormattedSavings"] = String.Concat(CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedSavingsWithTax), " (", System.Math.Ceiling(currentVariant.CombinedPercentSavingsWithTax * 100), "%)");
 					else
 						dataRow["FormattedSavings"] = String.Concat(CurrencyController.Instance.FormatCurrency(PortalId, currentVariant.CombinedSavings), " (", System.Math.Ceiling(currentVariant.CombinedPercentSavings * 100), "%)");

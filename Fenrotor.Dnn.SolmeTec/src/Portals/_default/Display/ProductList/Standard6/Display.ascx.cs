@@ -611,7 +611,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 
 								// Tax is estimated only in including-tax mode. Each combined
 								// variant is estimated once because of Distinct.
-								if (Configuration.GeneralPriceDisplayMode == 2) // Including Tax
+								if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) // Including Tax
 								{
 									taxClassController.EstimateProductTax(p, variant, null, null, null, this.PortalId, defaultCountryCode, this.UserInfo, SalesOrderOriginType.Storefront);
 									variant.CombinedProductVariants.Distinct().ToList().ForEach(combinedVariant =>
@@ -702,10 +702,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 								if (variant.CombinedPromotionPrice != null)
 								{
 									row["ShowPrice"] = true;
-									row["ProductPriceText"] = Configuration.GeneralPriceDisplayMode == 2 ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
+									row["ProductPriceText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
 									row["HasAttributes"] = true;
 									row["HasBreakPrices"] = true;
-									row["Price"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, Configuration.GeneralPriceDisplayMode == 2 ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value);
+									row["Price"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value);
 								}
 								else
 								{
@@ -715,13 +715,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 									row["HasBreakPrices"] = false;
 									// Without a promotion the sort price comes from the plain
 									// variant price.
-									row["Price"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, Configuration.GeneralPriceDisplayMode == 2 ? variant.PriceWithTax : variant.Price);
+									row["Price"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? variant.PriceWithTax : variant.Price);
 								}
 
 								if (variant.CombinedMSRP != null)
 								{
 									row["ShowMSRP"] = true;
-									row["MSRPText"] = (Configuration.GeneralPriceDisplayMode == 2 ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP.Value, variant.CombinedMSRPWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP.Value));
+									row["MSRPText"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP.Value, variant.CombinedMSRPWithTax.Value) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedMSRP.Value));
 									row["HasMSRPs"] = true;
 								}
 								else
@@ -731,7 +731,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 									row["HasMSRPs"] = false;
 								}
 
-								row["PriceText"] = Configuration.GeneralPriceDisplayMode == 2 ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
+								row["PriceText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
 
 								if (variant.RecurringInterval == 0)
 								{
@@ -750,7 +750,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard6
 								// Savings only show when strictly positive.
 								if (variant.CombinedSavings > 0)
 								{
-									if (Configuration.GeneralPriceDisplayMode == 2)
+									if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 									{
 										// The percentage is rounded up; 0.123 shows as 13%.
 										row["SavingsText"] = Fenrotor.Business.Fenrotor.SolmeTec.CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)";

@@ -712,7 +712,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                         
                         // Mode 2 uses the with-tax figures everywhere below, so tax is estimated
                         // first for the variant and for each distinct combined variant.
-                        if (Configuration.GeneralPriceDisplayMode == 2)
+                        if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                         {
                             taxClassController.EstimateProductTax(p, defaultVariant, null, null, null, this.PortalId, defaultCountryCode, this.UserInfo, SalesOrderOriginType.Verbal);
 
@@ -737,13 +737,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                         // is set here (PriceList, set below, is the price shown).
                         if (defaultVariant.CombinedPromotionPrice.HasValue)
                         {
-                            productDataRow["PriceListPromotional"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value);
+                            productDataRow["PriceListPromotional"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPromotionPrice.Value);
                             productDataRow["priceListPromotionalVisible"] = true;
                             productDataRow["priceListPromotionalLabelVisible"] = true;
                             productDataRow["priceListVisible"] = true;
                             // Price is the numeric price in the display currency, for price sorting
                             // and the product filter.
-                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPrice.Value);
+                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPromotionPrice.Value);
                         }
                         else
                         {
@@ -751,7 +751,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                             productDataRow["PriceListPromotional"] = "";
                             productDataRow["priceListPromotionalLabelVisible"] = false;
                             productDataRow["priceListVisible"] = false;
-                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPrice);
+                            productDataRow["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(PortalId, defaultVariant.CombinedPrice);
                         }
 
                         if (defaultVariant.CombinedMSRP.HasValue)
@@ -760,7 +760,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                             productDataRow["priceTotalMSRPVisible"] = true;
                             // Assigned as "priceMSRP" while the column is declared "PriceMSRP".
                             // Both resolve to the same column because lookup ignores case.
-                            productDataRow["priceMSRP"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedMSRP.Value, defaultVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedMSRP.Value);
+                            productDataRow["priceMSRP"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedMSRP.Value, defaultVariant.CombinedMSRPWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedMSRP.Value);
                         }
                         else
                         {
@@ -769,7 +769,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                             productDataRow["priceTotalMSRPVisible"] = false;
                         }
 
-						productDataRow["PriceList"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPrice, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPrice);
+						productDataRow["PriceList"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPrice, defaultVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, defaultVariant.CombinedPrice);
 
                         // An interval of 0 means non-recurring, so no unit text is shown.
                         if (defaultVariant.RecurringInterval == 0)
@@ -791,7 +791,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard7
                         {
                             productDataRow["priceSavingsVisible"] = true;
 
-                            if (Configuration.GeneralPriceDisplayMode == 2)
+                            if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                             {
                                 // The percent is rounded up. Example: a saving fraction of 0.123
                                 // shows as 13%.

@@ -737,7 +737,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     // 6.
                     productParts.ForEach(productPart => CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * v.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId));
 
-                    if (Configuration.GeneralPriceDisplayMode == 2)
+                    if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                     {
                         taxClassController.EstimateProductTax(p, v, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Web);
 
@@ -765,19 +765,19 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     if (v.CombinedPromotionPrice != null)
                     {
                         detailDataRow["ShowProductPromotionPriceRow"] = true;
-                        detailDataRow["ProductPromotionPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice, v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice);
+                        detailDataRow["ProductPromotionPrice"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice, v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPromotionPrice);
                         detailDataRow["ProductDiscountPriceRow"] = true;
                         // Price is the numeric, currency-converted value that the cost
                         // sorts and the product filter use. When a promotion exists, the
                         // promotion price drives them rather than the regular price.
-                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPrice);
+                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPromotionPrice);
                     }
                     else
                     {
                         detailDataRow["ShowProductPromotionPriceRow"] = false;
                         detailDataRow["ProductPromotionPrice"] = "";
                         detailDataRow["ProductDiscountPriceRow"] = "";
-                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, v.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPrice);
+                        detailDataRow["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, v.CombinedPriceWithTax) : CurrencyController.Instance.ConvertToCurrencyFromPrimary(base.PortalId, (decimal)v.CombinedPrice);
                     }
 
                     // Product MSRP
@@ -785,7 +785,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     if (v.CombinedMSRP != null)
                     {
                         detailDataRow["ProductPricingMSRPRow"] = true;
-                        detailDataRow["ProductPricingMSRP"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedMSRP, v.CombinedMSRPWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedMSRP);
+                        detailDataRow["ProductPricingMSRP"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedMSRP, v.CombinedMSRPWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedMSRP);
                     }
                     else
                     {
@@ -794,7 +794,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
                     }
 
                     detailDataRow["ProductPricingRow"] = true;
-                    detailDataRow["ProductPricing"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPrice, v.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPrice);
+                    detailDataRow["ProductPricing"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPrice, v.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedPrice);
 
                     if (v.RecurringInterval == 0)
                         detailDataRow["ProductRecurring"] = "";
@@ -810,12 +810,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard8
 
                     if (v.CombinedSavings > 0)
                     {
-                        if (Configuration.GeneralPriceDisplayMode == 2)
+                        if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                             detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(v.CombinedPercentSavingsWithTax * 100) + "%)";
                         else
                             detailDataRow["ProductDiscount"] = CurrencyController.Instance.FormatCurrency(base.PortalId, v.CombinedSavings) + " (" + System.Math.Ceiling(v.CombinedPercentSavings * 100) + "%)";
 
-                        detailDataRow["ProductDiscountValue"] = Configuration.GeneralPriceDisplayMode == 2 ? (decimal)v.CombinedSavingsWithTax : (decimal)v.CombinedSavings;
+                        detailDataRow["ProductDiscountValue"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? (decimal)v.CombinedSavingsWithTax : (decimal)v.CombinedSavings;
                         detailDataRow["ProductDiscountRow"] = true;
                     }
                     else

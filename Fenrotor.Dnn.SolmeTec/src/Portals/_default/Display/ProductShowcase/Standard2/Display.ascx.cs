@@ -349,7 +349,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     });
 
                     // Update to calculated prices including variants and product options
-                    if (Configuration.GeneralPriceDisplayMode == 2)
+                    if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                     {
                         taxClassController.EstimateProductTax(p, selectedVariant, null, null, null, this.PortalId, defaultCountryCode, this.UserInfo, SalesOrderOriginType.Web);
 
@@ -376,13 +376,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                     if (selectedVariant.CombinedPromotionPrice != null)
                     {
                         dtr["ShowPromotion"] = true;
-                        dtr["PromotionText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPromotionPrice.Value, selectedVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPromotionPrice.Value);
+                        dtr["PromotionText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPromotionPrice.Value, selectedVariant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPromotionPrice.Value);
                         dtr["ShowList"] = true;
                         dtr["ShowRecurringPromotionPrice"] = true;
                         // With a promotion, the sort/display Price is the promotional one, while
                         // PriceText below still shows the regular combined price as the list
                         // price.
-                        dtr["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? selectedVariant.CombinedPromotionPriceWithTax.Value : selectedVariant.CombinedPromotionPrice.Value;
+                        dtr["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? selectedVariant.CombinedPromotionPriceWithTax.Value : selectedVariant.CombinedPromotionPrice.Value;
                     }
                     else
                     {
@@ -390,10 +390,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                         dtr["PromotionText"] = "";
                         dtr["ShowList"] = false;
                         dtr["ShowRecurringPromotionPrice"] = false;
-                        dtr["Price"] = Configuration.GeneralPriceDisplayMode == 2 ? selectedVariant.CombinedPriceWithTax : selectedVariant.CombinedPrice;
+                        dtr["Price"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? selectedVariant.CombinedPriceWithTax : selectedVariant.CombinedPrice;
                     }
 
-                    dtr["PriceText"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPrice, selectedVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPrice);
+                    dtr["PriceText"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPrice, selectedVariant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, selectedVariant.CombinedPrice);
 
                     // An interval of 0 means the item does not recur. An interval of 1 omits the
                     // number from the format, so it reads as "per month" rather than "per 1

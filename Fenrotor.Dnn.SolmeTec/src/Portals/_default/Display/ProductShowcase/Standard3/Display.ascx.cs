@@ -444,7 +444,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                             // Mode 2 shows prices with tax, so tax is estimated after pricing. The
                             // estimate covers the variant and each distinct combined variant. The
                             // *WithTax values are read only in this mode.
-                            if (Configuration.GeneralPriceDisplayMode == 2)
+                            if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                             {
                                 taxClassController.EstimateProductTax(p, variant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.Web);
                                 variant.CombinedProductVariants.Distinct().ToList().ForEach(
@@ -473,12 +473,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 productItemRow[ProductShowcaseItem.Choice.Description_Visible] = true;
                                 // For a promotion, the promotional price goes in Description and
                                 // the regular price in OldDescription. Both are shown together.
-                                productItemRow[ProductShowcaseItem.Choice.Description] = (Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
+                                productItemRow[ProductShowcaseItem.Choice.Description] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
 
                                 productItemRow[ProductShowcaseItem.Choice.OldDescription_Visible] = true;
                                 productItemRow[ProductShowcaseItem.Choice.NewDescription_Visible] = true;
 
-                                productItemRow[ProductShowcaseItem.Choice.AmountTotal] = (Configuration.GeneralPriceDisplayMode == 2) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
+                                productItemRow[ProductShowcaseItem.Choice.AmountTotal] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
                             }
 
                             // Product
@@ -491,11 +491,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
                                 // Without a promotion, only the regular price text is shown.
                                 // AmountTotal still holds the price used for this row.
-                                productItemRow[ProductShowcaseItem.Choice.AmountTotal] = (Configuration.GeneralPriceDisplayMode == 2) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
+                                productItemRow[ProductShowcaseItem.Choice.AmountTotal] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
                             }
 
                             // Price
-                            productItemRow[ProductShowcaseItem.Choice.OldDescription] = (Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
+                            productItemRow[ProductShowcaseItem.Choice.OldDescription] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
 
                             // Recurring Interval
                             if (variant.RecurringInterval == 0)

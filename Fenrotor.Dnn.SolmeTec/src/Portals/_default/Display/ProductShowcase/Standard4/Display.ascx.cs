@@ -383,7 +383,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 							combinedProductParts.ForEach(productPart => CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * variant.DefaultQuantity, null, null, null, this.UserInfo, this.Request.UserHostAddress, this.PortalId));
 
 							// Get tax breakdown
-							if (Configuration.GeneralPriceDisplayMode == 2)
+							if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
 							{
 								taxClassController.EstimateProductTax(p, variant, null, null, null, this.PortalId, defaultCountryCode, this.UserInfo, SalesOrderOriginType.WebStore);
 								variant.CombinedProductVariants.Distinct().ToList().ForEach(combinedVariant => taxClassController.EstimateProductTax(combinedVariant.Product, combinedVariant, null, null, null, this.PortalId, defaultCountryCode, this.UserInfo, SalesOrderOriginType.WebStore));
@@ -407,13 +407,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 							if (variant.CombinedPromotionPrice.HasValue)
 							{
 								row["HasPromotionalPrice"] = true;
-								row["PromotionalPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value);
+								row["PromotionalPrice"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value);
 								row["PromotionalPriceCssClass"] = "promotionalPrice";
 								row["HasCustomerRating"] = true;
 								// In mode 2 the promotion price with tax is read through .Value,
 								// which relies on EstimateProductTax having filled it whenever a
 								// promotion price exists.
-								row["PromotionalPriceWithoutFormat"] = Configuration.GeneralPriceDisplayMode == 2 ? variant.CombinedPromotionPriceWithTax.Value: variant.CombinedPromotionPrice.Value;
+								row["PromotionalPriceWithoutFormat"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? variant.CombinedPromotionPriceWithTax.Value: variant.CombinedPromotionPrice.Value;
 							}
 							else
 							{
@@ -421,9 +421,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 								row["PromotionalPrice"] = "";
 								row["HasCustomerRating"] = false;
 								row["PromotionalPriceCssClass"] = "";
-								row["PromotionalPriceWithoutFormat"] = Configuration.GeneralPriceDisplayMode == 2 ? variant.CombinedPriceWithTax : variant.CombinedPrice;
+								row["PromotionalPriceWithoutFormat"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? variant.CombinedPriceWithTax : variant.CombinedPrice;
 							}
-							row["DisplayPrice"] = Configuration.GeneralPriceDisplayMode == 2 ? CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice);
+							row["DisplayPrice"] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice);
 							if (variant.RecurringInterval == 0)
 							{
 								row["RecurringInterval"] = "";

@@ -451,7 +451,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * variant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId);
                             });
 
-                            if (Configuration.GeneralPriceDisplayMode == 2)
+                            if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                             {
                                 taxClassController.EstimateProductTax(product, variant, null, null, null, PortalId, defaultCountryCode, UserInfo, SalesOrderOriginType.FrontEnd);
 
@@ -483,21 +483,21 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
                                 // In price display mode 2 this reads the with-tax promotion price
                                 // through .Value, which throws if it is unset while the promotion
                                 // price is set.
-                                dataRow["PriceText"] = (Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
+                                dataRow["PriceText"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPromotionPrice.Value);
                                 dataRow["PriceCurrency"] = "";
-                                dataRow["PriceAmount"] = (Configuration.GeneralPriceDisplayMode == 2) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
+                                dataRow["PriceAmount"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? variant.CombinedPromotionPriceWithTax.Value : variant.CombinedPromotionPrice.Value;
                             }
                             else
                             {
                                 dataRow["IsPromotion"] = false;
                                 dataRow["PriceText"] = "";
                                 dataRow["PriceCurrency"] = "";
-                                dataRow["PriceAmount"] = (Configuration.GeneralPriceDisplayMode == 2) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
+                                dataRow["PriceAmount"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? variant.CombinedPriceWithTax : variant.CombinedPrice;
                             }
 
                             // Starts visible and is narrowed by the flags near the end of the row.
                             dataRow["OriginalPriceVisible"] = true;
-                            dataRow["OriginalPriceText"] = (Configuration.GeneralPriceDisplayMode == 2) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
+                            dataRow["OriginalPriceText"] = (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax) ? CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) : CurrencyController.Instance.FormatCurrency(PortalId, variant.CombinedPrice);
 
                             if (variant.RecurringInterval == 0)
                             {

@@ -256,7 +256,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                         CartController.Instance.CalculateProduct(productPart.ProductVariant, productPart, productPart.Quantity * variant.DefaultQuantity, null, null, null, UserInfo, Request.UserHostAddress, PortalId);
                     });
 
-                    if (Configuration.GeneralPriceDisplayMode == 2)
+                    if (Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax)
                     {
                         // Mode 2 shows tax-inclusive prices. Tax is estimated against the portal's
                         // default country, for the main variant and then once for each distinct
@@ -286,7 +286,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     if (variant.CombinedPromotionPrice.HasValue)
                     {
                         dr[Global.DataFieldNames.ShowPriceWithheldText] = true;
-                        dr[Global.DataFieldNames.WithheldPriceText] = Configuration.GeneralPriceDisplayMode == 2 ? 
+                        dr[Global.DataFieldNames.WithheldPriceText] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? 
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value, variant.CombinedPromotionPriceWithTax.Value) :
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPromotionPrice.Value);
                         dr[Global.DataFieldNames.PriceDescription] = LocalizedStrings.AvgPrice;
@@ -301,7 +301,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     if (variant.CombinedMSRP.HasValue)
                     {
                         dr[Global.DataFieldNames.ShowPriceMSRP] = true;
-                        dr[Global.DataFieldNames.MSRPText] = Configuration.GeneralPriceDisplayMode == 2 ? 
+                        dr[Global.DataFieldNames.MSRPText] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? 
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedMSRP.Value, variant.CombinedMSRPWithTax.Value) :
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedMSRP.Value);
                     }
@@ -312,7 +312,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     }
 
                     dr[Global.DataFieldNames.ShowPriceText] = true;
-                    dr[Global.DataFieldNames.PriceText] = Configuration.GeneralPriceDisplayMode == 2 ? 
+                    dr[Global.DataFieldNames.PriceText] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? 
                         CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice, variant.CombinedPriceWithTax) :
                         CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedPrice);
 
@@ -335,7 +335,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.WishList.Standard3
                     dr[Global.DataFieldNames.ShowPriceSavings] = dr[Global.DataFieldNames.ShowPriceText];
                     if (variant.CombinedSavings > 0)
                     {
-                        dr[Global.DataFieldNames.SavingsText] = Configuration.GeneralPriceDisplayMode == 2 ? 
+                        dr[Global.DataFieldNames.SavingsText] = Configuration.GeneralPriceDisplayMode == (int)Configuration.PriceDisplayMode.AmountIncludesTax ? 
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavingsWithTax) + " (" + System.Math.Ceiling(variant.CombinedPercentSavingsWithTax * 100) + "%)" :
                             CurrencyController.Instance.FormatCurrency(this.PortalId, variant.CombinedSavings) + " (" + System.Math.Ceiling(variant.CombinedPercentSavings * 100) + "%)";
                         dr[Global.DataFieldNames.ShowPercentSavings] = true;
