@@ -96,7 +96,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                 {
                     // Passing false to Redirect does not end the response, so the code after this
                     // call and the rest of the page lifecycle still run.
-                    RedirecttoCartPage();
+                    RedirectToCartPage();
                 }
             }
         }
@@ -171,12 +171,12 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             return productComponentModels;
         }
 
-        #region RedirecttoCartPage Method
+        #region RedirectToCartPage Method
 
         /// <summary>
         /// Redirects the user to the cart page.
         /// </summary>
-        private void RedirecttoCartPage()
+        private void RedirectToCartPage()
         {
             // Getting Cart Page Tab ID.
             int cartTabID = Global.GetLocalizedDefaultModuleTabID(PortalId,
@@ -359,7 +359,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                         parentOrderDetail);
                 }
 
-                RedirecttoCheckoutPage();
+                RedirectToCheckoutPage();
             }
         }
         #endregion
@@ -473,7 +473,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// <summary>
         /// Redirects the user to the checkout page.
         /// </summary>
-        private void RedirecttoCheckoutPage()
+        private void RedirectToCheckoutPage()
         {
             // Getting Checkout Page Tab ID.
             int cartTabID = Global.GetLocalizedDefaultModuleTabID(PortalId,

@@ -154,7 +154,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 				}
 
 				dr[AttributeNameColumnName] = pav.ProductAttributeDefinition.Name.GetValue()
-					+ LocalizeString(TittleColonResourceKey);
+					+ LocalizeString(TitleColonResourceKey);
 				dr[AttributeHelpColumnName] = pav.ProductAttributeDefinition.HelpText.GetValue();
 				dr[AttributeDisplayOrderColumnName] = pav.ProductAttributeDefinition.DisplayOrder;
 				dr[AttributeValueColumnName] = "";

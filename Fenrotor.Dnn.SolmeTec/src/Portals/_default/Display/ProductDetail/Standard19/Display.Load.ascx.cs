@@ -356,7 +356,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                             }
                             else if(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PageAction] == ((int)ProductPageActions.AddToCart).ToString())
                             {
-                                RedirecttoCartPage();
+                                RedirectToCartPage();
                             }
                             else if(Request.QueryString[Business.Fenrotor.SolmeTec.Global.QueryStringKeys.PageAction] == ((int)ProductPageActions.AddToCartRecurring).ToString())
                             {

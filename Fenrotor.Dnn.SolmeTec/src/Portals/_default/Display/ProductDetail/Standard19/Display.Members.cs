@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         private const string AttributeDisplaySortColumnName = AttributeDisplayOrderColumnName;
 
         // The colon after an attribute name (this template's resources); yes and no of a boolean attribute.
-        private const string TittleColonResourceKey = "TitleColon.Text";
+        private const string TitleColonResourceKey = "TitleColon.Text";
         private const string TrueLabelResourceKey = Global.LocalizedStrings.True;
         private const string FalseLabelResourceKey = Global.LocalizedStrings.False;
 
@@ -112,7 +112,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
         /// </summary>
         private void RedirectToCartRecurring()
         {
-            RedirecttoCheckoutPage();
+            RedirectToCheckoutPage();
         }
 
         /// <summary>
