@@ -35,27 +35,27 @@ namespace Fenrotor.Dnn.SolmeTec
 						i++;
 						if (IsValidRow(dr))
 						{
-							Product r;
+							Product product;
 							string tempValue;
 
-							r = null;
+							product = null;
 							tempValue = dr["Action"].ToString().ToLower();
 							if (tempValue == "insert")
 							{
-								r = new Product();
-								r.CreateDate = DateTime.UtcNow;
+								product = new Product();
+								product.CreateDate = DateTime.UtcNow;
 
 							}
 							else if (tempValue == "update")
 							{
-								r = pc.GetActiveProduct(int.Parse(dr["ProductID"].ToString()));
-								if (r == null)
+								product = pc.GetActiveProduct(int.Parse(dr["ProductID"].ToString()));
+								if (product == null)
 								{
 									// Unlike delete, an update of an unknown or inactive ID aborts
 									// the whole import.
 									throw new ArgumentException("Product can not be found, Please enter a valid Product ID to update.");
 								}
-								if (r.PortalID != PortalId || (Seller != null && r.SellerID != Seller.SellerID))
+								if (product.PortalID != PortalId || (Seller != null && product.SellerID != Seller.SellerID))
 								{
 									throw new SecurityException("Product does not belong to this portal or seller.");
 								}
@@ -63,18 +63,18 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 							else if (tempValue == "delete")
 							{
-								r = pc.GetActiveProduct(int.Parse(dr["ProductID"].ToString()));
-								if (r == null)
+								product = pc.GetActiveProduct(int.Parse(dr["ProductID"].ToString()));
+								if (product == null)
 								{
 									// A missing product on delete is ignored, so deleting the same
 									// ID twice does not fail.
 									continue;
 								}
-								if (r.PortalID != PortalId || (Seller != null && r.SellerID != Seller.SellerID))
+								if (product.PortalID != PortalId || (Seller != null && product.SellerID != Seller.SellerID))
 								{
 									throw new SecurityException("Product does not belong to this portal or seller.");
 								}
-								pc.DeleteProduct(r);
+								pc.DeleteProduct(product);
 								continue;
 
 							}
@@ -86,63 +86,63 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 
 
-							r.AllowInternetOrder = bool.Parse(dr["AllowInternetOrder"].ToString());
-							r.AllowPhoneOrder = bool.Parse(dr["AllowPhoneOrder"].ToString());
-							r.AllowProductReview = bool.Parse(dr["AllowProductReview"].ToString());
-							r.AvailabilityRule = string.IsNullOrEmpty(dr["AvailabilityRule"].ToString()) ? null : XElement.Parse(dr["AvailabilityRule"].ToString());
-							r.BuyingGuide = ContentLocale.SetValue(r.BuyingGuide, dr["BuyingGuide"].ToString());
-							r.BuyingGuideName = ContentLocale.SetValue(r.BuyingGuideName, dr["BuyingGuideName"].ToString());
-							r.Deleted = false;
-							r.DisplayOrder = int.Parse(dr["DisplayOrder"].ToString());
-							r.DisplayTemplate = dr["DisplayTemplate"].ToString();
-							r.DynamicFormCode = string.IsNullOrEmpty(dr["DynamicFormCode"].ToString()) ? null : XElement.Parse(dr["DynamicFormCode"].ToString());
-							r.Extension = string.IsNullOrEmpty(dr["Extension"].ToString()) ? null : XElement.Parse(dr["Extension"].ToString());
-							r.FAQ = ContentLocale.SetValue(r.FAQ, dr["FAQ"].ToString());
-							r.FAQName = ContentLocale.SetValue(r.FAQName, dr["FAQName"].ToString());
-							r.Featured = bool.Parse(dr["Featured"].ToString());
-							r.MetaDescription = ContentLocale.SetValue(r.MetaDescription, dr["MetaDescription"].ToString());
-							r.MetaKeywords = ContentLocale.SetValue(r.MetaKeywords, dr["MetaKeywords"].ToString());
-							r.Name = ContentLocale.SetValue(r.Name, dr["Name"].ToString());
-							r.Overview = ContentLocale.SetValue(r.Overview, dr["Overview"].ToString());
-							r.OverviewName = ContentLocale.SetValue(r.OverviewName, dr["OverviewName"].ToString());
-							r.PageTitle = ContentLocale.SetValue(r.PageTitle, dr["PageTitle"].ToString());
-							r.PortalID = PortalId;
-							r.ProductDetailUrl = dr["ProductDetailUrl"].ToString();
+							product.AllowInternetOrder = bool.Parse(dr["AllowInternetOrder"].ToString());
+							product.AllowPhoneOrder = bool.Parse(dr["AllowPhoneOrder"].ToString());
+							product.AllowProductReview = bool.Parse(dr["AllowProductReview"].ToString());
+							product.AvailabilityRule = string.IsNullOrEmpty(dr["AvailabilityRule"].ToString()) ? null : XElement.Parse(dr["AvailabilityRule"].ToString());
+							product.BuyingGuide = ContentLocale.SetValue(product.BuyingGuide, dr["BuyingGuide"].ToString());
+							product.BuyingGuideName = ContentLocale.SetValue(product.BuyingGuideName, dr["BuyingGuideName"].ToString());
+							product.Deleted = false;
+							product.DisplayOrder = int.Parse(dr["DisplayOrder"].ToString());
+							product.DisplayTemplate = dr["DisplayTemplate"].ToString();
+							product.DynamicFormCode = string.IsNullOrEmpty(dr["DynamicFormCode"].ToString()) ? null : XElement.Parse(dr["DynamicFormCode"].ToString());
+							product.Extension = string.IsNullOrEmpty(dr["Extension"].ToString()) ? null : XElement.Parse(dr["Extension"].ToString());
+							product.FAQ = ContentLocale.SetValue(product.FAQ, dr["FAQ"].ToString());
+							product.FAQName = ContentLocale.SetValue(product.FAQName, dr["FAQName"].ToString());
+							product.Featured = bool.Parse(dr["Featured"].ToString());
+							product.MetaDescription = ContentLocale.SetValue(product.MetaDescription, dr["MetaDescription"].ToString());
+							product.MetaKeywords = ContentLocale.SetValue(product.MetaKeywords, dr["MetaKeywords"].ToString());
+							product.Name = ContentLocale.SetValue(product.Name, dr["Name"].ToString());
+							product.Overview = ContentLocale.SetValue(product.Overview, dr["Overview"].ToString());
+							product.OverviewName = ContentLocale.SetValue(product.OverviewName, dr["OverviewName"].ToString());
+							product.PageTitle = ContentLocale.SetValue(product.PageTitle, dr["PageTitle"].ToString());
+							product.PortalID = PortalId;
+							product.ProductDetailUrl = dr["ProductDetailUrl"].ToString();
 							// An empty ProductKey gets a new GUID. On update, that replaces the
 							// existing key rather than keeping it.
-							r.ProductKey = string.IsNullOrEmpty(dr["ProductKey"].ToString()) ? Guid.NewGuid().ToString() : dr["ProductKey"].ToString();
-							r.ProductType = int.Parse(dr["ProductType"].ToString());
-							r.Published = bool.Parse(dr["Published"].ToString());
-							r.RedirectUrl = dr["RedirectUrl"].ToString();
+							product.ProductKey = string.IsNullOrEmpty(dr["ProductKey"].ToString()) ? Guid.NewGuid().ToString() : dr["ProductKey"].ToString();
+							product.ProductType = int.Parse(dr["ProductType"].ToString());
+							product.Published = bool.Parse(dr["Published"].ToString());
+							product.RedirectUrl = dr["RedirectUrl"].ToString();
 							// A current Seller always overrides the SellerID column, so a seller
 							// cannot import products for another seller.
-							r.SellerID = (Seller != null) ? Seller.SellerID : (!string.IsNullOrEmpty(dr["SellerID"].ToString()) ? int.Parse(dr["SellerID"].ToString()) : (int?)null);
-							r.ShowAddToCart = bool.Parse(dr["ShowAddToCart"].ToString());
-							r.ShowAddToWishList = bool.Parse(dr["ShowAddToWishList"].ToString());
-							r.ShowBuyNow = bool.Parse(dr["ShowBuyNow"].ToString());
-							r.ShowInventory = bool.Parse(dr["ShowInventory"].ToString());
-							r.ShowMSRP = bool.Parse(dr["ShowMSRP"].ToString());
-							r.ShowPrice = bool.Parse(dr["ShowPrice"].ToString());
-							r.ShowQuantity = bool.Parse(dr["ShowQuantity"].ToString());
-							r.ShowRewardPoints = bool.Parse(dr["ShowRewardPoints"].ToString());
-							r.ShowSavings = bool.Parse(dr["ShowSavings"].ToString());
-							r.ShowSeeDetails = bool.Parse(dr["ShowSeeDetails"].ToString());
-							r.ShowSKU = bool.Parse(dr["ShowSKU"].ToString());
-							r.ShowSocialShare = bool.Parse(dr["ShowSocialShare"].ToString());
-							r.ShowUpdate = bool.Parse(dr["ShowUpdate"].ToString());
-							r.Specifications = ContentLocale.SetValue(r.Specifications, dr["Specifications"].ToString());
-							r.SpecificationsName = ContentLocale.SetValue(r.SpecificationsName, dr["SpecificationsName"].ToString());
+							product.SellerID = (Seller != null) ? Seller.SellerID : (!string.IsNullOrEmpty(dr["SellerID"].ToString()) ? int.Parse(dr["SellerID"].ToString()) : (int?)null);
+							product.ShowAddToCart = bool.Parse(dr["ShowAddToCart"].ToString());
+							product.ShowAddToWishList = bool.Parse(dr["ShowAddToWishList"].ToString());
+							product.ShowBuyNow = bool.Parse(dr["ShowBuyNow"].ToString());
+							product.ShowInventory = bool.Parse(dr["ShowInventory"].ToString());
+							product.ShowMSRP = bool.Parse(dr["ShowMSRP"].ToString());
+							product.ShowPrice = bool.Parse(dr["ShowPrice"].ToString());
+							product.ShowQuantity = bool.Parse(dr["ShowQuantity"].ToString());
+							product.ShowRewardPoints = bool.Parse(dr["ShowRewardPoints"].ToString());
+							product.ShowSavings = bool.Parse(dr["ShowSavings"].ToString());
+							product.ShowSeeDetails = bool.Parse(dr["ShowSeeDetails"].ToString());
+							product.ShowSKU = bool.Parse(dr["ShowSKU"].ToString());
+							product.ShowSocialShare = bool.Parse(dr["ShowSocialShare"].ToString());
+							product.ShowUpdate = bool.Parse(dr["ShowUpdate"].ToString());
+							product.Specifications = ContentLocale.SetValue(product.Specifications, dr["Specifications"].ToString());
+							product.SpecificationsName = ContentLocale.SetValue(product.SpecificationsName, dr["SpecificationsName"].ToString());
 							// Dates are parsed with the invariant culture as portal-local time and
 							// stored as UTC. An empty cell clears the date.
-							r.StartDate = (!string.IsNullOrEmpty(dr["StartDate"].ToString())) ? TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr["StartDate"].ToString(), CultureInfo.InvariantCulture), PortalSettings.TimeZone) : (DateTime?)null;
-							r.StopDate = (!string.IsNullOrEmpty(dr["StopDate"].ToString())) ? TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr["StopDate"].ToString(), CultureInfo.InvariantCulture), PortalSettings.TimeZone) : (DateTime?)null;
-							r.Summary = ContentLocale.SetValue(r.Summary, dr["Summary"].ToString());
-							r.Terms = ContentLocale.SetValue(r.Terms, dr["Terms"].ToString());
-							r.TermsName = ContentLocale.SetValue(r.TermsName, dr["TermsName"].ToString());
-							r.UpdateDate = DateTime.UtcNow;
-							r.UrlName = ContentLocale.SetValue(r.UrlName, dr["UrlName"].ToString());
+							product.StartDate = (!string.IsNullOrEmpty(dr["StartDate"].ToString())) ? TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr["StartDate"].ToString(), CultureInfo.InvariantCulture), PortalSettings.TimeZone) : (DateTime?)null;
+							product.StopDate = (!string.IsNullOrEmpty(dr["StopDate"].ToString())) ? TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(dr["StopDate"].ToString(), CultureInfo.InvariantCulture), PortalSettings.TimeZone) : (DateTime?)null;
+							product.Summary = ContentLocale.SetValue(product.Summary, dr["Summary"].ToString());
+							product.Terms = ContentLocale.SetValue(product.Terms, dr["Terms"].ToString());
+							product.TermsName = ContentLocale.SetValue(product.TermsName, dr["TermsName"].ToString());
+							product.UpdateDate = DateTime.UtcNow;
+							product.UrlName = ContentLocale.SetValue(product.UrlName, dr["UrlName"].ToString());
 
-							var errors = pc.ValidateEntity(r, PortalId);
+							var errors = pc.ValidateEntity(product, PortalId);
 							if (errors != null)
 							{
 
@@ -150,14 +150,14 @@ namespace Fenrotor.Dnn.SolmeTec
 							}
 							// ProductID is 0 only for rows created above as "insert", so it
 							// selects insert versus update.
-							if (r.ProductID == 0)
+							if (product.ProductID == 0)
 							{
-								pc.Insert(r);
+								pc.Insert(product);
 
 							}
 							else
 							{
-								pc.Update(r);
+								pc.Update(product);
 							}
 
 						}
