@@ -1,4 +1,4 @@
-/* The task scheduler's table (018), columns as the DAL2 mapping of Task.cs gives them. */
+/* The task scheduler's table, columns as the DAL2 mapping of Task.cs gives them. */
 CREATE TABLE {databaseOwner}[{objectQualifier}Fenrotor_TaskScheduler_Task] (
     [TaskID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [ScheduleID] int NULL,

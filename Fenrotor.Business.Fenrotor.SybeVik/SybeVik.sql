@@ -1,4 +1,4 @@
-/* The optimizer's tables (016), columns as the LINQ to SQL mappings in Configuration.designer.cs and ViewState.cs give them. */
+/* The optimizer's tables, columns as the LINQ to SQL mappings in Configuration.designer.cs and ViewState.cs give them. */
 CREATE TABLE {databaseOwner}[{objectQualifier}SybeVik_Configuration] (
     [ConfigurationID] int IDENTITY(1,1) NOT NULL,
     [PortalID] int NOT NULL,

@@ -1,4 +1,4 @@
-/* The wiki's tables (019), columns as the DAL2 mappings of Topic.cs, Comment.cs, Configuration.cs,
+/* The wiki's tables, columns as the DAL2 mappings of Topic.cs, Comment.cs, Configuration.cs,
    TopicVersion.cs and TopicPermission.cs give them. PublishDate, ExpireDate and IndexDate are not
    mapped but are read by TopicController's queries. */
 CREATE TABLE {databaseOwner}[{objectQualifier}ZenvaRel_Topic] (

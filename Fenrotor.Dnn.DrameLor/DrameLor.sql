@@ -1,4 +1,4 @@
-/* The block module's content table (021), columns as the DAL2 mappings of Content and ContentVersion give them:
+/* The block module's content table, columns as the DAL2 mappings of Content and ContentVersion give them:
    a module's published row has no Version; its kept earlier HTMLs are rows with a Version. */
 CREATE TABLE {databaseOwner}[{objectQualifier}DrameLor_Content] (
     [ContentID] int IDENTITY(1,1) NOT NULL,

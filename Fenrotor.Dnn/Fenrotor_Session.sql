@@ -1,4 +1,4 @@
-/* The session store's table (020 SessionStore, appSetting SessionProvider = "table"), columns as its SQL uses them. */
+/* The session store's table (SessionStore, appSetting SessionProvider = "table"), columns as its SQL uses them. */
 CREATE TABLE {databaseOwner}[{objectQualifier}Fenrotor_Session] (
     [SessionID] nvarchar(88) NOT NULL,
     [Value] nvarchar(max) NULL,

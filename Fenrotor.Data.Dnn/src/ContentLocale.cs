@@ -10,7 +10,7 @@ namespace Fenrotor.Data.Dnn
 {
     public static class ContentLocale
     {
-        /// <summary>The marker and default culture of a locale-prefixed name, as 019's queries match
+        /// <summary>The marker and default culture of a locale-prefixed name, as the wiki's queries match
         /// them: '#Locale##' + culture + '#'.</summary>
         public const string LocaleIdentifier = "#Locale#";
         public const string DefaultLocale = "en-US";

@@ -1,4 +1,4 @@
-// Members the store's checkout screens (024) read and write on a country while filling the
+// Members the store's checkout screens read and write on a country while filling the
 // country drop-down lists.
 using System.Web.UI.WebControls;
 

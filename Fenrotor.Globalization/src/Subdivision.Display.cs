@@ -1,4 +1,4 @@
-// Members the store's checkout screens (024) read and write on a subdivision while filling the
+// Members the store's checkout screens read and write on a subdivision while filling the
 // region drop-down lists: one display text under the names the screens use, the code forms, and
 // the owning country.
 using System.Web.UI.WebControls;
