@@ -91,7 +91,7 @@ namespace Fenrotor.Dnn.SolmeTec
 				{
 					if (!productLookup.Contains(current.ProductID.Value))
 					{
-						// Only active products are in the categoryLookup, so galleries of inactive or
+						// Only active products are in the lookup, so galleries of inactive or
 						// missing products are dropped here.
 						continue;
 					}
