@@ -99,7 +99,6 @@ namespace Fenrotor.Gateway.USAePay {
         // result as an explicit mismatch.
         switch (resultfields[5]) {
           case "Y":
-          case "A":
             rs.AvsResponseCode = AvsResponseCodeType.Match;
             break;
           case "N":
@@ -115,6 +114,7 @@ namespace Fenrotor.Gateway.USAePay {
           case "X":
             rs.AvsResponseCode = AvsResponseCodeType.PostalCodeMatchOnly;
             break;
+          case "A":
           case "D":
           case "F":
             rs.AvsResponseCode = AvsResponseCodeType.AddressMatchOnly;

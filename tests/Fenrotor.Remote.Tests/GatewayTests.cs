@@ -42,6 +42,17 @@ namespace Fenrotor.Remote.Tests
         [Fact]
         public void USAePay() => AuthorizeCaptureRefund(new Fenrotor.Gateway.USAePay.USAePayProcessor(true, "key", "pin"));
 
+        /// <summary>USAePay's AVS code A (street matched, postal code not) is only an address match.</summary>
+        [Fact]
+        public void USAePayStreetOnlyAvs()
+        {
+            AuthorizationRequest request = Cards.Payment<AuthorizationRequest>(Cards.Good, 25.00m);
+            request.BillingPostalCode = null;
+            AuthorizationResponse auth = new Fenrotor.Gateway.USAePay.USAePayProcessor(true, "key", "pin").Authorize(request);
+            Assert.True(auth.Approved, auth.Message);
+            Assert.Equal(AvsResponseCodeType.AddressMatchOnly, auth.AvsResponseCode);
+        }
+
         [Fact]
         public void InternetSecure() => AuthorizeCaptureRefund(new Fenrotor.Gateway.InternetSecure.InternetSecureProcessor(true, "gateway"));
 

@@ -1,7 +1,7 @@
 // Stands in for the USAePay gateway (/gate, sandbox and live): form fields in (UMcommand, UMcard,
 // UMamount, UMrefTrans), one pipe-delimited line out in the field order USAePayProcessor
-// reads: [0] A/D/E, [2] result code (0000 = approved), [3] text, [4] auth code, [5] AVS,
-// [6] reference number, [38] CVV code.
+// reads: [0] A/D/E, [2] result code (0000 = approved), [3] text, [4] auth code, [5] AVS (A,
+// street only, for a card sent without UMzip), [6] reference number, [38] CVV code.
 namespace RemoteServices.Services
 {
     public sealed class USAePay : Service
@@ -23,7 +23,7 @@ namespace RemoteServices.Services
                 case "authonly":
                 case "cc:authonly":
                     t = Book.Charge(form["UMcard"], amount, form["UMcommand"].EndsWith("sale"));
-                    return t == null ? Reply("D", "0005", "Card declined", "", Book.NewId()) : Reply("A", "0000", "Approved", t.AuthCode, t.Id);
+                    return t == null ? Reply("D", "0005", "Card declined", "", Book.NewId()) : Reply("A", "0000", "Approved", t.AuthCode, t.Id, string.IsNullOrEmpty(form["UMzip"]) ? "A" : "Y");
                 case "cc:capture":
                 case "capture":
                     error = Book.Capture(refTrans, amount);
@@ -42,7 +42,7 @@ namespace RemoteServices.Services
             return error == null ? Reply("A", "0000", "Approved", Book.Find(refTrans).AuthCode, refTrans) : Reply("E", "0011", error, "", refTrans ?? "");
         }
 
-        static Response Reply(string status, string code, string text, string authCode, string refNum)
+        static Response Reply(string status, string code, string text, string authCode, string refNum, string avs = "Y")
         {
             string[] fields = new string[40];
             for (int i = 0; i < fields.Length; i++) fields[i] = string.Empty;
@@ -51,7 +51,7 @@ namespace RemoteServices.Services
             fields[2] = code;
             fields[3] = text;
             fields[4] = authCode;
-            fields[5] = status == "A" ? "Y" : "N";
+            fields[5] = status == "A" ? avs : "N";
             fields[6] = refNum;
             fields[38] = status == "A" ? "M" : "N";
             fields[39] = status == "A" ? "Match" : "No Match";
