@@ -468,8 +468,10 @@ namespace Fenrotor.Gateway.NMI
             try
             {
                 NameValueCollection parameters = request.SourceHttpContext.Request.QueryString;
+                // The gateway signs its redirect with the key: md5(orderid|amount|response|transactionid|avsresponse|cvvresponse|customer_vault_id|time|key).
+                string hash = new MD5Sum().ComputeSum(request.OrderID + "|" + request.Amount.ToString("0.00", CultureInfo.InvariantCulture) + "|" + parameters["response"] + "|" + parameters["transactionid"] + "|" + parameters["avsresponse"] + "|" + parameters["cvvresponse"] + "|" + parameters["customer_vault_id"] + "|" + parameters["time"] + "|" + this.key);
 
-                if (parameters["response"] == "1")
+                if (parameters["response"] == "1" && parameters["hash"] == hash)
                 {
                     response.ResponseCode = ResponseCodeType.Success;
                     response.TransactionID = parameters["transactionid"];
@@ -638,8 +640,10 @@ namespace Fenrotor.Gateway.NMI
             try
             {
                 NameValueCollection parameters = request.SourceHttpContext.Request.QueryString;
+                // The gateway signs its redirect with the key: md5(orderid|amount|response|transactionid|avsresponse|cvvresponse|customer_vault_id|time|key).
+                string hash = new MD5Sum().ComputeSum(request.OrderID + "|" + request.Amount.ToString("0.00", CultureInfo.InvariantCulture) + "|" + parameters["response"] + "|" + parameters["transactionid"] + "|" + parameters["avsresponse"] + "|" + parameters["cvvresponse"] + "|" + parameters["customer_vault_id"] + "|" + parameters["time"] + "|" + this.key);
 
-                if (parameters["response"] == "1")
+                if (parameters["response"] == "1" && parameters["hash"] == hash)
                 {
                     response.ResponseCode = ResponseCodeType.Success;
                     response.AuthorizationCode = parameters["authcode"];

@@ -7,6 +7,7 @@ using Fenrotor.Gateway;
 using Fenrotor.Gateway.Cardlink;
 using Fenrotor.Gateway.Elavon;
 using Fenrotor.Gateway.Moneris;
+using Fenrotor.Gateway.NMI;
 using Fenrotor.Gateway.PayPal;
 using Xunit;
 
@@ -81,6 +82,24 @@ namespace Fenrotor.Gateway.Tests
             var forged = post("CAPTURED", sign("REFUSED"));
             Assert.False(forged.Approved);
             Assert.Equal("t1", forged.TransactionID);
+        }
+
+        [Fact]
+        public void NMIRedirectReturnNeedsGatewayHash()
+        {
+            var processor = new NMIProcessor("1", "key", "user", "pass", null);
+            Func<string, AuthorizationRequest> back = hash =>
+            {
+                string query = "response=1&responsetext=SUCCESS&authcode=123456&transactionid=t1&avsresponse=Y&cvvresponse=M&orderid=1001&time=1700000000&hash=" + hash;
+                var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/return", query), new HttpResponse(TextWriter.Null));
+                return new AuthorizationRequest { OrderID = "1001", Amount = 25m, SourceHttpContext = context };
+            };
+            string signed = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("1001|25.00|1|t1|Y|M||1700000000|key"))).Replace("-", "").ToLower();
+
+            Assert.True(processor.PostAuthorize(back(signed)).Approved);
+            Assert.True(processor.PostPurchase(back(signed)).Approved);
+            Assert.False(processor.PostAuthorize(back("")).Approved);
+            Assert.False(processor.PostPurchase(back("0123456789abcdef0123456789abcdef")).Approved);
         }
 
         [Fact]
