@@ -59,7 +59,7 @@ namespace Fenrotor.Gateway.NMI
             this.Timeout = timeout;
 
             // HACK: TLS 1.2 is required for successful communication with NMI
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls |
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls |
                                                    SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 

@@ -33,7 +33,7 @@ namespace Fenrotor.Gateway.Paystation
             this.gatewayID = gatewayID;
             this.Timeout = timeout;
 
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         private NameValueCollection ParseFormResponse(string formResponse)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
@@ -9,6 +10,7 @@ using Fenrotor.Gateway.Elavon;
 using Fenrotor.Gateway.Moneris;
 using Fenrotor.Gateway.NMI;
 using Fenrotor.Gateway.PayPal;
+using Fenrotor.Gateway.Paystation;
 using Xunit;
 
 namespace Fenrotor.Gateway.Tests
@@ -100,6 +102,16 @@ namespace Fenrotor.Gateway.Tests
             Assert.True(processor.PostPurchase(back(signed)).Approved);
             Assert.False(processor.PostAuthorize(back("")).Approved);
             Assert.False(processor.PostPurchase(back("0123456789abcdef0123456789abcdef")).Approved);
+        }
+
+        [Fact]
+        public void ProcessorsLeaveSsl3Off()
+        {
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            new Paystation3PartyProcessor(true, "id", "gateway");
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
+            new NMIProcessor("1", "key", "user", "pass", null);
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
         }
 
         [Fact]
