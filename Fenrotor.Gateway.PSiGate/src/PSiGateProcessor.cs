@@ -355,9 +355,9 @@ namespace Fenrotor.Gateway.PSiGate
         {
             switch (cvv)
             {
-                case "N":
+                case "M":
                     return CvvResponseCodeType.Match;
-                case "U":
+                case "N":
                     return CvvResponseCodeType.NoMatch;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
@@ -11,6 +12,7 @@ using Fenrotor.Gateway.Moneris;
 using Fenrotor.Gateway.NMI;
 using Fenrotor.Gateway.PayPal;
 using Fenrotor.Gateway.Paystation;
+using Fenrotor.Gateway.PSiGate;
 using Xunit;
 
 namespace Fenrotor.Gateway.Tests
@@ -112,6 +114,16 @@ namespace Fenrotor.Gateway.Tests
             Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
             new NMIProcessor("1", "key", "user", "pass", null);
             Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
+        }
+
+        [Fact]
+        public void PSiGateCvvCodesKeepTheirMeaning()
+        {
+            MethodInfo map = typeof(PSiGateProcessor).GetMethod("ConvertPsiGateCvvResultToCvvResponseCodeType", BindingFlags.NonPublic | BindingFlags.Instance);
+            var processor = new PSiGateProcessor(true, "store", "pass");
+            Assert.Equal(CvvResponseCodeType.Match, map.Invoke(processor, new object[] { "M" }));
+            Assert.Equal(CvvResponseCodeType.NoMatch, map.Invoke(processor, new object[] { "N" }));
+            Assert.Equal(CvvResponseCodeType.NotAvailable, map.Invoke(processor, new object[] { "U" }));
         }
 
         [Fact]
