@@ -40,7 +40,7 @@ namespace Fenrotor.Gateway.PayPal
 			Timeout = timeout;
 
 			// REF: https://developer.paypal.com/docs/classic/api/tls12-readiness/
-			ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 		}
 
 		private String GetAccessToken()

@@ -51,7 +51,7 @@ namespace Fenrotor.Gateway.PeachPayments
             base.Timeout = timeout;
 
             //Ensure .NET can use TLS 1.1 and 1.2
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
 
         private string GetResponseCardBrand(CreditCardType n)

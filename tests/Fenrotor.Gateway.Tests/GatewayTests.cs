@@ -114,6 +114,8 @@ namespace Fenrotor.Gateway.Tests
             Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
             new NMIProcessor("1", "key", "user", "pass", null);
             Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
+            new Fenrotor.Gateway.PayPal.PayPalCheckoutProcessor(true, "client", "secret");
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
         }
 
         [Fact]
