@@ -28,14 +28,14 @@ namespace Fenrotor.Dnn.ZenvaRel {
         #region Event Handlers
 
         protected void Page_Load(object sender, EventArgs e) {
-            // The access check runs only on first load. Postbacks come from this same page after
-            // the check passed.
-            if (!IsPostBack) {
-                // Verify if it is authorized
-                if (!UserInfo.IsSuperUser && !UserInfo.IsInRole(PortalSettings.AdministratorRoleName)) {
-                    throw new ArgumentException("AccessDenied");
-                }
+            // The access check runs on every load, postbacks included, so the restore and delete
+            // handlers never run for a user who is not allowed here.
+            // Verify if it is authorized
+            if (!UserInfo.IsSuperUser && !UserInfo.IsInRole(PortalSettings.AdministratorRoleName)) {
+                throw new ArgumentException("AccessDenied");
+            }
 
+            if (!IsPostBack) {
                 LoadControls();
             }
         }

@@ -247,6 +247,17 @@ namespace Fenrotor.Wiki.Tests
         }
 
         [Fact]
+        public void ARecycleBinPostBackOfAVisitorWhoIsNoAdministratorIsRefused()
+        {
+            Request("");
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(""), new string[0]);
+            var bin = Screen<RecycleBinControl>();
+            typeof(Page).GetField("isPostBack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bin.Page, true);
+            var refused = Assert.Throws<TargetInvocationException>(() => Call(bin, "Page_Load"));
+            Assert.Equal("AccessDenied", refused.InnerException.Message);
+        }
+
+        [Fact]
         public void ARoleIsGivenViewRightsOnATopicAndTheFlagCyclesThroughDenyAndInherit()
         {
             SaveTopic("", "Secret");
