@@ -315,6 +315,12 @@ namespace Fenrotor.Wiki.Tests
             var query = provider.TransformFriendlyUrlToQueryString(new[] { "release-notes" }, module.TabID, 0, new FriendlyUrlOptions(), "en-US", Site.PortalAliases[0], ref messages, out status, out location);
             Assert.Equal("WikiTopic/release-notes-" + topic.TopicID, query);
             Assert.Equal(200, status);
+
+            // A language the site does not offer resolves as the site's own and gets no lookup of its own.
+            Request("language=de-DE");
+            query = provider.TransformFriendlyUrlToQueryString(new[] { "release-notes" }, module.TabID, 0, new FriendlyUrlOptions(), "", Site.PortalAliases[0], ref messages, out status, out location);
+            Assert.Equal("WikiTopic/release-notes-" + topic.TopicID, query);
+            Assert.Null(DotNetNuke.Common.Utilities.DataCache.GetCache("RWWTOPICDATA-0-" + module.TabID + "-de-DE"));
         }
     }
 }

@@ -145,9 +145,11 @@ namespace Fenrotor.Dnn.ZenvaRel.Providers.UrlProviders.AdvancedUrlProvider
             }
 
             // When the culture is missing, the "language" request parameter is preferred over the
-            // thread culture, so the cache key matches the culture used to build the link.
+            // thread culture, so the cache key matches the culture used to build the link. Only a
+            // language enabled for the portal is taken, as each value gets its own cache entry.
             if (String.IsNullOrEmpty(cultureCode)) {
-                if (HttpContext.Current == null || String.IsNullOrEmpty(HttpContext.Current.Request.Params["language"])) {
+                if (HttpContext.Current == null || String.IsNullOrEmpty(HttpContext.Current.Request.Params["language"])
+                    || !DotNetNuke.Services.Localization.LocaleController.Instance.GetLocales(portalId).ContainsKey(HttpContext.Current.Request.Params["language"])) {
                     cultureCode = Thread.CurrentThread.CurrentCulture.ToString();
                 }
                 else {
