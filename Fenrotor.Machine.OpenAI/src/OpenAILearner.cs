@@ -122,13 +122,14 @@ namespace Fenrotor.Machine.OpenAI
                             // available even if the body has another shape.
                             var error = new { error = new { message = "", type = "", param = "", code = "" } };
                             response.DetailedResponse = reader.ReadToEnd();
-                            var err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error);
-                            response.Message = err.error.message;
+                            var err = error;
+                            try { err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error) ?? error; } catch (JsonException) { }
+                            response.Message = err.error?.message;
                             reader.Close();
                             // The service marks an over-long prompt with this code. It is reported
                             // as ExceedLimits instead of RemoteError so callers can shorten the
                             // input and retry.
-                            if (err.error.code == "context_length_exceeded")
+                            if (err.error?.code == "context_length_exceeded")
                             {
                                 response.ResponseCode = ResponseCodeType.ExceedLimits;
                                 return response;
@@ -241,10 +242,11 @@ namespace Fenrotor.Machine.OpenAI
                             var reader = new StreamReader(responseStream);
                             var error = new { error = new { message = "", type = "", param = "", code = "" } };
                             response.DetailedResponse = reader.ReadToEnd();
-                            var err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error);
-                            response.Message = err.error.message;
+                            var err = error;
+                            try { err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error) ?? error; } catch (JsonException) { }
+                            response.Message = err.error?.message;
                             reader.Close();
-                            if (err.error.code == "context_length_exceeded")
+                            if (err.error?.code == "context_length_exceeded")
                             {
                                 response.ResponseCode = ResponseCodeType.ExceedLimits;
                                 return response;
@@ -315,10 +317,11 @@ namespace Fenrotor.Machine.OpenAI
                             var reader = new StreamReader(responseStream);
                             var error = new { error = new { message = "", type = "", param = "", code = "" } };
                             response.DetailedResponse = reader.ReadToEnd();
-                            var err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error);
-                            response.Message = err.error.message;
+                            var err = error;
+                            try { err = JsonConvert.DeserializeAnonymousType(response.DetailedResponse, error) ?? error; } catch (JsonException) { }
+                            response.Message = err.error?.message;
                             reader.Close();
-                            if (err.error.code == "context_length_exceeded")
+                            if (err.error?.code == "context_length_exceeded")
                             {
                                 response.ResponseCode = ResponseCodeType.ExceedLimits;
                                 return response;

@@ -128,6 +128,19 @@ namespace Fenrotor.Remote.Tests
             Assert.True(Cosine(question.Vectors.ToArray(), returns) > Cosine(question.Vectors.ToArray(), hours));
         }
 
+        /// <summary>An error page that is no JSON, as a proxy gives, is a remote error of each call.</summary>
+        [Fact]
+        public void OpenAIErrorPageThatIsNoJson()
+        {
+            var learner = new Fenrotor.Machine.OpenAI.OpenAILearner("key");
+            typeof(Fenrotor.Machine.OpenAI.OpenAILearner).GetField("gateway", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(learner, "https://api.openai.com/none");
+            var chat = new ChatRequest();
+            chat.Prompts.Add(new Prompt { Role = RoleType.User, Text = "When are returns accepted?" });
+            Assert.Equal(Fenrotor.Machine.ResponseCodeType.RemoteError, learner.Query(new QueryRequest { Query = "When are returns accepted?" }).ResponseCode);
+            Assert.Equal(Fenrotor.Machine.ResponseCodeType.RemoteError, learner.Chat(chat).ResponseCode);
+            Assert.Equal(Fenrotor.Machine.ResponseCodeType.RemoteError, learner.Embed(new EmbedRequest { Input = "returns" }).ResponseCode);
+        }
+
         static float Cosine(float[] a, float[] b) => a.Zip(b, (x, y) => x * y).Sum() / (float)(System.Math.Sqrt(a.Sum(x => x * x)) * System.Math.Sqrt(b.Sum(x => x * x)));
     }
 }
