@@ -36,11 +36,12 @@ namespace Fenrotor.Dnn.ZenvaRel
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            // The access check runs on every load, postbacks included, and before the topic is
+            // read, so a denied user never loads or copies it.
+            if (!Global.HasAddTopicAccess(ModuleId, TopicID, UserInfo))
+                throw new ArgumentException("Access denied.");
             if (!IsPostBack)
             {
-                // The access check runs before the topic is read, so a denied user never loads it.
-                if (!Global.HasAddTopicAccess(ModuleId, TopicID, UserInfo))
-                    throw new ArgumentException("Access denied.");
                 if (TopicID != 0)
                 {
                     var topic = topicController.GetTopic(TopicID);
