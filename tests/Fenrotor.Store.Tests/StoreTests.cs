@@ -282,6 +282,25 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void AnAfternoonPaymentsDateInAMailIsOnTheTwentyFourHourClock()
+        {
+            var rule = new XElement("rule", new XAttribute("type", "data"), new XElement("mail", new XElement("TextBody", "{xsl:value-of select=\"/Root/SalesOrder/SalesPayments/salesPayment/paymentDate\"/}")));
+            var configurationController = new ConfigurationController();
+            var row = configurationController.GetConfigurationByPortal(PortalID);
+            row.CommunicationSalesOrderReceiptEmailTemplate = ContentLocale.SetValue(new XElement("locale"), ContentLocale.DefaultLocale, rule.ToString(SaveOptions.DisableFormatting));
+            configurationController.Update(row);
+            configurationController.RemoveCache(PortalID);
+            var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
+            // Paid at 15:30 in the portal's zone (the server's, the portal naming none).
+            var payment = new SalesPayment { Amount = 8m, PaymentDate = TimeZoneInfo.ConvertTimeToUtc(new DateTime(2024, 6, 3, 15, 30, 0), TimeZoneInfo.Local) };
+
+            string from = "", to = "", bcc = "", subject = "", textBody = "", htmlBody = "";
+            new CommunicationController().CreateSalesOrderReceiptEmail(order, new[] { payment }, Customer(5), PortalID, ref from, ref to, ref bcc, ref subject, ref textBody, ref htmlBody);
+
+            Assert.StartsWith("2024-06-03 15:30:00 UTC", textBody);
+        }
+
+        [Fact]
         public void ACouponIsAppliedOnceAndAWrongCodeIsRefused()
         {
             new CouponController().Insert(new Coupon { PortalID = PortalID, Code = "SPRING10", Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
