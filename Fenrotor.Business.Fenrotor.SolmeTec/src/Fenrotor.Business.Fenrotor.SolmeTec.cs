@@ -246,18 +246,18 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                 if (type.Attribute("adjustmentType").Value == "rate" || type.Attribute("adjustmentType").Value == "price")
                                 {
                                     // For a "rate" or "price" adjustment, a "percent" amount is
-                                    // added to the price as it stands. Any other type multiplies
-                                    // the amount by Price. With Price 20 and amount -0.1, the
-                                    // increase is -2, giving 18.
+                                    // a fraction of Price: with Price 20 and amount -0.1, the
+                                    // increase is -2, giving 18. Any other type adds the amount
+                                    // to the price as it stands.
                                     increase = 0;
 
                                     if (type.Element("dynamicType").Value == "percent")
                                     {
-                                        increase = decimal.Parse(type.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                        increase = productVariant.Price * decimal.Parse(type.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                     }
                                     else
                                     {
-                                        increase = productVariant.Price * decimal.Parse(type.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                        increase = decimal.Parse(type.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                     }
 
                                     // Nonzero promotions
@@ -326,15 +326,15 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                         if (category != null)
                                         {
                                             // Same arithmetic as the rate adjustment: "percent"
-                                            // adds the amount directly, and other types multiply
-                                            // it by Price.
+                                            // multiplies the amount by Price, and other types add
+                                            // it directly.
                                             if (category.Element("dynamicType").Value == "percent")
                                             {
-                                                increase = decimal.Parse(category.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                                increase = productVariant.Price * decimal.Parse(category.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                             }
                                             else
                                             {
-                                                increase = productVariant.Price * decimal.Parse(category.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                                increase = decimal.Parse(category.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                             }
 
                                             // Nonzero
@@ -405,11 +405,11 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                                         {
                                             if (role.Element("dynamicType").Value == "percent")
                                             {
-                                                increase = decimal.Parse(role.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                                increase = productVariant.Price * decimal.Parse(role.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                             }
                                             else
                                             {
-                                                increase = productVariant.Price * decimal.Parse(role.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
+                                                increase = decimal.Parse(role.Element("dynamicAmount").Value, CultureInfo.InvariantCulture);
                                             }
 
                                             // Nonzero

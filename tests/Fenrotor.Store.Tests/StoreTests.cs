@@ -102,7 +102,7 @@ namespace Fenrotor.Store.Tests
         public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
         {
             var product = AddProduct("Tea", 1);
-            AddVariant(product, "TEA-S", 20m, v => v.PromotionRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>percent</dynamicType><dynamicAmount>-2</dynamicAmount></formula></rule>"));
+            AddVariant(product, "TEA-S", 20m, v => v.PromotionRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>percent</dynamicType><dynamicAmount>-0.1</dynamicAmount></formula></rule>"));
             AddVariant(product, "TEA-L", 30m);
 
             var variants = new ProductVariantController().GetCachedActivePublishedProductVariantsByProduct(PortalID, product.ProductID).OrderBy(v => v.SKU).ToList();
@@ -114,6 +114,33 @@ namespace Fenrotor.Store.Tests
             Assert.Null(variants[0].PromotionPrice);
             Assert.Equal(20m, variants[1].Price);
             Assert.Equal(18m, variants[1].PromotionPrice);
+        }
+
+        [Fact]
+        public void APercentPromotionTakesItsShareOfThePriceAndAnAmountPromotionItsAmount()
+        {
+            Func<string, string, XElement> rule = (dynamicType, amount) => XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>" + dynamicType + "</dynamicType><dynamicAmount>" + amount + "</dynamicAmount></formula></rule>");
+            var product = AddProduct("Tea", 1);
+            var percent = AddVariant(product, "TEA-P", 20m, v => v.PromotionRule = rule("percent", "-0.25"));
+            var amount = AddVariant(product, "TEA-A", 30m, v => v.PromotionRule = rule("amount", "-2"));
+
+            CartController.Instance.CalculateProduct(percent, null, 1, null, null, null, null, "127.0.0.1", PortalID);
+            CartController.Instance.CalculateProduct(amount, null, 1, null, null, null, null, "127.0.0.1", PortalID);
+
+            Assert.Equal(15m, percent.PromotionPrice);
+            Assert.Equal(28m, amount.PromotionPrice);
+        }
+
+        [Fact]
+        public void ABundlesPartWithAPercentModifierTakesItsShareOfThePartsPrice()
+        {
+            var bundle = new ProductVariant { Price = 50m };
+            var part = new ProductPart { ProductVariant = new ProductVariant { Price = 20m }, DefaultQuantity = 1, ModifierRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\"><dynamicType>percent</dynamicType><dynamicAmount>-0.25</dynamicAmount></formula></rule>") };
+
+            part.Calculate();
+            bundle.Combine(new System.Collections.Generic.List<ProductPart> { part });
+
+            Assert.Equal(65m, bundle.CombinedPrice);
         }
 
         [Fact]

@@ -271,7 +271,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
     /// A part's quantity is what the buyer chose (DefaultQuantity until then). Its price is its
     /// variant's price changed by the part's ModifierRule, a data formula of the form the promotion
     /// rules use: sourceType="currentValue" sets the price to value; otherwise dynamicType="percent"
-    /// adds dynamicAmount, any other type adds dynamicAmount times the variant's price.
+    /// adds dynamicAmount times the variant's price, any other type adds dynamicAmount.
     /// </summary>
     public partial class ProductPart
     {
@@ -323,7 +323,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                 return decimal.Parse(formula.Element("value").Value, System.Globalization.CultureInfo.InvariantCulture);
 
             var amount = decimal.Parse(formula.Element("dynamicAmount").Value, System.Globalization.CultureInfo.InvariantCulture);
-            return (string)formula.Element("dynamicType") == "percent" ? current + amount : current + basePrice * amount;
+            return (string)formula.Element("dynamicType") == "percent" ? current + basePrice * amount : current + amount;
         }
 
         internal decimal Price
