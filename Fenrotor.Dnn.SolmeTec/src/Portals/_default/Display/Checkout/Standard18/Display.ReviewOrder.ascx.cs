@@ -327,11 +327,11 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
         {
             if (this.SalesOrderMethodsRadioButtonList.SelectedValue == "PurchaseOrder")
             {
-                ShowPaymentMethods();
+                ShowPurchaseOrderMethods();
             }
             else
             {
-                ShowPurchaseOrderMethods();
+                ShowPaymentMethods();
             }
 
             // Totals are bound again after the panels switch so they match the chosen method.
