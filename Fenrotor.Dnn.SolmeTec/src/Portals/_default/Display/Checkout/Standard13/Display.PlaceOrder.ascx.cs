@@ -418,7 +418,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 										}
 										else
 										{
-											DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", "");
+											DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", "");
 										}
 									}
 								}
@@ -494,7 +494,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 								}
 								else
 								{
-									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", ""); 
+									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", ""); 
 								}
 							}
 						}
@@ -527,7 +527,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 								}
 								else
 								{
-									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", ""); 
+									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", ""); 
 								}
 							}
 						}
@@ -545,7 +545,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 								}
 								else
 								{
-									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", ""); 
+									DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", ""); 
 								}
 							}
 						}
@@ -561,7 +561,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 							}
 							else
 							{
-								DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", ""); 
+								DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", ""); 
 							}
 						}
 					}
@@ -584,7 +584,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard13
 							}
 							else
 							{
-								DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailPriority.Normal.ToString(), "", "", "", ""); 
+								DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, ccEmail, subject, toMobileEmail, "", MailFormat.Html.ToString(), "", "", "", ""); 
 							}
 						}
 					}

@@ -476,7 +476,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                             }
                                             else
                                             {
-                                                Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                                Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                                             }
                                         }
                                     }
@@ -568,7 +568,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                     }
                                     else
                                     {
-                                        Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                        Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -608,7 +608,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                 }
                                 else
                                 {
-                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }
@@ -631,7 +631,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                 }
                                 else
                                 {
-                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }
@@ -654,7 +654,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                                 }
                                 else
                                 {
-                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                    Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }
@@ -683,7 +683,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard16
                             }
                             else
                             {
-                                Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", "BODYFORMAT=HTML", "", "", "", "");
+                                Mail.SendMail(toAddress, toName, fromAddress, fromName, body, "", MailFormat.Html.ToString(), "", "", "", "");
                             }
                         }
                     }

@@ -379,7 +379,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                         }
                                     }
                                 }
@@ -452,7 +452,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }
@@ -485,7 +485,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                                 }
                                 else
                                 {
-                                    DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                    DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }
@@ -508,7 +508,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -529,7 +529,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -556,7 +556,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard17
                             }
                             else
                             {
-                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", "<br /><br />", "", "", "", "");
+                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmailAddress, fromName, replyToEmailAddress, toEmailAddress, body, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                             }
                         }
                     }

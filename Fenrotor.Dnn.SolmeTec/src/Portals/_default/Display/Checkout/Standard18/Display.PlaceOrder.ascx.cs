@@ -395,7 +395,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                             }
                                             else
                                             {
-                                                Mail.SendMail(fromRightReceiptEmail, subjectRightReceiptEmail, bodyRightReceiptEmail, toRightReceiptEmail, toBccRightReceiptEmail, "", "", "", "", "", "");
+                                                Mail.SendMail(fromRightReceiptEmail, subjectRightReceiptEmail, bodyRightReceiptEmail, toRightReceiptEmail, toBccRightReceiptEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                             }
                                         }
                                     }
@@ -472,7 +472,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     }
                                     else
                                     {
-                                        Mail.SendMail(fromVoucherReceiptEmail, subjectVoucherReceiptEmail, bodyVoucherReceiptEmail, toVoucherReceiptEmail, toBccVoucherReceiptEmail, "", "", "", "", "", "");
+                                        Mail.SendMail(fromVoucherReceiptEmail, subjectVoucherReceiptEmail, bodyVoucherReceiptEmail, toVoucherReceiptEmail, toBccVoucherReceiptEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -507,7 +507,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     }
                                     else
                                     {
-                                        Mail.SendMail(fromSalesOrderQuoteEmail, subjectSalesOrderQuoteEmail, bodySalesOrderQuoteEmail, toSalesOrderQuoteEmail, toBccSalesOrderQuoteEmail, "", "", "", "", "", "");
+                                        Mail.SendMail(fromSalesOrderQuoteEmail, subjectSalesOrderQuoteEmail, bodySalesOrderQuoteEmail, toSalesOrderQuoteEmail, toBccSalesOrderQuoteEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -529,7 +529,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     }
                                     else
                                     {
-                                        Mail.SendMail(fromSalesOrderReceiptEmail, subjectSalesOrderReceiptEmail, bodySalesOrderReceiptEmail, toSalesOrderReceiptEmail, toSalesbcReceiptEmail, "", "", "", "", "", "");
+                                        Mail.SendMail(fromSalesOrderReceiptEmail, subjectSalesOrderReceiptEmail, bodySalesOrderReceiptEmail, toSalesOrderReceiptEmail, toSalesbcReceiptEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -551,7 +551,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                     }
                                     else
                                     {
-                                        Mail.SendMail(fromSalesOrderInvoiceEmail, subjectSalesOrderInvoiceEmail, bodySalesOrderInvoiceEmail, toSalesOrderInvoiceEmail, toSalesbcInvoiceEmail, "", "", "", "", "", "");
+                                        Mail.SendMail(fromSalesOrderInvoiceEmail, subjectSalesOrderInvoiceEmail, bodySalesOrderInvoiceEmail, toSalesOrderInvoiceEmail, toSalesbcInvoiceEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
@@ -579,7 +579,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                                 }
                                 else
                                 {
-                                    Mail.SendMail(fromSalesOrderAlertEmail, subjectSalesOrderAlertEmail, bodySalesOrderAlertEmail, toSalesOrderAlertEmail, toSalesbcAlertEmail, "", "", "", "", "", "");
+                                    Mail.SendMail(fromSalesOrderAlertEmail, subjectSalesOrderAlertEmail, bodySalesOrderAlertEmail, toSalesOrderAlertEmail, toSalesbcAlertEmail, "", MailFormat.Html.ToString(), "", "", "", "");
                                 }
                             }
                         }

@@ -450,7 +450,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                             }
                                             else
                                             {
-                                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                             }
                                         }
                                     }
@@ -531,7 +531,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                             }
                                             else
                                             {
-                                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                                DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                             }
                                         }
                                     }
@@ -572,7 +572,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                         }
                                     }
                                 }
@@ -591,7 +591,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                         }
                                     }
                                 }
@@ -610,7 +610,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                         }
                                         else
                                         {
-                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                            DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                         }
                                     }
                                 }
@@ -636,7 +636,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals
                                     }
                                     else
                                     {
-                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", "", "", "", "", "");
+                                        DotNetNuke.Services.Mail.Mail.SendMail(fromEmail, toEmail, bccEmail, subject, alternateBody, "", DotNetNuke.Services.Mail.MailFormat.Html.ToString(), "", "", "", "");
                                     }
                                 }
                             }
