@@ -102,7 +102,7 @@ namespace Fenrotor.Store.Tests
         public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
         {
             var product = AddProduct("Tea", 1);
-            AddVariant(product, "TEA-S", 20m, v => v.PromotionRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>percent</dynamicType><dynamicAmount>-2</dynamicAmount></formula></rule>"));
+            AddVariant(product, "TEA-S", 20m, v => v.PromotionRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>percent</dynamicType><dynamicAmount>-0.1</dynamicAmount></formula></rule>"));
             AddVariant(product, "TEA-L", 30m);
 
             var variants = new ProductVariantController().GetCachedActivePublishedProductVariantsByProduct(PortalID, product.ProductID).OrderBy(v => v.SKU).ToList();
@@ -114,6 +114,33 @@ namespace Fenrotor.Store.Tests
             Assert.Null(variants[0].PromotionPrice);
             Assert.Equal(20m, variants[1].Price);
             Assert.Equal(18m, variants[1].PromotionPrice);
+        }
+
+        [Fact]
+        public void APercentPromotionTakesItsShareOfThePriceAndAnAmountPromotionItsAmount()
+        {
+            Func<string, string, XElement> rule = (dynamicType, amount) => XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\" adjustmentType=\"rate\"><dynamicType>" + dynamicType + "</dynamicType><dynamicAmount>" + amount + "</dynamicAmount></formula></rule>");
+            var product = AddProduct("Tea", 1);
+            var percent = AddVariant(product, "TEA-P", 20m, v => v.PromotionRule = rule("percent", "-0.25"));
+            var amount = AddVariant(product, "TEA-A", 30m, v => v.PromotionRule = rule("amount", "-2"));
+
+            CartController.Instance.CalculateProduct(percent, null, 1, null, null, null, null, "127.0.0.1", PortalID);
+            CartController.Instance.CalculateProduct(amount, null, 1, null, null, null, null, "127.0.0.1", PortalID);
+
+            Assert.Equal(15m, percent.PromotionPrice);
+            Assert.Equal(28m, amount.PromotionPrice);
+        }
+
+        [Fact]
+        public void ABundlesPartWithAPercentModifierTakesItsShareOfThePartsPrice()
+        {
+            var bundle = new ProductVariant { Price = 50m };
+            var part = new ProductPart { ProductVariant = new ProductVariant { Price = 20m }, DefaultQuantity = 1, ModifierRule = XElement.Parse("<rule type=\"data\"><formula sourceType=\"x\"><dynamicType>percent</dynamicType><dynamicAmount>-0.25</dynamicAmount></formula></rule>") };
+
+            part.Calculate();
+            bundle.Combine(new System.Collections.Generic.List<ProductPart> { part });
+
+            Assert.Equal(65m, bundle.CombinedPrice);
         }
 
         [Fact]
@@ -279,6 +306,25 @@ namespace Fenrotor.Store.Tests
             Assert.Contains("store@example.com", mail);
             Assert.Equal("Store order " + order.SalesOrderNumber, subject);
             Assert.Equal("Thank you for your order " + order.SalesOrderNumber + ".\n- 1 x TEA-GREEN, Tea: $8.00\nTotal: $8.00", textBody);
+        }
+
+        [Fact]
+        public void AnAfternoonPaymentsDateInAMailIsOnTheTwentyFourHourClock()
+        {
+            var rule = new XElement("rule", new XAttribute("type", "data"), new XElement("mail", new XElement("TextBody", "{xsl:value-of select=\"/Root/SalesOrder/SalesPayments/salesPayment/paymentDate\"/}")));
+            var configurationController = new ConfigurationController();
+            var row = configurationController.GetConfigurationByPortal(PortalID);
+            row.CommunicationSalesOrderReceiptEmailTemplate = ContentLocale.SetValue(new XElement("locale"), ContentLocale.DefaultLocale, rule.ToString(SaveOptions.DisableFormatting));
+            configurationController.Update(row);
+            configurationController.RemoveCache(PortalID);
+            var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
+            // Paid at 15:30 in the portal's zone (the server's, the portal naming none).
+            var payment = new SalesPayment { Amount = 8m, PaymentDate = TimeZoneInfo.ConvertTimeToUtc(new DateTime(2024, 6, 3, 15, 30, 0), TimeZoneInfo.Local) };
+
+            string from = "", to = "", bcc = "", subject = "", textBody = "", htmlBody = "";
+            new CommunicationController().CreateSalesOrderReceiptEmail(order, new[] { payment }, Customer(5), PortalID, ref from, ref to, ref bcc, ref subject, ref textBody, ref htmlBody);
+
+            Assert.StartsWith("2024-06-03 15:30:00 UTC", textBody);
         }
 
         [Fact]
