@@ -98,6 +98,37 @@ namespace Fenrotor.Store.Tests
             Assert.Equal("Corner Shop", new ConfigurationController().GetCachedConfigurationByPortal(PortalID).GeneralStoreName);
         }
 
+        private static void AllowCountries(string codes)
+        {
+            var controller = new ConfigurationController();
+            var row = controller.GetConfigurationByPortal(PortalID);
+            row.GeneralCountryAllowed = codes;
+            controller.Update(row);
+            controller.RemoveCache(PortalID);
+            NewRequest();
+        }
+
+        [Fact]
+        public void TheSalesRegisterOpensWhenThePortalsCountryIsNotInTheCountryTable()
+        {
+            // A stored country the country table lacks (Kosovo's code): the portal has no default country.
+            AllowCountries("XK");
+            var clerk = Customer(31);
+            DotNetNuke.StandIn.Site.Users.Add(clerk);
+            try
+            {
+                var result = new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.GetViewModel(null, clerk.UserID);
+
+                var model = Assert.IsType<System.Web.Http.Results.OkNegotiatedContentResult<Fenrotor.Dnn.SolmeTec.Models.SalesRegisterViewModel>>(result).Content;
+                Assert.Equal("", model.DefaultBillingCountryCode);
+                Assert.Equal("", model.DefaultBillingSubdivisionCode);
+            }
+            finally
+            {
+                DotNetNuke.StandIn.Site.Users.Remove(clerk);
+            }
+        }
+
         [Fact]
         public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
         {

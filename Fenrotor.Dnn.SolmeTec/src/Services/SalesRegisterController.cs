@@ -176,7 +176,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                 if (defaultCountry != null && allowedCountries.Exists(c => c.IsoAlpha2Code == defaultCountry.IsoAlpha2Code))
                     salesRegisterViewModel.DefaultBillingCountryCode = defaultCountry.IsoAlpha2Code;
 
-                IEnumerable<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(defaultCountry.IsoAlpha2Code);
+                IEnumerable<Subdivision> subdivisions = Subdivision.GetActiveSubdivisionsByCountryCode(defaultCountry != null ? defaultCountry.IsoAlpha2Code : null);
                 
                 Subdivision defaultSubdivision = Global.GetDefaultSubdivision(this.PortalSettings.PortalId, defaultCountry);
 
