@@ -329,7 +329,7 @@ namespace Fenrotor.Dnn.SolmeTec
             });
 
             this.PostalCodeTextBox.Text = "";
-            this.PostalCodeRequiredFieldValidator.Enabled = true;
+            this.PostalCodeRequiredFieldValidator.Enabled = Fenrotor.Globalization.Country.GetCountryByIsoAlpha2Code(this.CountryDropDownList.SelectedValue).HasPostalCodeSystem;
             this.PhoneTextBox.Text = "";
             this.EmailTextBox.Text = "";
         }

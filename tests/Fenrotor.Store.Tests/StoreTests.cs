@@ -130,6 +130,23 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void ANewAddressInThePortalsCountryWithoutPostalCodesNeedsNone()
+        {
+            AllowCountries("AE,US");
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var form = new Fenrotor.Dnn.SolmeTec.ViewSolmeTecManageAddress();
+            // The form's controls, as its markup makes them.
+            foreach (var field in form.GetType().GetFields(Private).Where(f => typeof(System.Web.UI.Control).IsAssignableFrom(f.FieldType)))
+                field.SetValue(form, Activator.CreateInstance(field.FieldType));
+
+            // The new-address form (address id 0).
+            form.GetType().GetMethod("GeneralDisplayPanel", Private).Invoke(form, null);
+
+            Assert.Equal("AE", ((System.Web.UI.WebControls.DropDownList)form.GetType().GetField("CountryDropDownList", Private).GetValue(form)).SelectedValue);
+            Assert.False(((System.Web.UI.WebControls.RequiredFieldValidator)form.GetType().GetField("PostalCodeRequiredFieldValidator", Private).GetValue(form)).Enabled);
+        }
+
+        [Fact]
         public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
         {
             var product = AddProduct("Tea", 1);
