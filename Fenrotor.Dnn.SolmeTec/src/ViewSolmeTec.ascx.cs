@@ -306,7 +306,7 @@ namespace Fenrotor.Dnn.SolmeTec
           
           if (Configuration.CartActive)
           {
-            siteMenu.Items.Add(new DnnMenuItem("Carts") { Value = "Site/Left/CartSummary/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Site/Left/CartSummary/Index.ascx") });
+            siteMenu.Items.Add(new DnnMenuItem("Carts") { Value = "Site/Left/Cart/Index.ascx", NavigateUrl = this.AddMenuRouteUrl("Site/Left/Cart/Index.ascx") });
           }
           
           if (Configuration.CartSummaryActive)
