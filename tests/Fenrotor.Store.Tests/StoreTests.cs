@@ -98,6 +98,54 @@ namespace Fenrotor.Store.Tests
             Assert.Equal("Corner Shop", new ConfigurationController().GetCachedConfigurationByPortal(PortalID).GeneralStoreName);
         }
 
+        private static void AllowCountries(string codes)
+        {
+            var controller = new ConfigurationController();
+            var row = controller.GetConfigurationByPortal(PortalID);
+            row.GeneralCountryAllowed = codes;
+            controller.Update(row);
+            controller.RemoveCache(PortalID);
+            NewRequest();
+        }
+
+        [Fact]
+        public void TheSalesRegisterOpensWhenThePortalsCountryIsNotInTheCountryTable()
+        {
+            // A stored country the country table lacks (Kosovo's code): the portal has no default country.
+            AllowCountries("XK");
+            var clerk = Customer(31);
+            DotNetNuke.StandIn.Site.Users.Add(clerk);
+            try
+            {
+                var result = new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.GetViewModel(null, clerk.UserID);
+
+                var model = Assert.IsType<System.Web.Http.Results.OkNegotiatedContentResult<Fenrotor.Dnn.SolmeTec.Models.SalesRegisterViewModel>>(result).Content;
+                Assert.Equal("", model.DefaultBillingCountryCode);
+                Assert.Equal("", model.DefaultBillingSubdivisionCode);
+            }
+            finally
+            {
+                DotNetNuke.StandIn.Site.Users.Remove(clerk);
+            }
+        }
+
+        [Fact]
+        public void ANewAddressInThePortalsCountryWithoutPostalCodesNeedsNone()
+        {
+            AllowCountries("AE,US");
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var form = new Fenrotor.Dnn.SolmeTec.ViewSolmeTecManageAddress();
+            // The form's controls, as its markup makes them.
+            foreach (var field in form.GetType().GetFields(Private).Where(f => typeof(System.Web.UI.Control).IsAssignableFrom(f.FieldType)))
+                field.SetValue(form, Activator.CreateInstance(field.FieldType));
+
+            // The new-address form (address id 0).
+            form.GetType().GetMethod("GeneralDisplayPanel", Private).Invoke(form, null);
+
+            Assert.Equal("AE", ((System.Web.UI.WebControls.DropDownList)form.GetType().GetField("CountryDropDownList", Private).GetValue(form)).SelectedValue);
+            Assert.False(((System.Web.UI.WebControls.RequiredFieldValidator)form.GetType().GetField("PostalCodeRequiredFieldValidator", Private).GetValue(form)).Enabled);
+        }
+
         [Fact]
         public void AProductsVariantsListWithTheirPriceAndPromotionPrice()
         {
