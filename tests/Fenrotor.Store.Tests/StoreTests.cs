@@ -129,6 +129,45 @@ namespace Fenrotor.Store.Tests
             Assert.Equal(new[] { coffee.ProductID }, controller.GetActivePublishedProductsByManufacturer(8, PortalID).Select(p => p.ProductID));
         }
 
+        /// <summary>The search words the product list hands to DNN's search.</summary>
+        private class KeyWordsSearch : DotNetNuke.Services.Search.Controllers.ISearchController
+        {
+            public string KeyWords;
+
+            public DotNetNuke.Services.Search.Entities.SearchResults ModuleSearch(DotNetNuke.Services.Search.Entities.SearchQuery searchQuery)
+            {
+                KeyWords = searchQuery.KeyWords;
+                return new DotNetNuke.Services.Search.Entities.SearchResults();
+            }
+        }
+
+        [Fact]
+        public void APhraseSearchMarksEachFollowingWordRequired()
+        {
+            var configurationController = new ConfigurationController();
+            var row = configurationController.GetConfigurationByPortal(PortalID);
+            row.ProductSearchPhraseOperator = SearchPhraseOperatorType.Phrase;
+            configurationController.Update(row);
+            configurationController.RemoveCache(PortalID);
+            var search = new KeyWordsSearch();
+            DotNetNuke.Services.Search.Controllers.SearchController.SetTestableInstance(search);
+            var desktopModule = new DotNetNuke.Entities.Modules.DesktopModuleInfo { DesktopModuleID = 9001, ModuleName = Global.DesktopModuleNames.ProductDetail };
+            var definition = new DotNetNuke.Entities.Modules.Definitions.ModuleDefinitionInfo { ModuleDefID = 9001, DesktopModuleID = 9001, DefinitionName = Global.ModuleDefinitionNames.ProductDetail };
+            DotNetNuke.StandIn.Site.DesktopModules.Add(desktopModule);
+            DotNetNuke.StandIn.Site.ModuleDefinitions.Add(definition);
+            try
+            {
+                new Fenrotor.Dnn.SolmeTec.Controllers.ProductListModelController().GetProducts(PortalID, null, "127.0.0.1", null, null, null, "green tea leaves", default(ProductListPageViewDisplayOrderType), null, null);
+                Assert.Equal("green +tea +leaves", search.KeyWords);
+            }
+            finally
+            {
+                DotNetNuke.StandIn.Site.DesktopModules.Remove(desktopModule);
+                DotNetNuke.StandIn.Site.ModuleDefinitions.Remove(definition);
+                DotNetNuke.Services.Search.Controllers.SearchController.ClearInstance();
+            }
+        }
+
         [Fact]
         public void AnOutOfStockVariantFollowsItsInventoryRule()
         {

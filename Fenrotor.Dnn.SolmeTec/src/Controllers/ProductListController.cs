@@ -62,6 +62,12 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
                         var value = matchCollection[i].Groups[0].Value;
 
                         newSearchQuery += value;
+                        // Words are joined with single spaces and there is no trailing space after
+                        // the last token.
+                        if (i < matchCollection.Count - 1)
+                        {
+                            newSearchQuery += " ";
+                        }
                         // No plus is placed after AND, OR or a lone double quote, nor before one,
                         // so boolean operators and quote marks stay as the engine expects. For
                         // "red car" the result is "red +car", with the plus going between words.
@@ -72,12 +78,6 @@ namespace Fenrotor.Dnn.SolmeTec.Controllers
                             {
                                 newSearchQuery += "+";
                             }
-                        }
-                        // Words are joined with single spaces and there is no trailing space after
-                        // the last token.
-                        if (i < matchCollection.Count - 1)
-                        {
-                            newSearchQuery += " ";
                         }
                     }
                     searchQueryDto.KeyWords = newSearchQuery;
