@@ -61,9 +61,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 					);
 				}
 
-				// AddToRegistry goes through the cart action. AddToWishlist and AddToGiftRegistry
-				// take the branch below instead.
-				if (e.CommandName == "AddToCart" || e.CommandName == "AddToRegistry")
+				// Only AddToCart goes through the cart action. AddToWishlist, AddToRegistry and
+				// AddToGiftRegistry take the branch below instead.
+				if (e.CommandName == "AddToCart")
 				{
 					queryStrings.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToCart);
 
@@ -76,8 +76,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductList.Standard10
 				}
 				else
 				{
-					// The PageAction key is still sent, with an empty value.
-					queryStrings.Add(Global.QueryStringKeys.PageAction + "=" + String.Empty);
+					// The product page adds the variant to the shopper's wish list.
+					queryStrings.Add(Global.QueryStringKeys.PageAction + "=" + Global.PageActions.AddToWishList);
 				}
 
 				queryStrings.Add(Global.QueryStringKeys.ProductVariantQuantity + "=" + productQuantity.Text);
