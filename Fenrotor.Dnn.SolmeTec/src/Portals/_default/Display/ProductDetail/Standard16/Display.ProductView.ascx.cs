@@ -270,13 +270,13 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			{
 				// With no stock of its own, the variant's stock comes from its parts. It is the
 				// smallest bundle count among parts that track inventory and don't have empty
-				// behavior 3. If no part qualifies, inventory stays null and the item is treated
-				// as unlimited.
+				// behavior ContinueSelling. If no part qualifies, inventory stays null and the
+				// item is treated as unlimited.
 				foreach (var productComponent in productComponents)
 				{
 					foreach (var productPart in productPartController.GetActiveProductPartsByProductComponent(productComponent.ProductComponentID))
 					{
-						if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != 3)
+						if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != ProductInventoryEmptyBehaviorType.ContinueSelling)
 						{	
 							// A missing minimum order quantity counts as 1, so the part's raw
 							// stock is used as is.
@@ -317,9 +317,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 			}
 
 			var quantity = productVariant.DefaultQuantity;
-			// Unlimited stock, or empty behavior 3, always leaves the buttons enabled. The
-			// quantity validator's maximum is left untouched, so any quantity passes.
-			if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == 3)
+			// Unlimited stock, or empty behavior ContinueSelling, always leaves the buttons
+			// enabled. The quantity validator's maximum is left untouched, so any quantity passes.
+			if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == ProductInventoryEmptyBehaviorType.ContinueSelling)
 			{
 				this.AddToCartLinkButton.Visible = true;
 				this.BuyNowLinkButton.Visible = true;

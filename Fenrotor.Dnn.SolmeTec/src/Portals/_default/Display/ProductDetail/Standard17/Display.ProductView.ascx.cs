@@ -455,9 +455,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     foreach (var productPart in productPartController.GetActiveProductPartsByProductComponent(productComponent.ProductComponentID))
                     {
                         // Parts with no stock figure, or parts whose empty behavior is
-                        // DisallowSale, are skipped. If every part is skipped, inventory stays
+                        // ContinueSelling, are skipped. If every part is skipped, inventory stays
                         // null and the bundle is treated as unlimited.
-                        if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != (int)ProductInventoryEmptyBehavior.DisallowSale)
+                        if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != ProductInventoryEmptyBehaviorType.ContinueSelling)
                         {
                             //fixed to min order qty of product part
                             int minOrderQuantity = productPart.MinOrderQuantity.HasValue ? productPart.MinOrderQuantity.Value : 1;
@@ -503,7 +503,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             //some conditions below
 
             //1 - no inventory, sell normally, even item is existed in cart
-            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior != (int)ProductInventoryEmptyBehavior.DisallowSale)
+            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == ProductInventoryEmptyBehaviorType.ContinueSelling)
             {
                 if (productVariant.SalesType == (int)ProductSalesType.SalesOrder)
                 {

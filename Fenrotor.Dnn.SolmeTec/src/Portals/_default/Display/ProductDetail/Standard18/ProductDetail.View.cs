@@ -450,10 +450,10 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var productParts = productPartController.GetActiveProductPartsByProductComponent(productComponent.ProductComponentID);
                     foreach (var productPart in productParts)
                     {
-                        // Only parts with tracked stock that stay orderable when empty limit the
+                        // Only parts with tracked stock that stop selling when empty limit the
                         // count. If no part qualifies, inventory stays null and the variant is
                         // treated as unlimited below.
-                        if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != (int)Fenrotor.Data.Linq.Enumerations.Inventories.Exhaust.Unavailable)
+                        if (productPart.ProductVariant.Inventory != null && productPart.ProductVariant.InventoryEmptyBehavior != ProductInventoryEmptyBehaviorType.ContinueSelling)
                         {
                             int minOrderQuantity = (productPart.MinOrderQuantity != null) ? (int)productPart.MinOrderQuantity : 1;
                             // The stock of one part counts as sets of its minimum order quantity,
@@ -493,8 +493,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
 
             int defaultQuantity = productVariant.DefaultQuantity;
             // Buttons stay on when stock is not tracked, and also when the empty behaviour is
-            // Unavailable. In those cases the stock count does not hide them here.
-            if ((inventory == null) || (productVariant.InventoryEmptyBehavior == (int)Fenrotor.Data.Linq.Enumerations.Inventories.Exhaust.Unavailable))
+            // ContinueSelling. In those cases the stock count does not hide them here.
+            if ((inventory == null) || (productVariant.InventoryEmptyBehavior == ProductInventoryEmptyBehaviorType.ContinueSelling))
             {
                 // Unlimited
                 if (productVariant.SalesType == (int)Fenrotor.Data.Linq.Enumerations.Products.Sales.For)

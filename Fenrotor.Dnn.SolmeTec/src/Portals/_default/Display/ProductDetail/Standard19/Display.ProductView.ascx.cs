@@ -358,9 +358,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     var productParts = productPartController.GetActiveProductPartsByProductComponent(productComponent.ProductComponentID);
                     foreach (var productPart in productParts)
                     {
-                        // Parts with DoNotSellAfterReachingInventoryMinimum are left out of the
-                        // bundle minimum, and so are parts without a stock count.
-                        if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != InventoryEmptyBehavior.DoNotSellAfterReachingInventoryMinimum)
+                        // Parts with ContinueSelling are left out of the bundle minimum, and so
+                        // are parts without a stock count.
+                        if (productPart.ProductVariant.Inventory.HasValue && productPart.ProductVariant.InventoryEmptyBehavior != ProductInventoryEmptyBehaviorType.ContinueSelling)
                         {
                             // A part with no minimum order quantity counts as 1 per bundle, so its
                             // whole stock counts.
@@ -395,10 +395,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
             }
 
             int quantity = productVariant.DefaultQuantity;
-            // An untracked stock level, or any setting but DoNotSellAfterReachingInventoryMinimum,
-            // keeps ordering open at any quantity. No upper bound is set on the quantity validator
-            // in this branch.
-            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior != InventoryEmptyBehavior.DoNotSellAfterReachingInventoryMinimum)
+            // An untracked stock level, or the ContinueSelling setting, keeps ordering open at any
+            // quantity. No upper bound is set on the quantity validator in this branch.
+            if (!inventory.HasValue || productVariant.InventoryEmptyBehavior == ProductInventoryEmptyBehaviorType.ContinueSelling)
             {
                 // Physical products get the cart and buy-now buttons. Any other sales type gets
                 // the quote buttons instead.

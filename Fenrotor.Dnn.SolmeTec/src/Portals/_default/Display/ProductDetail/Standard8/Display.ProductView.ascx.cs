@@ -258,9 +258,9 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard8
 
             // defaultQuantity is reused below for each required add-on.
             int defaultQuantity = productVariant.DefaultQuantity;
-            // No inventory tracking, or empty-behaviour 3, keeps the item buyable at any stock
-            // level. In that case no upper quantity limit is set.
-            if (productVariant.Inventory == null || productVariant.InventoryEmptyBehavior == 3)
+            // No inventory tracking, or empty-behaviour ContinueSelling, keeps the item buyable at
+            // any stock level. In that case no upper quantity limit is set.
+            if (productVariant.Inventory == null || productVariant.InventoryEmptyBehavior == ProductInventoryEmptyBehaviorType.ContinueSelling)
             {
                 AddToCartDnnRadButton.Visible = true;
                 BuyNowDnnRadButton.Visible = true;
