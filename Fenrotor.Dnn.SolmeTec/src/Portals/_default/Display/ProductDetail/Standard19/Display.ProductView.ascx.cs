@@ -181,7 +181,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     BookingStopDateDnnDateTimePicker.Calendar.SpecialDays.Add(calendarDay);
                 }
                 // The date format follows the booking unit. Only the minute unit shows the time
-                // popup; coarser units pick whole hours, days, months or years.
+                // popup; coarser units pick whole hours, days or weeks, months or years. Weeks run
+                // from Sunday, so only Sundays can be picked for them.
                 if (productVariant.InventoryUnitType == InventoryUnitType.Minute)
                 {
                     BookingStartDateDnnDateTimePicker.TimePopupButton.Visible = true;
@@ -200,7 +201,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     BookingStartDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:00";
                     BookingStopDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd hh:00";
                 }
-                else if (productVariant.InventoryUnitType == InventoryUnitType.Day)
+                else if (productVariant.InventoryUnitType == InventoryUnitType.Day || productVariant.InventoryUnitType == InventoryUnitType.Week)
                 {
                     BookingStartDateDnnDateTimePicker.TimePopupButton.Visible = false;
                     BookingStopDateDnnDateTimePicker.TimePopupButton.Visible = false;
@@ -210,7 +211,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard1
                     BookingStopDateDnnDateTimePicker.DateInput.EmptyMessage = "yyyy-MM-dd";
                     for (var calendarDate = TimeZoneInfo.ConvertTimeFromUtc(startDate, PortalSettings.TimeZone); calendarDate <= TimeZoneInfo.ConvertTimeFromUtc(stopDate, PortalSettings.TimeZone); calendarDate = calendarDate.AddDays(1))
                     {
-                        if (calendarDate.DayOfWeek != DayOfWeek.Sunday)
+                        if (productVariant.InventoryUnitType == InventoryUnitType.Week && calendarDate.DayOfWeek != DayOfWeek.Sunday)
                         {
                             var calendarDay = new RadCalendarDay();
                             calendarDay.Date = calendarDate;
