@@ -94,6 +94,12 @@ namespace Fenrotor.Gateway.NMI
             }
         }
 
+        // The gateway signs its redirect back with the key: md5(orderid|amount|response|transactionid|avsresponse|cvvresponse|customer_vault_id|time|key).
+        private string GetReturnHash(string orderID, decimal amount, NameValueCollection parameters)
+        {
+            return new MD5Sum().ComputeSum(orderID + "|" + amount.ToString("0.00", CultureInfo.InvariantCulture) + "|" + parameters["response"] + "|" + parameters["transactionid"] + "|" + parameters["avsresponse"] + "|" + parameters["cvvresponse"] + "|" + parameters["customer_vault_id"] + "|" + parameters["time"] + "|" + this.key);
+        }
+
         private CvvResponseCodeType GetCvvResponseCodeTypeFromString(string value)
         {
             switch (value)
@@ -468,10 +474,8 @@ namespace Fenrotor.Gateway.NMI
             try
             {
                 NameValueCollection parameters = request.SourceHttpContext.Request.QueryString;
-                // The gateway signs its redirect with the key: md5(orderid|amount|response|transactionid|avsresponse|cvvresponse|customer_vault_id|time|key).
-                string hash = new MD5Sum().ComputeSum(request.OrderID + "|" + request.Amount.ToString("0.00", CultureInfo.InvariantCulture) + "|" + parameters["response"] + "|" + parameters["transactionid"] + "|" + parameters["avsresponse"] + "|" + parameters["cvvresponse"] + "|" + parameters["customer_vault_id"] + "|" + parameters["time"] + "|" + this.key);
 
-                if (parameters["response"] == "1" && parameters["hash"] == hash)
+                if (parameters["response"] == "1" && parameters["hash"] == GetReturnHash(request.OrderID, request.Amount, parameters))
                 {
                     response.ResponseCode = ResponseCodeType.Success;
                     response.TransactionID = parameters["transactionid"];
@@ -640,10 +644,8 @@ namespace Fenrotor.Gateway.NMI
             try
             {
                 NameValueCollection parameters = request.SourceHttpContext.Request.QueryString;
-                // The gateway signs its redirect with the key: md5(orderid|amount|response|transactionid|avsresponse|cvvresponse|customer_vault_id|time|key).
-                string hash = new MD5Sum().ComputeSum(request.OrderID + "|" + request.Amount.ToString("0.00", CultureInfo.InvariantCulture) + "|" + parameters["response"] + "|" + parameters["transactionid"] + "|" + parameters["avsresponse"] + "|" + parameters["cvvresponse"] + "|" + parameters["customer_vault_id"] + "|" + parameters["time"] + "|" + this.key);
 
-                if (parameters["response"] == "1" && parameters["hash"] == hash)
+                if (parameters["response"] == "1" && parameters["hash"] == GetReturnHash(request.OrderID, request.Amount, parameters))
                 {
                     response.ResponseCode = ResponseCodeType.Success;
                     response.AuthorizationCode = parameters["authcode"];
