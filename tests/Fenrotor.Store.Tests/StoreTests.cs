@@ -98,21 +98,22 @@ namespace Fenrotor.Store.Tests
             Assert.Equal("Corner Shop", new ConfigurationController().GetCachedConfigurationByPortal(PortalID).GeneralStoreName);
         }
 
-        private static void AllowCountries(string codes)
+        /// <summary>Changes the portal's stored configuration and drops its cached copy.</summary>
+        private static void Configure(Action<Configuration> change)
         {
             var controller = new ConfigurationController();
             var row = controller.GetConfigurationByPortal(PortalID);
-            row.GeneralCountryAllowed = codes;
+            change(row);
             controller.Update(row);
             controller.RemoveCache(PortalID);
-            NewRequest();
         }
 
         [Fact]
         public void TheSalesRegisterOpensWhenThePortalsCountryIsNotInTheCountryTable()
         {
             // A stored country the country table lacks (Kosovo's code): the portal has no default country.
-            AllowCountries("XK");
+            Configure(c => c.GeneralCountryAllowed = "XK");
+            NewRequest();
             var clerk = Customer(31);
             DotNetNuke.StandIn.Site.Users.Add(clerk);
             try
@@ -132,7 +133,8 @@ namespace Fenrotor.Store.Tests
         [Fact]
         public void ANewAddressInThePortalsCountryWithoutPostalCodesNeedsNone()
         {
-            AllowCountries("AE,US");
+            Configure(c => c.GeneralCountryAllowed = "AE,US");
+            NewRequest();
             const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
             var form = new Fenrotor.Dnn.SolmeTec.ViewSolmeTecManageAddress();
             // The form's controls, as its markup makes them.
@@ -219,11 +221,7 @@ namespace Fenrotor.Store.Tests
         [Fact]
         public void APhraseSearchMarksEachFollowingWordRequired()
         {
-            var configurationController = new ConfigurationController();
-            var row = configurationController.GetConfigurationByPortal(PortalID);
-            row.ProductSearchPhraseOperator = SearchPhraseOperatorType.Phrase;
-            configurationController.Update(row);
-            configurationController.RemoveCache(PortalID);
+            Configure(c => c.ProductSearchPhraseOperator = SearchPhraseOperatorType.Phrase);
             var search = new KeyWordsSearch();
             DotNetNuke.Services.Search.Controllers.SearchController.SetTestableInstance(search);
             var desktopModule = new DotNetNuke.Entities.Modules.DesktopModuleInfo { DesktopModuleID = 9001, ModuleName = Global.DesktopModuleNames.ProductDetail };
@@ -399,11 +397,7 @@ namespace Fenrotor.Store.Tests
         public void AnAfternoonPaymentsDateInAMailIsOnTheTwentyFourHourClock()
         {
             var rule = new XElement("rule", new XAttribute("type", "data"), new XElement("mail", new XElement("TextBody", "{xsl:value-of select=\"/Root/SalesOrder/SalesPayments/salesPayment/paymentDate\"/}")));
-            var configurationController = new ConfigurationController();
-            var row = configurationController.GetConfigurationByPortal(PortalID);
-            row.CommunicationSalesOrderReceiptEmailTemplate = ContentLocale.SetValue(new XElement("locale"), ContentLocale.DefaultLocale, rule.ToString(SaveOptions.DisableFormatting));
-            configurationController.Update(row);
-            configurationController.RemoveCache(PortalID);
+            Configure(c => c.CommunicationSalesOrderReceiptEmailTemplate = ContentLocale.SetValue(new XElement("locale"), ContentLocale.DefaultLocale, rule.ToString(SaveOptions.DisableFormatting)));
             var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
             // Paid at 15:30 in the portal's zone (the server's, the portal naming none).
             var payment = new SalesPayment { Amount = 8m, PaymentDate = TimeZoneInfo.ConvertTimeToUtc(new DateTime(2024, 6, 3, 15, 30, 0), TimeZoneInfo.Local) };
