@@ -220,9 +220,9 @@ namespace Fenrotor.Gateway.Moneris
         {
             try
             {
-                // Convert.ToInt32 returns 0 for a null string, so a missing code maps to Ok. Text
-                // that is not a number, such as "null", throws and falls through to Error.
-                int numberCode = Convert.ToInt32(code);
+                // Int32.Parse throws for a missing code and for text that is not a number, such as
+                // "null", so both fall through to Error.
+                int numberCode = Int32.Parse(code);
 
                 if (numberCode < 50)
                 {
