@@ -88,7 +88,7 @@ namespace Fenrotor.Gateway.TotalApps
 				case "M":
 					return CvvResponseCodeType.Match;
 				case "N":
-					return CvvResponseCodeType.NotAvailable;
+					return CvvResponseCodeType.NoMatch;
 				default:
 					return CvvResponseCodeType.NotAvailable;
 			}
@@ -104,10 +104,10 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["paymentType"] = "PA";
 				parameters["authentication.userId"] = username;
 				parameters["authentication.password"] = password;
-				// Amount is formatted with two decimals in the current culture, so a culture with
-				// a comma decimal separator would send "10,50" instead of "10.50".
-				parameters["amount"] = request.Amount.ToString("F2");
-				parameters["currency"] = request.Description;
+				// Amount is formatted with two decimals in the invariant culture, so a culture with
+				// a comma decimal separator still sends "10.50".
+				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
+				parameters["currency"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
 				parameters["merchantTransactionId"] = request.OrderID;
 				// RegionInfo throws when CurrencyCultureCode is null or names no region, so a bad
 				// culture code turns the whole call into System_Error before anything is posted.
@@ -193,9 +193,9 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["paymentType"] = "DB";
 				parameters["authentication.userId"] = username;
 				parameters["authentication.password"] = password;
-				// Formatted the same way as in Authorize, so the culture rule applies here too.
-				parameters["amount"] = request.Amount.ToString("F2");
-				parameters["currency"] = request.Description;
+				// Formatted the same way as in Authorize.
+				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
+				parameters["currency"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
 				parameters["merchantTransactionId"] = request.OrderID;
 				parameters["customParameters[SWIFT_UseParamsCurrency]"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
 				if (string.IsNullOrEmpty(request.PaymentNumber))
@@ -257,7 +257,7 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["paymentType"] = "CP";
 				parameters["authentication.userId"] = username;
 				parameters["authentication.password"] = password;
-				parameters["amount"] = request.Amount.ToString("F2");
+				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
 
 				// This is the id returned by Authorize or Purchase. The reply's id is stored as
 				// the new transaction id for this capture.
@@ -294,7 +294,7 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["paymentType"] = "RV";
 				parameters["authentication.userId"] = username;
 				parameters["authentication.password"] = password;
-				parameters["amount"] = request.Amount.ToString("F2");
+				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
 				parameters["id"] = request.TransactionID;
 				
 				string queryString = String.Join("&", parameters.AllKeys.Select(a => a + "=" + HttpUtility.UrlEncode(parameters[a])));
@@ -328,7 +328,7 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["paymentType"] = "RF";
 				parameters["authentication.userId"] = username;
 				parameters["authentication.password"] = password;
-				parameters["amount"] = request.Amount.ToString("F2");
+				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
 				parameters["id"] = request.TransactionID;
 
 				string queryString = String.Join("&", parameters.AllKeys.Select(a => a + "=" + HttpUtility.UrlEncode(parameters[a])));
