@@ -389,11 +389,11 @@ namespace Fenrotor.Gateway.PayPal
                 response.ReferenceID = result["PPREF"];
             }
 
-            if (result["AVSADDR"] == "Y")
+            if (result["CVV2MATCH"] == "Y")
             {
                 response.CvvResponseCode = CvvResponseCodeType.Match;
             }
-            else if (result["AVSADDR"] == "X")
+            else if (result["CVV2MATCH"] == "N")
             {
                 response.CvvResponseCode = CvvResponseCodeType.NoMatch;
             }
