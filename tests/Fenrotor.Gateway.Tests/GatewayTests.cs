@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using Fenrotor.Gateway;
 using Fenrotor.Gateway.Cardlink;
@@ -13,6 +18,7 @@ using Fenrotor.Gateway.NMI;
 using Fenrotor.Gateway.PayPal;
 using Fenrotor.Gateway.Paystation;
 using Fenrotor.Gateway.PSiGate;
+using Fenrotor.Gateway.TotalApps;
 using Xunit;
 
 namespace Fenrotor.Gateway.Tests
@@ -126,6 +132,73 @@ namespace Fenrotor.Gateway.Tests
             Assert.Equal(CvvResponseCodeType.Match, map.Invoke(processor, new object[] { "M" }));
             Assert.Equal(CvvResponseCodeType.NoMatch, map.Invoke(processor, new object[] { "N" }));
             Assert.Equal(CvvResponseCodeType.NotAvailable, map.Invoke(processor, new object[] { "U" }));
+        }
+
+        [Fact]
+        public void PayflowProCvvResultComesFromCvv2Match()
+        {
+            MethodInfo map = typeof(PayflowProPaymentProcessor).GetMethod("ProcessPurchaseResult", BindingFlags.NonPublic | BindingFlags.Instance);
+            var reply = new NameValueCollection { { "RESULT", "0" }, { "AVSADDR", "Y" }, { "AVSZIP", "Y" }, { "CVV2MATCH", "N" } };
+            var response = (PurchaseResponse)map.Invoke(new PayflowProPaymentProcessor(true, "user", "vendor", "PayPal", "pass"), new object[] { reply });
+            Assert.Equal(CvvResponseCodeType.NoMatch, response.CvvResponseCode);
+        }
+
+        [Fact]
+        public void TotalAppsCvvMismatchIsNoMatch()
+        {
+            Assert.Equal(CvvResponseCodeType.NoMatch, new TotalAppsDirectPostProcessor("user", "pass").MapCvvResponse("N"));
+        }
+
+        /// <summary>Points TotalApps at a listener here and returns the form the authorization posts.</summary>
+        static NameValueCollection TotalAppsAuthorizationForm()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task<string> posted = Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return body;
+            });
+            var processor = new TotalAppsDirectPostProcessor("user", "pass");
+            typeof(TotalAppsDirectPostProcessor).GetField("gatewayUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, url);
+            processor.Authorize(new AuthorizationRequest { Amount = 10.5m, Description = "Order 1001", CurrencyCultureCode = "en-GB", PaymentNumber = "r1" });
+            listener.Stop();
+            return HttpUtility.ParseQueryString(posted.Result);
+        }
+
+        [Fact]
+        public void TotalAppsSendsTheIsoCurrency()
+        {
+            Assert.Equal("GBP", TotalAppsAuthorizationForm()["currency"]);
+        }
+
+        [Fact]
+        public void TotalAppsAmountKeepsItsDecimalPointInACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("10.50", TotalAppsAuthorizationForm()["amount"]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MonerisMissingResponseCodeIsNotApproved()
+        {
+            MethodInfo map = typeof(MonerisProcessor).GetMethod("interpretResponse", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(ResponseCodeType.Error, map.Invoke(new MonerisProcessor(true, "store", "token"), new object[] { null }));
         }
 
         [Fact]
