@@ -27,7 +27,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 		/// Actual dollar value lost to abuse in currency micros, eg for $1.00 USD, the amount would be 1000000, Long. 
 		/// </summary>
 		[DataMember(Name = "value")]
-		public int Value { get; set; } 
+		public long Value { get; set; } 
  
 		/// <summary>
 		/// The categories of abuse for which you are labeling the user as bad. Currently this property is read only, it is included in the response of the Get User’s Score API. Future versions will allow for signals reasons to be provided as well. 
