@@ -251,7 +251,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 							paymentMethod.PaymentType = "Cash";
 							break;
 						case PaymentMethodType.CreditCard:
-							paymentMethod.PaymentType = "Prepaid Card";
+							paymentMethod.PaymentType = "Credit Card";
 							break;
 						case PaymentMethodType.GooglePayment:
 							paymentMethod.PaymentType = "Google Payment";

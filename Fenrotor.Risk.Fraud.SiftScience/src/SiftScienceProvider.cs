@@ -254,7 +254,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 						case PaymentMethodType.ApplePay:
 							paymentMethod.PaymentType = "APPLE_PAY";
 							break;
-						case PaymentMethodType.Cash:
+						case PaymentMethodType.BitCoin:
 							paymentMethod.PaymentType = "BITCOIN";
 							break;
 						case PaymentMethodType.Discover:
@@ -269,7 +269,7 @@ namespace Fenrotor.Risk.Fraud.SiftScience
 						case PaymentMethodType.PayPal:
 							paymentMethod.PaymentType = "PAYPAL";
 							break;
-						case PaymentMethodType.BitCoin:
+						case PaymentMethodType.Points:
 							paymentMethod.PaymentType = "POINTS";
 							break;
 						case PaymentMethodType.Visa:

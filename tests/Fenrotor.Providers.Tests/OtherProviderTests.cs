@@ -35,6 +35,49 @@ namespace Fenrotor.Providers.Tests
         }
 
         [Fact]
+        public void SiftScienceProcessorSendsACardPaymentAsACreditCard()
+        {
+            var sift = new SiftScienceProcessor("key", "snippet");
+            var order = new FraudOrderCompletedEventRequest { CustomerID = "7", OrderID = "1001", Amount = 25m, CurrencyCultureCode = "en-US", Payments = { new Payment { PaymentMethod = PaymentMethodType.CreditCard } } };
+            Assert.Contains("\"$payment_type\":\"Credit Card\"", Posted(sift, "/v203/events", () => sift.RegisterOrderCompletedEvent(order)));
+        }
+
+        [Fact]
+        public void SiftScienceProviderSendsABitcoinPaymentAsBitcoin()
+        {
+            var sift = new SiftScienceProvider("key", "snippet");
+            var order = new FraudOrderCompletedEventRequest { CustomerID = "7", OrderID = "1001", Amount = 25m, CurrencyCultureCode = "en-US", Payments = { new Payment { PaymentMethod = PaymentMethodType.BitCoin } } };
+            Assert.Contains("\"$payment_type\":\"BITCOIN\"", Posted(sift, "/v203", () => sift.RegisterOrderCompletedEvent(order)));
+        }
+
+        /// <summary>Points the Sift Science class at a local listener, runs send and returns the body it posted.</summary>
+        private static string Posted(object sift, string path, Action send)
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var listener = new System.Net.HttpListener())
+            {
+                listener.Prefixes.Add(url + "/");
+                listener.Start();
+                sift.GetType().GetField("gatewayUrl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(sift, url + path);
+                var posted = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    string body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                    byte[] reply = System.Text.Encoding.UTF8.GetBytes("{\"status\":0,\"error_message\":\"OK\"}");
+                    context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
+                    return body;
+                });
+                send();
+                Assert.True(posted.Wait(10000));
+                return posted.Result;
+            }
+        }
+
+        [Fact]
         public void FraudScoreKeepsTheNormalizedScoreWithinRange()
         {
             var response = new FraudScoreResponse { NormalizedScore = 100 };
