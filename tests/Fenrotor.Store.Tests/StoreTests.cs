@@ -301,6 +301,28 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void TheSalesRegisterRefusesAVoucherPaymentWhenVouchersAlreadyPayTheWholeOrder()
+        {
+            Configure(c => c.VoucherActive = true);
+            var configuration = new ConfigurationController().GetCachedConfigurationByPortal(PortalID);
+            var definition = new VoucherDefinition { PortalID = PortalID, Amount = 50m, PaymentLimitType = (int)PaymentLimitType.Total, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new VoucherDefinitionController().Insert(definition);
+            new VoucherController().Insert(new Voucher { PortalID = PortalID, VoucherDefinitionID = definition.VoucherDefinitionID, Code = StringCrypt.Encrypt("TEA50", configuration.DecryptedSecurityEncryptionKey), InitialAmount = 50m, Amount = 50m, Status = (int)VoucherStatusType.Active, IssueDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 8m);
+            var order = CartController.Instance.AddProductToCart(PortalID, variant, null, 1, null, null, new XElement("results"), Customer(5), "127.0.0.1", null).First().SalesOrder;
+            // Another voucher already pays the order's $8.
+            new SalesPaymentController().Insert(new SalesPayment { SalesPaymentGUID = Guid.NewGuid(), SalesOrderID = order.SalesOrderID, PaymentMethod = (int)PaymentMethodType.Voucher, Amount = 8m, PaymentDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+
+            NewRequest();
+            var result = new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.PostSalesPayment(new Fenrotor.Dnn.SolmeTec.Data.SalesPaymentData { SalesOrderID = order.SalesOrderID, PaymentMethod = PaymentMethodType.Voucher, Amount = 8m, VoucherCode = "TEA50", TransactionType = SalesPaymentTransactionType.Purchase });
+
+            Assert.IsType<System.Web.Http.Results.InvalidModelStateResult>(result);
+            NewRequest();
+            Assert.Equal(8m, Assert.Single(new SalesPaymentController().GetSalesPaymentsBySalesOrder(order.SalesOrderID).ToList()).Amount);
+            Assert.Equal(50m, new VoucherController().GetVoucherByEncryptedCode(StringCrypt.Encrypt("TEA50", configuration.DecryptedSecurityEncryptionKey)).Amount);
+        }
+
+        [Fact]
         public void CartTotalsAddTheLinesTheirTaxAndShipping()
         {
             var tax = new TaxClass { PortalID = PortalID, Rate1 = 10m, Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };

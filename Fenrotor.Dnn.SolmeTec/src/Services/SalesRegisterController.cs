@@ -820,6 +820,11 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                             return this.BadRequest(this.ModelState);
                         }
                     }
+                    else
+                    {
+                        this.ModelState.AddModelError(Constants.MODEL_ERROR_DEFAULT, Localization.GetString("VoucherPaymentFailed", Constants.LOCAL_RESOURCE_FILE));
+                        return this.BadRequest(this.ModelState);
+                    }
                 }
 
                 // start transaction if manual payment
