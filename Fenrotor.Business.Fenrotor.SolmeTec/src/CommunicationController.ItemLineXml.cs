@@ -42,7 +42,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
                     new XElement("DisplayPrice", CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new decimal?(sod.Price)) + this.state.controller.GetRecurringDescription(sod.RecurringInterval, sod.RecurringIntervalType)),
                     new XElement("DisplayTotalAmount", this.configuration.GeneralPriceDisplayMode == (byte)Configuration.PriceDisplayMode.AmountIncludesTax ? CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new decimal?(sod.TotalAmount), new decimal?(sod.TotalAmountWithTax)) : CurrencyController.Instance.FormatCurrency(this.state.salesOrder.CurrencyCultureCode, this.state.salesOrder.ExchangeRate, this.state.portalID, new decimal?(sod.TotalAmount))),
                     new XElement("ExternalSKU", sod.SKU),
-                    new XElement("GiftCardFromName", sod.ParentSalesOrderDetailID),
+                    new XElement("ParentSalesOrderDetailID", sod.ParentSalesOrderDetailID),
                     new XElement("ProductName", global::Fenrotor.Data.Dnn.ContentLocale.GetValue(sod.ProductName, this.state.salesOrder.CultureCode)),
                     new XElement("ProductVariantName", global::Fenrotor.Data.Dnn.ContentLocale.GetValue(sod.ProductVariantName, this.state.salesOrder.CultureCode)),
                     new XElement("CachedProductVariant", new object[]

@@ -431,6 +431,32 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void AnOrderLinesItemElementGivesItsParentLineUnderTheParentLinesName()
+        {
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 8m);
+            var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
+            var line = new SalesOrderDetail { ProductVariantID = variant.ProductVariantID, SKU = variant.SKU, ParentSalesOrderDetailID = 7, Quantity = 1, CachedProductVariant = variant };
+            // The "Item" version of the line builder is private and nothing in the project makes it: reached by reflection.
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var stateType = typeof(CommunicationController).GetNestedType("ItemLineState", System.Reflection.BindingFlags.NonPublic);
+            var state = Activator.CreateInstance(stateType, true);
+            stateType.GetField("portalID").SetValue(state, PortalID);
+            stateType.GetField("salesOrder").SetValue(state, order);
+            stateType.GetField("controller").SetValue(state, new CommunicationController());
+            var scopeType = typeof(CommunicationController).GetNestedType("ItemLineScope", System.Reflection.BindingFlags.NonPublic);
+            var scope = Activator.CreateInstance(scopeType, true);
+            scopeType.GetField("configuration").SetValue(scope, new ConfigurationController().GetCachedConfigurationByPortal(PortalID));
+            scopeType.GetField("galleryController").SetValue(scope, new GalleryController());
+            scopeType.GetField("galleryPath").SetValue(scope, "");
+            scopeType.GetField("state").SetValue(scope, state);
+
+            var item = (XElement)scopeType.GetMethod("CreateSalesOrderDetailXml", Private).Invoke(scope, new object[] { line });
+
+            Assert.Equal("7", (string)item.Element("ParentSalesOrderDetailID"));
+            Assert.Null(item.Element("GiftCardFromName"));
+        }
+
+        [Fact]
         public void ACouponIsAppliedOnceAndAWrongCodeIsRefused()
         {
             new CouponController().Insert(new Coupon { PortalID = PortalID, Code = "SPRING10", Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
