@@ -301,6 +301,28 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void TheSalesRegisterRefusesAVoucherPaymentWhenVouchersAlreadyPayTheWholeOrder()
+        {
+            Configure(c => c.VoucherActive = true);
+            var configuration = new ConfigurationController().GetCachedConfigurationByPortal(PortalID);
+            var definition = new VoucherDefinition { PortalID = PortalID, Amount = 50m, PaymentLimitType = (int)PaymentLimitType.Total, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new VoucherDefinitionController().Insert(definition);
+            new VoucherController().Insert(new Voucher { PortalID = PortalID, VoucherDefinitionID = definition.VoucherDefinitionID, Code = StringCrypt.Encrypt("TEA50", configuration.DecryptedSecurityEncryptionKey), InitialAmount = 50m, Amount = 50m, Status = (int)VoucherStatusType.Active, IssueDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 8m);
+            var order = CartController.Instance.AddProductToCart(PortalID, variant, null, 1, null, null, new XElement("results"), Customer(5), "127.0.0.1", null).First().SalesOrder;
+            // Another voucher already pays the order's $8.
+            new SalesPaymentController().Insert(new SalesPayment { SalesPaymentGUID = Guid.NewGuid(), SalesOrderID = order.SalesOrderID, PaymentMethod = (int)PaymentMethodType.Voucher, Amount = 8m, PaymentDate = DateTime.UtcNow, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow });
+
+            NewRequest();
+            var result = new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.PostSalesPayment(new Fenrotor.Dnn.SolmeTec.Data.SalesPaymentData { SalesOrderID = order.SalesOrderID, PaymentMethod = PaymentMethodType.Voucher, Amount = 8m, VoucherCode = "TEA50", TransactionType = SalesPaymentTransactionType.Purchase });
+
+            Assert.IsType<System.Web.Http.Results.InvalidModelStateResult>(result);
+            NewRequest();
+            Assert.Equal(8m, Assert.Single(new SalesPaymentController().GetSalesPaymentsBySalesOrder(order.SalesOrderID).ToList()).Amount);
+            Assert.Equal(50m, new VoucherController().GetVoucherByEncryptedCode(StringCrypt.Encrypt("TEA50", configuration.DecryptedSecurityEncryptionKey)).Amount);
+        }
+
+        [Fact]
         public void CartTotalsAddTheLinesTheirTaxAndShipping()
         {
             var tax = new TaxClass { PortalID = PortalID, Rate1 = 10m, Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
@@ -406,6 +428,32 @@ namespace Fenrotor.Store.Tests
             new CommunicationController().CreateSalesOrderReceiptEmail(order, new[] { payment }, Customer(5), PortalID, ref from, ref to, ref bcc, ref subject, ref textBody, ref htmlBody);
 
             Assert.StartsWith("2024-06-03 15:30:00 UTC", textBody);
+        }
+
+        [Fact]
+        public void AnOrderLinesItemElementGivesItsParentLineUnderTheParentLinesName()
+        {
+            var variant = AddVariant(AddProduct("Tea", 1), "TEA", 8m);
+            var order = CartController.Instance.CreateSalesOrder(PortalID, null, null, null, null, "127.0.0.1", SalesOrderOriginType.Web);
+            var line = new SalesOrderDetail { ProductVariantID = variant.ProductVariantID, SKU = variant.SKU, ParentSalesOrderDetailID = 7, Quantity = 1, CachedProductVariant = variant };
+            // The "Item" version of the line builder is private and nothing in the project makes it: reached by reflection.
+            const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var stateType = typeof(CommunicationController).GetNestedType("ItemLineState", System.Reflection.BindingFlags.NonPublic);
+            var state = Activator.CreateInstance(stateType, true);
+            stateType.GetField("portalID").SetValue(state, PortalID);
+            stateType.GetField("salesOrder").SetValue(state, order);
+            stateType.GetField("controller").SetValue(state, new CommunicationController());
+            var scopeType = typeof(CommunicationController).GetNestedType("ItemLineScope", System.Reflection.BindingFlags.NonPublic);
+            var scope = Activator.CreateInstance(scopeType, true);
+            scopeType.GetField("configuration").SetValue(scope, new ConfigurationController().GetCachedConfigurationByPortal(PortalID));
+            scopeType.GetField("galleryController").SetValue(scope, new GalleryController());
+            scopeType.GetField("galleryPath").SetValue(scope, "");
+            scopeType.GetField("state").SetValue(scope, state);
+
+            var item = (XElement)scopeType.GetMethod("CreateSalesOrderDetailXml", Private).Invoke(scope, new object[] { line });
+
+            Assert.Equal("7", (string)item.Element("ParentSalesOrderDetailID"));
+            Assert.Null(item.Element("GiftCardFromName"));
         }
 
         [Fact]
