@@ -182,9 +182,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                         }
                         else
                         {
-                            // Without a promotion the formatted price stays empty and
-                            // TrueDisplayPrice falls back to the regular price, with or without
-                            // tax according to the display mode.
+                            // Without a promotion TrueDisplayPrice falls back to the regular price,
+                            // with or without tax according to the display mode.
                             drNew["FormattedPrice"] = "";
                             drNew["PromotionPriceExists"] = false;
                             drNew["DisplayPromotionPrice"] = false;
@@ -193,7 +192,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                                 : productVariant.Price;
                         }
 
-                        drNew["PriceRecurringInterval"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
+                        drNew["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
                             ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.Price, productVariant.PriceWithTax)
                             : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.Price);
 
