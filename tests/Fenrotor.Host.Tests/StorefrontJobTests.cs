@@ -73,6 +73,27 @@ namespace Fenrotor.Host.Tests
             }
         }
 
+        /// <summary>Showcases Standard5, 6 and 7 keep the module's frame duration (7000) when the page posts back.</summary>
+        [Theory]
+        [InlineData("Standard5")]
+        [InlineData("Standard6")]
+        [InlineData("Standard7")]
+        public void TheShowcaseKeepsItsFrameDurationOnAPostBack(string template)
+        {
+            StockStorefront();
+            host.Execute("DELETE FROM ModuleSettings WHERE ModuleID = 18; INSERT INTO ModuleSettings (ModuleID, SettingName, SettingValue) VALUES (18, 'ProductShowcaseDisplayTemplate', '" + template + "'), (18, 'ProductShowcaseFrameDuration', '7000')");
+            try
+            {
+                string page = host.Get("Default.aspx?tabid=9");
+                Assert.Contains("data-frame-duration=\"7000\"", page);
+                Assert.Contains("data-frame-duration=\"7000\"", Submit("Default.aspx?tabid=9", page, f => { }));
+            }
+            finally
+            {
+                host.Execute("DELETE FROM ModuleSettings WHERE ModuleID = 18");
+            }
+        }
+
         /// <summary>Showcase Standard4's Add to cart (its script opens the link with the quantity box's value): the product's page puts that quantity into the cart.</summary>
         [Fact]
         public void TheShowcaseAddsItsProductToTheCart()

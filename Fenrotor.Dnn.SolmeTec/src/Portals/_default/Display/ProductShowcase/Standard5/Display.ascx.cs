@@ -29,14 +29,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
 
         #region Variables
 
-        public ProductShowcaseScrollDirectionType ProductShowcaseScrollDirection;
-        public ProductShowcaseDisplayEffectType ProductShowcaseDisplayEffect;
-        public Unit ProductShowcaseWidth = Unit.Empty;
-        public Unit ProductShowcaseHeight = Unit.Empty;
-        public int ProductShowcaseFrameDuration = 2000;
-        public int ProductShowcaseScrollDuration = 500;
-        public bool ProductShowcaseWrapFrames = true;
-        public int ProductShowcaseVisibleMaxItems = 6;
+        public ProductShowcaseScrollDirectionType ProductShowcaseScrollDirection { get { return (ProductShowcaseScrollDirectionType)(ViewState["ProductShowcaseScrollDirection"] ?? default(ProductShowcaseScrollDirectionType)); } set { ViewState["ProductShowcaseScrollDirection"] = value; } }
+        public ProductShowcaseDisplayEffectType ProductShowcaseDisplayEffect { get { return (ProductShowcaseDisplayEffectType)(ViewState["ProductShowcaseDisplayEffect"] ?? default(ProductShowcaseDisplayEffectType)); } set { ViewState["ProductShowcaseDisplayEffect"] = value; } }
+        public Unit ProductShowcaseWidth { get { return (Unit)(ViewState["ProductShowcaseWidth"] ?? Unit.Empty); } set { ViewState["ProductShowcaseWidth"] = value; } }
+        public Unit ProductShowcaseHeight { get { return (Unit)(ViewState["ProductShowcaseHeight"] ?? Unit.Empty); } set { ViewState["ProductShowcaseHeight"] = value; } }
+        public int ProductShowcaseFrameDuration { get { return (int)(ViewState["ProductShowcaseFrameDuration"] ?? 2000); } set { ViewState["ProductShowcaseFrameDuration"] = value; } }
+        public int ProductShowcaseScrollDuration { get { return (int)(ViewState["ProductShowcaseScrollDuration"] ?? 500); } set { ViewState["ProductShowcaseScrollDuration"] = value; } }
+        public bool ProductShowcaseWrapFrames { get { return (bool)(ViewState["ProductShowcaseWrapFrames"] ?? true); } set { ViewState["ProductShowcaseWrapFrames"] = value; } }
+        public int ProductShowcaseVisibleMaxItems { get { return (int)(ViewState["ProductShowcaseVisibleMaxItems"] ?? 6); } set { ViewState["ProductShowcaseVisibleMaxItems"] = value; } }
         global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         int productDetailTabID;
 

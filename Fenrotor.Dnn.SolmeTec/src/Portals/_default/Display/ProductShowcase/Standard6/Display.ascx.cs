@@ -24,7 +24,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
     {
         /// <summary>
         /// These defaults only last until Page_Load overwrites them on the first request. On
-        /// postbacks the settings block is skipped, so the public fields keep these values.
+        /// postbacks the settings block is skipped, so view state gives back the values it set.
         /// </summary>
         public Display()
         {
@@ -42,14 +42,14 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductShowcase.Standar
         /// </summary>
         private const string QuantityToken = "__Quantity__";
 
-        public ProductShowcaseScrollDirectionType ProductShowcaseScrollDirection;
-        public ProductShowcaseDisplayEffectType ProductShowcaseDisplayEffect;
-        public Unit ProductShowcaseWidth;
-        public Unit ProductShowcaseHeight;
-        public int ProductShowcaseFrameDuration;
-        public int ProductShowcaseScrollDuration;
-        public bool ProductShowcaseWrapFrames;
-        public int ProductShowcaseVisibleMaxItems;
+        public ProductShowcaseScrollDirectionType ProductShowcaseScrollDirection { get { return (ProductShowcaseScrollDirectionType)(ViewState["ProductShowcaseScrollDirection"] ?? default(ProductShowcaseScrollDirectionType)); } set { ViewState["ProductShowcaseScrollDirection"] = value; } }
+        public ProductShowcaseDisplayEffectType ProductShowcaseDisplayEffect { get { return (ProductShowcaseDisplayEffectType)(ViewState["ProductShowcaseDisplayEffect"] ?? default(ProductShowcaseDisplayEffectType)); } set { ViewState["ProductShowcaseDisplayEffect"] = value; } }
+        public Unit ProductShowcaseWidth { get { return (Unit)(ViewState["ProductShowcaseWidth"] ?? Unit.Empty); } set { ViewState["ProductShowcaseWidth"] = value; } }
+        public Unit ProductShowcaseHeight { get { return (Unit)(ViewState["ProductShowcaseHeight"] ?? Unit.Empty); } set { ViewState["ProductShowcaseHeight"] = value; } }
+        public int ProductShowcaseFrameDuration { get { return (int)(ViewState["ProductShowcaseFrameDuration"] ?? 0); } set { ViewState["ProductShowcaseFrameDuration"] = value; } }
+        public int ProductShowcaseScrollDuration { get { return (int)(ViewState["ProductShowcaseScrollDuration"] ?? 0); } set { ViewState["ProductShowcaseScrollDuration"] = value; } }
+        public bool ProductShowcaseWrapFrames { get { return (bool)(ViewState["ProductShowcaseWrapFrames"] ?? false); } set { ViewState["ProductShowcaseWrapFrames"] = value; } }
+        public int ProductShowcaseVisibleMaxItems { get { return (int)(ViewState["ProductShowcaseVisibleMaxItems"] ?? 0); } set { ViewState["ProductShowcaseVisibleMaxItems"] = value; } }
 
         private global::Fenrotor.Business.Fenrotor.SolmeTec.Category category;
         private int productDetailTabID;
