@@ -660,13 +660,6 @@ namespace Fenrotor.Dnn.SolmeTec
                     // ThreadAbortException ends the request inside the scope.
                     transactionScope.Complete();
 
-                    // An Info-severity validation warning is shown on this form, so the save does
-                    // not redirect away from it.
-                    if (this.MessagePlaceHolder.Controls.Count > 0)
-                    {
-                        return;
-                    }
-
                     // Redirect user back to return url
                     if (((LinkButton)sender).CommandArgument == "checkout" && !string.IsNullOrEmpty(Request.QueryString[Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl])
                         && this.IsLocalUrl(Request.QueryString[Fenrotor.Business.Fenrotor.SolmeTec.Global.QueryStringKeys.ReturnUrl]))
