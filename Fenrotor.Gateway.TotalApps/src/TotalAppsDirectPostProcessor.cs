@@ -107,11 +107,11 @@ namespace Fenrotor.Gateway.TotalApps
 				// Amount is formatted with two decimals in the invariant culture, so a culture with
 				// a comma decimal separator still sends "10.50".
 				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
-				parameters["currency"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
-				parameters["merchantTransactionId"] = request.OrderID;
 				// RegionInfo throws when CurrencyCultureCode is null or names no region, so a bad
 				// culture code turns the whole call into System_Error before anything is posted.
-				parameters["customParameters[SWIFT_UseParamsCurrency]"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
+				parameters["currency"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
+				parameters["merchantTransactionId"] = request.OrderID;
+				parameters["customParameters[SWIFT_UseParamsCurrency]"] = parameters["currency"];
 				// When a stored-card registration id is given, it stands in for the card and
 				// billing fields. When it is absent, the raw card details and billing details are
 				// sent.
@@ -197,7 +197,7 @@ namespace Fenrotor.Gateway.TotalApps
 				parameters["amount"] = request.Amount.ToString("F2", CultureInfo.InvariantCulture);
 				parameters["currency"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
 				parameters["merchantTransactionId"] = request.OrderID;
-				parameters["customParameters[SWIFT_UseParamsCurrency]"] = new RegionInfo(request.CurrencyCultureCode).ISOCurrencySymbol;
+				parameters["customParameters[SWIFT_UseParamsCurrency]"] = parameters["currency"];
 				if (string.IsNullOrEmpty(request.PaymentNumber))
 				{
 					parameters["customer.givenName"] = request.BillingFirstName;
