@@ -171,9 +171,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                         {
                             // In inclusive-tax mode PromotionPriceWithTax is read with .Value, so
                             // it must be set whenever PromotionPrice is.
-                            drNew["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
-                                ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.PromotionPrice.Value, productVariant.PromotionPriceWithTax.Value)
-                                : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.PromotionPrice.Value);
                             drNew["PromotionPriceExists"] = true;
                             drNew["DisplayPromotionPrice"] = true;
                             drNew["TrueDisplayPrice"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
@@ -184,7 +181,6 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                         {
                             // Without a promotion TrueDisplayPrice falls back to the regular price,
                             // with or without tax according to the display mode.
-                            drNew["FormattedPrice"] = "";
                             drNew["PromotionPriceExists"] = false;
                             drNew["DisplayPromotionPrice"] = false;
                             drNew["TrueDisplayPrice"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
@@ -192,6 +188,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.ProductDetail.Standard9
                                 : productVariant.Price;
                         }
 
+                        // FormattedPrice is the regular price (struck through beside a promotion).
                         drNew["FormattedPrice"] = Configuration.GeneralPriceDisplayMode == Constants.PriceDisplayMode.InclusiveTax
                             ? CurrencyController.Instance.FormatCurrency(PortalId, productVariant.Price, productVariant.PriceWithTax)
                             : CurrencyController.Instance.FormatCurrency(PortalId, productVariant.Price);
