@@ -323,6 +323,25 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void TheSalesRegisterPlacesAWalkInOrderForAGiftVoucherAndIssuesTheVoucherUnassigned()
+        {
+            var definition = new VoucherDefinition { PortalID = PortalID, Amount = 25m, PaymentLimitType = (int)PaymentLimitType.Total, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };
+            new VoucherDefinitionController().Insert(definition);
+            var variant = AddVariant(AddProduct("Gift card", 1), "GIFT25", 25m, v => v.VoucherDefinitionID = definition.VoucherDefinitionID);
+            // A walk-in sale: no customer on the order, paid in cash.
+            var order = CartController.Instance.AddProductToCart(PortalID, variant, null, 1, null, null, new XElement("results"), null, "127.0.0.1", null).First().SalesOrder;
+            NewRequest();
+            new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.PostSalesPayment(new Fenrotor.Dnn.SolmeTec.Data.SalesPaymentData { SalesOrderID = order.SalesOrderID, PaymentMethod = PaymentMethodType.Cash, Amount = 25m, TransactionType = SalesPaymentTransactionType.Purchase });
+
+            NewRequest();
+            var result = new Fenrotor.Dnn.SolmeTec.Services.SalesRegisterController { Request = new System.Net.Http.HttpRequestMessage() }.PutSalesOrderSet(new Fenrotor.Dnn.SolmeTec.Data.SalesOrderSetData { SalesOrderGUID = order.SalesOrderGUID, Operation = Constants.OPERATION_PLACE_ORDER });
+
+            Assert.IsType<System.Web.Http.Results.StatusCodeResult>(result);
+            NewRequest();
+            Assert.Null(Assert.Single(new VoucherController().GetAll().Where(v => v.VoucherDefinitionID == definition.VoucherDefinitionID).ToList()).AssignedUserID);
+        }
+
+        [Fact]
         public void CartTotalsAddTheLinesTheirTaxAndShipping()
         {
             var tax = new TaxClass { PortalID = PortalID, Rate1 = 10m, Active = true, CreateDate = DateTime.UtcNow, UpdateDate = DateTime.UtcNow };

@@ -1141,7 +1141,8 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                         }
 
                         // save the user's credit card, if they have chosen to, or if there is a subscription active
-                        if (salesOrderSetData.SaveUserPayment || saveUserPaymentCard || salesOrderSet.HasRecurringProduct)
+                        // (a walk-in order with no customer has no one to save it for or to bill a repeat to)
+                        if (salesOrderSet.UserID.HasValue && (salesOrderSetData.SaveUserPayment || saveUserPaymentCard || salesOrderSet.HasRecurringProduct))
                         {
                             
                             UserPaymentController userPaymentController = new UserPaymentController();
@@ -1317,7 +1318,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                                         // Assign each right to user & sales order detail
                                         for (int i = 0; i < sod.Quantity; i++)
                                         {
-                                            unassignedRights[i].AssignedUserID = salesOrderSet.UserID.Value;                                            
+                                            unassignedRights[i].AssignedUserID = salesOrderSet.UserID;                                            
                                             unassignedRights[i].IssueDate = DateTime.UtcNow;
                                             unassignedRights[i].UpdateDate = DateTime.UtcNow;
                                             unassignedRights[i].SalesOrderDetailID = sod.SalesOrderDetailID;
@@ -1385,7 +1386,7 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                                         voucher.Status = (int)VoucherStatusType.Active;
 
                                         // Relations
-                                        voucher.AssignedUserID = salesOrderSet.UserID.Value;                                            
+                                        voucher.AssignedUserID = salesOrderSet.UserID;                                            
 
                                         // Config
                                         voucher.Deleted = false;
@@ -1461,7 +1462,8 @@ namespace Fenrotor.Dnn.SolmeTec.Services
                             {
                                 ProductVariant productVariant = new ProductVariantController().GetCachedProductVariant(salesOrderSet.PortalID, sod.ProductVariantID);
 
-                                if (productVariant.IssueFund)
+                                // A fund is the customer's: a walk-in order with no customer issues none
+                                if (productVariant.IssueFund && salesOrderSet.UserID.HasValue)
                                 {
                                     Fund f = fundController.GetActiveFundsByPortalUser(this.PortalSettings.PortalId, salesOrderSet.UserID.Value).FirstOrDefault();
 
