@@ -95,8 +95,12 @@ namespace Fenrotor.Gateway.Klarna
                     {
                         name = sod.Product,
                         quantity = sod.Quantity,
-                        unit_price = Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity,
-                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100)
+                        // Amount is the line total. unit_price is rounded up to whole minor units and
+                        // total_discount_amount takes off what that adds, so 1000 over 3 gives 334
+                        // each, less 2.
+                        unit_price = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity),
+                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100),
+                        total_discount_amount = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity) * sod.Quantity - Math.Round((sod.Amount + sod.TaxAmount) * 100)
                     })
                     .Concat(new[] {
                         new {
@@ -105,7 +109,8 @@ namespace Fenrotor.Gateway.Klarna
                             name = "Pakningskostnad",
                             quantity = 1,
                             unit_price = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
-                            total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100)
+                            total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
+                            total_discount_amount = 0m
                         }
                     }).Concat(new[]{
                         new {
@@ -114,7 +119,8 @@ namespace Fenrotor.Gateway.Klarna
                             name = "Forsendelse",
                             quantity = 1,
                             unit_price = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100),
-                            total_amount = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100)
+                            total_amount = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100),
+                            total_discount_amount = 0m
                         }
                     })
                 };
@@ -248,22 +254,25 @@ namespace Fenrotor.Gateway.Klarna
                     {
                         name = sod.Product,
                         quantity = sod.Quantity,
-                        unit_price = Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity,
-                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100)
+                        unit_price = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity),
+                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100),
+                        total_discount_amount = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity) * sod.Quantity - Math.Round((sod.Amount + sod.TaxAmount) * 100)
                     })
                     .Concat(new[] {
                         new {
                             name = "Pakningskostnad",
                             quantity = 1,
                             unit_price = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
-                            total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100)
+                            total_amount = Math.Round((request.HandlingAmount + request.HandlingTaxAmount) * 100),
+                            total_discount_amount = 0m
                         }
                     }).Concat(new[]{
                         new {
                             name = "Forsendelse",
                             quantity = 1,
                             unit_price = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100),
-                            total_amount = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100)
+                            total_amount = Math.Round((request.ShippingAmount + request.ShippingTaxAmount) * 100),
+                            total_discount_amount = 0m
                         }
                     }),
                     merchant_urls = new

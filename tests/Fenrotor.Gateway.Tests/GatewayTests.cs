@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
@@ -13,12 +14,14 @@ using System.Web;
 using Fenrotor.Gateway;
 using Fenrotor.Gateway.Cardlink;
 using Fenrotor.Gateway.Elavon;
+using Fenrotor.Gateway.Klarna;
 using Fenrotor.Gateway.Moneris;
 using Fenrotor.Gateway.NMI;
 using Fenrotor.Gateway.PayPal;
 using Fenrotor.Gateway.Paystation;
 using Fenrotor.Gateway.PSiGate;
 using Fenrotor.Gateway.TotalApps;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Fenrotor.Gateway.Tests
@@ -192,6 +195,30 @@ namespace Fenrotor.Gateway.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void KlarnaSendsAWholeUnitPrice()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            Task<string> posted = Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return body;
+            });
+            var request = new InitializeRequest { CurrencyCultureCode = "en-GB", Amount = 10.00m, OrderDetails = new List<OrderDetail> { new OrderDetail(3, "s", "p", 10.00m, false, false) } };
+            new KlarnaPaymentsProcessor(url, "user", "pass").Initialize(request);
+            listener.Stop();
+            decimal unitPrice = (decimal)JObject.Parse(posted.Result)["order_lines"][0]["unit_price"];
+            Assert.Equal(decimal.Truncate(unitPrice), unitPrice);
         }
 
         [Fact]
