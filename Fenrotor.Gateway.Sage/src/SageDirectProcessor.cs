@@ -642,7 +642,7 @@ namespace Fenrotor.Gateway.Sage
 				TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
 				string timeStamp = t.TotalSeconds.ToString();
 				string nonce = timeStamp;
-				string resourceAbsoluteUri = gatewayUrl + "cancel/" + request.AuthorizationCode;
+				string resourceAbsoluteUri = gatewayUrl + "cancel/" + request.ReferenceID;
 				string contentType = "application/json";
 
 				string clearHash = "POST" + resourceAbsoluteUri + jsonContent + merchantID + nonce + timeStamp;

@@ -121,6 +121,16 @@ namespace Fenrotor.Remote.Tests
             Assert.NotEqual(ResponseCodeType.Success, processor.DeletePayment(delete).ResponseCode);
         }
 
+        /// <summary>Sage voids an authorization by the reference its reply handed out.</summary>
+        [Fact]
+        public void SageVoidsByReference()
+        {
+            var processor = new Fenrotor.Gateway.Sage.SageDirectProcessor("merchant", "key");
+            AuthorizationResponse auth = processor.Authorize(Cards.Payment<AuthorizationRequest>(Cards.Good, 25.00m));
+            VoidResponse voided = processor.Void(new VoidRequest { ReferenceID = auth.ReferenceID, Amount = 25.00m });
+            Assert.True(voided.Approved, voided.Message);
+        }
+
         [Fact]
         public void PXPost() => AuthorizeCaptureRefund(new Fenrotor.Gateway.PaymentExpress.PXPostProcessor(false, "user", "pass"));
     }

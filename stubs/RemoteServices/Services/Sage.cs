@@ -3,10 +3,10 @@
 // "statusMessage","paymentNumber":<transaction>,...}, with the card's last four digits as a nested
 // paymentMethod object when includePaymentMethod=true); errors answer 400 with errorName and
 // errorMessage. POST transactions/ authorizes, capture/{paymentNumber}, refund/{paymentNumber} and
-// cancel/{code} follow up. The card vault: POST payment_methods/card stores a card (vaultResponse
-// status PASSED, data = its payment number), PUT payment_methods/card/{number} replaces it
-// (UPDATED), DELETE removes it (DELETED); a charge with vault {paymentNumber, operation Read}
-// takes the stored card. Called by SageDirectProcessor.
+// cancel/{paymentNumber} follow up. The card vault: POST payment_methods/card stores a card
+// (vaultResponse status PASSED, data = its payment number), PUT payment_methods/card/{number}
+// replaces it (UPDATED), DELETE removes it (DELETED); a charge with vault {paymentNumber,
+// operation Read} takes the stored card. Called by SageDirectProcessor.
 namespace RemoteServices.Services
 {
     using System.Collections.Generic;
