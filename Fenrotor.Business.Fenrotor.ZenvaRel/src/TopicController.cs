@@ -493,12 +493,14 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 			DataCache.SetCache("Topic" + topic.ModuleID.ToString() + "_" + topic.TopicID.ToString(), Prototype.CloneWithDataContract<Topic>(topic));
 
 			List<TopicIndex> topicIndex = DataCache.GetCache<List<TopicIndex>>("TopicIndex" + topic.ModuleID.ToString());
-			// The entry is removed before the list is changed and then stored again. If no index
-			// was cached, none is created here and the next read builds it from the database.
+			// The entry is removed, and a copy of the list is changed and stored, so readers still
+			// enumerating the cached list are not disturbed. If no index was cached, none is created
+			// here and the next read builds it from the database.
 			DataCache.RemoveCache("TopicIndex" + topic.ModuleID.ToString());
 
 			if (topicIndex != null)
 			{
+				topicIndex = new List<TopicIndex>(topicIndex);
 				topicIndex.Add(new TopicIndex() { TopicID = topic.TopicID, Deleted = topic.Deleted, DisplayOrder = topic.DisplayOrder, Enabled = topic.Enabled, Expanded = topic.Expanded, Name = topic.Name, ParentTopicID = topic.ParentTopicID, Published = topic.Published, UrlName = topic.UrlName });
 
 				DataCache.SetCache("TopicIndex" + topic.ModuleID.ToString(), topicIndex, (DNNCacheDependency)null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
@@ -519,6 +521,8 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 
 			if (topicIndex != null)
 			{
+				// A copy is changed, so readers still enumerating the cached list are not disturbed.
+				topicIndex = new List<TopicIndex>(topicIndex);
 				TopicIndex t = topicIndex.Where(tt => tt.TopicID == topic.TopicID).FirstOrDefault();
 				if (t != null)
 				{
@@ -549,8 +553,9 @@ namespace Fenrotor.Business.Fenrotor.ZenvaRel
 
 			if (topicIndex != null)
 			{
-				// The topic's index entry, if present, is dropped while the rest of the list stays
-				// cached.
+				// The topic's index entry, if present, is dropped from a copy of the list, so readers
+				// still enumerating the cached list are not disturbed, while the rest stays cached.
+				topicIndex = new List<TopicIndex>(topicIndex);
 				TopicIndex t = topicIndex.Where(tt => tt.TopicID == topic.TopicID).FirstOrDefault();
 
 				topicIndex.Remove(t);

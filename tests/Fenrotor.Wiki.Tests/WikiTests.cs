@@ -164,6 +164,23 @@ namespace Fenrotor.Wiki.Tests
         }
 
         [Fact]
+        public void ATopicUpdatedWhileTheCachedIndexIsReadLeavesTheReadUndisturbed()
+        {
+            SaveTopic("", "One");
+            SaveTopic("", "Two");
+            var one = Topic("One");
+
+            var read = new List<int>();
+            foreach (var index in topics.GetCachedTopicIndices(module.ModuleID))
+            {
+                read.Add(index.TopicID);
+                topics.Update(one);
+            }
+
+            Assert.Equal(2, read.Count);
+        }
+
+        [Fact]
         public void EditingATopicKeepsTheFormerTextAsAVersion()
         {
             var configurations = new ConfigurationController();
