@@ -236,6 +236,18 @@ namespace Fenrotor.Data.Linq
                 }
             }
 
+            if (subSortExpression == "")
+            {
+                // Without a usable sort expression the rows are numbered by the table's key, so
+                // that startRowIndex still skips rows.
+                System.Data.Linq.Mapping.MetaDataMember key = currentDataContext.Mapping.GetTable(typeof(T)).RowType.IdentityMembers.FirstOrDefault();
+
+                if (key != null)
+                {
+                    subSortExpression = key.MappedName;
+                }
+            }
+
             string maximumRowsSql = maximumRows > 0 ? "TOP " + maximumRows.ToString() : "";
             string sql = "SELECT " + maximumRowsSql + " * FROM ( SELECT ";
 

@@ -287,6 +287,18 @@ namespace Fenrotor.Store.Tests
         }
 
         [Fact]
+        public void APageQueryWithoutASortExpressionStillSkipsTheRowsBeforeItsStartRow()
+        {
+            AddProduct("Tea", 1);
+            var second = AddProduct("Coffee", 2);
+            var third = AddProduct("Cocoa", 3);
+
+            var page = new ProductController().ExecutePageSortQuery(null, 0, 1, "WHERE PortalID = {0}", "en-US", "en-US", PortalID);
+
+            Assert.Equal(new[] { second.ProductID, third.ProductID }, page.Select(p => p.ProductID).OrderBy(i => i).ToArray());
+        }
+
+        [Fact]
         public void AVoucherIsRedeemedOnceAndRefusedTheSecondTime()
         {
             var configuration = new ConfigurationController().GetCachedConfigurationByPortal(PortalID);
