@@ -541,7 +541,7 @@ namespace Fenrotor.Business.Fenrotor.SolmeTec
             });
             userPayment.PaymentGatewayResponseMessage = response.Message;
             if (response.Approved && processor.SupportedMethods.HasFlag(SupportedMethodFlag.Void))
-                processor.Void(new VoidRequest { TransactionID = response.TransactionID, Amount = verificationAmount });
+                processor.Void(new VoidRequest { TransactionID = response.TransactionID, ReferenceID = response.ReferenceID, Amount = verificationAmount });
             return response.Approved;
         }
 
