@@ -306,7 +306,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                 }
             }
 
-            listItem = PaymentMethodRadioButtonList.Items.FindByValue(((int)PaymentMethodType.AuthorizeNetCim).ToString());
+            listItem = PaymentMethodRadioButtonList.Items.FindByValue(((int)PaymentMethodType.PaymentProfile).ToString());
             if (listItem != null)
             {
                 if (!Configuration.PaymentMethodsAuthorizeNetCIMActive)
@@ -315,7 +315,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                 }
                 else
                 {
-                    listItem.Enabled = SalesPaymentController.Instance.IsPaymentMethodAvailable(PaymentMethodType.AuthorizeNetCim, salesOrder, salesPayments, UserInfo, Request.UserHostAddress, PortalId);
+                    listItem.Enabled = SalesPaymentController.Instance.IsPaymentMethodAvailable(PaymentMethodType.PaymentProfile, salesOrder, salesPayments, UserInfo, Request.UserHostAddress, PortalId);
                 }
             }
 
@@ -522,7 +522,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                 {
                     CreditCardPanel.Visible = true;
                 }
-                else if (paymentMethod == PaymentMethodType.AuthorizeNetCim)
+                else if (paymentMethod == PaymentMethodType.PaymentProfile)
                 {
                     PaymentProfilePanel.Visible = true;
 
@@ -542,7 +542,7 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
                     ExpirationYearDropDownList.Items.Add(new ListItem(year.ToString(), year.ToString()));
                 }
             }
-            else if (SalesOrderMethodsRadioButtonList.SelectedValue == "PickUpInStore")
+            else if (SalesOrderMethodsRadioButtonList.SelectedValue == "OnlinePayment")
             {
                 MessagePlaceHolder.Controls.Add(DotNetNuke.UI.Skins.Skin.GetModuleMessageControl(null, Localization.GetString(LocalizedStrings.Message_PaymentMethodsUndefined, Global.FilePaths.LocalSharedResourceFile), DotNetNuke.UI.Skins.Controls.ModuleMessage.ModuleMessageType.YellowWarning));
                 PlaceOrderLinkButton.Enabled = false;

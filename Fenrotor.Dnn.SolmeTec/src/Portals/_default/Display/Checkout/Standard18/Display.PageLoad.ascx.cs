@@ -165,8 +165,8 @@ namespace Fenrotor.Dnn.SolmeTec.Portals._default.Display.Checkout.Standard18
 				}
 				else
 				{
-					//Re-enable the place order button
-					PlaceOrderLinkButton.Enabled = true;
+					//Re-enable the place order button, unless an online payment has no payment method to take it
+					PlaceOrderLinkButton.Enabled = SalesOrderMethodsRadioButtonList.SelectedValue != "OnlinePayment" || PaymentMethodRadioButtonList.Items.Cast<System.Web.UI.WebControls.ListItem>().Any(item => item.Enabled);
 				}
 			}
 		}
