@@ -152,23 +152,29 @@ namespace Fenrotor.Gateway.Tests
             Assert.Equal(CvvResponseCodeType.NoMatch, new TotalAppsDirectPostProcessor("user", "pass").MapCvvResponse("N"));
         }
 
-        /// <summary>Points TotalApps at a listener here and returns the form the authorization posts.</summary>
-        static NameValueCollection TotalAppsAuthorizationForm()
+        /// <summary>Starts a listener at a free local address (url ends with "/"); the task gives the body of the one request it answers.</summary>
+        static Task<string> ListenOnce(out string url, out HttpListener listener)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            Task<string> posted = Task.Run(() =>
+            HttpListener started = listener = new HttpListener();
+            started.Prefixes.Add(url);
+            started.Start();
+            return Task.Run(() =>
             {
-                HttpListenerContext context = listener.GetContext();
+                HttpListenerContext context = started.GetContext();
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 context.Response.Close();
                 return body;
             });
+        }
+
+        /// <summary>Points TotalApps at a listener here and returns the form the authorization posts.</summary>
+        static NameValueCollection TotalAppsAuthorizationForm()
+        {
+            Task<string> posted = ListenOnce(out string url, out HttpListener listener);
             var processor = new TotalAppsDirectPostProcessor("user", "pass");
             typeof(TotalAppsDirectPostProcessor).GetField("gatewayUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, url);
             processor.Authorize(new AuthorizationRequest { Amount = 10.5m, Description = "Order 1001", CurrencyCultureCode = "en-GB", PaymentNumber = "r1" });
@@ -200,22 +206,9 @@ namespace Fenrotor.Gateway.Tests
         [Fact]
         public void KlarnaSendsAWholeUnitPrice()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url + "/");
-            listener.Start();
-            Task<string> posted = Task.Run(() =>
-            {
-                HttpListenerContext context = listener.GetContext();
-                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                context.Response.Close();
-                return body;
-            });
+            Task<string> posted = ListenOnce(out string url, out HttpListener listener);
             var request = new InitializeRequest { CurrencyCultureCode = "en-GB", Amount = 10.00m, OrderDetails = new List<OrderDetail> { new OrderDetail(3, "s", "p", 10.00m, false, false) } };
-            new KlarnaPaymentsProcessor(url, "user", "pass").Initialize(request);
+            new KlarnaPaymentsProcessor(url.TrimEnd('/'), "user", "pass").Initialize(request);
             listener.Stop();
             decimal unitPrice = (decimal)JObject.Parse(posted.Result)["order_lines"][0]["unit_price"];
             Assert.Equal(decimal.Truncate(unitPrice), unitPrice);
