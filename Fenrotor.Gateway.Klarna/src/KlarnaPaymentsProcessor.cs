@@ -91,16 +91,21 @@ namespace Fenrotor.Gateway.Klarna
                         country = request.ShippingCountryCode
                     },
                     order_amount = Math.Round(request.Amount * 100),
-                    order_lines = request.OrderDetails.Select(sod => new
+                    order_lines = request.OrderDetails.Select(sod =>
                     {
-                        name = sod.Product,
-                        quantity = sod.Quantity,
                         // Amount is the line total. unit_price is rounded up to whole minor units and
                         // total_discount_amount takes off what that adds, so 1000 over 3 gives 334
                         // each, less 2.
-                        unit_price = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity),
-                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100),
-                        total_discount_amount = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity) * sod.Quantity - Math.Round((sod.Amount + sod.TaxAmount) * 100)
+                        decimal total = Math.Round((sod.Amount + sod.TaxAmount) * 100);
+                        decimal unitPrice = Math.Ceiling(total / sod.Quantity);
+                        return new
+                        {
+                            name = sod.Product,
+                            quantity = sod.Quantity,
+                            unit_price = unitPrice,
+                            total_amount = total,
+                            total_discount_amount = unitPrice * sod.Quantity - total
+                        };
                     })
                     .Concat(new[] {
                         new {
@@ -250,13 +255,18 @@ namespace Fenrotor.Gateway.Klarna
                         country = request.ShippingCountryCode
                     },
                     order_amount = Math.Round(request.Amount * 100),
-                    order_lines = request.OrderDetails.Select(sod => new
+                    order_lines = request.OrderDetails.Select(sod =>
                     {
-                        name = sod.Product,
-                        quantity = sod.Quantity,
-                        unit_price = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity),
-                        total_amount = Math.Round((sod.Amount + sod.TaxAmount) * 100),
-                        total_discount_amount = Math.Ceiling(Math.Round((sod.Amount + sod.TaxAmount) * 100) / sod.Quantity) * sod.Quantity - Math.Round((sod.Amount + sod.TaxAmount) * 100)
+                        decimal total = Math.Round((sod.Amount + sod.TaxAmount) * 100);
+                        decimal unitPrice = Math.Ceiling(total / sod.Quantity);
+                        return new
+                        {
+                            name = sod.Product,
+                            quantity = sod.Quantity,
+                            unit_price = unitPrice,
+                            total_amount = total,
+                            total_discount_amount = unitPrice * sod.Quantity - total
+                        };
                     })
                     .Concat(new[] {
                         new {
